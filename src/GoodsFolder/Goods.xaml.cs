@@ -1,0 +1,1869 @@
+using seltalor.MyClass;
+using Microsoft.Win32;
+using MySql.Data.MySqlClient;
+using System;
+using System.Data;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace seltalor.GoodsFolder
+{
+    public partial class Goods : UserControl
+    {
+        /// <summary>
+        /// Holds only the current page of goods; it is filled by LoadGoodsFromDB and then edited in
+        /// place by delete and enable so the grid can be redrawn without another query.
+        /// </summary>
+        private DataSet mDataSetGoods = new DataSet();
+        private DataSet mDataSetCategory = new DataSet();
+
+        /// <summary>
+        /// These indexes must match the column order in Goods.xaml (0 checkbox, 1 operation, 2
+        /// code, 3 picture ...). Adding, removing or moving a column there shifts every index here
+        /// and makes SetVisibleGrdColumns and the copy menu act on the wrong columns.
+        /// </summary>
+        private const int GRID_INDEX_CHECKBOX = 0;
+        /// <summary>
+        /// Price 1 to Price 5 (small unit) sit at 13 to 17 and are addressed by counting up from
+        /// this index.
+        /// </summary>
+        private const int GRID_INDEX_DEFINE_PRICE1 = 13;
+        private const int GRID_INDEX_PURCHASE_PRICE_S = 18;
+        /// <summary>
+        /// The big-unit block is ten columns from 19 to 28 (big unit name, conversion rate,
+        /// inventory, retail, wholesale, then Price 1 to Price 5), followed by the big-unit
+        /// purchase price at 29.
+        /// </summary>
+        private const int GRID_INDEX_BIG_UNIT_BEGIN = 19;
+        private const int GRID_INDEX_PURCHASE_PRICE_B = 29;
+
+        /// <summary>
+        /// Field 1 to Field 5 occupy 30 to 34 and are addressed by offset from this index.
+        /// </summary>
+        private const int GRID_INDEX_UDF1 = 30;
+        private const int GRID_INDEX_BARCODE = 35;
+        private const int GRID_INDEX_GOODS_LOCATION = 38;
+
+        private int mintTotalPage;
+        private int mintTotal;
+
+        /// <summary>
+        /// Pages are 1-based; the SQL offset and the row header number are both derived from this
+        /// value.
+        /// </summary>
+        private int mintCurPage = 1;
+        /// <summary>
+        /// Default page size, also used when the page-size combo has no selection.
+        /// </summary>
+        private int mintPageSize = 10;
+
+        private string mstrSelectedCategoryName;
+        /// <summary>
+        /// Tree node key in the form "id-level-sysflag"; the category menu handlers split it on '-'
+        /// and read parts 0, 1 and 2.
+        /// </summary>
+        private string mstrSelectedIDLevelSysFlag;
+
+        private string mstrCurCategoryID;
+        /// <summary>
+        /// -1 means no category is selected yet; LoadGoodsFromDB only filters by category when this
+        /// is above 0, so level 0 also lists all goods.
+        /// </summary>
+        private int mintCurLevelID = -1;
+        private string mstrParentIDLevelSysFlag;
+        private string mstrGoodsID;
+
+        /// <summary>
+        /// Stays true until the first Loaded event, so that tree selection, page-size and status
+        /// changes raised while the screen is being built do not each reload the grid.
+        /// </summary>
+        private bool mblnFirstTimeLoad = true;
+
+        /// <summary>
+        /// Builds the combos, category tree and first page. Each loader is called with false so the
+        /// connection stays open across the calls; the finally block closes it once at the end.
+        /// </summary>
+        public Goods()
+        {
+            try
+            {
+                this.InitializeComponent();
+                // Set again here because the combo loaders below raise SelectionChanged, and those
+                // handlers rely on this flag to skip their reload.
+                mblnFirstTimeLoad = true;
+
+                MysqlClass.CloseCnn();
+
+                SysFunction.cboLoadPaging(cboRowsOfEachPage, 0);
+                SysFunction.cboLoadGoodsStatus(cboStatus, 1);
+
+                LoadCategory(false);
+                RefreshDatagrid(false);
+
+                SetVisibleGrdColumns();
+                Permission();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                // Cleared so that the first Loaded event does not rebuild the tree that was just
+                // loaded.
+                Var.NeedRefreshCategory_Goods = false;
+                MysqlClass.CloseCnn();
+            }
+        }
+
+        /// <summary>
+        /// Pass false when the caller will close the connection itself, for example during
+        /// construction.
+        /// </summary>
+        private void LoadCategory(bool blnNeedCloseCnn = true)
+        {
+            try
+            {
+                GoodsClass.LoadGoodsCategoryFromDB(trvCategory, mDataSetCategory, blnNeedCloseCnn);
+                Var.NeedRefreshCategory_Goods = false;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Depth-first search by category_id. Only containers that WPF has already generated are
+        /// searched; ContainerFromIndex gives null for children of nodes that were never expanded
+        /// or realized, and those branches are skipped.
+        /// </summary>
+        private TreeViewItem FindTreeViewItem(TreeViewItem oContainer, string strID)
+        {
+            TreeViewItem rootItem;
+
+            try
+            {
+                if (oContainer == null)
+                {
+                    return null;
+                }
+
+                // Each node's Header is the DataRowView of its category row, as set by the tree
+                // loader.
+                DataRowView data = oContainer.Header as DataRowView;
+
+                if (data["category_id"].ToString().Equals(strID))
+                {
+                    return oContainer;
+                }
+
+                for (int i = 0; i < oContainer.Items.Count; i++)
+                {
+                    rootItem = (TreeViewItem)oContainer.ItemContainerGenerator.ContainerFromIndex(i);
+                    if (rootItem != null)
+                    {
+                        TreeViewItem itemInside = FindTreeViewItem(rootItem, strID);
+                        if (itemInside != null)
+                        {
+                            return itemInside;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Used after a category add or edit so the selection returns to the affected node once the
+        /// tree has been rebuilt.
+        /// </summary>
+        private void SelectTreeViewByID(string strID)
+        {
+            try
+            {
+                // Searches from the first top-level item only; any category outside that root is
+                // not found.
+                TreeViewItem rootItem = trvCategory.ItemContainerGenerator.ContainerFromItem(trvCategory.Items[0]) as TreeViewItem;
+
+                TreeViewItem itemResult = FindTreeViewItem(rootItem, strID);
+                if (itemResult != null)
+                {
+                    itemResult.IsSelected = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Shows or hides the toolbar buttons from the current user's rights; admins see every
+        /// button that is gated here.
+        /// </summary>
+        private void Permission()
+        {
+            try
+            {
+                #region 商品
+                if (Var.gUser.IsAdmin == 1 || Var.gUser.GoodsAdd == 1)
+                {
+                    btnAddNewGoods.Visibility = Visibility.Visible;
+                }
+                else
+                {
+                    btnAddNewGoods.Visibility = Visibility.Collapsed;
+                }
+
+                if (Var.gUser.IsAdmin == 1 || Var.gUser.GoodsImport == 1)
+                {
+                    btnImportGoods.Visibility = Visibility.Visible;
+                }
+                else
+                {
+                    btnImportGoods.Visibility = Visibility.Collapsed;
+                }
+
+                // Both branches collapse the Export button, so it is hidden for every user.
+                if (Var.gUser.IsAdmin == 1 || Var.gUser.GoodsExport == 1)
+                {
+                    btnExportGoods.Visibility = Visibility.Collapsed;
+                }
+                else
+                {
+                    btnExportGoods.Visibility = Visibility.Collapsed;
+                }
+
+                #endregion
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Hides grid columns the user may not see (cost) and those the system parameters switch
+        /// off (custom price levels, double units, custom fields, barcode, location). Custom
+        /// columns take their header from the configured names.
+        /// </summary>
+        private void SetVisibleGrdColumns()
+        {
+            try
+            {
+                // The selection checkbox column is always hidden.
+                grd.Columns[GRID_INDEX_CHECKBOX].Visibility = System.Windows.Visibility.Collapsed;
+
+                #region 成本
+                // Cost columns need admin or the ViewCost right; the big-unit cost column
+                // additionally needs double units enabled.
+                if (Var.gUser.IsAdmin == 1 || Var.gUser.ViewCost == 1)
+                {
+                    grd.Columns[GRID_INDEX_PURCHASE_PRICE_S].Visibility = System.Windows.Visibility.Visible;
+
+                    if (Var.gSysParas.EnabledDoubleUnits)
+                    {
+                        grd.Columns[GRID_INDEX_PURCHASE_PRICE_B].Visibility = System.Windows.Visibility.Visible;
+                    }
+                    else
+                    {
+                        grd.Columns[GRID_INDEX_PURCHASE_PRICE_B].Visibility = System.Windows.Visibility.Collapsed;
+                    }
+                }
+                else
+                {
+                    grd.Columns[GRID_INDEX_PURCHASE_PRICE_S].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[GRID_INDEX_PURCHASE_PRICE_B].Visibility = System.Windows.Visibility.Collapsed;
+                }
+                #endregion
+
+                #region 单价级次
+                // Walks Price 1 to Price 5 from index 13 upward, one column per level.
+                int intColumnIndex = GRID_INDEX_DEFINE_PRICE1;
+
+                if (Var.gSysParas.EnabledUDFPriceLevel1)
+                {
+                    grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[intColumnIndex].Header = Var.gSysParas.UDFPriceLevelName1;
+                }
+                else
+                {
+                    grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Collapsed;
+                }
+                intColumnIndex = intColumnIndex + 1;
+
+                if (Var.gSysParas.EnabledUDFPriceLevel2)
+                {
+                    grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[intColumnIndex].Header = Var.gSysParas.UDFPriceLevelName2;
+                }
+                else
+                {
+                    grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Collapsed;
+                }
+                intColumnIndex = intColumnIndex + 1;
+
+                if (Var.gSysParas.EnabledUDFPriceLevel3)
+                {
+                    grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[intColumnIndex].Header = Var.gSysParas.UDFPriceLevelName3;
+                }
+                else
+                {
+                    grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Collapsed;
+                }
+                intColumnIndex = intColumnIndex + 1;
+
+                if (Var.gSysParas.EnabledUDFPriceLevel4)
+                {
+                    grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[intColumnIndex].Header = Var.gSysParas.UDFPriceLevelName4;
+                }
+                else
+                {
+                    grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Collapsed;
+                }
+                intColumnIndex = intColumnIndex + 1;
+
+                if (Var.gSysParas.EnabledUDFPriceLevel5)
+                {
+                    grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[intColumnIndex].Header = Var.gSysParas.UDFPriceLevelName5;
+                }
+                else
+                {
+                    grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Collapsed;
+                }
+
+                #endregion
+
+                #region 多单位
+                // The big-unit columns are shown only when double units are enabled; inside them,
+                // each custom price column is still governed by its own price-level switch.
+                if (Var.gSysParas.EnabledDoubleUnits)
+                {
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 1].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 2].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 3].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 4].Visibility = System.Windows.Visibility.Visible;
+
+                    if (Var.gSysParas.EnabledUDFPriceLevel1)
+                    {
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Visibility = System.Windows.Visibility.Visible;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Header = Var.gSysParas.UDFPriceLevelName1;
+                    }
+                    else
+                    {
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Visibility = System.Windows.Visibility.Collapsed;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Visibility = System.Windows.Visibility.Collapsed;
+                    }
+
+                    if (Var.gSysParas.EnabledUDFPriceLevel2)
+                    {
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Visibility = System.Windows.Visibility.Visible;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Header = Var.gSysParas.UDFPriceLevelName2;
+                    }
+                    else
+                    {
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Visibility = System.Windows.Visibility.Collapsed;
+                    }
+
+                    if (Var.gSysParas.EnabledUDFPriceLevel3)
+                    {
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Visibility = System.Windows.Visibility.Visible;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Header = Var.gSysParas.UDFPriceLevelName3;
+                    }
+                    else
+                    {
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Visibility = System.Windows.Visibility.Collapsed;
+                    }
+
+                    if (Var.gSysParas.EnabledUDFPriceLevel4)
+                    {
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Visibility = System.Windows.Visibility.Visible;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Header = Var.gSysParas.UDFPriceLevelName4;
+                    }
+                    else
+                    {
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Visibility = System.Windows.Visibility.Collapsed;
+                    }
+
+                    if (Var.gSysParas.EnabledUDFPriceLevel5)
+                    {
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 9].Visibility = System.Windows.Visibility.Visible;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 9].Header = Var.gSysParas.UDFPriceLevelName5;
+                    }
+                    else
+                    {
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 9].Visibility = System.Windows.Visibility.Collapsed;
+                    }
+
+                    // Shows the big-unit purchase price even when the cost block above collapsed
+                    // it, because this block runs later and sets the column's final visibility.
+                    grd.Columns[GRID_INDEX_PURCHASE_PRICE_B].Visibility = System.Windows.Visibility.Visible;
+                }
+                else
+                {
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 1].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 2].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 3].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 4].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Visibility = System.Windows.Visibility.Collapsed;
+                    grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 9].Visibility = System.Windows.Visibility.Collapsed;
+
+                    grd.Columns[GRID_INDEX_PURCHASE_PRICE_B].Visibility = System.Windows.Visibility.Collapsed;
+                }
+                #endregion
+
+                #region 其它字段
+                if (Var.gSysParas.EnabledGoodsUDF1)
+                {
+                    grd.Columns[GRID_INDEX_UDF1].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[GRID_INDEX_UDF1].Header = Var.gSysParas.GoodsUDFName1;
+                }
+                else
+                {
+                    grd.Columns[GRID_INDEX_UDF1].Visibility = System.Windows.Visibility.Collapsed;
+                }
+
+                if (Var.gSysParas.EnabledGoodsUDF2)
+                {
+                    grd.Columns[GRID_INDEX_UDF1 + 1].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[GRID_INDEX_UDF1 + 1].Header = Var.gSysParas.GoodsUDFName2;
+                }
+                else
+                {
+                    grd.Columns[GRID_INDEX_UDF1 + 1].Visibility = System.Windows.Visibility.Collapsed;
+                }
+
+                if (Var.gSysParas.EnabledGoodsUDF3)
+                {
+                    grd.Columns[GRID_INDEX_UDF1 + 2].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[GRID_INDEX_UDF1 + 2].Header = Var.gSysParas.GoodsUDFName3;
+                }
+                else
+                {
+                    grd.Columns[GRID_INDEX_UDF1 + 2].Visibility = System.Windows.Visibility.Collapsed;
+                }
+
+                if (Var.gSysParas.EnabledGoodsUDF4)
+                {
+                    grd.Columns[GRID_INDEX_UDF1 + 3].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[GRID_INDEX_UDF1 + 3].Header = Var.gSysParas.GoodsUDFName4;
+                }
+                else
+                {
+                    grd.Columns[GRID_INDEX_UDF1 + 3].Visibility = System.Windows.Visibility.Collapsed;
+                }
+
+                if (Var.gSysParas.EnabledGoodsUDF5)
+                {
+                    grd.Columns[GRID_INDEX_UDF1 + 4].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[GRID_INDEX_UDF1 + 4].Header = Var.gSysParas.GoodsUDFName5;
+                }
+                else
+                {
+                    grd.Columns[GRID_INDEX_UDF1 + 4].Visibility = System.Windows.Visibility.Collapsed;
+                }
+
+                #endregion
+
+                #region 条码
+                if (Var.gSysParas.EnabledBarcode)
+                {
+                    grd.Columns[GRID_INDEX_BARCODE].Visibility = System.Windows.Visibility.Visible;
+                }
+                else
+                {
+                    grd.Columns[GRID_INDEX_BARCODE].Visibility = System.Windows.Visibility.Collapsed;
+                }
+                #endregion
+
+                #region 商品位置
+                if (Var.gSysParas.EnabledGoodsLocation)
+                {
+                    grd.Columns[GRID_INDEX_GOODS_LOCATION].Visibility = System.Windows.Visibility.Visible;
+                }
+                else
+                {
+                    grd.Columns[GRID_INDEX_GOODS_LOCATION].Visibility = System.Windows.Visibility.Collapsed;
+                }
+                #endregion
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Reloads the current page from the database and redraws it. Pass blnNeedGetTotalRec=false
+        /// when only the page changes, so the stored total is reused and the count query is
+        /// skipped. The wait cursor is always reset in finally.
+        /// </summary>
+        public void RefreshDatagrid(bool blnNeedCloseCnn = true, bool blnNeedGetTotalRec = true)
+        {
+            Mouse.OverrideCursor = Cursors.Wait;
+            try
+            {
+                LoadGoodsFromDB(blnNeedCloseCnn, blnNeedGetTotalRec);
+                ShowGoodsForPaging(mintCurPage);
+                Var.NeedRefreshGoods_Goods = false;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+            }
+        }
+
+        /// <summary>
+        /// A new search always starts at page 1, because the old page may be past the end of the
+        /// new result.
+        /// </summary>
+        private void btnSearchGoods_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                mintCurPage = 1;
+                RefreshDatagrid();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Builds one query for the current page and, optionally, a count query sharing the same
+        /// FROM and WHERE so the total and the rows agree. Any error is shown to the user and
+        /// leaves the data set empty.
+        /// </summary>
+        private void LoadGoodsFromDB(bool blnNeedCloseCnn = true, bool blnNeedGetTotalRec = true)
+        {
+            string strSQL, strKeywords, strWhere, strOtherSQL;
+            string strLimit;
+            string strCategoryID = null;
+
+            MySqlDataAdapter adapter;
+
+            try
+            {
+                if (blnNeedCloseCnn)
+                {
+                    MysqlClass.CloseCnn();
+                }
+
+                // Cleared first so a failed query leaves an empty grid rather than the previous
+                // page.
+                mDataSetGoods.Clear();
+
+                #region 整理案件条件
+
+                //基本的SQL
+                strSQL = "select distinct goods.goods_id,goods_code,barcode,goods_category.category_name,goods_name," +
+                      " brand.brand_name,model,spec,tblsmall_unit.unit_name as small_unit_name,goods.remark,goods.is_valid, " +
+                      "DATE_FORMAT(goods.created_datetime,'%Y-%m-%d %H:%i:%s') as created_datetime_new, " +
+                      "FORMAT(goods.initial_qty+ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id),0) ," + Var.gSysParas.QtyDecimalPlaces + ")  as  inventory_small_unit, ";
+
+                // The location column is selected only when locations are enabled; the grid column
+                // at index 38 is collapsed otherwise.
+                if (Var.gSysParas.EnabledGoodsLocation)
+                {
+                    strSQL = strSQL + "(SELECT GROUP_CONCAT( goods_initial.location SEPARATOR ',')  from goods_initial where goods_initial.goods_id=goods.goods_id and  length(goods_initial.location)>0  GROUP BY goods_initial.goods_id ) as location_combination,";
+                }
+
+                // already_got_* and the empty inventory_big_unit are placeholders that
+                // ShowGoodsForPaging fills in on the client.
+                strSQL = strSQL + " goods_pic.small_pic as small_pic_new," +
+                      "0 as already_got_small_pic, '' as inventory_big_unit,0 as already_got_inventory_big_unit, " +
+                      "if (goods.is_valid=0," + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10060")) + "," + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10059")) + ")  as goods_status_note, " +
+                      "(CASE goods.is_valid  " +
+                      "when 1 then 'Black'  " +
+                      "else 'Red' " +
+                      "end) as status_color," +
+                      "enabled_double_units,unit_conversion_rate," +
+
+                "if(enabled_double_units=0,null,CONCAT_WS('','1',tblbig_unit.unit_name,'=', " +
+                "FORMAT(unit_conversion_rate," + Var.gSysParas.ConversationRateDecimalPlaces + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
+
+                      "tblbig_unit.unit_name as big_unit_name,purchase_price_big_unit,retail_price_big_unit,wholesale_price_big_unit, " +
+                      " FORMAT(retail_price," + Var.gSysParas.PriceDecimalPlaces + ") as retail_price_new, " +
+                      " FORMAT(wholesale_price," + Var.gSysParas.PriceDecimalPlaces + ") as wholesale_price_new, " +
+                      " FORMAT(purchase_price," + Var.gSysParas.PriceDecimalPlaces + ") as purchase_price_new, " +
+                      " FORMAT(udf_price1," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price1_new, " +
+                      " FORMAT(udf_price2," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price2_new, " +
+                      " FORMAT(udf_price3," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price3_new, " +
+                      " FORMAT(udf_price4," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price4_new, " +
+                      " FORMAT(udf_price5," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price5_new, " +
+                      " goods.udf1,goods.udf2,goods.udf3,goods.udf4,goods.udf5, " +
+                      " FORMAT(retail_price_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as retail_price_big_unit_new, " +
+                      " FORMAT(wholesale_price_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as wholesale_price_big_unit_new, " +
+                      " FORMAT(purchase_price_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as purchase_price_big_unit_new, " +
+                      " FORMAT(udf_price1_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price1_big_unit_new, " +
+                      " FORMAT(udf_price2_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price2_big_unit_new, " +
+                      " FORMAT(udf_price3_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price3_big_unit_new, " +
+                      " FORMAT(udf_price4_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price4_big_unit_new, " +
+                      " FORMAT(udf_price5_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price5_big_unit_new, " +
+                      " FORMAT(goods.initial_qty," + Var.gSysParas.QtyDecimalPlaces + ") as initial_qty_new, " +
+                      " FORMAT(goods.initial_unit_cost," + Var.gSysParas.PriceDecimalPlaces + ") as initial_unit_cost_new, " +
+                      " FORMAT(goods.initial_amount," + Var.gSysParas.AmountDecimalPlaces + ") as initial_amount_new, " +
+                      " (case when " + Var.gUser.IsAdmin + "=1 " +
+                      " then 1 " +
+                      " when " + Var.gUser.GoodsEdit + "=1" +
+                      " then 1 " +
+                      " else 0 " +
+                      " end) as has_right_edit, " +
+                      " (case when " + Var.gUser.IsAdmin + "=1 " +
+                      " then 1 " +
+                      " when " + Var.gUser.GoodsDelete + "=1" +
+                      " then 1 " +
+                      " else 0 " +
+                      " end) as has_right_delete ";
+
+                // Kept apart from the select list so the count query can reuse the same joins. The
+                // joins to goods_initial and goods_pic can give more than one row per goods, which
+                // is why the main query uses DISTINCT and the count uses count(distinct goods_id).
+                strOtherSQL = " from goods " +
+                     " left join goods_category on goods.category_id=goods_category.category_id " +
+                     " left join brand on goods.brand_id=brand.brand_id " +
+                     " left join customer_supplier on goods.supplier_id=customer_supplier.row_id " +
+                     " left join unit as tblsmall_unit on goods.small_unit_id=tblsmall_unit.unit_id " +
+                     " left join unit as tblbig_unit on goods.big_unit_id=tblbig_unit.unit_id " +
+                     " left join goods_initial on goods_initial.goods_id=goods.goods_id " +
+                     " left join goods_pic on goods_pic.goods_id=goods.goods_id";
+
+                strSQL = strSQL + strOtherSQL;
+
+                //where
+                strWhere = " where goods.owner_id=" + Var.gstrOwnerID;
+
+                strKeywords = txtKeywords.Text.Trim();
+                if (strKeywords.Length > 0)
+                {
+                    strWhere = strWhere + " and (goods.goods_name like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "brand.brand_name like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.goods_code like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.barcode like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.model like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.remark like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.spec like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods_category.category_name like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.other  like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.udf1 like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.udf2 like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.udf3 like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.udf4 like " + PblFunction.SqlLike(strKeywords) + " or " +
+                          "goods.udf5 like " + PblFunction.SqlLike(strKeywords) +
+                          ")";
+                }
+
+                // Status combo index 0 lists all goods, 1 only enabled (is_valid=1), 2 only
+                // disabled (is_valid=0). EnableGoods relies on the same mapping.
+                if (cboStatus.SelectedIndex == 1)
+                {
+                    strWhere += " and goods.is_valid =1 ";
+                }
+                else if (cboStatus.SelectedIndex == 2)
+                {
+                    strWhere += " and goods.is_valid =0 ";
+                }
+
+                // A selected category also includes all its subcategories; the helper returns an
+                // "in (...)" list, and an empty result means no category filter is added.
+                if (mstrCurCategoryID != null && mintCurLevelID > 0)
+                {
+                    strCategoryID = GoodsClass.GetAllCategoryID(mstrCurCategoryID, mintCurLevelID);
+                    if (strCategoryID.Length > 0)
+                    {
+                        strWhere = strWhere + " and goods.category_id in " + strCategoryID;
+                    }
+                }
+
+                strSQL = strSQL + strWhere;
+
+                // Ordering by code keeps LIMIT paging stable, so a row does not appear on two
+                // pages.
+                strSQL += " order by goods.goods_code asc ";
+
+                //limit
+                int intStart = (mintCurPage - 1) * mintPageSize;
+                strLimit = " limit " + intStart.ToString() + "," + mintPageSize.ToString();
+                strSQL += strLimit;
+                #endregion
+
+                #region 取总数
+                // Skipped on pure page moves, so mintTotal keeps the value from the last full
+                // search.
+                if (blnNeedGetTotalRec)
+                {
+                    string strTotalSQL = "select count(distinct goods.goods_id) as total ";
+                    strTotalSQL = strTotalSQL + strOtherSQL;
+                    strTotalSQL = strTotalSQL + strWhere;
+                    mintTotal = int.Parse(MysqlClass.GetOneFieldValue(strTotalSQL));
+                }
+                #endregion
+
+                adapter = new MySqlDataAdapter(strSQL, MysqlClass.Connection);
+                adapter.Fill(mDataSetGoods, "goods");
+
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (blnNeedCloseCnn)
+                {
+                    MysqlClass.CloseCnn();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Works out the page count and button visibility, fills the big-unit inventory text and
+        /// binds the grid. It reads only the data set already in memory, so it can be called after
+        /// local edits without a query.
+        /// </summary>
+        private void ShowGoodsForPaging(int intCurPage)
+        {
+            int intRow;
+            MySqlDataReader mySqlDataReader = null;
+
+            try
+            {
+                txtTotalRecords.Text = Convert.ToString(mintTotal);
+
+                #region 分页按钮
+                // Ceiling division: 25 rows at 10 per page gives 2 pages plus a remainder, so 3
+                // pages. With no rows the count is forced to 1 so the label reads "1 / 1".
+                mintTotalPage = mintTotal / mintPageSize;
+                if ((mintTotal % mintPageSize) > 0)
+                {
+                    mintTotalPage++;
+                }
+
+                if (mintTotalPage <= 0)
+                {
+                    mintTotalPage = 1;
+                }
+
+                // The clamp applies only to the label and buttons; mintCurPage itself is left
+                // unchanged.
+                if (intCurPage < 1)
+                {
+                    intCurPage = 1;
+                }
+                else if (intCurPage > mintTotalPage)
+                {
+                    intCurPage = mintTotalPage;
+                }
+                txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
+
+                // Hidden, not Collapsed, so the remaining buttons and the page-size combo do not
+                // shift position.
+                if (mintTotalPage <= 1)
+                {
+                    btnFirstPage.Visibility = System.Windows.Visibility.Hidden;
+                    btnNextPage.Visibility = System.Windows.Visibility.Hidden;
+                    btnPrevPage.Visibility = System.Windows.Visibility.Hidden;
+                    btnLastPage.Visibility = System.Windows.Visibility.Hidden;
+                }
+                else if (intCurPage == 1)
+                {
+                    btnFirstPage.Visibility = System.Windows.Visibility.Hidden;
+                    btnPrevPage.Visibility = System.Windows.Visibility.Hidden;
+                    btnNextPage.Visibility = System.Windows.Visibility.Visible;
+                    btnLastPage.Visibility = System.Windows.Visibility.Visible;
+                }
+                else if (intCurPage > 1 && intCurPage < mintTotalPage)
+                {
+                    btnFirstPage.Visibility = System.Windows.Visibility.Visible;
+                    btnPrevPage.Visibility = System.Windows.Visibility.Visible;
+                    btnNextPage.Visibility = System.Windows.Visibility.Visible;
+                    btnLastPage.Visibility = System.Windows.Visibility.Visible;
+                }
+                else
+                {
+                    btnFirstPage.Visibility = System.Windows.Visibility.Visible;
+                    btnPrevPage.Visibility = System.Windows.Visibility.Visible;
+                    btnNextPage.Visibility = System.Windows.Visibility.Hidden;
+                    btnLastPage.Visibility = System.Windows.Visibility.Hidden;
+                }
+                #endregion
+
+                #region show rows
+                // When the count is 0 the grid is unbound even if the data set still has rows.
+                if (mintTotal > 0)
+                {
+                    int intTotalSmall = 0;
+                    decimal decBig, decSmall, decBase;
+                    string strInventoryBigUnit = null;
+
+                    decBase = 0;
+
+                    for (intRow = 0; intRow < mDataSetGoods.Tables[0].Rows.Count; intRow++)
+                    {
+                        #region inventory big unit
+                        if (Var.gSysParas.EnabledDoubleUnits)
+                        {
+                            // Each row is converted once; the flag set at the end lets later
+                            // redraws of the same data set skip rows already done.
+                            if (int.Parse(mDataSetGoods.Tables[0].Rows[intRow]["enabled_double_units"].ToString()) == 1 && int.Parse(mDataSetGoods.Tables[0].Rows[intRow]["already_got_inventory_big_unit"].ToString()) == 0)
+                            {
+                                strInventoryBigUnit = null;
+
+                                // Rate of small units per big unit, rounded to the configured
+                                // places. A rate of 0 leaves the cell empty instead of dividing by
+                                // zero.
+                                decBase = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[intRow]["unit_conversion_rate"].ToString()), Var.gSysParas.ConversationRateDecimalPlaces);
+                                if (decBase != 0)
+                                {
+                                    decBig = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[intRow]["inventory_small_unit"].ToString()), Var.gSysParas.QtyDecimalPlaces);
+
+                                    // Despite its name intTotalSmall holds whole big units.
+                                    // Example: 30 small units at rate 12 gives 2 big and a
+                                    // remainder of 6, shown as "2" + big unit name + "6" + small
+                                    // unit name; 24 units gives just "2" + big unit name.
+                                    intTotalSmall = (int)(decBig / decBase);
+                                    decSmall = decBig % decBase;
+
+                                    if (decSmall != 0)
+                                    {
+                                        strInventoryBigUnit = intTotalSmall.ToString() + mDataSetGoods.Tables[0].Rows[intRow]["big_unit_name"].ToString() + (Math.Round(decSmall, Var.gSysParas.QtyDecimalPlaces)).ToString() + mDataSetGoods.Tables[0].Rows[intRow]["small_unit_name"].ToString();
+                                    }
+                                    else
+                                    {
+                                        strInventoryBigUnit = intTotalSmall.ToString() + mDataSetGoods.Tables[0].Rows[intRow]["big_unit_name"].ToString();
+                                    }
+                                }
+
+                                mDataSetGoods.Tables[0].Rows[intRow]["inventory_big_unit"] = strInventoryBigUnit;
+                                mDataSetGoods.Tables[0].Rows[intRow]["already_got_inventory_big_unit"] = 1;
+                            }
+                        }
+
+                        #endregion
+                    }
+                    grd.ItemsSource = mDataSetGoods.Tables[0].DefaultView;
+                }
+                else
+                {
+                    grd.ItemsSource = null;
+                }
+                #endregion
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (mySqlDataReader != null)
+                {
+                    if (!mySqlDataReader.IsClosed)
+                    {
+                        mySqlDataReader.Close();
+                    }
+
+                    mySqlDataReader = null;
+                }
+
+                MysqlClass.CloseCnn();
+            }
+        }
+
+        /// <summary>
+        /// Climbs the visual tree to the first ancestor whose type is exactly T; subclasses of T do
+        /// not match. Returns null when none is found.
+        /// </summary>
+        private static DependencyObject VisualUpwardSearch<T>(DependencyObject source)
+        {
+            while (source != null && source.GetType() != typeof(T))
+            {
+                source = VisualTreeHelper.GetParent(source);
+            }
+
+            return source;
+        }
+
+        /// <summary>
+        /// Stores the selected category's name, id, level and parent key for the search and the
+        /// category menu, then reruns the search from page 1.
+        /// </summary>
+        private void trvCategory_Selected(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                TreeViewItem selectedItem = e.OriginalSource as TreeViewItem;
+                DataRowView selectData = (DataRowView)selectedItem.Header;
+                mstrSelectedCategoryName = selectData["category_name"].ToString();
+                txtSelectedItem.Text = mstrSelectedCategoryName;
+
+                mstrSelectedIDLevelSysFlag = selectData["id_level_issys"].ToString();
+                // Part 0 of "id-level-sysflag" is the category id and part 1 its level.
+                mstrCurCategoryID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
+                mintCurLevelID = int.Parse(PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-'));
+
+                TreeViewItem parentTreeViewItem = PblFunction.GetParentTreeViewItem(selectedItem);
+                if (parentTreeViewItem != null)
+                {
+                    DataRowView parentSelectData = (DataRowView)parentTreeViewItem.Header;
+                    mstrParentIDLevelSysFlag = parentSelectData["id_level_issys"].ToString();
+                }
+                else
+                {
+                    // Top-level nodes have no parent key; editing such a node is prevented
+                    // elsewhere by its level-0 or system-flag check.
+                    mstrParentIDLevelSysFlag = null;
+                }
+
+                // During the first load the constructor has already filled the grid, so the
+                // selection made by UserControl_Loaded must not search again.
+                if (!mblnFirstTimeLoad)
+                {
+                    btnSearchGoods.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void imgEdit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
+                // 202 opens the edit tab for this goods id.
+                mainWindow.OpenTab(sender, e, 202, -1, (sender as Image).Tag.ToString());
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Goods still referenced elsewhere are refused before the user is asked. After a confirmed
+        /// delete the row is removed from the in-memory page and the page redrawn, without a new
+        /// query, so the total count is not reread.
+        /// </summary>
+        private void imgDelete_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                string strID = (sender as Image).Tag.ToString();
+                string strCode;
+                int intRow;
+
+                // The code is read before deleting so the confirmation text can name it.
+                strCode = MysqlClass.GetOneFieldValue("select goods_code from goods where goods_id=" + strID);
+                if (DeleteClass.GoodsIsUsed(strID))
+                {
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30057"));
+                    return;
+                }
+
+                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30020") + "\n" + PblFunction.ReadTextFromLanguage("21500") + strCode, "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                {
+                    if (DeleteClass.DeleteGoods(true, strID))
+                    {
+                        for (intRow = 0; intRow < mDataSetGoods.Tables[0].Rows.Count; intRow++)
+                        {
+                            if (mDataSetGoods.Tables[0].Rows[intRow]["goods_id"].ToString().CompareTo(strID) == 0)
+                            {
+                                mDataSetGoods.Tables[0].Rows.RemoveAt(intRow);
+                                break;
+                            }
+                        }
+
+                        ShowGoodsForPaging(mintCurPage);
+                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30018"));
+                    }
+                }
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Moves one page forward and reuses the stored total. At or past the last page nothing is
+        /// reloaded.
+        /// </summary>
+        private void btnNextPage_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Mouse.OverrideCursor = Cursors.Wait;
+                (sender as Button).IsEnabled = false;
+
+                if (mintCurPage >= mintTotalPage)
+                {
+                    mintCurPage = mintTotalPage;
+                }
+                else
+                {
+                    mintCurPage = mintCurPage + 1;
+
+                    RefreshDatagrid(true, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                (sender as Button).IsEnabled = true;
+                Mouse.OverrideCursor = null;
+            }
+        }
+
+        /// <summary>
+        /// A new page size resets to page 1, since the old page number may no longer exist.
+        /// </summary>
+        private void cboRowsOfEachPage_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!mblnFirstTimeLoad)
+            {
+                if (mDataSetGoods != null)
+                {
+                    mintCurPage = 1;
+
+                    if (cboRowsOfEachPage.SelectedValue == null)
+                    {
+                        mintPageSize = 10;
+                    }
+                    else
+                    {
+                        DataRowView selectedRowView;
+                        selectedRowView = cboRowsOfEachPage.SelectedItem as DataRowView;
+                        // The combo is bound to rows whose rows_of_show column holds the page
+                        // size.
+                        mintPageSize = int.Parse(selectedRowView["rows_of_show"].ToString());
+                    }
+
+                    RefreshDatagrid(true, false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Selecting the root fires trvCategory_Selected, which sets the category state and, after
+        /// the first load, runs a search.
+        /// </summary>
+        private void SelectFirstTreeViewItem()
+        {
+            try
+            {
+                TreeViewItem rootItem = trvCategory.ItemContainerGenerator.ContainerFromItem(trvCategory.Items[0]) as TreeViewItem;
+
+                if (rootItem != null)
+                {
+                    rootItem.IsSelected = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message + "SelectFirstTreeViewItem()");
+            }
+        }
+
+        /// <summary>
+        /// The first Loaded only selects the root node. Later Loaded events, for example when the
+        /// tab is shown again, reload the tree or the goods only if another screen has set the
+        /// matching refresh flag.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (mblnFirstTimeLoad)
+                {
+                    SelectFirstTreeViewItem();
+                    mblnFirstTimeLoad = false;
+                }
+                else
+                {
+                    if (Var.NeedRefreshCategory_Goods)
+                    {
+                        LoadCategory();
+                        SelectFirstTreeViewItem();
+                    }
+                    else
+                    {
+                        if (Var.NeedRefreshGoods_Goods)
+                        {
+                            RefreshDatagrid();
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void btnFirstPage_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Mouse.OverrideCursor = Cursors.Wait;
+                (sender as Button).IsEnabled = false;
+
+                mintCurPage = 1;
+
+                RefreshDatagrid(true, false);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+                (sender as Button).IsEnabled = true;
+            }
+        }
+
+        private void btnLastPage_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Mouse.OverrideCursor = Cursors.Wait;
+                (sender as Button).IsEnabled = false;
+
+                // mintTotalPage comes from the last redraw; the total is not recounted here.
+                mintCurPage = mintTotalPage;
+                RefreshDatagrid(true, false);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+                (sender as Button).IsEnabled = true;
+            }
+        }
+
+        /// <summary>
+        /// Row numbers continue across pages: on page 3 with 10 rows per page the first row shows
+        /// 21.
+        /// </summary>
+        private void grd_LoadingRow(object sender, DataGridRowEventArgs e)
+        {
+            e.Row.Header = e.Row.GetIndex() + 1 + (mintCurPage - 1) * mintPageSize;
+        }
+
+        private void btnAddNewGoods_Click(object sender, RoutedEventArgs e)
+        {
+            OpenTab(sender, e, 201);
+        }
+
+        private void txtKeywords_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Return)
+            {
+                btnSearchGoods.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+            }
+        }
+
+        /// <summary>
+        /// Blocked for an expired online trial. The refresh flag is cleared before the dialog so
+        /// that afterwards it reflects only what the import itself changed.
+        /// </summary>
+        private void btnImportGoods_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (Var.gblnIsUsingOnlineTrial && Var.gblnHasExpired)
+                {
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30058"));
+                    return;
+                }
+
+                // The import window sets the refresh flags; this screen reloads only the parts it
+                // reports as changed.
+                Var.NeedRefreshGoods_Goods = false;
+
+                GoodsImportWindow oWin = new GoodsImportWindow();
+                oWin.Owner = (MainWindow)Window.GetWindow(this);
+                oWin.ShowDialog();
+
+                if (Var.NeedRefreshCategory_Goods)
+                {
+                    LoadCategory();
+                }
+
+                if (Var.NeedRefreshGoods_Goods)
+                {
+                    RefreshDatagrid();
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Same pattern as import: clear the flag, show the dialog, reload the tree only if the
+        /// dialog set the flag.
+        /// </summary>
+        private void btnGoodsCategorySettings_Click(object sender, RoutedEventArgs e)
+        {
+            Var.NeedRefreshCategory_Goods = false;
+
+            CategoryWindow oWin = new CategoryWindow();
+            oWin.Owner = (MainWindow)Window.GetWindow(this);
+            oWin.ReceiveData(0);
+            oWin.ShowDialog();
+
+            if (Var.NeedRefreshCategory_Goods)
+            {
+                LoadCategory();
+            }
+        }
+
+        private void imgView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
+                // 203 opens the view-only tab for this goods id.
+                mainWindow.OpenTab(sender, e, 203, -1, (sender as Image).Tag.ToString());
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void imgInitialData_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                string strID = (sender as Image).Tag.ToString();
+
+                if (strID == null || strID.Length <= 0)
+                {
+                    return;
+                }
+
+                // Cleared so a reload happens only if the initial-data window sets the flag; the
+                // reload keeps the page and the stored total.
+                Var.NeedRefreshGoods_Goods = false;
+
+                GoodsInitialWindow oWin = new GoodsInitialWindow();
+
+                oWin.Owner = (MainWindow)Window.GetWindow(this);
+                oWin.ReceiveData(strID);
+                oWin.ShowDialog();
+
+                if (Var.NeedRefreshGoods_Goods)
+                {
+                    RefreshDatagrid(true, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void imgPic_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            Image oImg = (Image)sender;
+            ShowBigPic oWin = new ShowBigPic();
+            oWin.Owner = (MainWindow)Window.GetWindow(this);
+            oWin.PassParameters(oImg.Tag.ToString());
+            oWin.ShowDialog();
+        }
+
+        private void imgViewGoodsLocation_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+
+                string strID = (sender as Image).Tag.ToString();
+
+                if (strID == null || strID.Length <= 0)
+                {
+                    return;
+                }
+
+                Var.NeedRefreshGoods_Goods = false;
+
+                GoodsLocationWindow oWin = new GoodsLocationWindow();
+
+                oWin.Owner = (MainWindow)Window.GetWindow(this);
+                oWin.ReceiveData(strID);
+                oWin.ShowDialog();
+
+                if (Var.NeedRefreshGoods_Goods)
+                {
+                    RefreshDatagrid(true, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The goods id and message flag are accepted but not used; the result depends only on the
+        /// user's admin or edit right.
+        /// </summary>
+        private bool HasRightModify(string strID, bool blnShowMsg = true)
+        {
+            bool blnReturn = false;
+
+            try
+            {
+                if (Var.gUser.IsAdmin == 1 || Var.gUser.GoodsEdit == 1)
+                {
+                    blnReturn = true;
+                }
+                else
+                {
+                    blnReturn = false;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+
+            return blnReturn;
+        }
+
+        /// <summary>
+        /// Double-click opens the edit tab for users who may edit and the view tab for others.
+        /// mstrGoodsID is kept current by grd_SelectionChanged.
+        /// </summary>
+        private void grd_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                if (mstrGoodsID == null)
+                {
+                    return;
+                }
+
+                MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
+                if (HasRightModify(mstrGoodsID, false))
+                {
+                    mainWindow.OpenTab(sender, e, 202, 2, mstrGoodsID);
+                }
+                else
+                {
+                    mainWindow.OpenTab(sender, e, 203, 3, mstrGoodsID);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Closes the tooltip that the copy command opens, so it does not stay up after the pointer
+        /// leaves the grid.
+        /// </summary>
+        private void grd_MouseLeave(object sender, MouseEventArgs e)
+        {
+            Var.SmallTooltip.IsOpen = false;
+        }
+
+        private void cboWarehouse_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (mblnFirstTimeLoad)
+            {
+                return;
+            }
+
+            ShowGoodsForPaging(mintCurPage);
+        }
+
+        private void btnGoodsLocation_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                string strID = (sender as Button).Tag.ToString();
+
+                if (strID == null || strID.Length <= 0)
+                {
+                    return;
+                }
+
+                Var.NeedRefreshGoods_Goods = false;
+
+                GoodsLocationWindow oWin = new GoodsLocationWindow();
+
+                oWin.Owner = (MainWindow)Window.GetWindow(this);
+                oWin.ReceiveData(strID);
+                oWin.ShowDialog();
+
+                if (Var.NeedRefreshGoods_Goods)
+                {
+                    RefreshDatagrid(true, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void imgEnabled_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                string strID = (sender as Image).Tag.ToString();
+
+                EnableGoods(strID, 1);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void imgDisabled_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                string strID = (sender as Image).Tag.ToString();
+
+                EnableGoods(strID, 0);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Writes the new status, then updates the in-memory page instead of reloading. A row that
+        /// no longer matches the status filter (enabled only, disabled only) is removed; with "all"
+        /// the status text and colour are changed in place to match what the query would produce.
+        /// </summary>
+        private void EnableGoods(string strGoodsID, int intIsEnable)
+        {
+            int intRow;
+
+            try
+            {
+                // A result of 0 or more is treated as success, so the local update also runs when
+                // no row was changed.
+                if (MysqlClass.ExecuteSQL("update goods set is_valid=" + intIsEnable.ToString() +
+                    " where goods_id=" + strGoodsID) >= 0)
+                {
+                    for (intRow = 0; intRow < mDataSetGoods.Tables[0].Rows.Count; intRow++)
+                    {
+                        if (mDataSetGoods.Tables[0].Rows[intRow]["goods_id"].ToString().Equals(strGoodsID))
+                        {
+                            // The status and colour strings here must stay in step with the
+                            // is_valid mapping in the SQL of LoadGoodsFromDB.
+                            if (cboStatus.SelectedIndex == 0)
+                            {
+                                mDataSetGoods.Tables[0].Rows[intRow]["is_valid"] = intIsEnable.ToString();
+
+                                string strGoodsStatus;
+                                string strStatusColor;
+
+                                if (intIsEnable == 1)
+                                {
+                                    strGoodsStatus = PblFunction.ReadTextFromLanguage("10059");
+                                    strStatusColor = "Black";
+                                }
+                                else
+                                {
+                                    strGoodsStatus = PblFunction.ReadTextFromLanguage("10060");
+                                    strStatusColor = "Red";
+                                }
+
+                                mDataSetGoods.Tables[0].Rows[intRow]["goods_status_note"] = strGoodsStatus;
+                                mDataSetGoods.Tables[0].Rows[intRow]["status_color"] = strStatusColor;
+                            }
+                            else if (cboStatus.SelectedIndex == 1)
+                            {
+                                if (intIsEnable == 0)
+                                {
+                                    mDataSetGoods.Tables[0].Rows.RemoveAt(intRow);
+                                }
+                            }
+                            else
+                            {
+                                if (intIsEnable == 1)
+                                {
+                                    mDataSetGoods.Tables[0].Rows.RemoveAt(intRow);
+                                }
+                            }
+
+                            ShowGoodsForPaging(mintCurPage);
+                            break;
+                        }
+                    }
+                }
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// A status change reloads with a fresh count, because the number of matching rows changes.
+        /// </summary>
+        private void cboStatus_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!mblnFirstTimeLoad)
+            {
+                RefreshDatagrid(true, true);
+            }
+        }
+
+        private void imgAddCategory_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+
+        }
+
+        private void imgDeleteCategory_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+
+        }
+
+        private void imgEditCategory_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+
+        }
+
+        /// <summary>
+        /// Adds a child under the selected category. Level-1 system categories and categories at
+        /// level 4 or deeper cannot take children. On success the tree is rebuilt and the parent is
+        /// reselected.
+        /// </summary>
+        private void mnuitemAddCategory_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                // Selecting the root sets the selection key through trvCategory_Selected before it
+                // is split below.
+                if (mstrSelectedIDLevelSysFlag == null)
+                {
+                    SelectFirstTreeViewItem();
+                }
+
+                string parentID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
+                string strLevelID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-');
+
+                if (int.Parse(PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 2, '-')) == 1 && int.Parse(strLevelID) == 1)
+                {
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30059"));
+                    return;
+                }
+
+                if (int.Parse(strLevelID) >= 4)
+                {
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30047"));
+                    return;
+                }
+
+                CategoryEditWindow oWin = new CategoryEditWindow();
+                oWin.PassParameters(1, parentID, mstrSelectedCategoryName, strLevelID, null, null);
+                oWin.Owner = (MainWindow)Window.GetWindow(this);
+                oWin.ShowDialog();
+
+                if (Var.NeedRefreshCategory_Goods)
+                {
+                    LoadCategory();
+                    SelectTreeViewByID(parentID);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Edits the selected category. The root (level 0) and system categories (flag 1) are
+        /// refused. The parent's id and level are passed so the edit window knows where the node
+        /// sits.
+        /// </summary>
+        private void mnuitemEditCategory_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (mstrSelectedIDLevelSysFlag == null)
+                {
+                    return;
+                }
+
+                string strID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
+                string strLevelID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-');
+                string strSysFlag = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 2, '-');
+
+                if (int.Parse(strLevelID) == 0)
+                {
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30036"));
+                    return;
+                }
+
+                if (int.Parse(strSysFlag) == 1)
+                {
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30045"));
+                    return;
+                }
+
+                string strParentID = PblFunction.SeparateStr(mstrParentIDLevelSysFlag, 0, '-');
+                string strParentLevelID = PblFunction.SeparateStr(mstrParentIDLevelSysFlag, 1, '-');
+
+                CategoryEditWindow oWin = new CategoryEditWindow();
+                oWin.PassParameters(2, strParentID, null, strParentLevelID, strID, mstrSelectedCategoryName);
+                oWin.Owner = (MainWindow)Window.GetWindow(this);
+                oWin.ShowDialog();
+
+                if (Var.NeedRefreshCategory_Goods)
+                {
+                    LoadCategory();
+                    SelectTreeViewByID(strID);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Runs the same code as the context-menu Add item.
+        /// </summary>
+        private void btnAddCategory_Click(object sender, RoutedEventArgs e)
+        {
+            mnuitemAddCategory.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.MenuItem.ClickEvent));
+        }
+
+        /// <summary>
+        /// Deletes the selected category together with all its subcategories, but only if no goods
+        /// use any of them. The root and system categories are refused.
+        /// </summary>
+        private void mnuitemDeleteCategory_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (mstrSelectedIDLevelSysFlag == null)
+                {
+                    return;
+                }
+
+                string strID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
+                string strLevelID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-');
+                string strSysFlag = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 2, '-');
+
+                int intLevelID = int.Parse(strLevelID);
+                if (intLevelID == 0)
+                {
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30037"));
+                    return;
+                }
+
+                if (int.Parse(strSysFlag) == 1)
+                {
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30046"));
+                    return;
+                }
+
+                MysqlClass.CloseCnn();
+
+                string strAllCategoryID = GoodsClass.GetAllCategoryID(strID, intLevelID);
+
+                // The check covers the whole subtree, the same id list the delete uses, so no
+                // goods are left pointing to a removed category.
+                if (MysqlClass.ExistedData("select * from goods where category_id in " + strAllCategoryID + " limit 0,1"))
+                {
+                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30060"));
+                    return;
+                }
+
+                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30020") + "\n" + mstrSelectedCategoryName, "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                {
+                    // Only a delete that removed at least one row rebuilds the tree and returns
+                    // the selection to the root.
+                    if (MysqlClass.ExecuteSQL("delete from  goods_category where category_id in " + strAllCategoryID) > 0)
+                    {
+                        Var.NeedRefreshCategory_Goods = false;
+                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30018"));
+                        LoadCategory();
+                        SelectFirstTreeViewItem();
+                    }
+                }
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                MysqlClass.CloseCnn();
+            }
+        }
+
+        /// <summary>
+        /// Copies the text of the current cell. The checkbox and operation columns (display index 0
+        /// and 1), the picture column (3) and the column at GRID_INDEX_UDF1 are excluded; the rest
+        /// are text columns whose content is a TextBlock.
+        /// </summary>
+        private void mnuitemCopyCell_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                // Marked handled so the click is not processed further up the tree.
+                e.Handled = true;
+
+                Var.SmallTooltip.IsOpen = false;
+
+                DataGridCellInfo objCell = grd.CurrentCell;
+                if (objCell.Column != null)
+                {
+                    objCell.Column.GetCellContent(objCell.Item);
+
+                    if (objCell.Column.DisplayIndex > 1 && objCell.Column.DisplayIndex != GRID_INDEX_UDF1 &&
+                        objCell.Column.DisplayIndex != 3)
+                    {
+                        // A cell whose row is not realized has no content element, so there is
+                        // nothing to copy.
+                        if (objCell.Column.GetCellContent(objCell.Item) == null)
+                        {
+                            return;
+                        }
+
+                        string strVal = ((TextBlock)objCell.Column.GetCellContent(objCell.Item)).Text;
+                        if (strVal.Length > 0)
+                        {
+                            SysFunction.CopyAndShowTooltip(strVal);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Keeps mstrGoodsID in step with the selected row; null when nothing is selected, which
+        /// makes double-click do nothing.
+        /// </summary>
+        private void grd_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                Var.SmallTooltip.IsOpen = false;
+
+                if (grd.SelectedItem != null)
+                {
+                    DataRowView item = (DataRowView)grd.SelectedItem;
+                    mstrGoodsID = item.Row["goods_id"].ToString();
+                }
+                else
+                {
+                    mstrGoodsID = null;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void chkSelect_Checked(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void chkSelect_Unchecked(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void cboStatus_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+
+        }
+
+        /// <summary>
+        /// Moves one page back and reuses the stored total; on page 1 nothing is reloaded.
+        /// </summary>
+        private void btnPrevPage_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Mouse.OverrideCursor = Cursors.Wait;
+                (sender as Button).IsEnabled = false;
+
+                if (mintCurPage > 1)
+                {
+                    //Previous
+                    mintCurPage = mintCurPage - 1;
+                    RefreshDatagrid(true, false);
+                }
+                else if (mintCurPage < 1)
+                {
+                    mintCurPage = 1;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
+                (sender as Button).IsEnabled = true;
+            }
+        }
+
+        /// <summary>
+        /// Opens a main-window tab that needs no goods id, e.g. 201 for a new goods record.
+        /// </summary>
+        private void OpenTab(object sender, RoutedEventArgs e, int intMsgID)
+        {
+            MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
+            mainWindow.OpenTab(sender, e, intMsgID);
+        }
+
+    }
+}

@@ -1,0 +1,1828 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Data;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using MySql.Data.MySqlClient;
+using AutoUpdaterDotNET;
+using System.Net;
+
+
+namespace seltalor.MyClass
+{
+    class SysFunction
+    {
+
+        #region 加载ID和Text
+        /// <summary>
+        /// 加载币种的ID和Text
+        /// </summary>
+        public static void LoadIDText()
+        {
+            try
+            {
+
+                //价格类型
+                Var.glstPriceLevel.Clear();//先清空价格类型
+                Var.glstPriceLevel.Add(new IDTextClass { id = null, text = "" });
+                Var.glstPriceLevel.Add(new IDTextClass { id = Var.PRICE_LEVEL_TYPE_1.ToString(), text = PblFunction.ReadTextFromLanguage("10017") });
+                Var.glstPriceLevel.Add(new IDTextClass { id = Var.PRICE_LEVEL_TYPE_2.ToString(), text = PblFunction.ReadTextFromLanguage("10018") });
+                Var.glstPriceLevel.Add(new IDTextClass { id = Var.PRICE_LEVEL_TYPE_3.ToString(), text = PblFunction.ReadTextFromLanguage("20418") });
+
+                //销售订单的状态
+                Var.glstSalesOrderStatus.Clear();//先清空状态
+                Var.glstSalesOrderStatus.Add(new IDTextClass { id = null, text = null });
+                Var.glstSalesOrderStatus.Add(new IDTextClass { id = "0", text = PblFunction.ReadTextFromLanguage("10552") });
+                Var.glstSalesOrderStatus.Add(new IDTextClass { id = "1", text = PblFunction.ReadTextFromLanguage("10553") });//已出库部分货品
+                Var.glstSalesOrderStatus.Add(new IDTextClass { id = "2", text = PblFunction.ReadTextFromLanguage("10554") });
+                Var.glstSalesOrderStatus.Add(new IDTextClass { id = "3", text = PblFunction.ReadTextFromLanguage("10555") });
+
+                //报价单的状态
+                Var.glstPriceQuoteStatus.Clear();//先清空状态
+                Var.glstPriceQuoteStatus.Add(new IDTextClass { id = null, text = null });
+                Var.glstPriceQuoteStatus.Add(new IDTextClass { id = "0", text = PblFunction.ReadTextFromLanguage("10568") });
+                Var.glstPriceQuoteStatus.Add(new IDTextClass { id = "1", text = PblFunction.ReadTextFromLanguage("10569") });
+                Var.glstPriceQuoteStatus.Add(new IDTextClass { id = "10", text = PblFunction.ReadTextFromLanguage("10570") });
+
+                //采购单的状态
+                Var.glstPOStatus.Clear();//先清空状态
+                Var.glstPOStatus.Add(new IDTextClass { id = null, text = null });
+                Var.glstPOStatus.Add(new IDTextClass { id = "0", text = PblFunction.ReadTextFromLanguage("10573") });
+                Var.glstPOStatus.Add(new IDTextClass { id = "1", text = PblFunction.ReadTextFromLanguage("10574") });
+                Var.glstPOStatus.Add(new IDTextClass { id = "2", text = PblFunction.ReadTextFromLanguage("10575") });//已入库部分货品
+                Var.glstPOStatus.Add(new IDTextClass { id = "3", text = PblFunction.ReadTextFromLanguage("10576") });
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        #endregion
+        #region 客户和供应商搜索匹配
+        public static void SearchCustomerSupplierOnComboBox(object sender, KeyEventArgs e, ObservableCollection<CustomerClass> colCS)
+        {
+            string strFilter;
+            bool blnToDefault = false;
+            try
+            {
+                ComboBox cbo = sender as ComboBox;
+                strFilter = cbo.Text.Trim().ToLower();//全不转成小写
+
+                if (e.Key == Key.Down || e.Key == Key.Up)
+                {
+                    if (!cbo.IsFocused)
+                    {
+                        if (strFilter == null || strFilter.Length <= 0)
+                        {
+                            if (cbo.Items.Count <= 0)
+                            {
+                                blnToDefault = true;
+                            }
+                        }
+                    }
+                    if (!cbo.IsDropDownOpen)
+                    {
+                        cbo.IsDropDownOpen = true;
+                    }
+                }
+                else if ((e.Key != Key.Left) && (e.Key != Key.Right) && (e.Key != Key.Return))
+                {
+                    if ((e.Key != Key.LeftCtrl) && (e.Key != Key.RightCtrl) && (e.Key != Key.Escape) && (e.Key != Key.NumLock))
+                    {
+                        if ((e.Key != Key.Insert) && (e.Key != Key.Next) && (e.Key != Key.Prior) && (e.Key != Key.Tab) && (e.Key != Key.Capital))
+                        {
+                            if ((e.Key != Key.LeftShift) && (e.Key != Key.RightShift) && (e.Key != Key.LeftCtrl) && (e.Key != Key.RightCtrl) && (e.Key != Key.LeftAlt) && (e.Key != Key.RightAlt))
+                            {
+                                if ((e.Key < Key.F1) || (e.Key > Key.F24))
+                                {
+                                    blnToDefault = true;
+                                }
+                            }
+                        }
+                    }
+                }
+
+                if (blnToDefault)
+                {
+                    if (strFilter == null || strFilter.Length <= 0)
+                    {
+                        if (cbo.Items.Count != colCS.Count)
+                        {
+                            cbo.ItemsSource = null;
+                            cbo.ItemsSource = colCS;
+                        }
+                    }
+                    else
+                    {
+                        ObservableCollection<CustomerClass> colTemp = new ObservableCollection<CustomerClass>();
+                        colTemp.Clear();
+                        foreach (CustomerClass cls in colCS)
+                        {
+                            if (cls != null)
+                            {
+                                if (cls.name != null)
+                                {
+                                    if (cls.name.ToLower().Contains(strFilter) || cls.addr_and_contact_combanation.ToLower().Contains(strFilter) || (cls.code != null && cls.code.ToLower().Contains(strFilter)))
+                                    {
+                                        colTemp.Add(cls);
+                                    }
+                                }
+                            }
+                        }
+                        cbo.SelectedIndex = -1;
+                        cbo.ItemsSource = null;
+                        cbo.ItemsSource = colTemp;
+
+                        if (!cbo.IsDropDownOpen)
+                        {
+                            cbo.IsDropDownOpen = true;
+                        }
+
+                        if (strFilter.Length == 1)
+                        {
+                            if (cbo.Text.Trim().Length <= 0)
+                            {
+                                TextBox textBox = (TextBox)cbo.Template.FindName("PART_EditableTextBox", cbo);
+                                if (textBox != null)
+                                {
+                                    textBox.Text = strFilter;
+                                    //将光标变为文本后面 
+                                    textBox.CaretIndex = textBox.Text.Length;
+                                }
+                            }
+                        }
+
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 获取新的业务往来单位编号
+        /// <summary>
+        /// 获取新的业务往来单位编号
+        /// </summary>
+        /// <param name="blnIsCustomer"></param>
+        /// <returns></returns>
+        public static string GetNewCSCode(bool blnIsCustomer)
+        {
+            string strSql;
+            string strMaxValue;
+            string strNewCode = null;
+            string str_final_code = null;
+            bool blnNeedInsertInfo = true;
+            try
+            {
+                if (blnIsCustomer)
+                {
+                    strSql = "select max(customer_max_number) ";
+                }
+                else
+                {
+                    strSql = "select max(supplier_max_number) ";
+                }
+                strSql += "  as max_number from max_cs_code  where owner_id=" + Var.gstrOwnerID;
+                strMaxValue = MysqlClass.GetOneFieldValue(strSql);
+                if (strMaxValue == null || strMaxValue.Length <= 0)
+                {
+                    strMaxValue = "1";
+                    blnNeedInsertInfo = false;
+                }
+                int intLoop = int.Parse(strMaxValue);
+                if (intLoop <= 0)
+                {
+                    intLoop = 1;
+                }
+                while (true)
+                {
+                    if (intLoop <= 999)
+                    {
+                        str_final_code = intLoop.ToString("000");
+                    }
+                    else
+                    {
+                        str_final_code = intLoop.ToString();
+                    }
+                    strSql = "select cs_code from customer_supplier where cs_code= " + PblFunction.SngQuote(str_final_code) + " and owner_id=" + Var.gstrOwnerID;
+                    if (blnIsCustomer)
+                    {
+                        strSql += " and (type=1 or type=3)";
+                    }
+                    else
+                    {
+                        strSql += " and (type=2)";
+                    }
+                    strSql += " limit 0,1 ";
+                    if (!MysqlClass.ExistedData(strSql))
+                    {
+                        break;
+                    }
+                    intLoop++;
+                }
+
+                if (string.Compare(strMaxValue, intLoop.ToString()) != 0)
+                {
+                    if (blnNeedInsertInfo)
+                    {
+                        strSql = "update  max_cs_code set ";
+                        if (blnIsCustomer)
+                        {
+                            strSql += " customer_max_number ";
+                        }
+                        else
+                        {
+                            strSql += " supplier_max_number ";
+                        }
+                        strSql += "=" + intLoop.ToString() + " where owner_id=" + Var.gstrOwnerID;
+                    }
+                    else
+                    {
+                        strSql = "insert into  max_cs_code(owner_id,";
+                        if (blnIsCustomer)
+                        {
+                            strSql += " customer_max_number ";
+                        }
+                        else
+                        {
+                            strSql += " supplier_max_number ";
+                        }
+                        strSql += ") values(" + Var.gstrOwnerID + "," + intLoop.ToString() + ")";
+                    }
+                    MysqlClass.ExecuteSQL(strSql);
+                }
+                strNewCode = str_final_code;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            return strNewCode;
+        }
+        /// <summary>
+        /// 判断是否存相同编号
+        /// </summary>
+        /// <param name="blnIsCustomer"></param>
+        /// <param name="strCode"></param>
+        /// <returns></returns>
+        public static bool ExistCSCode(bool blnIsCustomer, string strCode, bool blnIsEdit = false, string strRowID = null)
+        {
+            string strSql;
+            bool blnExisted = false;
+            try
+            {
+                strSql = "select cs_code from customer_supplier where cs_code=" + PblFunction.SngQuote(strCode) + " and owner_id=" + Var.gstrOwnerID;
+                if (blnIsCustomer)
+                {
+                    strSql += " and type=1";
+                }
+                else
+                {
+                    strSql += " and type=2";
+                }
+                if (blnIsEdit)
+                {
+                    strSql += " and row_id !=" + strRowID;
+                }
+                blnExisted = MysqlClass.ExistedData(strSql);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            return blnExisted;
+        }
+        #endregion
+        #region 查看协议
+        public static void OpenAgreement()
+        {
+            string strUrl = null;
+            try
+            {
+                if (Var.gintCurLanguageID == 0 || Var.gintCurLanguageID == 777)
+                {
+                    strUrl = "http://www.vendor.example/agreement/license.html";
+                }
+                else
+                {
+                    strUrl = "http://www.vendor.example/agreement/license_en.html";
+                }
+                Process.Start(strUrl);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 购买
+        public static void BuyNow()
+        {
+            try
+            {
+                string strUrl;
+                if (Var.gblnIsInternationalVersion)
+                {
+                    strUrl = "http://www.vendor.example/index.php?option=com_k2&view=item&layout=item&id=21&Itemid=629";
+                }
+                else
+                {
+                    strUrl = "http://www.vendor.example/index.php?option=com_k2&view=item&layout=item&id=12&Itemid=625";
+                }
+                Process.Start(strUrl);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 自动更新
+        /// <summary>
+        /// 自动更新
+        /// </summary>
+        /// <param name="blnNeedSetMandatory"></param>
+        /// <param name="blnIsMandatory"></param>
+        /// <param name="blnShowSkipButton"></param>
+        /// <param name="blnShowRemindLaterButton"></param>
+        public static void AutoUpdate(bool blnNeedSetMandatory, bool blnIsMandatory, bool blnShowSkipButton, bool blnShowRemindLaterButton, int intLanguageID)
+        {
+            string strUrl = null;
+            try
+            {
+                if (blnNeedSetMandatory)
+                {
+                    AutoUpdater.Mandatory = blnIsMandatory;
+                }
+                AutoUpdater.ShowSkipButton = blnShowSkipButton;
+                AutoUpdater.ShowRemindLaterButton = blnShowRemindLaterButton;
+                if (!Var.gblnIsFromAboutPage)
+                {
+                    AutoUpdater.CheckForUpdateEvent += new AutoUpdater.CheckForUpdateEventHandler(AutoUpdaterOnCheckForUpdateEvent);
+                }
+                switch (intLanguageID)
+                {
+                    case 0:
+                        strUrl = "http://www.vendor.example/download/upgrade/seltalor/upgrade.xml";
+                        break;
+                    case 777:
+                        strUrl = "http://www.vendor.example/download/upgrade/seltalor/upgrade_traditional.xml";//繁体
+                        break;
+                    default:
+                        strUrl = "http://www.vendor.example/download/upgrade/seltalor/upgrade_english.xml";//默认英文
+                        break;
+                }
+                AutoUpdater.Start(strUrl);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        //回调函数
+        public static void AutoUpdaterOnCheckForUpdateEvent(UpdateInfoEventArgs args)
+        {
+            try
+            {
+                if (args.Error == null)
+                {
+                    if (args.IsUpdateAvailable)
+                    {
+                        AutoUpdater.ShowUpdateForm(args);
+                    }
+                    else if (Var.gblnIsFromAboutPage && !Var.gblnAlreadyShowMsgForNoNeedUpgrade)
+                    {
+                        Var.gblnAlreadyShowMsgForNoNeedUpgrade = true;
+                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30205"));//30205:当前已经是最新版本，无需更新。
+                    }
+                }
+                else if (!Var.gblnAlreadyShowMsgForNoNeedUpgrade)
+                {
+                    Var.gblnAlreadyShowMsgForNoNeedUpgrade = true;
+                    if (args.Error is WebException)
+                    {
+                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30206"));//30206服务器不可用或无法连接到互联网。
+                    }
+                    else
+                    {
+                        MessageBox.Show(args.Error.Message);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 加载客户
+        /// <summary>
+        /// 加载客户
+        /// </summary>
+        /// <param name="cbo"></param>
+        public static void cboLoadCustomer(ComboBox cbo, bool blnShowReservedCustomer, bool blnOnlyForExclusivePrice = false, bool blnAddEmptyItem = true, string strKeyword = null)
+        {
+            string strSql;
+            string strOldValue = null;
+            try
+            {
+                if (cbo.SelectedValue != null)
+                {
+                    strOldValue = cbo.SelectedValue.ToString();
+                }
+                strSql = "select row_id as customer_id,cs_name as customer_name  from customer_supplier where owner_id=" + Var.gstrOwnerID + " and (type=1 or type=3) and status_id=1 ";
+
+                //显示预留客户
+                if (!blnShowReservedCustomer)
+                {
+                    strSql += " and is_reserved=0 ";
+                }
+
+                if (blnOnlyForExclusivePrice)
+                {
+                    strSql += " and price_level_id=" + Var.PRICE_LEVEL_TYPE_3;
+                }
+                if (strKeyword != null && strKeyword.Length > 0)
+                {
+                    strSql += " and cs_name " + PblFunction.SqlLike(strKeyword);
+                }
+                strSql += " order by is_reserved desc,cs_name asc ";
+                cboLoadFromDB(cbo, strSql, blnAddEmptyItem, false);
+                if (strOldValue != null)
+                {
+                    cbo.SelectedValue = strOldValue;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        /// <summary>
+        /// 加载往来单位数据到ObservableCollection，会带出地址和联系人信息，用于搜索匹配往来单位，应用于报价、销售、购货等
+        /// </summary>
+        /// <param name="col"></param>
+        /// <param name="cbo"></param>
+        public static void LoadCSToCollection(ObservableCollection<CustomerClass> col, ComboBox cbo, bool blnIsCustomer, bool blnShowReserved = false, bool blnOnlyForExclusivePrice = false, bool blnAddEmptyItem = true)
+        {
+            string strSql;
+            string strOldValue = null;
+            MySqlDataReader mrdRead = null;
+            int intTmpValue = 0;
+            string strReservedCustomer1 = null;
+            string strReservedCustomer2 = null;
+
+            try
+            {
+                if (cbo.SelectedValue != null)
+                {
+                    strOldValue = cbo.SelectedValue.ToString();
+                }
+                col.Clear();
+                if (blnAddEmptyItem)
+                {
+                    CustomerClass cls = new CustomerClass();
+                    cls.id = null;
+                    cls.code = null;
+                    cls.name = null;
+                    col.Add(cls);
+                }
+
+                MysqlClass.CloseCnn();
+
+                if (blnIsCustomer)
+                {
+                    strReservedCustomer1 = PblFunction.ReadTextFromLanguage("10518");
+                    strReservedCustomer2 = PblFunction.ReadTextFromLanguage("10519");
+                }
+
+                //加载，带地址和联系人
+                strSql = "select distinct customer_supplier.row_id,customer_supplier.cs_name,customer_supplier.cs_code,customer_supplier.is_reserved,customer_supplier.description"+
+                     ", (SELECT GROUP_CONCAT(CONCAT_WS(',',customer_supplier_addr.contact,customer_supplier_addr.mobile,customer_supplier_addr.tel,wechat,customer_supplier_addr.email) SEPARATOR '|')  from customer_supplier_addr where  customer_supplier.row_id = customer_supplier_addr.customer_supplier_id  GROUP BY customer_supplier_addr.customer_supplier_id) as addr_combination "+
+                    " from customer_supplier where owner_id=" + Var.gstrOwnerID + " and customer_supplier.status_id=1 ";
+
+                if (blnIsCustomer)
+                {
+                    strSql += " and (customer_supplier.type=1 or customer_supplier.type=3)";
+                    //显示预留客户
+                    if (!blnShowReserved)
+                    {
+                        strSql += " and is_reserved=0 ";
+                    }
+                    if (blnOnlyForExclusivePrice)
+                    {
+                        strSql += " and price_level_id=" + Var.PRICE_LEVEL_TYPE_3;
+                    }
+                }
+                else
+                {
+                    strSql += " and customer_supplier.type=2";
+                }
+                strSql += " order by is_reserved desc,cs_name asc ";
+                mrdRead = new MySqlCommand(strSql, MysqlClass.Connection).ExecuteReader();
+                while (mrdRead.Read())
+                {
+                    CustomerClass cls = new CustomerClass();
+                    cls.id = mrdRead["row_id"].ToString();
+                    if (blnIsCustomer)
+                    {
+                        intTmpValue = int.Parse(mrdRead["is_reserved"].ToString());
+                        if (intTmpValue == 2)
+                        {
+                            cls.code = null;
+                            cls.name = strReservedCustomer1;
+                        }
+                        else if (intTmpValue == 1)
+                        {
+                            cls.code = null;
+                            cls.name = strReservedCustomer2;
+                        }
+                        else
+                        {
+                            cls.code = mrdRead["cs_code"].ToString();
+                            cls.name = mrdRead["cs_name"].ToString();
+                        }
+                    }
+                    else
+                    {
+                        cls.code = mrdRead["cs_code"].ToString();
+                        cls.name = mrdRead["cs_name"].ToString();
+                    }
+
+                    cls.addr_and_contact_combanation = mrdRead["addr_combination"].ToString();
+
+                    cls.code_and_name = cls.name;
+                    if (cls.code != null)
+                    {
+                        cls.code_and_name += " (" + cls.code + ")";
+                    }
+                    col.Add(cls);
+                }
+                cbo.ItemsSource = col;
+                if (strOldValue != null)
+                {
+                    cbo.SelectedValue = strOldValue;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (mrdRead != null)
+                {
+                    if (!mrdRead.IsClosed)
+                    {
+                        mrdRead.Close();
+                    }
+                    mrdRead = null;
+                }
+            }
+        }
+        #endregion
+        #region 加载供应商
+        /// <summary>
+        /// 加载供应商
+        /// </summary>
+        /// <param name="col"></param>
+        /// <param name="cbo"></param>
+        public static void LoadSupplierToCol(ObservableCollection<SupplierClass> col, ComboBox cbo, bool blnAddEmptyItem = true)
+        {
+            string strOldValue = null;
+
+            string strSql;
+            MySqlDataReader mrdRead = null;
+
+            try
+            {
+                if (cbo.SelectedValue != null)
+                {
+                    strOldValue = cbo.SelectedValue.ToString();
+                }
+                col.Clear();
+                if (blnAddEmptyItem)
+                {
+                    SupplierClass cls = new SupplierClass();
+                    cls.supplier_id = null;
+                    cls.supplier_name = null;
+                    col.Add(cls);
+                }
+
+                MysqlClass.CloseCnn();
+                strSql = "select distinct row_id as supplier_id,cs_name as supplier_name  from customer_supplier where owner_id=" + Var.gstrOwnerID + " and (type=2 or type=3) and status_id=1 ";
+                strSql += " order by cs_name asc ";
+                mrdRead = new MySqlCommand(strSql, MysqlClass.Connection).ExecuteReader();
+                while (mrdRead.Read())
+                {
+                    SupplierClass cls = new SupplierClass();
+                    cls.supplier_id = mrdRead["supplier_id"].ToString();
+                    cls.supplier_name = mrdRead["supplier_name"].ToString();
+                    col.Add(cls);
+                }
+                cbo.ItemsSource = col;
+                if (strOldValue != null)
+                {
+                    cbo.SelectedValue = strOldValue;
+                }
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (mrdRead != null)
+                {
+                    if (!mrdRead.IsClosed)
+                    {
+                        mrdRead.Close();
+                    }
+                    mrdRead = null;
+                }
+            }
+        }
+        #endregion
+        #region 通知更新往来单位
+        public static void SetFlagOfSupplier(bool blnNeedRefresh)
+        {
+            try
+            {
+                Var.NeedRefreshSupplier_PO = blnNeedRefresh;
+                Var.NeedRefreshSupplier_PI = blnNeedRefresh;
+                Var.NeedRefreshSupplier_SupplierStatement = blnNeedRefresh;
+                Var.NeedRefreshSupplier_SupplierDue = blnNeedRefresh;
+                Var.NeedRefreshSupplier_PaymentBill = blnNeedRefresh;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        public static void SetFlagOfCustomer(bool blnNeedRefresh)
+        {
+            try
+            {
+                Var.NeedRefreshCustomer_SO = true;
+                Var.NeedRefreshCustomer_SB = true;
+                Var.NeedRefreshCustomer_CustomerStatement = true;
+                Var.NeedRefreshCustomer_CustomerDue = true;
+                Var.NeedRefreshCustomer_GrossProfit = true;
+                Var.NeedRefreshCustomer_Receipt = true;
+                Var.NeedRefreshCustomer_ExclusivePrice = true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 获取最近采购单价
+        /// <summary>
+        /// 获取最近采购单价，用于销售出库时
+        /// </summary>
+        /// <param name="strGoodsID"></param>
+        /// <param name="blnIsSmallUnit"></param>
+        /// <returns></returns>
+        public static string GetLatestPurchasePrice(string strGoodsID, string strUnitID,bool blnIsSmallUnit)
+        {
+            string strPrice = null;
+            decimal decPrice;
+            decPrice = 0;
+            MySqlDataReader mrdRead = null;
+            bool blnNeedFinalProcess = false;
+            try
+            {
+                MySqlCommand cmdGoods = new MySqlCommand("select purchase_price,purchase_price_big_unit,unit_conversion_rate from goods where goods_id=@goods_id", MysqlClass.Connection);
+                cmdGoods.Parameters.AddWithValue("@goods_id", strGoodsID);
+                mrdRead = cmdGoods.ExecuteReader();
+                if (mrdRead.Read())
+                {
+                    if (blnIsSmallUnit)
+                    {
+                        strPrice = Math.Round(decimal.Parse(mrdRead["purchase_price"].ToString()), Var.gSysParas.PriceDecimalPlaces).ToString();
+                    }
+                    else
+                    {
+                        //先从大单位取
+                        strPrice = Math.Round(decimal.Parse(mrdRead["purchase_price_big_unit"].ToString()), Var.gSysParas.PriceDecimalPlaces).ToString();
+                        if (strPrice == null || strPrice.Length <= 0)
+                        {
+                            decimal decRate = Math.Round(decimal.Parse(mrdRead["unit_conversion_rate"].ToString()), Var.gSysParas.ConversationRateDecimalPlaces);
+                            decimal decPurchasePrice = Math.Round(decimal.Parse(mrdRead["purchase_price"].ToString()), Var.gSysParas.PriceDecimalPlaces); ;
+                            strPrice = Math.Round(decRate * decPurchasePrice, Var.gSysParas.PriceDecimalPlaces).ToString();
+                        }
+                    }
+                }
+                if (mrdRead != null)
+                {
+                    if (!mrdRead.IsClosed)
+                    {
+                        mrdRead.Close();
+                    }
+                    mrdRead = null;
+                }
+
+                //如果还没取到单价，则从出入库数据取
+                if (strPrice == null || strPrice.Length <= 0)
+                {
+                    blnNeedFinalProcess = true;
+                }
+                else
+                {
+                    decPrice = Math.Round(decimal.Parse(strPrice), Var.gSysParas.PriceDecimalPlaces);
+                    if (decPrice == 0)
+                    {
+                        blnNeedFinalProcess = true;
+                    }
+                }
+
+                if (blnNeedFinalProcess)
+                {
+                    MySqlCommand cmdStockIO = new MySqlCommand("select price_after_discount from stock_io where goods_id=@goods_id and unit_id=@unit_id and voucher_type_id=12 order by voucher_date desc  limit 0,1 ", MysqlClass.Connection);
+                    cmdStockIO.Parameters.AddWithValue("@goods_id", strGoodsID);
+                    cmdStockIO.Parameters.AddWithValue("@unit_id", strUnitID);
+                    object objPrice = cmdStockIO.ExecuteScalar();
+                    strPrice = (objPrice == null || objPrice == DBNull.Value) ? null : objPrice.ToString();
+                    if (strPrice == null || strPrice.Length <= 0)
+                    {
+                        decPrice = 0;
+                    }
+                    else
+                    {
+                        decPrice = Math.Round(decimal.Parse(strPrice), Var.gSysParas.PriceDecimalPlaces);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (mrdRead != null)
+                {
+                    if (!mrdRead.IsClosed)
+                    {
+                        mrdRead.Close();
+                    }
+                    mrdRead = null;
+                }
+                if (decPrice == 0)
+                {
+                    strPrice = null;
+                }
+                else
+                {
+                    strPrice = decPrice.ToString();
+                }
+            }
+            return strPrice;
+        }
+        #endregion
+        #region 更新自定义栏目字段
+        /// <summary>
+        /// 更新自定义栏目字段
+        /// </summary>
+        /// <param name="grd"></param>
+        /// <param name="intStartIndex"></param>
+        public static void UpdateUDFTitle(DataGrid grd, int intStartIndex)
+        {
+            try
+            {
+                if (Var.gSysParas.EnabledGoodsUDF1)
+                {
+                    grd.Columns[intStartIndex].Visibility = Visibility.Visible;
+                    grd.Columns[intStartIndex].Header = Var.gSysParas.GoodsUDFName1;
+                }
+                else
+                {
+                    grd.Columns[intStartIndex].Visibility = Visibility.Collapsed;
+                }
+                intStartIndex++;
+
+                if (Var.gSysParas.EnabledGoodsUDF2)
+                {
+                    grd.Columns[intStartIndex].Visibility = Visibility.Visible;
+                    grd.Columns[intStartIndex].Header = Var.gSysParas.GoodsUDFName2;
+                }
+                else
+                {
+                    grd.Columns[intStartIndex].Visibility = Visibility.Collapsed;
+                }
+                intStartIndex++;
+
+                if (Var.gSysParas.EnabledGoodsUDF3)
+                {
+                    grd.Columns[intStartIndex].Visibility = Visibility.Visible;
+                    grd.Columns[intStartIndex].Header = Var.gSysParas.GoodsUDFName3;
+                }
+                else
+                {
+                    grd.Columns[intStartIndex].Visibility = Visibility.Collapsed;
+                }
+                intStartIndex++;
+
+                if (Var.gSysParas.EnabledGoodsUDF4)
+                {
+                    grd.Columns[intStartIndex].Visibility = Visibility.Visible;
+                    grd.Columns[intStartIndex].Header = Var.gSysParas.GoodsUDFName4;
+                }
+                else
+                {
+                    grd.Columns[intStartIndex].Visibility = Visibility.Collapsed;
+                }
+                intStartIndex++;
+
+                if (Var.gSysParas.EnabledGoodsUDF5)
+                {
+                    grd.Columns[intStartIndex].Visibility = Visibility.Visible;
+                    grd.Columns[intStartIndex].Header = Var.gSysParas.GoodsUDFName5;
+                }
+                else
+                {
+                    grd.Columns[intStartIndex].Visibility = Visibility.Collapsed;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 设置保存按钮的上显示
+        public static void SetSaveButtonContent(Button obtn, int intOPType)
+        {
+            try
+            {
+                if (intOPType == 1)
+                {
+                    obtn.Content = PblFunction.ReadTextFromLanguage("10276");
+                }
+                else
+                {
+                    obtn.Content = PblFunction.ReadTextFromLanguage("10066");//保存
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 汇总数据，可用于汇总报表及其它
+        public static void SummaryAmount(DataSet ds, string strFiledName, TextBlock txt, bool blnIsAmount = true)
+        {
+            decimal decTotalAmount;
+            decTotalAmount = 0;
+            try
+            {
+                string strTemp;
+                int intDecimalPlaces;
+                for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
+                {
+                    strTemp = ds.Tables[0].Rows[i][strFiledName].ToString();
+                    decTotalAmount += decimal.Parse(strTemp);
+                }
+                if (blnIsAmount)
+                {
+                    intDecimalPlaces = Var.gSysParas.AmountDecimalPlaces;
+                }
+                else
+                {
+                    intDecimalPlaces = Var.gSysParas.QtyDecimalPlaces;
+                }
+                decTotalAmount = Math.Round(decTotalAmount, intDecimalPlaces);
+
+
+                txt.Text = string.Format("{0:N" + intDecimalPlaces.ToString() + "}", decTotalAmount);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 加载品牌
+        public static void cboLoadBrand(ComboBox cbo)
+        {
+            try
+            {
+                string strSql = "select brand_id,brand_name from brand where owner_id=" + Var.gstrOwnerID + " order by brand_name ";
+                cboLoadFromDB(cbo, strSql);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 加载年份
+        /// <summary>
+        /// 加载年份
+        /// </summary>
+        /// <param name="cbo"></param>
+        /// <param name="intYearStart"></param>
+        public static void cboLoadYear(ComboBox cbo, int intYearStart = 2010)
+        {
+            try
+            {
+                for (int i = System.DateTime.Now.Year; i >= intYearStart; i--)
+                {
+                    cbo.Items.Add(i.ToString());
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 加载月份
+        /// <summary>
+        /// 加载月份
+        /// </summary>
+        /// <param name="cbo"></param>
+        public static void cboLoadMoth(ComboBox cbo)
+        {
+            try
+            {
+                for (int i = 1; i <= 12; i++)
+                {
+                    cbo.Items.Add(i.ToString());
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 加载货品状态
+        /// <summary>
+        /// 加载货品状态
+        /// </summary>
+        /// <param name="cbo"></param>
+        public static void cboLoadGoodsStatus(ComboBox cbo, int intDefaultIndex = 1)
+        {
+            try
+            {
+                cbo.Items.Clear();
+                cbo.Items.Add(PblFunction.ReadTextFromLanguage("10058"));
+                cbo.Items.Add(PblFunction.ReadTextFromLanguage("10059"));
+                cbo.Items.Add(PblFunction.ReadTextFromLanguage("10060"));
+                cbo.SelectedIndex = intDefaultIndex;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 加载每页显示几条记录
+        /// <summary>
+        /// 加载每页显示几条记录
+        /// </summary>
+        /// <param name="cbo"></param>
+        public static void cboLoadPaging(ComboBox cbo, int intDefaultIndex = 0)
+        {
+            try
+            {
+                DataTable dt = new DataTable();
+                dt.Columns.Add(new DataColumn("rows_of_show", typeof(Int16)));
+
+                cbo.Items.Clear();
+
+                dt.Rows.Add(Var.PAGING_10);
+                dt.Rows.Add(Var.PAGING_20);
+                dt.Rows.Add(Var.PAGING_50);
+                dt.Rows.Add(Var.PAGING_100);
+                cbo.DataContext = dt;
+                if (intDefaultIndex < dt.Rows.Count)
+                {
+                    cbo.SelectedIndex = intDefaultIndex;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 加载单据设置
+        /// <summary>
+        /// 加载单据设置
+        /// </summary>
+        /// <param name="blnNeedCloseCnn"></param>
+        public static void LoadVoucherSettings(bool blnNeedCloseCnn)
+        {
+            MySqlDataReader mrdTemp = null;
+            try
+            {
+                if (blnNeedCloseCnn)
+                {
+                    MysqlClass.CloseCnn();
+                }
+                Var.gSysParas.VoucherNoIncludeTime = false;
+                mrdTemp = new MySqlCommand("select is_included_time from voucher_no_start_letter where owner_id=" + Var.gstrOwnerID, MysqlClass.Connection).ExecuteReader();
+                if (mrdTemp.Read())
+                {
+                    if (int.Parse(mrdTemp["is_included_time"].ToString()) == 1)
+                    {
+                        Var.gSysParas.VoucherNoIncludeTime = true;
+                    }
+                    else
+                    {
+                        Var.gSysParas.VoucherNoIncludeTime=false;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (mrdTemp != null)
+                {
+                    if (!mrdTemp.IsClosed)
+                    {
+                        mrdTemp.Close();
+                    }
+                    mrdTemp = null;
+                }
+                if (blnNeedCloseCnn)
+                {
+                    MysqlClass.CloseCnn();
+                }
+            }
+        }
+        #endregion
+        #region 加载系统设置参数
+        /// <summary>
+        /// 加载系统设置参数
+        /// </summary>
+        public static void LoadSysParameters()
+        {
+            MySqlDataReader mrdTemp = null;
+            int intToken;
+            int intCalCount;
+            string strPriceName = null;
+            try
+            {
+                Var.gSysParas = new SysPara();
+                mrdTemp = new MySqlCommand("select * from sys_para where owner_id=" + Var.gstrOwnerID + " limit 0,1", MysqlClass.Connection).ExecuteReader();
+                if (mrdTemp.Read())
+                {
+                    if (int.Parse(mrdTemp["enabled_double_units"].ToString()) == 0)
+                    {
+                        Var.gSysParas.EnabledDoubleUnits = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledDoubleUnits = true;
+                    }
+
+                    if (int.Parse(mrdTemp["default_full_payment_for_sales_bill"].ToString()) == 0)
+                    {
+                        Var.gSysParas.DefaultFullPaymentForSaleBill = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.DefaultFullPaymentForSaleBill = true;
+                    }
+
+                    if (int.Parse(mrdTemp["enabled_single_row_discount"].ToString()) == 0)
+                    {
+                        Var.gSysParas.EnabledSingleRowDiscount = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledSingleRowDiscount = true;
+                    }
+                    if (int.Parse(mrdTemp["enabled_whole_discount"].ToString()) == 0)
+                    {
+                        Var.gSysParas.EnabledWholeDiscount = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledWholeDiscount = true;
+                    }
+                    if (int.Parse(mrdTemp["allow_negative_inventory"].ToString()) == 0)
+                    {
+                        Var.gSysParas.AllowNegativeInventory = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.AllowNegativeInventory = true;
+                    }
+                    if (int.Parse(mrdTemp["enabled_barcode"].ToString()) == 0)
+                    {
+                        Var.gSysParas.EnabledBarcode = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledBarcode = true;
+                    }
+                    if (int.Parse(mrdTemp["enabled_goods_location"].ToString()) == 0)
+                    {
+                        Var.gSysParas.EnabledGoodsLocation = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledGoodsLocation = true;
+                    }
+
+                    Var.gSysParas.QtyDecimalPlaces = int.Parse(mrdTemp["qty_decimal_places"].ToString());
+                    Var.gSysParas.ConversationRateDecimalPlaces = int.Parse(mrdTemp["conversation_rate_decimal_places"].ToString());
+                    Var.gSysParas.UnitCostDecimalPlaces = int.Parse(mrdTemp["unitcost_decimal_places"].ToString());
+                    Var.gSysParas.PriceDecimalPlaces = int.Parse(mrdTemp["price_decimal_places"].ToString());
+                    Var.gSysParas.AmountDecimalPlaces = int.Parse(mrdTemp["amount_decimal_places"].ToString());
+
+                    Var.gSysParas.DefaultShowRecentMonthsForQuery = int.Parse(mrdTemp["default_show_recent_months_for_query"].ToString());
+                    if (Var.gSysParas.DefaultShowRecentMonthsForQuery == 0)
+                    {
+                        Var.gSysParas.DefaultShowRecentMonthsForQuery = -3;
+                    }
+
+
+                    if (int.Parse(mrdTemp["so_separate_ship_date"].ToString()) == 0)
+                    {
+                        Var.gSysParas.SeparateShipDateSO = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.SeparateShipDateSO = true;
+                    }
+
+                    intToken = 0;
+                    if (int.Parse(mrdTemp["enabled_goods_udf1"].ToString()) == 0)
+                    {
+                        Var.gSysParas.EnabledGoodsUDF1 = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledGoodsUDF1 = true;
+                        Var.gSysParas.GoodsUDFName1 = mrdTemp["goods_udf_name1"].ToString();
+                        intToken++;
+                    }
+
+                    if (int.Parse(mrdTemp["enabled_goods_udf2"].ToString()) == 0)
+                    {
+                        Var.gSysParas.EnabledGoodsUDF2 = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledGoodsUDF2 = true;
+                        Var.gSysParas.GoodsUDFName2 = mrdTemp["goods_udf_name2"].ToString();
+                        intToken++;
+                    }
+                    if (int.Parse(mrdTemp["enabled_goods_udf3"].ToString()) == 0)
+                    {
+                        Var.gSysParas.EnabledGoodsUDF3 = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledGoodsUDF3 = true;
+                        Var.gSysParas.GoodsUDFName3 = mrdTemp["goods_udf_name3"].ToString();
+                        intToken++;
+                    }
+                    if (int.Parse(mrdTemp["enabled_goods_udf4"].ToString()) == 0)
+                    {
+                        Var.gSysParas.EnabledGoodsUDF4 = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledGoodsUDF4 = true;
+                        Var.gSysParas.GoodsUDFName4 = mrdTemp["goods_udf_name4"].ToString();
+                        intToken++;
+                    }
+                    if (int.Parse(mrdTemp["enabled_goods_udf5"].ToString()) == 0)
+                    {
+                        Var.gSysParas.EnabledGoodsUDF5 = false;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledGoodsUDF5 = true;
+                        Var.gSysParas.GoodsUDFName5 = mrdTemp["goods_udf_name5"].ToString();
+                        intToken++;
+                    }
+                    if (intToken > 0)
+                    {
+                        Var.gSysParas.EnabledGoodsUDF = true;
+                    }
+                    else
+                    {
+                        Var.gSysParas.EnabledGoodsUDF = false;
+                    }
+                }
+
+                if (mrdTemp != null)
+                {
+                    if (!mrdTemp.IsClosed)
+                    {
+                        mrdTemp.Close();
+                    }
+                    mrdTemp = null;
+                }
+
+                //加载自定义价格字段
+                Var.gSysParas.EnabledUDFPriceLevel1 = false;
+                Var.gSysParas.EnabledUDFPriceLevel2 = false;
+                Var.gSysParas.EnabledUDFPriceLevel3 = false;
+                Var.gSysParas.EnabledUDFPriceLevel4 = false;
+                Var.gSysParas.EnabledUDFPriceLevel5 = false;
+                mrdTemp = new MySqlCommand("select * from customer_price_level where owner_id=" + Var.gstrOwnerID + " and is_enabled=1  and price_level_id>=" + Var.PRICE_LEVEL_TYPE_4 + " order by price_level_id asc ", MysqlClass.Connection).ExecuteReader();
+                while (mrdTemp.Read())
+                {
+                    intCalCount = int.Parse(mrdTemp["price_level_id"].ToString());
+                    strPriceName = mrdTemp["price_level_name"].ToString();
+                    switch (intCalCount)
+                    {
+                        case Var.PRICE_LEVEL_TYPE_4:
+                            Var.gSysParas.EnabledUDFPriceLevel1 = true;
+                            Var.gSysParas.UDFPriceLevelName1 = strPriceName;
+                            break;
+                        case Var.PRICE_LEVEL_TYPE_5:
+                            Var.gSysParas.EnabledUDFPriceLevel2 = true;
+                            Var.gSysParas.UDFPriceLevelName2 = strPriceName;
+                            break;
+                        case Var.PRICE_LEVEL_TYPE_6:
+                            Var.gSysParas.EnabledUDFPriceLevel3 = true;
+                            Var.gSysParas.UDFPriceLevelName3 = strPriceName;
+                            break;
+                        case Var.PRICE_LEVEL_TYPE_7:
+                            Var.gSysParas.EnabledUDFPriceLevel4 = true;
+                            Var.gSysParas.UDFPriceLevelName4 = strPriceName;
+                            break;
+                        case Var.PRICE_LEVEL_TYPE_8:
+                            Var.gSysParas.EnabledUDFPriceLevel5 = true;
+                            Var.gSysParas.UDFPriceLevelName5 = strPriceName;
+                            break;
+                        default:
+                            break;
+                    }
+                }
+
+                if (mrdTemp != null)
+                {
+                    if (!mrdTemp.IsClosed)
+                    {
+                        mrdTemp.Close();
+                    }
+                    mrdTemp = null;
+                }
+
+                //单据
+                LoadVoucherSettings(false);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (mrdTemp != null)
+                {
+                    if (!mrdTemp.IsClosed)
+                    {
+                        mrdTemp.Close();
+                    }
+                    mrdTemp = null;
+                }
+            }
+        }
+        #endregion
+
+        #region 小提示
+        /// <summary>
+        /// 显示小提示
+        /// </summary>
+        /// <param name="strMsg"></param>
+        public static void ShowTooltip(string strMsg)
+        {
+            try
+            {
+                Var.SmallTooltip.IsOpen = false;
+                Var.SmallTooltip.Content = strMsg;
+                Var.SmallTooltip.IsOpen = true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        /// <summary>
+        /// 复制并显示
+        /// </summary>
+        /// <param name="strText"></param>
+        public static void CopyAndShowTooltip(string strText)
+        {
+            try
+            {
+                if (strText.Length > 0)
+                {
+                    Var.SmallTooltip.IsOpen = false;
+                    Clipboard.SetDataObject(strText);
+                    ShowTooltip(PblFunction.ReadTextFromLanguage("30324") + " " + PblFunction.SngQuote(strText));
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        /// <summary>
+        /// 初始化小提示
+        /// </summary>
+        public static void InitSmallTooltip()
+        {
+            try
+            {
+                if (Var.SmallTooltip == null)
+                {
+                    Var.SmallTooltip = new System.Windows.Controls.ToolTip();
+                    Var.SmallTooltip.Placement = PlacementMode.MousePoint;
+                    Var.SmallTooltip.PlacementRectangle = new Rect(0, 0, 0, 0);
+                    Var.SmallTooltip.HorizontalOffset = 20;
+                    Var.SmallTooltip.VerticalOffset = 30;
+                    Var.SmallTooltip.MinWidth = 100;
+                    Var.SmallTooltip.IsOpen = false;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+
+        #region 下拉列表赋值
+        /// <summary>
+        /// 下拉列表赋值
+        /// </summary>
+        /// <param name="cbo"></param>
+        /// <param name="strSql"></param>
+        /// <param name="blnAddVoidItem"></param>
+        /// <param name="blnNeedShowDefaultValue"></param>
+        /// <param name="intShowingIndex"></param>
+        public static void cboLoadFromDB(ComboBox cbo, string strSql,bool blnAddVoidItem=true,bool blnNeedShowDefaultValue=false,int intShowingIndex=0)
+        {            
+            try
+            {
+                MysqlClass.CloseCnn();
+                DataTable dt = new DataTable();
+                dt = MysqlClass.GetDataTable(strSql);
+
+                if (blnAddVoidItem)
+                {
+                    DataRow newRow = dt.NewRow();//如果dt加入了新行则计数会加1
+                    dt.Rows.InsertAt(newRow, 0);
+                }                
+
+                cbo.ItemsSource = dt.DefaultView;
+
+                if (blnNeedShowDefaultValue)
+                {
+                    if (cbo.Items.Count > 0 && intShowingIndex<cbo.Items.Count)
+                    {                       
+                        cbo.SelectedIndex = intShowingIndex;
+                    }
+                    else
+                    {
+                        cbo.SelectedIndex = 0;
+                    }
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                MysqlClass.CloseCnn();
+            }
+        }
+        #endregion
+
+        #region GetTotalWarehouse
+        /// <summary>
+        /// 直接取数据库的。
+        /// </summary>
+        public static int GetTotalWarehouse()
+        {
+            int intCount = 0;
+            try
+            {
+                intCount = int.Parse(MysqlClass.GetOneFieldValue("select count(*) as total from warehouse where is_valid=1 "));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            return intCount;
+        }
+
+        #endregion
+
+
+        #region 加载仓库到全局变量
+
+        /// <summary>
+        /// 加载仓库到全局变量,查询由比较多的地方使用，装入到gcolWarehouse，不用每次查询了。
+        /// </summary>
+        public static void LoadWarehouseFromDB()
+        {
+            MySqlDataReader myData = null;
+            try
+            {
+                if (Var.glstWarehouse.Count > 0)
+                {
+                    Var.glstWarehouse.Clear();//加载数据钱先清空，避免重复添加了
+                }
+
+                
+                myData = new MySqlCommand("select * from warehouse where owner_id=" + Var.gstrOwnerID + " order by warehouse_id", MysqlClass.Connection).ExecuteReader();
+                while (myData.Read())
+                {
+                    WarehouseClass warehouse = new WarehouseClass();
+                    warehouse.WarehouseID = myData["warehouse_id"].ToString();
+                    warehouse.WarehouseName = myData["warehouse_name"].ToString();
+                    Var.glstWarehouse.Add(warehouse);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (myData != null && !myData.IsClosed)
+                {
+                    myData.Close();
+                    myData = null;
+                }
+            }
+        }
+        #endregion
+
+        #region 根据仓库名称取仓库ID
+        /// <summary>
+        /// 根据仓库名称取仓库ID，应用于导入excel
+        /// </summary>
+        /// <param name="strWarehouseName"></param>
+        /// <returns></returns>
+        public static string GetWarehouseID(string strWarehouseName)
+        {
+            string strWarehouseID=null;
+            try
+            {
+                for (int i = 0; i < Var.glstWarehouse.Count; i++)
+                {
+                    if (string.Compare(strWarehouseName, Var.glstWarehouse[i].WarehouseName) == 0)
+                    {
+                        strWarehouseID = Var.glstWarehouse[i].WarehouseID;
+                        break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            return strWarehouseID;
+        }
+
+        #endregion
+
+        #region 初始化INI
+
+        /// <summary>
+        /// 初始化INI
+        /// </summary>
+        public static void InitINIFile()
+        {
+            try
+            {
+                if (Var.giniConfig == null)
+                {
+                    Var.giniConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Config\\config.ini");
+                }
+                if (Var.giniLocalConfig == null)
+                {
+                    Var.giniLocalConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\local_config.ini");
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+        #region 取单据显示的编号
+        /// <summary>
+        /// 取单据显示的编号(考虑到意外失败或退出，因此采用事先放码，只需要加载单据的时候就可以放码了)
+        /// Max_No为最大值。
+        /// </summary>
+        /// <param name="intVoucherType"></param>
+        /// <param name="blnNeedUpdateMaxNoOnDB"></param>
+        /// <param name="blnIsReturn"></param>
+        /// <returns></returns>
+        public static string GetNewVoucherNo(int intVoucherType, bool blnNeedUpdateMaxNoOnDB = true, bool blnIsReturn = false)
+        {
+            string strNewVoucherNo = null;
+            string strFiledName;
+            string strNoInfo;
+            string strCurDateTime;
+            string strMaxValue;
+            string strUserID = "-1";
+
+            try
+            {
+                switch (intVoucherType)
+                {
+                    case 5:
+                        strFiledName = "sq";
+                        break;
+                    case 3:
+                        if (blnIsReturn)
+                        {
+                            strFiledName = "sale_bill_return";
+                        }
+                        else
+                        {
+                            strFiledName = "sale_bill";
+                        }
+                        break;
+                    case 2:
+                        strFiledName = "sale_order";
+                        break;
+                    case 20:
+                        strFiledName = "receipt";
+                        break;
+                    case 21:
+                        strFiledName = "payment_bill";
+                        break;
+                    case 12:
+                        if (blnIsReturn)
+                        {
+                            strFiledName = "pi_return";
+                        }
+                        else
+                        {
+                            strFiledName = "pi";
+                        }
+                        break;
+                    case 10:
+                        strFiledName = "po";
+                        break;
+                    case 24:
+                        strFiledName = "expense";
+                        break;
+
+                    case 25:
+                        strFiledName = "income";
+                        break;
+                    case 30:
+                        strFiledName = "goods_transfer";
+                        break;
+
+                    case 31:
+                        strFiledName = "stock_count";
+                        break;
+
+                    case 14:
+                        strFiledName = "internal_stockin";
+                        break;
+                    case 15:
+                        strFiledName = "internal_stockout";
+                        break;
+                    default:
+                        return "";
+                }
+
+                strNoInfo = MysqlClass.GetOneFieldValue("select "+strFiledName+" from voucher_no_start_letter where owner_id=" + Var.gstrOwnerID + "  limit 0,1");
+
+                strCurDateTime = DateTime.Now.Year.ToString() + string.Format("{0:D2}", int.Parse(DateTime.Now.Month.ToString())) + string.Format("{0:D2}", int.Parse(DateTime.Now.Day.ToString()));
+                if (Var.gSysParas.VoucherNoIncludeTime)
+                {
+                    strCurDateTime += string.Format("{0:D2}", int.Parse(DateTime.Now.Hour.ToString())) + string.Format("{0:D2}", int.Parse(DateTime.Now.Minute.ToString()));
+                }
+                strMaxValue = MysqlClass.GetOneFieldValue("select max(max_no) as max_value from voucher_no where voucher_type_id="+intVoucherType.ToString() +" and owner_id=" + Var.gstrOwnerID + " and year_of_voucher=" + DateTime.Now.Year.ToString());
+                if (strMaxValue == null || strMaxValue.Length <= 0)
+                {
+                    strMaxValue = "1";
+                }
+                else
+                {
+                    strMaxValue = (int.Parse(strMaxValue) + 1).ToString();//移到这里，更好，避免出现冲突
+                }
+                if (blnNeedUpdateMaxNoOnDB)
+                {
+                    if (Var.gUser != null)
+                    {
+                        strUserID = Var.gUser.UserID.ToString();
+                    }
+                    MysqlClass.ExecuteSQL("insert into voucher_no(voucher_type_id,owner_id,year_of_voucher,max_no,user_id) values(" + intVoucherType.ToString() + "," + Var.gstrOwnerID + "," + DateTime.Now.Year.ToString() + "," + strMaxValue + "," + strUserID + ")");
+                }
+
+                strNewVoucherNo = strNoInfo + strCurDateTime + "." + strMaxValue;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            return strNewVoucherNo;
+        }
+        #endregion
+        #region 判断是否超出试用数量限制
+        /// <summary>
+        /// 单据类，比如销售报价、销售订单、销售出库、收款单等
+        /// </summary>
+        /// <param name="strTableName"></param>
+        /// <returns></returns>
+        public static bool IsOverRestrictedQtyOfVoucher(string strTableName, bool blnShowMsg = true)
+        {
+            string strSql;
+            string strTotal;
+            bool blnCanNotEdit = false;
+            try
+            {
+                //在线试用，且已经过了过期时间 实现限制新增数据功能
+                if (Var.gblnIsUsingOnlineTrial && Var.gblnHasExpired)
+                {
+                    strSql = "select count(*) as total from " + strTableName + " where owner_id=" + Var.gstrOwnerID + " and DATE_FORMAT(created_datetime,'%Y-%m-%d') =" + PblFunction.SngQuote(PblFunction.FormatDate(DateTime.Now)) + "";
+                    strTotal = MysqlClass.GetOneFieldValue(strSql);
+                    if (strTotal != null && strTotal.Length > 0)
+                    {
+                        strSql = "select restricted_qty_of_voucher from owner  where owner_id=" + Var.gstrOwnerID;
+                        string strQty = MysqlClass.GetOneFieldValue(strSql);
+                        if (int.Parse(strTotal) >= int.Parse(strQty))
+                        {
+                            
+                            blnCanNotEdit = true;
+                            if (blnShowMsg)
+                            {
+                                MessageBox.Show(PblFunction.ReadTextFromLanguage("30207").Replace("?", strQty));
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }            
+            return blnCanNotEdit;
+        }
+        #endregion
+        #region 判断是否超出试用数量限制
+        /// <summary>
+        /// 其它类，如客户、供应商、货品等
+        /// </summary>
+        /// <param name="strTableName"></param>
+        /// <returns></returns>
+        public static bool IsOverRestrictedQtyOfOthers(string strTableName, bool blnShowMsg = true)
+        {
+            string strSql;
+            string strTotal;
+            string strQty;
+            bool blnCanNotEdit = false;
+
+            try
+            {
+                if (Var.gblnIsUsingOnlineTrial && Var.gblnHasExpired)
+                {
+                    strSql = "select count(*) as total from  " + strTableName + " where owner_id=" + Var.gstrOwnerID;
+                    if (strTableName.Equals("goods"))
+                    {
+                        strSql += " and is_valid=1 ";
+                    }
+                    strTotal = MysqlClass.GetOneFieldValue(strSql);
+                    if (strTotal != null && strTotal.Length > 0)
+                    {
+                        strSql = "select restricted_qty_of_others from owner  where owner_id=" + Var.gstrOwnerID;
+                        strQty = MysqlClass.GetOneFieldValue(strSql);
+                        if (int.Parse(strTotal) >= int.Parse(strQty))
+                        {
+                            blnCanNotEdit = true;
+                            if (blnShowMsg)
+                            {
+                                MessageBox.Show(PblFunction.ReadTextFromLanguage("30207").Replace("?", strQty));
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }            
+            return blnCanNotEdit;
+        }
+        #endregion
+
+        #region 自动滚屏
+        /// <summary>
+        /// 此方法可以让数据行滚动到可视区域（如果它们还不在可视区域中）。该方法的参数应为被显示行的索引号。
+        /// </summary>
+        /// <param name="grd"></param>
+        /// <param name="intIndex"></param>
+        public static void DatagridScrollIntoRow(DataGrid grd, int intIndex)
+        {
+            try
+            {
+                if ((DataGridRow)grd.ItemContainerGenerator.ContainerFromIndex(intIndex) == null)
+                {
+                    grd.UpdateLayout();
+                    grd.ScrollIntoView(grd.Items[intIndex]);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        #endregion
+
+        #region TopForLayout
+
+        /// <summary>
+        /// 各个窗体的Top
+        /// </summary>
+        /// <returns></returns>
+        public static double GetTopForLayout()
+        {
+            double dblTop = 100;
+            try
+            {
+                double dblScreenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
+                if (dblScreenHeight >= 1080)
+                {
+                    dblTop = 100;
+                }
+                else if (dblScreenHeight >= 900)
+                {
+                    dblTop = Math.Round(dblScreenHeight * 0.07, 0);
+                }
+                else
+                {
+                    dblTop = Math.Round(dblScreenHeight * 0.05, 0);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            return dblTop;
+        }
+
+        #endregion
+
+        #region 用户是否已经使用过结算方式
+
+        /// <summary>
+        /// 用户是否已经使用过结算方式
+        /// </summary>
+        /// <param name="strID"></param>
+        /// <returns></returns>
+        public static bool IsUsedSA(string strID)
+        {
+            bool blnUsed = false;
+            try
+            {
+                if (MysqlClass.ExistedData("select * from money_io where settlement_account_id= " + strID + "  limit 0,1"))
+                {
+                    blnUsed = true; return blnUsed;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            return blnUsed;
+        }
+
+        #endregion
+    }
+}

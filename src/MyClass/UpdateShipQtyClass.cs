@@ -1,0 +1,10 @@
+namespace seltalor.MyClass
+{
+    class UpdateShipQtyClass
+    {
+        public string GoodsID { get; set; }
+        public string ShippedQty { get; set; }
+        public string UnitID { get; set; }
+    }
+
+}

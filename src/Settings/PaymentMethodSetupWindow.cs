@@ -1,0 +1,132 @@
+namespace seltalor.Settings
+{
+    using System;
+    
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Input;
+
+    public partial class PaymentMethodSetupWindow : Window
+    {
+        /// <summary>
+        /// Holds 1 for add or 2 for edit. Until PassParameters sets it, Save validates the name but
+        /// writes nothing.
+        /// </summary>
+        private int mintOPType = -1;
+
+        private string mstrID;
+        private string mstrName;
+        public PaymentMethodSetupWindow()
+        {
+            try
+            {
+                this.InitializeComponent();
+                MyClass.MysqlClass.CloseCnn(false);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// strID is used only in edit mode (2). It loads the current name so the rename can be
+        /// compared against it.
+        /// </summary>
+        public void PassParameters(int intOPType,string strID=null)
+        {
+            mintOPType = intOPType;
+            if (mintOPType == 1)
+            {
+                this.Title =MyClass.gFun.ReadTextFromLanguage( "30331");
+            }
+            else if (mintOPType == 2)
+            {
+                this.Title = MyClass.gFun.ReadTextFromLanguage("30332"); 
+
+                mstrID = strID;
+                string strSQL = "select account_name from settlement_account where account_id=" + strID;
+                mstrName = MyClass.MysqlClass.GetOneFieldValue(strSQL, false);
+                txtName.Text = mstrName;
+            }
+        }
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+
+        private void txtName_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Return)
+            {
+                btnSave.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            }
+        }
+
+        /// <summary>
+        /// Enter in the name box routes here too, so both paths get the same checks.
+        /// </summary>
+        private void btnSave_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                string mName = txtName.Text.Trim().ToString();
+                if (mName.Length <= 0)
+                {
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30334"));                  
+                    return;
+                }
+                if (mintOPType == 1)
+                {
+
+                    if (MyClass.MysqlClass.ExistedData("select * from settlement_account where owner_id=" + MyClass.gVar.gstrOwnerID + " and account_name=" + MyClass.gFun.SngQuote(mName), false))
+                    {
+       
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30335")); ;
+                        return;
+                    }
+
+                    if (MyClass.MysqlClass.ExecuteSQL("insert into settlement_account(owner_id,account_name) values(" + MyClass.gVar.gstrOwnerID + "," + MyClass.gFun.SngQuote(mName) + ")", null, false) > 0)
+                    {
+                        // After a successful insert the box is cleared and the window stays open,
+                        // so several accounts can be added in a row.
+                        MyClass.sysFun.SetFlagOfPaymentMode(true);
+
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30014"));
+                        txtName.Text = "";
+                    }
+
+                }
+                else if (mintOPType == 2)
+                {                  
+
+                    // When the name is unchanged, the duplicate check is skipped, because it would
+                    // match this row itself. The comparison is ordinal and case-sensitive, so a
+                    // case-only rename is still checked.
+                    if (!mName.Equals(mstrName))
+                    {
+                        if (MyClass.MysqlClass.ExistedData("select * from settlement_account where owner_id=" + MyClass.gVar.gstrOwnerID + " and account_name=" + MyClass.gFun.SngQuote(mName), false))
+                        {
+
+                            MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30335"));
+                            return;
+                        }
+                    }
+                    
+
+                    if (MyClass.MysqlClass.ExecuteSQL("update settlement_account set account_name=" + MyClass.gFun.SngQuote(mName) + " where account_id=" + mstrID , null, false) > 0)
+                    {
+                        MyClass.sysFun.SetFlagOfPaymentMode(true);
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30014"));
+                    }
+                }           
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+    }
+
+}
