@@ -41,24 +41,24 @@ namespace seltalor
                 // simplified Chinese, so the text those steps read comes after any forced language
                 // change.
                 Permission();
-                SysFunction.LoadSysParameters();
+                sysFun.LoadSysParameters();
 
                 InitCtrls();
-                SysFunction.InitINIFile();
+                sysFun.InitINIFile();
 
                 ShowSoftwareName();
-                SysFunction.InitSmallTooltip();
+                sysFun.InitSmallTooltip();
 
                 // Runs after InitINIFile and before LoadIDText, and reads and writes a flag in the
                 // local ini.
                 MaintainExcelTemplates();
 
-                if (Const.IS_DEBUG)   // 在DEBUG模式下才去检查并创建本地打印模板目录
+                if (gConst.IS_DEBUG)   // 在DEBUG模式下才去检查并创建本地打印模板目录
                 {
                     ExcelHelper.CheckAndCreateLocalFolder();
                 }
                 
-                SysFunction.LoadIDText();
+                sysFun.LoadIDText();
               
             }
             catch (Exception err)
@@ -81,11 +81,11 @@ namespace seltalor
             {
                 // Under any other language the method returns at once without reading or writing
                 // the flag, so a later start under language 0 still runs the renames.
-                if (Var.gintCurLanguageID == 0)  // 简体中文下将旧模板改名，只执行一次
+                if (gVar.gintCurLanguageID == 0)  // 简体中文下将旧模板改名，只执行一次
                 {
                     // A missing key reads as 0, so a fresh install runs the renames once. A stored
                     // 1 skips every rename.
-                    if (Var.giniLocalConfig.ReadInt("print_templates", "already_rename_v1", 0) == 1) return;
+                    if (gVar.giniLocalConfig.ReadInt("print_templates", "already_rename_v1", 0) == 1) return;
                            
                     string strPrintTemplateFolderName = ExcelHelper.GetPrintTemplateFolderName();
                    
@@ -224,7 +224,7 @@ namespace seltalor
                     // Written only after every pair has been tried. If a Move throws, control
                     // jumps to the catch, the flag stays 0, and the renames are tried again on the
                     // next start.
-                    Var.giniLocalConfig.WriteInt("print_templates", "already_rename_v1", 1);
+                    gVar.giniLocalConfig.WriteInt("print_templates", "already_rename_v1", 1);
                 }     
             
             }
@@ -291,7 +291,7 @@ namespace seltalor
             {
                 // IsAdmin == 1 overrides every per-module flag, so an admin always sees all six
                 // entries.
-                if (Var.gUser.EnabledSalesManagement == 1 || Var.gUser.IsAdmin == 1)
+                if (gVar.gUser.EnabledSalesManagement == 1 || gVar.gUser.IsAdmin == 1)
                 {
                     lsvitemSales.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -300,7 +300,7 @@ namespace seltalor
                     lsvitemSales.Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (Var.gUser.EnabledPurchaseManagement == 1 || Var.gUser.IsAdmin == 1)
+                if (gVar.gUser.EnabledPurchaseManagement == 1 || gVar.gUser.IsAdmin == 1)
                 {
                     lsvitemParchase.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -309,7 +309,7 @@ namespace seltalor
                     lsvitemParchase.Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (Var.gUser.EnabledInventoryManagement == 1 || Var.gUser.IsAdmin == 1)
+                if (gVar.gUser.EnabledInventoryManagement == 1 || gVar.gUser.IsAdmin == 1)
                 {
                     lsvitemInventory.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -318,7 +318,7 @@ namespace seltalor
                     lsvitemInventory.Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (Var.gUser.EnabledFundManagement == 1 || Var.gUser.IsAdmin == 1)
+                if (gVar.gUser.EnabledFundManagement == 1 || gVar.gUser.IsAdmin == 1)
                 {
                     lsvCashFlow.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -327,7 +327,7 @@ namespace seltalor
                     lsvCashFlow.Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (Var.gUser.EnabledBaseDataManagement == 1 || Var.gUser.IsAdmin == 1)
+                if (gVar.gUser.EnabledBaseDataManagement == 1 || gVar.gUser.IsAdmin == 1)
                 {
                     lsvBaseData.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -336,7 +336,7 @@ namespace seltalor
                     lsvBaseData.Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (Var.gUser.EnabledSettingsManagement == 1 || Var.gUser.IsAdmin == 1)
+                if (gVar.gUser.EnabledSettingsManagement == 1 || gVar.gUser.IsAdmin == 1)
                 {
                      lsvitemSettings.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -346,14 +346,14 @@ namespace seltalor
                 }
 
                 // 如果处于非体验版状态下
-                if (!Var.gblnIsUsingOnlineTrial)
+                if (!gVar.gblnIsUsingOnlineTrial)
                 {
                     // 只有选了多语言模块的才需要显示语言切换菜单
-                    if (Var.gLicense != null && Var.gLicense.IsActived == 1)
+                    if (gVar.gLicense != null && gVar.gLicense.IsActived == 1)
                     {
                         // An active licence shows or hides the language button by the
                         // multilanguage option alone.
-                        if (Var.gLicense.IsMultilanguage == 1)
+                        if (gVar.gLicense.IsMultilanguage == 1)
                         {
                             btnLanguage.Visibility = System.Windows.Visibility.Visible;
                             sptLanguage.Visibility = System.Windows.Visibility.Visible;
@@ -377,13 +377,13 @@ namespace seltalor
                     {
                         // -1 is the default when the key is missing. It is not 0, so a missing
                         // setting also triggers the switch to simplified Chinese.
-                        int intLastLanguageID = Var.giniLocalConfig.ReadInt("ge", "default", -1);
+                        int intLastLanguageID = gVar.giniLocalConfig.ReadInt("ge", "default", -1);
                         // The switch runs only when the stored language is not already 0, so
                         // repeated starts do not switch again.
                         if (intLastLanguageID != 0)  // 上次选择的不是简体中文
                         {            
                             // 强制切换为简体中文
-                            PblFunction.LanguageChange(0);
+                            gFun.LanguageChange(0);
                         }   
                     }
                 }
@@ -403,7 +403,7 @@ namespace seltalor
             {
                 // The owner ID is escaped before it is placed inside the quoted literal. A null ID
                 // becomes an empty string and so matches no ordinary owner row.
-                string strSQL = "select owner_name from owner where owner_id='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(Var.gstrOwnerID ?? "") + "'";
+                string strSQL = "select owner_name from owner where owner_id='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(gVar.gstrOwnerID ?? "") + "'";
                 // The text box shows whatever GetOneFieldValue returns when no row matches.
                 txtOwnerName.Text = MysqlClass.GetOneFieldValue(strSQL);
             }
@@ -424,23 +424,23 @@ namespace seltalor
         {
             try
             {
-                string strSoftwareName = seltalor.MyClass.PblFunction.GetSoftwareName();
-                if (Var.gblnIsUsingOnlineTrial)
+                string strSoftwareName = seltalor.MyClass.gFun.GetSoftwareName();
+                if (gVar.gblnIsUsingOnlineTrial)
                 {
-                    if (Var.gblnHasExpired)
+                    if (gVar.gblnHasExpired)
                     {
                         // This suffix is appended with no space, unlike the other two.
-                        strSoftwareName = strSoftwareName + PblFunction.ReadTextFromLanguage("20400");
+                        strSoftwareName = strSoftwareName + gFun.ReadTextFromLanguage("20400");
                     }
                     else
                     {
-                        strSoftwareName = strSoftwareName + " " + PblFunction.ReadTextFromLanguage("20401");
+                        strSoftwareName = strSoftwareName + " " + gFun.ReadTextFromLanguage("20401");
                         // Every "?" in the text from 20401 is replaced by the number of days left.
                         // For example, with 5 days left "? days left" becomes "5 days left".
-                        strSoftwareName = strSoftwareName.Replace("?", Var.TrialDaysRemainning.ToString());
+                        strSoftwareName = strSoftwareName.Replace("?", gVar.TrialDaysRemainning.ToString());
                         // For 1 day, and also for 0 or a negative count, the plural "days" is cut
                         // to "day". This only affects text that contains the English word.
-                        if (Var.TrialDaysRemainning <= 1)
+                        if (gVar.TrialDaysRemainning <= 1)
                         {
                             strSoftwareName = strSoftwareName.Replace("days", "day");
                         }
@@ -448,7 +448,7 @@ namespace seltalor
                 }
                 else
                 {
-                    strSoftwareName = strSoftwareName + " " + PblFunction.ReadTextFromLanguage("20402");
+                    strSoftwareName = strSoftwareName + " " + gFun.ReadTextFromLanguage("20402");
                 }
 
                 // Both branches set Title only here, so if the language read throws, the previous
@@ -468,7 +468,7 @@ namespace seltalor
             // database.
             try
             {
-                txtFullNameOfCurUser.Text = Var.gUser.Fullname;              
+                txtFullNameOfCurUser.Text = gVar.gUser.Fullname;              
                 SetOwnerName();
             }
             catch (Exception err)
@@ -522,7 +522,7 @@ namespace seltalor
                             // CloseSpecifyTab unbox it with (int), so the Tag must always be an
                             // int.
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20409");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20409");
                             seltalor.Settings.TechSupport oTechSupport = new Settings.TechSupport();
                             oTabItem.Content = oTechSupport;
                             addTab(oTabItem);
@@ -543,7 +543,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20410");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20410");
                             seltalor.Sale.Customer oCustomer = new Sale.Customer();
                             oTabItem.Content = oCustomer;
                             addTab(oTabItem);
@@ -562,7 +562,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20418");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20418");
                             seltalor.Sale.ExclusivePrice oExclusivePrice = new Sale.ExclusivePrice();
                             // The exclusive price form receives the first parameter only on first
                             // open. Reselecting an open tab keeps its current content.
@@ -611,13 +611,13 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Add:
-                                strTitle = PblFunction.ReadTextFromLanguage("10466");
+                                strTitle = gFun.ReadTextFromLanguage("10466");
                                 break;
                             case (int)MyOpType.Display:
-                                strTitle = PblFunction.ReadTextFromLanguage("10467");
+                                strTitle = gFun.ReadTextFromLanguage("10467");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10468");
+                                strTitle = gFun.ReadTextFromLanguage("10468");
                                 break;
                             default:
                                 // This return skips e.Handled, but the finally block still resets
@@ -671,13 +671,13 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Add:
-                                strTitle = PblFunction.ReadTextFromLanguage("10469");
+                                strTitle = gFun.ReadTextFromLanguage("10469");
                                 break;
                             case (int)MyOpType.Display:
-                                strTitle = PblFunction.ReadTextFromLanguage("10470");
+                                strTitle = gFun.ReadTextFromLanguage("10470");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10471");
+                                strTitle = gFun.ReadTextFromLanguage("10471");
                                 break;
                             default:
                                 return;
@@ -708,7 +708,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("10472");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("10472");
                             seltalor.Sale.SalerOrderFollowUp oSaleConfirmation = new Sale.SalerOrderFollowUp();
                             oTabItem.Content = oSaleConfirmation;
                             addTab(oTabItem);
@@ -783,19 +783,19 @@ namespace seltalor
                             switch (gintOPType)
                             {
                                 case (int)MyOpType.Add:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10473");
+                                    strTitle = gFun.ReadTextFromLanguage("10473");
                                     break;
                                 case (int)MyOpType.Display:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10474");
+                                    strTitle = gFun.ReadTextFromLanguage("10474");
                                     break;
                                 case (int)MyOpType.Modify:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10475");
+                                    strTitle = gFun.ReadTextFromLanguage("10475");
                                     break;
                                 // AddSaleOrder exists only for the sale variant. The return
                                 // variant has no case for it, so that op type on a return ends in
                                 // the default and nothing opens.
                                 case (int)MyOpType.AddSaleOrder:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10264");
+                                    strTitle = gFun.ReadTextFromLanguage("10264");
                                     break;
                                 default:
                                     // Unlike the single-document forms, this default sets
@@ -809,13 +809,13 @@ namespace seltalor
                             switch (gintOPType)
                             {
                                 case (int)MyOpType.Add:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10476");
+                                    strTitle = gFun.ReadTextFromLanguage("10476");
                                     break;
                                 case (int)MyOpType.Display:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10477");
+                                    strTitle = gFun.ReadTextFromLanguage("10477");
                                     break;
                                 case (int)MyOpType.Modify:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10478");
+                                    strTitle = gFun.ReadTextFromLanguage("10478");
                                     break;
                                 default:
                                     e.Handled = true;
@@ -853,7 +853,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("10479");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("10479");
                             seltalor.SaleModule.SaleInvoice oSaleInvoice = new seltalor.SaleModule.SaleInvoice();
                             oTabItem.Content = oSaleInvoice;
                             addTab(oTabItem);
@@ -872,7 +872,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20420");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20420");
                             Sale.SqQuery oSqQuery = new Sale.SqQuery();
                             oTabItem.Content = oSqQuery;
                             addTab(oTabItem);
@@ -891,7 +891,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20422");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20422");
                             seltalor.Sale.SaleOrderQuery oSaleOrderQuery = new Sale.SaleOrderQuery();
                             oTabItem.Content = oSaleOrderQuery;
                             addTab(oTabItem);
@@ -911,7 +911,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20424");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20424");
                             seltalor.Sale.SaleBillQuery oSaleBillQuery = new Sale.SaleBillQuery();
                             // The query receives all three parameters when the tab is first
                             // created.
@@ -941,7 +941,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20426");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20426");
                             seltalor.Sale.SalesStatisticsByGoods oSalesStatistics = new Sale.SalesStatisticsByGoods();
                             oTabItem.Content = oSalesStatistics;
                             addTab(oTabItem);
@@ -960,7 +960,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20427");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20427");
                             seltalor.Sale.SalesPerformance oSalesPerformance = new Sale.SalesPerformance();
                             oTabItem.Content = oSalesPerformance;
                             addTab(oTabItem);
@@ -979,7 +979,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20428");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20428");
                             seltalor.Sale.CustomerStatement oCustomerStatement = new Sale.CustomerStatement();
                             oTabItem.Content = oCustomerStatement;
                             addTab(oTabItem);
@@ -998,7 +998,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20429");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20429");
                             seltalor.Finance.CustomerDue oCustomerDue = new Finance.CustomerDue();
                             oTabItem.Content = oCustomerDue;
                             addTab(oTabItem);
@@ -1020,7 +1020,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("10480");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("10480");
                         }
                         else
                         {
@@ -1049,7 +1049,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20516");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20516");
                             seltalor.Finance.SupplierDue oSupplierDue = new Finance.SupplierDue();
                             oTabItem.Content = oSupplierDue;
                             addTab(oTabItem);
@@ -1069,7 +1069,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("10481");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("10481");
                         }
                         else
                         {
@@ -1098,7 +1098,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20430");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20430");
                             seltalor.Sale.GrossProfit oGrossProfit = new Sale.GrossProfit();
                             oTabItem.Content = oGrossProfit;
                             addTab(oTabItem);
@@ -1117,7 +1117,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20500");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20500");
                             seltalor.Purchase.Supplier oSupplier = new Purchase.Supplier();
                             oTabItem.Content = oSupplier;
                             addTab(oTabItem);
@@ -1136,7 +1136,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20502");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20502");
                             seltalor.Purchase.PurchaseAdviser oPurchaseAdviser = new Purchase.PurchaseAdviser();
                             oTabItem.Content = oPurchaseAdviser;
                             addTab(oTabItem);
@@ -1155,7 +1155,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20514");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20514");
                             seltalor.Purchase.SupplierStatement oSupplierStatement = new Purchase.SupplierStatement();
                             oTabItem.Content = oSupplierStatement;
                             addTab(oTabItem);
@@ -1222,18 +1222,18 @@ namespace seltalor
                             switch (gintOPType)
                             {
                                 case (int)MyOpType.Add:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10482");
+                                    strTitle = gFun.ReadTextFromLanguage("10482");
                                     break;
                                 case (int)MyOpType.Display:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10483");
+                                    strTitle = gFun.ReadTextFromLanguage("10483");
                                     break;
                                 case (int)MyOpType.Modify:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10484");
+                                    strTitle = gFun.ReadTextFromLanguage("10484");
                                     break;
                                 // AddSaleOrder is accepted only for the purchase variant and gets
                                 // its own title.
                                 case (int)MyOpType.AddSaleOrder:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10147");
+                                    strTitle = gFun.ReadTextFromLanguage("10147");
                                     break;
                                 default:
                                     e.Handled = true;
@@ -1245,13 +1245,13 @@ namespace seltalor
                             switch (gintOPType)
                             {
                                 case (int)MyOpType.Add:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10485");
+                                    strTitle = gFun.ReadTextFromLanguage("10485");
                                     break;
                                 case (int)MyOpType.Display:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10486");
+                                    strTitle = gFun.ReadTextFromLanguage("10486");
                                     break;
                                 case (int)MyOpType.Modify:
-                                    strTitle = PblFunction.ReadTextFromLanguage("10487");
+                                    strTitle = gFun.ReadTextFromLanguage("10487");
                                     break;
                                 default:
                                     e.Handled = true;
@@ -1287,7 +1287,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20512");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20512");
                             seltalor.Purchase.PIQuery oPIQuery = new Purchase.PIQuery();
                             oTabItem.Content = oPIQuery;
                             addTab(oTabItem);
@@ -1325,16 +1325,16 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Add:
-                                strTitle = PblFunction.ReadTextFromLanguage("10488");
+                                strTitle = gFun.ReadTextFromLanguage("10488");
                                 break;
                             case (int)MyOpType.AddBilloFPurchase:
-                                strTitle = PblFunction.ReadTextFromLanguage("10489");
+                                strTitle = gFun.ReadTextFromLanguage("10489");
                                 break;
                             case (int)MyOpType.Display:
-                                strTitle = PblFunction.ReadTextFromLanguage("10490");
+                                strTitle = gFun.ReadTextFromLanguage("10490");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10491");
+                                strTitle = gFun.ReadTextFromLanguage("10491");
                                 break;
                             default:
                                 return;
@@ -1364,7 +1364,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20510");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20510");
                             seltalor.Purchase.POQuery oPOQuery = new Purchase.POQuery();
                             oTabItem.Content = oPOQuery;
                             addTab(oTabItem);
@@ -1383,7 +1383,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20800");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20800");
                             seltalor.GoodsFolder.Goods oGoods = new GoodsFolder.Goods();
                             oTabItem.Content = oGoods;
                             addTab(oTabItem);
@@ -1402,7 +1402,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("10492");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("10492");
                             seltalor.GoodsFolder.GoodsEdit oGoodsEdit = new GoodsFolder.GoodsEdit();
                             // The first argument is 1 for a new item, 2 for modify and 3 for
                             // display, the same codes the doc comment gives for the op type.
@@ -1424,7 +1424,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("10493");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("10493");
                             seltalor.GoodsFolder.GoodsEdit oGoodsEdit = new GoodsFolder.GoodsEdit();
                             oGoodsEdit.ReceiveData(2, gstrPara1);
                             oTabItem.Content = oGoodsEdit;
@@ -1449,7 +1449,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("10494");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("10494");
                             seltalor.GoodsFolder.GoodsEdit oGoodsEdit = new GoodsFolder.GoodsEdit();
                             oGoodsEdit.ReceiveData(3, gstrPara1);
                             oTabItem.Content = oGoodsEdit;
@@ -1495,13 +1495,13 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Add:
-                                strTitle = PblFunction.ReadTextFromLanguage("10495");
+                                strTitle = gFun.ReadTextFromLanguage("10495");
                                 break;
                             case (int)MyOpType.Display:
-                                strTitle = PblFunction.ReadTextFromLanguage("10496");
+                                strTitle = gFun.ReadTextFromLanguage("10496");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10497");
+                                strTitle = gFun.ReadTextFromLanguage("10497");
                                 break;
                             // This bare return comes after any reselection above, so a matching
                             // tab may already be selected and e.Handled is not set.
@@ -1532,7 +1532,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20708");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20708");
                             Finance.ReceiptQuery oReceiptQuery = new Finance.ReceiptQuery();
                             oTabItem.Content = oReceiptQuery;
                             addTab(oTabItem);
@@ -1569,13 +1569,13 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Add:
-                                strTitle = PblFunction.ReadTextFromLanguage("10498");
+                                strTitle = gFun.ReadTextFromLanguage("10498");
                                 break;
                             case (int)MyOpType.Display:
-                                strTitle = PblFunction.ReadTextFromLanguage("10499");
+                                strTitle = gFun.ReadTextFromLanguage("10499");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10500");
+                                strTitle = gFun.ReadTextFromLanguage("10500");
                                 break;
                             default:
                                 return;
@@ -1604,7 +1604,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20710");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20710");
                             seltalor.Finance.PaymentBillQuery oPaymentBillQuery = new Finance.PaymentBillQuery();
                             oTabItem.Content = oPaymentBillQuery;
                             addTab(oTabItem);
@@ -1643,13 +1643,13 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Add:
-                                strTitle = PblFunction.ReadTextFromLanguage("20705");
+                                strTitle = gFun.ReadTextFromLanguage("20705");
                                 break;
                             case (int)MyOpType.Display:
-                                strTitle = PblFunction.ReadTextFromLanguage("10501");
+                                strTitle = gFun.ReadTextFromLanguage("10501");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10502");
+                                strTitle = gFun.ReadTextFromLanguage("10502");
                                 break;
                             default:
                                 return;
@@ -1679,7 +1679,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20715");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20715");
                             seltalor.Finance.ExpenseQuery oExpenseQuery = new Finance.ExpenseQuery();
                             oTabItem.Content = oExpenseQuery;
                             addTab(oTabItem);
@@ -1716,15 +1716,15 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Add:
-                                strTitle = PblFunction.ReadTextFromLanguage("20704");
+                                strTitle = gFun.ReadTextFromLanguage("20704");
                                 break;
                             case (int)MyOpType.Display:
                                 // The display and modify titles share text IDs with the expense
                                 // case.
-                                strTitle = PblFunction.ReadTextFromLanguage("10501");
+                                strTitle = gFun.ReadTextFromLanguage("10501");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10502");
+                                strTitle = gFun.ReadTextFromLanguage("10502");
                                 break;
                             default:
                                 return;
@@ -1753,7 +1753,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20713");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20713");
                             seltalor.Finance.IncomeQuery oIncomeQuery = new Finance.IncomeQuery();
                             oTabItem.Content = oIncomeQuery;
                             addTab(oTabItem);
@@ -1772,7 +1772,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20717");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20717");
                             seltalor.Finance.RunningAccount oRunningAccount = new Finance.RunningAccount();
                             oTabItem.Content = oRunningAccount;
                             addTab(oTabItem);
@@ -1791,7 +1791,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20719");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20719");
                             seltalor.Finance.NetProfit oNetProfit = new Finance.NetProfit();
                             oTabItem.Content = oNetProfit;
                             addTab(oTabItem);
@@ -1828,10 +1828,10 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Display:
-                                strTitle = PblFunction.ReadTextFromLanguage("10503");
+                                strTitle = gFun.ReadTextFromLanguage("10503");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10504");
+                                strTitle = gFun.ReadTextFromLanguage("10504");
                                 break;
                             // Any op type other than Display or Modify, including the default -1,
                             // is turned into Add, so the inventory vouchers always open. The
@@ -1839,7 +1839,7 @@ namespace seltalor
                             default:
                                 {
                                     gintOPType = (int)MyOpType.Add;
-                                    strTitle = PblFunction.ReadTextFromLanguage("10505");
+                                    strTitle = gFun.ReadTextFromLanguage("10505");
                                 }
                                 break;
                         }
@@ -1867,7 +1867,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20609");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20609");
                             seltalor.Inventory.InternalStockInQuery oInternalStockInQuery = new Inventory.InternalStockInQuery();
                             oTabItem.Content = oInternalStockInQuery;
                             addTab(oTabItem);
@@ -1904,15 +1904,15 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Display:
-                                strTitle = PblFunction.ReadTextFromLanguage("10506");
+                                strTitle = gFun.ReadTextFromLanguage("10506");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10507");
+                                strTitle = gFun.ReadTextFromLanguage("10507");
                                 break;
                             default:
                                 {
                                     gintOPType = (int)MyOpType.Add;
-                                    strTitle = PblFunction.ReadTextFromLanguage("10508");
+                                    strTitle = gFun.ReadTextFromLanguage("10508");
                                 }
                                 break;
                         }
@@ -1940,7 +1940,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20611");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20611");
                             seltalor.Inventory.InternalStockOutQuery oInternalStockOutQuery = new Inventory.InternalStockOutQuery();
                             oTabItem.Content = oInternalStockOutQuery;
                             addTab(oTabItem);
@@ -1977,15 +1977,15 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Display:
-                                strTitle = PblFunction.ReadTextFromLanguage("10509");
+                                strTitle = gFun.ReadTextFromLanguage("10509");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10510");
+                                strTitle = gFun.ReadTextFromLanguage("10510");
                                 break;
                             default:
                                 {
                                     gintOPType = (int)MyOpType.Add;
-                                    strTitle = PblFunction.ReadTextFromLanguage("10511");
+                                    strTitle = gFun.ReadTextFromLanguage("10511");
                                 }
                                 break;
                         }
@@ -2014,7 +2014,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20615");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20615");
                             seltalor.Inventory.GoodsTransferQuery oGoodsTransferQuery = new Inventory.GoodsTransferQuery();
                             oTabItem.Content = oGoodsTransferQuery;
                             addTab(oTabItem);
@@ -2053,15 +2053,15 @@ namespace seltalor
                         switch (gintOPType)
                         {
                             case (int)MyOpType.Display:
-                                strTitle = PblFunction.ReadTextFromLanguage("10512");
+                                strTitle = gFun.ReadTextFromLanguage("10512");
                                 break;
                             case (int)MyOpType.Modify:
-                                strTitle = PblFunction.ReadTextFromLanguage("10513");
+                                strTitle = gFun.ReadTextFromLanguage("10513");
                                 break;
                             default:
                                 {
                                     gintOPType = (int)MyOpType.Add;
-                                    strTitle = PblFunction.ReadTextFromLanguage("10514");
+                                    strTitle = gFun.ReadTextFromLanguage("10514");
                                 }
                                 break;
                         }
@@ -2089,7 +2089,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20613");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20613");
                             seltalor.Inventory.StockCountQuery oStockCountQuery = new Inventory.StockCountQuery();
                             oTabItem.Content = oStockCountQuery;
                             addTab(oTabItem);
@@ -2108,7 +2108,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("30347");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("30347");
                             seltalor.Inventory.InventoryInOutSummaryReport oInOutSummary = new Inventory.InventoryInOutSummaryReport();
                             oTabItem.Content = oInOutSummary;
                             addTab(oTabItem);
@@ -2128,7 +2128,7 @@ namespace seltalor
                                 var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                                 oTabItem.Style = tabItemStyle;
                                 oTabItem.Tag = mintHandlerMsgID;
-                                oTabItem.Header = PblFunction.ReadTextFromLanguage("20617");
+                                oTabItem.Header = gFun.ReadTextFromLanguage("20617");
                                 seltalor.Inventory.InventoryReport2 oBalanceReport = new Inventory.InventoryReport2();
                                 oTabItem.Content = oBalanceReport;
                                 addTab(oTabItem);
@@ -2148,7 +2148,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("10515");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("10515");
                         }
                         else
                         {
@@ -2178,7 +2178,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20908");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20908");
                             seltalor.Settings.UserSettings oUserSettings = new Settings.UserSettings();
                             oTabItem.Content = oUserSettings;
                             addTab(oTabItem);
@@ -2197,7 +2197,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20906");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20906");
                             seltalor.Settings.VoucherStartLetters oVoucherStartLetters = new Settings.VoucherStartLetters();
                             oTabItem.Content = oVoucherStartLetters;
                             addTab(oTabItem);
@@ -2216,7 +2216,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("10360");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("10360");
                             seltalor.Settings.UserPermission oUserPermission = new Settings.UserPermission();
                             // The permission editor is rebuilt for the given ID on every call,
                             // even when its tab is open, so the latest request decides which user
@@ -2242,7 +2242,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20902");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20902");
                             seltalor.Settings.SysParaSettings oSysParaSettings = new Settings.SysParaSettings();
                             oTabItem.Content = oSysParaSettings;
                             addTab(oTabItem);
@@ -2261,7 +2261,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = PblFunction.ReadTextFromLanguage("20904");
+                            oTabItem.Header = gFun.ReadTextFromLanguage("20904");
                             seltalor.Settings.PrintTemplate oPrintTemplate = new Settings.PrintTemplate();
                             oTabItem.Content = oPrintTemplate;
                             addTab(oTabItem);
@@ -2323,7 +2323,7 @@ namespace seltalor
                 oTabItem.Content = oPO;
                 // Must stay an int, because TabIsOpened later unboxes it to find this tab.
                 oTabItem.Tag = MsgId.PurchaseOrder;
-                oTabItem.Header = PblFunction.ReadTextFromLanguage("10489");
+                oTabItem.Header = gFun.ReadTextFromLanguage("10489");
 
                 if (blnIsNew)
                 {
@@ -2481,7 +2481,7 @@ namespace seltalor
             tabItem.Content = null;
             seltalor.Sale.SaleMain oSaleMain = new Sale.SaleMain();
             tabItem.Content = oSaleMain;
-            tabItem.Header = PblFunction.ReadTextFromLanguage("20404");
+            tabItem.Header = gFun.ReadTextFromLanguage("20404");
             tabControl.SelectedItem = tabItem; 
         }
 
@@ -2491,7 +2491,7 @@ namespace seltalor
             tabItem.Content = null;
             seltalor.Purchase.PurchaseMain oPurchaseMain = new Purchase.PurchaseMain();
             tabItem.Content = oPurchaseMain;
-            tabItem.Header = PblFunction.ReadTextFromLanguage("20405");
+            tabItem.Header = gFun.ReadTextFromLanguage("20405");
             tabControl.SelectedItem = tabItem; 
         }
 
@@ -2506,7 +2506,7 @@ namespace seltalor
             tabItem.Content = null;
             seltalor.Inventory.InventoryMain oInventoryMain = new Inventory.InventoryMain();
             tabItem.Content = oInventoryMain;
-            tabItem.Header = PblFunction.ReadTextFromLanguage("20406");
+            tabItem.Header = gFun.ReadTextFromLanguage("20406");
             tabControl.SelectedItem = tabItem; 
         }
 
@@ -2516,7 +2516,7 @@ namespace seltalor
             tabItem.Content = null;
             seltalor.Settings.SettingsMain oSettingsMain = new Settings.SettingsMain();
             tabItem.Content = oSettingsMain;
-            tabItem.Header = PblFunction.ReadTextFromLanguage("20433");
+            tabItem.Header = gFun.ReadTextFromLanguage("20433");
             tabControl.SelectedItem = tabItem; 
         }
 
@@ -2556,7 +2556,7 @@ namespace seltalor
             tabItem.Content = null;
             seltalor.Finance.FundsMain oFundsMain = new Finance.FundsMain();
             tabItem.Content = oFundsMain;
-            tabItem.Header = PblFunction.ReadTextFromLanguage("20407");
+            tabItem.Header = gFun.ReadTextFromLanguage("20407");
             tabControl.SelectedItem = tabItem; 
         }
 
@@ -2578,7 +2578,7 @@ namespace seltalor
             tabItem.Content = null;
             seltalor.BaseDataFolder.BaseDataMain oBaseDataMain = new BaseDataFolder.BaseDataMain();
             tabItem.Content = oBaseDataMain;
-            tabItem.Header = PblFunction.ReadTextFromLanguage("20408");
+            tabItem.Header = gFun.ReadTextFromLanguage("20408");
             tabControl.SelectedItem = tabItem; 
         }
 
@@ -2619,7 +2619,7 @@ namespace seltalor
         {
             try
             {
-                SysFunction.BuyNow();
+                sysFun.BuyNow();
             }
             catch (Exception err)
             {
@@ -2635,7 +2635,7 @@ namespace seltalor
         {
             try
             {
-                int intLastLanguageID = Var.giniLocalConfig.ReadInt("ge", "default", -1);
+                int intLastLanguageID = gVar.giniLocalConfig.ReadInt("ge", "default", -1);
                 if (intLastLanguageID == 0)  // 上次选择的是简体中文
                 {
                     intLastLanguageID = 888;     // 强制切换为英文
@@ -2644,7 +2644,7 @@ namespace seltalor
                 {
                     intLastLanguageID = 0;       // 强制切换为简体中文
                 }
-                PblFunction.LanguageChange(intLastLanguageID);
+                gFun.LanguageChange(intLastLanguageID);
             }
             catch (Exception err)
             {
@@ -2658,11 +2658,11 @@ namespace seltalor
             {
                // Cleared before the dialog opens, so the title is rebuilt only if the dialog sets
                // the flag during this visit.
-               Var.NeedRefreshTitle_MainPage = false;
+               gVar.NeedRefreshTitle_MainPage = false;
                seltalor.Settings.LanguageSettingsWindow oLanguageSettingsWindow = new seltalor.Settings.LanguageSettingsWindow();
                oLanguageSettingsWindow.Owner = Window.GetWindow(this);
                oLanguageSettingsWindow.ShowDialog();
-               if (Var.NeedRefreshTitle_MainPage)
+               if (gVar.NeedRefreshTitle_MainPage)
                {
                    ShowSoftwareName();
                }

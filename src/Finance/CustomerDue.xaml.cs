@@ -52,7 +52,7 @@ namespace seltalor.Finance
             {
                 // The export button appears for users with the export right or for administrators.
                 // Everyone else has it collapsed.
-                if (Var.gUser.CustomerDueExport == 1 || Var.gUser.IsAdmin == 1)
+                if (gVar.gUser.CustomerDueExport == 1 || gVar.gUser.IsAdmin == 1)
                 {
                     this.btnExport.Visibility = Visibility.Visible;
                 }
@@ -71,7 +71,7 @@ namespace seltalor.Finance
         {
             try
             {
-                SysFunction.cboLoadPaging(this.cboRowsOfEachPage, 0);
+                sysFun.cboLoadPaging(this.cboRowsOfEachPage, 0);
                 // Defaults to the first day of the previous month. On 17 March, AddDays(-16) gives
                 // 1 March, then AddMonths(-1) gives 1 February.
                 dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-1);
@@ -103,7 +103,7 @@ namespace seltalor.Finance
             {
                 // Clears the refresh flag so the next Loaded event does not repeat the search.
                 // This runs even when the search failed.
-                Var.NeedRefreshData_CustomerDue = false;
+                gVar.NeedRefreshData_CustomerDue = false;
                 btnSearch.IsEnabled = true;
                 Mouse.OverrideCursor = null;
             }
@@ -119,7 +119,7 @@ namespace seltalor.Finance
                 // after a load has filled mDataSet.
                 if (mDataSet.Tables[0].Rows.Count <= 0)
                 {
-                    System.Windows.MessageBox.Show(PblFunction.ReadTextFromLanguage("30022"));
+                    System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("30022"));
                     return;
                 }
                 btnExport.IsEnabled = false;
@@ -130,8 +130,8 @@ namespace seltalor.Finance
                 MySqlDataAdapter adp = new MySqlDataAdapter(new MySqlCommand(mstrSqlForAllPages, MysqlClass.Connection));
                 adp.Fill(ds, "data");
 
-                string strDateFrom = PblFunction.FormatDate(dateFrom.SelectedDate.Value);
-                string strDateTo = PblFunction.FormatDate(dateTo.SelectedDate.Value);
+                string strDateFrom = gFun.FormatDate(dateFrom.SelectedDate.Value);
+                string strDateTo = gFun.FormatDate(dateTo.SelectedDate.Value);
                 // Passes the total shown on screen, which comes from the last search that
                 // recalculated totals.
                 ExcelHelper.ExportDue(true, ds, strDateFrom, strDateTo, txtTotalDue.Text);
@@ -170,7 +170,7 @@ namespace seltalor.Finance
                 {
                     decSubTotal += Math.Round(
                         decimal.Parse(mDataSet.Tables[0].Rows[i]["end_due"].ToString())
-                        , Var.gSysParas.AmountDecimalPlaces);
+                        , gVar.gSysParas.AmountDecimalPlaces);
                 }
                 txtTotalDue.Text = decSubTotal.ToString();
 
@@ -182,7 +182,7 @@ namespace seltalor.Finance
         }
         void grd_MouseLeave(object sender, MouseEventArgs e)
         {
-            Var.SmallTooltip.IsOpen = false;
+            gVar.SmallTooltip.IsOpen = false;
         }
         void grd_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
@@ -215,21 +215,21 @@ namespace seltalor.Finance
             {
                 if (dateFrom.SelectedDate != null)
                 {
-                    strDateFrom = PblFunction.FormatDate(dateFrom.SelectedDate.Value);
+                    strDateFrom = gFun.FormatDate(dateFrom.SelectedDate.Value);
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show(PblFunction.ReadTextFromLanguage("30016"));
+                    System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("30016"));
                     return;
                 }
 
                 if (dateTo.SelectedDate != null)
                 {
-                    strDateTo = PblFunction.FormatDate(dateTo.SelectedDate.Value);
+                    strDateTo = gFun.FormatDate(dateTo.SelectedDate.Value);
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show(PblFunction.ReadTextFromLanguage("30017"));
+                    System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("30017"));
                     return;
                 }
 
@@ -237,7 +237,7 @@ namespace seltalor.Finance
                 {
                     if (dateFrom.SelectedDate > dateTo.SelectedDate)
                     {
-                        System.Windows.MessageBox.Show(PblFunction.ReadTextFromLanguage("30023"));
+                        System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("30023"));
                         return;
                     }
                 }
@@ -259,15 +259,15 @@ namespace seltalor.Finance
                  // end_due comes back empty and is filled per row in ShowCurPage.
                  strSql = "select distinct customer_supplier.row_id,customer_supplier.cs_code,customer_supplier.cs_name,customer_supplier.is_reserved, "
                   + " FORMAT((select customer_supplier.initial_due+ ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id "
-                  + " and  DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<" + PblFunction.SngQuote(strDateFrom) + "),"+Var.gSysParas.AmountDecimalPlaces.ToString() +") as  initial_due , "
+                  + " and  DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<" + gFun.SngQuote(strDateFrom) + "),"+gVar.gSysParas.AmountDecimalPlaces.ToString() +") as  initial_due , "
                   + " FORMAT((select ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id "
-                  + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + PblFunction.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + PblFunction.SngQuote(strDateTo) + ")," + Var.gSysParas.AmountDecimalPlaces.ToString() + ") as  added_due , '' end_due  ";
+                  + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.gSysParas.AmountDecimalPlaces.ToString() + ") as  added_due , '' end_due  ";
 
                   strFromSql = " from customer_supplier ";
                   strSql = strSql + strFromSql;
 
 
-                  strWhere = "  where customer_supplier.owner_id=" + Var.gstrOwnerID + "  and customer_supplier.is_reserved=0   and (type=" + ((Int32)CustomerSupplier.Customer).ToString() + " or type=" + ((Int32)CustomerSupplier.Both).ToString() + ")";
+                  strWhere = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID + "  and customer_supplier.is_reserved=0   and (type=" + ((Int32)CustomerSupplier.Customer).ToString() + " or type=" + ((Int32)CustomerSupplier.Both).ToString() + ")";
                 // With nothing selected in the customer combo, all customers that pass the filter
                 // are listed.
                 if (cboCustomer.SelectedValue != null)
@@ -307,7 +307,7 @@ namespace seltalor.Finance
                     }
                     string strTmp2 = MysqlClass.GetOneFieldValue("select ifnull(sum(money_io.due_added),0)  from customer_supplier left join money_io on "
                         + " customer_supplier.row_id=money_io.customer_supplier_id " + strWhere);
-                    decimal decSubTotal = Math.Round(decimal.Parse(strTmp) + decimal.Parse(strTmp2), Var.gSysParas.AmountDecimalPlaces);
+                    decimal decSubTotal = Math.Round(decimal.Parse(strTmp) + decimal.Parse(strTmp2), gVar.gSysParas.AmountDecimalPlaces);
                     txtTotalDue.Text = decSubTotal.ToString();
                 }
 
@@ -336,17 +336,17 @@ namespace seltalor.Finance
             {
                 if (!dateFrom.SelectedDate.HasValue)
                 {
-                    System.Windows.MessageBox.Show(PblFunction.ReadTextFromLanguage("30016"));
+                    System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("30016"));
                     return;
                 }
-                string strBeginDate = PblFunction.FormatDate(dateFrom.SelectedDate.Value);
+                string strBeginDate = gFun.FormatDate(dateFrom.SelectedDate.Value);
 
                 if (!dateTo.SelectedDate.HasValue)
                 {
-                    System.Windows.MessageBox.Show(PblFunction.ReadTextFromLanguage("30017"));
+                    System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("30017"));
                     return;
                 }
-                string strEndDate = PblFunction.FormatDate(dateTo.SelectedDate.Value);
+                string strEndDate = gFun.FormatDate(dateTo.SelectedDate.Value);
                 MainWindow mw = (MainWindow)Window.GetWindow(this);
                 // The dates go to the statement tab as formatted strings, so it covers the same
                 // period as this screen.
@@ -419,8 +419,8 @@ namespace seltalor.Finance
             {
                 // Also fills mcolCustomers, which the KeyUp search on the customer combo filters
                 // against.
-                SysFunction.LoadCSToCollection(mcolCustomers, cboCustomer, true, false, false, true);
-                Var.NeedRefreshCustomer_CustomerDue = false;
+                sysFun.LoadCSToCollection(mcolCustomers, cboCustomer, true, false, false, true);
+                gVar.NeedRefreshCustomer_CustomerDue = false;
             }
             catch (Exception ex)
             {
@@ -433,12 +433,12 @@ namespace seltalor.Finance
         {
             try
             {
-                if (Var.NeedRefreshCustomer_CustomerDue)
+                if (gVar.NeedRefreshCustomer_CustomerDue)
                 {
                     LoadCustomers();
                 }
 
-                if (Var.NeedRefreshData_CustomerDue)
+                if (gVar.NeedRefreshData_CustomerDue)
                 {
                     // Raises the button's click event so a pending refresh goes through the same
                     // handler as a user click, including the busy cursor and the page reset.
@@ -459,7 +459,7 @@ namespace seltalor.Finance
 
         private void cboCustomer_KeyUp(object sender, KeyEventArgs e)
         {
-            SysFunction.SearchCustomerSupplierOnComboBox(sender, e, mcolCustomers);
+            sysFun.SearchCustomerSupplierOnComboBox(sender, e, mcolCustomers);
         }
 
         private void mnuitemCopyCell_Click(object sender, RoutedEventArgs e)
@@ -467,7 +467,7 @@ namespace seltalor.Finance
             try
             {
                 e.Handled = true;
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
                 DataGridCellInfo cellInfor = grd.CurrentCell;
 
                 if (cellInfor.Column == null)
@@ -483,7 +483,7 @@ namespace seltalor.Finance
                     // Empty cells are not copied, so the clipboard and tooltip are left unchanged.
                     if (strCopy.Length > 0)
                     {
-                        SysFunction.CopyAndShowTooltip(strCopy);
+                        sysFun.CopyAndShowTooltip(strCopy);
                     }
                 }
 
@@ -498,7 +498,7 @@ namespace seltalor.Finance
         {
             try
             {
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
                 if (grd.SelectedItem != null)
                 {
                     DataRowView dataRowView = (DataRowView)grd.SelectedItem;
@@ -633,7 +633,7 @@ namespace seltalor.Finance
                         // 30.25 gives 150.75.
                         mDataSet.Tables[0].Rows[i]["end_due"] = Math.Round(
                            decimal.Parse(mDataSet.Tables[0].Rows[i]["initial_due"].ToString()) + decimal.Parse(mDataSet.Tables[0].Rows[i]["added_due"].ToString())
-                           , Var.gSysParas.AmountDecimalPlaces).ToString();
+                           , gVar.gSysParas.AmountDecimalPlaces).ToString();
                     }
                     grd.ItemsSource = mDataSet.Tables[0].DefaultView;
                 }

@@ -48,8 +48,8 @@ namespace seltalor.Finance
         {
             try
             {
-                SysFunction.LoadCSToCollection(mcolSuppliers, cboSupplier, false, false, false, true);
-                Var.NeedRefreshSupplier_SupplierDue = false;
+                sysFun.LoadCSToCollection(mcolSuppliers, cboSupplier, false, false, false, true);
+                gVar.NeedRefreshSupplier_SupplierDue = false;
             }
             catch (Exception ex)
             {
@@ -61,7 +61,7 @@ namespace seltalor.Finance
             try
             {
                 // Export is available with the specific permission flag or to administrators.
-                if (Var.gUser.SupplierDueExport == 1 || Var.gUser.IsAdmin == 1)
+                if (gVar.gUser.SupplierDueExport == 1 || gVar.gUser.IsAdmin == 1)
                 {
                     btnExport.Visibility = Visibility.Visible;
                 }
@@ -82,7 +82,7 @@ namespace seltalor.Finance
         {
             try
             {
-                SysFunction.cboLoadPaging(cboRowsOfEachPage, 0);
+                sysFun.cboLoadPaging(cboRowsOfEachPage, 0);
                 // The range starts on the first day of the previous month. For example, on 15
                 // March the start is 1 February, and the end is today.
                 dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-1);
@@ -110,7 +110,7 @@ namespace seltalor.Finance
             {
                 // The flag is cleared even if the search fails, so a failed reload is not retried
                 // on every Loaded event.
-                Var.NeedRefreshSupplier_SupplierDue = false;
+                gVar.NeedRefreshSupplier_SupplierDue = false;
                 btnSearch.IsEnabled = true;
                 Mouse.OverrideCursor = null;
             }
@@ -125,7 +125,7 @@ namespace seltalor.Finance
                 // instead of querying.
                 if (mDataSet.Tables[0].Rows.Count <= 0)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30022"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30022"));
                     return;
                 }
 
@@ -137,8 +137,8 @@ namespace seltalor.Finance
                 MySqlDataAdapter adapter = new MySqlDataAdapter(cmd);
                 adapter.Fill(ds, "data");
                 // These dates are only used to label the exported file content.
-                string strBeginDate = PblFunction.FormatDate(dateFrom.SelectedDate.Value);
-                string strEndDate = PblFunction.FormatDate(dateTo.SelectedDate.Value);
+                string strBeginDate = gFun.FormatDate(dateFrom.SelectedDate.Value);
+                string strEndDate = gFun.FormatDate(dateTo.SelectedDate.Value);
                 ExcelHelper.ExportDue(false, ds, strBeginDate, strEndDate, txtTotalDue.Text);
             }
             catch (Exception ex)
@@ -175,7 +175,7 @@ namespace seltalor.Finance
                 decTotalDue = 0;
                 for (i = 0; i < mDataSet.Tables[0].Rows.Count; i++)
                 {
-                    decTotalDue = decTotalDue + Math.Round(decimal.Parse(mDataSet.Tables[0].Rows[i]["end_due"].ToString()), Var.gSysParas.AmountDecimalPlaces);
+                    decTotalDue = decTotalDue + Math.Round(decimal.Parse(mDataSet.Tables[0].Rows[i]["end_due"].ToString()), gVar.gSysParas.AmountDecimalPlaces);
                 }
                 txtTotalDue.Text = decTotalDue.ToString();
             }
@@ -187,7 +187,7 @@ namespace seltalor.Finance
 
         private void grd_MouseLeave(object sender, MouseEventArgs e)
         {
-            Var.SmallTooltip.IsOpen = false;
+            gVar.SmallTooltip.IsOpen = false;
         }
 
         private void grd_MouseDoubleClick(object sender, MouseButtonEventArgs e)
@@ -226,28 +226,28 @@ namespace seltalor.Finance
             {
                 if (dateFrom.SelectedDate != null)
                 {
-                    strBeginDate = PblFunction.FormatDate(dateFrom.SelectedDate.Value);
+                    strBeginDate = gFun.FormatDate(dateFrom.SelectedDate.Value);
                 }
                 else
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30016"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30016"));
                     return;
                 }
 
                 if (dateTo.SelectedDate != null)
                 {
-                    strEndDate = PblFunction.FormatDate(dateTo.SelectedDate.Value);
+                    strEndDate = gFun.FormatDate(dateTo.SelectedDate.Value);
                 }
                 else
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30017"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30017"));
                     return;
                 }
 
                 // A start date later than the end date is rejected before any query runs.
                 if (dateFrom.SelectedDate != null && dateTo.SelectedDate != null && dateFrom.SelectedDate > dateTo.SelectedDate)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30023"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30023"));
                     return;
                 }
 
@@ -263,20 +263,20 @@ namespace seltalor.Finance
                 strSql = "select distinct customer_supplier.row_id,customer_supplier.cs_name"
                     + ", FORMAT((select customer_supplier.initial_due+ ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1" +
                            " and money_io.customer_supplier_id=customer_supplier.row_id" +
-                           " and  DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<" + PblFunction.SngQuote(strBeginDate) + ")" +
-                           "," + Var.gSysParas.AmountDecimalPlaces + ") as  initial_due " +
+                           " and  DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<" + gFun.SngQuote(strBeginDate) + ")" +
+                           "," + gVar.gSysParas.AmountDecimalPlaces + ") as  initial_due " +
                     ", FORMAT((select ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1" +
                            " and money_io.customer_supplier_id=customer_supplier.row_id" +
-                           " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + PblFunction.SngQuote(strBeginDate) + "" +
-                           " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + PblFunction.SngQuote(strEndDate) + "),"
-                           + Var.gSysParas.AmountDecimalPlaces + ") as  added_due "
+                           " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strBeginDate) + "" +
+                           " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strEndDate) + "),"
+                           + gVar.gSysParas.AmountDecimalPlaces + ") as  added_due "
                     + ", '' end_due  ";
 
                 strSql_1 = " from customer_supplier ";
 
                 strSql += strSql_1;
 
-                strSql_2 = "  where customer_supplier.owner_id=" + Var.gstrOwnerID + "  and customer_supplier.is_reserved=0"
+                strSql_2 = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID + "  and customer_supplier.is_reserved=0"
                     + "   and (type=2 or type=3)";
 
                 // A supplier picked from the list takes priority and filters by id. Free text is
@@ -327,7 +327,7 @@ namespace seltalor.Finance
                     //view sum
                     string strIOSum = QueryOneFieldValue("select ifnull(sum(money_io.due_added),0)  from customer_supplier left join money_io on " +
                                 " customer_supplier.row_id=money_io.customer_supplier_id " + strSql_2, strSupplierName);
-                    decimal decTotalDue = Math.Round(decimal.Parse(strSupplierSum) + decimal.Parse(strIOSum), Var.gSysParas.AmountDecimalPlaces);
+                    decimal decTotalDue = Math.Round(decimal.Parse(strSupplierSum) + decimal.Parse(strIOSum), gVar.gSysParas.AmountDecimalPlaces);
                     txtTotalDue.Text = decTotalDue.ToString();
                 }
 
@@ -376,18 +376,18 @@ namespace seltalor.Finance
             {
                 if (dateFrom.SelectedDate == null)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30016"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30016"));
                     return;
                 }
                 // Opening a detail requires both dates, matching the check done before loading the
                 // list.
-                string str_time_min = PblFunction.FormatDate(dateFrom.SelectedDate.Value);
+                string str_time_min = gFun.FormatDate(dateFrom.SelectedDate.Value);
                 if (dateTo.SelectedDate == null)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30017"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30017"));
                     return;
                 }
-                string str_time_max = PblFunction.FormatDate(dateTo.SelectedDate.Value);
+                string str_time_max = gFun.FormatDate(dateTo.SelectedDate.Value);
 
                 ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, 58, -1,
                     strSupplierID,
@@ -462,12 +462,12 @@ namespace seltalor.Finance
             {
                 // These flags are raised elsewhere when supplier data changes. They make the list
                 // and the grid reload the next time the tab is shown.
-                if (Var.NeedRefreshSupplier_SupplierDue)
+                if (gVar.NeedRefreshSupplier_SupplierDue)
                 {
                     LoadSuppliers();
                 }
 
-                if (Var.NeedRefreshSupplierDue)
+                if (gVar.NeedRefreshSupplierDue)
                 {
                     btnSearch.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                 }
@@ -487,7 +487,7 @@ namespace seltalor.Finance
             try
             {
                 e.Handled = true;
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
 
                 DataGridCellInfo cell = grd.CurrentCell;
                 if (cell.Column == null) return;
@@ -500,7 +500,7 @@ namespace seltalor.Finance
 
                     if (strContent.Length > 0)
                     {
-                        SysFunction.CopyAndShowTooltip(strContent);
+                        sysFun.CopyAndShowTooltip(strContent);
                     }
                 }
             }
@@ -522,7 +522,7 @@ namespace seltalor.Finance
 
         private void cboSupplier_KeyUp(object sender, KeyEventArgs e)
         {
-            SysFunction.SearchCustomerSupplierOnComboBox(sender, e, mcolSuppliers);
+            sysFun.SearchCustomerSupplierOnComboBox(sender, e, mcolSuppliers);
         }
 
         private void cboSupplier_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -537,7 +537,7 @@ namespace seltalor.Finance
         {
             try
             {
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
 
                 if (grd.SelectedItem != null)
                 {
@@ -664,7 +664,7 @@ namespace seltalor.Finance
                         // The closing due is computed here, from the opening and added amounts of
                         // each row on the loaded page, rounded to the system's amount decimal
                         // places.
-                        mDataSet.Tables[0].Rows[i]["end_due"] = Math.Round(decimal.Parse(mDataSet.Tables[0].Rows[i]["initial_due"].ToString()) + decimal.Parse(mDataSet.Tables[0].Rows[i]["added_due"].ToString()), seltalor.MyClass.Var.gSysParas.AmountDecimalPlaces).ToString();
+                        mDataSet.Tables[0].Rows[i]["end_due"] = Math.Round(decimal.Parse(mDataSet.Tables[0].Rows[i]["initial_due"].ToString()) + decimal.Parse(mDataSet.Tables[0].Rows[i]["added_due"].ToString()), seltalor.MyClass.gVar.gSysParas.AmountDecimalPlaces).ToString();
                     }
                     grd.ItemsSource = mDataSet.Tables[0].DefaultView;
                 }

@@ -96,8 +96,8 @@ namespace seltalor.GoodsFolder
 
                 MysqlClass.CloseCnn();
 
-                SysFunction.cboLoadPaging(cboRowsOfEachPage, 0);
-                SysFunction.cboLoadGoodsStatus(cboStatus, 1);
+                sysFun.cboLoadPaging(cboRowsOfEachPage, 0);
+                sysFun.cboLoadGoodsStatus(cboStatus, 1);
 
                 LoadCategory(false);
                 RefreshDatagrid(false);
@@ -113,7 +113,7 @@ namespace seltalor.GoodsFolder
             {
                 // Cleared so that the first Loaded event does not rebuild the tree that was just
                 // loaded.
-                Var.NeedRefreshCategory_Goods = false;
+                gVar.NeedRefreshCategory_Goods = false;
                 MysqlClass.CloseCnn();
             }
         }
@@ -127,7 +127,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 GoodsClass.LoadGoodsCategoryFromDB(trvCategory, mDataSetCategory, blnNeedCloseCnn);
-                Var.NeedRefreshCategory_Goods = false;
+                gVar.NeedRefreshCategory_Goods = false;
             }
             catch (Exception ex)
             {
@@ -214,7 +214,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 #region 商品
-                if (Var.gUser.IsAdmin == 1 || Var.gUser.GoodsAdd == 1)
+                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.GoodsAdd == 1)
                 {
                     btnAddNewGoods.Visibility = Visibility.Visible;
                 }
@@ -223,7 +223,7 @@ namespace seltalor.GoodsFolder
                     btnAddNewGoods.Visibility = Visibility.Collapsed;
                 }
 
-                if (Var.gUser.IsAdmin == 1 || Var.gUser.GoodsImport == 1)
+                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.GoodsImport == 1)
                 {
                     btnImportGoods.Visibility = Visibility.Visible;
                 }
@@ -233,7 +233,7 @@ namespace seltalor.GoodsFolder
                 }
 
                 // Both branches collapse the Export button, so it is hidden for every user.
-                if (Var.gUser.IsAdmin == 1 || Var.gUser.GoodsExport == 1)
+                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.GoodsExport == 1)
                 {
                     btnExportGoods.Visibility = Visibility.Collapsed;
                 }
@@ -265,11 +265,11 @@ namespace seltalor.GoodsFolder
                 #region 成本
                 // Cost columns need admin or the ViewCost right; the big-unit cost column
                 // additionally needs double units enabled.
-                if (Var.gUser.IsAdmin == 1 || Var.gUser.ViewCost == 1)
+                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.ViewCost == 1)
                 {
                     grd.Columns[GRID_INDEX_PURCHASE_PRICE_S].Visibility = System.Windows.Visibility.Visible;
 
-                    if (Var.gSysParas.EnabledDoubleUnits)
+                    if (gVar.gSysParas.EnabledDoubleUnits)
                     {
                         grd.Columns[GRID_INDEX_PURCHASE_PRICE_B].Visibility = System.Windows.Visibility.Visible;
                     }
@@ -289,10 +289,10 @@ namespace seltalor.GoodsFolder
                 // Walks Price 1 to Price 5 from index 13 upward, one column per level.
                 int intColumnIndex = GRID_INDEX_DEFINE_PRICE1;
 
-                if (Var.gSysParas.EnabledUDFPriceLevel1)
+                if (gVar.gSysParas.EnabledUDFPriceLevel1)
                 {
                     grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[intColumnIndex].Header = Var.gSysParas.UDFPriceLevelName1;
+                    grd.Columns[intColumnIndex].Header = gVar.gSysParas.UDFPriceLevelName1;
                 }
                 else
                 {
@@ -300,10 +300,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColumnIndex = intColumnIndex + 1;
 
-                if (Var.gSysParas.EnabledUDFPriceLevel2)
+                if (gVar.gSysParas.EnabledUDFPriceLevel2)
                 {
                     grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[intColumnIndex].Header = Var.gSysParas.UDFPriceLevelName2;
+                    grd.Columns[intColumnIndex].Header = gVar.gSysParas.UDFPriceLevelName2;
                 }
                 else
                 {
@@ -311,10 +311,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColumnIndex = intColumnIndex + 1;
 
-                if (Var.gSysParas.EnabledUDFPriceLevel3)
+                if (gVar.gSysParas.EnabledUDFPriceLevel3)
                 {
                     grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[intColumnIndex].Header = Var.gSysParas.UDFPriceLevelName3;
+                    grd.Columns[intColumnIndex].Header = gVar.gSysParas.UDFPriceLevelName3;
                 }
                 else
                 {
@@ -322,10 +322,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColumnIndex = intColumnIndex + 1;
 
-                if (Var.gSysParas.EnabledUDFPriceLevel4)
+                if (gVar.gSysParas.EnabledUDFPriceLevel4)
                 {
                     grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[intColumnIndex].Header = Var.gSysParas.UDFPriceLevelName4;
+                    grd.Columns[intColumnIndex].Header = gVar.gSysParas.UDFPriceLevelName4;
                 }
                 else
                 {
@@ -333,10 +333,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColumnIndex = intColumnIndex + 1;
 
-                if (Var.gSysParas.EnabledUDFPriceLevel5)
+                if (gVar.gSysParas.EnabledUDFPriceLevel5)
                 {
                     grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[intColumnIndex].Header = Var.gSysParas.UDFPriceLevelName5;
+                    grd.Columns[intColumnIndex].Header = gVar.gSysParas.UDFPriceLevelName5;
                 }
                 else
                 {
@@ -348,7 +348,7 @@ namespace seltalor.GoodsFolder
                 #region 多单位
                 // The big-unit columns are shown only when double units are enabled; inside them,
                 // each custom price column is still governed by its own price-level switch.
-                if (Var.gSysParas.EnabledDoubleUnits)
+                if (gVar.gSysParas.EnabledDoubleUnits)
                 {
                     grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN].Visibility = System.Windows.Visibility.Visible;
                     grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 1].Visibility = System.Windows.Visibility.Visible;
@@ -356,10 +356,10 @@ namespace seltalor.GoodsFolder
                     grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 3].Visibility = System.Windows.Visibility.Visible;
                     grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 4].Visibility = System.Windows.Visibility.Visible;
 
-                    if (Var.gSysParas.EnabledUDFPriceLevel1)
+                    if (gVar.gSysParas.EnabledUDFPriceLevel1)
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Header = Var.gSysParas.UDFPriceLevelName1;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Header = gVar.gSysParas.UDFPriceLevelName1;
                     }
                     else
                     {
@@ -367,40 +367,40 @@ namespace seltalor.GoodsFolder
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Visibility = System.Windows.Visibility.Collapsed;
                     }
 
-                    if (Var.gSysParas.EnabledUDFPriceLevel2)
+                    if (gVar.gSysParas.EnabledUDFPriceLevel2)
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Header = Var.gSysParas.UDFPriceLevelName2;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Header = gVar.gSysParas.UDFPriceLevelName2;
                     }
                     else
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Visibility = System.Windows.Visibility.Collapsed;
                     }
 
-                    if (Var.gSysParas.EnabledUDFPriceLevel3)
+                    if (gVar.gSysParas.EnabledUDFPriceLevel3)
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Header = Var.gSysParas.UDFPriceLevelName3;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Header = gVar.gSysParas.UDFPriceLevelName3;
                     }
                     else
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Visibility = System.Windows.Visibility.Collapsed;
                     }
 
-                    if (Var.gSysParas.EnabledUDFPriceLevel4)
+                    if (gVar.gSysParas.EnabledUDFPriceLevel4)
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Header = Var.gSysParas.UDFPriceLevelName4;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Header = gVar.gSysParas.UDFPriceLevelName4;
                     }
                     else
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Visibility = System.Windows.Visibility.Collapsed;
                     }
 
-                    if (Var.gSysParas.EnabledUDFPriceLevel5)
+                    if (gVar.gSysParas.EnabledUDFPriceLevel5)
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 9].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 9].Header = Var.gSysParas.UDFPriceLevelName5;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 9].Header = gVar.gSysParas.UDFPriceLevelName5;
                     }
                     else
                     {
@@ -429,50 +429,50 @@ namespace seltalor.GoodsFolder
                 #endregion
 
                 #region 其它字段
-                if (Var.gSysParas.EnabledGoodsUDF1)
+                if (gVar.gSysParas.EnabledGoodsUDF1)
                 {
                     grd.Columns[GRID_INDEX_UDF1].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[GRID_INDEX_UDF1].Header = Var.gSysParas.GoodsUDFName1;
+                    grd.Columns[GRID_INDEX_UDF1].Header = gVar.gSysParas.GoodsUDFName1;
                 }
                 else
                 {
                     grd.Columns[GRID_INDEX_UDF1].Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (Var.gSysParas.EnabledGoodsUDF2)
+                if (gVar.gSysParas.EnabledGoodsUDF2)
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 1].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[GRID_INDEX_UDF1 + 1].Header = Var.gSysParas.GoodsUDFName2;
+                    grd.Columns[GRID_INDEX_UDF1 + 1].Header = gVar.gSysParas.GoodsUDFName2;
                 }
                 else
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 1].Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (Var.gSysParas.EnabledGoodsUDF3)
+                if (gVar.gSysParas.EnabledGoodsUDF3)
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 2].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[GRID_INDEX_UDF1 + 2].Header = Var.gSysParas.GoodsUDFName3;
+                    grd.Columns[GRID_INDEX_UDF1 + 2].Header = gVar.gSysParas.GoodsUDFName3;
                 }
                 else
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 2].Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (Var.gSysParas.EnabledGoodsUDF4)
+                if (gVar.gSysParas.EnabledGoodsUDF4)
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 3].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[GRID_INDEX_UDF1 + 3].Header = Var.gSysParas.GoodsUDFName4;
+                    grd.Columns[GRID_INDEX_UDF1 + 3].Header = gVar.gSysParas.GoodsUDFName4;
                 }
                 else
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 3].Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (Var.gSysParas.EnabledGoodsUDF5)
+                if (gVar.gSysParas.EnabledGoodsUDF5)
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 4].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[GRID_INDEX_UDF1 + 4].Header = Var.gSysParas.GoodsUDFName5;
+                    grd.Columns[GRID_INDEX_UDF1 + 4].Header = gVar.gSysParas.GoodsUDFName5;
                 }
                 else
                 {
@@ -482,7 +482,7 @@ namespace seltalor.GoodsFolder
                 #endregion
 
                 #region 条码
-                if (Var.gSysParas.EnabledBarcode)
+                if (gVar.gSysParas.EnabledBarcode)
                 {
                     grd.Columns[GRID_INDEX_BARCODE].Visibility = System.Windows.Visibility.Visible;
                 }
@@ -493,7 +493,7 @@ namespace seltalor.GoodsFolder
                 #endregion
 
                 #region 商品位置
-                if (Var.gSysParas.EnabledGoodsLocation)
+                if (gVar.gSysParas.EnabledGoodsLocation)
                 {
                     grd.Columns[GRID_INDEX_GOODS_LOCATION].Visibility = System.Windows.Visibility.Visible;
                 }
@@ -521,7 +521,7 @@ namespace seltalor.GoodsFolder
             {
                 LoadGoodsFromDB(blnNeedCloseCnn, blnNeedGetTotalRec);
                 ShowGoodsForPaging(mintCurPage);
-                Var.NeedRefreshGoods_Goods = false;
+                gVar.NeedRefreshGoods_Goods = false;
             }
             catch (Exception ex)
             {
@@ -580,11 +580,11 @@ namespace seltalor.GoodsFolder
                 strSQL = "select distinct goods.goods_id,goods_code,barcode,goods_category.category_name,goods_name," +
                       " brand.brand_name,model,spec,tblsmall_unit.unit_name as small_unit_name,goods.remark,goods.is_valid, " +
                       "DATE_FORMAT(goods.created_datetime,'%Y-%m-%d %H:%i:%s') as created_datetime_new, " +
-                      "FORMAT(goods.initial_qty+ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id),0) ," + Var.gSysParas.QtyDecimalPlaces + ")  as  inventory_small_unit, ";
+                      "FORMAT(goods.initial_qty+ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id),0) ," + gVar.gSysParas.QtyDecimalPlaces + ")  as  inventory_small_unit, ";
 
                 // The location column is selected only when locations are enabled; the grid column
                 // at index 38 is collapsed otherwise.
-                if (Var.gSysParas.EnabledGoodsLocation)
+                if (gVar.gSysParas.EnabledGoodsLocation)
                 {
                     strSQL = strSQL + "(SELECT GROUP_CONCAT( goods_initial.location SEPARATOR ',')  from goods_initial where goods_initial.goods_id=goods.goods_id and  length(goods_initial.location)>0  GROUP BY goods_initial.goods_id ) as location_combination,";
                 }
@@ -593,7 +593,7 @@ namespace seltalor.GoodsFolder
                 // ShowGoodsForPaging fills in on the client.
                 strSQL = strSQL + " goods_pic.small_pic as small_pic_new," +
                       "0 as already_got_small_pic, '' as inventory_big_unit,0 as already_got_inventory_big_unit, " +
-                      "if (goods.is_valid=0," + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10060")) + "," + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10059")) + ")  as goods_status_note, " +
+                      "if (goods.is_valid=0," + gFun.SngQuote(gFun.ReadTextFromLanguage("10060")) + "," + gFun.SngQuote(gFun.ReadTextFromLanguage("10059")) + ")  as goods_status_note, " +
                       "(CASE goods.is_valid  " +
                       "when 1 then 'Black'  " +
                       "else 'Red' " +
@@ -601,38 +601,38 @@ namespace seltalor.GoodsFolder
                       "enabled_double_units,unit_conversion_rate," +
 
                 "if(enabled_double_units=0,null,CONCAT_WS('','1',tblbig_unit.unit_name,'=', " +
-                "FORMAT(unit_conversion_rate," + Var.gSysParas.ConversationRateDecimalPlaces + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
+                "FORMAT(unit_conversion_rate," + gVar.gSysParas.ConversationRateDecimalPlaces + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
 
                       "tblbig_unit.unit_name as big_unit_name,purchase_price_big_unit,retail_price_big_unit,wholesale_price_big_unit, " +
-                      " FORMAT(retail_price," + Var.gSysParas.PriceDecimalPlaces + ") as retail_price_new, " +
-                      " FORMAT(wholesale_price," + Var.gSysParas.PriceDecimalPlaces + ") as wholesale_price_new, " +
-                      " FORMAT(purchase_price," + Var.gSysParas.PriceDecimalPlaces + ") as purchase_price_new, " +
-                      " FORMAT(udf_price1," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price1_new, " +
-                      " FORMAT(udf_price2," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price2_new, " +
-                      " FORMAT(udf_price3," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price3_new, " +
-                      " FORMAT(udf_price4," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price4_new, " +
-                      " FORMAT(udf_price5," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price5_new, " +
+                      " FORMAT(retail_price," + gVar.gSysParas.PriceDecimalPlaces + ") as retail_price_new, " +
+                      " FORMAT(wholesale_price," + gVar.gSysParas.PriceDecimalPlaces + ") as wholesale_price_new, " +
+                      " FORMAT(purchase_price," + gVar.gSysParas.PriceDecimalPlaces + ") as purchase_price_new, " +
+                      " FORMAT(udf_price1," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price1_new, " +
+                      " FORMAT(udf_price2," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price2_new, " +
+                      " FORMAT(udf_price3," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price3_new, " +
+                      " FORMAT(udf_price4," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price4_new, " +
+                      " FORMAT(udf_price5," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price5_new, " +
                       " goods.udf1,goods.udf2,goods.udf3,goods.udf4,goods.udf5, " +
-                      " FORMAT(retail_price_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as retail_price_big_unit_new, " +
-                      " FORMAT(wholesale_price_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as wholesale_price_big_unit_new, " +
-                      " FORMAT(purchase_price_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as purchase_price_big_unit_new, " +
-                      " FORMAT(udf_price1_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price1_big_unit_new, " +
-                      " FORMAT(udf_price2_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price2_big_unit_new, " +
-                      " FORMAT(udf_price3_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price3_big_unit_new, " +
-                      " FORMAT(udf_price4_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price4_big_unit_new, " +
-                      " FORMAT(udf_price5_big_unit," + Var.gSysParas.PriceDecimalPlaces + ") as udf_price5_big_unit_new, " +
-                      " FORMAT(goods.initial_qty," + Var.gSysParas.QtyDecimalPlaces + ") as initial_qty_new, " +
-                      " FORMAT(goods.initial_unit_cost," + Var.gSysParas.PriceDecimalPlaces + ") as initial_unit_cost_new, " +
-                      " FORMAT(goods.initial_amount," + Var.gSysParas.AmountDecimalPlaces + ") as initial_amount_new, " +
-                      " (case when " + Var.gUser.IsAdmin + "=1 " +
+                      " FORMAT(retail_price_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as retail_price_big_unit_new, " +
+                      " FORMAT(wholesale_price_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as wholesale_price_big_unit_new, " +
+                      " FORMAT(purchase_price_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as purchase_price_big_unit_new, " +
+                      " FORMAT(udf_price1_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price1_big_unit_new, " +
+                      " FORMAT(udf_price2_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price2_big_unit_new, " +
+                      " FORMAT(udf_price3_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price3_big_unit_new, " +
+                      " FORMAT(udf_price4_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price4_big_unit_new, " +
+                      " FORMAT(udf_price5_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price5_big_unit_new, " +
+                      " FORMAT(goods.initial_qty," + gVar.gSysParas.QtyDecimalPlaces + ") as initial_qty_new, " +
+                      " FORMAT(goods.initial_unit_cost," + gVar.gSysParas.PriceDecimalPlaces + ") as initial_unit_cost_new, " +
+                      " FORMAT(goods.initial_amount," + gVar.gSysParas.AmountDecimalPlaces + ") as initial_amount_new, " +
+                      " (case when " + gVar.gUser.IsAdmin + "=1 " +
                       " then 1 " +
-                      " when " + Var.gUser.GoodsEdit + "=1" +
+                      " when " + gVar.gUser.GoodsEdit + "=1" +
                       " then 1 " +
                       " else 0 " +
                       " end) as has_right_edit, " +
-                      " (case when " + Var.gUser.IsAdmin + "=1 " +
+                      " (case when " + gVar.gUser.IsAdmin + "=1 " +
                       " then 1 " +
-                      " when " + Var.gUser.GoodsDelete + "=1" +
+                      " when " + gVar.gUser.GoodsDelete + "=1" +
                       " then 1 " +
                       " else 0 " +
                       " end) as has_right_delete ";
@@ -652,25 +652,25 @@ namespace seltalor.GoodsFolder
                 strSQL = strSQL + strOtherSQL;
 
                 //where
-                strWhere = " where goods.owner_id=" + Var.gstrOwnerID;
+                strWhere = " where goods.owner_id=" + gVar.gstrOwnerID;
 
                 strKeywords = txtKeywords.Text.Trim();
                 if (strKeywords.Length > 0)
                 {
-                    strWhere = strWhere + " and (goods.goods_name like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "brand.brand_name like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.goods_code like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.barcode like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.model like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.remark like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.spec like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods_category.category_name like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.other  like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.udf1 like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.udf2 like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.udf3 like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.udf4 like " + PblFunction.SqlLike(strKeywords) + " or " +
-                          "goods.udf5 like " + PblFunction.SqlLike(strKeywords) +
+                    strWhere = strWhere + " and (goods.goods_name like " + gFun.SqlLike(strKeywords) + " or " +
+                          "brand.brand_name like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.goods_code like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.barcode like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.model like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.remark like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.spec like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods_category.category_name like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.other  like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.udf1 like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.udf2 like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.udf3 like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.udf4 like " + gFun.SqlLike(strKeywords) + " or " +
+                          "goods.udf5 like " + gFun.SqlLike(strKeywords) +
                           ")";
                 }
 
@@ -823,7 +823,7 @@ namespace seltalor.GoodsFolder
                     for (intRow = 0; intRow < mDataSetGoods.Tables[0].Rows.Count; intRow++)
                     {
                         #region inventory big unit
-                        if (Var.gSysParas.EnabledDoubleUnits)
+                        if (gVar.gSysParas.EnabledDoubleUnits)
                         {
                             // Each row is converted once; the flag set at the end lets later
                             // redraws of the same data set skip rows already done.
@@ -834,10 +834,10 @@ namespace seltalor.GoodsFolder
                                 // Rate of small units per big unit, rounded to the configured
                                 // places. A rate of 0 leaves the cell empty instead of dividing by
                                 // zero.
-                                decBase = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[intRow]["unit_conversion_rate"].ToString()), Var.gSysParas.ConversationRateDecimalPlaces);
+                                decBase = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[intRow]["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
                                 if (decBase != 0)
                                 {
-                                    decBig = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[intRow]["inventory_small_unit"].ToString()), Var.gSysParas.QtyDecimalPlaces);
+                                    decBig = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[intRow]["inventory_small_unit"].ToString()), gVar.gSysParas.QtyDecimalPlaces);
 
                                     // Despite its name intTotalSmall holds whole big units.
                                     // Example: 30 small units at rate 12 gives 2 big and a
@@ -848,7 +848,7 @@ namespace seltalor.GoodsFolder
 
                                     if (decSmall != 0)
                                     {
-                                        strInventoryBigUnit = intTotalSmall.ToString() + mDataSetGoods.Tables[0].Rows[intRow]["big_unit_name"].ToString() + (Math.Round(decSmall, Var.gSysParas.QtyDecimalPlaces)).ToString() + mDataSetGoods.Tables[0].Rows[intRow]["small_unit_name"].ToString();
+                                        strInventoryBigUnit = intTotalSmall.ToString() + mDataSetGoods.Tables[0].Rows[intRow]["big_unit_name"].ToString() + (Math.Round(decSmall, gVar.gSysParas.QtyDecimalPlaces)).ToString() + mDataSetGoods.Tables[0].Rows[intRow]["small_unit_name"].ToString();
                                     }
                                     else
                                     {
@@ -921,10 +921,10 @@ namespace seltalor.GoodsFolder
 
                 mstrSelectedIDLevelSysFlag = selectData["id_level_issys"].ToString();
                 // Part 0 of "id-level-sysflag" is the category id and part 1 its level.
-                mstrCurCategoryID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
-                mintCurLevelID = int.Parse(PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-'));
+                mstrCurCategoryID = gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
+                mintCurLevelID = int.Parse(gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-'));
 
-                TreeViewItem parentTreeViewItem = PblFunction.GetParentTreeViewItem(selectedItem);
+                TreeViewItem parentTreeViewItem = gFun.GetParentTreeViewItem(selectedItem);
                 if (parentTreeViewItem != null)
                 {
                     DataRowView parentSelectData = (DataRowView)parentTreeViewItem.Header;
@@ -981,11 +981,11 @@ namespace seltalor.GoodsFolder
                 strCode = MysqlClass.GetOneFieldValue("select goods_code from goods where goods_id=" + strID);
                 if (DeleteClass.GoodsIsUsed(strID))
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30057"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30057"));
                     return;
                 }
 
-                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30020") + "\n" + PblFunction.ReadTextFromLanguage("21500") + strCode, "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                if (MessageBox.Show(gFun.ReadTextFromLanguage("30020") + "\n" + gFun.ReadTextFromLanguage("21500") + strCode, "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     if (DeleteClass.DeleteGoods(true, strID))
                     {
@@ -999,7 +999,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         ShowGoodsForPaging(mintCurPage);
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30018"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
                     }
                 }
 
@@ -1109,14 +1109,14 @@ namespace seltalor.GoodsFolder
                 }
                 else
                 {
-                    if (Var.NeedRefreshCategory_Goods)
+                    if (gVar.NeedRefreshCategory_Goods)
                     {
                         LoadCategory();
                         SelectFirstTreeViewItem();
                     }
                     else
                     {
-                        if (Var.NeedRefreshGoods_Goods)
+                        if (gVar.NeedRefreshGoods_Goods)
                         {
                             RefreshDatagrid();
                         }
@@ -1203,26 +1203,26 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (Var.gblnIsUsingOnlineTrial && Var.gblnHasExpired)
+                if (gVar.gblnIsUsingOnlineTrial && gVar.gblnHasExpired)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30058"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30058"));
                     return;
                 }
 
                 // The import window sets the refresh flags; this screen reloads only the parts it
                 // reports as changed.
-                Var.NeedRefreshGoods_Goods = false;
+                gVar.NeedRefreshGoods_Goods = false;
 
                 GoodsImportWindow oWin = new GoodsImportWindow();
                 oWin.Owner = (MainWindow)Window.GetWindow(this);
                 oWin.ShowDialog();
 
-                if (Var.NeedRefreshCategory_Goods)
+                if (gVar.NeedRefreshCategory_Goods)
                 {
                     LoadCategory();
                 }
 
-                if (Var.NeedRefreshGoods_Goods)
+                if (gVar.NeedRefreshGoods_Goods)
                 {
                     RefreshDatagrid();
                 }
@@ -1239,14 +1239,14 @@ namespace seltalor.GoodsFolder
         /// </summary>
         private void btnGoodsCategorySettings_Click(object sender, RoutedEventArgs e)
         {
-            Var.NeedRefreshCategory_Goods = false;
+            gVar.NeedRefreshCategory_Goods = false;
 
             CategoryWindow oWin = new CategoryWindow();
             oWin.Owner = (MainWindow)Window.GetWindow(this);
             oWin.ReceiveData(0);
             oWin.ShowDialog();
 
-            if (Var.NeedRefreshCategory_Goods)
+            if (gVar.NeedRefreshCategory_Goods)
             {
                 LoadCategory();
             }
@@ -1279,7 +1279,7 @@ namespace seltalor.GoodsFolder
 
                 // Cleared so a reload happens only if the initial-data window sets the flag; the
                 // reload keeps the page and the stored total.
-                Var.NeedRefreshGoods_Goods = false;
+                gVar.NeedRefreshGoods_Goods = false;
 
                 GoodsInitialWindow oWin = new GoodsInitialWindow();
 
@@ -1287,7 +1287,7 @@ namespace seltalor.GoodsFolder
                 oWin.ReceiveData(strID);
                 oWin.ShowDialog();
 
-                if (Var.NeedRefreshGoods_Goods)
+                if (gVar.NeedRefreshGoods_Goods)
                 {
                     RefreshDatagrid(true, false);
                 }
@@ -1319,7 +1319,7 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                Var.NeedRefreshGoods_Goods = false;
+                gVar.NeedRefreshGoods_Goods = false;
 
                 GoodsLocationWindow oWin = new GoodsLocationWindow();
 
@@ -1327,7 +1327,7 @@ namespace seltalor.GoodsFolder
                 oWin.ReceiveData(strID);
                 oWin.ShowDialog();
 
-                if (Var.NeedRefreshGoods_Goods)
+                if (gVar.NeedRefreshGoods_Goods)
                 {
                     RefreshDatagrid(true, false);
                 }
@@ -1348,7 +1348,7 @@ namespace seltalor.GoodsFolder
 
             try
             {
-                if (Var.gUser.IsAdmin == 1 || Var.gUser.GoodsEdit == 1)
+                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.GoodsEdit == 1)
                 {
                     blnReturn = true;
                 }
@@ -1400,7 +1400,7 @@ namespace seltalor.GoodsFolder
         /// </summary>
         private void grd_MouseLeave(object sender, MouseEventArgs e)
         {
-            Var.SmallTooltip.IsOpen = false;
+            gVar.SmallTooltip.IsOpen = false;
         }
 
         private void cboWarehouse_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1424,7 +1424,7 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                Var.NeedRefreshGoods_Goods = false;
+                gVar.NeedRefreshGoods_Goods = false;
 
                 GoodsLocationWindow oWin = new GoodsLocationWindow();
 
@@ -1432,7 +1432,7 @@ namespace seltalor.GoodsFolder
                 oWin.ReceiveData(strID);
                 oWin.ShowDialog();
 
-                if (Var.NeedRefreshGoods_Goods)
+                if (gVar.NeedRefreshGoods_Goods)
                 {
                     RefreshDatagrid(true, false);
                 }
@@ -1502,12 +1502,12 @@ namespace seltalor.GoodsFolder
 
                                 if (intIsEnable == 1)
                                 {
-                                    strGoodsStatus = PblFunction.ReadTextFromLanguage("10059");
+                                    strGoodsStatus = gFun.ReadTextFromLanguage("10059");
                                     strStatusColor = "Black";
                                 }
                                 else
                                 {
-                                    strGoodsStatus = PblFunction.ReadTextFromLanguage("10060");
+                                    strGoodsStatus = gFun.ReadTextFromLanguage("10060");
                                     strStatusColor = "Red";
                                 }
 
@@ -1584,18 +1584,18 @@ namespace seltalor.GoodsFolder
                     SelectFirstTreeViewItem();
                 }
 
-                string parentID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
-                string strLevelID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-');
+                string parentID = gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
+                string strLevelID = gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-');
 
-                if (int.Parse(PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 2, '-')) == 1 && int.Parse(strLevelID) == 1)
+                if (int.Parse(gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 2, '-')) == 1 && int.Parse(strLevelID) == 1)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30059"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30059"));
                     return;
                 }
 
                 if (int.Parse(strLevelID) >= 4)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30047"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30047"));
                     return;
                 }
 
@@ -1604,7 +1604,7 @@ namespace seltalor.GoodsFolder
                 oWin.Owner = (MainWindow)Window.GetWindow(this);
                 oWin.ShowDialog();
 
-                if (Var.NeedRefreshCategory_Goods)
+                if (gVar.NeedRefreshCategory_Goods)
                 {
                     LoadCategory();
                     SelectTreeViewByID(parentID);
@@ -1630,31 +1630,31 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                string strID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
-                string strLevelID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-');
-                string strSysFlag = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 2, '-');
+                string strID = gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
+                string strLevelID = gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-');
+                string strSysFlag = gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 2, '-');
 
                 if (int.Parse(strLevelID) == 0)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30036"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30036"));
                     return;
                 }
 
                 if (int.Parse(strSysFlag) == 1)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30045"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30045"));
                     return;
                 }
 
-                string strParentID = PblFunction.SeparateStr(mstrParentIDLevelSysFlag, 0, '-');
-                string strParentLevelID = PblFunction.SeparateStr(mstrParentIDLevelSysFlag, 1, '-');
+                string strParentID = gFun.SeparateStr(mstrParentIDLevelSysFlag, 0, '-');
+                string strParentLevelID = gFun.SeparateStr(mstrParentIDLevelSysFlag, 1, '-');
 
                 CategoryEditWindow oWin = new CategoryEditWindow();
                 oWin.PassParameters(2, strParentID, null, strParentLevelID, strID, mstrSelectedCategoryName);
                 oWin.Owner = (MainWindow)Window.GetWindow(this);
                 oWin.ShowDialog();
 
-                if (Var.NeedRefreshCategory_Goods)
+                if (gVar.NeedRefreshCategory_Goods)
                 {
                     LoadCategory();
                     SelectTreeViewByID(strID);
@@ -1687,20 +1687,20 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                string strID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
-                string strLevelID = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-');
-                string strSysFlag = PblFunction.SeparateStr(mstrSelectedIDLevelSysFlag, 2, '-');
+                string strID = gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 0, '-');
+                string strLevelID = gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 1, '-');
+                string strSysFlag = gFun.SeparateStr(mstrSelectedIDLevelSysFlag, 2, '-');
 
                 int intLevelID = int.Parse(strLevelID);
                 if (intLevelID == 0)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30037"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30037"));
                     return;
                 }
 
                 if (int.Parse(strSysFlag) == 1)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30046"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30046"));
                     return;
                 }
 
@@ -1712,18 +1712,18 @@ namespace seltalor.GoodsFolder
                 // goods are left pointing to a removed category.
                 if (MysqlClass.ExistedData("select * from goods where category_id in " + strAllCategoryID + " limit 0,1"))
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30060"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30060"));
                     return;
                 }
 
-                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30020") + "\n" + mstrSelectedCategoryName, "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                if (MessageBox.Show(gFun.ReadTextFromLanguage("30020") + "\n" + mstrSelectedCategoryName, "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     // Only a delete that removed at least one row rebuilds the tree and returns
                     // the selection to the root.
                     if (MysqlClass.ExecuteSQL("delete from  goods_category where category_id in " + strAllCategoryID) > 0)
                     {
-                        Var.NeedRefreshCategory_Goods = false;
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30018"));
+                        gVar.NeedRefreshCategory_Goods = false;
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
                         LoadCategory();
                         SelectFirstTreeViewItem();
                     }
@@ -1752,7 +1752,7 @@ namespace seltalor.GoodsFolder
                 // Marked handled so the click is not processed further up the tree.
                 e.Handled = true;
 
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
 
                 DataGridCellInfo objCell = grd.CurrentCell;
                 if (objCell.Column != null)
@@ -1772,7 +1772,7 @@ namespace seltalor.GoodsFolder
                         string strVal = ((TextBlock)objCell.Column.GetCellContent(objCell.Item)).Text;
                         if (strVal.Length > 0)
                         {
-                            SysFunction.CopyAndShowTooltip(strVal);
+                            sysFun.CopyAndShowTooltip(strVal);
                         }
                     }
                 }
@@ -1791,7 +1791,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
 
                 if (grd.SelectedItem != null)
                 {

@@ -35,15 +35,15 @@ namespace seltalor.GoodsFolder
                 }
                 else
                 {
-                    strRet = MysqlClass.GetOneFieldValue("select id from production_place where name=" + PblFunction.SngQuote(strName) + " and owner_id=" + Var.gstrOwnerID);
+                    strRet = MysqlClass.GetOneFieldValue("select id from production_place where name=" + gFun.SngQuote(strName) + " and owner_id=" + gVar.gstrOwnerID);
                     if (strRet == null)
                     {
                         //没有该生产地名称
 
                         //添加生产地
-                        if (MysqlClass.ExecuteSQL("insert into production_place(owner_id,name) values(" + Var.gstrOwnerID + "," + PblFunction.SngQuote(strName) + ")") > 0)
+                        if (MysqlClass.ExecuteSQL("insert into production_place(owner_id,name) values(" + gVar.gstrOwnerID + "," + gFun.SngQuote(strName) + ")") > 0)
                         {
-                            strRet = MysqlClass.GetOneFieldValue("SELECT max(id) as maxid from production_place where owner_id=" + Var.gstrOwnerID);
+                            strRet = MysqlClass.GetOneFieldValue("SELECT max(id) as maxid from production_place where owner_id=" + gVar.gstrOwnerID);
                         }
                     }
                 }
@@ -101,15 +101,15 @@ namespace seltalor.GoodsFolder
                 }
                 else
                 {
-                    strRet = MysqlClass.GetOneFieldValue("select grade_id from goods_grade where grade_name=" + PblFunction.SngQuote(strName) + " and owner_id=" + Var.gstrOwnerID);
+                    strRet = MysqlClass.GetOneFieldValue("select grade_id from goods_grade where grade_name=" + gFun.SngQuote(strName) + " and owner_id=" + gVar.gstrOwnerID);
                     if (strRet == null)
                     {
                         //没有该等级名称
 
                         //添加等级
-                        if (MysqlClass.ExecuteSQL("insert into goods_grade(owner_id,grade_name) values(" + Var.gstrOwnerID + "," + PblFunction.SngQuote(strName) + ")") > 0)
+                        if (MysqlClass.ExecuteSQL("insert into goods_grade(owner_id,grade_name) values(" + gVar.gstrOwnerID + "," + gFun.SngQuote(strName) + ")") > 0)
                         {
-                            strRet = MysqlClass.GetOneFieldValue("SELECT max(grade_id) as maxid from goods_grade  where owner_id=" + Var.gstrOwnerID);
+                            strRet = MysqlClass.GetOneFieldValue("SELECT max(grade_id) as maxid from goods_grade  where owner_id=" + gVar.gstrOwnerID);
                         }
                     }
                 }
@@ -208,7 +208,7 @@ namespace seltalor.GoodsFolder
                     mySqlCommand.Parameters.Add("@big_pic", MySqlDbType.MediumBlob);
 
                     mySqlCommand.Parameters[0].Value = strGoodsID;
-                    mySqlCommand.Parameters[1].Value = Var.gstrOwnerID;
+                    mySqlCommand.Parameters[1].Value = gVar.gstrOwnerID;
                     mySqlCommand.Parameters[2].Value = byteArraySmallPic;
                     mySqlCommand.Parameters[3].Value = byteArrayBigPic;
                 }
@@ -281,9 +281,9 @@ namespace seltalor.GoodsFolder
                                      + ",initial_amount=" + mlstInitial[intIndex].Amount;
 
                         //启用库位
-                        if (Var.gSysParas.EnabledGoodsLocation)
+                        if (gVar.gSysParas.EnabledGoodsLocation)
                         {
-                            strSQL += ",location=" + PblFunction.SngQuote(strGoodsLocation);
+                            strSQL += ",location=" + gFun.SngQuote(strGoodsLocation);
                         }
 
 
@@ -295,20 +295,20 @@ namespace seltalor.GoodsFolder
                         strSQL = "insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_qty_small_unit,initial_unit_cost,initial_amount";
 
                         //启用库位
-                        if (Var.gSysParas.EnabledGoodsLocation)
+                        if (gVar.gSysParas.EnabledGoodsLocation)
                         {
                             strSQL += ",location";
                         }
 
-                        strSQL += ") values(" + Var.gstrOwnerID + "," + strGoodsID + "," + mlstInitial[intIndex].WarehouseID
+                        strSQL += ") values(" + gVar.gstrOwnerID + "," + strGoodsID + "," + mlstInitial[intIndex].WarehouseID
                                 + "," + mlstInitial[intIndex].InitialQty
                                 + "," + mlstInitial[intIndex].InitialQty
                                 + "," + mlstInitial[intIndex].UnitCost
                                 + "," + mlstInitial[intIndex].Amount;
                         //启用库位
-                        if (Var.gSysParas.EnabledGoodsLocation)
+                        if (gVar.gSysParas.EnabledGoodsLocation)
                         {
-                            strSQL += "," + PblFunction.SngQuote(strGoodsLocation);
+                            strSQL += "," + gFun.SngQuote(strGoodsLocation);
                         }
 
                         strSQL += ")";
@@ -385,7 +385,7 @@ namespace seltalor.GoodsFolder
             {
                 if (mstrCurCategoryID.Length <= 0)
                 {
-                    mstrCurCategoryID = GoodsClass.GetOtherCategoryID(Var.gstrOwnerID);
+                    mstrCurCategoryID = GoodsClass.GetOtherCategoryID(gVar.gstrOwnerID);
                 }
 
                 if (mintOPType == 1)
@@ -394,36 +394,36 @@ namespace seltalor.GoodsFolder
                     + ",small_unit_id,big_unit_id,unit_conversion_rate,min_stock,max_stock,remark,supplier_id,other,udf1,udf2,udf3,udf4,udf5,is_multi_spec,spec"
                     + ",enabled_double_units,purchase_price_big_unit,retail_price_big_unit,wholesale_price_big_unit,brand_id"
                     + ",udf_price1,udf_price2,udf_price3,udf_price4,udf_price5,udf_price1_big_unit,udf_price2_big_unit,udf_price3_big_unit,udf_price4_big_unit,udf_price5_big_unit,owner_id)value("
-                    + PblFunction.SngQuote(strGoodsName) + "," + PblFunction.SngQuote(strGoodsCode) + "," + PblFunction.SngQuote(strBarcode) + ","
-                     + PblFunction.SngQuote(strModel) + "," + mstrCurCategoryID + "," + strProductionPalceID + "," + strGradeID + ","
+                    + gFun.SngQuote(strGoodsName) + "," + gFun.SngQuote(strGoodsCode) + "," + gFun.SngQuote(strBarcode) + ","
+                     + gFun.SngQuote(strModel) + "," + mstrCurCategoryID + "," + strProductionPalceID + "," + strGradeID + ","
                        + strPurchasePrice + "," + strRetailPrice + "," + strWholesalePrice + "," + strSmallUnitID + "," + strBigUnitID
-                             + "," + strConversionRate + "," + strMinStock + "," + strMaxStock + "," + PblFunction.SngQuote(strRemark) + ","
-                      + strSupplierID + "," + PblFunction.SngQuote(strOther) + ","
-                    + PblFunction.SngQuote(strUDF1) + "," + PblFunction.SngQuote(strUDF2) + "," + PblFunction.SngQuote(strUDF3) + ","
-                    + PblFunction.SngQuote(strUDF4) + "," + PblFunction.SngQuote(strUDF5) + "," + strIsMultiSpec + "," + PblFunction.SngQuote(strSpec) + ","
+                             + "," + strConversionRate + "," + strMinStock + "," + strMaxStock + "," + gFun.SngQuote(strRemark) + ","
+                      + strSupplierID + "," + gFun.SngQuote(strOther) + ","
+                    + gFun.SngQuote(strUDF1) + "," + gFun.SngQuote(strUDF2) + "," + gFun.SngQuote(strUDF3) + ","
+                    + gFun.SngQuote(strUDF4) + "," + gFun.SngQuote(strUDF5) + "," + strIsMultiSpec + "," + gFun.SngQuote(strSpec) + ","
                     + strEanbledDoubleUnits + "," + strPurchasePriceBigUnit + "," + strRetailPriceBigUnit + "," + strWholesalePriceBigUnit + "," + strBrandID +
                     "," + strUDFPrice1 + "," + strUDFPrice2 + "," + strUDFPrice3 + "," + strUDFPrice4 + "," + strUDFPrice5 + ","
                     + strUDFPrice1BigUnit + "," + strUDFPrice2BigUnit + "," + strUDFPrice3BigUnit + ","
-                    + strUDFPrice4BigUnit + "," + strUDFPrice5BigUnit + "," + Var.gstrOwnerID + ")";
+                    + strUDFPrice4BigUnit + "," + strUDFPrice5BigUnit + "," + gVar.gstrOwnerID + ")";
                 }
                 else
                 {
-                    strSQL = "update goods set  goods_name=" + PblFunction.SngQuote(strGoodsName) + ", goods_code =" + PblFunction.SngQuote(strGoodsCode)
-                    + ", barcode =" + PblFunction.SngQuote(strBarcode) + ", model=" + PblFunction.SngQuote(strModel)
+                    strSQL = "update goods set  goods_name=" + gFun.SngQuote(strGoodsName) + ", goods_code =" + gFun.SngQuote(strGoodsCode)
+                    + ", barcode =" + gFun.SngQuote(strBarcode) + ", model=" + gFun.SngQuote(strModel)
                     + ", category_id=" + mstrCurCategoryID + ", production_place_id=" + strProductionPalceID + ", grade_id=" + strGradeID
                     + ", purchase_price =" + strPurchasePrice + ", retail_price =" + strRetailPrice + ", wholesale_price=" + strWholesalePrice
                     + ", small_unit_id=" + strSmallUnitID + ", big_unit_id=" + strBigUnitID + ", unit_conversion_rate =" + strConversionRate
-                    + ", min_stock =" + strMinStock + ", max_stock=" + strMaxStock + ", remark=" + PblFunction.SngQuote(strRemark)
-                    + ", supplier_id=" + strSupplierID + ", other=" + PblFunction.SngQuote(strOther)
-                    + ", udf1=" + PblFunction.SngQuote(strUDF1) + ", udf2=" + PblFunction.SngQuote(strUDF2) + ", udf3=" + PblFunction.SngQuote(strUDF3)
-                    + ", udf4=" + PblFunction.SngQuote(strUDF4) + ", udf5=" + PblFunction.SngQuote(strUDF5) + ", is_multi_spec=" + strIsMultiSpec
-                    + ", spec=" + PblFunction.SngQuote(strSpec) + ", enabled_double_units=" + strEanbledDoubleUnits
+                    + ", min_stock =" + strMinStock + ", max_stock=" + strMaxStock + ", remark=" + gFun.SngQuote(strRemark)
+                    + ", supplier_id=" + strSupplierID + ", other=" + gFun.SngQuote(strOther)
+                    + ", udf1=" + gFun.SngQuote(strUDF1) + ", udf2=" + gFun.SngQuote(strUDF2) + ", udf3=" + gFun.SngQuote(strUDF3)
+                    + ", udf4=" + gFun.SngQuote(strUDF4) + ", udf5=" + gFun.SngQuote(strUDF5) + ", is_multi_spec=" + strIsMultiSpec
+                    + ", spec=" + gFun.SngQuote(strSpec) + ", enabled_double_units=" + strEanbledDoubleUnits
                     + ", purchase_price_big_unit=" + strPurchasePriceBigUnit + ", retail_price_big_unit=" + strRetailPriceBigUnit
                     + ", wholesale_price_big_unit=" + strWholesalePriceBigUnit + ",brand_id=" + strBrandID
                     + ",udf_price1=" + strUDFPrice1 + ",udf_price2=" + strUDFPrice2 + ",udf_price3=" + strUDFPrice3 + ",udf_price4=" + strUDFPrice4 + ",udf_price5=" + strUDFPrice5
                     + ",udf_price1_big_unit=" + strUDFPrice1BigUnit + ",udf_price2_big_unit=" + strUDFPrice2BigUnit + ",udf_price3_big_unit=" + strUDFPrice3BigUnit + ",udf_price4_big_unit=" + strUDFPrice4BigUnit
                     + ",udf_price5_big_unit=" + strUDFPrice5BigUnit
-                    + " where goods_id=" + mstrCurGoodsID + " and owner_id=" + Var.gstrOwnerID;
+                    + " where goods_id=" + mstrCurGoodsID + " and owner_id=" + gVar.gstrOwnerID;
                 }
 
 
@@ -454,12 +454,12 @@ namespace seltalor.GoodsFolder
 
             try
             {
-                if (MysqlClass.ExecuteSQL("insert goods_group(owner_id,remark) value(" + Var.gstrOwnerID + "," + PblFunction.SngQuote(strGoodsName + " " + strModel) + ")") <= 0)
+                if (MysqlClass.ExecuteSQL("insert goods_group(owner_id,remark) value(" + gVar.gstrOwnerID + "," + gFun.SngQuote(strGoodsName + " " + strModel) + ")") <= 0)
                 {
                     return null;
                 }
 
-                strGroupID = MysqlClass.GetOneFieldValue("select max(group_id) as max_id from goods_group  where owner_id=" + Var.gstrOwnerID);
+                strGroupID = MysqlClass.GetOneFieldValue("select max(group_id) as max_id from goods_group  where owner_id=" + gVar.gstrOwnerID);
             }
             catch (Exception e)
             {

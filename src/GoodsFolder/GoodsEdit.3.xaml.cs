@@ -39,7 +39,7 @@ namespace seltalor.GoodsFolder
                 //檢查是否錄入多規格數據
                 if (mlstSpecSource.Count <= 0)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30064"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30064"));
                     return false;
                 }
 
@@ -72,7 +72,7 @@ namespace seltalor.GoodsFolder
                 //檢查商品分類
                 if (mstrCurCategoryID.Length <= 0)
                 {
-                    mstrCurCategoryID = MyClass.GoodsClass.GetOtherCategoryID(MyClass.Var.gstrOwnerID);
+                    mstrCurCategoryID = MyClass.GoodsClass.GetOtherCategoryID(MyClass.gVar.gstrOwnerID);
                 }
 
                 //儲存商品
@@ -104,7 +104,7 @@ namespace seltalor.GoodsFolder
                     //檢查貨號
                     if (mlstSpecSource[i].GoodsCode == null || mlstSpecSource[i].GoodsCode.Length <= 0)
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30065"));
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30065"));
                         return false;
                     }
 
@@ -115,7 +115,7 @@ namespace seltalor.GoodsFolder
                         //檢查貨號是否已存在
                         if (MyClass.GoodsClass.ExistGoodsCode(mlstSpecSource[i].GoodsCode, false))
                         {
-                            MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30048") + "(" + mlstSpecSource[i].GoodsCode + ")");
+                            MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30048") + "(" + mlstSpecSource[i].GoodsCode + ")");
                             return false;
                         }
                     }
@@ -130,7 +130,7 @@ namespace seltalor.GoodsFolder
 
                             if (MyClass.GoodsClass.ExistGoodsCode(mlstSpecSource[i].GoodsCode, true, mlstSpecSource[i].GoodsID))
                             {
-                                MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30048") + "\n" + mlstSpecSource[i].GoodsCode);
+                                MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30048") + "\n" + mlstSpecSource[i].GoodsCode);
                                 return false;
                             }
                         }
@@ -139,7 +139,7 @@ namespace seltalor.GoodsFolder
                             //檢查貨號是否已存在
                             if (MyClass.GoodsClass.ExistGoodsCode(mlstSpecSource[i].GoodsCode, false))
                             {
-                                MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30048") + "\n" + mlstSpecSource[i].GoodsCode);
+                                MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30048") + "\n" + mlstSpecSource[i].GoodsCode);
                                 return false;
                             }
                         }
@@ -345,22 +345,22 @@ namespace seltalor.GoodsFolder
 
                         + "owner_id"
                         + ")value("
-                        + MyClass.PblFunction.SngQuote(strGoodsName) + ","
-                        + MyClass.PblFunction.SngQuote(strGoodsCode) + ","
-                        + MyClass.PblFunction.SngQuote(strBarcode) + ","
-                        + MyClass.PblFunction.SngQuote(strModel) + ","
+                        + MyClass.gFun.SngQuote(strGoodsName) + ","
+                        + MyClass.gFun.SngQuote(strGoodsCode) + ","
+                        + MyClass.gFun.SngQuote(strBarcode) + ","
+                        + MyClass.gFun.SngQuote(strModel) + ","
                         + mstrCurCategoryID + ","
-                        + strProductionPalceID + "," + strGradeID + "," + strPurchasePrice + "," + strRetailPrice + "," + strWholesalePrice + "," + strSmallUnitID + "," + strBigUnitID + "," + strConversionRate + "," + strMinStock + "," + strMaxStock + "," + MyClass.PblFunction.SngQuote(strRemark) + "," + strSupplierID + "," + MyClass.PblFunction.SngQuote(strOther) + "," + MyClass.PblFunction.SngQuote(strUDF1) + "," + MyClass.PblFunction.SngQuote(strUDF2) + "," + MyClass.PblFunction.SngQuote(strUDF3) + "," + MyClass.PblFunction.SngQuote(strUDF4) + "," + MyClass.PblFunction.SngQuote(strUDF5) + "," + strIsMultiSpec + "," + MyClass.PblFunction.SngQuote(strSpec) + "," + strEanbledDoubleUnits + "," + strPurchasePriceBigUnit + "," + strRetailPriceBigUnit + "," + strWholesalePriceBigUnit + "," + mstrCurGroupID + "," + strSpecID1 + "," + strSpecTypeID1 + "," + strSpecID11 + "," + strSpecID2 + "," + strSpecTypeID2 + "," + strSpecID22 + "," + strSpecID3 + "," + strSpecTypeID3 + "," + strSpecID33 + "," + strBrandID + "," + strUDFPrice1 + "," + strUDFPrice2 + "," + strUDFPrice3 + "," + strUDFPrice4 + "," + strUDFPrice5 + "," + strUDFPrice1BigUnit + "," + strUDFPrice2BigUnit + "," + strUDFPrice3BigUnit + "," + strUDFPrice4BigUnit + "," + strUDFPrice5BigUnit + "," + MyClass.Var.gstrOwnerID + ")";
+                        + strProductionPalceID + "," + strGradeID + "," + strPurchasePrice + "," + strRetailPrice + "," + strWholesalePrice + "," + strSmallUnitID + "," + strBigUnitID + "," + strConversionRate + "," + strMinStock + "," + strMaxStock + "," + MyClass.gFun.SngQuote(strRemark) + "," + strSupplierID + "," + MyClass.gFun.SngQuote(strOther) + "," + MyClass.gFun.SngQuote(strUDF1) + "," + MyClass.gFun.SngQuote(strUDF2) + "," + MyClass.gFun.SngQuote(strUDF3) + "," + MyClass.gFun.SngQuote(strUDF4) + "," + MyClass.gFun.SngQuote(strUDF5) + "," + strIsMultiSpec + "," + MyClass.gFun.SngQuote(strSpec) + "," + strEanbledDoubleUnits + "," + strPurchasePriceBigUnit + "," + strRetailPriceBigUnit + "," + strWholesalePriceBigUnit + "," + mstrCurGroupID + "," + strSpecID1 + "," + strSpecTypeID1 + "," + strSpecID11 + "," + strSpecID2 + "," + strSpecTypeID2 + "," + strSpecID22 + "," + strSpecID3 + "," + strSpecTypeID3 + "," + strSpecID33 + "," + strBrandID + "," + strUDFPrice1 + "," + strUDFPrice2 + "," + strUDFPrice3 + "," + strUDFPrice4 + "," + strUDFPrice5 + "," + strUDFPrice1BigUnit + "," + strUDFPrice2BigUnit + "," + strUDFPrice3BigUnit + "," + strUDFPrice4BigUnit + "," + strUDFPrice5BigUnit + "," + MyClass.gVar.gstrOwnerID + ")";
                     }
                     else
                     {
 
                         strGoodsID = mlstSpecSource[i].GoodsID;
                         strSql = "update goods set "
-                              + " goods_name=" + MyClass.PblFunction.SngQuote(strGoodsName)
-                              + ", goods_code =" + MyClass.PblFunction.SngQuote(strGoodsCode)
-                              + ", barcode =" + MyClass.PblFunction.SngQuote(strBarcode)
-                              + ", model=" + MyClass.PblFunction.SngQuote(strModel)
+                              + " goods_name=" + MyClass.gFun.SngQuote(strGoodsName)
+                              + ", goods_code =" + MyClass.gFun.SngQuote(strGoodsCode)
+                              + ", barcode =" + MyClass.gFun.SngQuote(strBarcode)
+                              + ", model=" + MyClass.gFun.SngQuote(strModel)
                               + ", category_id=" + mstrCurCategoryID
                               + ", production_place_id=" + strProductionPalceID
                               + ", grade_id=" + strGradeID
@@ -372,16 +372,16 @@ namespace seltalor.GoodsFolder
                               + ", unit_conversion_rate =" + strConversionRate
                               + ", min_stock =" + strMinStock
                               + ", max_stock=" + strMaxStock
-                              + ", remark=" + MyClass.PblFunction.SngQuote(strRemark)
+                              + ", remark=" + MyClass.gFun.SngQuote(strRemark)
                               + ", supplier_id=" + strSupplierID
-                              + ", other=" + MyClass.PblFunction.SngQuote(strOther)
-                              + ", udf1=" + MyClass.PblFunction.SngQuote(strUDF1)
-                              + ", udf2=" + MyClass.PblFunction.SngQuote(strUDF2)
-                              + ", udf3=" + MyClass.PblFunction.SngQuote(strUDF3)
-                              + ", udf4=" + MyClass.PblFunction.SngQuote(strUDF4)
-                              + ", udf5=" + MyClass.PblFunction.SngQuote(strUDF5)
+                              + ", other=" + MyClass.gFun.SngQuote(strOther)
+                              + ", udf1=" + MyClass.gFun.SngQuote(strUDF1)
+                              + ", udf2=" + MyClass.gFun.SngQuote(strUDF2)
+                              + ", udf3=" + MyClass.gFun.SngQuote(strUDF3)
+                              + ", udf4=" + MyClass.gFun.SngQuote(strUDF4)
+                              + ", udf5=" + MyClass.gFun.SngQuote(strUDF5)
                               + ", is_multi_spec=" + strIsMultiSpec
-                              + ", spec=" + MyClass.PblFunction.SngQuote(strSpec)
+                              + ", spec=" + MyClass.gFun.SngQuote(strSpec)
 
                               + ",has_spec_id_1 =" + strSpecID1
                               + ",spec_type_id_1 = " + strSpecTypeID1
@@ -416,9 +416,9 @@ namespace seltalor.GoodsFolder
 
 
 
-                              + ", remark=" + MyClass.PblFunction.SngQuote(strRemark)
+                              + ", remark=" + MyClass.gFun.SngQuote(strRemark)
 
-                              + " where goods_id=" + strGoodsID + " and owner_id=" + MyClass.Var.gstrOwnerID;
+                              + " where goods_id=" + strGoodsID + " and owner_id=" + MyClass.gVar.gstrOwnerID;
 
 
                     }
@@ -442,7 +442,7 @@ namespace seltalor.GoodsFolder
                     }
                     else
                     {
-                        strGoodsID = MyClass.GoodsClass.GetGoodsID(strGoodsCode, MyClass.Var.gstrOwnerID);
+                        strGoodsID = MyClass.GoodsClass.GetGoodsID(strGoodsCode, MyClass.gVar.gstrOwnerID);
                     }
 
                     //儲存商品期初數據
@@ -507,24 +507,24 @@ namespace seltalor.GoodsFolder
                             + "initial_qty_small_unit=" + SqlNumber(mlstSpecSource[intIndex].colInitial[i].InitialQty) + ","
                             + "initial_unit_cost=" + SqlNumber(mlstSpecSource[intIndex].colInitial[i].UnitCost) + ","
                             + "initial_amount=" + SqlNumber(mlstSpecSource[intIndex].colInitial[i].Amount);
-                        if (MyClass.Var.gSysParas.EnabledGoodsLocation == true)
+                        if (MyClass.gVar.gSysParas.EnabledGoodsLocation == true)
                         {
-                            strSql = strSql + ",location=" + MyClass.PblFunction.SngQuote(mlstSpecSource[intIndex].colInitial[i].GoodsLocation);
+                            strSql = strSql + ",location=" + MyClass.gFun.SngQuote(mlstSpecSource[intIndex].colInitial[i].GoodsLocation);
                         }
-                        strSql = strSql + " where goods_id = " + strGoodsID + " and warehouse_id=" + mlstSpecSource[intIndex].colInitial[i].WarehouseID + " and owner_id=" + MyClass.Var.gstrOwnerID;
+                        strSql = strSql + " where goods_id = " + strGoodsID + " and warehouse_id=" + mlstSpecSource[intIndex].colInitial[i].WarehouseID + " and owner_id=" + MyClass.gVar.gstrOwnerID;
                     }
                     else
                     {
                         //不存在,就插入
                         strSql = "insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_qty_small_unit,initial_unit_cost,initial_amount";
-                        if (MyClass.Var.gSysParas.EnabledGoodsLocation == true)
+                        if (MyClass.gVar.gSysParas.EnabledGoodsLocation == true)
                         {
                             strSql = strSql + ",location";
                         }
-                        strSql = strSql + " ) values(" + MyClass.Var.gstrOwnerID + "," + strGoodsID + "," + mlstSpecSource[intIndex].colInitial[i].WarehouseID + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].InitialQty) + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].InitialQty) + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].UnitCost) + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].Amount);
-                        if (MyClass.Var.gSysParas.EnabledGoodsLocation == true)
+                        strSql = strSql + " ) values(" + MyClass.gVar.gstrOwnerID + "," + strGoodsID + "," + mlstSpecSource[intIndex].colInitial[i].WarehouseID + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].InitialQty) + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].InitialQty) + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].UnitCost) + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].Amount);
+                        if (MyClass.gVar.gSysParas.EnabledGoodsLocation == true)
                         {
-                            strSql = strSql + "," + MyClass.PblFunction.SngQuote(mlstSpecSource[intIndex].colInitial[i].GoodsLocation);
+                            strSql = strSql + "," + MyClass.gFun.SngQuote(mlstSpecSource[intIndex].colInitial[i].GoodsLocation);
                         }
                         strSql = strSql + ")";
                     }
@@ -596,7 +596,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 MyClass.MysqlClass.CloseCnn();
-                if (MyClass.SysFunction.IsOverRestrictedQtyOfOthers("goods", true) == true)
+                if (MyClass.sysFun.IsOverRestrictedQtyOfOthers("goods", true) == true)
                 {
                     return;
                 }
@@ -608,7 +608,7 @@ namespace seltalor.GoodsFolder
                 string strGoodsName = txtGoodsName.Text.Trim().ToString();
                 if (strGoodsName.Length <= 0)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30066"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30066"));
                     return;
                 }
 
@@ -619,7 +619,7 @@ namespace seltalor.GoodsFolder
                     strGoodsCode = txtGoodsCode.Text.Trim().ToString();
                     if (strGoodsCode.Length <= 0)
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30065"));
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30065"));
                         return;
                     }
 
@@ -628,7 +628,7 @@ namespace seltalor.GoodsFolder
                         //檢查貨號是否已存在
                         if (MyClass.GoodsClass.ExistGoodsCode(strGoodsCode, false))
                         {
-                            MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30044"));
+                            MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30044"));
                             return;
                         }
 
@@ -639,7 +639,7 @@ namespace seltalor.GoodsFolder
                         //檢查貨號是否已存在
                         if (MyClass.GoodsClass.ExistGoodsCode(strGoodsCode, true, mstrCurGoodsID))
                         {
-                            MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30044"));
+                            MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30044"));
                             return;
                         }
                     }
@@ -720,7 +720,7 @@ namespace seltalor.GoodsFolder
                 string strSmallUnitID = null;
                 if (cboSmallUnit.Text.Trim().ToString().Length <= 0)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30067"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30067"));
                     return;
                 }
 
@@ -749,13 +749,13 @@ namespace seltalor.GoodsFolder
                     //大單位
                     if (cboBigUnit.Text.Trim().ToString().Length <= 0)
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30068"));
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30068"));
                         return;
                     }
 
                     if (txtConversionRate.Text.Trim().ToString().Length <= 0)
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30069"));
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30069"));
                         return;
                     }
 
@@ -765,7 +765,7 @@ namespace seltalor.GoodsFolder
 
                     if (decimal.Parse(strConversionRate) == 0)
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30070"));
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30070"));
                         return;
                     }
                     strEanbledDoubleUnits = "1";
@@ -773,7 +773,7 @@ namespace seltalor.GoodsFolder
 
                     if (strSmallUnitID == strBigUnitID)
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30071"));
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30071"));
                         return;
                     }
 
@@ -894,7 +894,7 @@ namespace seltalor.GoodsFolder
 
                     if (mintOPType == 1)
                     {
-                        strGoodsID = MyClass.GoodsClass.GetGoodsID(strGoodsCode, MyClass.Var.gstrOwnerID);
+                        strGoodsID = MyClass.GoodsClass.GetGoodsID(strGoodsCode, MyClass.gVar.gstrOwnerID);
                     }
                     else if (mintOPType == 2)
                     {
@@ -965,16 +965,16 @@ namespace seltalor.GoodsFolder
                         transaction.Commit();
                         MyClass.MysqlClass.CloseCnn();
                         mblnNeedToSavePicSingleSpec = false;
-                        MyClass.Var.NeedRefreshGoods_Goods = true;
+                        MyClass.gVar.NeedRefreshGoods_Goods = true;
                         ResetAfterSave();
                         if (mintOPType == 1)
                         {
                             ClearCtrlsAfterSave();
-                            MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30014"));
+                            MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30014"));
                         }
                         else if (mintOPType == 2)
                         {
-                            MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30014"));
+                            MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30014"));
                         }
 
                     }

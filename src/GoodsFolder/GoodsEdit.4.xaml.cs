@@ -136,7 +136,7 @@ namespace seltalor.GoodsFolder
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
                                 // Math.Round on a decimal rounds half to even. With
                                 // PriceDecimalPlaces = 2, 0.125 becomes 0.12, not 0.13.
-                                txtRetailPriceBigUnit.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtRetailPriceBigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
                         //批发价
@@ -147,7 +147,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtWholesalePriceBigUnit.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtWholesalePriceBigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -158,7 +158,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtPurchasePriceBigUnit.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtPurchasePriceBigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -172,7 +172,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtUDFPrice1BigUnit.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice1BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -183,7 +183,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtUDFPrice2BigUnit.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice2BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -194,7 +194,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtUDFPrice3BigUnit.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice3BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -207,7 +207,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtUDFPrice4BigUnit.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice4BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -218,7 +218,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtUDFPrice5BigUnit.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice5BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
                     }
@@ -238,7 +238,7 @@ namespace seltalor.GoodsFolder
                                 // as 4.29 with 2 decimal places. Converting that back gives 30.03,
                                 // so a round trip through both units can change the price.
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtRetailPrice.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtRetailPrice.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -249,7 +249,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtWholesalePrice.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtWholesalePrice.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -260,7 +260,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtPurchasePriceSingleSpec.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtPurchasePriceSingleSpec.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -272,7 +272,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtUDFPrice1.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice1.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -283,7 +283,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtUDFPrice2.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice2.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -294,7 +294,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtUDFPrice3.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice3.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -305,7 +305,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtUDFPrice4.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice4.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
 
@@ -317,7 +317,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtUDFPrice5.Text = Math.Round(deCalPrice, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice5.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                             }
                         }
                     }
@@ -343,7 +343,7 @@ namespace seltalor.GoodsFolder
 
             if (txtConversionRate.Text.Trim().ToString().Length <= 0)
             {
-                MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30035"));
+                MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30035"));
                 txtConversionRate.Focus();
                 return;
             }
@@ -362,7 +362,7 @@ namespace seltalor.GoodsFolder
 
             if (txtConversionRate.Text.Trim().ToString().Length <= 0)
             {
-                MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30035"));
+                MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30035"));
                 txtConversionRate.Focus();
                 return;
             }
@@ -382,7 +382,7 @@ namespace seltalor.GoodsFolder
 
                 if (strConversionRate.Length <= 0)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30049"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30049"));
                     txtConversionRate.Focus();
                     return;
                 }
@@ -396,42 +396,42 @@ namespace seltalor.GoodsFolder
                     // 自动使用小单位*转换率
                     if (mlstSpecSource[i].PurchasePrice != null && mlstSpecSource[i].PurchasePrice.Length > 0)
                     {
-                        mlstSpecSource[i].PurchasePriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].PurchasePrice) * deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].PurchasePriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].PurchasePrice) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].RetailPrice != null && mlstSpecSource[i].RetailPrice.Length > 0)
                     {
-                        mlstSpecSource[i].RetailPriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].RetailPrice) * deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].RetailPriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].RetailPrice) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].WholeSalePrice != null && mlstSpecSource[i].WholeSalePrice.Length > 0)
                     {
-                        mlstSpecSource[i].WholeSalePriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].WholeSalePrice) * deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].WholeSalePriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].WholeSalePrice) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice1 != null && mlstSpecSource[i].UDFPrice1.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice1BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice1) * deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice1BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice1) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice2 != null && mlstSpecSource[i].UDFPrice2.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice2BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice2) * deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice2BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice2) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice3 != null && mlstSpecSource[i].UDFPrice3.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice3BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice3) * deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice3BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice3) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice4 != null && mlstSpecSource[i].UDFPrice4.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice4BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice4) * deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice4BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice4) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice5 != null && mlstSpecSource[i].UDFPrice5.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice5BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice5) * deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice5BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice5) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
                 }
             }
@@ -453,7 +453,7 @@ namespace seltalor.GoodsFolder
 
                 if (strConversionRate.Length <= 0)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30049"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30049"));
                     txtConversionRate.Focus();
                     return;
                 }
@@ -465,42 +465,42 @@ namespace seltalor.GoodsFolder
                     // 自动使用大单位/转换率
                     if (mlstSpecSource[i].PurchasePriceBigUnit != null && mlstSpecSource[i].PurchasePriceBigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].PurchasePrice = Math.Round(decimal.Parse(mlstSpecSource[i].PurchasePriceBigUnit) / deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].PurchasePrice = Math.Round(decimal.Parse(mlstSpecSource[i].PurchasePriceBigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].RetailPriceBigUnit != null && mlstSpecSource[i].RetailPriceBigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].RetailPrice = Math.Round(decimal.Parse(mlstSpecSource[i].RetailPriceBigUnit) / deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].RetailPrice = Math.Round(decimal.Parse(mlstSpecSource[i].RetailPriceBigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].WholeSalePriceBigUnit != null && mlstSpecSource[i].WholeSalePriceBigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].WholeSalePrice = Math.Round(decimal.Parse(mlstSpecSource[i].WholeSalePriceBigUnit) / deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].WholeSalePrice = Math.Round(decimal.Parse(mlstSpecSource[i].WholeSalePriceBigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice1BigUnit != null && mlstSpecSource[i].UDFPrice1BigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice1 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice1BigUnit) / deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice1 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice1BigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice2BigUnit != null && mlstSpecSource[i].UDFPrice2BigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice2 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice2BigUnit) / deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice2 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice2BigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice3BigUnit != null && mlstSpecSource[i].UDFPrice3BigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice3 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice3BigUnit) / deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice3 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice3BigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice4BigUnit != null && mlstSpecSource[i].UDFPrice4BigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice4 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice4BigUnit) / deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice4 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice4BigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice5BigUnit != null && mlstSpecSource[i].UDFPrice5BigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice5 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice5BigUnit) / deTemp, MyClass.Var.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice5 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice5BigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
                 }
             }
@@ -625,7 +625,7 @@ namespace seltalor.GoodsFolder
                 mlstSpecSource[intRow].bytesPicBig = mlstSpecSource[intRow - 1].bytesPicBig;
                 mlstSpecSource[intRow].NeedToSavePic = true;
                 mlstSpecSource[intRow].ExistedPic = 1;
-                MyClass.PblFunction.ShowPicFromByteArray(imgSelect, mlstSpecSource[intRow].bytesPicSmall);
+                MyClass.gFun.ShowPicFromByteArray(imgSelect, mlstSpecSource[intRow].bytesPicSmall);
             }
             catch (Exception ex)
             {
@@ -713,20 +713,20 @@ namespace seltalor.GoodsFolder
             try
             {
                 string strTag = (sender as Button).Tag.ToString();
-                string strCategoryID = MyClass.PblFunction.SeparateStr(strTag, 0, '-');
+                string strCategoryID = MyClass.gFun.SeparateStr(strTag, 0, '-');
 
-                string strCategoryName = MyClass.PblFunction.SeparateStr(strTag, 1, '-');
+                string strCategoryName = MyClass.gFun.SeparateStr(strTag, 1, '-');
 
                 // The shared flag is cleared before the dialog opens. Only the dialog sets it, so
                 // afterwards it shows whether a spec was added this time.
-                MyClass.Var.NeedRefreshSpec_GoodsEdit = false;
+                MyClass.gVar.NeedRefreshSpec_GoodsEdit = false;
 
                 SpecEditWindow SEW = new SpecEditWindow();
                 SEW.Owner = (MainWindow)Window.GetWindow(this);
                 SEW.PassParameters(1, strCategoryID, strCategoryName, null, null);
                 SEW.ShowDialog();
 
-                if (MyClass.Var.NeedRefreshSpec_GoodsEdit)
+                if (MyClass.gVar.NeedRefreshSpec_GoodsEdit)
                 {
                     switch (intButtonNo)
                     {
@@ -744,7 +744,7 @@ namespace seltalor.GoodsFolder
                             return;
                     }
 
-                    MyClass.Var.NeedRefreshSpec_GoodsEdit = false;
+                    MyClass.gVar.NeedRefreshSpec_GoodsEdit = false;
                 }
             }
             catch (Exception ex)
@@ -771,17 +771,17 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                MyClass.Var.NeedRefreshSpecType_GoodsEdit = false;
+                MyClass.gVar.NeedRefreshSpecType_GoodsEdit = false;
 
                 SpecTypeEditWindow STEW = new SpecTypeEditWindow();
                 STEW.Owner = (MainWindow)Window.GetWindow(this);
                 STEW.PassParameters(1, null, null);
                 STEW.ShowDialog();
 
-                if (MyClass.Var.NeedRefreshSpecType_GoodsEdit)
+                if (MyClass.gVar.NeedRefreshSpecType_GoodsEdit)
                 {
                     LoadSpecTypeFromDB(true);
-                    MyClass.Var.NeedRefreshSpecType_GoodsEdit = false;
+                    MyClass.gVar.NeedRefreshSpecType_GoodsEdit = false;
                 }
             }
             catch (Exception ex)
@@ -825,7 +825,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 mintOPType = intOPType;
-                MyClass.SysFunction.SetSaveButtonContent(this.btnSave, intOPType);
+                MyClass.sysFun.SetSaveButtonContent(this.btnSave, intOPType);
                 // Closes any open connection first, so the loads below start with a fresh one.
                 MyClass.MysqlClass.CloseCnn();
 

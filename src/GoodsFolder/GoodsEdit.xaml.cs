@@ -19,7 +19,6 @@ using System.Data.OleDb;
 
 using MySql.Data.MySqlClient;
 using seltalor.MyClass;
-using seltalor.SaleFolder;
 using Microsoft.Win32;
 using seltalor.GoodsFolder;
 
@@ -131,7 +130,7 @@ namespace seltalor.GoodsFolder
                 }
                 strSQL = strSQL + " order by warehouse_name ";
                 MySqlCommand MyCommandTemp = new MySqlCommand(strSQL, MysqlClass.Connection);
-                MyCommandTemp.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
+                MyCommandTemp.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 drTemp = MyCommandTemp.ExecuteReader();
                 while (drTemp.Read())
                 {
@@ -222,7 +221,7 @@ namespace seltalor.GoodsFolder
                 }
                 strSQL = strSQL + " order by warehouse_name asc ";
                 MySqlCommand MyCommandTemp = new MySqlCommand(strSQL, MysqlClass.Connection);
-                MyCommandTemp.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
+                MyCommandTemp.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 drTemp = MyCommandTemp.ExecuteReader();
                 // Every warehouse gets a row with zero quantity, cost and amount first, so a
                 // warehouse with no saved opening stock still shows up as 0.
@@ -268,9 +267,9 @@ namespace seltalor.GoodsFolder
                                     // Values are rounded to the system's decimal places for
                                     // quantity, price and amount, e.g. 12.3456 with 2 quantity
                                     // places shows as 12.35.
-                                    mlstInitial[i].InitialQty = Math.Round(decimal.Parse(drTemp["initial_qty"].ToString()), Var.gSysParas.QtyDecimalPlaces).ToString();
-                                    mlstInitial[i].UnitCost = Math.Round(decimal.Parse(drTemp["initial_unit_cost"].ToString()), Var.gSysParas.PriceDecimalPlaces).ToString();
-                                    mlstInitial[i].Amount = Math.Round(decimal.Parse(drTemp["initial_amount"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
+                                    mlstInitial[i].InitialQty = Math.Round(decimal.Parse(drTemp["initial_qty"].ToString()), gVar.gSysParas.QtyDecimalPlaces).ToString();
+                                    mlstInitial[i].UnitCost = Math.Round(decimal.Parse(drTemp["initial_unit_cost"].ToString()), gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                    mlstInitial[i].Amount = Math.Round(decimal.Parse(drTemp["initial_amount"].ToString()), gVar.gSysParas.AmountDecimalPlaces).ToString();
                                     if (strSmallUnitName != null)
                                     {
                                         mlstInitial[i].UnitName = strSmallUnitName;
@@ -368,9 +367,9 @@ namespace seltalor.GoodsFolder
                         {
                             init.UnitName = strSmallUnitName;
                         }
-                        init.InitialQty = Math.Round(decimal.Parse(drTemp["initial_qty"].ToString()), Var.gSysParas.QtyDecimalPlaces).ToString();
-                        init.UnitCost = Math.Round(decimal.Parse(drTemp["initial_unit_cost"].ToString()), Var.gSysParas.PriceDecimalPlaces).ToString();
-                        init.Amount = Math.Round(decimal.Parse(drTemp["initial_amount"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
+                        init.InitialQty = Math.Round(decimal.Parse(drTemp["initial_qty"].ToString()), gVar.gSysParas.QtyDecimalPlaces).ToString();
+                        init.UnitCost = Math.Round(decimal.Parse(drTemp["initial_unit_cost"].ToString()), gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        init.Amount = Math.Round(decimal.Parse(drTemp["initial_amount"].ToString()), gVar.gSysParas.AmountDecimalPlaces).ToString();
                         init.GoodsLocation = drTemp["location"].ToString();
                         if (drTemp["location"] != null)
                         {
@@ -412,8 +411,8 @@ namespace seltalor.GoodsFolder
                         decAvgUnitCost = 0;
                     }
 
-                    mlstSpecSource[i].InitialTotalQty = Math.Round(decInitialTotalQty, Var.gSysParas.QtyDecimalPlaces).ToString();
-                    mlstSpecSource[i].AvgUnitCost = Math.Round(decAvgUnitCost, Var.gSysParas.PriceDecimalPlaces).ToString();
+                    mlstSpecSource[i].InitialTotalQty = Math.Round(decInitialTotalQty, gVar.gSysParas.QtyDecimalPlaces).ToString();
+                    mlstSpecSource[i].AvgUnitCost = Math.Round(decAvgUnitCost, gVar.gSysParas.PriceDecimalPlaces).ToString();
                     mlstSpecSource[i].GoodsAllLocation = strTmpAllGoodsLocation;
 
                     // The reader has already been closed and set to null above, so this block does
@@ -459,7 +458,7 @@ namespace seltalor.GoodsFolder
                 mstrCurCategoryName = null;
 
                 //是否显示条码列
-                if (Var.gSysParas.EnabledBarcode)
+                if (gVar.gSysParas.EnabledBarcode)
                 {
                     txtBarcode.Visibility = Visibility.Visible;
                     chkAutoGenBarcode.Visibility = Visibility.Visible;
@@ -496,9 +495,9 @@ namespace seltalor.GoodsFolder
                 grdSpecs.Columns[3].Visibility = Visibility.Collapsed;
 
                 //初始化库存资料界面
-                if (Var.gSysParas.EnabledGoodsLocation)
+                if (gVar.gSysParas.EnabledGoodsLocation)
                 {
-                    txtTitleOfInitialData.Text = PblFunction.ReadTextFromLanguage("10626"); //"初始化库存." & str商品单位	
+                    txtTitleOfInitialData.Text = gFun.ReadTextFromLanguage("10626"); //"初始化库存." & str商品单位	
                     // Column 5 of the single-variant grid and column
                     // INDEX_GOODS_LOCATION_MULTI_SPEC of grdSpecs hold the storage place, so they
                     // are shown only when storage places are enabled.
@@ -507,28 +506,28 @@ namespace seltalor.GoodsFolder
                 }
                 else
                 {
-                    txtTitleOfInitialData.Text = PblFunction.ReadTextFromLanguage("10043"); //"初始化库存"
+                    txtTitleOfInitialData.Text = gFun.ReadTextFromLanguage("10043"); //"初始化库存"
                     grdInitialDataSingleSpec.Columns[5].Visibility = Visibility.Collapsed;
                     grdSpecs.Columns[INDEX_GOODS_LOCATION_MULTI_SPEC].Visibility = Visibility.Collapsed;
                 }
 
                 //********加载下拉控件数据
-                string strSQL = "select * from brand where owner_id=" + Var.gstrOwnerID + " order by brand_name";
-                SysFunction.cboLoadFromDB(cboBrand, strSQL, true, false, 0);
+                string strSQL = "select * from brand where owner_id=" + gVar.gstrOwnerID + " order by brand_name";
+                sysFun.cboLoadFromDB(cboBrand, strSQL, true, false, 0);
 
-                strSQL = "select * from goods_grade where owner_id=" + Var.gstrOwnerID + " order by grade_id";
-                SysFunction.cboLoadFromDB(cboGrade, strSQL, true, false, 0);
+                strSQL = "select * from goods_grade where owner_id=" + gVar.gstrOwnerID + " order by grade_id";
+                sysFun.cboLoadFromDB(cboGrade, strSQL, true, false, 0);
 
-                strSQL = "select * from production_place where owner_id=" + Var.gstrOwnerID + " order by name";
-                SysFunction.cboLoadFromDB(cboProductionPlace, strSQL, true, false, 0);
+                strSQL = "select * from production_place where owner_id=" + gVar.gstrOwnerID + " order by name";
+                sysFun.cboLoadFromDB(cboProductionPlace, strSQL, true, false, 0);
 
-                strSQL = "select unit_id,unit_name from unit where owner_id=" + Var.gstrOwnerID + " order by unit_name";
+                strSQL = "select unit_id,unit_name from unit where owner_id=" + gVar.gstrOwnerID + " order by unit_name";
                 // The same unit list fills both the small-unit and the big-unit box, so either can
                 // pick any unit of the owner.
-                SysFunction.cboLoadFromDB(cboSmallUnit, strSQL, true, false, 0);
+                sysFun.cboLoadFromDB(cboSmallUnit, strSQL, true, false, 0);
 
-                strSQL = "select unit_id,unit_name from unit where owner_id=" + Var.gstrOwnerID + " order by unit_name";
-                SysFunction.cboLoadFromDB(cboBigUnit, strSQL, true, false, 0);
+                strSQL = "select unit_id,unit_name from unit where owner_id=" + gVar.gstrOwnerID + " order by unit_name";
+                sysFun.cboLoadFromDB(cboBigUnit, strSQL, true, false, 0);
 
                 imgRemovePic.Visibility = Visibility.Collapsed;
             }

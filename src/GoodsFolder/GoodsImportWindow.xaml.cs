@@ -39,12 +39,12 @@ namespace seltalor.GoodsFolder
                 //不是去导出数据
                 mblnIsImportingData = false;
 
-                Var.gblnNeedToCancelImportGoods = false;
+                gVar.gblnNeedToCancelImportGoods = false;
 
                 //-------------------------------------------------
-                if (Var.glstWarehouse.Count <= 0)
+                if (gVar.glstWarehouse.Count <= 0)
                 {
-                    SysFunction.LoadWarehouseFromDB();
+                    sysFun.LoadWarehouseFromDB();
                 }
             }
             catch (Exception Ex)
@@ -66,7 +66,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 //一单双位
-                if (Var.gSysParas.EnabledDoubleUnits)
+                if (gVar.gSysParas.EnabledDoubleUnits)
                 {
                     this.chkDoubleUnits.Visibility = Visibility.Visible;
                 }
@@ -97,7 +97,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 DataTable dt = new DataTable();
-                dt = MysqlClass.GetDataTable("select * from goods_spec_type where owner_id=" + Var.gstrOwnerID + " order by spec_type_id");
+                dt = MysqlClass.GetDataTable("select * from goods_spec_type where owner_id=" + gVar.gstrOwnerID + " order by spec_type_id");
                 spSpecType.Children.Clear();
                 mlstSpecType.Clear();
                 if (dt.Rows.Count > 0)
@@ -162,7 +162,7 @@ namespace seltalor.GoodsFolder
             string strSpecTypeID = chkSpecType.Tag.ToString();
             if (GetTotalCheckedSpecType() >= 3)
             {
-                MessageBox.Show(PblFunction.ReadTextFromLanguage("30075"));
+                MessageBox.Show(gFun.ReadTextFromLanguage("30075"));
                 chkSpecType.IsChecked = false;
                 return;
             }
@@ -211,7 +211,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 //2.2 按仓库创建列标题
-                oMySqlDataReader = new MySqlCommand("select warehouse_name from warehouse where is_valid=1 and owner_id=" + Var.gstrOwnerID + " order by warehouse_id", MysqlClass.Connection).ExecuteReader();
+                oMySqlDataReader = new MySqlCommand("select warehouse_name from warehouse where is_valid=1 and owner_id=" + gVar.gstrOwnerID + " order by warehouse_id", MysqlClass.Connection).ExecuteReader();
                 int colIndex = 28;
                 while (oMySqlDataReader.Read())
                 {
@@ -224,16 +224,16 @@ namespace seltalor.GoodsFolder
 
 
                     //开始创建列标题名称
-                    strField = PblFunction.ReadTextFromLanguage("10544");
+                    strField = gFun.ReadTextFromLanguage("10544");
                     if (blnDoubleUnits)
                     {
-                        strField = strField + PblFunction.ReadTextFromLanguage("21161");
+                        strField = strField + gFun.ReadTextFromLanguage("21161");
                     }
                     oSheet.Cells[4, colIndex] = strField;
                     oSheet.Cells[4, colIndex].Font.Bold = true;
 
                     //创建列标题名称
-                    oSheet.Cells[4, colIndex + 1] = PblFunction.ReadTextFromLanguage("21135");
+                    oSheet.Cells[4, colIndex + 1] = gFun.ReadTextFromLanguage("21135");
                     oSheet.Cells[4, colIndex + 1].Font.Bold = true;
                     colIndex = colIndex + 2;
                 }
@@ -324,12 +324,12 @@ namespace seltalor.GoodsFolder
                     intSpecTypeCount = GetTotalCheckedSpecType();
                     if (intSpecTypeCount > 3)
                     {
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30075"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30075"));
                         return;
                     }
                     if (intSpecTypeCount == 0)
                     {
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30076"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30076"));
                         return;
                     }
                 }
@@ -362,7 +362,7 @@ namespace seltalor.GoodsFolder
                 sheets = oExceWorkbook.Worksheets;
                 oSheet = (Worksheet)sheets.get_Item(1);  //第一个Sheet
                 //2.1 条码列
-                if (Var.gSysParas.EnabledBarcode)
+                if (gVar.gSysParas.EnabledBarcode)
                 {
                     oSheet.Range["B:B", missing].EntireColumn.Hidden = false;
                 }
@@ -417,33 +417,33 @@ namespace seltalor.GoodsFolder
 
                 //2.4 处理自定义
                 oSheet.Range["W:AA", missing].EntireColumn.Hidden = true;
-                if (Var.gSysParas.EnabledGoodsUDF)
+                if (gVar.gSysParas.EnabledGoodsUDF)
                 {
-                    if (Var.gSysParas.EnabledGoodsUDF1)
+                    if (gVar.gSysParas.EnabledGoodsUDF1)
                     {
                         oSheet.Range["W:W", missing].EntireColumn.Hidden = false;
-                        oSheet.Cells[4, "W"].value = Var.gSysParas.GoodsUDFName1;
+                        oSheet.Cells[4, "W"].value = gVar.gSysParas.GoodsUDFName1;
                     }
 
-                    if (Var.gSysParas.EnabledGoodsUDF2)
+                    if (gVar.gSysParas.EnabledGoodsUDF2)
                     {
                         oSheet.Range["X:X", missing].EntireColumn.Hidden = false;
-                        oSheet.Cells[4, "X"].value = Var.gSysParas.GoodsUDFName2;
+                        oSheet.Cells[4, "X"].value = gVar.gSysParas.GoodsUDFName2;
                     }
-                    if (Var.gSysParas.EnabledGoodsUDF3)
+                    if (gVar.gSysParas.EnabledGoodsUDF3)
                     {
                         oSheet.Range["Y:Y", missing].EntireColumn.Hidden = false;
-                        oSheet.Cells[4, "Y"].value = Var.gSysParas.GoodsUDFName3;
+                        oSheet.Cells[4, "Y"].value = gVar.gSysParas.GoodsUDFName3;
                     }
-                    if (Var.gSysParas.EnabledGoodsUDF4)
+                    if (gVar.gSysParas.EnabledGoodsUDF4)
                     {
                         oSheet.Range["Z:Z", missing].EntireColumn.Hidden = false;
-                        oSheet.Cells[4, "Z"].value = Var.gSysParas.GoodsUDFName4;
+                        oSheet.Cells[4, "Z"].value = gVar.gSysParas.GoodsUDFName4;
                     }
-                    if (Var.gSysParas.EnabledGoodsUDF5)
+                    if (gVar.gSysParas.EnabledGoodsUDF5)
                     {
                         oSheet.Range["AA:AA", missing].EntireColumn.Hidden = false;
-                        oSheet.Cells[4, "AA"].value = Var.gSysParas.GoodsUDFName5;
+                        oSheet.Cells[4, "AA"].value = gVar.gSysParas.GoodsUDFName5;
                     }
                 }
                 //3.4 自动创建数据表格
@@ -457,9 +457,9 @@ namespace seltalor.GoodsFolder
 
                 // 4.1获取默认文件名称
                 string strDestFileName2 = strTemplateFilePath.Substring(0, strTemplateFilePath.LastIndexOf("."));
-                strDestFileName2 = strDestFileName2 + PblFunction.GetCurTimeStr(false) + ".xlsx";
+                strDestFileName2 = strDestFileName2 + gFun.GetCurTimeStr(false) + ".xlsx";
                 SaveFileDialog oSaveFileDialog = new SaveFileDialog();
-                oSaveFileDialog.Title = PblFunction.ReadTextFromLanguage("10543");
+                oSaveFileDialog.Title = gFun.ReadTextFromLanguage("10543");
                 oSaveFileDialog.FileName = strDestFileName2;
                 oSaveFileDialog.DefaultExt = ".xlsx";
                 oSaveFileDialog.Filter = "Excel|*.xlsx";
@@ -528,7 +528,7 @@ namespace seltalor.GoodsFolder
                 string strFilePath = txtFilePath.Text;
                 if (strFilePath.Length <= 0)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30077"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30077"));
                     return;
                 }
 
@@ -549,7 +549,7 @@ namespace seltalor.GoodsFolder
                 if (colGoods.Count <= 0)
                 {
                     ShowProgressBar(0);
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30078"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30078"));
                     return;
                 }
 
@@ -564,17 +564,17 @@ namespace seltalor.GoodsFolder
                 //3.把数据插入到数据中去
                 if (InsertToDB(colGoods))
                 {
-                    Var.NeedRefreshGoods_Goods = true;
+                    gVar.NeedRefreshGoods_Goods = true;
                 }
                 else
                 {
                     ShowProgressBar(0);
                 }
                 //4.看是不是中途取消了
-                if (Var.gblnNeedToCancelImportGoods)
+                if (gVar.gblnNeedToCancelImportGoods)
                 {
                     ShowProgressBar(0);
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30079"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30079"));
                 }
             }
             catch (Exception Ex)
@@ -583,7 +583,7 @@ namespace seltalor.GoodsFolder
             }
             finally
             {
-                Var.gblnNeedToCancelImportGoods = false;
+                gVar.gblnNeedToCancelImportGoods = false;
                 mblnIsImportingData = false;
                 btnImport.IsEnabled = true;
                 System.Windows.Input.Mouse.OverrideCursor = null;
@@ -599,9 +599,9 @@ namespace seltalor.GoodsFolder
             int i;
             try
             {
-                if (MysqlClass.ExecuteSQL("insert into goods_group(owner_id,remark) values(" + Var.gstrOwnerID + "," + PblFunction.SngQuote(strGoodName) + ")") > 0)
+                if (MysqlClass.ExecuteSQL("insert into goods_group(owner_id,remark) values(" + gVar.gstrOwnerID + "," + gFun.SngQuote(strGoodName) + ")") > 0)
                 {
-                    string strGroupID = MysqlClass.GetOneFieldValue("select max(group_id)  as max_id from goods_group where owner_id=" + Var.gstrOwnerID);
+                    string strGroupID = MysqlClass.GetOneFieldValue("select max(group_id)  as max_id from goods_group where owner_id=" + gVar.gstrOwnerID);
                     for (i = intStartIndex; i <= intEndIndex; i++)
                     {
                         colGoods[i].GroupID = strGroupID;
@@ -673,7 +673,7 @@ namespace seltalor.GoodsFolder
             {
                 for (i = 0; i < colGoods.Count; i++)
                 {
-                    if (Var.gblnNeedToCancelImportGoods)
+                    if (gVar.gblnNeedToCancelImportGoods)
                     {
                         blnIsValid = false;
                         break;
@@ -682,14 +682,14 @@ namespace seltalor.GoodsFolder
                     //1.检查商品编码
                     if (colGoods[i].GoodsCode == null || colGoods[i].GoodsCode.Length <= 0)
                     {
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30065"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30065"));
                         blnIsValid = false;
                         break;
                     }
                     //2.检查基本单位
                     if (colGoods[i].SmallUnitName == null || colGoods[i].SmallUnitName.Length <= 0)
                     {
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30067"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30067"));
                         blnIsValid = false;
                         break;
                     }
@@ -697,7 +697,7 @@ namespace seltalor.GoodsFolder
                     //3.检查换算比例
                     if (colGoods[i].BigUnitName != null && colGoods[i].ConversionRate == null)
                     {
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30069"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30069"));
                         blnIsValid = false;
                         break;
                     }
@@ -719,7 +719,7 @@ namespace seltalor.GoodsFolder
                             if (oHashtable.Contains(colGoods[i].Barcode))
                             {
                                 blnIsValid = false;
-                                MessageBox.Show(PblFunction.ReadTextFromLanguage("30080") + "\n" + colGoods[i].Barcode);
+                                MessageBox.Show(gFun.ReadTextFromLanguage("30080") + "\n" + colGoods[i].Barcode);
                                 break;
                             }
                             else
@@ -856,9 +856,9 @@ namespace seltalor.GoodsFolder
             {
                 MysqlClass.CloseCnn();
                 //1.获得所有不为空的条码
-                DataTable dt = MysqlClass.GetDataTable("SELECT distinct barcode FROM goods WHERE isnull(barcode)=0 and owner_id=" + Var.gstrOwnerID + " order by barcode asc");
+                DataTable dt = MysqlClass.GetDataTable("SELECT distinct barcode FROM goods WHERE isnull(barcode)=0 and owner_id=" + gVar.gstrOwnerID + " order by barcode asc");
                 //2.开始事务
-                string strRootCategoryID = GoodsClass.GetRootCategoryID(Var.gstrOwnerID);
+                string strRootCategoryID = GoodsClass.GetRootCategoryID(gVar.gstrOwnerID);
                 string strField1;
                 trans = MysqlClass.Connection.BeginTransaction();
                 HandelGroupID(colGoods);
@@ -867,14 +867,14 @@ namespace seltalor.GoodsFolder
                 for (i = 0; i < colGoods.Count; i++)
                 {
                     //1.先看是不是已经取消
-                    if (Var.gblnNeedToCancelImportGoods)
+                    if (gVar.gblnNeedToCancelImportGoods)
                     {
                         blnIsSuccess = false;
                         break;
                     }
                     //2.检查商品编码是否存在
                     strField = colGoods[i].GoodsCode;
-                    if (MysqlClass.ExistedData("select * from goods where goods_code=" + PblFunction.SngQuote(strField) + " and owner_id=" + Var.gstrOwnerID))
+                    if (MysqlClass.ExistedData("select * from goods where goods_code=" + gFun.SngQuote(strField) + " and owner_id=" + gVar.gstrOwnerID))
                     {
                         continue;
                     }
@@ -886,7 +886,7 @@ namespace seltalor.GoodsFolder
                         {
                             blnIsSuccess = false;
                             blnSpecID1 = true;
-                            System.Windows.MessageBox.Show(PblFunction.ReadTextFromLanguage("30080") + "\n" + colGoods[i].Barcode);
+                            System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("30080") + "\n" + colGoods[i].Barcode);
                             break;
                         }
                     }
@@ -897,18 +897,18 @@ namespace seltalor.GoodsFolder
                     //4.1 商品分类检查
                     if (colGoods[i].CategoryName == null || colGoods[i].CategoryName.Length <= 0)
                     {
-                        strCategoryID = GoodsClass.GetOtherCategoryID(Var.gstrOwnerID);
+                        strCategoryID = GoodsClass.GetOtherCategoryID(gVar.gstrOwnerID);
                     }
                     else
                     {
-                        strField1 = "select category_id from goods_category where category_name=" + PblFunction.SngQuote(colGoods[i].CategoryName) + " and owner_id=" + Var.gstrOwnerID + "  order by level asc limit 0,1";
+                        strField1 = "select category_id from goods_category where category_name=" + gFun.SngQuote(colGoods[i].CategoryName) + " and owner_id=" + gVar.gstrOwnerID + "  order by level asc limit 0,1";
 
                         //4.1.1检查分类, 如果已有，则获得分类的strCategoryID
                         strCategoryID = MysqlClass.GetOneFieldValue(strField1);
                         //4.1.2如果没有，则插入到数据库
                         if (strCategoryID == null)
                         {
-                            if (MysqlClass.ExecuteSQL("insert into goods_category(owner_id,category_name,level,parent_category_id) values(" + Var.gstrOwnerID + "," + PblFunction.SngQuote(colGoods[i].CategoryName) + ",1," + strRootCategoryID + ")") > 0)
+                            if (MysqlClass.ExecuteSQL("insert into goods_category(owner_id,category_name,level,parent_category_id) values(" + gVar.gstrOwnerID + "," + gFun.SngQuote(colGoods[i].CategoryName) + ",1," + strRootCategoryID + ")") > 0)
                             {
                                 strCategoryID = MysqlClass.GetOneFieldValue(strField1);
                                 if (!blnNeedToUpdateCategoryList)
@@ -927,12 +927,12 @@ namespace seltalor.GoodsFolder
                     if (colGoods[i].ProductionPlace != null && colGoods[i].ProductionPlace.Length > 0)
                     {
                         //检查产地
-                        strField1 = "select id from production_place where name=" + PblFunction.SngQuote(colGoods[i].ProductionPlace) + " and owner_id=" + Var.gstrOwnerID + "";
+                        strField1 = "select id from production_place where name=" + gFun.SngQuote(colGoods[i].ProductionPlace) + " and owner_id=" + gVar.gstrOwnerID + "";
                         strProductionPlaceID = MysqlClass.GetOneFieldValue(strField1);
                         //如果没有，则插入到数据库
                         if (strProductionPlaceID == null)
                         {
-                            if (MysqlClass.ExecuteSQL("insert into production_place(owner_id,name) values(" + Var.gstrOwnerID + "," + PblFunction.SngQuote(colGoods[i].ProductionPlace) + ")") > 0)
+                            if (MysqlClass.ExecuteSQL("insert into production_place(owner_id,name) values(" + gVar.gstrOwnerID + "," + gFun.SngQuote(colGoods[i].ProductionPlace) + ")") > 0)
                             {
                                 strProductionPlaceID = MysqlClass.GetOneFieldValue(strField1);
                             }
@@ -948,12 +948,12 @@ namespace seltalor.GoodsFolder
                     if (colGoods[i].Grade != null && colGoods[i].Grade.Length > 0)
                     {
                         //检查等级
-                        strField1 = "select grade_id from goods_grade where grade_name=" + PblFunction.SngQuote(colGoods[i].Grade) + " and owner_id=" + Var.gstrOwnerID + "";
+                        strField1 = "select grade_id from goods_grade where grade_name=" + gFun.SngQuote(colGoods[i].Grade) + " and owner_id=" + gVar.gstrOwnerID + "";
                         strGradeID = MysqlClass.GetOneFieldValue(strField1);
                         //如果没有，则插入到数据库
                         if (strGradeID == null)
                         {
-                            if (MysqlClass.ExecuteSQL("insert into goods_grade(owner_id,grade_name) values(" + Var.gstrOwnerID + "," + PblFunction.SngQuote(colGoods[i].Grade) + ")") > 0)
+                            if (MysqlClass.ExecuteSQL("insert into goods_grade(owner_id,grade_name) values(" + gVar.gstrOwnerID + "," + gFun.SngQuote(colGoods[i].Grade) + ")") > 0)
                             {
                                 strGradeID = MysqlClass.GetOneFieldValue(strField1);
                             }
@@ -968,11 +968,11 @@ namespace seltalor.GoodsFolder
                     strSmallUnitID = null;
                     if (colGoods[i].SmallUnitName != null && colGoods[i].SmallUnitName.Length > 0)
                     {
-                        strField1 = "select unit_id from unit where unit_name=" + PblFunction.SngQuote(colGoods[i].SmallUnitName) + " and owner_id=" + Var.gstrOwnerID;
+                        strField1 = "select unit_id from unit where unit_name=" + gFun.SngQuote(colGoods[i].SmallUnitName) + " and owner_id=" + gVar.gstrOwnerID;
                         strSmallUnitID = MysqlClass.GetOneFieldValue(strField1);
                         if (strSmallUnitID == null)
                         {
-                            if (MysqlClass.ExecuteSQL("insert into unit(owner_id,unit_name) values(" + Var.gstrOwnerID + "," + PblFunction.SngQuote(colGoods[i].SmallUnitName) + ")") > 0)
+                            if (MysqlClass.ExecuteSQL("insert into unit(owner_id,unit_name) values(" + gVar.gstrOwnerID + "," + gFun.SngQuote(colGoods[i].SmallUnitName) + ")") > 0)
                             {
                                 strSmallUnitID = MysqlClass.GetOneFieldValue(strField1);
                             }
@@ -985,11 +985,11 @@ namespace seltalor.GoodsFolder
                     {
                         if (colGoods[i].BigUnitName != null && colGoods[i].BigUnitName.Length > 0)
                         {
-                            strField1 = "select unit_id from unit where unit_name=" + PblFunction.SngQuote(colGoods[i].BigUnitName) + " and owner_id=" + Var.gstrOwnerID + "";
+                            strField1 = "select unit_id from unit where unit_name=" + gFun.SngQuote(colGoods[i].BigUnitName) + " and owner_id=" + gVar.gstrOwnerID + "";
                             strBigUnitID = MysqlClass.GetOneFieldValue(strField1);
                             if (strBigUnitID == null)
                             {
-                                if (MysqlClass.ExecuteSQL("insert into unit(owner_id,unit_name) values(" + Var.gstrOwnerID + "," + PblFunction.SngQuote(colGoods[i].BigUnitName) + ")") > 0)
+                                if (MysqlClass.ExecuteSQL("insert into unit(owner_id,unit_name) values(" + gVar.gstrOwnerID + "," + gFun.SngQuote(colGoods[i].BigUnitName) + ")") > 0)
                                 {
                                     strBigUnitID = MysqlClass.GetOneFieldValue(strField1);
                                 }
@@ -1011,11 +1011,11 @@ namespace seltalor.GoodsFolder
                     {
                         //开始解规
                         HasSpecID1 = "1"; //标志有规格
-                        strField1 = "select spec_id from goods_spec where spec_type_id=" + SqlNumber(colGoods[i].SpecTypeID1.ToString()) + " and spec_name=" + PblFunction.SngQuote(colGoods[i].SpecName1) + " and owner_id=" + Var.gstrOwnerID;
+                        strField1 = "select spec_id from goods_spec where spec_type_id=" + SqlNumber(colGoods[i].SpecTypeID1.ToString()) + " and spec_name=" + gFun.SngQuote(colGoods[i].SpecName1) + " and owner_id=" + gVar.gstrOwnerID;
                         strSpecID1 = MysqlClass.GetOneFieldValue(strField1);
                         if (strSpecID1 == null)
                         {
-                            if (MysqlClass.ExecuteSQL("insert into goods_spec(owner_id,spec_type_id,spec_name) values(" + Var.gstrOwnerID + "," + SqlNumber(colGoods[i].SpecTypeID1.ToString()) + "," + PblFunction.SngQuote(colGoods[i].SpecName1) + ")") > 0)
+                            if (MysqlClass.ExecuteSQL("insert into goods_spec(owner_id,spec_type_id,spec_name) values(" + gVar.gstrOwnerID + "," + SqlNumber(colGoods[i].SpecTypeID1.ToString()) + "," + gFun.SngQuote(colGoods[i].SpecName1) + ")") > 0)
                             {
                                 strSpecID1 = MysqlClass.GetOneFieldValue(strField1);
                             }
@@ -1033,11 +1033,11 @@ namespace seltalor.GoodsFolder
                     {
                         //开始解规
                         HasSpecID2 = "1";
-                        strField1 = "select spec_id from goods_spec where spec_type_id=" + SqlNumber(colGoods[i].SpecTypeID2.ToString()) + " and spec_name=" + PblFunction.SngQuote(colGoods[i].SpecName2) + " and owner_id=" + Var.gstrOwnerID;
+                        strField1 = "select spec_id from goods_spec where spec_type_id=" + SqlNumber(colGoods[i].SpecTypeID2.ToString()) + " and spec_name=" + gFun.SngQuote(colGoods[i].SpecName2) + " and owner_id=" + gVar.gstrOwnerID;
                         strSpecID2 = MysqlClass.GetOneFieldValue(strField1);
                         if (strSpecID2 == null)
                         {
-                            if (MysqlClass.ExecuteSQL("insert into goods_spec(owner_id,spec_type_id,spec_name) values(" + Var.gstrOwnerID + "," + SqlNumber(colGoods[i].SpecTypeID2.ToString()) + "," + PblFunction.SngQuote(colGoods[i].SpecName2) + ")") > 0)
+                            if (MysqlClass.ExecuteSQL("insert into goods_spec(owner_id,spec_type_id,spec_name) values(" + gVar.gstrOwnerID + "," + SqlNumber(colGoods[i].SpecTypeID2.ToString()) + "," + gFun.SngQuote(colGoods[i].SpecName2) + ")") > 0)
                             {
                                 strSpecID2 = MysqlClass.GetOneFieldValue(strField1);
                             }
@@ -1055,11 +1055,11 @@ namespace seltalor.GoodsFolder
                     {
                         //开始解规
                         HasSpecID3 = "1"; //标志有规格
-                        strField1 = "select spec_id from goods_spec where spec_type_id=" + SqlNumber(colGoods[i].SpecTypeID3.ToString()) + " and spec_name=" + PblFunction.SngQuote(colGoods[i].SpecName3) + " and owner_id=" + Var.gstrOwnerID;
+                        strField1 = "select spec_id from goods_spec where spec_type_id=" + SqlNumber(colGoods[i].SpecTypeID3.ToString()) + " and spec_name=" + gFun.SngQuote(colGoods[i].SpecName3) + " and owner_id=" + gVar.gstrOwnerID;
                         strSpecID3 = MysqlClass.GetOneFieldValue(strField1);
                         if (strSpecID3 == null)
                         {
-                            if (MysqlClass.ExecuteSQL("insert into goods_spec(owner_id,spec_type_id,spec_name) values(" + Var.gstrOwnerID + "," + SqlNumber(colGoods[i].SpecTypeID3.ToString()) + "," + PblFunction.SngQuote(colGoods[i].SpecName3) + ")") > 0)
+                            if (MysqlClass.ExecuteSQL("insert into goods_spec(owner_id,spec_type_id,spec_name) values(" + gVar.gstrOwnerID + "," + SqlNumber(colGoods[i].SpecTypeID3.ToString()) + "," + gFun.SngQuote(colGoods[i].SpecName3) + ")") > 0)
                             {
                                 strSpecID3 = MysqlClass.GetOneFieldValue(strField1);
                             }
@@ -1100,25 +1100,25 @@ namespace seltalor.GoodsFolder
                                   "purchase_price,retail_price,wholesale_price,small_unit_id,big_unit_id,unit_conversion_rate,remark,is_multi_spec,spec,enabled_double_units,purchase_price_big_unit," +
                                   "retail_price_big_unit,wholesale_price_big_unit,group_id,has_spec_id_1,spec_type_id_1,spec_id_1,has_spec_id_2,spec_type_id_2,spec_id_2,has_spec_id_3" +
                                   ",spec_type_id_3,spec_id_3,brand_id,udf1,udf2,udf3,udf4,udf5" +
-                                  ")VALUES(" + Var.gstrOwnerID + "," +
-                                  PblFunction.SngQuote(colGoods[i].GoodsName) + "," +
-                                  PblFunction.SngQuote(colGoods[i].GoodsCode) + "," +
-                                  PblFunction.SngQuote(colGoods[i].Barcode) + "," +
-                                  PblFunction.SngQuote(colGoods[i].Model) + "," +
+                                  ")VALUES(" + gVar.gstrOwnerID + "," +
+                                  gFun.SngQuote(colGoods[i].GoodsName) + "," +
+                                  gFun.SngQuote(colGoods[i].GoodsCode) + "," +
+                                  gFun.SngQuote(colGoods[i].Barcode) + "," +
+                                  gFun.SngQuote(colGoods[i].Model) + "," +
                                   //分类，产地，等级，进货价，零售价，批发价，最小单位ID，最大单位ID，换算比例
                                   strCategoryID + "," + strProductionPlaceID + "," + strGradeID + "," +
                                   SqlNumber(colGoods[i].PurchasingPrice) + "," + SqlNumber(colGoods[i].RetailPrice) + "," +
                                   SqlNumber(colGoods[i].WholesalePrice) + "," + strSmallUnitID + "," +
                                   strBigUnitID + "," + SqlNumber(colGoods[i].ConversionRate) + "," +
-                                  PblFunction.SngQuote(colGoods[i].Remark) + "," + int.Parse(colGoods[i].IsMultiSpec).ToString(CultureInfo.InvariantCulture) + "," +
-                                  PblFunction.SngQuote(colGoods[i].Spec) + "," + int.Parse(colGoods[i].EnabledDoubleUnits).ToString(CultureInfo.InvariantCulture) + "," +
+                                  gFun.SngQuote(colGoods[i].Remark) + "," + int.Parse(colGoods[i].IsMultiSpec).ToString(CultureInfo.InvariantCulture) + "," +
+                                  gFun.SngQuote(colGoods[i].Spec) + "," + int.Parse(colGoods[i].EnabledDoubleUnits).ToString(CultureInfo.InvariantCulture) + "," +
                                   SqlNumber(colGoods[i].PurchasingPriceOfBigUnit) + "," +
                                   SqlNumber(colGoods[i].RetailPriceOfBigUnit) + "," + SqlNumber(colGoods[i].WholesalePriceOfBigUnit) + "," +
                                   SqlNumber(colGoods[i].GroupID) + "," + HasSpecID1 + "," + SqlNumber(colGoods[i].SpecTypeID1.ToString()) + "," + SqlNumber(colGoods[i].SpecID1) + "," +
                                   HasSpecID2 + "," + SqlNumber(colGoods[i].SpecTypeID2.ToString()) + "," + SqlNumber(colGoods[i].SpecID2) + "," +
                                   HasSpecID3 + "," + SqlNumber(colGoods[i].SpecTypeID3.ToString()) + "," + SqlNumber(colGoods[i].SpecID3) + "," +
                                   SqlNumber(colGoods[i].BrandID) + "," +
-                                  PblFunction.SngQuote(colGoods[i].UDF1) + "," + PblFunction.SngQuote(colGoods[i].UDF2) + "," + PblFunction.SngQuote(colGoods[i].UDF3) + "," + PblFunction.SngQuote(colGoods[i].UDF4) + "," + PblFunction.SngQuote(colGoods[i].UDF5) + ")";
+                                  gFun.SngQuote(colGoods[i].UDF1) + "," + gFun.SngQuote(colGoods[i].UDF2) + "," + gFun.SngQuote(colGoods[i].UDF3) + "," + gFun.SngQuote(colGoods[i].UDF4) + "," + gFun.SngQuote(colGoods[i].UDF5) + ")";
 
                     if (MysqlClass.ExecuteSQL(strField1) <= 0)
                     {
@@ -1153,10 +1153,10 @@ namespace seltalor.GoodsFolder
                     ShowProgressBar(100);
                     if (blnNeedToUpdateCategoryList)
                     {
-                        Var.NeedRefreshCategory_Goods = true;
+                        gVar.NeedRefreshCategory_Goods = true;
                     }
-                    Var.NeedRefreshGoods_Goods = true;
-                    System.Windows.MessageBox.Show(PblFunction.ReadTextFromLanguage("30311").Replace("?", intSuccessNum.ToString()) + "\n" + PblFunction.ReadTextFromLanguage("30312"));
+                    gVar.NeedRefreshGoods_Goods = true;
+                    System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("30311").Replace("?", intSuccessNum.ToString()) + "\n" + gFun.ReadTextFromLanguage("30312"));
                 }
                 else
                 {
@@ -1195,10 +1195,10 @@ namespace seltalor.GoodsFolder
             {
                 if (oGoods.InitialData != null && oGoods.InitialData.Count > 0)
                 {
-                    strGoodsID = MysqlClass.GetOneFieldValue("select goods_id from goods where goods_code= " + PblFunction.SngQuote(oGoods.GoodsCode) + " and owner_id=" + Var.gstrOwnerID);
+                    strGoodsID = MysqlClass.GetOneFieldValue("select goods_id from goods where goods_code= " + gFun.SngQuote(oGoods.GoodsCode) + " and owner_id=" + gVar.gstrOwnerID);
                     if (strGoodsID == null || strGoodsID.Length <= 0)
                     {
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30081"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30081"));
                         return false;
                     }
                     for (i = 0; i < oGoods.InitialData.Count; i++)
@@ -1206,7 +1206,7 @@ namespace seltalor.GoodsFolder
                         //a,插入warehouse_id
                         decAmount = decimal.Parse(oGoods.InitialData[i].InitialQTY) * decimal.Parse(oGoods.InitialData[i].InitialCost);
                         if (MysqlClass.ExecuteSQL("insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_unit_cost,initial_amount) values(" +
-                            Var.gstrOwnerID + "," + strGoodsID + "," +
+                            gVar.gstrOwnerID + "," + strGoodsID + "," +
                             SqlNumber(Convert.ToString(oGoods.InitialData[i].WarehouseID)) + "," +
                             decimal.Parse(oGoods.InitialData[i].InitialQTY).ToString(CultureInfo.InvariantCulture) + "," + decimal.Parse(oGoods.InitialData[i].InitialCost).ToString(CultureInfo.InvariantCulture) + "," +
                             (decAmount).ToString() +
@@ -1247,10 +1247,10 @@ namespace seltalor.GoodsFolder
         {
             if (mblnIsImportingData)
             {
-                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30082"), "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                if (MessageBox.Show(gFun.ReadTextFromLanguage("30082"), "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     e.Cancel = false;
-                    Var.gblnNeedToCancelImportGoods = true;
+                    gVar.gblnNeedToCancelImportGoods = true;
                 }
                 else
                 {

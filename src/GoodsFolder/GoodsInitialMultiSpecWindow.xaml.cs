@@ -51,7 +51,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (Var.gSysParas.EnabledGoodsLocation)
+                if (gVar.gSysParas.EnabledGoodsLocation)
                 {
                     // The location column appears only when goods locations are enabled
                     // system-wide.
@@ -79,7 +79,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (Var.gUser.IsAdmin == 1 || Var.gUser.ViewCost == 1)
+                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.ViewCost == 1)
                 {
                     // Columns 3 and 4 are unit cost and amount; they and the same-cost option are
                     // hidden from users without the cost right.
@@ -95,7 +95,7 @@ namespace seltalor.GoodsFolder
                     chkSameCost.Visibility = Visibility.Collapsed;
 
                 }
-                if (Var.gUser.IsAdmin == 1 || Var.gUser.GoodsAdd == 1 || Var.gUser.GoodsEdit==1)
+                if (gVar.gUser.IsAdmin == 1 || gVar.gUser.GoodsAdd == 1 || gVar.gUser.GoodsEdit==1)
                 {
                     btnSave.Visibility = Visibility.Visible;
                 }
@@ -162,8 +162,8 @@ namespace seltalor.GoodsFolder
 
                 // Totals are rounded only when written back, using the system decimal places for
                 // quantity and price.
-                mlstSpecSource[mintIndex].InitialTotalQty = Math.Round(decStockQty, Var.gSysParas.QtyDecimalPlaces).ToString();
-                mlstSpecSource[mintIndex].AvgUnitCost = Math.Round(decAvgUnitCost, Var.gSysParas.PriceDecimalPlaces).ToString();
+                mlstSpecSource[mintIndex].InitialTotalQty = Math.Round(decStockQty, gVar.gSysParas.QtyDecimalPlaces).ToString();
+                mlstSpecSource[mintIndex].AvgUnitCost = Math.Round(decAvgUnitCost, gVar.gSysParas.PriceDecimalPlaces).ToString();
                 mlstSpecSource[mintIndex].GoodsAllLocation  = strGoodsLocation;
                
 
@@ -256,7 +256,7 @@ namespace seltalor.GoodsFolder
 
                 strSql += " order by is_reserved desc,warehouse_name asc";
                 MySql.Data.MySqlClient.MySqlCommand mysqlCommand = new MySql.Data.MySqlClient.MySqlCommand(strSql, MyClass.MysqlClass.Connection);
-                mysqlCommand.Parameters.AddWithValue("@owner_id", MyClass.Var.gstrOwnerID);
+                mysqlCommand.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                 mysqlReader = mysqlCommand.ExecuteReader();
                 while (mysqlReader.Read())
                 {
@@ -294,9 +294,9 @@ namespace seltalor.GoodsFolder
 
                         if (string.Compare(mlstInitial[j].WarehouseID, strWarehouseID) == 0)
                         {
-                            mlstInitial[j].InitialQty = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].InitialQty), Var.gSysParas.QtyDecimalPlaces).ToString();
-                            mlstInitial[j].UnitCost = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].UnitCost), Var.gSysParas.PriceDecimalPlaces).ToString();
-                            mlstInitial[j].Amount = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].Amount), Var.gSysParas.AmountDecimalPlaces).ToString();
+                            mlstInitial[j].InitialQty = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].InitialQty), gVar.gSysParas.QtyDecimalPlaces).ToString();
+                            mlstInitial[j].UnitCost = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].UnitCost), gVar.gSysParas.PriceDecimalPlaces).ToString();
+                            mlstInitial[j].Amount = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].Amount), gVar.gSysParas.AmountDecimalPlaces).ToString();
                             mlstInitial[j].GoodsLocation = mlstSpecSource[intIndex].colInitial[i].GoodsLocation;
                             break;
                         }
@@ -385,12 +385,12 @@ namespace seltalor.GoodsFolder
         private void txtUnitCost_KeyDown(object sender, KeyEventArgs e)
         {
             // Typing is limited to decimals with the system's price decimal places.
-            e.Handled = MyClass.PblFunction.AllowTextBoxDecimal(sender, e, Var.gSysParas.PriceDecimalPlaces, false);
+            e.Handled = MyClass.gFun.AllowTextBoxDecimal(sender, e, gVar.gSysParas.PriceDecimalPlaces, false);
         }
 
         private void txtQty_KeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = MyClass.PblFunction.AllowTextBoxDecimal(sender, e, Var.gSysParas.QtyDecimalPlaces, false);
+            e.Handled = MyClass.gFun.AllowTextBoxDecimal(sender, e, gVar.gSysParas.QtyDecimalPlaces, false);
         }
 
         private void txtQty_TextChanged(object sender, TextChangedEventArgs e)

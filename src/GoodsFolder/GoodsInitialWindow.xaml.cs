@@ -97,14 +97,14 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (Var.gSysParas.EnabledGoodsLocation == true)
+                if (gVar.gSysParas.EnabledGoodsLocation == true)
                 {
-                    this.Title = PblFunction.ReadTextFromLanguage("10626");
+                    this.Title = gFun.ReadTextFromLanguage("10626");
                     this.grdInitialStock.Columns[5].Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    this.Title = PblFunction.ReadTextFromLanguage("10043");
+                    this.Title = gFun.ReadTextFromLanguage("10043");
                     this.grdInitialStock.Columns[5].Visibility = Visibility.Collapsed;
                 }
             }
@@ -126,7 +126,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if ((Var.gUser.IsAdmin == 1) || (Var.gUser.ViewCost == 1))
+                if ((gVar.gUser.IsAdmin == 1) || (gVar.gUser.ViewCost == 1))
                 {
                     grdInitialStock.Columns[3].Visibility = Visibility.Visible;
                     grdInitialStock.Columns[4].Visibility = Visibility.Visible;
@@ -139,9 +139,9 @@ namespace seltalor.GoodsFolder
                     this.chkSameCost.Visibility = Visibility.Collapsed;
                 }
 
-                if ((Var.gUser.IsAdmin == 1) ||
-                     (Var.gUser.GoodsAdd == 1) ||
-                     (Var.gUser.GoodsEdit == 1))
+                if ((gVar.gUser.IsAdmin == 1) ||
+                     (gVar.gUser.GoodsAdd == 1) ||
+                     (gVar.gUser.GoodsEdit == 1))
                 {
                     this.btnSave.Visibility = Visibility.Visible;
                 }
@@ -184,7 +184,7 @@ namespace seltalor.GoodsFolder
                 {
                     // When locations are disabled, strLocation stays empty. @location is still
                     // added below but the SQL does not reference it.
-                    if (Var.gSysParas.EnabledGoodsLocation == true)
+                    if (gVar.gSysParas.EnabledGoodsLocation == true)
                     {
                         strLocation = mlstInitial[i].GoodsLocation;
                         if (strLocation == null)
@@ -200,23 +200,23 @@ namespace seltalor.GoodsFolder
                         strSQL = "update goods_initial set initial_qty=@initial_qty,initial_qty_small_unit=@initial_qty"
                                                         + ",initial_unit_cost=@unit_cost"
                                                         + ",initial_amount=@amount";
-                        if (Var.gSysParas.EnabledGoodsLocation == true)
+                        if (gVar.gSysParas.EnabledGoodsLocation == true)
                             strSQL += ",location=@location";
                         strSQL += " where row_id=" + strSQLExisted;
                     }
                     else
                     {
                         strSQL = "insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_qty_small_unit,initial_unit_cost,initial_amount";
-                        if (Var.gSysParas.EnabledGoodsLocation == true)
+                        if (gVar.gSysParas.EnabledGoodsLocation == true)
                             strSQL += ",location";
-                        strSQL += ") values(" + Var.gstrOwnerID
+                        strSQL += ") values(" + gVar.gstrOwnerID
                                           + "," + mstrGoodsID
                                           + "," + mlstInitial[i].WarehouseID
                                           + ",@initial_qty"
                                           + ",@initial_qty"
                                           + ",@unit_cost"
                                           + ",@amount";
-                        if (Var.gSysParas.EnabledGoodsLocation == true)
+                        if (gVar.gSysParas.EnabledGoodsLocation == true)
                             strSQL += ",@location";
                         strSQL += ")";
                     }
@@ -272,8 +272,8 @@ namespace seltalor.GoodsFolder
                         // The refresh flag and the message are only applied after a successful
                         // commit.
                         myTrans.Commit();
-                        Var.NeedRefreshGoods_Goods = true;
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30014"));
+                        gVar.NeedRefreshGoods_Goods = true;
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30014"));
                     }
                     else
                         myTrans.Rollback();
@@ -355,7 +355,7 @@ namespace seltalor.GoodsFolder
 
                 mlstInitial.Clear();
                 myReader = (new MySqlCommand("select * from warehouse "
-                                    + " where owner_id=" + Var.gstrOwnerID
+                                    + " where owner_id=" + gVar.gstrOwnerID
                                         + " order by is_reserved desc,warehouse_name asc", MysqlClass.Connection)).ExecuteReader();
                 while (myReader.Read())
                 {
@@ -388,9 +388,9 @@ namespace seltalor.GoodsFolder
                     {
                         if (string.Compare(mlstInitial[iRow].WarehouseID, strWarehouseID) == 0)
                         {
-                            mlstInitial[iRow].InitialQty = Math.Round(decimal.Parse(myReader["initial_qty"].ToString()), Var.gSysParas.QtyDecimalPlaces).ToString();
-                            mlstInitial[iRow].UnitCost = Math.Round(decimal.Parse(myReader["initial_unit_cost"].ToString()), Var.gSysParas.PriceDecimalPlaces).ToString();
-                            mlstInitial[iRow].Amount = Math.Round(decimal.Parse(myReader["initial_amount"].ToString()), Var.gSysParas.AmountDecimalPlaces).ToString();
+                            mlstInitial[iRow].InitialQty = Math.Round(decimal.Parse(myReader["initial_qty"].ToString()), gVar.gSysParas.QtyDecimalPlaces).ToString();
+                            mlstInitial[iRow].UnitCost = Math.Round(decimal.Parse(myReader["initial_unit_cost"].ToString()), gVar.gSysParas.PriceDecimalPlaces).ToString();
+                            mlstInitial[iRow].Amount = Math.Round(decimal.Parse(myReader["initial_amount"].ToString()), gVar.gSysParas.AmountDecimalPlaces).ToString();
                             mlstInitial[iRow].GoodsLocation = myReader["location"].ToString();
                             break;
                         }
@@ -482,12 +482,12 @@ namespace seltalor.GoodsFolder
 
         private void txtUnitCost_KeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = PblFunction.AllowTextBoxDecimal(sender, e, Var.gSysParas.PriceDecimalPlaces, false);
+            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.gSysParas.PriceDecimalPlaces, false);
         }
 
         private void txtQty_KeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = PblFunction.AllowTextBoxDecimal(sender, e, Var.gSysParas.QtyDecimalPlaces, false);
+            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.gSysParas.QtyDecimalPlaces, false);
         }
 
 

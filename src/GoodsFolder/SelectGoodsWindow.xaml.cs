@@ -85,7 +85,7 @@ namespace seltalor.GoodsFolder
                 InitCtrls();
                 // This fills the page-size combo. Its SelectionChanged event is ignored at this
                 // point because mblnFirstTimeLoad is already true after InitVar.
-                SysFunction.cboLoadPaging(cboRowsOfEachPage, 0);
+                sysFun.cboLoadPaging(cboRowsOfEachPage, 0);
                 // Both visibility methods index grd.Columns, so they must run after
                 // InitializeComponent has built the columns.
                 SetVisibleForBigUnit();
@@ -102,7 +102,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 //条码的显示隐藏
-                if (Var.gSysParas.EnabledBarcode)
+                if (gVar.gSysParas.EnabledBarcode)
                 {
                     grd.Columns[GRID_INDEX_BARCODE].Visibility = Visibility.Visible;
                 }
@@ -113,10 +113,10 @@ namespace seltalor.GoodsFolder
 
                 //自定义列
                 int intColIndex = GRID_INDEX_CUSTOM_GOODS_PROPERTY;//UDF1是第13个字段，从第13个开始循环
-                if (Var.gSysParas.EnabledGoodsUDF1)
+                if (gVar.gSysParas.EnabledGoodsUDF1)
                 {
                     grd.Columns[intColIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intColIndex].Header = Var.gSysParas.GoodsUDFName1;
+                    grd.Columns[intColIndex].Header = gVar.gSysParas.GoodsUDFName1;
                 }
                 else
                 {
@@ -124,10 +124,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColIndex += 1;
 
-                if (Var.gSysParas.EnabledGoodsUDF2)
+                if (gVar.gSysParas.EnabledGoodsUDF2)
                 {
                     grd.Columns[intColIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intColIndex].Header = Var.gSysParas.GoodsUDFName2;
+                    grd.Columns[intColIndex].Header = gVar.gSysParas.GoodsUDFName2;
                 }
                 else
                 {
@@ -135,10 +135,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColIndex += 1;
 
-                if (Var.gSysParas.EnabledGoodsUDF3)
+                if (gVar.gSysParas.EnabledGoodsUDF3)
                 {
                     grd.Columns[intColIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intColIndex].Header = Var.gSysParas.GoodsUDFName3;
+                    grd.Columns[intColIndex].Header = gVar.gSysParas.GoodsUDFName3;
                 }
                 else
                 {
@@ -146,10 +146,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColIndex += 1;
 
-                if (Var.gSysParas.EnabledGoodsUDF4)
+                if (gVar.gSysParas.EnabledGoodsUDF4)
                 {
                     grd.Columns[intColIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intColIndex].Header = Var.gSysParas.GoodsUDFName4;
+                    grd.Columns[intColIndex].Header = gVar.gSysParas.GoodsUDFName4;
                 }
                 else
                 {
@@ -157,10 +157,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColIndex += 1;
 
-                if (Var.gSysParas.EnabledGoodsUDF5)
+                if (gVar.gSysParas.EnabledGoodsUDF5)
                 {
                     grd.Columns[intColIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intColIndex].Header = Var.gSysParas.GoodsUDFName5;
+                    grd.Columns[intColIndex].Header = gVar.gSysParas.GoodsUDFName5;
                 }
                 else
                 {
@@ -265,10 +265,10 @@ namespace seltalor.GoodsFolder
                     ",goods_pic.small_pic,tblsmall_unit.unit_name as small_unit_name,tblbig_unit.unit_name as big_unit_name, " +
                     "FORMAT(goods.initial_qty+ifnull((select sum(stock_io.qty_small_unit) from stock_io " +
                     "where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id),0) ," +
-                    Var.gSysParas.QtyDecimalPlaces.ToString() + ")" +
+                    gVar.gSysParas.QtyDecimalPlaces.ToString() + ")" +
                     " as  inventory_small_unit, if(enabled_double_units=0,1,0) as" +
                     " updated_qty_big_unit,if(enabled_double_units=0,null,CONCAT_WS('','1',tblbig_unit.unit_name,'=',FORMAT(unit_conversion_rate," +
-                    Var.gSysParas.ConversationRateDecimalPlaces.ToString() + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
+                    gVar.gSysParas.ConversationRateDecimalPlaces.ToString() + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
                     "tblsmall_unit.unit_name as small_unit_name,tblbig_unit.unit_name as big_unit_name," +
                     "purchase_price_big_unit,"+
                     "\tretail_price_big_unit,wholesale_price_big_unit ";
@@ -286,7 +286,7 @@ namespace seltalor.GoodsFolder
                 // Only valid goods that belong to the current owner are listed. The same WHERE
                 // text is reused by the count query, so the total and the rows always use one
                 // filter.
-                strCondition = " where goods.owner_id=" + Var.gstrOwnerID+
+                strCondition = " where goods.owner_id=" + gVar.gstrOwnerID+
                                      " and goods.is_valid=1 ";//只显示有效的商品
 
                 //keywords
@@ -296,19 +296,19 @@ namespace seltalor.GoodsFolder
                 // keeps the row.
                 if (strKeywords.Length > 0)
                 {
-                    strCondition += " and (goods.goods_name like " + PblFunction.SqlLike(strKeywords) +
-                                        " or brand.brand_name like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods.goods_code like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods.barcode like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods.model like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods.remark like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods.spec like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods.udf1 like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods.udf2 like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods.udf3 like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods.udf4 like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods.udf5 like " + PblFunction.SqlLike(strKeywords) +
-                                        " or goods_category.category_name like " + PblFunction.SqlLike(strKeywords) +
+                    strCondition += " and (goods.goods_name like " + gFun.SqlLike(strKeywords) +
+                                        " or brand.brand_name like " + gFun.SqlLike(strKeywords) +
+                                        " or goods.goods_code like " + gFun.SqlLike(strKeywords) +
+                                        " or goods.barcode like " + gFun.SqlLike(strKeywords) +
+                                        " or goods.model like " + gFun.SqlLike(strKeywords) +
+                                        " or goods.remark like " + gFun.SqlLike(strKeywords) +
+                                        " or goods.spec like " + gFun.SqlLike(strKeywords) +
+                                        " or goods.udf1 like " + gFun.SqlLike(strKeywords) +
+                                        " or goods.udf2 like " + gFun.SqlLike(strKeywords) +
+                                        " or goods.udf3 like " + gFun.SqlLike(strKeywords) +
+                                        " or goods.udf4 like " + gFun.SqlLike(strKeywords) +
+                                        " or goods.udf5 like " + gFun.SqlLike(strKeywords) +
+                                        " or goods_category.category_name like " + gFun.SqlLike(strKeywords) +
                                         ")";
                 }
 
@@ -492,8 +492,8 @@ namespace seltalor.GoodsFolder
 
                 // 获取被选中的TreeViewItem中的数据，转换后取其值
                 strIDs = ((e.OriginalSource as TreeViewItem).Header as DataRowView)["id_level_issys"].ToString();
-                mstrCurCategoryID = PblFunction.SeparateStr(strIDs, 0, '-');
-                mintCurLevelID = int.Parse(PblFunction.SeparateStr(strIDs, 1, '-'));
+                mstrCurCategoryID = gFun.SeparateStr(strIDs, 0, '-');
+                mintCurLevelID = int.Parse(gFun.SeparateStr(strIDs, 1, '-'));
 
 
                 // Raising the search click resets the grid to page 1 and recounts the total for
@@ -515,8 +515,8 @@ namespace seltalor.GoodsFolder
 
                 strGoodsCode = MysqlClass.GetOneFieldValue( "select goods_code from goods where goods_id=" + strGoodsID);
 
-                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30020") +
-                   PblFunction.ReadTextFromLanguage("21500") + strGoodsCode, "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                if (MessageBox.Show(gFun.ReadTextFromLanguage("30020") +
+                   gFun.ReadTextFromLanguage("21500") + strGoodsCode, "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     // On success, only the local row is removed and the grid is redrawn. The
                     // database is not queried again, so the page can show one row fewer than the
@@ -531,7 +531,7 @@ namespace seltalor.GoodsFolder
                                 break;
                             }
                         }
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30018"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
                         ShowGoodsForPaging(mintCurPage);
                     }
                 }
@@ -698,8 +698,8 @@ namespace seltalor.GoodsFolder
 
                 if (blnAllOK)
                 {
-                    SysFunction.ShowTooltip(PblFunction.ReadTextFromLanguage("30328") + 
-                        "\n"+PblFunction.ReadTextFromLanguage("30213")+strGoodsCode);
+                    sysFun.ShowTooltip(gFun.ReadTextFromLanguage("30328") + 
+                        "\n"+gFun.ReadTextFromLanguage("30213")+strGoodsCode);
                 }
             }
             catch (Exception ex)
@@ -717,8 +717,8 @@ namespace seltalor.GoodsFolder
                 string strTagID = ((Image)sender).Tag.ToString();
                 // The tag is "goods_id|goods_code" from the query column goods_id_and_code. Part 0
                 // is the ID and part 1 is the code.
-                string strGoodsID = PblFunction.SeparateStr(strTagID, 0,'|');
-                string strGoodsCode = PblFunction.SeparateStr(strTagID, 1, '|');
+                string strGoodsID = gFun.SeparateStr(strTagID, 0,'|');
+                string strGoodsCode = gFun.SeparateStr(strTagID, 1, '|');
                 AddGoods(strGoodsID, strGoodsCode);
             }
             catch (Exception ex)
@@ -793,7 +793,7 @@ namespace seltalor.GoodsFolder
             {
                 if (this.mblnLoadedBrand == false)
                 {
-                    SysFunction.cboLoadBrand(this.cboBrand);
+                    sysFun.cboLoadBrand(this.cboBrand);
                     this.mblnLoadedBrand = true;
                 }
             }
@@ -804,7 +804,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 // Any tooltip left open by a previous add is closed when the selection moves.
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
                 if (grd.SelectedItem != null)
                 {
                     DataRowView drv = (DataRowView)grd.SelectedItem;
@@ -824,7 +824,7 @@ namespace seltalor.GoodsFolder
 
         private void grd_MouseLeave(object sender, MouseEventArgs e)
         {
-            Var.SmallTooltip.IsOpen = false;
+            gVar.SmallTooltip.IsOpen = false;
         }
 
         private void btnAddSearchResult_Click(object sender, RoutedEventArgs e)
@@ -839,11 +839,11 @@ namespace seltalor.GoodsFolder
                 intTotal = this.mDataSetGoods.Tables[0].Rows.Count;
                 if (intTotal <= 0)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30083"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30083"));
                     return;
                 }
-                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30084") + "\n"
-                    + PblFunction.ReadTextFromLanguage("10030") + intTotal.ToString(), "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                if (MessageBox.Show(gFun.ReadTextFromLanguage("30084") + "\n"
+                    + gFun.ReadTextFromLanguage("10030") + intTotal.ToString(), "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     ((Button)sender).IsEnabled = false;
                     Mouse.OverrideCursor = Cursors.Wait;
@@ -902,7 +902,7 @@ namespace seltalor.GoodsFolder
                         default:
                             break;
                     }
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30085"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30085"));
                 }
                 
                 MysqlClass.CloseCnn();

@@ -119,7 +119,7 @@ namespace seltalor.Inventory
                 //Grid
 
                 //Goods_Location
-                if (MyClass.Var.gSysParas.EnabledGoodsLocation)
+                if (MyClass.gVar.gSysParas.EnabledGoodsLocation)
                 {
                     this.grd.Columns[GRID_INDEX_GOODS_LOCATION].Visibility = Visibility.Visible;
                 }
@@ -129,7 +129,7 @@ namespace seltalor.Inventory
                 }
 
                 //Barcode
-                if (MyClass.Var.gSysParas.EnabledBarcode)
+                if (MyClass.gVar.gSysParas.EnabledBarcode)
                 {
                     this.grd.Columns[GRID_INDEX_BARCODE].Visibility = Visibility.Visible;
                 }
@@ -142,10 +142,10 @@ namespace seltalor.Inventory
 
                 int intIndex = GRID_INDEX_UDF1;
 
-                if (MyClass.Var.gSysParas.EnabledGoodsUDF1)
+                if (MyClass.gVar.gSysParas.EnabledGoodsUDF1)
                 {
                     this.grd.Columns[intIndex].Visibility = Visibility.Visible;
-                    this.grd.Columns[intIndex].Header = MyClass.Var.gSysParas.GoodsUDFName1;
+                    this.grd.Columns[intIndex].Header = MyClass.gVar.gSysParas.GoodsUDFName1;
                 }
                 else
                 {
@@ -154,10 +154,10 @@ namespace seltalor.Inventory
 
                 intIndex++;
 
-                if (MyClass.Var.gSysParas.EnabledGoodsUDF2)
+                if (MyClass.gVar.gSysParas.EnabledGoodsUDF2)
                 {
                     this.grd.Columns[intIndex].Visibility = Visibility.Visible;
-                    this.grd.Columns[intIndex].Header = MyClass.Var.gSysParas.GoodsUDFName2;
+                    this.grd.Columns[intIndex].Header = MyClass.gVar.gSysParas.GoodsUDFName2;
                 }
                 else
                 {
@@ -168,10 +168,10 @@ namespace seltalor.Inventory
 
                 intIndex++;
 
-                if (MyClass.Var.gSysParas.EnabledGoodsUDF3)
+                if (MyClass.gVar.gSysParas.EnabledGoodsUDF3)
                 {
                     this.grd.Columns[intIndex].Visibility = Visibility.Visible;
-                    this.grd.Columns[intIndex].Header = MyClass.Var.gSysParas.GoodsUDFName3;
+                    this.grd.Columns[intIndex].Header = MyClass.gVar.gSysParas.GoodsUDFName3;
                 }
                 else
                 {
@@ -180,10 +180,10 @@ namespace seltalor.Inventory
 
                 intIndex++;
 
-                if (MyClass.Var.gSysParas.EnabledGoodsUDF4)
+                if (MyClass.gVar.gSysParas.EnabledGoodsUDF4)
                 {
                     this.grd.Columns[intIndex].Visibility = Visibility.Visible;
-                    this.grd.Columns[intIndex].Header = MyClass.Var.gSysParas.GoodsUDFName4;
+                    this.grd.Columns[intIndex].Header = MyClass.gVar.gSysParas.GoodsUDFName4;
                 }
                 else
                 {
@@ -192,10 +192,10 @@ namespace seltalor.Inventory
 
                 intIndex++;
 
-                if (MyClass.Var.gSysParas.EnabledGoodsUDF5)
+                if (MyClass.gVar.gSysParas.EnabledGoodsUDF5)
                 {
                     this.grd.Columns[intIndex].Visibility = Visibility.Visible;
-                    this.grd.Columns[intIndex].Header = MyClass.Var.gSysParas.GoodsUDFName5;
+                    this.grd.Columns[intIndex].Header = MyClass.gVar.gSysParas.GoodsUDFName5;
                 }
                 else
                 {
@@ -208,7 +208,7 @@ namespace seltalor.Inventory
 
                 //每页多少条记录
 
-                MyClass.SysFunction.cboLoadPaging(this.cboRowsOfEachPage, 0);
+                MyClass.sysFun.cboLoadPaging(this.cboRowsOfEachPage, 0);
 
 
                 //仓库   
@@ -238,7 +238,7 @@ namespace seltalor.Inventory
                 //看有没有商品
                 if (int.Parse(this.txtTotalRecords.Text) <= 0)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30022"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30022"));
                     return;
                 }
 
@@ -253,7 +253,7 @@ namespace seltalor.Inventory
                 MySqlDataAdapter myDataAdapter = new MySqlDataAdapter(new MySqlCommand(this.mstrSqlForAllPage, MyClass.MysqlClass.Connection));
                 myDataAdapter.Fill(dataSetForAllPage, "data");
 
-                strDateForCost = MyClass.PblFunction.FormatDate(dateFrom.SelectedDate.Value);
+                strDateForCost = MyClass.gFun.FormatDate(dateFrom.SelectedDate.Value);
 
                 if (this.cboWarehouse.SelectedValue == null)
                 {
@@ -306,11 +306,11 @@ namespace seltalor.Inventory
                 // an exception is thrown and shown.
                 string strIDAndLevelID = ((e.OriginalSource as TreeViewItem).Header as DataRowView)["id_level_issys"].ToString();
 
-                this.mstrCurCategoryID = MyClass.PblFunction.SeparateStr(strIDAndLevelID, 0, '-');
+                this.mstrCurCategoryID = MyClass.gFun.SeparateStr(strIDAndLevelID, 0, '-');
 
 
 
-                this.mintCurLevelID = int.Parse(MyClass.PblFunction.SeparateStr(strIDAndLevelID, 1, '-'));
+                this.mintCurLevelID = int.Parse(MyClass.gFun.SeparateStr(strIDAndLevelID, 1, '-'));
 
                 // Goes through the Search click so the count query is rerun. A category change
                 // alters the WHERE clause, so the total changes too.
@@ -347,20 +347,20 @@ namespace seltalor.Inventory
                 // return leaves the grid as it was.
                 if (this.dateFrom.SelectedDate == null)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30016"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30016"));
                     return false;
                 }
 
                 if (this.dateTo.SelectedDate == null)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30017"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30017"));
                     return false;
                 }
 
 
                 if (this.dateTo.SelectedDate < this.dateFrom.SelectedDate)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30023"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30023"));
                     return false;
                 }
 
@@ -369,8 +369,8 @@ namespace seltalor.Inventory
                 // Both bounds are turned into strings by FormatDate and compared against
                 // DATE_FORMAT(voucher_date,'%Y-%m-%d'). The comparison is therefore by day,
                 // ignoring time, and relies on FormatDate producing that same form.
-                voucherDate = MyClass.PblFunction.FormatDate(this.dateFrom.SelectedDate.Value);
-                strVoucherDate2 = MyClass.PblFunction.FormatDate(this.dateTo.SelectedDate.Value);
+                voucherDate = MyClass.gFun.FormatDate(this.dateFrom.SelectedDate.Value);
+                strVoucherDate2 = MyClass.gFun.FormatDate(this.dateTo.SelectedDate.Value);
 
 
 
@@ -390,9 +390,9 @@ namespace seltalor.Inventory
 
                 //最外层
                 strSql = "select distinct goods.goods_id,goods_code,barcode,goods_category.category_name,goods_name,  brand.brand_name,model,spec,tblsmall_unit.unit_name as small_unit_name,goods.remark,goods.is_valid, 0 as already_got_inventory_small_unit, " +
-                "'' as inventory_big_unit,0 as already_got_inventory_big_unit, if (goods.is_valid=0," + MyClass.PblFunction.SngQuote(MyClass.PblFunction.ReadTextFromLanguage("10060")) + "," + MyClass.PblFunction.SngQuote(MyClass.PblFunction.ReadTextFromLanguage("10059")) + ")  as goods_status_note, " +
+                "'' as inventory_big_unit,0 as already_got_inventory_big_unit, if (goods.is_valid=0," + MyClass.gFun.SngQuote(MyClass.gFun.ReadTextFromLanguage("10060")) + "," + MyClass.gFun.SngQuote(MyClass.gFun.ReadTextFromLanguage("10059")) + ")  as goods_status_note, " +
                 "(CASE goods.is_valid  when 1 then 'Black'  else 'Red' end) as status_color," +
-                "enabled_double_units,unit_conversion_rate,if(enabled_double_units=0,null,CONCAT_WS('','1',tblbig_unit.unit_name,'=', FORMAT(unit_conversion_rate," + MyClass.Var.gSysParas.ConversationRateDecimalPlaces.ToString() + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
+                "enabled_double_units,unit_conversion_rate,if(enabled_double_units=0,null,CONCAT_WS('','1',tblbig_unit.unit_name,'=', FORMAT(unit_conversion_rate," + MyClass.gVar.gSysParas.ConversationRateDecimalPlaces.ToString() + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
                 "tblbig_unit.unit_name as big_unit_name,goods.udf1,goods.udf2,goods.udf3,goods.udf4,goods.udf5,";
 
                 //期初
@@ -409,7 +409,7 @@ namespace seltalor.Inventory
                 //先加上本日单据日期之前的
                 strSql += " ),0) +" +
                 "ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and " +
-                " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<" + MyClass.PblFunction.SngQuote(voucherDate);
+                " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<" + MyClass.gFun.SngQuote(voucherDate);
 
                 if (this.cboWarehouse.SelectedValue != null && !this.cboWarehouse.SelectedValue.Equals(0))
                 {
@@ -418,12 +418,12 @@ namespace seltalor.Inventory
                 // FORMAT returns text with thousands separators, so the quantity and amount
                 // columns arrive as strings, not numbers.
                 strSql += "),0) " +
-                     "," + MyClass.Var.gSysParas.QtyDecimalPlaces.ToString() + ")  as  beginning_qty,";
+                     "," + MyClass.gVar.gSysParas.QtyDecimalPlaces.ToString() + ")  as  beginning_qty,";
 
                 // 本期入库
 
                 strSql += " FORMAT(ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and " +
-                " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.PblFunction.SngQuote(voucherDate) + " and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.PblFunction.SngQuote(strVoucherDate2);
+                " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.gFun.SngQuote(voucherDate) + " and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.gFun.SngQuote(strVoucherDate2);
 
                 // The sign of qty_small_unit decides the direction. Zero or positive counts as
                 // received, negative as issued, so a zero-qty row lands in the received totals.
@@ -435,12 +435,12 @@ namespace seltalor.Inventory
                 }
 
                 strSql += "),0) " +
-                     "," + MyClass.Var.gSysParas.QtyDecimalPlaces.ToString() + ")  as  in_qty, ";
+                     "," + MyClass.gVar.gSysParas.QtyDecimalPlaces.ToString() + ")  as  in_qty, ";
 
                 //本期入库金额
 
                 strSql += " FORMAT(ifnull((select sum(stock_io.amount) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and " +
-                " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.PblFunction.SngQuote(voucherDate) + " and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.PblFunction.SngQuote(strVoucherDate2);
+                " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.gFun.SngQuote(voucherDate) + " and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.gFun.SngQuote(strVoucherDate2);
 
                 strSql += " and stock_io.qty_small_unit>=0 ";
 
@@ -450,11 +450,11 @@ namespace seltalor.Inventory
                 }
 
                 strSql += "),0) " +
-                        "," + MyClass.Var.gSysParas.AmountDecimalPlaces.ToString() + ")  as  in_amount, ";
+                        "," + MyClass.gVar.gSysParas.AmountDecimalPlaces.ToString() + ")  as  in_amount, ";
 
                 // 本期出库
                 strSql += " FORMAT(ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and " +
-                " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.PblFunction.SngQuote(voucherDate) + " and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.PblFunction.SngQuote(strVoucherDate2);
+                " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.gFun.SngQuote(voucherDate) + " and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.gFun.SngQuote(strVoucherDate2);
 
                 // Issued quantities and amounts keep their negative sign, because nothing negates
                 // them.
@@ -466,13 +466,13 @@ namespace seltalor.Inventory
                 }
 
                 strSql += "),0) " +
-                     "," + MyClass.Var.gSysParas.QtyDecimalPlaces.ToString() + ")  as  out_qty, ";
+                     "," + MyClass.gVar.gSysParas.QtyDecimalPlaces.ToString() + ")  as  out_qty, ";
 
 
                 //本期出库金额
 
                 strSql += " FORMAT(ifnull((select sum(stock_io.amount) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and " +
-               " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.PblFunction.SngQuote(voucherDate) + " and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.PblFunction.SngQuote(strVoucherDate2);
+               " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.gFun.SngQuote(voucherDate) + " and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.gFun.SngQuote(strVoucherDate2);
 
                 strSql += " and stock_io.qty_small_unit<0 ";
 
@@ -482,7 +482,7 @@ namespace seltalor.Inventory
                 }
 
                 strSql += "),0) " +
-                        "," + MyClass.Var.gSysParas.AmountDecimalPlaces.ToString() + ")  as  out_amount, ";
+                        "," + MyClass.gVar.gSysParas.AmountDecimalPlaces.ToString() + ")  as  out_amount, ";
 
                 // 期末
 
@@ -497,7 +497,7 @@ namespace seltalor.Inventory
                      //加上截止日期之前的数量
 
                      "ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and " +
-                     " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.PblFunction.SngQuote(strVoucherDate2);
+                     " DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.gFun.SngQuote(strVoucherDate2);
 
                 if (this.cboWarehouse.SelectedValue != null && !this.cboWarehouse.SelectedValue.Equals(0))
                 {
@@ -505,7 +505,7 @@ namespace seltalor.Inventory
                 }
 
                 strSql += "),0) " +
-                "," + MyClass.Var.gSysParas.QtyDecimalPlaces.ToString() + ")  as  end_qty,";
+                "," + MyClass.gVar.gSysParas.QtyDecimalPlaces.ToString() + ")  as  end_qty,";
 
 
                 //期初成本
@@ -517,8 +517,8 @@ namespace seltalor.Inventory
                 }
 
                 strSql += " ),0) +" +
-                      "ifnull((select sum(stock_io.qty_small_unit*stock_io.stock_io) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.PblFunction.SngQuote(voucherDate)
-                      + " and  DATE_FORMAT(stock_io.voucher_date, '%Y-%m-%d') <= " + MyClass.PblFunction.SngQuote(strVoucherDate2)
+                      "ifnull((select sum(stock_io.qty_small_unit*stock_io.stock_io) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.gFun.SngQuote(voucherDate)
+                      + " and  DATE_FORMAT(stock_io.voucher_date, '%Y-%m-%d') <= " + MyClass.gFun.SngQuote(strVoucherDate2)
 
 
                     ;
@@ -531,11 +531,11 @@ namespace seltalor.Inventory
 
                 // These two sums count only voucher types StockIn and StockTransferIn, unlike the
                 // sign-based in/out columns above.
-                strSql += " and (stock_io.voucher_type_id=" + ((int)MyClass.Var.enumStockType.StockIn).ToString() +
-                    " or stock_io.voucher_type_id=" + ((int)MyClass.Var.enumStockType.StockTransferIn).ToString() + ")";
+                strSql += " and (stock_io.voucher_type_id=" + ((int)MyClass.gVar.enumStockType.StockIn).ToString() +
+                    " or stock_io.voucher_type_id=" + ((int)MyClass.gVar.enumStockType.StockTransferIn).ToString() + ")";
 
                 strSql += "),0) " +
-                  "," + MyClass.Var.gSysParas.QtyDecimalPlaces.ToString() + ")  as  period_in_amount,";
+                  "," + MyClass.gVar.gSysParas.QtyDecimalPlaces.ToString() + ")  as  period_in_amount,";
 
 
                 //期初数量
@@ -547,8 +547,8 @@ namespace seltalor.Inventory
                 }
 
                 strSql += " ),0) +" +
-                  "ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.PblFunction.SngQuote(voucherDate)
-                    + " and  DATE_FORMAT(stock_io.voucher_date, '%Y-%m-%d') <= " + MyClass.PblFunction.SngQuote(strVoucherDate2)
+                  "ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.gFun.SngQuote(voucherDate)
+                    + " and  DATE_FORMAT(stock_io.voucher_date, '%Y-%m-%d') <= " + MyClass.gFun.SngQuote(strVoucherDate2)
 
 
                   ;
@@ -557,11 +557,11 @@ namespace seltalor.Inventory
                 {
                     strSql += " and stock_io.warehouse_id=" + this.cboWarehouse.SelectedValue?.ToString();
                 }
-                strSql += " and (stock_io.voucher_type_id=" + ((int)MyClass.Var.enumStockType.StockIn).ToString() +
-                    " or stock_io.voucher_type_id=" + ((int)MyClass.Var.enumStockType.StockTransferIn).ToString() + ")";
+                strSql += " and (stock_io.voucher_type_id=" + ((int)MyClass.gVar.enumStockType.StockIn).ToString() +
+                    " or stock_io.voucher_type_id=" + ((int)MyClass.gVar.enumStockType.StockTransferIn).ToString() + ")";
 
                 strSql += "),0) " +
-                    "," + MyClass.Var.gSysParas.QtyDecimalPlaces.ToString() + ")  as  period_in_qty ";
+                    "," + MyClass.gVar.gSysParas.QtyDecimalPlaces.ToString() + ")  as  period_in_qty ";
 
 
                 //内层
@@ -571,7 +571,7 @@ namespace seltalor.Inventory
                 " left join unit as tblbig_unit on goods.big_unit_id=tblbig_unit.unit_id ";
 
 
-                where = "  where goods.owner_id=" + MyClass.Var.gstrOwnerID;
+                where = "  where goods.owner_id=" + MyClass.gVar.gstrOwnerID;
 
 
                 //关键字
@@ -581,7 +581,7 @@ namespace seltalor.Inventory
                 // empty or blank entry adds no condition.
                 if (strKeywords.Length > 0)
                 {
-                    where = where + " and (goods.goods_name like " + MyClass.PblFunction.SqlLike(strKeywords) + " or brand.brand_name like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.goods_code like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.barcode like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.model like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.remark like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.spec like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods_category.category_name like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.other  like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.udf1 like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.udf2 like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.udf3 like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.udf4 like " + MyClass.PblFunction.SqlLike(strKeywords) + " or goods.udf5 like " + MyClass.PblFunction.SqlLike(strKeywords) + ")";
+                    where = where + " and (goods.goods_name like " + MyClass.gFun.SqlLike(strKeywords) + " or brand.brand_name like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.goods_code like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.barcode like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.model like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.remark like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.spec like " + MyClass.gFun.SqlLike(strKeywords) + " or goods_category.category_name like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.other  like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.udf1 like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.udf2 like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.udf3 like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.udf4 like " + MyClass.gFun.SqlLike(strKeywords) + " or goods.udf5 like " + MyClass.gFun.SqlLike(strKeywords) + ")";
                 }
 
                 //需要查找子分类
@@ -760,7 +760,7 @@ namespace seltalor.Inventory
                     for (i = index; i <= max; i++)
                     {
                         //以大单位查看,且换算比率>0
-                        if (MyClass.Var.gSysParas.EnabledDoubleUnits)
+                        if (MyClass.gVar.gSysParas.EnabledDoubleUnits)
                         {
                             if (int.Parse(this.mDataSetGoods.Tables[0].Rows[i]["enabled_double_units"].ToString()) == 1)
                             {
@@ -770,13 +770,13 @@ namespace seltalor.Inventory
                                 {
                                     strQty = null;
 
-                                    decimal sngUnitConversionRate = Math.Round(decimal.Parse(this.mDataSetGoods.Tables[0].Rows[i]["unit_conversion_rate"].ToString()), MyClass.Var.gSysParas.ConversationRateDecimalPlaces);
+                                    decimal sngUnitConversionRate = Math.Round(decimal.Parse(this.mDataSetGoods.Tables[0].Rows[i]["unit_conversion_rate"].ToString()), MyClass.gVar.gSysParas.ConversationRateDecimalPlaces);
 
                                     // A zero rate would divide by zero, so strQty stays null and
                                     // the big-unit text is cleared.
                                     if (sngUnitConversionRate != 0)
                                     {
-                                        decimal sngQtySmall = Math.Round(decimal.Parse(this.mDataSetGoods.Tables[0].Rows[i]["inventory_small_unit"].ToString()), MyClass.Var.gSysParas.QtyDecimalPlaces);
+                                        decimal sngQtySmall = Math.Round(decimal.Parse(this.mDataSetGoods.Tables[0].Rows[i]["inventory_small_unit"].ToString()), MyClass.gVar.gSysParas.QtyDecimalPlaces);
                                         //先算大单位数量
                                         intQty = (int)(sngQtySmall / sngUnitConversionRate);
 
@@ -785,7 +785,7 @@ namespace seltalor.Inventory
 
                                         if (sngBalance != 0)
                                         {
-                                            strQty = intQty.ToString() + this.mDataSetGoods.Tables[0].Rows[i]["big_unit_name"].ToString() + Math.Round(sngBalance, MyClass.Var.gSysParas.QtyDecimalPlaces).ToString() + this.mDataSetGoods.Tables[0].Rows[i]["small_unit_name"].ToString();
+                                            strQty = intQty.ToString() + this.mDataSetGoods.Tables[0].Rows[i]["big_unit_name"].ToString() + Math.Round(sngBalance, MyClass.gVar.gSysParas.QtyDecimalPlaces).ToString() + this.mDataSetGoods.Tables[0].Rows[i]["small_unit_name"].ToString();
                                         }
                                         else
                                         {
@@ -848,7 +848,7 @@ namespace seltalor.Inventory
 
         private void grd_MouseLeave(object sender, MouseEventArgs e)
         {
-            MyClass.Var.SmallTooltip.IsOpen = false;
+            MyClass.gVar.SmallTooltip.IsOpen = false;
         }
 
         private void cboWarehouse_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -920,12 +920,12 @@ namespace seltalor.Inventory
                 // start date and the warehouse id, with "0" meaning none is selected.
                 if (!this.dateFrom.SelectedDate.HasValue)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30296"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30296"));
 
                     return;
                 }
 
-                string strDateCFA = MyClass.PblFunction.FormatDate(this.dateFrom.SelectedDate.Value);
+                string strDateCFA = MyClass.gFun.FormatDate(this.dateFrom.SelectedDate.Value);
 
                 MainWindow winMain = (MainWindow)Window.GetWindow(this);
                 winMain.OpenTab(sender, e, 361, -1, strGoodsID, strDateCFA, strWarehouseIDForcfa);
@@ -954,7 +954,7 @@ namespace seltalor.Inventory
             {
                 e.Handled = true;
 
-                MyClass.Var.SmallTooltip.IsOpen = false;
+                MyClass.gVar.SmallTooltip.IsOpen = false;
 
                 DataGridCellInfo info = this.grd.CurrentCell;
 
@@ -970,7 +970,7 @@ namespace seltalor.Inventory
                     string strValue = ((TextBlock)info.Column.GetCellContent(info.Item)).Text;
                     if (strValue.Length > 0)
                     {
-                        MyClass.SysFunction.CopyAndShowTooltip(strValue);
+                        MyClass.sysFun.CopyAndShowTooltip(strValue);
                     }
                 }
             }
@@ -981,7 +981,7 @@ namespace seltalor.Inventory
         {
             try
             {
-                MyClass.Var.SmallTooltip.IsOpen = false;
+                MyClass.gVar.SmallTooltip.IsOpen = false;
 
                 if (this.grd.SelectedItem != null)
                 {

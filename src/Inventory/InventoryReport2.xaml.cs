@@ -97,7 +97,7 @@ namespace seltalor.Inventory
             try
             {
 
-                if (MyClass.Var.gSysParas.EnabledDoubleUnits)
+                if (MyClass.gVar.gSysParas.EnabledDoubleUnits)
                 {
                     // The three double-unit columns are shown or hidden together.
                     grd.Columns[GRID_INDEX_BIG_UNIT].Visibility = Visibility.Visible;
@@ -112,7 +112,7 @@ namespace seltalor.Inventory
 
                 }
 
-                if (MyClass.Var.gSysParas.EnabledBarcode)
+                if (MyClass.gVar.gSysParas.EnabledBarcode)
                 {
                     grd.Columns[GRID_INDEX_BARCODE].Visibility = Visibility.Visible;
                 }
@@ -125,10 +125,10 @@ namespace seltalor.Inventory
                 // The UDF columns are consecutive, so each later one is reached by adding one to
                 // the index.
                 int lngCurIndex = GRID_INDEX_UDF1;
-                if (MyClass.Var.gSysParas.EnabledGoodsUDF1)
+                if (MyClass.gVar.gSysParas.EnabledGoodsUDF1)
                 {
                     grd.Columns[lngCurIndex].Visibility = Visibility.Visible;
-                    grd.Columns[lngCurIndex].Header = MyClass.Var.gSysParas.GoodsUDFName1;
+                    grd.Columns[lngCurIndex].Header = MyClass.gVar.gSysParas.GoodsUDFName1;
                 }
                 else
                 {
@@ -136,22 +136,10 @@ namespace seltalor.Inventory
                 }
 
                 lngCurIndex++;
-                if (MyClass.Var.gSysParas.EnabledGoodsUDF2)
+                if (MyClass.gVar.gSysParas.EnabledGoodsUDF2)
                 {
                     grd.Columns[lngCurIndex].Visibility = Visibility.Visible;
-                    grd.Columns[lngCurIndex].Header = MyClass.Var.gSysParas.GoodsUDFName2;
-                }
-                else
-                {
-                    grd.Columns[lngCurIndex].Visibility = Visibility.Hidden;
-                }
-
-
-                lngCurIndex++;
-                if (MyClass.Var.gSysParas.EnabledGoodsUDF3)
-                {
-                    grd.Columns[lngCurIndex].Visibility = Visibility.Visible;
-                    grd.Columns[lngCurIndex].Header = MyClass.Var.gSysParas.GoodsUDFName3;
+                    grd.Columns[lngCurIndex].Header = MyClass.gVar.gSysParas.GoodsUDFName2;
                 }
                 else
                 {
@@ -160,10 +148,10 @@ namespace seltalor.Inventory
 
 
                 lngCurIndex++;
-                if (MyClass.Var.gSysParas.EnabledGoodsUDF4)
+                if (MyClass.gVar.gSysParas.EnabledGoodsUDF3)
                 {
                     grd.Columns[lngCurIndex].Visibility = Visibility.Visible;
-                    grd.Columns[lngCurIndex].Header = MyClass.Var.gSysParas.GoodsUDFName4;
+                    grd.Columns[lngCurIndex].Header = MyClass.gVar.gSysParas.GoodsUDFName3;
                 }
                 else
                 {
@@ -172,10 +160,22 @@ namespace seltalor.Inventory
 
 
                 lngCurIndex++;
-                if (MyClass.Var.gSysParas.EnabledGoodsUDF5)
+                if (MyClass.gVar.gSysParas.EnabledGoodsUDF4)
                 {
                     grd.Columns[lngCurIndex].Visibility = Visibility.Visible;
-                    grd.Columns[lngCurIndex].Header = MyClass.Var.gSysParas.GoodsUDFName5;
+                    grd.Columns[lngCurIndex].Header = MyClass.gVar.gSysParas.GoodsUDFName4;
+                }
+                else
+                {
+                    grd.Columns[lngCurIndex].Visibility = Visibility.Hidden;
+                }
+
+
+                lngCurIndex++;
+                if (MyClass.gVar.gSysParas.EnabledGoodsUDF5)
+                {
+                    grd.Columns[lngCurIndex].Visibility = Visibility.Visible;
+                    grd.Columns[lngCurIndex].Header = MyClass.gVar.gSysParas.GoodsUDFName5;
                 }
                 else
                 {
@@ -185,9 +185,9 @@ namespace seltalor.Inventory
 
 
                 dateInventory.SelectedDate = Convert.ToDateTime(DateTime.Now);
-                MyClass.SysFunction.cboLoadPaging(cboRowsOfEachPage, 0);
+                MyClass.sysFun.cboLoadPaging(cboRowsOfEachPage, 0);
                 MyClass.WarehouseClass.cboLoadWarehouseWithTextAll(cboWarehouse);
-                MyClass.SysFunction.cboLoadGoodsStatus(cboStatus, 1);  //默认为1
+                MyClass.sysFun.cboLoadGoodsStatus(cboStatus, 1);  //默认为1
             }
             catch (Exception ex)
             {
@@ -217,7 +217,7 @@ namespace seltalor.Inventory
                 // from the label rather than running a new query.
                 if (int.Parse(txtTotalRecords.Text) <= 0)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30022"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30022"));
                     return;
                 }
 
@@ -229,7 +229,7 @@ namespace seltalor.Inventory
                 MySql.Data.MySqlClient.MySqlDataAdapter myAdapter = new MySql.Data.MySqlClient.MySqlDataAdapter(new MySql.Data.MySqlClient.MySqlCommand(mstrSqlForAllPage, MyClass.MysqlClass.Connection));
                 myAdapter.Fill(lDataSetForExcel, "data");
 
-                strDate = MyClass.PblFunction.FormatDate(dateInventory.SelectedDate.Value);
+                strDate = MyClass.gFun.FormatDate(dateInventory.SelectedDate.Value);
 
                 // No selection is sent as warehouse "0", the same value used for all warehouses.
                 if (cboWarehouse.SelectedValue == null)
@@ -279,8 +279,8 @@ namespace seltalor.Inventory
                 // The tree node carries its id and level as one "id-level" string; part 0 is the
                 // category id and part 1 is the level.
                 string strIdLevelIsSys = ((e.OriginalSource as TreeViewItem).Header as DataRowView)["id_level_issys"].ToString();
-                mstrCurCategoryID = MyClass.PblFunction.SeparateStr(strIdLevelIsSys, 0, '-');
-                mintCurLevelID = int.Parse(MyClass.PblFunction.SeparateStr(strIdLevelIsSys, 1, '-'));
+                mstrCurCategoryID = MyClass.gFun.SeparateStr(strIdLevelIsSys, 0, '-');
+                mintCurLevelID = int.Parse(MyClass.gFun.SeparateStr(strIdLevelIsSys, 1, '-'));
                 // Selecting a node runs the same search as the button, with the other filters as
                 // they stand.
                 btnSearch.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -322,11 +322,11 @@ namespace seltalor.Inventory
                 // and inventory_big_unit starts empty; ShowGoodsForPaging fills inventory_big_unit
                 // and sets the flag to 1 so a row is converted only once.
                 lstrSqlForSelect = lstrSqlForSelect + ",goods.remark,goods.is_valid, 0 as already_got_inventory_small_unit, '' as inventory_big_unit,0 as already_got_inventory_big_unit";
-                lstrSqlForSelect = lstrSqlForSelect + ", if (goods.is_valid=0," + MyClass.PblFunction.SngQuote(MyClass.PblFunction.ReadTextFromLanguage("10060")) + "," + MyClass.PblFunction.SngQuote(MyClass.PblFunction.ReadTextFromLanguage("10059")) + ")  as goods_status_note";
+                lstrSqlForSelect = lstrSqlForSelect + ", if (goods.is_valid=0," + MyClass.gFun.SngQuote(MyClass.gFun.ReadTextFromLanguage("10060")) + "," + MyClass.gFun.SngQuote(MyClass.gFun.ReadTextFromLanguage("10059")) + ")  as goods_status_note";
                 lstrSqlForSelect = lstrSqlForSelect + ", (CASE goods.is_valid  when 1 then 'Black'  else 'Red' end) as status_color";
                 // For a double-unit item this builds text like "1 box = 12.00 pcs"; items without
                 // double units get null.
-                lstrSqlForSelect = lstrSqlForSelect + ",enabled_double_units,unit_conversion_rate,if(enabled_double_units=0,null,CONCAT_WS('','1',tblbig_unit.unit_name,'=', FORMAT(unit_conversion_rate," + MyClass.Var.gSysParas.ConversationRateDecimalPlaces + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate";
+                lstrSqlForSelect = lstrSqlForSelect + ",enabled_double_units,unit_conversion_rate,if(enabled_double_units=0,null,CONCAT_WS('','1',tblbig_unit.unit_name,'=', FORMAT(unit_conversion_rate," + MyClass.gVar.gSysParas.ConversationRateDecimalPlaces + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate";
                 lstrSqlForSelect = lstrSqlForSelect + ",tblbig_unit.unit_name as big_unit_name,goods.udf1,goods.udf2,goods.udf3,goods.udf4,goods.udf5,";
                 lstrSqlForSelect = lstrSqlForSelect + " FORMAT(ifnull((select sum(goods_initial.initial_qty) from goods_initial where goods_initial.goods_id=goods.goods_id  ";
                 // A warehouse value of 0 means all warehouses, so the warehouse filter is left out
@@ -339,7 +339,7 @@ namespace seltalor.Inventory
                 // Stock on date is the sum of opening quantities plus every valid movement with a
                 // voucher date up to and including the chosen day. Comparing the 'Y-m-d' text
                 // keeps movements later on that same day. Movements are summed in small units.
-                lstrSqlForSelect = lstrSqlForSelect + " ),0) +ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and  DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.PblFunction.SngQuote(MyClass.PblFunction.FormatDate(dateInventory.SelectedDate.Value));
+                lstrSqlForSelect = lstrSqlForSelect + " ),0) +ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and  DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')<=" + MyClass.gFun.SngQuote(MyClass.gFun.FormatDate(dateInventory.SelectedDate.Value));
                 // Same warehouse rule as the opening quantity, so both halves of the sum cover the
                 // same warehouses.
                 if (cboWarehouse.SelectedValue != null && !cboWarehouse.SelectedValue.Equals(0))
@@ -350,7 +350,7 @@ namespace seltalor.Inventory
                 // FORMAT returns text with the configured decimal places, so inventory_small_unit
                 // reaches the grid as a string and is parsed back to decimal when converted to big
                 // units.
-                lstrSqlForSelect = lstrSqlForSelect + "),0) ," + MyClass.Var.gSysParas.QtyDecimalPlaces + ")  as  inventory_small_unit ";
+                lstrSqlForSelect = lstrSqlForSelect + "),0) ," + MyClass.gVar.gSysParas.QtyDecimalPlaces + ")  as  inventory_small_unit ";
 
                 lstrSqlCommFrom = " from goods  left join goods_category on goods.category_id=goods_category.category_id ";
                 lstrSqlCommFrom = lstrSqlCommFrom + " left join brand on goods.brand_id=brand.brand_id ";
@@ -358,11 +358,11 @@ namespace seltalor.Inventory
                 lstrSqlCommFrom = lstrSqlCommFrom + " left join unit as tblbig_unit on goods.big_unit_id=tblbig_unit.unit_id ";
 
 
-                lstrSqlCommWhere = "  where goods.owner_id=" + MyClass.Var.gstrOwnerID;
+                lstrSqlCommWhere = "  where goods.owner_id=" + MyClass.gVar.gstrOwnerID;
                 lstrKeywords = txtKeywords.Text.Trim();
                 if (lstrKeywords.Length > 0)
                 {
-                    lstrSqlCommWhere = lstrSqlCommWhere + " and (goods.goods_name like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or brand.brand_name like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.goods_code like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.barcode like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.model like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.remark like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.spec like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods_category.category_name like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.other  like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.udf1 like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.udf2 like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.udf3 like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.udf4 like " + MyClass.PblFunction.SqlLike(lstrKeywords) + " or goods.udf5 like " + MyClass.PblFunction.SqlLike(lstrKeywords) + ")";
+                    lstrSqlCommWhere = lstrSqlCommWhere + " and (goods.goods_name like " + MyClass.gFun.SqlLike(lstrKeywords) + " or brand.brand_name like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.goods_code like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.barcode like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.model like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.remark like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.spec like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods_category.category_name like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.other  like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.udf1 like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.udf2 like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.udf3 like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.udf4 like " + MyClass.gFun.SqlLike(lstrKeywords) + " or goods.udf5 like " + MyClass.gFun.SqlLike(lstrKeywords) + ")";
                 }
 
                 // Status index 0 applies no filter, 1 keeps valid items, 2 keeps invalid ones.
@@ -543,7 +543,7 @@ namespace seltalor.Inventory
 
                     string lstrGoodsId;
 
-                    lstrDate = MyClass.PblFunction.FormatDate(dateInventory.SelectedDate.Value);
+                    lstrDate = MyClass.gFun.FormatDate(dateInventory.SelectedDate.Value);
 
                     // mDataSetGoods holds only the current page, so the loop starts at 0 and walks
                     // every fetched row.
@@ -555,13 +555,13 @@ namespace seltalor.Inventory
 
                         // Converts only when double units are on system-wide, on for this item,
                         // and not already converted for this row.
-                        if (MyClass.Var.gSysParas.EnabledDoubleUnits && int.Parse(mDataSetGoods.Tables[0].Rows[i]["enabled_double_units"].ToString()) == 1 && int.Parse(mDataSetGoods.Tables[0].Rows[i]["already_got_inventory_big_unit"].ToString()) == 0)
+                        if (MyClass.gVar.gSysParas.EnabledDoubleUnits && int.Parse(mDataSetGoods.Tables[0].Rows[i]["enabled_double_units"].ToString()) == 1 && int.Parse(mDataSetGoods.Tables[0].Rows[i]["already_got_inventory_big_unit"].ToString()) == 0)
                         {
                             lstrBigOther = null;
-                            lobjChangeUnitValue = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[i]["unit_conversion_rate"].ToString()), MyClass.Var.gSysParas.ConversationRateDecimalPlaces);
+                            lobjChangeUnitValue = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[i]["unit_conversion_rate"].ToString()), MyClass.gVar.gSysParas.ConversationRateDecimalPlaces);
                             if (lobjChangeUnitValue != 0)
                             {
-                                lobjConversionRate = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[i]["inventory_small_unit"].ToString()), MyClass.Var.gSysParas.QtyDecimalPlaces);
+                                lobjConversionRate = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[i]["inventory_small_unit"].ToString()), MyClass.gVar.gSysParas.QtyDecimalPlaces);
                                 // Whole big units come from truncating the small-unit stock
                                 // divided by the rate, and the remainder stays in small units.
                                 // Example: 27 pcs at 12 per box gives 2 boxes, remainder 3, shown
@@ -572,7 +572,7 @@ namespace seltalor.Inventory
 
                                 if (lngLeftChangeQty != 0)
                                 {
-                                    lstrBigOther = lngBaseQty.ToString() + mDataSetGoods.Tables[0].Rows[i]["big_unit_name"] + Math.Round(lngLeftChangeQty, MyClass.Var.gSysParas.QtyDecimalPlaces) + mDataSetGoods.Tables[0].Rows[i]["small_unit_name"];
+                                    lstrBigOther = lngBaseQty.ToString() + mDataSetGoods.Tables[0].Rows[i]["big_unit_name"] + Math.Round(lngLeftChangeQty, MyClass.gVar.gSysParas.QtyDecimalPlaces) + mDataSetGoods.Tables[0].Rows[i]["small_unit_name"];
                                 }
 
                                 else
@@ -640,7 +640,7 @@ namespace seltalor.Inventory
 
         private void grd_MouseLeave(object sender, MouseEventArgs e)
         {
-            MyClass.Var.SmallTooltip.IsOpen = false;
+            MyClass.gVar.SmallTooltip.IsOpen = false;
         }
 
         private void cboWarehouse_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -705,13 +705,13 @@ namespace seltalor.Inventory
                 // The detail tab needs a date, so it does not open without one.
                 if (dateInventory.SelectedDate.HasValue == false)
                 {
-                    MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30296"));
+                    MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30296"));
                     return;
 
 
                 }
 
-                strDate = MyClass.PblFunction.FormatDate(dateInventory.SelectedDate.Value);
+                strDate = MyClass.gFun.FormatDate(dateInventory.SelectedDate.Value);
 
 
                 wnd.OpenTab(sender, e, 361, -1, strGoodsID, strDate, lstrWarehouseId);
@@ -746,7 +746,7 @@ namespace seltalor.Inventory
             try
             {
                 e.Handled = true;
-                MyClass.Var.SmallTooltip.IsOpen = false;
+                MyClass.gVar.SmallTooltip.IsOpen = false;
                 DataGridCellInfo cell = this.grd.CurrentCell;
                 if (cell.Column == null)
                 {
@@ -761,7 +761,7 @@ namespace seltalor.Inventory
 
                     if (str.Length > 0)
                     {
-                        MyClass.SysFunction.CopyAndShowTooltip(str);
+                        MyClass.sysFun.CopyAndShowTooltip(str);
                     }
                 }
             }
@@ -775,7 +775,7 @@ namespace seltalor.Inventory
         {
             try
             {
-                MyClass.Var.SmallTooltip.IsOpen = false;
+                MyClass.gVar.SmallTooltip.IsOpen = false;
                 if (grd.SelectedItem != null)
                 {
                     DataRowView drv = (DataRowView)(grd.SelectedItem);

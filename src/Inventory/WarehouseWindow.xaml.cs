@@ -44,7 +44,7 @@ namespace seltalor.Inventory
 
                 // A missing setting defaults to 1, so disabled warehouses are shown unless the
                 // user turned the option off.
-                if(MyClass.Var.giniLocalConfig.ReadInt("remember","show_disabled_warehouse",1)==1)
+                if(MyClass.gVar.giniLocalConfig.ReadInt("remember","show_disabled_warehouse",1)==1)
                 {
                     chkShowInValidWarehouses.IsChecked = true;
                 }
@@ -66,7 +66,7 @@ namespace seltalor.Inventory
 
                 // The Add button is Hidden rather than Collapsed, so the toolbar layout keeps its
                 // space.
-                if (MyClass.Var.gUser.IsAdmin == 1 || MyClass.Var.gUser.WarehouseAdd == 1)
+                if (MyClass.gVar.gUser.IsAdmin == 1 || MyClass.gVar.gUser.WarehouseAdd == 1)
                 {
                     btnAddNew.Visibility = Visibility.Visible;
                 }
@@ -98,7 +98,7 @@ namespace seltalor.Inventory
                 // has_right_edit and has_right_delete are selected as 0 placeholders so the
                 // DataTable has the columns; the loop below fills them per row and the grid's
                 // triggers collapse the icons when they stay 0.
-                strSql = "select warehouse.*,  if (is_valid=1," + MyClass.PblFunction.SngQuote(MyClass.PblFunction.ReadTextFromLanguage("10059")) + "," + MyClass.PblFunction.SngQuote(MyClass.PblFunction.ReadTextFromLanguage("10060")) + ")  as status_name, 0 as has_right_edit, 0 as has_right_delete  from warehouse " +
+                strSql = "select warehouse.*,  if (is_valid=1," + MyClass.gFun.SngQuote(MyClass.gFun.ReadTextFromLanguage("10059")) + "," + MyClass.gFun.SngQuote(MyClass.gFun.ReadTextFromLanguage("10060")) + ")  as status_name, 0 as has_right_edit, 0 as has_right_delete  from warehouse " +
                 " left join status_def on warehouse.is_valid=status_def.status_id " +
                 " where warehouse.owner_id=@owner_id";
                 // Only an explicit false adds the filter; an unset (null) checkbox state lists
@@ -111,7 +111,7 @@ namespace seltalor.Inventory
                 strSql += " order by is_reserved desc,warehouse_name asc";
                 MySqlDataAdapter mysqlDataAdapter = null;
                 MySqlCommand mysqlCommand = new MySqlCommand(strSql, MyClass.MysqlClass.Connection);
-                mysqlCommand.Parameters.AddWithValue("@owner_id", MyClass.Var.gstrOwnerID);
+                mysqlCommand.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                 mysqlDataAdapter = new MySqlDataAdapter(mysqlCommand);
                 mysqlDataAdapter.Fill(ds, "ds");
 
@@ -125,18 +125,18 @@ namespace seltalor.Inventory
 
                     // Admins can edit every warehouse, but even an admin gets no delete icon on a
                     // reserved one.
-                    if (MyClass.Var.gUser.IsAdmin == 1)
+                    if (MyClass.gVar.gUser.IsAdmin == 1)
                     {
                         intEdit = 1;
                         if (intIsReserved == 0) intDelete = 1;
                     }
                     else
                     {
-                        if (MyClass.Var.gUser.WarehouseEdit == 1)
+                        if (MyClass.gVar.gUser.WarehouseEdit == 1)
                         {
                             intEdit = 1;
                         }
-                        if (MyClass.Var.gUser.WarehouseDelete == 1 && intIsReserved == 0)
+                        if (MyClass.gVar.gUser.WarehouseDelete == 1 && intIsReserved == 0)
                         {
                             intDelete = 1;
                         }
@@ -173,7 +173,7 @@ namespace seltalor.Inventory
         {
             // The flag is reset before the dialog opens; the edit window is expected to set it
             // when a reload is needed, so an unchanged dialog skips the query.
-            MyClass.Var.NeedRefreshWarehouse = false;
+            MyClass.gVar.NeedRefreshWarehouse = false;
             try
             {
                 WarehouseEditWindow winEdit = new WarehouseEditWindow();
@@ -182,7 +182,7 @@ namespace seltalor.Inventory
                 // no id.
                 winEdit.PassParameters(2, strID);
                 winEdit.ShowDialog();
-                if (MyClass.Var.NeedRefreshWarehouse)
+                if (MyClass.gVar.NeedRefreshWarehouse)
                 {
                     LoadDataFromDB();
                 }
@@ -214,26 +214,26 @@ namespace seltalor.Inventory
                 // the user is only asked about deletions that can proceed.
                 if (MyClass.MysqlClass.ExistedData("select * from warehouse where warehouse_id=" + strID + " and is_reserved=1 "))
                 {
-                    MessageBox.Show( MyClass.PblFunction.ReadTextFromLanguage("30302"));
+                    MessageBox.Show( MyClass.gFun.ReadTextFromLanguage("30302"));
                     return;
                 }
 
                 if (MyClass.WarehouseClass.WarehouseIsUsed(strID))
                 {
-                    MessageBox.Show( MyClass.PblFunction.ReadTextFromLanguage("30303"));
+                    MessageBox.Show( MyClass.gFun.ReadTextFromLanguage("30303"));
                     return;
                 }
 
 
 
-                if (MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30020"), MyClass.PblFunction.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                if (MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30020"), MyClass.gFun.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     // The list reloads and the success message shows only when DeleteWarehouse
                     // reports true.
                     if (MyClass.DeleteClass.DeleteWarehouse(strID))
                     {
                         LoadDataFromDB();
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30018"));
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30018"));
                     }
 
 
@@ -253,12 +253,12 @@ namespace seltalor.Inventory
 
         private void btnAddNew_Click(object sender, RoutedEventArgs e)
         {
-            MyClass.Var.NeedRefreshWarehouse = false;
+            MyClass.gVar.NeedRefreshWarehouse = false;
             WarehouseEditWindow winEdit = new WarehouseEditWindow();
             winEdit.Owner = Window.GetWindow(this);
             winEdit.PassParameters(1, null);
             winEdit.ShowDialog();
-            if (MyClass.Var.NeedRefreshWarehouse)
+            if (MyClass.gVar.NeedRefreshWarehouse)
             {
                 LoadDataFromDB();
             }
@@ -271,7 +271,7 @@ namespace seltalor.Inventory
             if(grd!=null)
             {
                 LoadDataFromDB();
-                MyClass.Var.giniLocalConfig.WriteInt("remember", "show_disabled_warehouse", 1);
+                MyClass.gVar.giniLocalConfig.WriteInt("remember", "show_disabled_warehouse", 1);
             }
         }
 
@@ -280,7 +280,7 @@ namespace seltalor.Inventory
             if (grd != null)
             {
                 LoadDataFromDB();
-                MyClass.Var.giniLocalConfig.WriteInt("remember", "show_disabled_warehouse", 0);
+                MyClass.gVar.giniLocalConfig.WriteInt("remember", "show_disabled_warehouse", 0);
             }
         }
 
@@ -294,7 +294,7 @@ namespace seltalor.Inventory
 
             try
             {
-                if (MyClass.Var.gUser.IsAdmin == 1 || MyClass.Var.gUser.WarehouseEdit == 1)
+                if (MyClass.gVar.gUser.IsAdmin == 1 || MyClass.gVar.gUser.WarehouseEdit == 1)
                 {
                     flag = true;
                 }
@@ -326,14 +326,14 @@ namespace seltalor.Inventory
         private void grd_MouseLeave(object sender, MouseEventArgs e)
         {
             // Hides the tooltip shown by a cell copy once the pointer leaves the grid.
-            MyClass.Var.SmallTooltip.IsOpen = false;
+            MyClass.gVar.SmallTooltip.IsOpen = false;
         }
 
         private void grd_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             try
             {
-                MyClass.Var.SmallTooltip.IsOpen = false;
+                MyClass.gVar.SmallTooltip.IsOpen = false;
 
                 if(grd.SelectedItem!=null)
                 {
@@ -359,7 +359,7 @@ namespace seltalor.Inventory
             try
             {
                 e.Handled = true;
-                MyClass.Var.SmallTooltip.IsOpen = false;
+                MyClass.gVar.SmallTooltip.IsOpen = false;
 
                 DataGridCellInfo currentCellInfo = grd.CurrentCell;
 
@@ -375,7 +375,7 @@ namespace seltalor.Inventory
                     // Empty cells are not copied, so the clipboard keeps its previous content.
                     if (copiedText.Length > 0)
                     {
-                        MyClass.SysFunction.CopyAndShowTooltip(copiedText);
+                        MyClass.sysFun.CopyAndShowTooltip(copiedText);
                     }
                 }
 

@@ -1,4 +1,3 @@
-using seltalor.BBClass;
 using System.ComponentModel;
 
 namespace seltalor.MyClass

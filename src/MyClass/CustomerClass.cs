@@ -65,7 +65,7 @@ namespace seltalor.MyClass
                         // The tel part carries a prefix text taken from the language table so the
                         // phone kind reads in the current language. The mobile part has no such
                         // prefix.
-                        strRetValue += " " + PblFunction.ReadTextFromLanguage("10615") + myReader["tel"].ToString();
+                        strRetValue += " " + gFun.ReadTextFromLanguage("10615") + myReader["tel"].ToString();
                     }
                     if (myReader["address"].ToString().Length > 0)
                     {
@@ -129,7 +129,7 @@ namespace seltalor.MyClass
 
                 strSQL = "select sum(due_added) as total from money_io"
                     + " where is_valid=1 and customer_supplier_id=" + ToSqlInteger(strCustomerID)
-                    +" and voucher_date<" + PblFunction.SngQuote(strSatementDateFrom);
+                    +" and voucher_date<" + gFun.SngQuote(strSatementDateFrom);
                 string strIODueAdded = MysqlClass.GetOneFieldValue(strSQL);
                 // SUM over no matching rows gives NULL, so an empty result is treated as zero
                 // movement.
@@ -137,7 +137,7 @@ namespace seltalor.MyClass
                 {
                     strIODueAdded = "0";
                 }
-                strRetValue = Math.Round(decimal.Parse(strInitialDue) + decimal.Parse(strIODueAdded), Var.gSysParas.AmountDecimalPlaces).ToString();
+                strRetValue = Math.Round(decimal.Parse(strInitialDue) + decimal.Parse(strIODueAdded), gVar.gSysParas.AmountDecimalPlaces).ToString();
             }
             catch (Exception e)
             {
@@ -170,11 +170,11 @@ namespace seltalor.MyClass
                 // period and not in its opening balance.
                 if (strBeginDate != null)
                 {
-                    strSQL = strSQL + " and voucher_date>=" + PblFunction.SngQuote(strBeginDate);
+                    strSQL = strSQL + " and voucher_date>=" + gFun.SngQuote(strBeginDate);
                 }
                 if (strEndDate != null)
                 {
-                    strSQL = strSQL + " and voucher_date<=" + PblFunction.SngQuote(strEndDate);
+                    strSQL = strSQL + " and voucher_date<=" + gFun.SngQuote(strEndDate);
                 }
                 
                 string strIODueAdded = MysqlClass.GetOneFieldValue(strSQL);
@@ -182,7 +182,7 @@ namespace seltalor.MyClass
                 {
                     strIODueAdded = "0";
                 }
-                strRetValue = Math.Round(decimal.Parse(strInitialDue) + decimal.Parse(strIODueAdded), Var.gSysParas.AmountDecimalPlaces).ToString();
+                strRetValue = Math.Round(decimal.Parse(strInitialDue) + decimal.Parse(strIODueAdded), gVar.gSysParas.AmountDecimalPlaces).ToString();
             }
             catch (Exception e)
             {
@@ -206,7 +206,7 @@ namespace seltalor.MyClass
                 
                 // The two flags are passed to cboLoadFromDB. Index 1 below assumes the first combo
                 // item is not an address row.
-                SysFunction.cboLoadFromDB(cbo, strSQL, true, false);
+                sysFun.cboLoadFromDB(cbo, strSQL, true, false);
 
                 if (blnShowFirstItem && cbo.Items.Count > 0)
                 {
@@ -262,7 +262,7 @@ namespace seltalor.MyClass
             {
                 // Shared lead text; the bracketed suffix added below names which table blocked the
                 // deletion.
-                strMoreMsg = PblFunction.ReadTextFromLanguage("30015");
+                strMoreMsg = gFun.ReadTextFromLanguage("30015");
                 string strSQL;
                 //相应主要检查是否有用到该客户的单据，如果没有则可以删除该客户
                 strSQL = "select * from so where customer_id=" + ToSqlInteger(strCustomerID) + " limit 0,1 ";
@@ -271,7 +271,7 @@ namespace seltalor.MyClass
                 {
                     if (blnShowMsg)
                     {
-                        MessageBox.Show(strMoreMsg + "\n(" + PblFunction.ReadTextFromLanguage("20412") + ")");
+                        MessageBox.Show(strMoreMsg + "\n(" + gFun.ReadTextFromLanguage("20412") + ")");
                     }
                     return blnRetValue;
                 }
@@ -281,7 +281,7 @@ namespace seltalor.MyClass
                 {
                     if (blnShowMsg)
                     {
-                        MessageBox.Show(strMoreMsg + "\n(" + PblFunction.ReadTextFromLanguage("20414") + ")");
+                        MessageBox.Show(strMoreMsg + "\n(" + gFun.ReadTextFromLanguage("20414") + ")");
                     }
                     return blnRetValue;
                 }
@@ -291,7 +291,7 @@ namespace seltalor.MyClass
                 {
                     if (blnShowMsg)
                     {
-                        MessageBox.Show(strMoreMsg + "\n(" + PblFunction.ReadTextFromLanguage("20700") + ")");
+                        MessageBox.Show(strMoreMsg + "\n(" + gFun.ReadTextFromLanguage("20700") + ")");
                     }
                     return blnRetValue;
                 }
@@ -315,8 +315,8 @@ namespace seltalor.MyClass
                 string strSQL;
 
                 strSQL = "select * from customer_supplier "
-                    + " where cs_name=" + PblFunction.SngQuote(strCustomerName)
-                    +" and owner_id=" + Var.gstrOwnerID
+                    + " where cs_name=" + gFun.SngQuote(strCustomerName)
+                    +" and owner_id=" + gVar.gstrOwnerID
                     + " limit 0,1 ";
 
                 blnRetValue = MysqlClass.ExistedData(strSQL);
@@ -343,8 +343,8 @@ namespace seltalor.MyClass
                 string strSQL;
 
                 strSQL = "select * from customer_category "
-                    + " where category_name=" + PblFunction.SngQuote(strCategoryName)
-                    + " and owner_id=" + Var.gstrOwnerID
+                    + " where category_name=" + gFun.SngQuote(strCategoryName)
+                    + " and owner_id=" + gVar.gstrOwnerID
                     + " limit 0,1 ";
 
                 blnRetValue = MysqlClass.ExistedData(strSQL);
@@ -371,8 +371,8 @@ namespace seltalor.MyClass
             {
                 string strSQL;
                 strSQL = "select category_id from customer_category "
-                    + " where category_name=" + PblFunction.SngQuote(strCategoryName)
-                    + " and owner_id=" + Var.gstrOwnerID;
+                    + " where category_name=" + gFun.SngQuote(strCategoryName)
+                    + " and owner_id=" + gVar.gstrOwnerID;
                 strID = MysqlClass.GetOneFieldValue(strSQL);
             }
             catch (Exception e)
@@ -390,11 +390,11 @@ namespace seltalor.MyClass
             string strID = null;
             try
             {
-                for (int intIndex = 0; intIndex < Var.glstPriceLevel.Count; intIndex++)
+                for (int intIndex = 0; intIndex < gVar.glstPriceLevel.Count; intIndex++)
                 {
-                    if (Var.glstPriceLevel[intIndex].text.Equals(strName))
+                    if (gVar.glstPriceLevel[intIndex].text.Equals(strName))
                     {
-                        strID = (Var.glstPriceLevel[intIndex].id).ToString();
+                        strID = (gVar.glstPriceLevel[intIndex].id).ToString();
                         break;
                     }
                 }
@@ -506,7 +506,7 @@ namespace seltalor.MyClass
                     // cannot throw on them.
                     if (strValue != null && strValue.Length > 0)
                     {
-                        strValue = Math.Round(decimal.Parse(strValue), Var.gSysParas.PriceDecimalPlaces).ToString();
+                        strValue = Math.Round(decimal.Parse(strValue), gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
                 }
                 return strValue;
@@ -577,8 +577,8 @@ namespace seltalor.MyClass
             try
             {
                 string strSQL;
-                strSQL = "select row_id from customer_supplier where cs_name=" + PblFunction.SngQuote(strCustomerName)
-                    + " and owner_id=" + Var.gstrOwnerID
+                strSQL = "select row_id from customer_supplier where cs_name=" + gFun.SngQuote(strCustomerName)
+                    + " and owner_id=" + gVar.gstrOwnerID
                     //修改客户则一定是自己的客户
                     + " and (type=" + ((int)CS_TYPE.ct_customer).ToString() + " or type=" + ((int)CS_TYPE.ct_both_customer_and_supplier).ToString() + ")";
                 strRetValue = MysqlClass.GetOneFieldValue(strSQL);
@@ -641,7 +641,7 @@ namespace seltalor.MyClass
 
                     // Values are set by position, so this order must match the Parameters.Add
                     // order above. Inserting a parameter in the middle shifts every later index.
-                    myCommand.Parameters[0].Value = Var.gstrOwnerID;
+                    myCommand.Parameters[0].Value = gVar.gstrOwnerID;
                     myCommand.Parameters[1].Value = strCustomerName;
                     myCommand.Parameters[2].Value = (int)PUB_STATUS_TYPE.AVAILABLE;
                     myCommand.Parameters[3].Value = (int)CS_TYPE.ct_customer;
@@ -655,7 +655,7 @@ namespace seltalor.MyClass
                     myCommand.Parameters[11].Value = strInvoiceTaxNo;
                     myCommand.Parameters[12].Value = strInvoiceAddrTel;
                     myCommand.Parameters[13].Value = strInvoiceBank;
-                    myCommand.Parameters[14].Value = Var.gUser.UserID;
+                    myCommand.Parameters[14].Value = gVar.gUser.UserID;
                     myCommand.Parameters[15].Value = strCustomerCode;
                 }
                 else
@@ -702,8 +702,8 @@ namespace seltalor.MyClass
                     myCommand.Parameters[7].Value = strInvoiceTaxNo;
                     myCommand.Parameters[8].Value = strInvoiceAddrTel;
                     myCommand.Parameters[9].Value = strInvoiceBank;
-                    myCommand.Parameters[10].Value = Var.gUser.UserID;
-                    myCommand.Parameters[11].Value = PblFunction.FormatDateTime(DateTime.Now);
+                    myCommand.Parameters[10].Value = gVar.gUser.UserID;
+                    myCommand.Parameters[11].Value = gFun.FormatDateTime(DateTime.Now);
                     myCommand.Parameters[12].Value = strCustomerName;
                     myCommand.Parameters[13].Value = strCustomerCode;
                     myCommand.Parameters[14].Value = strCustomerID;
@@ -751,7 +751,7 @@ namespace seltalor.MyClass
                             // 2.50 give 30.00.
                             if (strPrice == null || strPrice.Length <= 0)
                             {
-                                decimal decConversionRate = Math.Round(decimal.Parse(myReader["unit_conversion_rate"].ToString()), Var.gSysParas.ConversationRateDecimalPlaces);
+                                decimal decConversionRate = Math.Round(decimal.Parse(myReader["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
                                 decimal decRetailPrice = decimal.Parse(myReader["retail_price"].ToString());
                                 strPrice = (decConversionRate * decRetailPrice).ToString();
                             }
@@ -769,7 +769,7 @@ namespace seltalor.MyClass
                     }
                     // Throws when the goods row is missing, because strPrice is still null. The
                     // catch then returns null.
-                    strPrice = Math.Round(decimal.Parse(strPrice), Var.gSysParas.PriceDecimalPlaces).ToString();
+                    strPrice = Math.Round(decimal.Parse(strPrice), gVar.gSysParas.PriceDecimalPlaces).ToString();
                     return strPrice;
                 }
 
@@ -840,7 +840,7 @@ namespace seltalor.MyClass
 
                 if (strPrice != null && strPrice.Length > 0)
                 {
-                    strPrice = Math.Round(decimal.Parse(strPrice), Var.gSysParas.PriceDecimalPlaces).ToString();
+                    strPrice = Math.Round(decimal.Parse(strPrice), gVar.gSysParas.PriceDecimalPlaces).ToString();
                 }
                 return strPrice;
             }
@@ -959,7 +959,7 @@ namespace seltalor.MyClass
                     }
                 }
                 // Rounding happens after the discount so the result has PriceDecimalPlaces digits.
-                strPrice = Math.Round(decimal.Parse(strPrice) * decDiscountRate, Var.gSysParas.PriceDecimalPlaces).ToString();
+                strPrice = Math.Round(decimal.Parse(strPrice) * decDiscountRate, gVar.gSysParas.PriceDecimalPlaces).ToString();
                 return strPrice;
             }
             catch (Exception e)

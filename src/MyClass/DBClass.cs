@@ -344,7 +344,7 @@ namespace seltalor.MyClass
 
                     //可以全部没跑出错误时，更新版本号
 
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=2 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=2 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -440,7 +440,7 @@ namespace seltalor.MyClass
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=3 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=3 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -497,7 +497,7 @@ namespace seltalor.MyClass
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=4 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=4 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -552,7 +552,7 @@ namespace seltalor.MyClass
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=5 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=5 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -680,7 +680,7 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=6 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=6 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -855,7 +855,7 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
                     }
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=7 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=7 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -899,16 +899,16 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
                         }
 
                         // Runs only in the same pass that added the column, so it never overrides
-                        // a value chosen later. With Var.gblnIsUsingOnlineTrial true, the update
+                        // a value chosen later. With gVar.gblnIsUsingOnlineTrial true, the update
                         // is skipped and the rows keep the default of 0.
-                        if (!Var.gblnIsUsingOnlineTrial && MysqlClass.ExecuteSQL("update voucher_no_start_letter set is_included_time=1 ") < 0)
+                        if (!gVar.gblnIsUsingOnlineTrial && MysqlClass.ExecuteSQL("update voucher_no_start_letter set is_included_time=1 ") < 0)
                         {
                             return false;
                         }
                     }
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=8 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=8 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -997,7 +997,7 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=9 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=9 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -1126,7 +1126,7 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=10 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=10 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -1403,7 +1403,7 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
                     }
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=11 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=11 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -1510,7 +1510,7 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=12 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=12 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -1700,7 +1700,7 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=13 ,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=13 ,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -1772,7 +1772,7 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=14,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=14,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -1878,7 +1878,7 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=16,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=16,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -1952,7 +1952,7 @@ row_id int(11) NOT NULL COMMENT '公司领用出库单id',
                     }
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=17,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=17,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -2006,7 +2006,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=18,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=18,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }
@@ -2121,7 +2121,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
 
                             // One UPDATE per row. Any failure returns false, and the caller rolls
                             // back.
-                            if (MysqlClass.ExecuteSQL("update customer_supplier set  cs_code=" + PblFunction.SngQuote(strThis_cs_code) + " where row_id=" + strMax_rowId) < 0)
+                            if (MysqlClass.ExecuteSQL("update customer_supplier set  cs_code=" + gFun.SngQuote(strThis_cs_code) + " where row_id=" + strMax_rowId) < 0)
                             {
                                 return false;
                             }
@@ -2146,7 +2146,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
                                 strThis_cs_code = intMax_cs_code_of_supplier.ToString();
                             }
 
-                            if (MysqlClass.ExecuteSQL("update customer_supplier set  cs_code=" + PblFunction.SngQuote(strThis_cs_code) + " where row_id=" + strMax_rowId) < 0)
+                            if (MysqlClass.ExecuteSQL("update customer_supplier set  cs_code=" + gFun.SngQuote(strThis_cs_code) + " where row_id=" + strMax_rowId) < 0)
                             {
                                 return false;
                             }
@@ -2160,7 +2160,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
 
 
                     //可以全部没跑出错误时，更新版本号
-                    if (MysqlClass.ExecuteSQL("update db_version set version_no=19,modified_datetime=" + PblFunction.SngQuote(PblFunction.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
+                    if (MysqlClass.ExecuteSQL("update db_version set version_no=19,modified_datetime=" + gFun.SngQuote(gFun.FormatDateTime(System.DateTime.Now)) + " where owner_id=-1") < 0)
                     {
                         return false;
                     }

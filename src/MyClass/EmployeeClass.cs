@@ -1,4 +1,3 @@
-using seltalor.Views;
 using MySql.Data.MySqlClient;
 using System;
 using System.Windows;

@@ -34,12 +34,12 @@ namespace seltalor.MyClass
             string strResult = null;
             try
             {
-                if (Var.gintCurLanguageID == 0)
+                if (gVar.gintCurLanguageID == 0)
                 {
                     strResult = "PrintTemplate";
 
                 }
-                else if (Var.gintCurLanguageID == 777)
+                else if (gVar.gintCurLanguageID == 777)
                 {
                     strResult = "PrintTemplateTraditionalChinese";
                 }
@@ -139,11 +139,11 @@ namespace seltalor.MyClass
                 // This repeats the language mapping in GetPrintTemplateFolderName, so the Backup
                 // folder and the copy target match the folder CheckAndCreateLocalFolder created.
                 // Both must change together.
-                if (Var.gintCurLanguageID == 0)
+                if (gVar.gintCurLanguageID == 0)
                 {
                     strLocalTemplateType = "PrintTemplate";
                 }
-                else if (Var.gintCurLanguageID == 777)
+                else if (gVar.gintCurLanguageID == 777)
                 {
                     strLocalTemplateType = "PrintTemplateTraditionalChinese";
                 }
@@ -167,7 +167,7 @@ namespace seltalor.MyClass
                     // file name and nothing is opened.
                     if (!File.Exists(strTemplateFileFolder))
                     {
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30104") + "\n" + strTemplateFileName);
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30104") + "\n" + strTemplateFileName);
                         return false;
                     }
                     else
@@ -176,7 +176,7 @@ namespace seltalor.MyClass
                     }
                 }
                 //backup
-                string strTimeStr = PblFunction.GetCurTimeStr(true);
+                string strTimeStr = gFun.GetCurTimeStr(true);
                 // Strips the extension at the last dot and appends the timestamp, so
                 // "sales_order.xlsx" becomes "sales_order" + time string + ".xlsx". A name with no
                 // dot makes LastIndexOf return -1 and Substring throw.

@@ -107,7 +107,7 @@ namespace seltalor.MyClass
                 Type typeExcel = Type.GetTypeFromProgID("Excel.Application");
                 if (typeExcel == null)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30200"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30200"));
                     return false;
                 }
                 //创建excel COM组件实例  
@@ -115,7 +115,7 @@ namespace seltalor.MyClass
                 oExcel = Activator.CreateInstance(typeExcel);
                 if (oExcel == null)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30201"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30201"));
                     return false;
                 }
 
@@ -125,7 +125,7 @@ namespace seltalor.MyClass
                 double dVersion = Convert.ToDouble(versionResult.ToString());
                 if (dVersion == 0)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30201"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30201"));
                     return false;
                 }
                 //Office2003为11.0  
@@ -140,7 +140,7 @@ namespace seltalor.MyClass
                 }
                 else
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30202"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30202"));
                     return false;
                 }
 
@@ -170,7 +170,7 @@ namespace seltalor.MyClass
 
                 // Language id 0 selects the Chinese file names and any other id selects the
                 // English ones. Both branches accept only ids 1 to 4.
-                if (Var.gintCurLanguageID == 0)
+                if (gVar.gintCurLanguageID == 0)
                 {
                     switch (intTemplateImportTypeID)
                     {
@@ -194,7 +194,7 @@ namespace seltalor.MyClass
                         default:
                             // An unknown id shows a message and returns null, so the caller can
                             // stop without showing a second message.
-                            MessageBox.Show(PblFunction.ReadTextFromLanguage("30203"));
+                            MessageBox.Show(gFun.ReadTextFromLanguage("30203"));
                             return null;
                     }
                 }
@@ -220,7 +220,7 @@ namespace seltalor.MyClass
                             break;
 
                         default:
-                            MessageBox.Show(PblFunction.ReadTextFromLanguage("30203"));
+                            MessageBox.Show(gFun.ReadTextFromLanguage("30203"));
                             return null;
                     }
                 }
@@ -264,11 +264,11 @@ namespace seltalor.MyClass
                 strPathSrc = System.AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName() + "\\" + strTemplateName;
                 
                 //将原模板文件拷贝至目标模板地址中
-                strPathDest  =  PblFunction.SeparateStr(strTemplateName, 0, '.') + PblFunction.GetCurTimeStr(false) + ".xlsx";
+                strPathDest  =  gFun.SeparateStr(strTemplateName, 0, '.') + gFun.GetCurTimeStr(false) + ".xlsx";
                 // The default file name is the template base name followed by the current time
                 // string and .xlsx, so repeated downloads get different names.
                 Microsoft.Win32.SaveFileDialog sfd = new Microsoft.Win32.SaveFileDialog();
-                sfd.Title = PblFunction.ReadTextFromLanguage("10543");
+                sfd.Title = gFun.ReadTextFromLanguage("10543");
                 sfd.FileName = strPathDest;
                 sfd.DefaultExt = ".xlsx";
                 sfd.Filter = "Excel|*.xlsx";
@@ -333,7 +333,7 @@ namespace seltalor.MyClass
             // Only null takes the default title. An empty string is used as given.
             if (strTitle == null)
             {
-                strTitle = PblFunction.ReadTextFromLanguage("30317"); 
+                strTitle = gFun.ReadTextFromLanguage("30317"); 
             }
             sfd.Title = strTitle;
             sfd.FileName = strFileName;

@@ -1,6 +1,4 @@
 using System;
-using seltalor.DAO;
-using seltalor.Lang;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -33,7 +31,7 @@ namespace seltalor.MyClass
             {
                 MysqlClass.CloseCnn();
                 // A null path means the save dialog gave no file, and nothing is exported.
-                strSaveAs = ExcelHelper.SaveAsExcel(PblFunction.ReadTextFromLanguage("20617") + strDate + ".xlsx", null);
+                strSaveAs = ExcelHelper.SaveAsExcel(gFun.ReadTextFromLanguage("20617") + strDate + ".xlsx", null);
                 if (strSaveAs == null)
                     return false;
                 // A per-template copy under Local is seeded from Resources only when it is
@@ -61,7 +59,7 @@ namespace seltalor.MyClass
 
                 //set header data
                 MySql.Data.MySqlClient.MySqlCommand ownerCmd = new MySql.Data.MySqlClient.MySqlCommand("select * from owner where owner_id=@owner_id", MysqlClass.Connection);
-                ownerCmd.Parameters.AddWithValue("@owner_id", Var.gstrOwnerID);
+                ownerCmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 myReader = ownerCmd.ExecuteReader();
                 // If no owner row is found, the company placeholders stay unreplaced.
                 if (myReader.Read())
@@ -91,7 +89,7 @@ namespace seltalor.MyClass
                 //find bill-details fill row
                 int iStartRowNoOfDataGrid = ExcelHelper.GetStartRowNoOfDataGrid(oSheet, iRow, iColumn, ExcelHelper.FIELD_SN);
 
-                if (Var.gSysParas.EnabledBarcode)
+                if (gVar.gSysParas.EnabledBarcode)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("C:C", m).EntireColumn.Hidden = false;
 
@@ -103,11 +101,11 @@ namespace seltalor.MyClass
 
 
                 //启用规格1
-                if (Var.gSysParas.EnabledGoodsUDF1)
+                if (gVar.gSysParas.EnabledGoodsUDF1)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC1_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = false;
                     // The caption row of the grid is the row just above the first data row.
-                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "H"].value = Var.gSysParas.GoodsUDFName1;
+                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "H"].value = gVar.gSysParas.GoodsUDFName1;
                 }
                 else
                 {
@@ -115,10 +113,10 @@ namespace seltalor.MyClass
                 }
 
                 //启用规格2
-                if (Var.gSysParas.EnabledGoodsUDF2)
+                if (gVar.gSysParas.EnabledGoodsUDF2)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC2_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = false;
-                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "I"].value = Var.gSysParas.GoodsUDFName2;
+                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "I"].value = gVar.gSysParas.GoodsUDFName2;
                 }
                 else
                 {
@@ -126,10 +124,10 @@ namespace seltalor.MyClass
                 }
 
                 //启用规格3
-                if (Var.gSysParas.EnabledGoodsUDF3)
+                if (gVar.gSysParas.EnabledGoodsUDF3)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC3_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = false;
-                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "J"].value = Var.gSysParas.GoodsUDFName3;
+                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "J"].value = gVar.gSysParas.GoodsUDFName3;
                 }
                 else
                 {
@@ -137,10 +135,10 @@ namespace seltalor.MyClass
                 }
 
                 //启用规格4
-                if (Var.gSysParas.EnabledGoodsUDF4)
+                if (gVar.gSysParas.EnabledGoodsUDF4)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("K:K", m).EntireColumn.Hidden = false;
-                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "K"].value = Var.gSysParas.GoodsUDFName4;
+                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "K"].value = gVar.gSysParas.GoodsUDFName4;
                 }
                 else
                 {
@@ -148,17 +146,17 @@ namespace seltalor.MyClass
                 }
 
                 //启用规格5
-                if (Var.gSysParas.EnabledGoodsUDF5)
+                if (gVar.gSysParas.EnabledGoodsUDF5)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("L:L", m).EntireColumn.Hidden = false;
-                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "L"].value = Var.gSysParas.GoodsUDFName5;
+                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "L"].value = gVar.gSysParas.GoodsUDFName5;
                 }
                 else
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("L:L", m).EntireColumn.Hidden = true;
                 }
 
-                if (Var.gSysParas.EnabledDoubleUnits)
+                if (gVar.gSysParas.EnabledDoubleUnits)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("O:Q", m).EntireColumn.Hidden = false;
                 }
@@ -270,7 +268,7 @@ namespace seltalor.MyClass
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["new_unit_conversion_rate"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_INVENTORY_OF_BIG_UNIT) && Var.gSysParas.EnabledDoubleUnits == true)
+                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_INVENTORY_OF_BIG_UNIT) && gVar.gSysParas.EnabledDoubleUnits == true)
                                 {
                                     // This is the per-item double-unit flag from the data set. A
                                     // value that is not an integer makes int.Parse throw, and the
@@ -286,10 +284,10 @@ namespace seltalor.MyClass
                                         // stock 30 give 2 big units with 6 small left over. A rate
                                         // of 0 skips the block, so the cell keeps its placeholder
                                         // text.
-                                        dConversionRate = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["unit_conversion_rate"].ToString()), Var.gSysParas.ConversationRateDecimalPlaces);
+                                        dConversionRate = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
                                         if (dConversionRate != 0)
                                         {
-                                            dRet = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["inventory_small_unit"].ToString()), Var.gSysParas.QtyDecimalPlaces);
+                                            dRet = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["inventory_small_unit"].ToString()), gVar.gSysParas.QtyDecimalPlaces);
                                             // The cast to int drops the fraction, so this is the
                                             // whole number of big units. The remainder on the next
                                             // line carries the rest.
@@ -303,7 +301,7 @@ namespace seltalor.MyClass
                                                 // The text is the big count, the big unit name, the
                                                 // remainder and the small unit name, with no
                                                 // separators.
-                                                strInventory = iQty_big_temp.ToString() + oDS.Tables[0].Rows[i]["big_unit_name"].ToString() + Math.Round(dQty_small, Var.gSysParas.QtyDecimalPlaces).ToString() + oDS.Tables[0].Rows[i]["small_unit_name"].ToString();
+                                                strInventory = iQty_big_temp.ToString() + oDS.Tables[0].Rows[i]["big_unit_name"].ToString() + Math.Round(dQty_small, gVar.gSysParas.QtyDecimalPlaces).ToString() + oDS.Tables[0].Rows[i]["small_unit_name"].ToString();
                                             }
                                             else
                                             {

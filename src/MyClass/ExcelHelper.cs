@@ -1,15 +1,5 @@
 using AutoUpdaterDotNET;
 using seltalor.MyClass;
-using seltalor.MyView;
-using seltalor.MyView.BaseSale;
-using seltalor.MyView.Buy;
-using seltalor.MyView.FinEntry;
-using seltalor.MyView.FinQuery;
-using seltalor.MyView.Inventory;
-using seltalor.MyView.Query;
-using seltalor.MyView.Report;
-using seltalor.MyView.Sale;
-using seltalor.MyView.View;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
@@ -20,7 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 
 namespace seltalor.MyClass {
-    class ExcelHelper {
+    partial class ExcelHelper {
         //首页Excel导入商品信息定义
         public const string COLUMN_SINGLE_SPEC_GOODS_IMPORT = "G:G";  //单一规格整列区间
         public const string COLUMN_MULTI_SPEC_GOODS_IMPORT = "H:J";  //多规格整列区间

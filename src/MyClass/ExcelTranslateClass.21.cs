@@ -10,7 +10,6 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using System.Windows.Controls;
 using MessageBox = System.Windows.MessageBox;
-using KKH_V2.WindowPages;
 using AutoUpdaterDotNET;
 using System.Management;
 using System.ServiceProcess;

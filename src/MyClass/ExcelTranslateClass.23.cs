@@ -4,7 +4,7 @@ namespace seltalor.MyClass {
     using System.Windows;
     
     
-    internal class ExcelTranslateClass {
+    internal partial class ExcelTranslateClass {
         
         /// <summary>
         /// Cells are read and written through dynamic Range values, so a cell that is empty where

@@ -20,7 +20,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace seltalor.MyClass
 {
-    class ExcelTranslateClass
+    partial class ExcelTranslateClass
     {
 
         /// <summary>

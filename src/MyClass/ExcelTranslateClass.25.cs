@@ -4,7 +4,7 @@ using MessageBox = System.Windows.MessageBox;
 
 namespace seltalor.MyClass
 {
-    class ExcelTranslateClass
+    partial class ExcelTranslateClass
     {
         /// <summary>
         /// Rewrites fixed cells of a delivery note sheet, so it relies on the template layout:

@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace seltalor.MyClass
 {
-    internal class ExcelTranslateClass
+    internal partial class ExcelTranslateClass
     {
         /// <summary>
         /// Writes localized labels into fixed cells of the sales-order sheet, so the sheet must

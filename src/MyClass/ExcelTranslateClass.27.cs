@@ -9,7 +9,7 @@ namespace seltalor.MyClass
     /// Rewrites the fixed English labels of an exported quotation sheet into the current language,
     /// working on fixed cell positions.
     /// </summary>
-    class ExcelTranslateClass
+    partial class ExcelTranslateClass
     {
 
         /// <summary>

@@ -1,4 +1,3 @@
-using seltalor.UserControls.Proprietor;
 using System;
 using Microsoft.Office.Interop.Excel;
 

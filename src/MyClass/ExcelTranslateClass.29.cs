@@ -7,7 +7,7 @@ namespace seltalor.MyClass
     /// Rewrites fixed cells of the customer statement template in place; the row and column
     /// positions must match the template layout, or labels land in the wrong cells.
     /// </summary>
-    class ExcelTranslateClass
+    partial class ExcelTranslateClass
     {
         /// <summary>
         /// Any failure is shown in a message box and swallowed, so the caller never learns that the

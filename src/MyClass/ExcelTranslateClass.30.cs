@@ -5,7 +5,7 @@ using _Excel = Microsoft.Office.Interop.Excel;
 
 namespace seltalor.MyClass
 {
-    internal class ExcelTranslateClass
+    internal partial class ExcelTranslateClass
     {
         /// <summary>
         /// Fills the fixed template positions in order: the title in A4, the company line in A5,

@@ -2,7 +2,7 @@ using System;
 
 namespace seltalor.MyClass
 {
-    internal class ExcelTranslateClass
+    internal partial class ExcelTranslateClass
     {
         /// <summary>
         /// Overwrites fixed template cells in place, so it assumes the sheet has the purchase-order

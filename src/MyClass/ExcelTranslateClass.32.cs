@@ -3,7 +3,7 @@ using Microsoft.Office.Interop.Excel;
 
 namespace seltalor.MyClass
 {
-    class ExcelTranslateClass
+    partial class ExcelTranslateClass
     { 
 
 

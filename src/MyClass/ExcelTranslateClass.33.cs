@@ -2,7 +2,7 @@ using System;
 
 namespace seltalor.MyClass
 {
-   class ExcelTranslateClass
+   partial class ExcelTranslateClass
     {
         /// <summary>
         /// 接收商品报表翻译

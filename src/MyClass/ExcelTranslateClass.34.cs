@@ -1,10 +1,10 @@
 using System;
 using Microsoft.Office.Interop.Excel;
-using static seltalor.gFun;
+using static seltalor.MyClass.gFun;
 
 namespace seltalor.MyClass
 {
-    class ExcelTranslateClass
+    partial class ExcelTranslateClass
     {
         /// <summary>
         /// Overwrites the header cells of an already filled receive-payment sheet with translated

@@ -3,7 +3,7 @@ using System;
 
 namespace seltalor.MyClass
 {
-    class ExcelTranslateClass
+    partial class ExcelTranslateClass
     {
         /// <summary>
         /// Any failure stops translating at that point, leaving later cells in English, and shows

@@ -1,5 +1,4 @@
 using seltalor.MyClass;
-using seltalor.MyWindow;
 
 using System;
 using System.Security.Cryptography;

@@ -45,29 +45,29 @@ namespace seltalor.MyClass
                             JavaScriptSerializer ser = new JavaScriptSerializer();
                             JsonObject obj = ser.Deserialize<JsonObject>(strRet);
                             string strresult = obj.return_id;
-                            if (PblFunction.IsInt(strresult))
+                            if (gFun.IsInt(strresult))
                             {
                                 intResult = int.Parse(strresult);
                                 //verify success
                                 if(intResult==1)
                                 {
-                                    if(Var.gLicense == null)
+                                    if(gVar.gLicense == null)
                                     {
-                                        Var.gLicense = new LicenseClass();
+                                        gVar.gLicense = new LicenseClass();
                                     }
-                                    Var.gLicense.IsActived = 1;
-                                    Var.gLicense.CompanyName = obj.company_name;
+                                    gVar.gLicense.IsActived = 1;
+                                    gVar.gLicense.CompanyName = obj.company_name;
                                     if (obj.activated_time != null)
                                     {
-                                        Var.gLicense.ActivatedTime = PblFunction.FormatDate(PblFunction.StrToDate(obj.activated_time));
+                                        gVar.gLicense.ActivatedTime = gFun.FormatDate(gFun.StrToDate(obj.activated_time));
                                     }
                                     if (obj.after_sales_service_time != null)
                                     {
-                                        Var.gLicense.AfterSalesServiceTime = PblFunction.FormatDate(PblFunction.StrToDate(obj.after_sales_service_time));
+                                        gVar.gLicense.AfterSalesServiceTime = gFun.FormatDate(gFun.StrToDate(obj.after_sales_service_time));
                                     }
-                                    Var.gLicense.MachineCode = obj.machine_code;
-                                    Var.gLicense.SN = obj.sn;
-                                    Var.gLicense.IsMultilanguage = obj.is_multilanguage;                                    
+                                    gVar.gLicense.MachineCode = obj.machine_code;
+                                    gVar.gLicense.SN = obj.sn;
+                                    gVar.gLicense.IsMultilanguage = obj.is_multilanguage;                                    
                                 }
                                 else
                                 {
@@ -109,19 +109,19 @@ namespace seltalor.MyClass
                     string _strTestUrl;
                     if (i==1)
                     {
-                        if (Var.gintCurLanguageID == 0 || Var.gintCurLanguageID == 777)
+                        if (gVar.gintCurLanguageID == 0 || gVar.gintCurLanguageID == 777)
                         {
-                            _strTestUrl = Var.giniConfig.ReadString("url_internet", "first_url", "http://www.163.com");
+                            _strTestUrl = gVar.giniConfig.ReadString("url_internet", "first_url", "http://www.163.com");
                         }
                         else
                         {
-                            _strTestUrl = Var.giniConfig.ReadString("url_internet", "english_url", "https://www.bing.com");
+                            _strTestUrl = gVar.giniConfig.ReadString("url_internet", "english_url", "https://www.bing.com");
                         }
                         
                     }
                     else
                     {
-                        _strTestUrl = Var.giniConfig.ReadString("url_internet", "second_url", "http://www.baidu.com");
+                        _strTestUrl = gVar.giniConfig.ReadString("url_internet", "second_url", "http://www.baidu.com");
                     }
 
                     if (!(_strTestUrl.Contains("http")))
@@ -169,7 +169,7 @@ namespace seltalor.MyClass
                 {
                     if (blnShowMsg)
                     {
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("10000"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("10000"));
                     }
                 }
             }
@@ -204,7 +204,7 @@ namespace seltalor.MyClass
 
                     if (_strDS == null || _strDS.Length <= 0)
                     {
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30204"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30204"));
                         intResult = -3;
                         return intResult;
                     }
@@ -227,7 +227,7 @@ namespace seltalor.MyClass
                         JsonObject obj = ser.Deserialize<JsonObject>(strRet);
                         string strresult = obj.return_id;
                         string strMsg = obj.msg;
-                        if (PblFunction.IsInt(strresult))
+                        if (gFun.IsInt(strresult))
                         {
                             intResult = int.Parse(strresult);
                             //reg success

@@ -1,6 +1,4 @@
 using seltalor.MyClass;
-using seltalor.Views;
-using seltalor.Views.printing;
 using MySql.Data.MySqlClient;
 using System;
 using System.Data.SqlClient;

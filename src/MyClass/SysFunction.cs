@@ -27,34 +27,34 @@ namespace seltalor.MyClass
             {
 
                 //价格类型
-                Var.glstPriceLevel.Clear();//先清空价格类型
-                Var.glstPriceLevel.Add(new IDTextClass { id = null, text = "" });
-                Var.glstPriceLevel.Add(new IDTextClass { id = Var.PRICE_LEVEL_TYPE_1.ToString(), text = PblFunction.ReadTextFromLanguage("10017") });
-                Var.glstPriceLevel.Add(new IDTextClass { id = Var.PRICE_LEVEL_TYPE_2.ToString(), text = PblFunction.ReadTextFromLanguage("10018") });
-                Var.glstPriceLevel.Add(new IDTextClass { id = Var.PRICE_LEVEL_TYPE_3.ToString(), text = PblFunction.ReadTextFromLanguage("20418") });
+                gVar.glstPriceLevel.Clear();//先清空价格类型
+                gVar.glstPriceLevel.Add(new IDTextClass { id = null, text = "" });
+                gVar.glstPriceLevel.Add(new IDTextClass { id = gVar.PRICE_LEVEL_TYPE_1.ToString(), text = gFun.ReadTextFromLanguage("10017") });
+                gVar.glstPriceLevel.Add(new IDTextClass { id = gVar.PRICE_LEVEL_TYPE_2.ToString(), text = gFun.ReadTextFromLanguage("10018") });
+                gVar.glstPriceLevel.Add(new IDTextClass { id = gVar.PRICE_LEVEL_TYPE_3.ToString(), text = gFun.ReadTextFromLanguage("20418") });
 
                 //销售订单的状态
-                Var.glstSalesOrderStatus.Clear();//先清空状态
-                Var.glstSalesOrderStatus.Add(new IDTextClass { id = null, text = null });
-                Var.glstSalesOrderStatus.Add(new IDTextClass { id = "0", text = PblFunction.ReadTextFromLanguage("10552") });
-                Var.glstSalesOrderStatus.Add(new IDTextClass { id = "1", text = PblFunction.ReadTextFromLanguage("10553") });//已出库部分货品
-                Var.glstSalesOrderStatus.Add(new IDTextClass { id = "2", text = PblFunction.ReadTextFromLanguage("10554") });
-                Var.glstSalesOrderStatus.Add(new IDTextClass { id = "3", text = PblFunction.ReadTextFromLanguage("10555") });
+                gVar.glstSalesOrderStatus.Clear();//先清空状态
+                gVar.glstSalesOrderStatus.Add(new IDTextClass { id = null, text = null });
+                gVar.glstSalesOrderStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10552") });
+                gVar.glstSalesOrderStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10553") });//已出库部分货品
+                gVar.glstSalesOrderStatus.Add(new IDTextClass { id = "2", text = gFun.ReadTextFromLanguage("10554") });
+                gVar.glstSalesOrderStatus.Add(new IDTextClass { id = "3", text = gFun.ReadTextFromLanguage("10555") });
 
                 //报价单的状态
-                Var.glstPriceQuoteStatus.Clear();//先清空状态
-                Var.glstPriceQuoteStatus.Add(new IDTextClass { id = null, text = null });
-                Var.glstPriceQuoteStatus.Add(new IDTextClass { id = "0", text = PblFunction.ReadTextFromLanguage("10568") });
-                Var.glstPriceQuoteStatus.Add(new IDTextClass { id = "1", text = PblFunction.ReadTextFromLanguage("10569") });
-                Var.glstPriceQuoteStatus.Add(new IDTextClass { id = "10", text = PblFunction.ReadTextFromLanguage("10570") });
+                gVar.glstPriceQuoteStatus.Clear();//先清空状态
+                gVar.glstPriceQuoteStatus.Add(new IDTextClass { id = null, text = null });
+                gVar.glstPriceQuoteStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10568") });
+                gVar.glstPriceQuoteStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10569") });
+                gVar.glstPriceQuoteStatus.Add(new IDTextClass { id = "10", text = gFun.ReadTextFromLanguage("10570") });
 
                 //采购单的状态
-                Var.glstPOStatus.Clear();//先清空状态
-                Var.glstPOStatus.Add(new IDTextClass { id = null, text = null });
-                Var.glstPOStatus.Add(new IDTextClass { id = "0", text = PblFunction.ReadTextFromLanguage("10573") });
-                Var.glstPOStatus.Add(new IDTextClass { id = "1", text = PblFunction.ReadTextFromLanguage("10574") });
-                Var.glstPOStatus.Add(new IDTextClass { id = "2", text = PblFunction.ReadTextFromLanguage("10575") });//已入库部分货品
-                Var.glstPOStatus.Add(new IDTextClass { id = "3", text = PblFunction.ReadTextFromLanguage("10576") });
+                gVar.glstPOStatus.Clear();//先清空状态
+                gVar.glstPOStatus.Add(new IDTextClass { id = null, text = null });
+                gVar.glstPOStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10573") });
+                gVar.glstPOStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10574") });
+                gVar.glstPOStatus.Add(new IDTextClass { id = "2", text = gFun.ReadTextFromLanguage("10575") });//已入库部分货品
+                gVar.glstPOStatus.Add(new IDTextClass { id = "3", text = gFun.ReadTextFromLanguage("10576") });
 
             }
             catch (Exception ex)
@@ -190,7 +190,7 @@ namespace seltalor.MyClass
                 {
                     strSql = "select max(supplier_max_number) ";
                 }
-                strSql += "  as max_number from max_cs_code  where owner_id=" + Var.gstrOwnerID;
+                strSql += "  as max_number from max_cs_code  where owner_id=" + gVar.gstrOwnerID;
                 strMaxValue = MysqlClass.GetOneFieldValue(strSql);
                 if (strMaxValue == null || strMaxValue.Length <= 0)
                 {
@@ -212,7 +212,7 @@ namespace seltalor.MyClass
                     {
                         str_final_code = intLoop.ToString();
                     }
-                    strSql = "select cs_code from customer_supplier where cs_code= " + PblFunction.SngQuote(str_final_code) + " and owner_id=" + Var.gstrOwnerID;
+                    strSql = "select cs_code from customer_supplier where cs_code= " + gFun.SngQuote(str_final_code) + " and owner_id=" + gVar.gstrOwnerID;
                     if (blnIsCustomer)
                     {
                         strSql += " and (type=1 or type=3)";
@@ -242,7 +242,7 @@ namespace seltalor.MyClass
                         {
                             strSql += " supplier_max_number ";
                         }
-                        strSql += "=" + intLoop.ToString() + " where owner_id=" + Var.gstrOwnerID;
+                        strSql += "=" + intLoop.ToString() + " where owner_id=" + gVar.gstrOwnerID;
                     }
                     else
                     {
@@ -255,7 +255,7 @@ namespace seltalor.MyClass
                         {
                             strSql += " supplier_max_number ";
                         }
-                        strSql += ") values(" + Var.gstrOwnerID + "," + intLoop.ToString() + ")";
+                        strSql += ") values(" + gVar.gstrOwnerID + "," + intLoop.ToString() + ")";
                     }
                     MysqlClass.ExecuteSQL(strSql);
                 }
@@ -279,7 +279,7 @@ namespace seltalor.MyClass
             bool blnExisted = false;
             try
             {
-                strSql = "select cs_code from customer_supplier where cs_code=" + PblFunction.SngQuote(strCode) + " and owner_id=" + Var.gstrOwnerID;
+                strSql = "select cs_code from customer_supplier where cs_code=" + gFun.SngQuote(strCode) + " and owner_id=" + gVar.gstrOwnerID;
                 if (blnIsCustomer)
                 {
                     strSql += " and type=1";
@@ -307,7 +307,7 @@ namespace seltalor.MyClass
             string strUrl = null;
             try
             {
-                if (Var.gintCurLanguageID == 0 || Var.gintCurLanguageID == 777)
+                if (gVar.gintCurLanguageID == 0 || gVar.gintCurLanguageID == 777)
                 {
                     strUrl = "http://www.vendor.example/agreement/license.html";
                 }
@@ -329,7 +329,7 @@ namespace seltalor.MyClass
             try
             {
                 string strUrl;
-                if (Var.gblnIsInternationalVersion)
+                if (gVar.gblnIsInternationalVersion)
                 {
                     strUrl = "http://www.vendor.example/index.php?option=com_k2&view=item&layout=item&id=21&Itemid=629";
                 }
@@ -364,7 +364,7 @@ namespace seltalor.MyClass
                 }
                 AutoUpdater.ShowSkipButton = blnShowSkipButton;
                 AutoUpdater.ShowRemindLaterButton = blnShowRemindLaterButton;
-                if (!Var.gblnIsFromAboutPage)
+                if (!gVar.gblnIsFromAboutPage)
                 {
                     AutoUpdater.CheckForUpdateEvent += new AutoUpdater.CheckForUpdateEventHandler(AutoUpdaterOnCheckForUpdateEvent);
                 }
@@ -398,18 +398,18 @@ namespace seltalor.MyClass
                     {
                         AutoUpdater.ShowUpdateForm(args);
                     }
-                    else if (Var.gblnIsFromAboutPage && !Var.gblnAlreadyShowMsgForNoNeedUpgrade)
+                    else if (gVar.gblnIsFromAboutPage && !gVar.gblnAlreadyShowMsgForNoNeedUpgrade)
                     {
-                        Var.gblnAlreadyShowMsgForNoNeedUpgrade = true;
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30205"));//30205:当前已经是最新版本，无需更新。
+                        gVar.gblnAlreadyShowMsgForNoNeedUpgrade = true;
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30205"));//30205:当前已经是最新版本，无需更新。
                     }
                 }
-                else if (!Var.gblnAlreadyShowMsgForNoNeedUpgrade)
+                else if (!gVar.gblnAlreadyShowMsgForNoNeedUpgrade)
                 {
-                    Var.gblnAlreadyShowMsgForNoNeedUpgrade = true;
+                    gVar.gblnAlreadyShowMsgForNoNeedUpgrade = true;
                     if (args.Error is WebException)
                     {
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30206"));//30206服务器不可用或无法连接到互联网。
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30206"));//30206服务器不可用或无法连接到互联网。
                     }
                     else
                     {
@@ -438,7 +438,7 @@ namespace seltalor.MyClass
                 {
                     strOldValue = cbo.SelectedValue.ToString();
                 }
-                strSql = "select row_id as customer_id,cs_name as customer_name  from customer_supplier where owner_id=" + Var.gstrOwnerID + " and (type=1 or type=3) and status_id=1 ";
+                strSql = "select row_id as customer_id,cs_name as customer_name  from customer_supplier where owner_id=" + gVar.gstrOwnerID + " and (type=1 or type=3) and status_id=1 ";
 
                 //显示预留客户
                 if (!blnShowReservedCustomer)
@@ -448,11 +448,11 @@ namespace seltalor.MyClass
 
                 if (blnOnlyForExclusivePrice)
                 {
-                    strSql += " and price_level_id=" + Var.PRICE_LEVEL_TYPE_3;
+                    strSql += " and price_level_id=" + gVar.PRICE_LEVEL_TYPE_3;
                 }
                 if (strKeyword != null && strKeyword.Length > 0)
                 {
-                    strSql += " and cs_name " + PblFunction.SqlLike(strKeyword);
+                    strSql += " and cs_name " + gFun.SqlLike(strKeyword);
                 }
                 strSql += " order by is_reserved desc,cs_name asc ";
                 cboLoadFromDB(cbo, strSql, blnAddEmptyItem, false);
@@ -500,14 +500,14 @@ namespace seltalor.MyClass
 
                 if (blnIsCustomer)
                 {
-                    strReservedCustomer1 = PblFunction.ReadTextFromLanguage("10518");
-                    strReservedCustomer2 = PblFunction.ReadTextFromLanguage("10519");
+                    strReservedCustomer1 = gFun.ReadTextFromLanguage("10518");
+                    strReservedCustomer2 = gFun.ReadTextFromLanguage("10519");
                 }
 
                 //加载，带地址和联系人
                 strSql = "select distinct customer_supplier.row_id,customer_supplier.cs_name,customer_supplier.cs_code,customer_supplier.is_reserved,customer_supplier.description"+
                      ", (SELECT GROUP_CONCAT(CONCAT_WS(',',customer_supplier_addr.contact,customer_supplier_addr.mobile,customer_supplier_addr.tel,wechat,customer_supplier_addr.email) SEPARATOR '|')  from customer_supplier_addr where  customer_supplier.row_id = customer_supplier_addr.customer_supplier_id  GROUP BY customer_supplier_addr.customer_supplier_id) as addr_combination "+
-                    " from customer_supplier where owner_id=" + Var.gstrOwnerID + " and customer_supplier.status_id=1 ";
+                    " from customer_supplier where owner_id=" + gVar.gstrOwnerID + " and customer_supplier.status_id=1 ";
 
                 if (blnIsCustomer)
                 {
@@ -519,7 +519,7 @@ namespace seltalor.MyClass
                     }
                     if (blnOnlyForExclusivePrice)
                     {
-                        strSql += " and price_level_id=" + Var.PRICE_LEVEL_TYPE_3;
+                        strSql += " and price_level_id=" + gVar.PRICE_LEVEL_TYPE_3;
                     }
                 }
                 else
@@ -618,7 +618,7 @@ namespace seltalor.MyClass
                 }
 
                 MysqlClass.CloseCnn();
-                strSql = "select distinct row_id as supplier_id,cs_name as supplier_name  from customer_supplier where owner_id=" + Var.gstrOwnerID + " and (type=2 or type=3) and status_id=1 ";
+                strSql = "select distinct row_id as supplier_id,cs_name as supplier_name  from customer_supplier where owner_id=" + gVar.gstrOwnerID + " and (type=2 or type=3) and status_id=1 ";
                 strSql += " order by cs_name asc ";
                 mrdRead = new MySqlCommand(strSql, MysqlClass.Connection).ExecuteReader();
                 while (mrdRead.Read())
@@ -657,11 +657,11 @@ namespace seltalor.MyClass
         {
             try
             {
-                Var.NeedRefreshSupplier_PO = blnNeedRefresh;
-                Var.NeedRefreshSupplier_PI = blnNeedRefresh;
-                Var.NeedRefreshSupplier_SupplierStatement = blnNeedRefresh;
-                Var.NeedRefreshSupplier_SupplierDue = blnNeedRefresh;
-                Var.NeedRefreshSupplier_PaymentBill = blnNeedRefresh;
+                gVar.NeedRefreshSupplier_PO = blnNeedRefresh;
+                gVar.NeedRefreshSupplier_PI = blnNeedRefresh;
+                gVar.NeedRefreshSupplier_SupplierStatement = blnNeedRefresh;
+                gVar.NeedRefreshSupplier_SupplierDue = blnNeedRefresh;
+                gVar.NeedRefreshSupplier_PaymentBill = blnNeedRefresh;
             }
             catch (Exception ex)
             {
@@ -672,13 +672,13 @@ namespace seltalor.MyClass
         {
             try
             {
-                Var.NeedRefreshCustomer_SO = true;
-                Var.NeedRefreshCustomer_SB = true;
-                Var.NeedRefreshCustomer_CustomerStatement = true;
-                Var.NeedRefreshCustomer_CustomerDue = true;
-                Var.NeedRefreshCustomer_GrossProfit = true;
-                Var.NeedRefreshCustomer_Receipt = true;
-                Var.NeedRefreshCustomer_ExclusivePrice = true;
+                gVar.NeedRefreshCustomer_SO = true;
+                gVar.NeedRefreshCustomer_SB = true;
+                gVar.NeedRefreshCustomer_CustomerStatement = true;
+                gVar.NeedRefreshCustomer_CustomerDue = true;
+                gVar.NeedRefreshCustomer_GrossProfit = true;
+                gVar.NeedRefreshCustomer_Receipt = true;
+                gVar.NeedRefreshCustomer_ExclusivePrice = true;
             }
             catch (Exception ex)
             {
@@ -709,17 +709,17 @@ namespace seltalor.MyClass
                 {
                     if (blnIsSmallUnit)
                     {
-                        strPrice = Math.Round(decimal.Parse(mrdRead["purchase_price"].ToString()), Var.gSysParas.PriceDecimalPlaces).ToString();
+                        strPrice = Math.Round(decimal.Parse(mrdRead["purchase_price"].ToString()), gVar.gSysParas.PriceDecimalPlaces).ToString();
                     }
                     else
                     {
                         //先从大单位取
-                        strPrice = Math.Round(decimal.Parse(mrdRead["purchase_price_big_unit"].ToString()), Var.gSysParas.PriceDecimalPlaces).ToString();
+                        strPrice = Math.Round(decimal.Parse(mrdRead["purchase_price_big_unit"].ToString()), gVar.gSysParas.PriceDecimalPlaces).ToString();
                         if (strPrice == null || strPrice.Length <= 0)
                         {
-                            decimal decRate = Math.Round(decimal.Parse(mrdRead["unit_conversion_rate"].ToString()), Var.gSysParas.ConversationRateDecimalPlaces);
-                            decimal decPurchasePrice = Math.Round(decimal.Parse(mrdRead["purchase_price"].ToString()), Var.gSysParas.PriceDecimalPlaces); ;
-                            strPrice = Math.Round(decRate * decPurchasePrice, Var.gSysParas.PriceDecimalPlaces).ToString();
+                            decimal decRate = Math.Round(decimal.Parse(mrdRead["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
+                            decimal decPurchasePrice = Math.Round(decimal.Parse(mrdRead["purchase_price"].ToString()), gVar.gSysParas.PriceDecimalPlaces); ;
+                            strPrice = Math.Round(decRate * decPurchasePrice, gVar.gSysParas.PriceDecimalPlaces).ToString();
                         }
                     }
                 }
@@ -739,7 +739,7 @@ namespace seltalor.MyClass
                 }
                 else
                 {
-                    decPrice = Math.Round(decimal.Parse(strPrice), Var.gSysParas.PriceDecimalPlaces);
+                    decPrice = Math.Round(decimal.Parse(strPrice), gVar.gSysParas.PriceDecimalPlaces);
                     if (decPrice == 0)
                     {
                         blnNeedFinalProcess = true;
@@ -759,7 +759,7 @@ namespace seltalor.MyClass
                     }
                     else
                     {
-                        decPrice = Math.Round(decimal.Parse(strPrice), Var.gSysParas.PriceDecimalPlaces);
+                        decPrice = Math.Round(decimal.Parse(strPrice), gVar.gSysParas.PriceDecimalPlaces);
                     }
                 }
             }
@@ -799,10 +799,10 @@ namespace seltalor.MyClass
         {
             try
             {
-                if (Var.gSysParas.EnabledGoodsUDF1)
+                if (gVar.gSysParas.EnabledGoodsUDF1)
                 {
                     grd.Columns[intStartIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intStartIndex].Header = Var.gSysParas.GoodsUDFName1;
+                    grd.Columns[intStartIndex].Header = gVar.gSysParas.GoodsUDFName1;
                 }
                 else
                 {
@@ -810,10 +810,10 @@ namespace seltalor.MyClass
                 }
                 intStartIndex++;
 
-                if (Var.gSysParas.EnabledGoodsUDF2)
+                if (gVar.gSysParas.EnabledGoodsUDF2)
                 {
                     grd.Columns[intStartIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intStartIndex].Header = Var.gSysParas.GoodsUDFName2;
+                    grd.Columns[intStartIndex].Header = gVar.gSysParas.GoodsUDFName2;
                 }
                 else
                 {
@@ -821,10 +821,10 @@ namespace seltalor.MyClass
                 }
                 intStartIndex++;
 
-                if (Var.gSysParas.EnabledGoodsUDF3)
+                if (gVar.gSysParas.EnabledGoodsUDF3)
                 {
                     grd.Columns[intStartIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intStartIndex].Header = Var.gSysParas.GoodsUDFName3;
+                    grd.Columns[intStartIndex].Header = gVar.gSysParas.GoodsUDFName3;
                 }
                 else
                 {
@@ -832,10 +832,10 @@ namespace seltalor.MyClass
                 }
                 intStartIndex++;
 
-                if (Var.gSysParas.EnabledGoodsUDF4)
+                if (gVar.gSysParas.EnabledGoodsUDF4)
                 {
                     grd.Columns[intStartIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intStartIndex].Header = Var.gSysParas.GoodsUDFName4;
+                    grd.Columns[intStartIndex].Header = gVar.gSysParas.GoodsUDFName4;
                 }
                 else
                 {
@@ -843,10 +843,10 @@ namespace seltalor.MyClass
                 }
                 intStartIndex++;
 
-                if (Var.gSysParas.EnabledGoodsUDF5)
+                if (gVar.gSysParas.EnabledGoodsUDF5)
                 {
                     grd.Columns[intStartIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intStartIndex].Header = Var.gSysParas.GoodsUDFName5;
+                    grd.Columns[intStartIndex].Header = gVar.gSysParas.GoodsUDFName5;
                 }
                 else
                 {
@@ -866,11 +866,11 @@ namespace seltalor.MyClass
             {
                 if (intOPType == 1)
                 {
-                    obtn.Content = PblFunction.ReadTextFromLanguage("10276");
+                    obtn.Content = gFun.ReadTextFromLanguage("10276");
                 }
                 else
                 {
-                    obtn.Content = PblFunction.ReadTextFromLanguage("10066");//保存
+                    obtn.Content = gFun.ReadTextFromLanguage("10066");//保存
                 }
             }
             catch (Exception ex)
@@ -895,11 +895,11 @@ namespace seltalor.MyClass
                 }
                 if (blnIsAmount)
                 {
-                    intDecimalPlaces = Var.gSysParas.AmountDecimalPlaces;
+                    intDecimalPlaces = gVar.gSysParas.AmountDecimalPlaces;
                 }
                 else
                 {
-                    intDecimalPlaces = Var.gSysParas.QtyDecimalPlaces;
+                    intDecimalPlaces = gVar.gSysParas.QtyDecimalPlaces;
                 }
                 decTotalAmount = Math.Round(decTotalAmount, intDecimalPlaces);
 
@@ -917,7 +917,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                string strSql = "select brand_id,brand_name from brand where owner_id=" + Var.gstrOwnerID + " order by brand_name ";
+                string strSql = "select brand_id,brand_name from brand where owner_id=" + gVar.gstrOwnerID + " order by brand_name ";
                 cboLoadFromDB(cbo, strSql);
             }
             catch (Exception ex)
@@ -977,9 +977,9 @@ namespace seltalor.MyClass
             try
             {
                 cbo.Items.Clear();
-                cbo.Items.Add(PblFunction.ReadTextFromLanguage("10058"));
-                cbo.Items.Add(PblFunction.ReadTextFromLanguage("10059"));
-                cbo.Items.Add(PblFunction.ReadTextFromLanguage("10060"));
+                cbo.Items.Add(gFun.ReadTextFromLanguage("10058"));
+                cbo.Items.Add(gFun.ReadTextFromLanguage("10059"));
+                cbo.Items.Add(gFun.ReadTextFromLanguage("10060"));
                 cbo.SelectedIndex = intDefaultIndex;
             }
             catch (Exception ex)
@@ -1002,10 +1002,10 @@ namespace seltalor.MyClass
 
                 cbo.Items.Clear();
 
-                dt.Rows.Add(Var.PAGING_10);
-                dt.Rows.Add(Var.PAGING_20);
-                dt.Rows.Add(Var.PAGING_50);
-                dt.Rows.Add(Var.PAGING_100);
+                dt.Rows.Add(gVar.PAGING_10);
+                dt.Rows.Add(gVar.PAGING_20);
+                dt.Rows.Add(gVar.PAGING_50);
+                dt.Rows.Add(gVar.PAGING_100);
                 cbo.DataContext = dt;
                 if (intDefaultIndex < dt.Rows.Count)
                 {
@@ -1032,17 +1032,17 @@ namespace seltalor.MyClass
                 {
                     MysqlClass.CloseCnn();
                 }
-                Var.gSysParas.VoucherNoIncludeTime = false;
-                mrdTemp = new MySqlCommand("select is_included_time from voucher_no_start_letter where owner_id=" + Var.gstrOwnerID, MysqlClass.Connection).ExecuteReader();
+                gVar.gSysParas.VoucherNoIncludeTime = false;
+                mrdTemp = new MySqlCommand("select is_included_time from voucher_no_start_letter where owner_id=" + gVar.gstrOwnerID, MysqlClass.Connection).ExecuteReader();
                 if (mrdTemp.Read())
                 {
                     if (int.Parse(mrdTemp["is_included_time"].ToString()) == 1)
                     {
-                        Var.gSysParas.VoucherNoIncludeTime = true;
+                        gVar.gSysParas.VoucherNoIncludeTime = true;
                     }
                     else
                     {
-                        Var.gSysParas.VoucherNoIncludeTime=false;
+                        gVar.gSysParas.VoucherNoIncludeTime=false;
                     }
                 }
             }
@@ -1079,150 +1079,150 @@ namespace seltalor.MyClass
             string strPriceName = null;
             try
             {
-                Var.gSysParas = new SysPara();
-                mrdTemp = new MySqlCommand("select * from sys_para where owner_id=" + Var.gstrOwnerID + " limit 0,1", MysqlClass.Connection).ExecuteReader();
+                gVar.gSysParas = new SysPara();
+                mrdTemp = new MySqlCommand("select * from sys_para where owner_id=" + gVar.gstrOwnerID + " limit 0,1", MysqlClass.Connection).ExecuteReader();
                 if (mrdTemp.Read())
                 {
                     if (int.Parse(mrdTemp["enabled_double_units"].ToString()) == 0)
                     {
-                        Var.gSysParas.EnabledDoubleUnits = false;
+                        gVar.gSysParas.EnabledDoubleUnits = false;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledDoubleUnits = true;
+                        gVar.gSysParas.EnabledDoubleUnits = true;
                     }
 
                     if (int.Parse(mrdTemp["default_full_payment_for_sales_bill"].ToString()) == 0)
                     {
-                        Var.gSysParas.DefaultFullPaymentForSaleBill = false;
+                        gVar.gSysParas.DefaultFullPaymentForSaleBill = false;
                     }
                     else
                     {
-                        Var.gSysParas.DefaultFullPaymentForSaleBill = true;
+                        gVar.gSysParas.DefaultFullPaymentForSaleBill = true;
                     }
 
                     if (int.Parse(mrdTemp["enabled_single_row_discount"].ToString()) == 0)
                     {
-                        Var.gSysParas.EnabledSingleRowDiscount = false;
+                        gVar.gSysParas.EnabledSingleRowDiscount = false;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledSingleRowDiscount = true;
+                        gVar.gSysParas.EnabledSingleRowDiscount = true;
                     }
                     if (int.Parse(mrdTemp["enabled_whole_discount"].ToString()) == 0)
                     {
-                        Var.gSysParas.EnabledWholeDiscount = false;
+                        gVar.gSysParas.EnabledWholeDiscount = false;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledWholeDiscount = true;
+                        gVar.gSysParas.EnabledWholeDiscount = true;
                     }
                     if (int.Parse(mrdTemp["allow_negative_inventory"].ToString()) == 0)
                     {
-                        Var.gSysParas.AllowNegativeInventory = false;
+                        gVar.gSysParas.AllowNegativeInventory = false;
                     }
                     else
                     {
-                        Var.gSysParas.AllowNegativeInventory = true;
+                        gVar.gSysParas.AllowNegativeInventory = true;
                     }
                     if (int.Parse(mrdTemp["enabled_barcode"].ToString()) == 0)
                     {
-                        Var.gSysParas.EnabledBarcode = false;
+                        gVar.gSysParas.EnabledBarcode = false;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledBarcode = true;
+                        gVar.gSysParas.EnabledBarcode = true;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_location"].ToString()) == 0)
                     {
-                        Var.gSysParas.EnabledGoodsLocation = false;
+                        gVar.gSysParas.EnabledGoodsLocation = false;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledGoodsLocation = true;
+                        gVar.gSysParas.EnabledGoodsLocation = true;
                     }
 
-                    Var.gSysParas.QtyDecimalPlaces = int.Parse(mrdTemp["qty_decimal_places"].ToString());
-                    Var.gSysParas.ConversationRateDecimalPlaces = int.Parse(mrdTemp["conversation_rate_decimal_places"].ToString());
-                    Var.gSysParas.UnitCostDecimalPlaces = int.Parse(mrdTemp["unitcost_decimal_places"].ToString());
-                    Var.gSysParas.PriceDecimalPlaces = int.Parse(mrdTemp["price_decimal_places"].ToString());
-                    Var.gSysParas.AmountDecimalPlaces = int.Parse(mrdTemp["amount_decimal_places"].ToString());
+                    gVar.gSysParas.QtyDecimalPlaces = int.Parse(mrdTemp["qty_decimal_places"].ToString());
+                    gVar.gSysParas.ConversationRateDecimalPlaces = int.Parse(mrdTemp["conversation_rate_decimal_places"].ToString());
+                    gVar.gSysParas.UnitCostDecimalPlaces = int.Parse(mrdTemp["unitcost_decimal_places"].ToString());
+                    gVar.gSysParas.PriceDecimalPlaces = int.Parse(mrdTemp["price_decimal_places"].ToString());
+                    gVar.gSysParas.AmountDecimalPlaces = int.Parse(mrdTemp["amount_decimal_places"].ToString());
 
-                    Var.gSysParas.DefaultShowRecentMonthsForQuery = int.Parse(mrdTemp["default_show_recent_months_for_query"].ToString());
-                    if (Var.gSysParas.DefaultShowRecentMonthsForQuery == 0)
+                    gVar.gSysParas.DefaultShowRecentMonthsForQuery = int.Parse(mrdTemp["default_show_recent_months_for_query"].ToString());
+                    if (gVar.gSysParas.DefaultShowRecentMonthsForQuery == 0)
                     {
-                        Var.gSysParas.DefaultShowRecentMonthsForQuery = -3;
+                        gVar.gSysParas.DefaultShowRecentMonthsForQuery = -3;
                     }
 
 
                     if (int.Parse(mrdTemp["so_separate_ship_date"].ToString()) == 0)
                     {
-                        Var.gSysParas.SeparateShipDateSO = false;
+                        gVar.gSysParas.SeparateShipDateSO = false;
                     }
                     else
                     {
-                        Var.gSysParas.SeparateShipDateSO = true;
+                        gVar.gSysParas.SeparateShipDateSO = true;
                     }
 
                     intToken = 0;
                     if (int.Parse(mrdTemp["enabled_goods_udf1"].ToString()) == 0)
                     {
-                        Var.gSysParas.EnabledGoodsUDF1 = false;
+                        gVar.gSysParas.EnabledGoodsUDF1 = false;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledGoodsUDF1 = true;
-                        Var.gSysParas.GoodsUDFName1 = mrdTemp["goods_udf_name1"].ToString();
+                        gVar.gSysParas.EnabledGoodsUDF1 = true;
+                        gVar.gSysParas.GoodsUDFName1 = mrdTemp["goods_udf_name1"].ToString();
                         intToken++;
                     }
 
                     if (int.Parse(mrdTemp["enabled_goods_udf2"].ToString()) == 0)
                     {
-                        Var.gSysParas.EnabledGoodsUDF2 = false;
+                        gVar.gSysParas.EnabledGoodsUDF2 = false;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledGoodsUDF2 = true;
-                        Var.gSysParas.GoodsUDFName2 = mrdTemp["goods_udf_name2"].ToString();
+                        gVar.gSysParas.EnabledGoodsUDF2 = true;
+                        gVar.gSysParas.GoodsUDFName2 = mrdTemp["goods_udf_name2"].ToString();
                         intToken++;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_udf3"].ToString()) == 0)
                     {
-                        Var.gSysParas.EnabledGoodsUDF3 = false;
+                        gVar.gSysParas.EnabledGoodsUDF3 = false;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledGoodsUDF3 = true;
-                        Var.gSysParas.GoodsUDFName3 = mrdTemp["goods_udf_name3"].ToString();
+                        gVar.gSysParas.EnabledGoodsUDF3 = true;
+                        gVar.gSysParas.GoodsUDFName3 = mrdTemp["goods_udf_name3"].ToString();
                         intToken++;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_udf4"].ToString()) == 0)
                     {
-                        Var.gSysParas.EnabledGoodsUDF4 = false;
+                        gVar.gSysParas.EnabledGoodsUDF4 = false;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledGoodsUDF4 = true;
-                        Var.gSysParas.GoodsUDFName4 = mrdTemp["goods_udf_name4"].ToString();
+                        gVar.gSysParas.EnabledGoodsUDF4 = true;
+                        gVar.gSysParas.GoodsUDFName4 = mrdTemp["goods_udf_name4"].ToString();
                         intToken++;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_udf5"].ToString()) == 0)
                     {
-                        Var.gSysParas.EnabledGoodsUDF5 = false;
+                        gVar.gSysParas.EnabledGoodsUDF5 = false;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledGoodsUDF5 = true;
-                        Var.gSysParas.GoodsUDFName5 = mrdTemp["goods_udf_name5"].ToString();
+                        gVar.gSysParas.EnabledGoodsUDF5 = true;
+                        gVar.gSysParas.GoodsUDFName5 = mrdTemp["goods_udf_name5"].ToString();
                         intToken++;
                     }
                     if (intToken > 0)
                     {
-                        Var.gSysParas.EnabledGoodsUDF = true;
+                        gVar.gSysParas.EnabledGoodsUDF = true;
                     }
                     else
                     {
-                        Var.gSysParas.EnabledGoodsUDF = false;
+                        gVar.gSysParas.EnabledGoodsUDF = false;
                     }
                 }
 
@@ -1236,37 +1236,37 @@ namespace seltalor.MyClass
                 }
 
                 //加载自定义价格字段
-                Var.gSysParas.EnabledUDFPriceLevel1 = false;
-                Var.gSysParas.EnabledUDFPriceLevel2 = false;
-                Var.gSysParas.EnabledUDFPriceLevel3 = false;
-                Var.gSysParas.EnabledUDFPriceLevel4 = false;
-                Var.gSysParas.EnabledUDFPriceLevel5 = false;
-                mrdTemp = new MySqlCommand("select * from customer_price_level where owner_id=" + Var.gstrOwnerID + " and is_enabled=1  and price_level_id>=" + Var.PRICE_LEVEL_TYPE_4 + " order by price_level_id asc ", MysqlClass.Connection).ExecuteReader();
+                gVar.gSysParas.EnabledUDFPriceLevel1 = false;
+                gVar.gSysParas.EnabledUDFPriceLevel2 = false;
+                gVar.gSysParas.EnabledUDFPriceLevel3 = false;
+                gVar.gSysParas.EnabledUDFPriceLevel4 = false;
+                gVar.gSysParas.EnabledUDFPriceLevel5 = false;
+                mrdTemp = new MySqlCommand("select * from customer_price_level where owner_id=" + gVar.gstrOwnerID + " and is_enabled=1  and price_level_id>=" + gVar.PRICE_LEVEL_TYPE_4 + " order by price_level_id asc ", MysqlClass.Connection).ExecuteReader();
                 while (mrdTemp.Read())
                 {
                     intCalCount = int.Parse(mrdTemp["price_level_id"].ToString());
                     strPriceName = mrdTemp["price_level_name"].ToString();
                     switch (intCalCount)
                     {
-                        case Var.PRICE_LEVEL_TYPE_4:
-                            Var.gSysParas.EnabledUDFPriceLevel1 = true;
-                            Var.gSysParas.UDFPriceLevelName1 = strPriceName;
+                        case gVar.PRICE_LEVEL_TYPE_4:
+                            gVar.gSysParas.EnabledUDFPriceLevel1 = true;
+                            gVar.gSysParas.UDFPriceLevelName1 = strPriceName;
                             break;
-                        case Var.PRICE_LEVEL_TYPE_5:
-                            Var.gSysParas.EnabledUDFPriceLevel2 = true;
-                            Var.gSysParas.UDFPriceLevelName2 = strPriceName;
+                        case gVar.PRICE_LEVEL_TYPE_5:
+                            gVar.gSysParas.EnabledUDFPriceLevel2 = true;
+                            gVar.gSysParas.UDFPriceLevelName2 = strPriceName;
                             break;
-                        case Var.PRICE_LEVEL_TYPE_6:
-                            Var.gSysParas.EnabledUDFPriceLevel3 = true;
-                            Var.gSysParas.UDFPriceLevelName3 = strPriceName;
+                        case gVar.PRICE_LEVEL_TYPE_6:
+                            gVar.gSysParas.EnabledUDFPriceLevel3 = true;
+                            gVar.gSysParas.UDFPriceLevelName3 = strPriceName;
                             break;
-                        case Var.PRICE_LEVEL_TYPE_7:
-                            Var.gSysParas.EnabledUDFPriceLevel4 = true;
-                            Var.gSysParas.UDFPriceLevelName4 = strPriceName;
+                        case gVar.PRICE_LEVEL_TYPE_7:
+                            gVar.gSysParas.EnabledUDFPriceLevel4 = true;
+                            gVar.gSysParas.UDFPriceLevelName4 = strPriceName;
                             break;
-                        case Var.PRICE_LEVEL_TYPE_8:
-                            Var.gSysParas.EnabledUDFPriceLevel5 = true;
-                            Var.gSysParas.UDFPriceLevelName5 = strPriceName;
+                        case gVar.PRICE_LEVEL_TYPE_8:
+                            gVar.gSysParas.EnabledUDFPriceLevel5 = true;
+                            gVar.gSysParas.UDFPriceLevelName5 = strPriceName;
                             break;
                         default:
                             break;
@@ -1312,9 +1312,9 @@ namespace seltalor.MyClass
         {
             try
             {
-                Var.SmallTooltip.IsOpen = false;
-                Var.SmallTooltip.Content = strMsg;
-                Var.SmallTooltip.IsOpen = true;
+                gVar.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.Content = strMsg;
+                gVar.SmallTooltip.IsOpen = true;
             }
             catch (Exception ex)
             {
@@ -1331,9 +1331,9 @@ namespace seltalor.MyClass
             {
                 if (strText.Length > 0)
                 {
-                    Var.SmallTooltip.IsOpen = false;
+                    gVar.SmallTooltip.IsOpen = false;
                     Clipboard.SetDataObject(strText);
-                    ShowTooltip(PblFunction.ReadTextFromLanguage("30324") + " " + PblFunction.SngQuote(strText));
+                    ShowTooltip(gFun.ReadTextFromLanguage("30324") + " " + gFun.SngQuote(strText));
                 }
             }
             catch (Exception ex)
@@ -1348,15 +1348,15 @@ namespace seltalor.MyClass
         {
             try
             {
-                if (Var.SmallTooltip == null)
+                if (gVar.SmallTooltip == null)
                 {
-                    Var.SmallTooltip = new System.Windows.Controls.ToolTip();
-                    Var.SmallTooltip.Placement = PlacementMode.MousePoint;
-                    Var.SmallTooltip.PlacementRectangle = new Rect(0, 0, 0, 0);
-                    Var.SmallTooltip.HorizontalOffset = 20;
-                    Var.SmallTooltip.VerticalOffset = 30;
-                    Var.SmallTooltip.MinWidth = 100;
-                    Var.SmallTooltip.IsOpen = false;
+                    gVar.SmallTooltip = new System.Windows.Controls.ToolTip();
+                    gVar.SmallTooltip.Placement = PlacementMode.MousePoint;
+                    gVar.SmallTooltip.PlacementRectangle = new Rect(0, 0, 0, 0);
+                    gVar.SmallTooltip.HorizontalOffset = 20;
+                    gVar.SmallTooltip.VerticalOffset = 30;
+                    gVar.SmallTooltip.MinWidth = 100;
+                    gVar.SmallTooltip.IsOpen = false;
                 }
             }
             catch (Exception ex)
@@ -1447,19 +1447,19 @@ namespace seltalor.MyClass
             MySqlDataReader myData = null;
             try
             {
-                if (Var.glstWarehouse.Count > 0)
+                if (gVar.glstWarehouse.Count > 0)
                 {
-                    Var.glstWarehouse.Clear();//加载数据钱先清空，避免重复添加了
+                    gVar.glstWarehouse.Clear();//加载数据钱先清空，避免重复添加了
                 }
 
                 
-                myData = new MySqlCommand("select * from warehouse where owner_id=" + Var.gstrOwnerID + " order by warehouse_id", MysqlClass.Connection).ExecuteReader();
+                myData = new MySqlCommand("select * from warehouse where owner_id=" + gVar.gstrOwnerID + " order by warehouse_id", MysqlClass.Connection).ExecuteReader();
                 while (myData.Read())
                 {
                     WarehouseClass warehouse = new WarehouseClass();
                     warehouse.WarehouseID = myData["warehouse_id"].ToString();
                     warehouse.WarehouseName = myData["warehouse_name"].ToString();
-                    Var.glstWarehouse.Add(warehouse);
+                    gVar.glstWarehouse.Add(warehouse);
                 }
 
             }
@@ -1489,11 +1489,11 @@ namespace seltalor.MyClass
             string strWarehouseID=null;
             try
             {
-                for (int i = 0; i < Var.glstWarehouse.Count; i++)
+                for (int i = 0; i < gVar.glstWarehouse.Count; i++)
                 {
-                    if (string.Compare(strWarehouseName, Var.glstWarehouse[i].WarehouseName) == 0)
+                    if (string.Compare(strWarehouseName, gVar.glstWarehouse[i].WarehouseName) == 0)
                     {
-                        strWarehouseID = Var.glstWarehouse[i].WarehouseID;
+                        strWarehouseID = gVar.glstWarehouse[i].WarehouseID;
                         break;
                     }
                 }
@@ -1516,13 +1516,13 @@ namespace seltalor.MyClass
         {
             try
             {
-                if (Var.giniConfig == null)
+                if (gVar.giniConfig == null)
                 {
-                    Var.giniConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Config\\config.ini");
+                    gVar.giniConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Config\\config.ini");
                 }
-                if (Var.giniLocalConfig == null)
+                if (gVar.giniLocalConfig == null)
                 {
-                    Var.giniLocalConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\local_config.ini");
+                    gVar.giniLocalConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\local_config.ini");
                 }
             }
             catch (Exception ex)
@@ -1613,14 +1613,14 @@ namespace seltalor.MyClass
                         return "";
                 }
 
-                strNoInfo = MysqlClass.GetOneFieldValue("select "+strFiledName+" from voucher_no_start_letter where owner_id=" + Var.gstrOwnerID + "  limit 0,1");
+                strNoInfo = MysqlClass.GetOneFieldValue("select "+strFiledName+" from voucher_no_start_letter where owner_id=" + gVar.gstrOwnerID + "  limit 0,1");
 
                 strCurDateTime = DateTime.Now.Year.ToString() + string.Format("{0:D2}", int.Parse(DateTime.Now.Month.ToString())) + string.Format("{0:D2}", int.Parse(DateTime.Now.Day.ToString()));
-                if (Var.gSysParas.VoucherNoIncludeTime)
+                if (gVar.gSysParas.VoucherNoIncludeTime)
                 {
                     strCurDateTime += string.Format("{0:D2}", int.Parse(DateTime.Now.Hour.ToString())) + string.Format("{0:D2}", int.Parse(DateTime.Now.Minute.ToString()));
                 }
-                strMaxValue = MysqlClass.GetOneFieldValue("select max(max_no) as max_value from voucher_no where voucher_type_id="+intVoucherType.ToString() +" and owner_id=" + Var.gstrOwnerID + " and year_of_voucher=" + DateTime.Now.Year.ToString());
+                strMaxValue = MysqlClass.GetOneFieldValue("select max(max_no) as max_value from voucher_no where voucher_type_id="+intVoucherType.ToString() +" and owner_id=" + gVar.gstrOwnerID + " and year_of_voucher=" + DateTime.Now.Year.ToString());
                 if (strMaxValue == null || strMaxValue.Length <= 0)
                 {
                     strMaxValue = "1";
@@ -1631,11 +1631,11 @@ namespace seltalor.MyClass
                 }
                 if (blnNeedUpdateMaxNoOnDB)
                 {
-                    if (Var.gUser != null)
+                    if (gVar.gUser != null)
                     {
-                        strUserID = Var.gUser.UserID.ToString();
+                        strUserID = gVar.gUser.UserID.ToString();
                     }
-                    MysqlClass.ExecuteSQL("insert into voucher_no(voucher_type_id,owner_id,year_of_voucher,max_no,user_id) values(" + intVoucherType.ToString() + "," + Var.gstrOwnerID + "," + DateTime.Now.Year.ToString() + "," + strMaxValue + "," + strUserID + ")");
+                    MysqlClass.ExecuteSQL("insert into voucher_no(voucher_type_id,owner_id,year_of_voucher,max_no,user_id) values(" + intVoucherType.ToString() + "," + gVar.gstrOwnerID + "," + DateTime.Now.Year.ToString() + "," + strMaxValue + "," + strUserID + ")");
                 }
 
                 strNewVoucherNo = strNoInfo + strCurDateTime + "." + strMaxValue;
@@ -1661,13 +1661,13 @@ namespace seltalor.MyClass
             try
             {
                 //在线试用，且已经过了过期时间 实现限制新增数据功能
-                if (Var.gblnIsUsingOnlineTrial && Var.gblnHasExpired)
+                if (gVar.gblnIsUsingOnlineTrial && gVar.gblnHasExpired)
                 {
-                    strSql = "select count(*) as total from " + strTableName + " where owner_id=" + Var.gstrOwnerID + " and DATE_FORMAT(created_datetime,'%Y-%m-%d') =" + PblFunction.SngQuote(PblFunction.FormatDate(DateTime.Now)) + "";
+                    strSql = "select count(*) as total from " + strTableName + " where owner_id=" + gVar.gstrOwnerID + " and DATE_FORMAT(created_datetime,'%Y-%m-%d') =" + gFun.SngQuote(gFun.FormatDate(DateTime.Now)) + "";
                     strTotal = MysqlClass.GetOneFieldValue(strSql);
                     if (strTotal != null && strTotal.Length > 0)
                     {
-                        strSql = "select restricted_qty_of_voucher from owner  where owner_id=" + Var.gstrOwnerID;
+                        strSql = "select restricted_qty_of_voucher from owner  where owner_id=" + gVar.gstrOwnerID;
                         string strQty = MysqlClass.GetOneFieldValue(strSql);
                         if (int.Parse(strTotal) >= int.Parse(strQty))
                         {
@@ -1675,7 +1675,7 @@ namespace seltalor.MyClass
                             blnCanNotEdit = true;
                             if (blnShowMsg)
                             {
-                                MessageBox.Show(PblFunction.ReadTextFromLanguage("30207").Replace("?", strQty));
+                                MessageBox.Show(gFun.ReadTextFromLanguage("30207").Replace("?", strQty));
                             }
                         }
                     }
@@ -1707,9 +1707,9 @@ namespace seltalor.MyClass
 
             try
             {
-                if (Var.gblnIsUsingOnlineTrial && Var.gblnHasExpired)
+                if (gVar.gblnIsUsingOnlineTrial && gVar.gblnHasExpired)
                 {
-                    strSql = "select count(*) as total from  " + strTableName + " where owner_id=" + Var.gstrOwnerID;
+                    strSql = "select count(*) as total from  " + strTableName + " where owner_id=" + gVar.gstrOwnerID;
                     if (strTableName.Equals("goods"))
                     {
                         strSql += " and is_valid=1 ";
@@ -1717,14 +1717,14 @@ namespace seltalor.MyClass
                     strTotal = MysqlClass.GetOneFieldValue(strSql);
                     if (strTotal != null && strTotal.Length > 0)
                     {
-                        strSql = "select restricted_qty_of_others from owner  where owner_id=" + Var.gstrOwnerID;
+                        strSql = "select restricted_qty_of_others from owner  where owner_id=" + gVar.gstrOwnerID;
                         strQty = MysqlClass.GetOneFieldValue(strSql);
                         if (int.Parse(strTotal) >= int.Parse(strQty))
                         {
                             blnCanNotEdit = true;
                             if (blnShowMsg)
                             {
-                                MessageBox.Show(PblFunction.ReadTextFromLanguage("30207").Replace("?", strQty));
+                                MessageBox.Show(gFun.ReadTextFromLanguage("30207").Replace("?", strQty));
                             }
                         }
                     }

@@ -5,7 +5,7 @@ namespace seltalor.MyClass
     /// build time. After changing a value, rebuild everything that uses it. The class has no access
     /// modifier, so it is internal to this assembly.
     /// </summary>
-    class gConst
+    partial class gConst
     {
         //币种ID
         public const int CURRENCY_ID_UNSPECIFIED = -1;

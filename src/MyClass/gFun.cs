@@ -18,7 +18,7 @@ using System.Diagnostics;
 
 namespace seltalor.MyClass;
 
-internal class gFun
+internal partial class gFun
 {
     /// <summary>
     /// 将Excel列名称（例如A1）转换为等效的数字索引，当第一列的索引正好为0

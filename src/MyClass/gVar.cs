@@ -12,7 +12,7 @@ namespace seltalor.MyClass
     /// <summary>
     ///共用变量类
     /// </summary>
-    class gVar
+    partial class gVar
     {
 
         /// <summary>

@@ -1,12 +1,4 @@
-using seltalor.add.report;
-using seltalor.goods;
-using seltalor.register;
-using seltalor.sales;
-using seltalor.setting;
-using seltalor.supplier;
-using seltalor.system;
 using MySql.Data.MySqlClient;
-using seltalor.MyClass.myControlClass;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,3 @@
-using MyTools;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.ObjectModel;

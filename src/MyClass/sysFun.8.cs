@@ -5,9 +5,6 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 
-using seltalor.SupplierFolder;
-using seltalor.UserFolder;
-using seltalor.CustomerFolder;
 using seltalor.GoodsFolder;
 
 namespace seltalor.MyClass

@@ -49,7 +49,7 @@ namespace seltalor.Purchase
                 // first load.
                 mblnFirstTimeLoad = true;
 
-                Var.NeedRefreshPOQuery = false;
+                gVar.NeedRefreshPOQuery = false;
                 InitCtrls();
 
                 RefreshGrid(false);
@@ -67,7 +67,7 @@ namespace seltalor.Purchase
         }
         private void Permission()
         {
-            if (Var.gUser.PoAdd == 1 || Var.gUser.IsAdmin == 1)
+            if (gVar.gUser.PoAdd == 1 || gVar.gUser.IsAdmin == 1)
             {
                 btnAddNewOrder.Visibility = System.Windows.Visibility.Visible;
             }
@@ -77,7 +77,7 @@ namespace seltalor.Purchase
             }
 
 
-            if (Var.gUser.ViewCost == 1 || Var.gUser.IsAdmin == 1)
+            if (gVar.gUser.ViewCost == 1 || gVar.gUser.IsAdmin == 1)
             {
                 txtTotalAmount.Visibility = System.Windows.Visibility.Visible;
                 txtTotalAmountTitle.Visibility = System.Windows.Visibility.Visible;
@@ -103,12 +103,12 @@ namespace seltalor.Purchase
                 // Start of the default range: move by the configured month offset, then back to
                 // day 1 of that month. For example, on the 17th with -2 months the result is the
                 // 1st of the month two months back.
-                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(Var.gSysParas.DefaultShowRecentMonthsForQuery).AddDays(1 - DateTime.Now.Day);
+                dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(gVar.gSysParas.DefaultShowRecentMonthsForQuery).AddDays(1 - DateTime.Now.Day);
                 dateVoucherTo.SelectedDate = DateTime.Now;
 
-                cboOrderStatus.ItemsSource = Var.glstPOStatus;
+                cboOrderStatus.ItemsSource = gVar.glstPOStatus;
 
-                SysFunction.cboLoadPaging(cboRowsOfEachPage, 0);
+                sysFun.cboLoadPaging(cboRowsOfEachPage, 0);
 
             }
             catch (Exception ex)
@@ -124,7 +124,7 @@ namespace seltalor.Purchase
                 LoadDataFromDB(blnNeedCloseCnn);
                 ShowDataOfCurPage(mintCurPage);
 
-                Var.NeedRefreshPOQuery = false;
+                gVar.NeedRefreshPOQuery = false;
             }
             catch (Exception ex)
             {
@@ -157,11 +157,11 @@ namespace seltalor.Purchase
                 strSql = "select distinct po.*, '' as is_related_so_note, " +
                     "DATE_FORMAT(voucher_date,'%Y-%m-%d') as voucher_date_new, " +
                     "DATE_FORMAT(ship_date,'%Y-%m-%d') as ship_date_new, " +
-                    "FORMAT(total_qty," + Var.gSysParas.QtyDecimalPlaces.ToString() + ") as total_qty_new, " +
-                    " FORMAT(total_rec_qty," + Var.gSysParas.QtyDecimalPlaces.ToString() + ") as total_rec_qty_new, " +
-                    " if ((total_qty-total_rec_qty)>=0,FORMAT(total_qty-total_rec_qty," + Var.gSysParas.QtyDecimalPlaces.ToString() + "),0)  as not_rec_qty_new, " +
-                    " FORMAT(total_amount_after_discount," + Var.gSysParas.AmountDecimalPlaces.ToString() + ") as total_amount_after_discount_new, " +
-                    " FORMAT(deposit," + Var.gSysParas.AmountDecimalPlaces.ToString() + ") as deposit_new, " +
+                    "FORMAT(total_qty," + gVar.gSysParas.QtyDecimalPlaces.ToString() + ") as total_qty_new, " +
+                    " FORMAT(total_rec_qty," + gVar.gSysParas.QtyDecimalPlaces.ToString() + ") as total_rec_qty_new, " +
+                    " if ((total_qty-total_rec_qty)>=0,FORMAT(total_qty-total_rec_qty," + gVar.gSysParas.QtyDecimalPlaces.ToString() + "),0)  as not_rec_qty_new, " +
+                    " FORMAT(total_amount_after_discount," + gVar.gSysParas.AmountDecimalPlaces.ToString() + ") as total_amount_after_discount_new, " +
+                    " FORMAT(deposit," + gVar.gSysParas.AmountDecimalPlaces.ToString() + ") as deposit_new, " +
                     "customer_supplier.cs_name as supplier_name,customer_supplier.cs_code, " +
                     "buyer_table.fullname as buyer_name,prepare_person.fullname as prepared_by_name,modify_person.fullname as modified_by_name, " +
                     "(CASE po.status_id  when " + POStatus.FINISHED.ToString() + " then 'Green' " +
@@ -170,9 +170,9 @@ namespace seltalor.Purchase
                     "(CASE po.status_id  when " + POStatus.FINISHED.ToString() + " then 0 " +
                     " else 1 end) as is_visible_of_ship_btn, " +
 
-                    "(CASE po.status_id  when " + POStatus.FINISHED.ToString() + " then " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10576"))  + 
-                    " when " + POStatus.NORMAL.ToString() + " then " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10574")) + 
-                    " else " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10573")) + " end) as status_name, " +
+                    "(CASE po.status_id  when " + POStatus.FINISHED.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10576"))  + 
+                    " when " + POStatus.NORMAL.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10574")) + 
+                    " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("10573")) + " end) as status_name, " +
                     
                     " 0 as has_right_rec_goods,0 as has_right_edit,0 as has_right_delete "+
                     " from po " +
@@ -184,24 +184,24 @@ namespace seltalor.Purchase
                     " left join user as buyer_table on buyer_table.user_id=po.buyer_id " +
                     " left join user as prepare_person on prepare_person.user_id=po.created_by " +
                     " left join user as modify_person on modify_person.user_id=po.modified_by " +
-                   " where po.owner_id=" + Var.gstrOwnerID;
+                   " where po.owner_id=" + gVar.gstrOwnerID;
 
                 strFilter = "";
                 // Every keyword comparison lowercases both sides, which makes the search
                 // case-insensitive whatever the column collation is.
                 if (txtKeywords.Text.Trim().ToLower().Length > 0)
                 {
-                    strFilter = " and (lower(goods.goods_name) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
-                        " or lower(brand.brand_name) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
-                        " or lower(goods.goods_code) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
-                        " or lower(goods.barcode) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
-                        " or lower(goods.model) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
-                        " or lower(goods.spec) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
-                        " or lower(goods.remark) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
-                        " or lower(po.voucher_no) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
-                        " or lower(po.description) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
-                        " or lower(customer_supplier.cs_name) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
-                          " or lower(customer_supplier.cs_code) like " + PblFunction.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                    strFilter = " and (lower(goods.goods_name) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                        " or lower(brand.brand_name) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                        " or lower(goods.goods_code) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                        " or lower(goods.barcode) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                        " or lower(goods.model) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                        " or lower(goods.spec) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                        " or lower(goods.remark) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                        " or lower(po.voucher_no) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                        " or lower(po.description) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                        " or lower(customer_supplier.cs_name) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
+                          " or lower(customer_supplier.cs_code) like " + gFun.SqlLike(txtKeywords.Text.Trim().ToLower()) +
                         " )";
                 }
 
@@ -242,20 +242,20 @@ namespace seltalor.Purchase
                 // narrows the results.
                 if (dateVoucherFrom.SelectedDate.HasValue)
                 {
-                    strFilter += " and po.voucher_date>=" + PblFunction.SngQuote(PblFunction.FormatDate(dateVoucherFrom.SelectedDate.Value));
+                    strFilter += " and po.voucher_date>=" + gFun.SngQuote(gFun.FormatDate(dateVoucherFrom.SelectedDate.Value));
                 }
                 if (dateVoucherTo.SelectedDate.HasValue)
                 {
-                    strFilter += " and po.voucher_date<=" + PblFunction.SngQuote(PblFunction.FormatDate(dateVoucherTo.SelectedDate.Value));
+                    strFilter += " and po.voucher_date<=" + gFun.SngQuote(gFun.FormatDate(dateVoucherTo.SelectedDate.Value));
                 }
 
                 if (dateShipFrom.SelectedDate.HasValue)
                 {
-                    strFilter += " and po.ship_date>=" + PblFunction.SngQuote(PblFunction.FormatDate(dateShipFrom.SelectedDate.Value));
+                    strFilter += " and po.ship_date>=" + gFun.SngQuote(gFun.FormatDate(dateShipFrom.SelectedDate.Value));
                 }
                 if (dateShipTo.SelectedDate.HasValue)
                 {
-                    strFilter += " and po.ship_date<=" + PblFunction.SngQuote(PblFunction.FormatDate(dateShipTo.SelectedDate.Value));
+                    strFilter += " and po.ship_date<=" + gFun.SngQuote(gFun.FormatDate(dateShipTo.SelectedDate.Value));
                 }
 
                 if (strFilter.Length > 0)
@@ -287,9 +287,9 @@ namespace seltalor.Purchase
 
         private void ShowTotalAmount()
         {
-            if (Var.gUser.ViewCost == 1 || Var.gUser.IsAdmin == 1)
+            if (gVar.gUser.ViewCost == 1 || gVar.gUser.IsAdmin == 1)
             {
-                SysFunction.SummaryAmount(mDataSetOrders, "total_amount_after_discount_new", txtTotalAmount, true);
+                sysFun.SummaryAmount(mDataSetOrders, "total_amount_after_discount_new", txtTotalAmount, true);
             }
         }
 
@@ -368,7 +368,7 @@ namespace seltalor.Purchase
                  " left join unit as unit_b on unit_b.unit_id=goods.big_unit_id " +
                  " left join brand on brand.brand_id=goods.brand_id " +
                  " inner join po_detail on po_detail.goods_id=goods.goods_id " +
-                 " where po_detail.poid=" + strPOID + " and goods.owner_id = " + Var.gstrOwnerID + " order by po_detail.row_id", MysqlClass.Connection).ExecuteReader();
+                 " where po_detail.poid=" + strPOID + " and goods.owner_id = " + gVar.gstrOwnerID + " order by po_detail.row_id", MysqlClass.Connection).ExecuteReader();
 
                 while (rsTemp.Read())
                 {
@@ -396,7 +396,7 @@ namespace seltalor.Purchase
                              stuGoods.EnabledDoubleUnits = true;
                              stuGoods.BigUnitID = rsTemp["big_unit_id"].ToString();
                              stuGoods.BigUnitName = rsTemp["big_unit_name"].ToString();
-                             stuGoods.UnitConversionRate = Math.Round(decimal.Parse(rsTemp["unit_conversion_rate"].ToString()), Var.gSysParas.ConversationRateDecimalPlaces);
+                             stuGoods.UnitConversionRate = Math.Round(decimal.Parse(rsTemp["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
                          }
 
                          stuGoods.UnitID = rsTemp["unit_id"].ToString();
@@ -416,7 +416,7 @@ namespace seltalor.Purchase
 
                          // abs is taken in the SQL, so the quantity passed on is never negative.
                          // It is rounded to the configured quantity decimals.
-                         strQTY = Math.Round(decimal.Parse(rsTemp["abs_qty"].ToString()), Var.gSysParas.QtyDecimalPlaces).ToString(); 
+                         strQTY = Math.Round(decimal.Parse(rsTemp["abs_qty"].ToString()), gVar.gSysParas.QtyDecimalPlaces).ToString(); 
                          
                          stuGoods.QTY = strQTY;
 
@@ -466,7 +466,7 @@ namespace seltalor.Purchase
                 //凡是已完成收货的采购订单都不能删除！
                 if (int.Parse(GetOrderStatus(strID)) != POStatus.NOT_STARTED)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30230"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30230"));
                     return;//不能删除
                 }
 
@@ -486,8 +486,8 @@ namespace seltalor.Purchase
                     RSGrid = null;
                 }
 
-                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30020") + "\n" + PblFunction.ReadTextFromLanguage("10405") + strVoucherNo,
-                    PblFunction.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+                if (MessageBox.Show(gFun.ReadTextFromLanguage("30020") + "\n" + gFun.ReadTextFromLanguage("10405") + strVoucherNo,
+                    gFun.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     ObservableCollection<GoodsChoseClass> stlstGoods = null;
                     // Detail lines are read only for orders linked to a sales order, because
@@ -506,10 +506,10 @@ namespace seltalor.Purchase
                         {
                             // Deleting a sales-order-linked order flags the purchase advice view
                             // for a refresh.
-                            Var.NeedRefreshPurchaseAdvise = true;
+                            gVar.NeedRefreshPurchaseAdvise = true;
                         }
 
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30018"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
                     }
                 }
 
@@ -605,7 +605,7 @@ namespace seltalor.Purchase
                 // order finished since the last refresh is caught here.
                 if (int.Parse(GetOrderStatus(strID)) == (int)POStatus.FINISHED)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30229"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30229"));
                     return;
                 }
 
@@ -649,16 +649,16 @@ namespace seltalor.Purchase
             bool blnIsOK = false;
             try
             {
-                if (Var.gUser.IsAdmin == 1)
+                if (gVar.gUser.IsAdmin == 1)
                 {
                     blnIsOK = true;
                 }
                 else
                 { 
 
-                   if( Var.gUser.PoEdit == 1)
+                   if( gVar.gUser.PoEdit == 1)
                    {
-                       if (Var.gUser.EditOtherVoucher == 1)
+                       if (gVar.gUser.EditOtherVoucher == 1)
                        {
                            blnIsOK = true;
                        }
@@ -667,11 +667,11 @@ namespace seltalor.Purchase
                            // Without the edit-others right, only the order's creator may edit it.
                            // A missing order makes int.Parse throw, which is caught here, and the
                            // result stays false.
-                           if (int.Parse(MysqlClass.GetOneFieldValue("select created_by from po where poid=" + strID)) != Var.gUser.UserID)
+                           if (int.Parse(MysqlClass.GetOneFieldValue("select created_by from po where poid=" + strID)) != gVar.gUser.UserID)
                            {
                                if (blnShowMsg)
                                {
-                                   MessageBox.Show(PblFunction.ReadTextFromLanguage("30032"));
+                                   MessageBox.Show(gFun.ReadTextFromLanguage("30032"));
                                }
                                blnIsOK = false;                   
                            }
@@ -722,7 +722,7 @@ namespace seltalor.Purchase
 
         private void grd_MouseLeave(object sender, MouseEventArgs e)
         {
-            Var.SmallTooltip.IsOpen = false;
+            gVar.SmallTooltip.IsOpen = false;
         }
 
         private void cboGoodsCategory_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -791,7 +791,7 @@ namespace seltalor.Purchase
         {
             // Other views set NeedRefreshPOQuery. The reload happens only when this control is
             // shown again.
-            if (Var.NeedRefreshPOQuery)
+            if (gVar.NeedRefreshPOQuery)
             {
                 RefreshGrid();
             }
@@ -801,7 +801,7 @@ namespace seltalor.Purchase
         {
             try
             {
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
 
                 if (grd.SelectedItem != null)
                 {
@@ -827,7 +827,7 @@ namespace seltalor.Purchase
             {
                 e.Handled = true;
 
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
 
                 DataGridCellInfo CI = grd.CurrentCell;
                 if (CI.Column == null)
@@ -844,7 +844,7 @@ namespace seltalor.Purchase
                     string strCopyMsg = (CI.Column.GetCellContent(CI.Item) as TextBlock).Text;
                     if (strCopyMsg.Length > 0)
                     {
-                        SysFunction.CopyAndShowTooltip(strCopyMsg);
+                        sysFun.CopyAndShowTooltip(strCopyMsg);
                     }
                 }
             }
@@ -994,11 +994,11 @@ namespace seltalor.Purchase
                     // value as linked to a sales order.
                     if (int.Parse(DataTableTemp.Rows[intRow]["is_from_so"].ToString()) == 1)
                     {
-                        strSO = PblFunction.ReadTextFromLanguage("30322");
+                        strSO = gFun.ReadTextFromLanguage("30322");
                     }
                     else
                     {
-                        strSO = PblFunction.ReadTextFromLanguage("30323");
+                        strSO = gFun.ReadTextFromLanguage("30323");
                     }
 
                     DataTableTemp.Rows[intRow]["is_related_so_note"] = strSO;
@@ -1006,29 +1006,29 @@ namespace seltalor.Purchase
                     // Edit and delete rights follow one order: an admin gets both; the user who
                     // created the order gets each right they hold; anyone else gets them only with
                     // the edit-others right plus that same right.
-                    if (Var.gUser.IsAdmin == 1)
+                    if (gVar.gUser.IsAdmin == 1)
                     {
                         intEditRight = 1;
                         intDeleteRight = 1;
                     }
-                    else if (intCreatedBy == Var.gUser.UserID)//自己做的
+                    else if (intCreatedBy == gVar.gUser.UserID)//自己做的
                     {
-                        if (Var.gUser.PoEdit == 1)
+                        if (gVar.gUser.PoEdit == 1)
                         {
                             intEditRight = 1;
                         }
-                        if (Var.gUser.PoDelete == 1)
+                        if (gVar.gUser.PoDelete == 1)
                         {
                             intDeleteRight = 1;
                         }
                     }
-                    else if (Var.gUser.EditOtherVoucher == 1)
+                    else if (gVar.gUser.EditOtherVoucher == 1)
                     {
-                        if (Var.gUser.PoEdit == 1)
+                        if (gVar.gUser.PoEdit == 1)
                         {
                             intEditRight = 1;
                         }
-                        if (Var.gUser.PoDelete == 1)
+                        if (gVar.gUser.PoDelete == 1)
                         {
                             intDeleteRight = 1;
                         }
@@ -1037,7 +1037,7 @@ namespace seltalor.Purchase
                     // The receive right depends on the receive permission and on the order status,
                     // not on who created the order. A finished order never gets it, which matches
                     // the is_visible_of_ship_btn value from the query.
-                    if (Var.gUser.IsAdmin == 1 || Var.gUser.PiAdd == 1)
+                    if (gVar.gUser.IsAdmin == 1 || gVar.gUser.PiAdd == 1)
                     {
                         if (intStatusID != POStatus.FINISHED)//采购订单的状态不为已完成
                         {

@@ -1,6 +1,4 @@
 using seltalor.MyClass;
-using seltalor.print;
-using seltalor.Report;
 using seltalor.Sale;
 using MaterialDesignThemes.Wpf;
 using MySql.Data.MySqlClient;

@@ -1,6 +1,4 @@
 using seltalor.MyClass;
-using seltalor.MyModule;
-using seltalor.MyWindow;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using MySql.Data.MySqlClient;

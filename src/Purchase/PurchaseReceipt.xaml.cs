@@ -1,7 +1,4 @@
 using seltalor.MyClass;
-using seltalor.Payment;
-using seltalor.RK;
-using seltalor.RK.ExcelImport;
 using seltalor.Settings;
 using MySql.Data.MySqlClient;
 using System;

@@ -71,7 +71,7 @@ namespace seltalor.Purchase
         private void Permission()
         {
             // Admins always see Add and Import; other users need the matching supplier right.
-            if (Var.gUser.SupplierAdd == 1 || Var.gUser.IsAdmin == 1)
+            if (gVar.gUser.SupplierAdd == 1 || gVar.gUser.IsAdmin == 1)
             {
                 btnAddNew.Visibility = Visibility.Visible;
             }
@@ -80,7 +80,7 @@ namespace seltalor.Purchase
                 btnAddNew.Visibility = Visibility.Hidden;
             }
 
-            if (Var.gUser.SupplierImport == 1 || Var.gUser.IsAdmin == 1)
+            if (gVar.gUser.SupplierImport == 1 || gVar.gUser.IsAdmin == 1)
             {
                 btnImport.Visibility = Visibility.Visible;
             }
@@ -97,7 +97,7 @@ namespace seltalor.Purchase
             {
                 MysqlClass.CloseCnn();
 
-                SysFunction.cboLoadPaging(cboRowsOfEachPage, 0);
+                sysFun.cboLoadPaging(cboRowsOfEachPage, 0);
 
                 // The column at INDEX_STATUS is hidden in the grid.
                 grd.Columns[INDEX_STATUS].Visibility = Visibility.Hidden;
@@ -167,14 +167,14 @@ namespace seltalor.Purchase
                 // and ShowDataOfCurPage reads Tables[0].
                 mDataSet.Clear();
                 //Load the supplier records
-                strSQL_Full = "select distinct  distinct customer_supplier.row_id,customer_supplier.cs_name,customer_supplier.cs_code, customer_supplier.status_id,status_def.status_name,customer_supplier.type,customer_supplier.description, (case when " + Var.gUser.IsAdmin.ToString() + "=1  then 1  when " + Var.gUser.SupplierEdit.ToString() + "=1 then 1  else 0  end) as has_right_edit, (case when " + Var.gUser.IsAdmin.ToString() + "=1  then 1  when " + Var.gUser.SupplierDelete.ToString() + "=1 then 1  else 0  end) as has_right_delete, group_concat(concat_ws(',',customer_supplier_addr.contact,customer_supplier_addr.mobile,customer_supplier_addr.tel,customer_supplier_addr.address) separator ' / ')  as addr_new,  FORMAT((select customer_supplier.initial_due+ ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id) ," + Var.gSysParas.AmountDecimalPlaces.ToString() + ") as  due_new ";
+                strSQL_Full = "select distinct  distinct customer_supplier.row_id,customer_supplier.cs_name,customer_supplier.cs_code, customer_supplier.status_id,status_def.status_name,customer_supplier.type,customer_supplier.description, (case when " + gVar.gUser.IsAdmin.ToString() + "=1  then 1  when " + gVar.gUser.SupplierEdit.ToString() + "=1 then 1  else 0  end) as has_right_edit, (case when " + gVar.gUser.IsAdmin.ToString() + "=1  then 1  when " + gVar.gUser.SupplierDelete.ToString() + "=1 then 1  else 0  end) as has_right_delete, group_concat(concat_ws(',',customer_supplier_addr.contact,customer_supplier_addr.mobile,customer_supplier_addr.tel,customer_supplier_addr.address) separator ' / ')  as addr_new,  FORMAT((select customer_supplier.initial_due+ ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id) ," + gVar.gSysParas.AmountDecimalPlaces.ToString() + ") as  due_new ";
 
                 strSQL_From = " from customer_supplier  left join supplier_category on supplier_category.category_id=customer_supplier.supplier_category_id  left join status_def on status_def.status_id=customer_supplier.status_id  left join customer_supplier_addr on customer_supplier_addr.customer_supplier_id = customer_supplier.row_id  ";
 
                 strSQL_Full = strSQL_Full + strSQL_From;
 
                 //strSQL_Where
-                strSQL_Where = "  where customer_supplier.owner_id = " + Var.gstrOwnerID + "  and (type=" + Var.enumCustomerType.Supplier.GetHashCode().ToString() + " or type=" + Var.enumCustomerType.CustomerAndSupplier.GetHashCode().ToString() + ")";
+                strSQL_Where = "  where customer_supplier.owner_id = " + gVar.gstrOwnerID + "  and (type=" + gVar.enumCustomerType.Supplier.GetHashCode().ToString() + " or type=" + gVar.enumCustomerType.CustomerAndSupplier.GetHashCode().ToString() + ")";
 
                 //strKeywords
                 strKeywords = txtKeywords.Text.Trim().ToLower();
@@ -465,25 +465,25 @@ namespace seltalor.Purchase
                 // A supplier that is still in use is refused before the confirmation prompt.
                 if (PurchaseClass.IsUsingSupplier(strSupplierID) == true)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30233"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30233"));
                     return;
                 }
 
                 MysqlClass.CloseCnn();
 
                 string strSupplierName = MysqlClass.GetOneFieldValue("select cs_name from customer_supplier where row_id=" + strSupplierID);
-                if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30020") + "(" + strSupplierName + ")", PblFunction.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) ==
+                if (MessageBox.Show(gFun.ReadTextFromLanguage("30020") + "(" + strSupplierName + ")", gFun.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) ==
             MessageBoxResult.OK)
                 {
                     if (DeleteClass.DeleteSupplier(strSupplierID) == true)
                     {
                         // Deleting sets the shared supplier flag through SysFunction and then
                         // recounts, since the total has dropped.
-                        SysFunction.SetFlagOfSupplier(true);
+                        sysFun.SetFlagOfSupplier(true);
 
                         RefreshGrid(true, true);
 
-                        MessageBox.Show(PblFunction.ReadTextFromLanguage("30018"));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
                     }
                 }
             }
@@ -573,9 +573,9 @@ namespace seltalor.Purchase
             try
             {
                 //If is using demo mode
-                if (Var.gblnIsUsingOnlineTrial == true && Var.gblnHasExpired == true)
+                if (gVar.gblnIsUsingOnlineTrial == true && gVar.gblnHasExpired == true)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30227"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30227"));
                     return;
                 }
 
@@ -636,7 +636,7 @@ namespace seltalor.Purchase
                     // Double-click editing needs both the user's own SupplierEdit right and the
                     // row's has_right_edit; an admin without SupplierEdit cannot edit this way
                     // even though the edit icon is shown.
-                    if (Var.gUser.SupplierEdit == 1 && mintHasRightEdit == 1)
+                    if (gVar.gUser.SupplierEdit == 1 && mintHasRightEdit == 1)
                     {
                         ShowEdit(mstrSupplierID);
                     }
@@ -650,7 +650,7 @@ namespace seltalor.Purchase
 
         private void grd_MouseLeave(object sender, MouseEventArgs e)
         {
-            Var.SmallTooltip.IsOpen = false;
+            gVar.SmallTooltip.IsOpen = false;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -668,8 +668,8 @@ namespace seltalor.Purchase
                 // afterwards.
                 if (mblnAlreadyLoadCategory == false)
                 {
-                    string strSQL = "select category_id,category_name from supplier_category where owner_id=" + Var.gstrOwnerID + " order by category_name ";
-                    SysFunction.cboLoadFromDB(cboCategory, strSQL, true, false);
+                    string strSQL = "select category_id,category_name from supplier_category where owner_id=" + gVar.gstrOwnerID + " order by category_name ";
+                    sysFun.cboLoadFromDB(cboCategory, strSQL, true, false);
 
                     mblnAlreadyLoadCategory = true;
                 }
@@ -686,7 +686,7 @@ namespace seltalor.Purchase
             try
             {
                 //Hide tooltip
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
 
                 //If the supplier selected in dgGrid has the right to edit
                 if (grd.SelectedItem != null)
@@ -712,7 +712,7 @@ namespace seltalor.Purchase
             try
             {
                 e.Handled = true;
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
 
                 DataGridCellInfo currentCellInfo = grd.CurrentCell;
 
@@ -731,7 +731,7 @@ namespace seltalor.Purchase
                     string strCellValue = ((TextBlock)currentCellInfo.Column.GetCellContent(currentCellInfo.Item)).Text;
                     if (strCellValue.Length > 0)
                     {
-                        SysFunction.CopyAndShowTooltip(strCellValue);
+                        sysFun.CopyAndShowTooltip(strCellValue);
                     }
                 }
             }

@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using seltalor.MyClass;
 using MySql.Data.MySqlClient;
-using seltalor.Print;
-using seltalor.Purchase.Refund;
 using static seltalor.MyClass.InventoryClass;
 
 namespace seltalor.Purchase

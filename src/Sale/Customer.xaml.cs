@@ -48,7 +48,7 @@ namespace seltalor.Sale
         private string mstrCustomerID = null;
         /// <summary>
         /// 1 when the selected row's has_right_edit column is 1, else 0; double-click editing also
-        /// checks Var.gUser.CustomerEdit.
+        /// checks gVar.gUser.CustomerEdit.
         /// </summary>
         private int mintHasRightEdit = 0;
 
@@ -84,7 +84,7 @@ namespace seltalor.Sale
         {
             try
             {
-                SysFunction.cboLoadPaging(this.cboRowsOfEachPage, 0);
+                sysFun.cboLoadPaging(this.cboRowsOfEachPage, 0);
             }
             catch (Exception ex)
             {
@@ -151,18 +151,18 @@ namespace seltalor.Sale
                 strSql = "select distinct customer_supplier.row_id,customer_supplier.cs_name,customer_supplier.cs_code,customer_supplier.is_reserved,customer_supplier.status_id,customer_supplier.type,customer_supplier.price_level_id, customer_supplier.category_id,customer_supplier.description, '' as status_name, customer_category.category_name";
                 // Price level ids 1, 2 and 3 map to language texts; any other id shows an empty
                 // name.
-                strSql += ", (case when price_level_id=1 then " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10017")) + " when price_level_id=2 then " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("10018")) + " when price_level_id=3 then " + PblFunction.SngQuote(PblFunction.ReadTextFromLanguage("20418")) + " else  ''  end) as price_level_name";
+                strSql += ", (case when price_level_id=1 then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10017")) + " when price_level_id=2 then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10018")) + " when price_level_id=3 then " + gFun.SngQuote(gFun.ReadTextFromLanguage("20418")) + " else  ''  end) as price_level_name";
                 // The user's flags are written into the SQL as literals, so each row carries the
                 // same 0 or 1 for edit and delete rights; has_right_ep also needs price_level_id
                 // 3.
-                strSql += ", (case when " + Var.gUser.IsAdmin.ToString() + "=1  then 1" + "  when " + Var.gUser.CustomerEdit.ToString() + "=1 then 1" +"  else 0  end) as has_right_edit, (case when " + Var.gUser.IsAdmin.ToString() + "=1  then 1" + "  when " + Var.gUser.CustomerDelete.ToString() + "=1 then 1" + "  else 0  end) as has_right_delete, (case when price_level_id=3 && (" + Var.gUser.IsAdmin.ToString() + "=1 || " + Var.gUser.EPView.ToString() + "=1)" + " then 1" + "  else 0  end) as has_right_ep ";
+                strSql += ", (case when " + gVar.gUser.IsAdmin.ToString() + "=1  then 1" + "  when " + gVar.gUser.CustomerEdit.ToString() + "=1 then 1" +"  else 0  end) as has_right_edit, (case when " + gVar.gUser.IsAdmin.ToString() + "=1  then 1" + "  when " + gVar.gUser.CustomerDelete.ToString() + "=1 then 1" + "  else 0  end) as has_right_delete, (case when price_level_id=3 && (" + gVar.gUser.IsAdmin.ToString() + "=1 || " + gVar.gUser.EPView.ToString() + "=1)" + " then 1" + "  else 0  end) as has_right_ep ";
                 // One customer can have several address rows; group_concat joins them with " / ",
                 // using the mobile when it is present and not empty and the tel otherwise.
                 strSql += ", group_concat(concat_ws(',',customer_supplier_addr.contact,if (isnull(customer_supplier_addr.mobile)=0 && length(customer_supplier_addr.mobile)>0,customer_supplier_addr.mobile,customer_supplier_addr.tel),customer_supplier_addr.address) separator ' / ')  as addr_new";
                 // Due = initial_due plus the sum of due_added over valid money_io rows, formatted
                 // to the system decimal places; for example 100 + (20 + 5) with 2 places gives
                 // "125.00".
-                strSql += ",  FORMAT((select customer_supplier.initial_due+ ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id)," + Var.gSysParas.AmountDecimalPlaces.ToString() + ") as  due_new ";
+                strSql += ",  FORMAT((select customer_supplier.initial_due+ ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id)," + gVar.gSysParas.AmountDecimalPlaces.ToString() + ") as  due_new ";
 
                 // Left joins keep customers that have no category or no address; the address join
                 // can repeat a customer, which the GROUP BY and count(distinct) undo.
@@ -170,7 +170,7 @@ namespace seltalor.Sale
                 strSql += strPart1;
 
                 //条件
-                strPart2 = "  where customer_supplier.owner_id=" + Var.gstrOwnerID + "  and customer_supplier.is_reserved=0   and (type=1 or type=3)";
+                strPart2 = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID + "  and customer_supplier.is_reserved=0   and (type=1 or type=3)";
 
                 //关键字
                 string strKeywords = txtKeywords.Text.Trim().ToLower();
@@ -178,7 +178,7 @@ namespace seltalor.Sale
                 // mobile and tel are compared as they are stored.
                 if (strKeywords.Length > 0)
                 {
-                    strPart2 = strPart2 + " and (LOWER(customer_supplier.cs_name)  like " + PblFunction.SqlLike(strKeywords) + " or LOWER(customer_supplier.cs_code) like " + PblFunction.SqlLike(strKeywords) + " or LOWER(customer_supplier.description) like " + PblFunction.SqlLike(strKeywords) + " or LOWER(customer_supplier_addr.contact) like " + PblFunction.SqlLike(strKeywords) + " or customer_supplier_addr.mobile like " + PblFunction.SqlLike(strKeywords) + " or customer_supplier_addr.tel like " + PblFunction.SqlLike(strKeywords) + " or LOWER(customer_supplier_addr.wechat) like " + PblFunction.SqlLike(strKeywords) + " or LOWER(customer_supplier_addr.email)  like " + PblFunction.SqlLike(strKeywords) + " or LOWER(customer_supplier_addr.address) like " + PblFunction.SqlLike(strKeywords) + " or LOWER(customer_supplier_addr.remark) like " + PblFunction.SqlLike(strKeywords) + ")";
+                    strPart2 = strPart2 + " and (LOWER(customer_supplier.cs_name)  like " + gFun.SqlLike(strKeywords) + " or LOWER(customer_supplier.cs_code) like " + gFun.SqlLike(strKeywords) + " or LOWER(customer_supplier.description) like " + gFun.SqlLike(strKeywords) + " or LOWER(customer_supplier_addr.contact) like " + gFun.SqlLike(strKeywords) + " or customer_supplier_addr.mobile like " + gFun.SqlLike(strKeywords) + " or customer_supplier_addr.tel like " + gFun.SqlLike(strKeywords) + " or LOWER(customer_supplier_addr.wechat) like " + gFun.SqlLike(strKeywords) + " or LOWER(customer_supplier_addr.email)  like " + gFun.SqlLike(strKeywords) + " or LOWER(customer_supplier_addr.address) like " + gFun.SqlLike(strKeywords) + " or LOWER(customer_supplier_addr.remark) like " + gFun.SqlLike(strKeywords) + ")";
                 }
 
                 //分类
@@ -332,7 +332,7 @@ namespace seltalor.Sale
                     // LoadDataFromDB uses.
                     MysqlClass.CloseCnn();
                     string nameStr = MysqlClass.GetOneFieldValue("select cs_name from customer_supplier where row_id=" + strCustomerID);
-                    if (MessageBox.Show(PblFunction.ReadTextFromLanguage("30020") + "(" + nameStr + ")", PblFunction.ReadTextFromLanguage("30021"),
+                    if (MessageBox.Show(gFun.ReadTextFromLanguage("30020") + "(" + nameStr + ")", gFun.ReadTextFromLanguage("30021"),
                         MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {
                         blnNeedRefreshGrid = DeleteClass.DeleteCustomer(strCustomerID);
@@ -351,10 +351,10 @@ namespace seltalor.Sale
                 {
                     RefreshGrid(true, false);
 
-                    SysFunction.SetFlagOfCustomer(true);
+                    sysFun.SetFlagOfCustomer(true);
 
                     //提醒已经被删除
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30018"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
                 }
             }
         }
@@ -459,9 +459,9 @@ namespace seltalor.Sale
             try
             {
                 // An expired online trial may not import.
-                if (Var.gblnIsUsingOnlineTrial == true && Var.gblnHasExpired == true)
+                if (gVar.gblnIsUsingOnlineTrial == true && gVar.gblnHasExpired == true)
                 {
-                    MessageBox.Show(PblFunction.ReadTextFromLanguage("30227"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30227"));
                     return;
                 }
 
@@ -528,7 +528,7 @@ namespace seltalor.Sale
                 // selected.
                 if (this.mstrCustomerID == null) return;
 
-                if (Var.gUser.CustomerEdit == 1 && this.mintHasRightEdit == 1)
+                if (gVar.gUser.CustomerEdit == 1 && this.mintHasRightEdit == 1)
                 {
                     ShowCustomerEdit(this.mstrCustomerID);
                 }
@@ -541,7 +541,7 @@ namespace seltalor.Sale
 
         private void grd_MouseLeave(object sender, MouseEventArgs e)
         {
-            Var.SmallTooltip.IsOpen = false;  
+            gVar.SmallTooltip.IsOpen = false;  
         }
 
         private void cboPriceLevel_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -556,7 +556,7 @@ namespace seltalor.Sale
         {
             try
             {
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
 
                 if (grd.SelectedItem != null)
                 {
@@ -581,7 +581,7 @@ namespace seltalor.Sale
             // Loaded on the first click, so no item exists and no selection fires during start-up.
             if (this.cboPriceLevel.Items.Count <= 0)
             {
-                cboPriceLevel.ItemsSource = Var.glstPriceLevel;
+                cboPriceLevel.ItemsSource = gVar.glstPriceLevel;
             }
         }
 
@@ -591,9 +591,9 @@ namespace seltalor.Sale
             {
                 if (mblnAlreadyLoadCategory == false)
                 {
-                    string strSql = "select category_id,category_name from customer_category where owner_id=" + Var.gstrOwnerID + " order by category_name ";
+                    string strSql = "select category_id,category_name from customer_category where owner_id=" + gVar.gstrOwnerID + " order by category_name ";
                     // The third argument is passed as true to cboLoadFromDB.
-                    SysFunction.cboLoadFromDB(cboCustomerCategory, strSql,true);
+                    sysFun.cboLoadFromDB(cboCustomerCategory, strSql,true);
                     mblnAlreadyLoadCategory = true;
                 }
             }
@@ -609,7 +609,7 @@ namespace seltalor.Sale
             {
                 e.Handled = true;
 
-                Var.SmallTooltip.IsOpen = false;
+                gVar.SmallTooltip.IsOpen = false;
 
                 DataGridCellInfo cellInfo = grd.CurrentCell;
                 if (cellInfo.Column == null) return;
@@ -622,7 +622,7 @@ namespace seltalor.Sale
                     string strValue = ((TextBlock)cellInfo.Column.GetCellContent(cellInfo.Item)).Text;
                     if (strValue.Length > 0)
                     {
-                        SysFunction.CopyAndShowTooltip(strValue);
+                        sysFun.CopyAndShowTooltip(strValue);
                     }
                 }
             }

@@ -81,21 +81,21 @@ namespace seltalor.Sale
                     if (intOPType == 1)
                     {
                         AddNewRow();
-                        strTitle = MyClass.PblFunction.ReadTextFromLanguage("30318");//新增
+                        strTitle = MyClass.gFun.ReadTextFromLanguage("30318");//新增
                         // Add mode fills in a freshly generated customer code, which the user can
                         // still change before saving.
-                        txtCustomerCode.Text = MyClass.SysFunction.GetNewCSCode(true);
+                        txtCustomerCode.Text = MyClass.sysFun.GetNewCSCode(true);
                     }
                     else if (intOPType == 2)
                     {
-                        strTitle = MyClass.PblFunction.ReadTextFromLanguage("30319");//修改
+                        strTitle = MyClass.gFun.ReadTextFromLanguage("30319");//修改
                         mstrCustomerID = strCustomerID;
                         LoadCustomerInfo(strCustomerID);
                         LoadAddr(strCustomerID);
                     }
                     else if (intOPType == 3)
                     {
-                        strTitle = MyClass.PblFunction.ReadTextFromLanguage("30320");              //查询
+                        strTitle = MyClass.gFun.ReadTextFromLanguage("30320");              //查询
                         mstrCustomerID = strCustomerID;
                         LoadCustomerInfo(strCustomerID);
                         LoadAddr(strCustomerID);
@@ -162,7 +162,7 @@ namespace seltalor.Sale
                         }
                         // The opening balance is rounded to the system's amount precision for
                         // display, e.g. 12.3456 with two places shows as 12.35.
-                        txtInitialDue.Text = Math.Round(Decimal.Parse(myDataReader["initial_due"].ToString()), MyClass.Var.gSysParas.AmountDecimalPlaces).ToString();                        
+                        txtInitialDue.Text = Math.Round(Decimal.Parse(myDataReader["initial_due"].ToString()), MyClass.gVar.gSysParas.AmountDecimalPlaces).ToString();                        
                         cboPriceLevel.SelectedValue = myDataReader["price_level_id"].ToString();
                         // Visibility must be set from the stored price level before the fields
                         // below are filled, because Save reads the discount box and the fallback
@@ -258,27 +258,27 @@ namespace seltalor.Sale
                     MyClass.MysqlClass.CloseCnn();
 
                     string strSQL;
-                    strSQL = "select category_id,category_name from customer_category where owner_id=" + MyClass.Var.gstrOwnerID + " order by category_name";
-                    MyClass.SysFunction.cboLoadFromDB(cboCategory, strSQL, true, false, 0);
+                    strSQL = "select category_id,category_name from customer_category where owner_id=" + MyClass.gVar.gstrOwnerID + " order by category_name";
+                    MyClass.sysFun.cboLoadFromDB(cboCategory, strSQL, true, false, 0);
 
                     // Items are cleared before ItemsSource is set, since WPF does not allow both
                     // on one ComboBox.
                     cboPriceLevel.Items.Clear();
 
-                    cboPriceLevel.ItemsSource = MyClass.Var.glstPriceLevel;
+                    cboPriceLevel.ItemsSource = MyClass.gVar.glstPriceLevel;
                     cboPriceLevel.SelectedIndex = 0;
 
                     List<MyClass.IDTextClass> lstPriceLevelForNotSet = new List<MyClass.IDTextClass> { };
 
                     // The fallback list holds every price level except id 3 and any entry without
                     // an id, so level 3 can never name itself as its own fallback.
-                    for (int i = 0; i < MyClass.Var.glstPriceLevel.Count; i++)
+                    for (int i = 0; i < MyClass.gVar.glstPriceLevel.Count; i++)
                     {
-                        if (MyClass.Var.glstPriceLevel[i].id != null)
+                        if (MyClass.gVar.glstPriceLevel[i].id != null)
                         {
-                            if (int.Parse(MyClass.Var.glstPriceLevel[i].id) != 3)
+                            if (int.Parse(MyClass.gVar.glstPriceLevel[i].id) != 3)
                             {
-                                lstPriceLevelForNotSet.Add(MyClass.Var.glstPriceLevel[i]);
+                                lstPriceLevelForNotSet.Add(MyClass.gVar.glstPriceLevel[i]);
                             }
                         }
                     }
@@ -290,7 +290,7 @@ namespace seltalor.Sale
                     mcolAddr.Clear();
                     // The discount panel is shown only when the current language id is 0, and is
                     // collapsed for any other language.
-                    if (MyClass.Var.gintCurLanguageID == 0)
+                    if (MyClass.gVar.gintCurLanguageID == 0)
                     {
                         spDiscount.Visibility = Visibility.Visible;
                     }
@@ -342,7 +342,7 @@ namespace seltalor.Sale
                             // removed from the grid after confirmation.
                             if (mcolAddr[i].IsNewAdded)
                             {
-                                if (MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30020"), MyClass.PblFunction.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) != MessageBoxResult.OK)
+                                if (MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30020"), MyClass.gFun.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) != MessageBoxResult.OK)
                                 {
                                     break;
                                 }
@@ -354,11 +354,11 @@ namespace seltalor.Sale
                             // never asked to confirm a delete that will be refused.
                             if (MyClass.CustomerClass.IsUsingCustomerAddress(strTag))
                             {
-                                MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30234"));     //该地址已被使用，不能删除
+                                MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30234"));     //该地址已被使用，不能删除
                                 return;
                             }
 
-                            if (MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30020"), MyClass.PblFunction.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) != MessageBoxResult.OK)
+                            if (MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30020"), MyClass.gFun.ReadTextFromLanguage("30021"), MessageBoxButton.OKCancel) != MessageBoxResult.OK)
                             {
                                 break;
                             }
@@ -399,7 +399,7 @@ namespace seltalor.Sale
                 bool blnExisted = false;
                 try
                 {
-                    string strSQL = "select * from customer_supplier where cs_name=" + MyClass.PblFunction.SngQuote(strCustomerName) + " and owner_id=" + MyClass.Var.gstrOwnerID;
+                    string strSQL = "select * from customer_supplier where cs_name=" + MyClass.gFun.SngQuote(strCustomerName) + " and owner_id=" + MyClass.gVar.gstrOwnerID;
                     if (intOPType == 2)
                     {
                         // When editing, the customer's own row is excluded, so keeping the same
@@ -427,17 +427,17 @@ namespace seltalor.Sale
                     {
                         return null;
                     }
-                    strCategoryID = MyClass.MysqlClass.GetOneFieldValue("select category_id from customer_category where category_name=" + MyClass.PblFunction.SngQuote(strCategoryName) + " and owner_id=" + MyClass.Var.gstrOwnerID);
+                    strCategoryID = MyClass.MysqlClass.GetOneFieldValue("select category_id from customer_category where category_name=" + MyClass.gFun.SngQuote(strCategoryName) + " and owner_id=" + MyClass.gVar.gstrOwnerID);
                     // An unknown category name is inserted for this owner, and its id is then read
                     // back as the highest category id for that owner.
                     if (strCategoryID == null || strCategoryID.Length <= 0)
                     {
                         string strSQL;
-                        strSQL= "insert into customer_category(owner_id,category_name) values(" + MyClass.Var.gstrOwnerID + "," + MyClass.PblFunction.SngQuote(strCategoryName) + ")";
+                        strSQL= "insert into customer_category(owner_id,category_name) values(" + MyClass.gVar.gstrOwnerID + "," + MyClass.gFun.SngQuote(strCategoryName) + ")";
 
                         if (MyClass.MysqlClass.ExecuteSQL(strSQL) > 0)
                         {
-                             strCategoryID = MyClass.MysqlClass.GetOneFieldValue("SELECT max(category_id) as maxid from customer_category  where owner_id=" + MyClass.Var.gstrOwnerID);
+                             strCategoryID = MyClass.MysqlClass.GetOneFieldValue("SELECT max(category_id) as maxid from customer_category  where owner_id=" + MyClass.gVar.gstrOwnerID);
                         }
                     }
                 }
@@ -472,26 +472,26 @@ namespace seltalor.Sale
                     strCode = this.txtCustomerCode.Text.Trim();
                     if (strCode.Length <= 0)
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("10630"));
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("10630"));
                         return;
                     }
                     // In edit mode the current customer is excluded from the duplicate-code check,
                     // so saving an unchanged code passes.
-                    if (MyClass.SysFunction.ExistCSCode(true, strCode, (mintOPType == 2), mstrCustomerID))
+                    if (MyClass.sysFun.ExistCSCode(true, strCode, (mintOPType == 2), mstrCustomerID))
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("10631"));
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("10631"));
                         return;
                     }
 
                     strCSname = this.txtCustomerName.Text.Trim();
                     if (strCSname.Length <= 0)
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30240"));  //客户名称不能为空
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30240"));  //客户名称不能为空
                         return;
                     }
                     if (ExsitedCustomerName(mintOPType, strCSname, mstrCustomerID))
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30241"));  //客户名称已存在
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30241"));  //客户名称已存在
                         return;
                     }
 
@@ -499,7 +499,7 @@ namespace seltalor.Sale
                     // leaves blnTransOpened false, so finally only closes the connection.
                     if (cboPriceLevel.SelectedValue == null)
                     {
-                        MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30242"));
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30242"));
                         return;
                     }
 
@@ -601,8 +601,8 @@ namespace seltalor.Sale
                             mtransaction.Commit();
                             // The customer flag is set and the success message shown only after a
                             // commit, never after a rollback.
-                            MyClass.SysFunction.SetFlagOfCustomer(true);
-                            MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30014")); //保存成功！
+                            MyClass.sysFun.SetFlagOfCustomer(true);
+                            MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30014")); //保存成功！
                         }
                         else
                         {
@@ -642,11 +642,11 @@ namespace seltalor.Sale
                     {
                         // In add mode the new customer's id is found by owner, type 1 and name,
                         // which relies on the name check in Save having refused duplicates.
-                        strSQL = "select row_id from customer_supplier where owner_id= " + MyClass.Var.gstrOwnerID + " and type=" + 1 + " and cs_name=" + MyClass.PblFunction.SngQuote(strCustomerName);
+                        strSQL = "select row_id from customer_supplier where owner_id= " + MyClass.gVar.gstrOwnerID + " and type=" + 1 + " and cs_name=" + MyClass.gFun.SngQuote(strCustomerName);
                         strCustomerID = MyClass.MysqlClass.GetOneFieldValue(strSQL);
                         if (strCustomerID.Length <= 0)
                         {
-                            MessageBox.Show(MyClass.PblFunction.ReadTextFromLanguage("30243"));  //生成客户表ID错误，请检查
+                            MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30243"));  //生成客户表ID错误，请检查
                             return false;
                         }
                     }
@@ -704,7 +704,7 @@ namespace seltalor.Sale
                                 myCommand.Parameters.Add("@remark", MySqlDbType.VarChar);  //8  
 
                                 myCommand.Parameters[0].Value = strCustomerID;
-                                myCommand.Parameters[1].Value = MyClass.Var.gstrOwnerID;
+                                myCommand.Parameters[1].Value = MyClass.gVar.gstrOwnerID;
                                 myCommand.Parameters[2].Value = mcolAddr[i].Contact;
                                 myCommand.Parameters[3].Value = mcolAddr[i].Mobile;
                                 myCommand.Parameters[4].Value = mcolAddr[i].Tel;
@@ -831,7 +831,7 @@ namespace seltalor.Sale
                 try
                 {
                     // Discount input is limited to a decimal with two places.
-                    e.Handled = MyClass.PblFunction.AllowTextBoxDecimal(sender, e, 2, false);
+                    e.Handled = MyClass.gFun.AllowTextBoxDecimal(sender, e, 2, false);
                 }
                 catch (Exception err)
                 {
@@ -844,7 +844,7 @@ namespace seltalor.Sale
                 try
                 {
                     // Opening balance input is limited to the system's amount precision.
-                    e.Handled = MyClass.PblFunction.AllowTextBoxDecimal(sender, e, MyClass.Var.gSysParas.AmountDecimalPlaces, false);
+                    e.Handled = MyClass.gFun.AllowTextBoxDecimal(sender, e, MyClass.gVar.gSysParas.AmountDecimalPlaces, false);
                 }
                 catch (Exception err)
                 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using seltalor.Sale.sale.invoice;
 using NPOI.XSSF.UserModel;
 using Rectangle = System.Windows.Shapes.Rectangle;
 

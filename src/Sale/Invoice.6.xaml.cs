@@ -9,7 +9,6 @@ using System.Drawing.Imaging;
 using ZXing;
 using System.Security.Cryptography.X509Certificates;
 using seltalor.MyClass;
-using SaveLock;
 
 namespace seltalor.Sale
 {

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using System.Media;
 using System.Resources;
 using System.Windows.Markup;
-using seltalor.Account;
 using System.Security.Cryptography;
 using System.Web.Script.Serialization;
 using MaterialDesignThemes.Wpf;

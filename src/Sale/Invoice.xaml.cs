@@ -1,4 +1,3 @@
-using seltalor.Properties;
 using seltalor.MyClass;
 using System;
 using System.Collections.ObjectModel;
@@ -9,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.IO.Ports;
-using com.google.zxing;
 using System.Printing;
 using System.Windows.Markup;
 

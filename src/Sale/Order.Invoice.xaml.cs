@@ -6,10 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MySql.Data.MySqlClient;
 using seltalor.GoodsFolder;
-using seltalor.Template;
 using seltalor.MyClass;
-using seltalor.C_Btn;
-using seltalor.T_Btn;
 namespace seltalor.Sale
 {
     public partial class Invoice

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MySql.Data.MySqlClient;
 using seltalor.MyClass;
-using seltalor.MyClass.UserControlsHelper;
 using seltalor.GoodsFolder;
 using System.Collections.ObjectModel;
 using System.Windows.Controls.Primitives;

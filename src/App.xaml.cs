@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace seltalor
+{
+    public partial class App : Application
+    {
+    }
+}
