@@ -22,6 +22,9 @@ namespace seltalor
         public static string gstrPara1 = null;
         public static string gstrPara2 = null;
         public static string gstrPara3 = null;
+        public static string gstrPara4 = null;
+        public static string gstrPara5 = null;
+        public static string gstrPara6 = null;
 
         /// <summary>
         /// Builds the window, then runs each startup step in the order written. The first step that
@@ -85,7 +88,7 @@ namespace seltalor
                 {
                     // A missing key reads as 0, so a fresh install runs the renames once. A stored
                     // 1 skips every rename.
-                    if (gVar.giniLocalConfig.ReadInt("print_templates", "already_rename_v1", 0) == 1) return;
+                    if (gVar.giniLocal.ReadInt("print_templates", "already_rename_v1", 0) == 1) return;
                            
                     string strPrintTemplateFolderName = ExcelHelper.GetPrintTemplateFolderName();
                    
@@ -224,7 +227,7 @@ namespace seltalor
                     // Written only after every pair has been tried. If a Move throws, control
                     // jumps to the catch, the flag stays 0, and the renames are tried again on the
                     // next start.
-                    gVar.giniLocalConfig.WriteInt("print_templates", "already_rename_v1", 1);
+                    gVar.giniLocal.WriteInt("print_templates", "already_rename_v1", 1);
                 }     
             
             }
@@ -377,7 +380,7 @@ namespace seltalor
                     {
                         // -1 is the default when the key is missing. It is not 0, so a missing
                         // setting also triggers the switch to simplified Chinese.
-                        int intLastLanguageID = gVar.giniLocalConfig.ReadInt("ge", "default", -1);
+                        int intLastLanguageID = gVar.giniLocal.ReadInt("ge", "default", -1);
                         // The switch runs only when the stored language is not already 0, so
                         // repeated starts do not switch again.
                         if (intLastLanguageID != 0)  // 上次选择的不是简体中文
@@ -489,7 +492,10 @@ namespace seltalor
          /// <param name="strPara1"></param>
          /// <param name="strPara2"></param>
          /// <param name="strPara3"></param>
-        public void OpenTab(object sender, RoutedEventArgs e, int intHandlerMsgID, int intOPType = -1, string strPara1 = null, string strPara2 = null, string strPara3 = null)
+         /// <param name="confirmedID">文档ID（同strPara1）</param>
+         /// <param name="systemPara">附加参数（同strPara2）</param>
+        public void OpenTab(object sender, RoutedEventArgs e, int intHandlerMsgID, int intOPType = -1, string strPara1 = null, string strPara2 = null, string strPara3 = null,
+            string strPara4 = null, string strPara5 = null, string strPara6 = null, string confirmedID = null, string systemPara = null)
         {
             try
             {
@@ -500,6 +506,11 @@ namespace seltalor
                 gstrPara1 = strPara1;
                 gstrPara2 = strPara2;
                 gstrPara3 = strPara3;
+                gstrPara4 = strPara4;
+                gstrPara5 = strPara5;
+                gstrPara6 = strPara6;
+                if (gstrPara1 == null) gstrPara1 = confirmedID;
+                if (gstrPara2 == null) gstrPara2 = systemPara;
 
                 TabItem oTabItem = null;
                 string strTitle;
@@ -509,7 +520,7 @@ namespace seltalor
                 // An id with no matching case does nothing, and e.Handled is left unchanged.
                 switch (mintHandlerMsgID)
                 {
-                    case MsgId.SalesMenuTechSupport:
+                    case gConst.MSG_ID_TECH_SUPPORT:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -535,7 +546,7 @@ namespace seltalor
                         // travel further up.
                         e.Handled = true;
                         break;
-                    case MsgId.SalesMenuCustomer:
+                    case gConst.MSG_ID_CUSTOMER:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -544,7 +555,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20410");
-                            seltalor.Sale.Customer oCustomer = new Sale.Customer();
+                            seltalor.Sales.Customer oCustomer = new Sales.Customer();
                             oTabItem.Content = oCustomer;
                             addTab(oTabItem);
                         }
@@ -554,7 +565,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.SalesCustomerSalePrice:
+                    case gConst.MSG_ID_EP:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -563,7 +574,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20418");
-                            seltalor.Sale.ExclusivePrice oExclusivePrice = new Sale.ExclusivePrice();
+                            seltalor.Settings.CustomerSpecificPrice oExclusivePrice = new Settings.CustomerSpecificPrice();
                             // The exclusive price form receives the first parameter only on first
                             // open. Reselecting an open tab keeps its current content.
                             if (gstrPara1 != null)
@@ -582,7 +593,7 @@ namespace seltalor
                     // For single-document forms, an open tab is only reselected when the form's
                     // static op type equals the requested one and the request is Add or names the
                     // same document ID. Otherwise a new form replaces the tab content in place.
-                    case MsgId.SalesQuotation:
+                    case gConst.MSG_ID_QTN:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -596,9 +607,9 @@ namespace seltalor
                         {
                             // The static fields on the form class describe the form that last
                             // loaded, not a particular instance.
-                            if ((Sale.Sq.mintOPType == gintOPType))  // 如果是查看已存在的报价单
+                            if ((Sale.Qtn.mintOPType == gintOPType))  // 如果是查看已存在的报价单
                             {
-                                if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Sale.Sq.mstrCurQuotationID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(Sale.Qtn.mstrCurQtnID)))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     e.Handled = true;
@@ -610,13 +621,13 @@ namespace seltalor
                         }
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Add:
+                            case gConst.OP_TYPE_ADD:
                                 strTitle = gFun.ReadTextFromLanguage("10466");
                                 break;
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 strTitle = gFun.ReadTextFromLanguage("10467");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10468");
                                 break;
                             default:
@@ -624,7 +635,7 @@ namespace seltalor
                                 // mintHandlerMsgID to -1.
                                 return;
                         }
-                        Sale.Sq oSq = new Sale.Sq();
+                        Sale.Qtn oSq = new Sale.Qtn();
                         // The form is placed in the tab before ReceiveData runs, so the form is
                         // already the content when it loads its data.
                         oTabItem.Content = oSq;
@@ -646,7 +657,7 @@ namespace seltalor
 
                         e.Handled = true;
                         break;
-                    case MsgId.SalesOrder:
+                    case gConst.MSG_ID_SO:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -660,7 +671,7 @@ namespace seltalor
                         {
                             if ((Sale.SaleOrder.mintOPType == gintOPType))  // 如果是查看已存在的销售订单
                             {
-                                if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Sale.SaleOrder.mstrCurOrderID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(Sale.SaleOrder.mstrCurOrderID)))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     e.Handled = true;
@@ -670,13 +681,14 @@ namespace seltalor
                         }
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Add:
+                            case gConst.OP_TYPE_ADD:
+                            case gConst.OP_TYPE_ADD_FROM_QTN:
                                 strTitle = gFun.ReadTextFromLanguage("10469");
                                 break;
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 strTitle = gFun.ReadTextFromLanguage("10470");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10471");
                                 break;
                             default:
@@ -700,7 +712,7 @@ namespace seltalor
 
                         e.Handled = true;
                         break;
-                    case MsgId.SalesOrderFollow:
+                    case gConst.MSG_ID_SO_FOLLOW_UP:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -709,7 +721,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("10472");
-                            seltalor.Sale.SalerOrderFollowUp oSaleConfirmation = new Sale.SalerOrderFollowUp();
+                            seltalor.Sale.SOFollowUp oSaleConfirmation = new Sale.SOFollowUp();
                             oTabItem.Content = oSaleConfirmation;
                             addTab(oTabItem);
                         }
@@ -721,14 +733,14 @@ namespace seltalor
                         break;
                     // Both ids share one tab layout but keep separate tabs, because each id is
                     // stored as its own Tag.
-                    case MsgId.BillOfSaleOfGoods:        // sales
-                    case MsgId.ReturnGoodsOfSale:        // return
+                    case gConst.MSG_ID_SB:        // sales
+                    case gConst.MSG_ID_SR:        // return
                         blnIsNewWindow = true;
                         blnIsNew = false;
                         // blnIsAdd is false for the sale id and true for the return id. It is
                         // passed to SaleBill.ReceiveData as its third argument and chooses which
                         // title set is used.
-                        if (mintHandlerMsgID == MsgId.BillOfSaleOfGoods)
+                        if (mintHandlerMsgID == gConst.MSG_ID_SB)
                         {
                             blnIsAdd = false;
                         }
@@ -748,32 +760,18 @@ namespace seltalor
                         }
                         else
                         {
-                            // The sale variant and the return variant are matched against separate
-                            // static op types and bill IDs, so an open sale bill and an open
-                            // return bill never match each other.
-                            if (blnIsAdd == false)
+                            // The sale variant and the return variant sit in separate tabs, so the
+                            // open bill of this tab is matched by its own op type and bill ID.
+                            Sale.Invoice oOpenedBill = oTabItem.Content as Sale.Invoice;
+                            if (oOpenedBill != null && oOpenedBill.GetOPType() == gintOPType)  // 如果是查看已存在的销售单/销售退货单
                             {
-                                if (Sale.SaleBill.gintOPTypeSallBill == gintOPType)  // 如果是查看已存在的销售单
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(oOpenedBill.GetID())))
                                 {
-                                    if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Sale.SaleBill.gstrBillIDSallBill)))
-                                    {
-                                        // On a match, blnIsNewWindow becomes false and the
-                                        // existing form is kept. Only the header is set again and
-                                        // the tab reselected.
-                                        blnIsNew = false;
-                                        blnIsNewWindow = false;
-                                    }
-                                }
-                            }
-                            else
-                            {
-                                if (Sale.SaleBill.gintOPTypeSallReturn == gintOPType)  // 如果是查看已存在的销售退货单
-                                {
-                                    if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Sale.SaleBill.gstrBillIDSallReturn)))
-                                    {
-                                        blnIsNew = false;
-                                        blnIsNewWindow = false;
-                                    }
+                                    // On a match, blnIsNewWindow becomes false and the
+                                    // existing form is kept. Only the header is set again and
+                                    // the tab reselected.
+                                    blnIsNew = false;
+                                    blnIsNewWindow = false;
                                 }
                             }
                         }
@@ -782,19 +780,19 @@ namespace seltalor
                         {
                             switch (gintOPType)
                             {
-                                case (int)MyOpType.Add:
+                                case gConst.OP_TYPE_ADD:
                                     strTitle = gFun.ReadTextFromLanguage("10473");
                                     break;
-                                case (int)MyOpType.Display:
+                                case gConst.OP_TYPE_VIEW:
                                     strTitle = gFun.ReadTextFromLanguage("10474");
                                     break;
-                                case (int)MyOpType.Modify:
+                                case gConst.OP_TYPE_EDIT:
                                     strTitle = gFun.ReadTextFromLanguage("10475");
                                     break;
                                 // AddSaleOrder exists only for the sale variant. The return
                                 // variant has no case for it, so that op type on a return ends in
                                 // the default and nothing opens.
-                                case (int)MyOpType.AddSaleOrder:
+                                case gConst.OP_TYPE_ADD_FROM_ORDER:
                                     strTitle = gFun.ReadTextFromLanguage("10264");
                                     break;
                                 default:
@@ -808,13 +806,13 @@ namespace seltalor
                         {
                             switch (gintOPType)
                             {
-                                case (int)MyOpType.Add:
+                                case gConst.OP_TYPE_ADD:
                                     strTitle = gFun.ReadTextFromLanguage("10476");
                                     break;
-                                case (int)MyOpType.Display:
+                                case gConst.OP_TYPE_VIEW:
                                     strTitle = gFun.ReadTextFromLanguage("10477");
                                     break;
-                                case (int)MyOpType.Modify:
+                                case gConst.OP_TYPE_EDIT:
                                     strTitle = gFun.ReadTextFromLanguage("10478");
                                     break;
                                 default:
@@ -827,7 +825,7 @@ namespace seltalor
                         // reused tab, and it replaces that tab's content.
                         if (blnIsNewWindow)
                         {
-                            Sale.SaleBill oSaleBill = new Sale.SaleBill();
+                            Sale.Invoice oSaleBill = new Sale.Invoice();
                             oSaleBill.ReceiveData(gintOPType, gstrPara1, blnIsAdd);
                             oTabItem.Content = oSaleBill;
                         }
@@ -845,7 +843,7 @@ namespace seltalor
                         e.Handled = true;
 
                         break;
-                    case MsgId.SalesInvoice:
+                    case gConst.MSG_ID_INVOICE:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -854,7 +852,9 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("10479");
-                            seltalor.SaleModule.SaleInvoice oSaleInvoice = new seltalor.SaleModule.SaleInvoice();
+                            // 销售开单 = the sales bill entry (Sale.Invoice), opened for a new bill
+                            Sale.Invoice oSaleInvoice = new Sale.Invoice();
+                            oSaleInvoice.ReceiveData(gConst.OP_TYPE_ADD, null, false);
                             oTabItem.Content = oSaleInvoice;
                             addTab(oTabItem);
                         }
@@ -864,7 +864,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfSaleQuotation:
+                    case gConst.MSG_ID_QTN_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -873,7 +873,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20420");
-                            Sale.SqQuery oSqQuery = new Sale.SqQuery();
+                            Sale.QtnList oSqQuery = new Sale.QtnList();
                             oTabItem.Content = oSqQuery;
                             addTab(oTabItem);
                         }
@@ -883,7 +883,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfOrderForGoods:
+                    case gConst.MSG_ID_SO_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -892,7 +892,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20422");
-                            seltalor.Sale.SaleOrderQuery oSaleOrderQuery = new Sale.SaleOrderQuery();
+                            seltalor.Sale.SoList oSaleOrderQuery = new Sale.SoList();
                             oTabItem.Content = oSaleOrderQuery;
                             addTab(oTabItem);
 
@@ -903,7 +903,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfBillOfSale:
+                    case gConst.MSG_ID_INVOICE_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -912,7 +912,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20424");
-                            seltalor.Sale.SaleBillQuery oSaleBillQuery = new Sale.SaleBillQuery();
+                            seltalor.Sale.InvoiceList oSaleBillQuery = new Sale.InvoiceList();
                             // The query receives all three parameters when the tab is first
                             // created.
                             oSaleBillQuery.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
@@ -925,7 +925,7 @@ namespace seltalor
                             // given. Otherwise the open query and its filters stay as they are.
                             if (gstrPara1 != null)
                             {
-                                seltalor.Sale.SaleBillQuery oSaleBillQuery = new Sale.SaleBillQuery();
+                                seltalor.Sale.InvoiceList oSaleBillQuery = new Sale.InvoiceList();
                                 oSaleBillQuery.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
                                 oTabItem.Content = oSaleBillQuery;
                             }
@@ -933,7 +933,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfIncomeStatementOfSale:
+                    case gConst.MSG_ID_SALES_QTY:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -942,7 +942,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20426");
-                            seltalor.Sale.SalesStatisticsByGoods oSalesStatistics = new Sale.SalesStatisticsByGoods();
+                            seltalor.Sale.SalesVolume oSalesStatistics = new Sale.SalesVolume();
                             oTabItem.Content = oSalesStatistics;
                             addTab(oTabItem);
                         }
@@ -952,7 +952,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfSalesman:
+                    case gConst.MSG_ID_EMPLOYEE_PERFORMANCE:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -961,7 +961,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20427");
-                            seltalor.Sale.SalesPerformance oSalesPerformance = new Sale.SalesPerformance();
+                            seltalor.Sale.SalesBySalesperson oSalesPerformance = new Sale.SalesBySalesperson();
                             oTabItem.Content = oSalesPerformance;
                             addTab(oTabItem);
                         }
@@ -971,7 +971,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfCustomer:
+                    case gConst.MSG_ID_CUSTOMER_STATEMENT:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -980,17 +980,29 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20428");
-                            seltalor.Sale.CustomerStatement oCustomerStatement = new Sale.CustomerStatement();
+                            seltalor.Finance.CustomerStatement oCustomerStatement = new Finance.CustomerStatement();
+                            if (gstrPara1 != null)
+                            {
+                                oCustomerStatement.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
+                            }
                             oTabItem.Content = oCustomerStatement;
                             addTab(oTabItem);
                         }
                         else
                         {
+                            // Opened from the dues list with a customer and dates: the statement
+                            // is rebuilt for them, otherwise the open statement stays as it is.
+                            if (gstrPara1 != null)
+                            {
+                                seltalor.Finance.CustomerStatement oCustomerStatement = new Finance.CustomerStatement();
+                                oCustomerStatement.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
+                                oTabItem.Content = oCustomerStatement;
+                            }
                             tabControl.SelectedItem = oTabItem;
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfReceivable:
+                    case gConst.MSG_ID_CUSTOMER_AR:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -999,7 +1011,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20429");
-                            seltalor.Finance.CustomerDue oCustomerDue = new Finance.CustomerDue();
+                            seltalor.Finance.CustomerAR oCustomerDue = new Finance.CustomerAR();
                             oTabItem.Content = oCustomerDue;
                             addTab(oTabItem);
                         }
@@ -1009,39 +1021,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    // Detail reports are rebuilt with the new parameters on every call, even when
-                    // the tab is already open. Only the header and the Tag are set once.
-                    case MsgId.QueryOfCustomerDueDetail:
-                        oTabItem = TabIsOpened(mintHandlerMsgID);
-                        if (oTabItem == null)
-                        {
-                            blnIsNew = true;
-                            oTabItem = new TabItem();
-                            var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
-                            oTabItem.Style = tabItemStyle;
-                            oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = gFun.ReadTextFromLanguage("10480");
-                        }
-                        else
-                        {
-                            blnIsNew = false;
-                        }
-
-                        seltalor.Finance.CustomerDueDetail oCustomerDueDetail = new Finance.CustomerDueDetail();
-                        oCustomerDueDetail.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
-                        oTabItem.Content = oCustomerDueDetail;
-
-                        if (blnIsNew)
-                        {
-                            addTab(oTabItem);
-                        }
-                        else
-                        {
-                            tabControl.SelectedItem = oTabItem;
-                        }
-                        e.Handled = true;
-                        break;
-                    case MsgId.QueryOfPayable:
+                    case gConst.MSG_ID_SUPPLIER_AP:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1050,7 +1030,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20516");
-                            seltalor.Finance.SupplierDue oSupplierDue = new Finance.SupplierDue();
+                            seltalor.Finance.SupplierAP oSupplierDue = new Finance.SupplierAP();
                             oTabItem.Content = oSupplierDue;
                             addTab(oTabItem);
                         }
@@ -1060,37 +1040,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfSupplierDueDetail:
-                        oTabItem = TabIsOpened(mintHandlerMsgID);
-                        if (oTabItem == null)
-                        {
-                            blnIsNew = true;
-                            oTabItem = new TabItem();
-                            var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
-                            oTabItem.Style = tabItemStyle;
-                            oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = gFun.ReadTextFromLanguage("10481");
-                        }
-                        else
-                        {
-                            blnIsNew = false;
-                        }
-
-                        seltalor.Finance.SupplierDueDetail oSupplierDueDetail = new Finance.SupplierDueDetail();
-                        oSupplierDueDetail.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
-                        oTabItem.Content = oSupplierDueDetail;
-
-                        if (blnIsNew)
-                        {
-                            addTab(oTabItem);
-                        }
-                        else
-                        {
-                            tabControl.SelectedItem = oTabItem;
-                        }
-                        e.Handled = true;
-                        break;
-                    case MsgId.QueryOfProfiltLossSalesGoods:
+                    case gConst.MSG_ID_GROSS_PROFIT:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1099,7 +1049,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20430");
-                            seltalor.Sale.GrossProfit oGrossProfit = new Sale.GrossProfit();
+                            seltalor.Finance.GrossProfit oGrossProfit = new Finance.GrossProfit();
                             oTabItem.Content = oGrossProfit;
                             addTab(oTabItem);
                         }
@@ -1109,7 +1059,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.PurchaseMenuSupplierHandle:
+                    case gConst.MSG_ID_SUPPLIER:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1128,7 +1078,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.DisposeOfPurchaseRequisition:
+                    case gConst.MSG_ID_PURCHASE_ADVISER:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1137,7 +1087,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20502");
-                            seltalor.Purchase.PurchaseAdviser oPurchaseAdviser = new Purchase.PurchaseAdviser();
+                            seltalor.Purchase.CreatePOFromSO oPurchaseAdviser = new Purchase.CreatePOFromSO();
                             oTabItem.Content = oPurchaseAdviser;
                             addTab(oTabItem);
                         }
@@ -1147,7 +1097,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.StatementOfSupplier:
+                    case gConst.MSG_ID_SUPPLIER_STATEMENT:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1156,12 +1106,22 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20514");
-                            seltalor.Purchase.SupplierStatement oSupplierStatement = new Purchase.SupplierStatement();
+                            seltalor.Finance.SupplierStatement oSupplierStatement = new Finance.SupplierStatement();
+                            if (gstrPara1 != null)
+                            {
+                                oSupplierStatement.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
+                            }
                             oTabItem.Content = oSupplierStatement;
                             addTab(oTabItem);
                         }
                         else
                         {
+                            if (gstrPara1 != null)
+                            {
+                                seltalor.Finance.SupplierStatement oSupplierStatement = new Finance.SupplierStatement();
+                                oSupplierStatement.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
+                                oTabItem.Content = oSupplierStatement;
+                            }
                             tabControl.SelectedItem = oTabItem;
                         }
                         e.Handled = true;
@@ -1169,11 +1129,11 @@ namespace seltalor
                     // Same pattern as the sale bill: the purchase id and the purchase-return id
                     // share the PI form, blnIsAdd is true for the return id, and each variant
                     // keeps its own static op type and ID.
-                    case MsgId.PurchaseStockInBillOfPurchase:        // purchase
-                    case MsgId.PurchaseStockInBillOfPurchaseReturn:        // return
+                    case gConst.MSG_ID_PURCHASE_RECEIPT:        // purchase
+                    case gConst.MSG_ID_PURCHASE_RETURN:        // return
                         blnIsNewWindow = true;
                         blnIsNew = false;
-                        if (mintHandlerMsgID == MsgId.PurchaseStockInBillOfPurchase)
+                        if (mintHandlerMsgID == gConst.MSG_ID_PURCHASE_RECEIPT)
                         {
                             blnIsAdd = false;
                         }
@@ -1193,26 +1153,13 @@ namespace seltalor
                         }
                         else
                         {
-                            if (blnIsAdd == false)
+                            Purchase.PurchaseReceipt oOpenedPI = oTabItem.Content as Purchase.PurchaseReceipt;
+                            if (oOpenedPI != null && oOpenedPI.GetOPType() == gintOPType)  // 如果是查看已存在的进货单/进货退货单
                             {
-                                if (Purchase.PI.gintOPType == gintOPType)  // 如果是查看已存在的进货单
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(oOpenedPI.GetID())))
                                 {
-                                    if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Purchase.PI.gstrPIID)))
-                                    {
-                                        blnIsNew = false;
-                                        blnIsNewWindow = false;
-                                    }
-                                }
-                            }
-                            else
-                            {
-                                if (Purchase.PI.gintOPTypeReturn == gintOPType)  // 如果是查看已存在的进货退货单
-                                {
-                                    if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Purchase.PI.gstrPIIDReturn)))
-                                    {
-                                        blnIsNew = false;
-                                        blnIsNewWindow = false;
-                                    }
+                                    blnIsNew = false;
+                                    blnIsNewWindow = false;
                                 }
                             }
                         }
@@ -1221,18 +1168,18 @@ namespace seltalor
                         {
                             switch (gintOPType)
                             {
-                                case (int)MyOpType.Add:
+                                case gConst.OP_TYPE_ADD:
                                     strTitle = gFun.ReadTextFromLanguage("10482");
                                     break;
-                                case (int)MyOpType.Display:
+                                case gConst.OP_TYPE_VIEW:
                                     strTitle = gFun.ReadTextFromLanguage("10483");
                                     break;
-                                case (int)MyOpType.Modify:
+                                case gConst.OP_TYPE_EDIT:
                                     strTitle = gFun.ReadTextFromLanguage("10484");
                                     break;
                                 // AddSaleOrder is accepted only for the purchase variant and gets
                                 // its own title.
-                                case (int)MyOpType.AddSaleOrder:
+                                case gConst.OP_TYPE_ADD_FROM_ORDER:
                                     strTitle = gFun.ReadTextFromLanguage("10147");
                                     break;
                                 default:
@@ -1244,13 +1191,13 @@ namespace seltalor
                         {
                             switch (gintOPType)
                             {
-                                case (int)MyOpType.Add:
+                                case gConst.OP_TYPE_ADD:
                                     strTitle = gFun.ReadTextFromLanguage("10485");
                                     break;
-                                case (int)MyOpType.Display:
+                                case gConst.OP_TYPE_VIEW:
                                     strTitle = gFun.ReadTextFromLanguage("10486");
                                     break;
-                                case (int)MyOpType.Modify:
+                                case gConst.OP_TYPE_EDIT:
                                     strTitle = gFun.ReadTextFromLanguage("10487");
                                     break;
                                 default:
@@ -1261,7 +1208,7 @@ namespace seltalor
 
                         if (blnIsNewWindow)
                         {
-                            Purchase.PI oPI = new Purchase.PI();
+                            Purchase.PurchaseReceipt oPI = new Purchase.PurchaseReceipt();
                             oPI.ReceiveData(gintOPType, gstrPara1, blnIsAdd);
                             oTabItem.Content = oPI;
                         }
@@ -1279,7 +1226,7 @@ namespace seltalor
                         e.Handled = true;
 
                         break;
-                    case MsgId.QueryOfBillOfPurchase:
+                    case gConst.MSG_ID_PURCHASE_RECEIPT_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1288,7 +1235,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20512");
-                            seltalor.Purchase.PIQuery oPIQuery = new Purchase.PIQuery();
+                            seltalor.Purchase.PurchaseReceiptList oPIQuery = new Purchase.PurchaseReceiptList();
                             oTabItem.Content = oPIQuery;
                             addTab(oTabItem);
                         }
@@ -1298,7 +1245,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.PurchaseOrder:
+                    case gConst.MSG_ID_PO:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1314,7 +1261,7 @@ namespace seltalor
                             {
                                 // AddBilloFPurchase also reuses an open order tab without
                                 // comparing IDs, just like Add.
-                                if (gintOPType == MyOpType.Add || gintOPType == MyOpType.AddBilloFPurchase || (gintOPType != MyOpType.Add && gstrPara1.Equals(Purchase.PO.mstrPOID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || gintOPType == gConst.OP_TYPE_ADD_FROM_SO || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(Purchase.PO.mstrPOID)))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     e.Handled = true;
@@ -1324,16 +1271,16 @@ namespace seltalor
                         }
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Add:
+                            case gConst.OP_TYPE_ADD:
                                 strTitle = gFun.ReadTextFromLanguage("10488");
                                 break;
-                            case (int)MyOpType.AddBilloFPurchase:
+                            case gConst.OP_TYPE_ADD_FROM_SO:
                                 strTitle = gFun.ReadTextFromLanguage("10489");
                                 break;
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 strTitle = gFun.ReadTextFromLanguage("10490");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10491");
                                 break;
                             default:
@@ -1356,7 +1303,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfPurchaseOrder:
+                    case gConst.MSG_ID_PO_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1365,7 +1312,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20510");
-                            seltalor.Purchase.POQuery oPOQuery = new Purchase.POQuery();
+                            seltalor.Purchase.POList oPOQuery = new Purchase.POList();
                             oTabItem.Content = oPOQuery;
                             addTab(oTabItem);
                         }
@@ -1375,7 +1322,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.InventoryMenuGoodsInfo:
+                    case gConst.MSG_ID_GOODS:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1394,7 +1341,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.AddOfInvenrotyGoods:
+                    case gConst.MSG_ID_GOODS_ADD:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1416,7 +1363,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.ModifyInBillOfInvenrotyGoods:
+                    case gConst.MSG_ID_GOODS_EDIT:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1441,7 +1388,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.ViewInBillOfInvenrotyGoods:
+                    case gConst.MSG_ID_GOODS_VIEW:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1467,7 +1414,7 @@ namespace seltalor
                     // Receipts and payments have no early break. Even when the open tab matches,
                     // the switch goes on, a new form replaces the content, and the tab is
                     // reselected.
-                    case MsgId.FundCash:
+                    case gConst.MSG_ID_PAYMENT_RECEIPT:
                         // Reset to false here. It becomes true only when no tab with this id
                         // exists.
                         blnIsNew = false;
@@ -1483,9 +1430,10 @@ namespace seltalor
                         }
                         else
                         {
-                            if ((Finance.Receipt.gintOPType == gintOPType))  // 如果是查看已存在的收款单
+                            Finance.PaymentReceipt oOpenedReceipt = oTabItem.Content as Finance.PaymentReceipt;
+                            if (oOpenedReceipt != null && oOpenedReceipt.GetOPType() == gintOPType)  // 如果是查看已存在的收款单
                             {
-                                if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Finance.Receipt.gstrID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(oOpenedReceipt.GetRPID())))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     blnIsNew = false;
@@ -1494,13 +1442,13 @@ namespace seltalor
                         }
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Add:
+                            case gConst.OP_TYPE_ADD:
                                 strTitle = gFun.ReadTextFromLanguage("10495");
                                 break;
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 strTitle = gFun.ReadTextFromLanguage("10496");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10497");
                                 break;
                             // This bare return comes after any reselection above, so a matching
@@ -1509,8 +1457,8 @@ namespace seltalor
                                 return;
                         }
 
-                        Finance.Receipt oReceipt = new Finance.Receipt();
-                        oReceipt.ReceiveData(gintOPType, gstrPara1);
+                        Finance.PaymentReceipt oReceipt = new Finance.PaymentReceipt();
+                        oReceipt.ReceiveData(gintOPType, gstrPara1, gstrPara2, gstrPara3);
                         oTabItem.Content = oReceipt;
                         oTabItem.Header = strTitle;
 
@@ -1524,7 +1472,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfFundCash:
+                    case gConst.MSG_ID_PAYMENT_RECEIPT_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1533,17 +1481,27 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20708");
-                            Finance.ReceiptQuery oReceiptQuery = new Finance.ReceiptQuery();
+                            Finance.PaymentReceiptList oReceiptQuery = new Finance.PaymentReceiptList();
+                            if (gstrPara1 != null)
+                            {
+                                oReceiptQuery.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
+                            }
                             oTabItem.Content = oReceiptQuery;
                             addTab(oTabItem);
                         }
                         else
                         {
+                            if (gstrPara1 != null)
+                            {
+                                Finance.PaymentReceiptList oReceiptQuery = new Finance.PaymentReceiptList();
+                                oReceiptQuery.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
+                                oTabItem.Content = oReceiptQuery;
+                            }
                             tabControl.SelectedItem = oTabItem;
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.FundPayment:
+                    case gConst.MSG_ID_PAYMENT_VOUCHER:
                         blnIsNew = false;
 
                         oTabItem = TabIsOpened(mintHandlerMsgID);
@@ -1557,9 +1515,10 @@ namespace seltalor
                         }
                         else
                         {
-                            if ((Finance.PaymentBill.gintOPType == gintOPType))  // 如果是查看已存在的付款单
+                            Finance.PaymentVoucher oOpenedPayment = oTabItem.Content as Finance.PaymentVoucher;
+                            if (oOpenedPayment != null && oOpenedPayment.GetOPType() == gintOPType)  // 如果是查看已存在的付款单
                             {
-                                if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Finance.PaymentBill.gstrID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(oOpenedPayment.GetPaymentID())))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     blnIsNew = false;
@@ -1568,21 +1527,21 @@ namespace seltalor
                         }
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Add:
+                            case gConst.OP_TYPE_ADD:
                                 strTitle = gFun.ReadTextFromLanguage("10498");
                                 break;
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 strTitle = gFun.ReadTextFromLanguage("10499");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10500");
                                 break;
                             default:
                                 return;
                         }
 
-                        Finance.PaymentBill oPaymentBill = new Finance.PaymentBill();
-                        oPaymentBill.ReceiveData(gintOPType, gstrPara1);
+                        Finance.PaymentVoucher oPaymentBill = new Finance.PaymentVoucher();
+                        oPaymentBill.ReceiveData(gintOPType, gstrPara1, gstrPara2, gstrPara3);
                         oTabItem.Content = oPaymentBill;
                         oTabItem.Header = strTitle;
 
@@ -1596,7 +1555,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfPaymentBill:
+                    case gConst.MSG_ID_PAYMENT_VOUCHER_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1605,12 +1564,22 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20710");
-                            seltalor.Finance.PaymentBillQuery oPaymentBillQuery = new Finance.PaymentBillQuery();
+                            seltalor.Finance.PaymentVoucherList oPaymentBillQuery = new Finance.PaymentVoucherList();
+                            if (gstrPara1 != null)
+                            {
+                                oPaymentBillQuery.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
+                            }
                             oTabItem.Content = oPaymentBillQuery;
                             addTab(oTabItem);
                         }
                         else
                         {
+                            if (gstrPara1 != null)
+                            {
+                                seltalor.Finance.PaymentVoucherList oPaymentBillQuery = new Finance.PaymentVoucherList();
+                                oPaymentBillQuery.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
+                                oTabItem.Content = oPaymentBillQuery;
+                            }
                             tabControl.SelectedItem = oTabItem;
                         }
                         e.Handled = true;
@@ -1618,7 +1587,7 @@ namespace seltalor
 
                     // Expense and income use the early break like the sales documents, so a
                     // matching open voucher keeps its typed contents.
-                    case MsgId.FundExpense:
+                    case gConst.MSG_ID_EXPENSE:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1632,7 +1601,7 @@ namespace seltalor
                         {
                             if (Finance.Expense.mintOPType == gintOPType)  // 如果是查看已存在的费用单
                             {
-                                if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Finance.Expense.mstrVoucherID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(Finance.Expense.mstrVoucherID)))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     e.Handled = true;
@@ -1642,13 +1611,13 @@ namespace seltalor
                         }
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Add:
+                            case gConst.OP_TYPE_ADD:
                                 strTitle = gFun.ReadTextFromLanguage("20705");
                                 break;
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 strTitle = gFun.ReadTextFromLanguage("10501");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10502");
                                 break;
                             default:
@@ -1671,7 +1640,7 @@ namespace seltalor
 
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfFundExpense:
+                    case gConst.MSG_ID_EXPENSE_QUERY:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1680,7 +1649,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20715");
-                            seltalor.Finance.ExpenseQuery oExpenseQuery = new Finance.ExpenseQuery();
+                            seltalor.Finance.ExpenseList oExpenseQuery = new Finance.ExpenseList();
                             oTabItem.Content = oExpenseQuery;
                             addTab(oTabItem);
                         }
@@ -1691,7 +1660,7 @@ namespace seltalor
                         e.Handled = true;
                         break;
 
-                    case MsgId.FundIncome:
+                    case gConst.MSG_ID_INCOME:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1705,7 +1674,7 @@ namespace seltalor
                         {
                             if (Finance.Income.mintOPType == gintOPType)  // 如果是查看已存在的收入单
                             {
-                                if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Finance.Income.mstrVoucherID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(Finance.Income.mstrVoucherID)))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     e.Handled = true;
@@ -1715,15 +1684,15 @@ namespace seltalor
                         }
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Add:
+                            case gConst.OP_TYPE_ADD:
                                 strTitle = gFun.ReadTextFromLanguage("20704");
                                 break;
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 // The display and modify titles share text IDs with the expense
                                 // case.
                                 strTitle = gFun.ReadTextFromLanguage("10501");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10502");
                                 break;
                             default:
@@ -1745,7 +1714,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfFundIncome:
+                    case gConst.MSG_ID_INCOME_QUERY:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1754,7 +1723,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20713");
-                            seltalor.Finance.IncomeQuery oIncomeQuery = new Finance.IncomeQuery();
+                            seltalor.Finance.IncomeList oIncomeQuery = new Finance.IncomeList();
                             oTabItem.Content = oIncomeQuery;
                             addTab(oTabItem);
                         }
@@ -1764,7 +1733,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.FundRunningAccount:
+                    case gConst.MSG_ID_JOURNALS:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1773,7 +1742,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20717");
-                            seltalor.Finance.RunningAccount oRunningAccount = new Finance.RunningAccount();
+                            seltalor.Finance.Journals oRunningAccount = new Finance.Journals();
                             oTabItem.Content = oRunningAccount;
                             addTab(oTabItem);
                         }
@@ -1783,7 +1752,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfNetProfit:
+                    case gConst.MSG_ID_NET_PROFIT:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1802,7 +1771,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;                    
-                    case MsgId.InternalStockIn:
+                    case gConst.MSG_ID_INTERNAL_GOODS_RECEIPT:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1814,9 +1783,10 @@ namespace seltalor
                         }
                         else
                         {
-                            if (Inventory.InternalStockIn.gintOPType == gintOPType)
+                            Inventory.InternalGoodsReceipt oOpenedStockIn = oTabItem.Content as Inventory.InternalGoodsReceipt;
+                            if (oOpenedStockIn != null && oOpenedStockIn.GetOPType() == gintOPType)
                             {
-                                if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Inventory.InternalStockIn.gstrID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(oOpenedStockIn.GetID())))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     e.Handled = true;
@@ -1827,10 +1797,10 @@ namespace seltalor
 
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 strTitle = gFun.ReadTextFromLanguage("10503");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10504");
                                 break;
                             // Any op type other than Display or Modify, including the default -1,
@@ -1838,13 +1808,13 @@ namespace seltalor
                             // static gintOPType is rewritten before it reaches the form.
                             default:
                                 {
-                                    gintOPType = (int)MyOpType.Add;
+                                    gintOPType = gConst.OP_TYPE_ADD;
                                     strTitle = gFun.ReadTextFromLanguage("10505");
                                 }
                                 break;
                         }
 
-                        Inventory.InternalStockIn oInternalStockIn = new Inventory.InternalStockIn();
+                        Inventory.InternalGoodsReceipt oInternalStockIn = new Inventory.InternalGoodsReceipt();
                         oInternalStockIn.ReceiveData(gintOPType, gstrPara1);
                         oTabItem.Content = oInternalStockIn;
                         oTabItem.Header = strTitle;
@@ -1859,7 +1829,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfInternalStockIn:
+                    case gConst.MSG_ID_INTERNAL_STOCK_IN_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1868,7 +1838,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20609");
-                            seltalor.Inventory.InternalStockInQuery oInternalStockInQuery = new Inventory.InternalStockInQuery();
+                            seltalor.Inventory.InternalGoodsReceiptList oInternalStockInQuery = new Inventory.InternalGoodsReceiptList();
                             oTabItem.Content = oInternalStockInQuery;
                             addTab(oTabItem);
                         }
@@ -1878,7 +1848,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.InternalStockOut:
+                    case gConst.MSG_ID_INVENTORY_GOODS_ISSUE:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1890,9 +1860,10 @@ namespace seltalor
                         }
                         else
                         {
-                            if (Inventory.InternalStockOut.gintOPType == gintOPType)
+                            Inventory.InternalGoodsIssue oOpenedStockOut = oTabItem.Content as Inventory.InternalGoodsIssue;
+                            if (oOpenedStockOut != null && oOpenedStockOut.GetOPType() == gintOPType)
                             {
-                                if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Inventory.InternalStockOut.gstrID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(oOpenedStockOut.GetID())))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     e.Handled = true;
@@ -1903,21 +1874,21 @@ namespace seltalor
 
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 strTitle = gFun.ReadTextFromLanguage("10506");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10507");
                                 break;
                             default:
                                 {
-                                    gintOPType = (int)MyOpType.Add;
+                                    gintOPType = gConst.OP_TYPE_ADD;
                                     strTitle = gFun.ReadTextFromLanguage("10508");
                                 }
                                 break;
                         }
 
-                        Inventory.InternalStockOut oInternalStockOut = new Inventory.InternalStockOut();
+                        Inventory.InternalGoodsIssue oInternalStockOut = new Inventory.InternalGoodsIssue();
                         oInternalStockOut.ReceiveData(gintOPType, gstrPara1);
                         oTabItem.Content = oInternalStockOut;
                         oTabItem.Header = strTitle;
@@ -1932,7 +1903,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfInternalStockOut:
+                    case gConst.MSG_ID_INVENTORY_GOODS_ISSUE_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1941,7 +1912,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20611");
-                            seltalor.Inventory.InternalStockOutQuery oInternalStockOutQuery = new Inventory.InternalStockOutQuery();
+                            seltalor.Inventory.InternalGoodsIssueList oInternalStockOutQuery = new Inventory.InternalGoodsIssueList();
                             oTabItem.Content = oInternalStockOutQuery;
                             addTab(oTabItem);
                         }
@@ -1951,7 +1922,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.GoodsTransfer:
+                    case gConst.MSG_ID_INVENTORY_TRANSFER:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -1963,9 +1934,9 @@ namespace seltalor
                         }
                         else
                         {
-                            if (Inventory.GoodsTransfer.mintOPType == gintOPType)
+                            if (Inventory.InventoryTransfer.mintOPType == gintOPType)
                             {
-                                if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Inventory.GoodsTransfer.mstrID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(Inventory.InventoryTransfer.mstrID)))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     e.Handled = true;
@@ -1976,21 +1947,21 @@ namespace seltalor
 
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 strTitle = gFun.ReadTextFromLanguage("10509");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10510");
                                 break;
                             default:
                                 {
-                                    gintOPType = (int)MyOpType.Add;
+                                    gintOPType = gConst.OP_TYPE_ADD;
                                     strTitle = gFun.ReadTextFromLanguage("10511");
                                 }
                                 break;
                         }
 
-                        Inventory.GoodsTransfer oGoodsTransfer = new Inventory.GoodsTransfer();
+                        Inventory.InventoryTransfer oGoodsTransfer = new Inventory.InventoryTransfer();
                         // The third argument is false for every call from this window.
                         oGoodsTransfer.ReceiveData(gintOPType, gstrPara1,false);
                         oTabItem.Content = oGoodsTransfer;
@@ -2006,7 +1977,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfGoodsTransfer:
+                    case gConst.MSG_ID_INVENTORY_TRANSFER_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -2015,7 +1986,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20615");
-                            seltalor.Inventory.GoodsTransferQuery oGoodsTransferQuery = new Inventory.GoodsTransferQuery();
+                            seltalor.Inventory.InventoryTransferList oGoodsTransferQuery = new Inventory.InventoryTransferList();
                             oTabItem.Content = oGoodsTransferQuery;
                             addTab(oTabItem);
                         }
@@ -2025,7 +1996,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.StockCounts:
+                    case gConst.MSG_ID_INVENTORY_ADJUSTMENT:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -2037,11 +2008,9 @@ namespace seltalor
                         }
                         else
                         {
-                            // The matching test compares the stock count op type with the static
-                            // ID that GoodsTransfer holds.
-                            if (Inventory.StockCount.mintOPType == gintOPType)
+                            if (Inventory.InventoryAdjustment.mintOPType == gintOPType)
                             {
-                                if (gintOPType == MyOpType.Add || (gintOPType != MyOpType.Add && gstrPara1.Equals(Inventory.GoodsTransfer.mstrID)))
+                                if (gintOPType == gConst.OP_TYPE_ADD || (gintOPType != gConst.OP_TYPE_ADD && gstrPara1.Equals(Inventory.InventoryAdjustment.mstrID)))
                                 {
                                     tabControl.SelectedItem = oTabItem;
                                     e.Handled = true;
@@ -2052,21 +2021,21 @@ namespace seltalor
 
                         switch (gintOPType)
                         {
-                            case (int)MyOpType.Display:
+                            case gConst.OP_TYPE_VIEW:
                                 strTitle = gFun.ReadTextFromLanguage("10512");
                                 break;
-                            case (int)MyOpType.Modify:
+                            case gConst.OP_TYPE_EDIT:
                                 strTitle = gFun.ReadTextFromLanguage("10513");
                                 break;
                             default:
                                 {
-                                    gintOPType = (int)MyOpType.Add;
+                                    gintOPType = gConst.OP_TYPE_ADD;
                                     strTitle = gFun.ReadTextFromLanguage("10514");
                                 }
                                 break;
                         }
 
-                        Inventory.StockCount oStockCount = new Inventory.StockCount();
+                        Inventory.InventoryAdjustment oStockCount = new Inventory.InventoryAdjustment();
                         oStockCount.ReceiveData(gintOPType, gstrPara1,false);
                         oTabItem.Content = oStockCount;
                         oTabItem.Header = strTitle;
@@ -2081,7 +2050,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.QueryOfStockCounts:
+                    case gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -2090,7 +2059,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20613");
-                            seltalor.Inventory.StockCountQuery oStockCountQuery = new Inventory.StockCountQuery();
+                            seltalor.Inventory.InventoryAdjustmentList oStockCountQuery = new Inventory.InventoryAdjustmentList();
                             oTabItem.Content = oStockCountQuery;
                             addTab(oTabItem);
                         }
@@ -2100,7 +2069,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.InvetoryDetailReportInOutSummary:
+                    case gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -2109,7 +2078,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("30347");
-                            seltalor.Inventory.InventoryInOutSummaryReport oInOutSummary = new Inventory.InventoryInOutSummaryReport();
+                            seltalor.Inventory.StockInOutSummary oInOutSummary = new Inventory.StockInOutSummary();
                             oTabItem.Content = oInOutSummary;
                             addTab(oTabItem);
                         }
@@ -2120,7 +2089,7 @@ namespace seltalor
                         e.Handled = true;
                         break;
                     // This report keeps one tab and is not rebuilt on reopen.
-                    case MsgId.InvetoryDetailReport:             
+                    case gConst.MSG_ID_INVENTORY_REPORT:             
                             oTabItem = TabIsOpened(mintHandlerMsgID);
                             if (oTabItem == null)
                             {
@@ -2129,7 +2098,7 @@ namespace seltalor
                                 oTabItem.Style = tabItemStyle;
                                 oTabItem.Tag = mintHandlerMsgID;
                                 oTabItem.Header = gFun.ReadTextFromLanguage("20617");
-                                seltalor.Inventory.InventoryReport2 oBalanceReport = new Inventory.InventoryReport2();
+                                seltalor.Inventory.InventoryReport oBalanceReport = new Inventory.InventoryReport();
                                 oTabItem.Content = oBalanceReport;
                                 addTab(oTabItem);
                             }
@@ -2139,7 +2108,7 @@ namespace seltalor
                             }
                             e.Handled = true;
                             break;
-                    case MsgId.InvetoryDetailReportDetail:
+                    case gConst.MSG_ID_INVENTORY_DETAIL_REPORT:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -2154,10 +2123,10 @@ namespace seltalor
                         {
                             blnIsNew = false;
                         }
-                        // The detail inventory report is rebuilt from the three parameters each
-                        // time, like the other detail reports.
-                        seltalor.Inventory.InventoryDetailReport oInventoryReport = new Inventory.InventoryDetailReport();
-                        oInventoryReport.ReceiveData(gstrPara1, gstrPara2, gstrPara3);
+                        // The detail inventory report is rebuilt from the parameters each time,
+                        // like the other detail reports.
+                        seltalor.Inventory.InventoryDetails oInventoryReport = new Inventory.InventoryDetails();
+                        oInventoryReport.ReceiveData(gstrPara1, gstrPara2, gstrPara3, gstrPara4, gstrPara5, gstrPara6);
                         oTabItem.Content = oInventoryReport;
                         if (blnIsNew)
                         {
@@ -2170,7 +2139,7 @@ namespace seltalor
 
                         e.Handled = true;
                         break;
-                    case MsgId.SettingsMenuUserOp:
+                    case gConst.MSG_ID_USER_SETTINGS:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -2189,7 +2158,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.SettingsMenuVoucherStartLetters:
+                    case gConst.MSG_ID_START_LETTERS:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -2198,7 +2167,7 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20906");
-                            seltalor.Settings.VoucherStartLetters oVoucherStartLetters = new Settings.VoucherStartLetters();
+                            seltalor.Settings.DocNoRules oVoucherStartLetters = new Settings.DocNoRules();
                             oTabItem.Content = oVoucherStartLetters;
                             addTab(oTabItem);
                         }
@@ -2208,7 +2177,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.UserPermissionMenu:
+                    case gConst.MSG_ID_ROLE_EDIT:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -2217,24 +2186,24 @@ namespace seltalor
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("10360");
-                            seltalor.Settings.UserPermission oUserPermission = new Settings.UserPermission();
+                            seltalor.Settings.UserRoleEdit oUserPermission = new Settings.UserRoleEdit();
                             // The permission editor is rebuilt for the given ID on every call,
                             // even when its tab is open, so the latest request decides which user
                             // or role is shown.
-                            oUserPermission.ReceiveData( gstrPara1);
+                            oUserPermission.ReceiveData(gintOPType, gstrPara1);
                             oTabItem.Content = oUserPermission;
                             addTab(oTabItem);
                         }
                         else
                         {
-                            Settings.UserPermission oUserPermission = new Settings.UserPermission();
-                            oUserPermission.ReceiveData(gstrPara1);
+                            Settings.UserRoleEdit oUserPermission = new Settings.UserRoleEdit();
+                            oUserPermission.ReceiveData(gintOPType, gstrPara1);
                             oTabItem.Content = oUserPermission;
                             tabControl.SelectedItem = oTabItem;
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.SettingsMenuSysParaSettings:
+                    case gConst.MSG_ID_SYS_PARA_SETTINGS:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -2253,7 +2222,7 @@ namespace seltalor
                         }
                         e.Handled = true;
                         break;
-                    case MsgId.SettingsPrintTemplate:
+                    case gConst.MSG_ID_PRINT_TEMPLATE:
                         oTabItem = TabIsOpened(mintHandlerMsgID);
                         if (oTabItem == null)
                         {
@@ -2264,6 +2233,131 @@ namespace seltalor
                             oTabItem.Header = gFun.ReadTextFromLanguage("20904");
                             seltalor.Settings.PrintTemplate oPrintTemplate = new Settings.PrintTemplate();
                             oTabItem.Content = oPrintTemplate;
+                            addTab(oTabItem);
+                        }
+                        else
+                        {
+                            tabControl.SelectedItem = oTabItem;
+                        }
+                        e.Handled = true;
+                        break;
+                    case gConst.MSG_ID_SALES_DETAIL:
+                        oTabItem = TabIsOpened(mintHandlerMsgID);
+                        if (oTabItem == null)
+                        {
+                            oTabItem = new TabItem();
+                            var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
+                            oTabItem.Style = tabItemStyle;
+                            oTabItem.Tag = mintHandlerMsgID;
+                            oTabItem.Header = "Sales details";
+                            seltalor.Sale.SalesDetail oSalesDetail = new seltalor.Sale.SalesDetail();
+                            if (gstrPara1 != null || gstrPara2 != null)
+                            {
+                                oSalesDetail.ReceiveData(gstrPara1, gstrPara2);
+                            }
+                            oTabItem.Content = oSalesDetail;
+                            addTab(oTabItem);
+                        }
+                        else
+                        {
+                            if (gstrPara1 != null || gstrPara2 != null)
+                            {
+                                seltalor.Sale.SalesDetail oSalesDetail = new seltalor.Sale.SalesDetail();
+                                oSalesDetail.ReceiveData(gstrPara1, gstrPara2);
+                                oTabItem.Content = oSalesDetail;
+                            }
+                            tabControl.SelectedItem = oTabItem;
+                        }
+                        e.Handled = true;
+                        break;
+                    case gConst.MSG_ID_PURCHASE_DETAILS:
+                        oTabItem = TabIsOpened(mintHandlerMsgID);
+                        if (oTabItem == null)
+                        {
+                            oTabItem = new TabItem();
+                            var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
+                            oTabItem.Style = tabItemStyle;
+                            oTabItem.Tag = mintHandlerMsgID;
+                            oTabItem.Header = "Purchase details";
+                            seltalor.Purchase.PurchaseDetails oPurchaseDetails = new seltalor.Purchase.PurchaseDetails();
+                            if (gstrPara1 != null || gstrPara2 != null)
+                            {
+                                oPurchaseDetails.ReceiveData(gstrPara1, gstrPara2);
+                            }
+                            oTabItem.Content = oPurchaseDetails;
+                            addTab(oTabItem);
+                        }
+                        else
+                        {
+                            if (gstrPara1 != null || gstrPara2 != null)
+                            {
+                                seltalor.Purchase.PurchaseDetails oPurchaseDetails = new seltalor.Purchase.PurchaseDetails();
+                                oPurchaseDetails.ReceiveData(gstrPara1, gstrPara2);
+                                oTabItem.Content = oPurchaseDetails;
+                            }
+                            tabControl.SelectedItem = oTabItem;
+                        }
+                        e.Handled = true;
+                        break;
+                    case gConst.MSG_ID_BATCH_NO_LIST:
+                        oTabItem = TabIsOpened(mintHandlerMsgID);
+                        if (oTabItem == null)
+                        {
+                            oTabItem = new TabItem();
+                            var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
+                            oTabItem.Style = tabItemStyle;
+                            oTabItem.Tag = mintHandlerMsgID;
+                            oTabItem.Header = "Batch numbers";
+                            seltalor.Inventory.BatchNoList oBatchNoList = new seltalor.Inventory.BatchNoList();
+                            if (gstrPara1 != null || gstrPara2 != null)
+                            {
+                                oBatchNoList.ReceiveData(gstrPara1, gstrPara2);
+                            }
+                            oTabItem.Content = oBatchNoList;
+                            addTab(oTabItem);
+                        }
+                        else
+                        {
+                            if (gstrPara1 != null || gstrPara2 != null)
+                            {
+                                seltalor.Inventory.BatchNoList oBatchNoList = new seltalor.Inventory.BatchNoList();
+                                oBatchNoList.ReceiveData(gstrPara1, gstrPara2);
+                                oTabItem.Content = oBatchNoList;
+                            }
+                            tabControl.SelectedItem = oTabItem;
+                        }
+                        e.Handled = true;
+                        break;
+                    case gConst.MSG_ID_EMPLOYEE:
+                        oTabItem = TabIsOpened(mintHandlerMsgID);
+                        if (oTabItem == null)
+                        {
+                            oTabItem = new TabItem();
+                            var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
+                            oTabItem.Style = tabItemStyle;
+                            oTabItem.Tag = mintHandlerMsgID;
+                            oTabItem.Header = "Employees";
+                            seltalor.Settings.Employee oEmployee = new seltalor.Settings.Employee();
+                            oTabItem.Content = oEmployee;
+                            addTab(oTabItem);
+                        }
+                        else
+                        {
+                            tabControl.SelectedItem = oTabItem;
+                        }
+                        e.Handled = true;
+                        break;
+                    case gConst.MSG_ID_ROLES:
+                        oTabItem = TabIsOpened(mintHandlerMsgID);
+                        if (oTabItem == null)
+                        {
+                            oTabItem = new TabItem();
+                            var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
+                            oTabItem.Style = tabItemStyle;
+                            oTabItem.Tag = mintHandlerMsgID;
+                            oTabItem.Header = "Roles";
+                            seltalor.Settings.UserRoles oUserRoles = new seltalor.Settings.UserRoles();
+                            oTabItem.Content = oUserRoles;
                             addTab(oTabItem);
                         }
                         else
@@ -2289,13 +2383,13 @@ namespace seltalor
         }
 
         // 采购金额大于设置金额时，一键生成供应商采购单
-        public void CreatePOFromSO(ObservableCollection<seltalor.MyClass.PurchaseAdviserClass> col, int intOPType)
+        public void CreatePOFromSO(ObservableCollection<seltalor.MyClass.PurchaseToSOClass> col, int intOPType, string strSupplierID = null)
         {
             bool blnIsNew = false;
 
             try
             {
-                TabItem oTabItem = TabIsOpened(MsgId.PurchaseOrder);
+                TabItem oTabItem = TabIsOpened(gConst.MSG_ID_PO);
                 if (oTabItem == null)
                 {
                     blnIsNew = true;
@@ -2317,12 +2411,12 @@ namespace seltalor
                 }
 
                 Purchase.PO oPO = new Purchase.PO();
-                // The adviser collection goes in as the third argument, and the document ID is
-                // null because the order is new.
-                oPO.ReceiveData(intOPType, null, col);
+                // The adviser collection goes in as the third argument with the chosen supplier,
+                // and the document ID is null because the order is new.
+                oPO.ReceiveData(intOPType, null, col, strSupplierID);
                 oTabItem.Content = oPO;
                 // Must stay an int, because TabIsOpened later unboxes it to find this tab.
-                oTabItem.Tag = MsgId.PurchaseOrder;
+                oTabItem.Tag = gConst.MSG_ID_PO;
                 oTabItem.Header = gFun.ReadTextFromLanguage("10489");
 
                 if (blnIsNew)
@@ -2523,6 +2617,62 @@ namespace seltalor
         // end
         #endregion
 
+        #region 菜单页按钮
+        /// <summary>
+        /// Adds a button to a menu home page that opens a screen through OpenTab (op type -1 for
+        /// lists and reports, OP_TYPE_ADD for a new document). A button the user may not use is
+        /// not added.
+        /// </summary>
+        public static void AddMenuButton(Panel oPanel, string strText, int intMsgID, int intOPType = -1, bool blnVisible = true)
+        {
+            if (!blnVisible) return;
+            Button oButton = new Button() { Content = strText, MinWidth = 150, Height = 40, Margin = new Thickness(5) };
+            oButton.Click += (sender, e) =>
+            {
+                try
+                {
+                    ((MainWindow)Window.GetWindow(oButton)).OpenTab(sender, e, intMsgID, intOPType);
+                }
+                catch (Exception err)
+                {
+                    MessageBox.Show(err.Message);
+                }
+            };
+            oPanel.Children.Add(oButton);
+        }
+
+        /// <summary>
+        /// Adds a button to a menu home page that shows a dialog window.
+        /// </summary>
+        public static void AddMenuButton(Panel oPanel, string strText, Func<Window> funCreateWindow, bool blnVisible = true)
+        {
+            if (!blnVisible) return;
+            Button oButton = new Button() { Content = strText, MinWidth = 150, Height = 40, Margin = new Thickness(5) };
+            oButton.Click += (sender, e) =>
+            {
+                try
+                {
+                    Window oWindow = funCreateWindow();
+                    oWindow.Owner = Window.GetWindow(oButton);
+                    oWindow.ShowDialog();
+                }
+                catch (Exception err)
+                {
+                    MessageBox.Show(err.Message);
+                }
+            };
+            oPanel.Children.Add(oButton);
+        }
+
+        /// <summary>
+        /// An admin may use everything; otherwise the permission flag decides (1 = allowed).
+        /// </summary>
+        public static bool IsAllowed(int intFlag)
+        {
+            return gVar.gUser != null && (gVar.gUser.IsAdmin == 1 || intFlag == 1);
+        }
+        #endregion
+
         #region TabIsOpened
         /// <summary>
         /// 判断标签页是否已被打开
@@ -2606,7 +2756,7 @@ namespace seltalor
             {
                 // The window owning this image is this window, so the cast holds.
                 MainWindow oMainWindow = (MainWindow)Window.GetWindow(this);
-                oMainWindow.OpenTab(sender, e, MsgId.SalesMenuTechSupport);
+                oMainWindow.OpenTab(sender, e, gConst.MSG_ID_TECH_SUPPORT);
             }
             catch (Exception err)
             {
@@ -2635,7 +2785,7 @@ namespace seltalor
         {
             try
             {
-                int intLastLanguageID = gVar.giniLocalConfig.ReadInt("ge", "default", -1);
+                int intLastLanguageID = gVar.giniLocal.ReadInt("ge", "default", -1);
                 if (intLastLanguageID == 0)  // 上次选择的是简体中文
                 {
                     intLastLanguageID = 888;     // 强制切换为英文

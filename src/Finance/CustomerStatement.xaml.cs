@@ -350,7 +350,7 @@ namespace seltalor.Finance
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, (int)gFun.enumPrintType.em_ExportExcel);
+            HandlePrint(sender, e, (int)MyClass.gConst.PRINT_TYPE_EXPORT);
         }
         private void OpenTab(object sender, RoutedEventArgs e, int intMsgID)
         {
@@ -521,7 +521,7 @@ namespace seltalor.Finance
                     // abs(qty) is read from the database and a minus sign is put back only for
                     // sales returns. Item lines are shown as positive on bills and negative on
                     // returns, whatever sign is stored.
-                    if (int.Parse(strVoucherTypeID) == (int)gFun.VoucherType.em_sales_return)
+                    if (int.Parse(strVoucherTypeID) == (int)MyClass.gConst.DOC_TYPE_SR)
                     {
                         oRecord.Qty = "-" + oRecord.Qty;
                     }
@@ -642,10 +642,10 @@ namespace seltalor.Finance
                 decTotalBeginningBalance = MyRound(Decimal.Parse(mcolStatementItems[0].Balance), gVar.SysPara.AmountDP);
                 for (i = 0; i < mcolStatementItems.Count; i++)
                 {
-                    mcolStatementItems[i].IsVisibleCurrencyForDebit = (int)DocUtilities.EnumVisibleCurrency.em_VisibleCurrency_Collapsed;
-                    mcolStatementItems[i].IsVisibleCurrencyForCredit = (int)DocUtilities.EnumVisibleCurrency.em_VisibleCurrency_Collapsed;
-                    mcolStatementItems[i].IsVisibleCurrencyForBalance = (int)DocUtilities.EnumVisibleCurrency.em_VisibleCurrency_Collapsed;
-                    mcolStatementItems[i].IsVisibleCurrencyForPrice = (int)DocUtilities.EnumVisibleCurrency.em_VisibleCurrency_Collapsed;
+                    mcolStatementItems[i].IsVisibleCurrencyForDebit = (int)System.Windows.Visibility.Collapsed;
+                    mcolStatementItems[i].IsVisibleCurrencyForCredit = (int)System.Windows.Visibility.Collapsed;
+                    mcolStatementItems[i].IsVisibleCurrencyForBalance = (int)System.Windows.Visibility.Collapsed;
+                    mcolStatementItems[i].IsVisibleCurrencyForPrice = (int)System.Windows.Visibility.Collapsed;
 
 
                     // Only document rows add to the debit and credit totals. Item rows only switch
@@ -654,19 +654,19 @@ namespace seltalor.Finance
                     {
                         if (mcolStatementItems[i].Debit != null)
                         {
-                            mcolStatementItems[i].IsVisibleCurrencyForDebit= (int)DocUtilities.EnumVisibleCurrency.em_VisibleCurrency_Visible;
+                            mcolStatementItems[i].IsVisibleCurrencyForDebit= (int)System.Windows.Visibility.Visible;
                             decTotalDeditAmount += MyRound(Decimal.Parse(mcolStatementItems[i].Debit), gVar.SysPara.AmountDP);
                         }
                         if (mcolStatementItems[i].Credit != null)
                         {
-                            mcolStatementItems[i].IsVisibleCurrencyForCredit = (int)DocUtilities.EnumVisibleCurrency.em_VisibleCurrency_Visible;
+                            mcolStatementItems[i].IsVisibleCurrencyForCredit = (int)System.Windows.Visibility.Visible;
                             decTotalCreditAmount += MyRound(Decimal.Parse(mcolStatementItems[i].Credit), gVar.SysPara.AmountDP);
                         }
-                        mcolStatementItems[i].IsVisibleCurrencyForBalance = (int)DocUtilities.EnumVisibleCurrency.em_VisibleCurrency_Visible;
+                        mcolStatementItems[i].IsVisibleCurrencyForBalance = (int)System.Windows.Visibility.Visible;
                     }
                     else
                     {
-                        mcolStatementItems[i].IsVisibleCurrencyForPrice = (int)DocUtilities.EnumVisibleCurrency.em_VisibleCurrency_Visible;
+                        mcolStatementItems[i].IsVisibleCurrencyForPrice = (int)System.Windows.Visibility.Visible;
                     }
                 }
                 txtTotalBeginningBalance.Text = Thousands(decTotalBeginningBalance, gVar.SysPara.AmountDP);
@@ -761,7 +761,7 @@ namespace seltalor.Finance
                     oRecord.VoucherTypeName = "";
                     oRecord.Balance = strCustomerOpeningBalance;
                     CurrencyClass oCurrency = new CurrencyClass();
-                    CurrencyClass.GetCSCurrencyFromComboBox((int)gFun.enumCSType.em_type_customer, cboCustomer, ref oCurrency);
+                    CurrencyClass.GetCSCurrencyFromComboBox((int)MyClass.gConst.DOC_CATEGORY_SALES, cboCustomer, ref oCurrency);
                     oRecord.CurrencySymbol = oCurrency.CurrencySymbol;
                     oRecord.CurrencyCode = oCurrency.CurrencyCode;
                     oRecord.CurrencyCodeAndSymbol= CurrencyClass.GetCSCurrencyCodeAndSymbol(oCurrency,false);
@@ -819,9 +819,9 @@ namespace seltalor.Finance
 
                     switch (intVoucherTypeID)
                     {
-                        case (int)gFun.VoucherType.em_sales_bill:
-                        case (int)gFun.VoucherType.em_sales_return:
-                            if (intVoucherTypeID == (int)gFun.VoucherType.em_sales_return)
+                        case (int)MyClass.gConst.DOC_TYPE_SB:
+                        case (int)MyClass.gConst.DOC_TYPE_SR:
+                            if (intVoucherTypeID == (int)MyClass.gConst.DOC_TYPE_SR)
                             {
                                 strVoucherType = ReadTextFromLanguage("20416");
                             }
@@ -859,7 +859,7 @@ namespace seltalor.Finance
                                 }
                             }
                             break;
-                        case (int)gFun.VoucherType.em_received_payment:
+                        case (int)MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT:
                             oRecord.Amount = null;
                             strVoucherType = ReadTextFromLanguage("20700");
 
@@ -878,7 +878,7 @@ namespace seltalor.Finance
                             oRecord.Desc = oTable.Rows[i]["remark"].ToString();
                             AddReceipt(oRecord, strVoucherID);
                             break;
-                        case (int)gFun.VoucherType.em_sales_order:
+                        case (int)MyClass.gConst.DOC_TYPE_SO_DEPOSITE:
                             // An order deposit only makes a row when the rounded paid amount is
                             // not zero. It credits the balance like a receipt but does not look up
                             // a receipt record.
@@ -1136,7 +1136,7 @@ namespace seltalor.Finance
                     moCSCurreny.CurrencySymbol = "";
                     return;
                 }
-                CurrencyClass.GetCSCurrencyFromComboBox((int)gFun.enumCSType.em_type_customer, cboCustomer, ref moCSCurreny);
+                CurrencyClass.GetCSCurrencyFromComboBox((int)MyClass.gConst.DOC_CATEGORY_SALES, cboCustomer, ref moCSCurreny);
             }
             catch (Exception ex)
             {
@@ -1239,7 +1239,7 @@ namespace seltalor.Finance
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, (int)gFun.enumPrintType.em_Print);
+            HandlePrint(sender, e, (int)MyClass.gConst.PRINT_TYPE_PRINT);
         }
         private void HandlePrint(object sender, RoutedEventArgs e, int intPrintType)
         {
@@ -1266,7 +1266,7 @@ namespace seltalor.Finance
 
                 switch (intPrintType)
                 {
-                    case (int)gFun.enumPrintType.em_Print:
+                    case (int)MyClass.gConst.PRINT_TYPE_PRINT:
                         string strActivePrinter = gVar.giniLocal.ReadString("active_printer", 264.ToString(), "");
                         if (strActivePrinter.Length <= 0)
                         {
@@ -1283,7 +1283,7 @@ namespace seltalor.Finance
                             return;
                         }
                         break;
-                    case (int)gFun.enumPrintType.em_ExportExcel:
+                    case (int)MyClass.gConst.PRINT_TYPE_EXPORT:
                         // Slashes in the customer name and dates are replaced so the export file
                         // name has no path separators.
                         strFileName = ReadTextFromLanguage("20428") + "(" + strCurCSName.Replace("/", " ");
@@ -1322,7 +1322,7 @@ namespace seltalor.Finance
                 btnPreview.IsEnabled = true;
                 btnExport.IsEnabled = true;
                 Mouse.OverrideCursor = null;
-                if (intPrintType == (int)gFun.enumPrintType.em_Print)
+                if (intPrintType == (int)MyClass.gConst.PRINT_TYPE_PRINT)
                 {
                     if (blnRet)
                     {
@@ -1341,7 +1341,7 @@ namespace seltalor.Finance
 
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, (int)gFun.enumPrintType.em_Preview);
+            HandlePrint(sender, e, (int)MyClass.gConst.PRINT_TYPE_PREVIEW);
         }
 
         private void chkShowInitialData_Checked(object sender, RoutedEventArgs e)

@@ -290,10 +290,10 @@ namespace seltalor.Finance
                     gVar.NeedReloadCustomerComboBox = sysFun.NeedReloadCS(true);
                 }
                 //Load Sales to combo
-                EmployeeClass.cboLoadEmployee(cboSales, MainWindow.MENU_REPORT_GROSS_PROFIT);
+                EmployeeClass.cboLoadEmployee(cboSales, MyClass.gConst.MSG_ID_GROSS_PROFIT);
 
                 //是否显示明细项目数据
-                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(MainWindow.MENU_REPORT_GROSS_PROFIT, "SHOW_ITEM_DETAIL", "-1")) == 1)
+                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_GROSS_PROFIT, "SHOW_ITEM_DETAIL", "-1")) == 1)
                 {
                     chkShowDetail.IsChecked = true;
                 }
@@ -314,7 +314,7 @@ namespace seltalor.Finance
 
                 //Refresh Grid
                 grd.ItemsSource = null;
-                sysFun.LoadSort(cboSort, int.Parse(sysFun.ReadIniByMsgIDAndUser(MainWindow.MENU_REPORT_GROSS_PROFIT, "SORT", ((int)SORT.Descending).ToString())));
+                sysFun.LoadSort(cboSort, int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_GROSS_PROFIT, "SORT", ((int)MyClass.gConst.SORT_DESC).ToString())));
 
                 //doc no search textbox watermark
                 string strWatermarkVoucher;
@@ -328,7 +328,7 @@ namespace seltalor.Finance
                 MaterialDesignThemes.Wpf.HintAssist.SetHint(txtDocNo, strWatermarkVoucher);
 
 
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(MainWindow.MENU_REPORT_GROSS_PROFIT, "PAGE_SIZE", SysSetting._DEFAULT_PAGE_SIZE));
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_GROSS_PROFIT, "PAGE_SIZE", MyClass.gConst.DEFAULT_PAGE_SIZE.ToString()));
                 // This takes the saved page size, or the default, once the combo is filled.
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
             }
@@ -451,7 +451,7 @@ namespace seltalor.Finance
                 else
                 {
                     mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
-                    sysFun.WriteIniByMsgIDAndUser(MainWindow.MENU_REPORT_GROSS_PROFIT, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_GROSS_PROFIT, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                 }
                 ShowCurPage(mintCurPage);
             }
@@ -519,7 +519,7 @@ namespace seltalor.Finance
 
                 // Costs are recalculated before the query, so sales_cost_pri reflects current
                 // average costs. If that step fails, the search stops and the grid stays hidden.
-                if (!CostClass.CaculateAllCost(MainWindow.MENU_REPORT_GROSS_PROFIT, this, false))
+                if (!CostClass.CaculateAllCost(MyClass.gConst.MSG_ID_GROSS_PROFIT, this, false))
                     return;
 
                 mintCurPage = 1;
@@ -664,9 +664,9 @@ namespace seltalor.Finance
                 //Prepare Sql
                 strSQL = @"select distinct '' as sn,1 as is_visible_view_icon,sb.sbid,sb.voucher_date ,DATE_FORMAT(sb.voucher_date,'%Y-%m-%d') as voucher_date_new,customer_supplier.cs_code ";
 
-                strSQL = strSQL + " ,(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName((int)MainWindow.VOUCHER_TYPE_ENUM.VOUCHER_TYPE_SALES_RETURN)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName((int)MainWindow.VOUCHER_TYPE_ENUM.VOUCHER_TYPE_SALES)) + " end ) as doc_type ";
+                strSQL = strSQL + " ,(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName((int)MyClass.gConst.DOC_TYPE_SR)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName((int)MyClass.gConst.DOC_TYPE_SB)) + " end ) as doc_type ";
 
-                strSQL = strSQL + ",(case when customer_supplier.is_reserved=" + (int)RESERVED_CUSTOMER_TYPE_ENUM.RESERVED_CASH_CUSTOMER + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved=" + (int)RESERVED_CUSTOMER_TYPE_ENUM.RESERVED_OTHER_CUSTOMER + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " else customer_supplier.cs_name end) as customer_name";
+                strSQL = strSQL + ",(case when customer_supplier.is_reserved=" + (int)MyClass.gConst.RESERVED_CUSTOMER_RETAIL + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved=" + (int)MyClass.gConst.RESERVED_CUSTOMER_WHOLESALE + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " else customer_supplier.cs_name end) as customer_name";
 
                 //total qty
                 strSQL = strSQL + ",format(sb.total_qty," + gVar.SysPara.QtyDP + "," + gFun.GetMySQLLocale() + ") as total_qty_new ";
@@ -743,7 +743,7 @@ namespace seltalor.Finance
                 strSQL = strSQL + @"," + gFun.SngQuote(CurrencyClass.GetPrimaryCurrencyCodeAndSymbol()) + @" as currency_code_and_symbol_pri ";
 
                 //cost
-                strSQL = strSQL + @",format((select sum(round(avg_unit_cost_su*(-qty_small_unit)," + gVar.SysPara.AmountDP + @")) from stock_io  where stock_io.owner_id =" + gVar.gstrOwnerID + @" and stock_io.voucher_type_id in (" + (int)MainWindow.VOUCHER_TYPE_ENUM.VOUCHER_TYPE_SALES + @"," + (int)MainWindow.VOUCHER_TYPE_ENUM.VOUCHER_TYPE_SALES_RETURN + @") and  stock_io.voucher_id=sb.sbid group by stock_io.voucher_id)," + gVar.SysPara.AmountDP + @"," + gFun.GetMySQLLocale() + @")  as  sales_cost_pri ";
+                strSQL = strSQL + @",format((select sum(round(avg_unit_cost_su*(-qty_small_unit)," + gVar.SysPara.AmountDP + @")) from stock_io  where stock_io.owner_id =" + gVar.gstrOwnerID + @" and stock_io.voucher_type_id in (" + (int)MyClass.gConst.DOC_TYPE_SB + @"," + (int)MyClass.gConst.DOC_TYPE_SR + @") and  stock_io.voucher_id=sb.sbid group by stock_io.voucher_id)," + gVar.SysPara.AmountDP + @"," + gFun.GetMySQLLocale() + @")  as  sales_cost_pri ";
 
                 //gross profit
                 strSQL = strSQL + ",'0' as sales_cost_cc,'' as gross_profit_cc,'' as gross_profit_pri,'' as gross_profit_rate";
@@ -793,12 +793,12 @@ namespace seltalor.Finance
                     }
                 }
 
-                strSQL = strSQL + @"  where sb.owner_id=" + gVar.gstrOwnerID + " and sb.is_valid=" + (int)SB_IS_VALID_FLAG.SB_IS_VALID_YES + " ";
+                strSQL = strSQL + @"  where sb.owner_id=" + gVar.gstrOwnerID + " and sb.is_valid=" + 1 + " ";
                 if (blnShowDetail2)
                 {
                     // This restricts the joined stock rows to sales and returns, so other
                     // movements linked to the same id are not listed.
-                    strSQL = strSQL + " and (stock_io.voucher_type_id =" + (int)MainWindow.VOUCHER_TYPE_ENUM.VOUCHER_TYPE_SALES + " or stock_io.voucher_type_id =" + (int)MainWindow.VOUCHER_TYPE_ENUM.VOUCHER_TYPE_SALES_RETURN + ")";
+                    strSQL = strSQL + " and (stock_io.voucher_type_id =" + (int)MyClass.gConst.DOC_TYPE_SB + " or stock_io.voucher_type_id =" + (int)MyClass.gConst.DOC_TYPE_SR + ")";
                 }
 
                 #region init search condition
@@ -848,8 +848,8 @@ namespace seltalor.Finance
                         // the subquery to keep it within the same range.
                         strCondition = strCondition + " and sb.sbid in (select distinct stock_io.voucher_id as sbid from stock_io "
                             + " inner join goods on stock_io.goods_id=goods.goods_id "
-                            + " where stock_io.owner_id=" + gVar.gstrOwnerID + @" and (stock_io.voucher_type_id =" + (int)MainWindow.VOUCHER_TYPE_ENUM.VOUCHER_TYPE_SALES
-                            + " or stock_io.voucher_type_id =" + (int)MainWindow.VOUCHER_TYPE_ENUM.VOUCHER_TYPE_SALES_RETURN + ") "
+                            + " where stock_io.owner_id=" + gVar.gstrOwnerID + @" and (stock_io.voucher_type_id =" + (int)MyClass.gConst.DOC_TYPE_SB
+                            + " or stock_io.voucher_type_id =" + (int)MyClass.gConst.DOC_TYPE_SR + ") "
                             + " and goods.goods_code like " + gFun.SqlLike(strParam);
 
                         if (dateFrom.SelectedDate != null)
@@ -878,7 +878,7 @@ namespace seltalor.Finance
                 // sbid is the tie-break after date, so rows of one document stay together.
                 // CalTotal depends on that grouping.
                 strSQL = strSQL + " order by sb.voucher_date ";
-                if (int.Parse(cboSort.SelectedValue.ToString()) == (int)SORT.Descending)
+                if (int.Parse(cboSort.SelectedValue.ToString()) == (int)MyClass.gConst.SORT_DESC)
                 {
                     strSQL = strSQL + " desc,sb.sbid desc ";
                 }
@@ -1423,7 +1423,7 @@ namespace seltalor.Finance
             if (cboSort.SelectedValue != null)
             {
                 // The chosen sort order is saved per user and restored by InitCtrls.
-                sysFun.WriteIniByMsgIDAndUser(MainWindow.MENU_REPORT_GROSS_PROFIT, "SORT", cboSort.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_GROSS_PROFIT, "SORT", cboSort.SelectedValue.ToString());
             }
         }
 
@@ -1453,7 +1453,7 @@ namespace seltalor.Finance
                 if (((Image)sender).Tag == null)
                     return;
                 string strTag = ((Image)sender).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, MainWindow.MENU_INVENTORY_DETAIL, -1, strTag, "1");
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, MyClass.gConst.MSG_ID_INVENTORY_DETAIL_REPORT, -1, strTag, "1");
             }
             catch (Exception ex)
             {
@@ -1521,7 +1521,7 @@ namespace seltalor.Finance
                     intValToWirte = 0;
                 }
                 // The detail choice is saved per user as 1 or 0 and read back in InitCtrls.
-                sysFun.WriteIniByMsgIDAndUser(MainWindow.MENU_REPORT_GROSS_PROFIT, "SHOW_ITEM_DETAIL", intValToWirte.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_GROSS_PROFIT, "SHOW_ITEM_DETAIL", intValToWirte.ToString());
             }
             catch (Exception ex)
             {

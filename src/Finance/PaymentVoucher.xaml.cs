@@ -90,16 +90,16 @@ namespace seltalor.Finance
                 grd.ItemsSource = mcolChose;
 
                 MyClass.sysFun.cboLoadDateRangeForStatement(cboDateRangeType, TAG_SEARCH);
-                int intDateRangeType = int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(252, "DATE_RANGE_TYPE", ((int)MyClass.SysClass.DATE_RANGE_TYPE.dtThisWeek).ToString()));
+                int intDateRangeType = int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(252, "DATE_RANGE_TYPE", ((int)MyClass.gConst.DATE_RANGE_TYPE_7DAYS).ToString()));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
                 {
-                    cboDateRangeType.SelectedValue = ((int)MyClass.SysClass.DATE_RANGE_TYPE.dtThisWeek);
-                    intDateRangeType = ((int)MyClass.SysClass.DATE_RANGE_TYPE.dtThisWeek);
+                    cboDateRangeType.SelectedValue = ((int)MyClass.gConst.DATE_RANGE_TYPE_7DAYS);
+                    intDateRangeType = ((int)MyClass.gConst.DATE_RANGE_TYPE_7DAYS);
                 }
-                if (intDateRangeType == ((int)MyClass.SysClass.DATE_RANGE_TYPE.dtSelectedDate))
+                if (intDateRangeType == ((int)MyClass.gConst.DATE_RANGE_TYPE_CUSTOM))
                 {
-                    intDateRangeType = (int)MyClass.SysClass.DATE_RANGE_TYPE.dtThisMonth;
+                    intDateRangeType = (int)MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
                 }
                 MyClass.sysFun.GetDateRangeByTypeForStatement(252, intDateRangeType, dateFrom, dateTo);
                 MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, 252, "PAYMENT_MODE", false, false);
@@ -191,7 +191,7 @@ namespace seltalor.Finance
                     }
                     else
                     {
-                        strSql += ((int)MyClass.SysClass.ModuleType.mtPaymentMaster).ToString();
+                        strSql += ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString();
                     }
                 }
                 strSql += " where pi.supplier_id=" + strSupplierID + " and pi.owner_id=" + MyClass.gVar.gstrOwnerID;
@@ -218,7 +218,7 @@ namespace seltalor.Finance
                         strSql += " and pi.voucher_date<=" + MyClass.gFun.SngQuote(MyClass.gFun.FormatDateTime((System.DateTime)dateTo.SelectedDate, true, false));
                     }
                 }
-                if (mintOPType == MyClass.SysClass.OperationType.otAdd)
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     strSql += " and (abs(pi.total_amount)-abs(pi.amount_paid))>0";
                 }
@@ -268,7 +268,7 @@ namespace seltalor.Finance
                         {
                             oClass.Payment = "0";
                         }
-                        if (mintOPType == MyClass.SysClass.OperationType.otView)
+                        if (mintOPType == MyClass.gConst.OP_TYPE_VIEW)
                         {
                             oClass.IsEnabled = false;
                         }
@@ -355,7 +355,7 @@ namespace seltalor.Finance
                     {
                         strSql += ",currency.*,DATE_FORMAT(updated_date_ex_rate, '%Y-%m-%d %H:%i:%s') as date_new ";
                     }
-                    strSql += " from payment_bill  inner join money_io on money_io.voucher_id=payment_bill.payment_id and money_io.voucher_type_id=" + ((int)MyClass.SysClass.ModuleType.mtPaymentMaster).ToString();
+                    strSql += " from payment_bill  inner join money_io on money_io.voucher_id=payment_bill.payment_id and money_io.voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString();
                     if (MyClass.gVar.SysPara.EnableMCurrencyPurchase)
                     {
                         strSql += " left join currency on currency.row_id=payment_bill.currency_id ";
@@ -393,7 +393,7 @@ namespace seltalor.Finance
                         dr = null;
                     }
                     mstrRowIDMoneyIO = null;
-                    strSql = "select row_id,remark,voucher_date  from money_io  where owner_id = " + MyClass.gVar.gstrOwnerID + " and voucher_type_id=" + ((int)MyClass.SysClass.ModuleType.mtPaymentMaster).ToString() + " and voucher_id=" + strPaymentID;
+                    strSql = "select row_id,remark,voucher_date  from money_io  where owner_id = " + MyClass.gVar.gstrOwnerID + " and voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() + " and voucher_id=" + strPaymentID;
                     dr = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
                     if (dr.Read())
                     {
@@ -597,7 +597,7 @@ namespace seltalor.Finance
                 {
                     if (mcolChose[i].SN == intSN)
                     {
-                        if (mintOPType == MyClass.SysClass.OperationType.otEdit && mcolChose[i].RowIDOfVSDoc != null && mcolChose[i].RowIDOfVSDoc.Length > 0)
+                        if (mintOPType == MyClass.gConst.OP_TYPE_EDIT && mcolChose[i].RowIDOfVSDoc != null && mcolChose[i].RowIDOfVSDoc.Length > 0)
                         {
                             //由于用户去掉一行，存起来，然后点保存时会删除vs表里对应的行
                             if (!this.ExistDocInRemoveList(mcolChose[i].RowIDOfVSDoc))
@@ -636,13 +636,13 @@ namespace seltalor.Finance
         {
             try
             {
-                if (intOPType == MyClass.SysClass.OperationType.otAdd)//编辑时，cboSupplier.Text不会message
+                if (intOPType == MyClass.gConst.OP_TYPE_ADD)//编辑时，cboSupplier.Text不会message
                 {
                     cboSupplier.IsEnabled =true;
                 }
                 else
                 {
-                    if (intFromDocType < 0 && intOPType != MyClass.SysClass.OperationType.otView)
+                    if (intFromDocType < 0 && intOPType != MyClass.gConst.OP_TYPE_VIEW)
                     {
                         cboSupplier.IsEnabled = true;
                     }
@@ -652,7 +652,7 @@ namespace seltalor.Finance
                     }
                 }
                 bool blnEnabled;
-                if (intOPType == MyClass.SysClass.OperationType.otView)
+                if (intOPType == MyClass.gConst.OP_TYPE_VIEW)
                 {
                     blnEnabled = false;
                 }
@@ -662,7 +662,7 @@ namespace seltalor.Finance
                 }
                 txtActualPay.IsEnabled = blnEnabled;
                 cboPaymentMode.IsEnabled = blnEnabled;
-                cboPayer.IsEnabled = blnEnabled && (intFromDocType != (int)MyClass.SysClass.ModuleType.mtPOMaster); //是由PO产生而来，不能够修改下列日期
+                cboPayer.IsEnabled = blnEnabled && (intFromDocType != (int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE); //是由PO产生而来，不能够修改下列日期
                 cboYear.IsEnabled = cboPayer.IsEnabled;
                 cboMonth.IsEnabled = cboPayer.IsEnabled;
                 dateVoucher.IsEnabled = cboPayer.IsEnabled;
@@ -682,7 +682,7 @@ namespace seltalor.Finance
         {
             try
             {
-                if (intOPType == MyClass.SysClass.OperationType.otAdd)
+                if (intOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     this.spDocumentNo.Visibility = Visibility.Collapsed;
                     this.chkPayInFull.Visibility = Visibility.Visible;
@@ -693,7 +693,7 @@ namespace seltalor.Finance
                     this.chkPayInFull.Visibility = Visibility.Collapsed;
                 }
 
-                if(intFromDocType ==(int)MyClass.SysClass.ModuleType.mtPOMaster)
+                if(intFromDocType ==(int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
                 {
                     this.spOperationBar.Visibility = Visibility.Collapsed;
                     this.grd.Visibility = Visibility.Hidden;
@@ -706,7 +706,7 @@ namespace seltalor.Finance
                 }
                 else
                 {
-                    if (intOPType == MyClass.SysClass.OperationType.otView)
+                    if (intOPType == MyClass.gConst.OP_TYPE_VIEW)
                     {
                         this.spEditButtons.Visibility = Visibility.Collapsed;
                     }
@@ -715,7 +715,7 @@ namespace seltalor.Finance
                         this.spEditButtons.Visibility = Visibility.Visible;
                     }
                 }
-                if (intOPType == MyClass.SysClass.OperationType.otAdd)
+                if (intOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     this.spTime.Visibility = Visibility.Collapsed;
                 }
@@ -736,12 +736,12 @@ namespace seltalor.Finance
             {
                 mintOPType = intOPType;
                 MyClass.sysFun.SetSaveButtonContent(btnSave, intOPType);
-                MyClass.EmployeeClass.cboLoadEmployee(cboPayer, 252, "EMPLOYEE", intOPType ==MyClass.SysClass.OperationType.otAdd, true, true, false, false, false, true);
+                MyClass.EmployeeClass.cboLoadEmployee(cboPayer, 252, "EMPLOYEE", intOPType ==MyClass.gConst.OP_TYPE_ADD, true, true, false, false, false, true);
                 if (!MyClass.gVar.NeedReloadSupplier)
                 {
-                    MyClass.gVar.NeedReloadSupplier = MyClass.sysFun.NeedReloadCS();
+                    MyClass.gVar.NeedReloadSupplier = MyClass.sysFun.NeedReloadCS(false);
                 }
-                if (mintOPType == MyClass.SysClass.OperationType.otAdd)
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     this.dateVoucher.SelectedDate = DateTime.Now;
                     if(strCSID != null)
@@ -759,7 +759,7 @@ namespace seltalor.Finance
                         txtActualPay.Text = txtTotalPayment.Text;
                     }
                 }
-                else if (mintOPType == MyClass.SysClass.OperationType.otEdit|| mintOPType == MyClass.SysClass.OperationType.otView)
+                else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT|| mintOPType == MyClass.gConst.OP_TYPE_VIEW)
                 {
                     mstrPaymentID = strPaymentID;
                     LoadPayment(strPaymentID, false);
@@ -769,7 +769,7 @@ namespace seltalor.Finance
                         GetPaymentTerms(strCSID);
                         HandleCurrency(strCSID, false);
                     }
-                    if (mintFromDocType != (int)MyClass.SysClass.ModuleType.mtPOMaster)
+                    if (mintFromDocType != (int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
                     {
                         LoadReceiveItems(TAG_EDIT, strPaymentID);
                     }        
@@ -812,14 +812,14 @@ namespace seltalor.Finance
                 string strSql;
                 switch (intFromDocTypeID)
                 {
-                    case (int)MyClass.SysClass.ModuleType.mtPOMaster:
+                    case (int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE:
                         this.spPONo.Visibility = Visibility.Visible;
                         this.spRINo.Visibility = Visibility.Collapsed;
                         this.txtDocFrom.Text = MyClass.gFun.ReadTextFromLanguage("20504"); //采购单
                         strSql = "select voucher_no from po  where owner_id=" + MyClass.gVar.gstrOwnerID + " and poid=" + mintFromDocID.ToString();
                         txtPONo.Text = MyClass.MysqlClass.GetOneFieldValue(strSql, false);
                         break;
-                    case (int)MyClass.SysClass.ModuleType.mtBalanceDueMaster:
+                    case (int)MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT:
                         this.spPONo.Visibility = Visibility.Collapsed;
                         this.spRINo.Visibility = Visibility.Visible;
                         this.txtDocFrom.Text = MyClass.gFun.ReadTextFromLanguage("20506"); //欠款
@@ -841,7 +841,7 @@ namespace seltalor.Finance
         {
             try
             {
-                if (mintOPType == MyClass.SysClass.OperationType.otView)
+                if (mintOPType == MyClass.gConst.OP_TYPE_VIEW)
                 {
                     this.btnSave.Visibility = Visibility.Hidden;
                 }
@@ -898,7 +898,7 @@ namespace seltalor.Finance
                 string strSegPayment = "-" + strPayment;
                 string strSql, strSql2;
 
-                if (mintOPType == MyClass.SysClass.OperationType.otAdd)
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     strSql = "insert into payment_bill(owner_id,supplier_id,payer_id,voucher_no,voucher_date,description,total_amount" +
                         ",payment_mode_id,created_by,account_period,currency_id,ex_rate)"+
@@ -930,7 +930,7 @@ namespace seltalor.Finance
                          "values(" +
                          MyClass.gVar.gstrOwnerID +
                          "," + strCSID +
-                         "," + ((int)MyClass.SysClass.ModuleType.mtPaymentMaster).ToString() +
+                         "," + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() +
                          "," + strPaymentID +
                          "," + MyClass.gFun.SngQuote(strVoucherDate) +
                          ",0," + strPayment + "," + strSegPayment + "," + strPaymentModeID +
@@ -997,7 +997,7 @@ namespace seltalor.Finance
                 {
                     return -1;
                 }
-                intRlt = MyClass.MysqlClass.ExecuteSQL("update make_payment_vs_receive_items set payment=" + strPaid + " where owner_id=" + MyClass.gVar.gstrOwnerID + " and from_doc_type_id=" + ((int)MyClass.SysClass.ModuleType.mtPOMaster).ToString() + " and poid=" + intPOID.ToString(), null, false);
+                intRlt = MyClass.MysqlClass.ExecuteSQL("update make_payment_vs_receive_items set payment=" + strPaid + " where owner_id=" + MyClass.gVar.gstrOwnerID + " and from_doc_type_id=" + ((int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE).ToString() + " and poid=" + intPOID.ToString(), null, false);
             }
             catch (Exception ex)
             {
@@ -1018,9 +1018,9 @@ namespace seltalor.Finance
 
             try
             {
-                if (mintOPType != MyClass.SysClass.OperationType.otAdd)//编辑时
+                if (mintOPType != MyClass.gConst.OP_TYPE_ADD)//编辑时
                 {
-                    if (mintOPType == MyClass.SysClass.OperationType.otEdit)
+                    if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         strDeleteRowIDs = "";
                         intDeletedRows = 0;
@@ -1055,11 +1055,11 @@ namespace seltalor.Finance
                         return -1;
                     }
                     strAmount = MyClass.gFun.StandardSQLNumber(mcolChose[i].Payment);
-                    if (mintOPType == MyClass.SysClass.OperationType.otAdd)
+                    if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                     {
                         blnAdd = true;
                     }  
-                    else if (mintOPType == MyClass.SysClass.OperationType.otEdit)
+                    else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         if (mcolChose[i].RowIDOfVSDoc == null || mcolChose[i].RowIDOfVSDoc.Length <= 0)
                         {
@@ -1082,7 +1082,7 @@ namespace seltalor.Finance
                             strSqlAdding += ",";
                         }
                         strSqlAdding += "(" + MyClass.gVar.gstrOwnerID + "," + strPaymentID +
-                            "," + ((int)MyClass.SysClass.ModuleType.mtPaymentMaster).ToString() + "," + mcolChose[i].PIID + "," + strAmount + "," +
+                            "," + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() + "," + mcolChose[i].PIID + "," + strAmount + "," +
                             MyClass.gVar.gUser.UserID.ToString() + "," + intCurrencyID.ToString() + "," + strExRate +
                             ")";
 
@@ -1154,7 +1154,7 @@ namespace seltalor.Finance
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
                 string strShortTabName = MyClass.gFun.ReadTextFromLanguage("10500"); //付款
                 mainWindow.TabIsOpened(252).Header = strShortTabName;
-                ReceiveData(MyClass.SysClass.OperationType.otEdit, mstrPaymentID);
+                ReceiveData(MyClass.gConst.OP_TYPE_EDIT, mstrPaymentID);
                 return;
             }
             catch (Exception ex)
@@ -1215,7 +1215,7 @@ namespace seltalor.Finance
                     MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30026")); //请选择日期。
                     return blnRlt;
                 }
-                if (mintOPType == MyClass.SysClass.OperationType.otAdd)
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     strVoucherDate = MyClass.gFun.FormatDateTime((System.DateTime)dateVoucher.SelectedDate, false, false);
 
@@ -1261,9 +1261,9 @@ namespace seltalor.Finance
                 MyClass.MysqlClass.CloseCnn();
                 transaction = MyClass.MysqlClass.Connection.BeginTransaction();
                 blnIsOpenedTransaction = true;
-                if (mintOPType == MyClass.SysClass.OperationType.otAdd)
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
-                    strVoucherNo = MyClass.sysFun.GetNewDocNo(MyClass.gVar.gstrOwnerID, MyClass.gVar.gUser.UserID, (System.DateTime)dateVoucher.SelectedDate, (int)MyClass.SysClass.ModuleType.mtPaymentMaster, false);
+                    strVoucherNo = MyClass.sysFun.GetNewDocNo(MyClass.gVar.gstrOwnerID, MyClass.gVar.gUser.UserID, (System.DateTime)dateVoucher.SelectedDate, (int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT, false);
                     if (strVoucherNo == null || strVoucherNo.Length <= 0)
                     {
                         return false;
@@ -1279,7 +1279,7 @@ namespace seltalor.Finance
                     //由this.SavePayment()负责弹出提示
                     return false;
                 }
-                if (mintFromDocType == (int)MyClass.SysClass.ModuleType.mtPOMaster)
+                if (mintFromDocType == (int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
                 {
                     if (this.UpdatePO(transaction, mintFromDocID, strActualPay, strPaymentModeID) < 0)
                     {
@@ -1319,14 +1319,14 @@ namespace seltalor.Finance
                     if (blnRlt)
                     {
                         transaction.Commit();
-                        if (mintOPType == MyClass.SysClass.OperationType.otAdd)
+                        if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                         {
                             if (blnIsClickedSaveAndNewButton)
                             {                               
                                 ClearData();
                             }
                         }
-                        else if (mintOPType == MyClass.SysClass.OperationType.otEdit)
+                        else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                         {
                             mcolRemoved.Clear();
                             LoadReceiveItems(TAG_EDIT, mstrPaymentID);
@@ -1418,7 +1418,7 @@ namespace seltalor.Finance
             string strPiids = "";
             try
             {
-                if (intFromDocTypeID == (int)MyClass.SysClass.ModuleType.mtPOMaster)
+                if (intFromDocTypeID == (int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
                 {
                     strPiids = GetAllPIIDOfPO(intFromDocID);
                 }
@@ -1433,7 +1433,7 @@ namespace seltalor.Finance
                         }
                         strPiids += this.mcolChose[i].PIID;
                     }
-                    if (mintOPType == MyClass.SysClass.OperationType.otEdit)
+                    if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         for (i = 0; i < this.mcolRemoved.Count; i++)
                         {
@@ -1465,7 +1465,7 @@ namespace seltalor.Finance
                 btnPrint.IsEnabled = false;
                 btnPreview.IsEnabled = true;
 
-                if (intPrintType == MyClass.SysClass.PRINT_TYPE_PRINT)
+                if (intPrintType == MyClass.gConst.PRINT_TYPE_PRINT)
                 {
                     string strSelectedPrinter = MyClass.gVar.giniLocal.ReadString("active_printer", 252.ToString(), "");
                     if (strSelectedPrinter.Length <= 0)
@@ -1483,7 +1483,7 @@ namespace seltalor.Finance
                 }
                 switch (mintOPType)
                 {
-                    case MyClass.SysClass.OperationType.otAdd:
+                    case MyClass.gConst.OP_TYPE_ADD:
                         {
                             if (MyClass.gVar.gUser.MakePaymentAdd == 1 || MyClass.gVar.gUser.IsAdmin == 1)
                             {
@@ -1497,7 +1497,7 @@ namespace seltalor.Finance
                                     MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30228")); //新增付款失败，可能用此付款追踪的发票已经被其它付款追踪了，无法完成本次付款。
                                     return;
                                 }
-                                if (intPrintType != MyClass.SysClass.PRINT_TYPE_PRINT)
+                                if (intPrintType != MyClass.gConst.PRINT_TYPE_PRINT)
                                 {
                                     ChangeFromAddToEdit(sender, e);
                                 }
@@ -1512,7 +1512,7 @@ namespace seltalor.Finance
                             }
                             break;
                         }
-                    case MyClass.SysClass.OperationType.otEdit:
+                    case MyClass.gConst.OP_TYPE_EDIT:
                         if (MyClass.gVar.gUser.MakePaymentEdit == 1 || MyClass.gVar.gUser.IsAdmin == 1)
                         {
                             if (NeedSave() && MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30215"), MyClass.gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
@@ -1571,7 +1571,7 @@ namespace seltalor.Finance
                     ",settlement_account.account_name as payment_mode " +
                     ",employee.fullname as payer " +
                     " from payment_bill " +
-                    " inner join money_io on money_io.voucher_id=payment_bill.payment_id and money_io.voucher_type_id=" + ((int)MyClass.SysClass.ModuleType.mtPaymentMaster).ToString() +
+                    " inner join money_io on money_io.voucher_id=payment_bill.payment_id and money_io.voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() +
                     " inner join customer_supplier on customer_supplier.row_id=payment_bill.supplier_id " +
                     " left join settlement_account on settlement_account.account_id=payment_bill.payment_mode_id " + 
                     " left join employee on employee.row_id=payment_bill.payer_id " +
@@ -1683,12 +1683,12 @@ namespace seltalor.Finance
         }
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, MyClass.SysClass.PRINT_TYPE_PREVIEW);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_PREVIEW);
         }
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, MyClass.SysClass.PRINT_TYPE_PRINT);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_PRINT);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
@@ -1876,7 +1876,7 @@ namespace seltalor.Finance
             bool blnRlt = true;
             try
             {
-                if (mintOPType == MyClass.SysClass.OperationType.otEdit)
+                if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                 {
                     if (mcolChose.Count > 0)
                     {
@@ -2052,7 +2052,7 @@ namespace seltalor.Finance
                     return;
                 }
                 int intDateRangeType = int.Parse(cboDateRangeType.SelectedValue.ToString());
-                if (intDateRangeType != (int)MyClass.SysClass.DATE_RANGE_TYPE.dtSelectedDate)//selfdefined time
+                if (intDateRangeType != (int)MyClass.gConst.DATE_RANGE_TYPE_CUSTOM)//selfdefined time
                 {
                     MyClass.sysFun.GetDateRangeByTypeForStatement(252, intDateRangeType, dateFrom, dateTo);
                 }
@@ -2266,7 +2266,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            cboDateRangeType.SelectedValue = (int)MyClass.SysClass.DATE_RANGE_TYPE.dtSelectedDate;
+            cboDateRangeType.SelectedValue = (int)MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
         }
 
         private void dateFrom_GotFocus(object sender, RoutedEventArgs e)
@@ -2376,7 +2376,7 @@ namespace seltalor.Finance
                 MyClass.gFun.PlaceAbove(txtDesc, srcBottom);
                 int intModuleID = 252;
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-                mainWindow.OpenTab(sender, e, intModuleID, MyClass.SysClass.OperationType.otAdd);
+                mainWindow.OpenTab(sender, e, intModuleID, MyClass.gConst.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -2416,7 +2416,7 @@ namespace seltalor.Finance
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, MyClass.SysClass.PRINT_TYPE_EXPORT);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_EXPORT);
         }
 
         private void dateTo_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
@@ -2429,7 +2429,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            cboDateRangeType.SelectedValue = (int)MyClass.SysClass.DATE_RANGE_TYPE.dtSelectedDate;
+            cboDateRangeType.SelectedValue = (int)MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
         }
 
         private void btnAdd_Click(object sender, RoutedEventArgs e)

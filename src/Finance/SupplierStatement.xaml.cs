@@ -190,7 +190,7 @@ namespace seltalor.Finance
                 {
                     return;
                 }
-                MyClass.sysFun.WriteIniByMsgIDAndUser((int)MyClass.SysMsg.SupplierStatement, "SHOW_ITEM_DETAIL", "1");
+                MyClass.sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "SHOW_ITEM_DETAIL", "1");
 
             }
             catch (System.Exception Ex)
@@ -332,7 +332,7 @@ namespace seltalor.Finance
                 }
                 // A missing setting reads as -1, which leaves the box unchecked. A value that is
                 // not a number throws, and the catch shows the message.
-                int intRet = Int32.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser((int)MyClass.SysMsg.SupplierStatement, "SHOW_ITEM_DETAIL", "-1"));
+                int intRet = Int32.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "SHOW_ITEM_DETAIL", "-1"));
                 if (intRet == 1)
                 {
                     chkShowGoodsDetail.IsChecked = true;
@@ -345,7 +345,7 @@ namespace seltalor.Finance
                 sysFun.cboLoadDateRangeForStatement(cboDateRangeType, 1);
                 // The saved range type is applied as a string. If no item matches, SelectedValue
                 // stays null and range type 8 is used instead.
-                int intDateRangeType = Int32.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser((int)MyClass.SysMsg.SupplierStatement, "DATE_RANGE_TYPE", 9.ToString()));
+                int intDateRangeType = Int32.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "DATE_RANGE_TYPE", 9.ToString()));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
                 {
@@ -354,7 +354,7 @@ namespace seltalor.Finance
                 }
 
                 //Refresh date.
-                sysFun.GetDateRangeByTypeForStatement((int)MyClass.SysMsg.SupplierStatement, intDateRangeType, dateFrom, dateTo);
+                sysFun.GetDateRangeByTypeForStatement((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, intDateRangeType, dateFrom, dateTo);
 
                 mcolStatementItems.Clear();
                 grd.ItemsSource = null;
@@ -991,7 +991,7 @@ namespace seltalor.Finance
 
                 // The range is saved before validation is finished. An empty-result search still
                 // saves it.
-                sysFun.WriteIniDateRange((int)MyClass.SysMsg.SupplierStatement, cboDateRangeType.SelectedValue.ToString(), strDateFrom, strDateTo);
+                sysFun.WriteIniDateRange((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, cboDateRangeType.SelectedValue.ToString(), strDateFrom, strDateTo);
 
                 ChangeGridPriceAmountTitle();
                 ShowGoodsDetail();
@@ -1264,7 +1264,7 @@ namespace seltalor.Finance
                     return;
                 }
 
-                MyClass.sysFun.WriteIniByMsgIDAndUser((int)MyClass.SysMsg.SupplierStatement, "SHOW_ITEM_DETAIL", "0");
+                MyClass.sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "SHOW_ITEM_DETAIL", "0");
             }
             catch (System.Exception Ex)
             {
@@ -1368,7 +1368,7 @@ namespace seltalor.Finance
                 switch (intPrintType)
                 {
                     case 1:
-                        string strPrinterName = gVar.giniLocal.ReadString("active_printer", ((int)SysMsg.SupplierStatement).ToString(), "");
+                        string strPrinterName = gVar.giniLocal.ReadString("active_printer", ((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT).ToString(), "");
                         if (strPrinterName.Length <= 0)
                         {
                             blnNeedCallPrinterSetting = true;
@@ -1410,7 +1410,7 @@ namespace seltalor.Finance
                 oSub.ClosingBalance = txtClosingBalance.Text;
                 // The summary figures are taken from the totals text, so UpdateTotal must have
                 // run.
-                MyClass.ExcelHelper.PrintDoc((int)SysMsg.SupplierStatement, null, null, intPrintType, moCSCurreny, strTitle, false, "[debit]", mcolStatementItems, oSub, null);
+                MyClass.ExcelHelper.PrintDoc((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, null, null, intPrintType, moCSCurreny, strTitle, false, "[debit]", mcolStatementItems, oSub, null);
 
 
             }
@@ -1452,7 +1452,7 @@ namespace seltalor.Finance
         {
             seltalor.Settings.PrinterSetupWindow oWnd = new seltalor.Settings.PrinterSetupWindow();
             oWnd.Owner = (MainWindow)System.Windows.Window.GetWindow(this);
-            oWnd.ReceiverData((int)MyClass.SysMsg.SupplierStatement);
+            oWnd.ReceiverData((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT);
             oWnd.ShowDialog();
         }
 
@@ -1618,7 +1618,7 @@ namespace seltalor.Finance
                 //20 means customize periodic.
                 if (intOption != 20)
                 {
-                    sysFun.GetDateRangeByTypeForStatement((int)MyClass.SysMsg.SupplierStatement, intOption, dateFrom, dateTo);
+                    sysFun.GetDateRangeByTypeForStatement((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, intOption, dateFrom, dateTo);
                 }
 
             }

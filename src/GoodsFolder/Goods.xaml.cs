@@ -96,7 +96,7 @@ namespace seltalor.GoodsFolder
 
                 MysqlClass.CloseCnn();
 
-                sysFun.cboLoadPaging(cboRowsOfEachPage, 0);
+                sysFun.cboLoadPaging(cboRowsOfEachPage, "10", 100);
                 sysFun.cboLoadGoodsStatus(cboStatus, 1);
 
                 LoadCategory(false);
@@ -269,7 +269,7 @@ namespace seltalor.GoodsFolder
                 {
                     grd.Columns[GRID_INDEX_PURCHASE_PRICE_S].Visibility = System.Windows.Visibility.Visible;
 
-                    if (gVar.gSysParas.EnabledDoubleUnits)
+                    if (gVar.SysPara.EnabledDoubleUnits)
                     {
                         grd.Columns[GRID_INDEX_PURCHASE_PRICE_B].Visibility = System.Windows.Visibility.Visible;
                     }
@@ -289,10 +289,10 @@ namespace seltalor.GoodsFolder
                 // Walks Price 1 to Price 5 from index 13 upward, one column per level.
                 int intColumnIndex = GRID_INDEX_DEFINE_PRICE1;
 
-                if (gVar.gSysParas.EnabledUDFPriceLevel1)
+                if (gVar.SysPara.EnabledCustomPriceType1)
                 {
                     grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[intColumnIndex].Header = gVar.gSysParas.UDFPriceLevelName1;
+                    grd.Columns[intColumnIndex].Header = gVar.SysPara.CustomPriceTypeName1;
                 }
                 else
                 {
@@ -300,10 +300,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColumnIndex = intColumnIndex + 1;
 
-                if (gVar.gSysParas.EnabledUDFPriceLevel2)
+                if (gVar.SysPara.EnabledCustomPriceType2)
                 {
                     grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[intColumnIndex].Header = gVar.gSysParas.UDFPriceLevelName2;
+                    grd.Columns[intColumnIndex].Header = gVar.SysPara.CustomPriceTypeName2;
                 }
                 else
                 {
@@ -311,10 +311,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColumnIndex = intColumnIndex + 1;
 
-                if (gVar.gSysParas.EnabledUDFPriceLevel3)
+                if (gVar.SysPara.EnabledCustomPriceType3)
                 {
                     grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[intColumnIndex].Header = gVar.gSysParas.UDFPriceLevelName3;
+                    grd.Columns[intColumnIndex].Header = gVar.SysPara.CustomPriceTypeName3;
                 }
                 else
                 {
@@ -322,10 +322,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColumnIndex = intColumnIndex + 1;
 
-                if (gVar.gSysParas.EnabledUDFPriceLevel4)
+                if (gVar.SysPara.EnabledCustomPriceType4)
                 {
                     grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[intColumnIndex].Header = gVar.gSysParas.UDFPriceLevelName4;
+                    grd.Columns[intColumnIndex].Header = gVar.SysPara.CustomPriceTypeName4;
                 }
                 else
                 {
@@ -333,10 +333,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColumnIndex = intColumnIndex + 1;
 
-                if (gVar.gSysParas.EnabledUDFPriceLevel5)
+                if (gVar.SysPara.EnabledCustomPriceType5)
                 {
                     grd.Columns[intColumnIndex].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[intColumnIndex].Header = gVar.gSysParas.UDFPriceLevelName5;
+                    grd.Columns[intColumnIndex].Header = gVar.SysPara.CustomPriceTypeName5;
                 }
                 else
                 {
@@ -348,7 +348,7 @@ namespace seltalor.GoodsFolder
                 #region 多单位
                 // The big-unit columns are shown only when double units are enabled; inside them,
                 // each custom price column is still governed by its own price-level switch.
-                if (gVar.gSysParas.EnabledDoubleUnits)
+                if (gVar.SysPara.EnabledDoubleUnits)
                 {
                     grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN].Visibility = System.Windows.Visibility.Visible;
                     grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 1].Visibility = System.Windows.Visibility.Visible;
@@ -356,10 +356,10 @@ namespace seltalor.GoodsFolder
                     grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 3].Visibility = System.Windows.Visibility.Visible;
                     grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 4].Visibility = System.Windows.Visibility.Visible;
 
-                    if (gVar.gSysParas.EnabledUDFPriceLevel1)
+                    if (gVar.SysPara.EnabledCustomPriceType1)
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Header = gVar.gSysParas.UDFPriceLevelName1;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Header = gVar.SysPara.CustomPriceTypeName1;
                     }
                     else
                     {
@@ -367,40 +367,40 @@ namespace seltalor.GoodsFolder
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 5].Visibility = System.Windows.Visibility.Collapsed;
                     }
 
-                    if (gVar.gSysParas.EnabledUDFPriceLevel2)
+                    if (gVar.SysPara.EnabledCustomPriceType2)
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Header = gVar.gSysParas.UDFPriceLevelName2;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Header = gVar.SysPara.CustomPriceTypeName2;
                     }
                     else
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 6].Visibility = System.Windows.Visibility.Collapsed;
                     }
 
-                    if (gVar.gSysParas.EnabledUDFPriceLevel3)
+                    if (gVar.SysPara.EnabledCustomPriceType3)
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Header = gVar.gSysParas.UDFPriceLevelName3;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Header = gVar.SysPara.CustomPriceTypeName3;
                     }
                     else
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 7].Visibility = System.Windows.Visibility.Collapsed;
                     }
 
-                    if (gVar.gSysParas.EnabledUDFPriceLevel4)
+                    if (gVar.SysPara.EnabledCustomPriceType4)
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Header = gVar.gSysParas.UDFPriceLevelName4;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Header = gVar.SysPara.CustomPriceTypeName4;
                     }
                     else
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 8].Visibility = System.Windows.Visibility.Collapsed;
                     }
 
-                    if (gVar.gSysParas.EnabledUDFPriceLevel5)
+                    if (gVar.SysPara.EnabledCustomPriceType5)
                     {
                         grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 9].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 9].Header = gVar.gSysParas.UDFPriceLevelName5;
+                        grd.Columns[GRID_INDEX_BIG_UNIT_BEGIN + 9].Header = gVar.SysPara.CustomPriceTypeName5;
                     }
                     else
                     {
@@ -429,50 +429,50 @@ namespace seltalor.GoodsFolder
                 #endregion
 
                 #region 其它字段
-                if (gVar.gSysParas.EnabledGoodsUDF1)
+                if (gVar.SysPara.EnabledGoodsUDF1)
                 {
                     grd.Columns[GRID_INDEX_UDF1].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[GRID_INDEX_UDF1].Header = gVar.gSysParas.GoodsUDFName1;
+                    grd.Columns[GRID_INDEX_UDF1].Header = gVar.SysPara.GoodsUDFName1;
                 }
                 else
                 {
                     grd.Columns[GRID_INDEX_UDF1].Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (gVar.gSysParas.EnabledGoodsUDF2)
+                if (gVar.SysPara.EnabledGoodsUDF2)
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 1].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[GRID_INDEX_UDF1 + 1].Header = gVar.gSysParas.GoodsUDFName2;
+                    grd.Columns[GRID_INDEX_UDF1 + 1].Header = gVar.SysPara.GoodsUDFName2;
                 }
                 else
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 1].Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (gVar.gSysParas.EnabledGoodsUDF3)
+                if (gVar.SysPara.EnabledGoodsUDF3)
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 2].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[GRID_INDEX_UDF1 + 2].Header = gVar.gSysParas.GoodsUDFName3;
+                    grd.Columns[GRID_INDEX_UDF1 + 2].Header = gVar.SysPara.GoodsUDFName3;
                 }
                 else
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 2].Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (gVar.gSysParas.EnabledGoodsUDF4)
+                if (gVar.SysPara.EnabledGoodsUDF4)
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 3].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[GRID_INDEX_UDF1 + 3].Header = gVar.gSysParas.GoodsUDFName4;
+                    grd.Columns[GRID_INDEX_UDF1 + 3].Header = gVar.SysPara.GoodsUDFName4;
                 }
                 else
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 3].Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (gVar.gSysParas.EnabledGoodsUDF5)
+                if (gVar.SysPara.EnabledGoodsUDF5)
                 {
                     grd.Columns[GRID_INDEX_UDF1 + 4].Visibility = System.Windows.Visibility.Visible;
-                    grd.Columns[GRID_INDEX_UDF1 + 4].Header = gVar.gSysParas.GoodsUDFName5;
+                    grd.Columns[GRID_INDEX_UDF1 + 4].Header = gVar.SysPara.GoodsUDFName5;
                 }
                 else
                 {
@@ -482,7 +482,7 @@ namespace seltalor.GoodsFolder
                 #endregion
 
                 #region 条码
-                if (gVar.gSysParas.EnabledBarcode)
+                if (gVar.SysPara.EnabledBarcode)
                 {
                     grd.Columns[GRID_INDEX_BARCODE].Visibility = System.Windows.Visibility.Visible;
                 }
@@ -493,7 +493,7 @@ namespace seltalor.GoodsFolder
                 #endregion
 
                 #region 商品位置
-                if (gVar.gSysParas.EnabledGoodsLocation)
+                if (gVar.SysPara.EnabledGoodsLocation)
                 {
                     grd.Columns[GRID_INDEX_GOODS_LOCATION].Visibility = System.Windows.Visibility.Visible;
                 }
@@ -580,11 +580,11 @@ namespace seltalor.GoodsFolder
                 strSQL = "select distinct goods.goods_id,goods_code,barcode,goods_category.category_name,goods_name," +
                       " brand.brand_name,model,spec,tblsmall_unit.unit_name as small_unit_name,goods.remark,goods.is_valid, " +
                       "DATE_FORMAT(goods.created_datetime,'%Y-%m-%d %H:%i:%s') as created_datetime_new, " +
-                      "FORMAT(goods.initial_qty+ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id),0) ," + gVar.gSysParas.QtyDecimalPlaces + ")  as  inventory_small_unit, ";
+                      "FORMAT(goods.initial_qty+ifnull((select sum(stock_io.qty_small_unit) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id),0) ," + gVar.SysPara.QtyDP + ")  as  inventory_small_unit, ";
 
                 // The location column is selected only when locations are enabled; the grid column
                 // at index 38 is collapsed otherwise.
-                if (gVar.gSysParas.EnabledGoodsLocation)
+                if (gVar.SysPara.EnabledGoodsLocation)
                 {
                     strSQL = strSQL + "(SELECT GROUP_CONCAT( goods_initial.location SEPARATOR ',')  from goods_initial where goods_initial.goods_id=goods.goods_id and  length(goods_initial.location)>0  GROUP BY goods_initial.goods_id ) as location_combination,";
                 }
@@ -601,29 +601,29 @@ namespace seltalor.GoodsFolder
                       "enabled_double_units,unit_conversion_rate," +
 
                 "if(enabled_double_units=0,null,CONCAT_WS('','1',tblbig_unit.unit_name,'=', " +
-                "FORMAT(unit_conversion_rate," + gVar.gSysParas.ConversationRateDecimalPlaces + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
+                "FORMAT(unit_conversion_rate," + gVar.SysPara.ConversationRateDP + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
 
                       "tblbig_unit.unit_name as big_unit_name,purchase_price_big_unit,retail_price_big_unit,wholesale_price_big_unit, " +
-                      " FORMAT(retail_price," + gVar.gSysParas.PriceDecimalPlaces + ") as retail_price_new, " +
-                      " FORMAT(wholesale_price," + gVar.gSysParas.PriceDecimalPlaces + ") as wholesale_price_new, " +
-                      " FORMAT(purchase_price," + gVar.gSysParas.PriceDecimalPlaces + ") as purchase_price_new, " +
-                      " FORMAT(udf_price1," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price1_new, " +
-                      " FORMAT(udf_price2," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price2_new, " +
-                      " FORMAT(udf_price3," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price3_new, " +
-                      " FORMAT(udf_price4," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price4_new, " +
-                      " FORMAT(udf_price5," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price5_new, " +
+                      " FORMAT(retail_price," + gVar.SysPara.PriceDP + ") as retail_price_new, " +
+                      " FORMAT(wholesale_price," + gVar.SysPara.PriceDP + ") as wholesale_price_new, " +
+                      " FORMAT(purchase_price," + gVar.SysPara.PriceDP + ") as purchase_price_new, " +
+                      " FORMAT(udf_price1," + gVar.SysPara.PriceDP + ") as udf_price1_new, " +
+                      " FORMAT(udf_price2," + gVar.SysPara.PriceDP + ") as udf_price2_new, " +
+                      " FORMAT(udf_price3," + gVar.SysPara.PriceDP + ") as udf_price3_new, " +
+                      " FORMAT(udf_price4," + gVar.SysPara.PriceDP + ") as udf_price4_new, " +
+                      " FORMAT(udf_price5," + gVar.SysPara.PriceDP + ") as udf_price5_new, " +
                       " goods.udf1,goods.udf2,goods.udf3,goods.udf4,goods.udf5, " +
-                      " FORMAT(retail_price_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as retail_price_big_unit_new, " +
-                      " FORMAT(wholesale_price_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as wholesale_price_big_unit_new, " +
-                      " FORMAT(purchase_price_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as purchase_price_big_unit_new, " +
-                      " FORMAT(udf_price1_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price1_big_unit_new, " +
-                      " FORMAT(udf_price2_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price2_big_unit_new, " +
-                      " FORMAT(udf_price3_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price3_big_unit_new, " +
-                      " FORMAT(udf_price4_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price4_big_unit_new, " +
-                      " FORMAT(udf_price5_big_unit," + gVar.gSysParas.PriceDecimalPlaces + ") as udf_price5_big_unit_new, " +
-                      " FORMAT(goods.initial_qty," + gVar.gSysParas.QtyDecimalPlaces + ") as initial_qty_new, " +
-                      " FORMAT(goods.initial_unit_cost," + gVar.gSysParas.PriceDecimalPlaces + ") as initial_unit_cost_new, " +
-                      " FORMAT(goods.initial_amount," + gVar.gSysParas.AmountDecimalPlaces + ") as initial_amount_new, " +
+                      " FORMAT(retail_price_big_unit," + gVar.SysPara.PriceDP + ") as retail_price_big_unit_new, " +
+                      " FORMAT(wholesale_price_big_unit," + gVar.SysPara.PriceDP + ") as wholesale_price_big_unit_new, " +
+                      " FORMAT(purchase_price_big_unit," + gVar.SysPara.PriceDP + ") as purchase_price_big_unit_new, " +
+                      " FORMAT(udf_price1_big_unit," + gVar.SysPara.PriceDP + ") as udf_price1_big_unit_new, " +
+                      " FORMAT(udf_price2_big_unit," + gVar.SysPara.PriceDP + ") as udf_price2_big_unit_new, " +
+                      " FORMAT(udf_price3_big_unit," + gVar.SysPara.PriceDP + ") as udf_price3_big_unit_new, " +
+                      " FORMAT(udf_price4_big_unit," + gVar.SysPara.PriceDP + ") as udf_price4_big_unit_new, " +
+                      " FORMAT(udf_price5_big_unit," + gVar.SysPara.PriceDP + ") as udf_price5_big_unit_new, " +
+                      " FORMAT(goods.initial_qty," + gVar.SysPara.QtyDP + ") as initial_qty_new, " +
+                      " FORMAT(goods.initial_unit_cost," + gVar.SysPara.PriceDP + ") as initial_unit_cost_new, " +
+                      " FORMAT(goods.initial_amount," + gVar.SysPara.AmountDP + ") as initial_amount_new, " +
                       " (case when " + gVar.gUser.IsAdmin + "=1 " +
                       " then 1 " +
                       " when " + gVar.gUser.GoodsEdit + "=1" +
@@ -823,7 +823,7 @@ namespace seltalor.GoodsFolder
                     for (intRow = 0; intRow < mDataSetGoods.Tables[0].Rows.Count; intRow++)
                     {
                         #region inventory big unit
-                        if (gVar.gSysParas.EnabledDoubleUnits)
+                        if (gVar.SysPara.EnabledDoubleUnits)
                         {
                             // Each row is converted once; the flag set at the end lets later
                             // redraws of the same data set skip rows already done.
@@ -834,10 +834,10 @@ namespace seltalor.GoodsFolder
                                 // Rate of small units per big unit, rounded to the configured
                                 // places. A rate of 0 leaves the cell empty instead of dividing by
                                 // zero.
-                                decBase = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[intRow]["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
+                                decBase = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[intRow]["unit_conversion_rate"].ToString()), gVar.SysPara.ConversationRateDP);
                                 if (decBase != 0)
                                 {
-                                    decBig = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[intRow]["inventory_small_unit"].ToString()), gVar.gSysParas.QtyDecimalPlaces);
+                                    decBig = Math.Round(decimal.Parse(mDataSetGoods.Tables[0].Rows[intRow]["inventory_small_unit"].ToString()), gVar.SysPara.QtyDP);
 
                                     // Despite its name intTotalSmall holds whole big units.
                                     // Example: 30 small units at rate 12 gives 2 big and a
@@ -848,7 +848,7 @@ namespace seltalor.GoodsFolder
 
                                     if (decSmall != 0)
                                     {
-                                        strInventoryBigUnit = intTotalSmall.ToString() + mDataSetGoods.Tables[0].Rows[intRow]["big_unit_name"].ToString() + (Math.Round(decSmall, gVar.gSysParas.QtyDecimalPlaces)).ToString() + mDataSetGoods.Tables[0].Rows[intRow]["small_unit_name"].ToString();
+                                        strInventoryBigUnit = intTotalSmall.ToString() + mDataSetGoods.Tables[0].Rows[intRow]["big_unit_name"].ToString() + (Math.Round(decSmall, gVar.SysPara.QtyDP)).ToString() + mDataSetGoods.Tables[0].Rows[intRow]["small_unit_name"].ToString();
                                     }
                                     else
                                     {
@@ -1060,11 +1060,8 @@ namespace seltalor.GoodsFolder
                     }
                     else
                     {
-                        DataRowView selectedRowView;
-                        selectedRowView = cboRowsOfEachPage.SelectedItem as DataRowView;
-                        // The combo is bound to rows whose rows_of_show column holds the page
-                        // size.
-                        mintPageSize = int.Parse(selectedRowView["rows_of_show"].ToString());
+                        // The combo rows come from cboLoadPaging; their id is the page size.
+                        mintPageSize = int.Parse(cboRowsOfEachPage.SelectedValue.ToString());
                     }
 
                     RefreshDatagrid(true, false);

@@ -281,7 +281,7 @@ namespace seltalor.GoodsFolder
                                      + ",initial_amount=" + mlstInitial[intIndex].Amount;
 
                         //启用库位
-                        if (gVar.gSysParas.EnabledGoodsLocation)
+                        if (gVar.SysPara.EnabledGoodsLocation)
                         {
                             strSQL += ",location=" + gFun.SngQuote(strGoodsLocation);
                         }
@@ -295,7 +295,7 @@ namespace seltalor.GoodsFolder
                         strSQL = "insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_qty_small_unit,initial_unit_cost,initial_amount";
 
                         //启用库位
-                        if (gVar.gSysParas.EnabledGoodsLocation)
+                        if (gVar.SysPara.EnabledGoodsLocation)
                         {
                             strSQL += ",location";
                         }
@@ -306,7 +306,7 @@ namespace seltalor.GoodsFolder
                                 + "," + mlstInitial[intIndex].UnitCost
                                 + "," + mlstInitial[intIndex].Amount;
                         //启用库位
-                        if (gVar.gSysParas.EnabledGoodsLocation)
+                        if (gVar.SysPara.EnabledGoodsLocation)
                         {
                             strSQL += "," + gFun.SngQuote(strGoodsLocation);
                         }

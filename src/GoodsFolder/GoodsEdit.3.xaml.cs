@@ -507,7 +507,7 @@ namespace seltalor.GoodsFolder
                             + "initial_qty_small_unit=" + SqlNumber(mlstSpecSource[intIndex].colInitial[i].InitialQty) + ","
                             + "initial_unit_cost=" + SqlNumber(mlstSpecSource[intIndex].colInitial[i].UnitCost) + ","
                             + "initial_amount=" + SqlNumber(mlstSpecSource[intIndex].colInitial[i].Amount);
-                        if (MyClass.gVar.gSysParas.EnabledGoodsLocation == true)
+                        if (MyClass.gVar.SysPara.EnabledGoodsLocation == true)
                         {
                             strSql = strSql + ",location=" + MyClass.gFun.SngQuote(mlstSpecSource[intIndex].colInitial[i].GoodsLocation);
                         }
@@ -517,12 +517,12 @@ namespace seltalor.GoodsFolder
                     {
                         //不存在,就插入
                         strSql = "insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_qty_small_unit,initial_unit_cost,initial_amount";
-                        if (MyClass.gVar.gSysParas.EnabledGoodsLocation == true)
+                        if (MyClass.gVar.SysPara.EnabledGoodsLocation == true)
                         {
                             strSql = strSql + ",location";
                         }
                         strSql = strSql + " ) values(" + MyClass.gVar.gstrOwnerID + "," + strGoodsID + "," + mlstSpecSource[intIndex].colInitial[i].WarehouseID + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].InitialQty) + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].InitialQty) + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].UnitCost) + "," + SqlNumber(mlstSpecSource[intIndex].colInitial[i].Amount);
-                        if (MyClass.gVar.gSysParas.EnabledGoodsLocation == true)
+                        if (MyClass.gVar.SysPara.EnabledGoodsLocation == true)
                         {
                             strSql = strSql + "," + MyClass.gFun.SngQuote(mlstSpecSource[intIndex].colInitial[i].GoodsLocation);
                         }
@@ -866,8 +866,8 @@ namespace seltalor.GoodsFolder
                 {
                     string strFilePathName = imgPic.Tag.ToString();
                     image = Image.FromFile(strFilePathName);
-                    bPicBig = GetPicData(image, strFilePathName, true);
-                    bPicSmall = GetPicData(image, strFilePathName, false);
+                    bPicBig = MyClass.gFun.GetPicData(image, strFilePathName, true);
+                    bPicSmall = MyClass.gFun.GetPicData(image, strFilePathName, false);
                 }
 
 

@@ -136,7 +136,7 @@ namespace seltalor.GoodsFolder
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
                                 // Math.Round on a decimal rounds half to even. With
                                 // PriceDecimalPlaces = 2, 0.125 becomes 0.12, not 0.13.
-                                txtRetailPriceBigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtRetailPriceBigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
                         //批发价
@@ -147,7 +147,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtWholesalePriceBigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtWholesalePriceBigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -158,7 +158,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtPurchasePriceBigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtPurchasePriceBigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -172,7 +172,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtUDFPrice1BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice1BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -183,7 +183,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtUDFPrice2BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice2BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -194,7 +194,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtUDFPrice3BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice3BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -207,7 +207,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtUDFPrice4BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice4BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -218,7 +218,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
-                                txtUDFPrice5BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice5BigUnit.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
                     }
@@ -238,7 +238,7 @@ namespace seltalor.GoodsFolder
                                 // as 4.29 with 2 decimal places. Converting that back gives 30.03,
                                 // so a round trip through both units can change the price.
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtRetailPrice.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtRetailPrice.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -249,7 +249,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtWholesalePrice.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtWholesalePrice.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -260,7 +260,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtPurchasePriceSingleSpec.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtPurchasePriceSingleSpec.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -272,7 +272,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtUDFPrice1.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice1.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -283,7 +283,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtUDFPrice2.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice2.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -294,7 +294,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtUDFPrice3.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice3.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -305,7 +305,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtUDFPrice4.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice4.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
 
@@ -317,7 +317,7 @@ namespace seltalor.GoodsFolder
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
-                                txtUDFPrice5.Text = Math.Round(deCalPrice, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                                txtUDFPrice5.Text = Math.Round(deCalPrice, MyClass.gVar.SysPara.PriceDP).ToString();
                             }
                         }
                     }
@@ -396,42 +396,42 @@ namespace seltalor.GoodsFolder
                     // 自动使用小单位*转换率
                     if (mlstSpecSource[i].PurchasePrice != null && mlstSpecSource[i].PurchasePrice.Length > 0)
                     {
-                        mlstSpecSource[i].PurchasePriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].PurchasePrice) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].PurchasePriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].PurchasePrice) * deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].RetailPrice != null && mlstSpecSource[i].RetailPrice.Length > 0)
                     {
-                        mlstSpecSource[i].RetailPriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].RetailPrice) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].RetailPriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].RetailPrice) * deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].WholeSalePrice != null && mlstSpecSource[i].WholeSalePrice.Length > 0)
                     {
-                        mlstSpecSource[i].WholeSalePriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].WholeSalePrice) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].WholeSalePriceBigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].WholeSalePrice) * deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice1 != null && mlstSpecSource[i].UDFPrice1.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice1BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice1) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice1BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice1) * deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice2 != null && mlstSpecSource[i].UDFPrice2.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice2BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice2) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice2BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice2) * deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice3 != null && mlstSpecSource[i].UDFPrice3.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice3BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice3) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice3BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice3) * deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice4 != null && mlstSpecSource[i].UDFPrice4.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice4BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice4) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice4BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice4) * deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice5 != null && mlstSpecSource[i].UDFPrice5.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice5BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice5) * deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice5BigUnit = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice5) * deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
                 }
             }
@@ -465,42 +465,42 @@ namespace seltalor.GoodsFolder
                     // 自动使用大单位/转换率
                     if (mlstSpecSource[i].PurchasePriceBigUnit != null && mlstSpecSource[i].PurchasePriceBigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].PurchasePrice = Math.Round(decimal.Parse(mlstSpecSource[i].PurchasePriceBigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].PurchasePrice = Math.Round(decimal.Parse(mlstSpecSource[i].PurchasePriceBigUnit) / deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].RetailPriceBigUnit != null && mlstSpecSource[i].RetailPriceBigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].RetailPrice = Math.Round(decimal.Parse(mlstSpecSource[i].RetailPriceBigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].RetailPrice = Math.Round(decimal.Parse(mlstSpecSource[i].RetailPriceBigUnit) / deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].WholeSalePriceBigUnit != null && mlstSpecSource[i].WholeSalePriceBigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].WholeSalePrice = Math.Round(decimal.Parse(mlstSpecSource[i].WholeSalePriceBigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].WholeSalePrice = Math.Round(decimal.Parse(mlstSpecSource[i].WholeSalePriceBigUnit) / deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice1BigUnit != null && mlstSpecSource[i].UDFPrice1BigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice1 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice1BigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice1 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice1BigUnit) / deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice2BigUnit != null && mlstSpecSource[i].UDFPrice2BigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice2 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice2BigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice2 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice2BigUnit) / deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice3BigUnit != null && mlstSpecSource[i].UDFPrice3BigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice3 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice3BigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice3 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice3BigUnit) / deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice4BigUnit != null && mlstSpecSource[i].UDFPrice4BigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice4 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice4BigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice4 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice4BigUnit) / deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
 
                     if (mlstSpecSource[i].UDFPrice5BigUnit != null && mlstSpecSource[i].UDFPrice5BigUnit.Length > 0)
                     {
-                        mlstSpecSource[i].UDFPrice5 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice5BigUnit) / deTemp, MyClass.gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        mlstSpecSource[i].UDFPrice5 = Math.Round(decimal.Parse(mlstSpecSource[i].UDFPrice5BigUnit) / deTemp, MyClass.gVar.SysPara.PriceDP).ToString();
                     }
                 }
             }
@@ -550,8 +550,8 @@ namespace seltalor.GoodsFolder
 
                     // Two copies are stored for the same picture: a small one and a big one,
                     // selected by GetPicData's last argument.
-                    mlstSpecSource[intRow].bytesPicSmall = GetPicData(imgOriginal, strFileName,false);
-                    mlstSpecSource[intRow].bytesPicBig = GetPicData(imgOriginal, strFileName, true);
+                    mlstSpecSource[intRow].bytesPicSmall = MyClass.gFun.GetPicData(imgOriginal, strFileName,false);
+                    mlstSpecSource[intRow].bytesPicBig = MyClass.gFun.GetPicData(imgOriginal, strFileName, true);
 
                     // ExistedPic = 1 together with NeedToSavePic marks the row's picture to be
                     // written when the product is saved.

@@ -267,9 +267,9 @@ namespace seltalor.GoodsFolder
                                     // Values are rounded to the system's decimal places for
                                     // quantity, price and amount, e.g. 12.3456 with 2 quantity
                                     // places shows as 12.35.
-                                    mlstInitial[i].InitialQty = Math.Round(decimal.Parse(drTemp["initial_qty"].ToString()), gVar.gSysParas.QtyDecimalPlaces).ToString();
-                                    mlstInitial[i].UnitCost = Math.Round(decimal.Parse(drTemp["initial_unit_cost"].ToString()), gVar.gSysParas.PriceDecimalPlaces).ToString();
-                                    mlstInitial[i].Amount = Math.Round(decimal.Parse(drTemp["initial_amount"].ToString()), gVar.gSysParas.AmountDecimalPlaces).ToString();
+                                    mlstInitial[i].InitialQty = Math.Round(decimal.Parse(drTemp["initial_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
+                                    mlstInitial[i].UnitCost = Math.Round(decimal.Parse(drTemp["initial_unit_cost"].ToString()), gVar.SysPara.PriceDP).ToString();
+                                    mlstInitial[i].Amount = Math.Round(decimal.Parse(drTemp["initial_amount"].ToString()), gVar.SysPara.AmountDP).ToString();
                                     if (strSmallUnitName != null)
                                     {
                                         mlstInitial[i].UnitName = strSmallUnitName;
@@ -367,9 +367,9 @@ namespace seltalor.GoodsFolder
                         {
                             init.UnitName = strSmallUnitName;
                         }
-                        init.InitialQty = Math.Round(decimal.Parse(drTemp["initial_qty"].ToString()), gVar.gSysParas.QtyDecimalPlaces).ToString();
-                        init.UnitCost = Math.Round(decimal.Parse(drTemp["initial_unit_cost"].ToString()), gVar.gSysParas.PriceDecimalPlaces).ToString();
-                        init.Amount = Math.Round(decimal.Parse(drTemp["initial_amount"].ToString()), gVar.gSysParas.AmountDecimalPlaces).ToString();
+                        init.InitialQty = Math.Round(decimal.Parse(drTemp["initial_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
+                        init.UnitCost = Math.Round(decimal.Parse(drTemp["initial_unit_cost"].ToString()), gVar.SysPara.PriceDP).ToString();
+                        init.Amount = Math.Round(decimal.Parse(drTemp["initial_amount"].ToString()), gVar.SysPara.AmountDP).ToString();
                         init.GoodsLocation = drTemp["location"].ToString();
                         if (drTemp["location"] != null)
                         {
@@ -411,8 +411,8 @@ namespace seltalor.GoodsFolder
                         decAvgUnitCost = 0;
                     }
 
-                    mlstSpecSource[i].InitialTotalQty = Math.Round(decInitialTotalQty, gVar.gSysParas.QtyDecimalPlaces).ToString();
-                    mlstSpecSource[i].AvgUnitCost = Math.Round(decAvgUnitCost, gVar.gSysParas.PriceDecimalPlaces).ToString();
+                    mlstSpecSource[i].InitialTotalQty = Math.Round(decInitialTotalQty, gVar.SysPara.QtyDP).ToString();
+                    mlstSpecSource[i].AvgUnitCost = Math.Round(decAvgUnitCost, gVar.SysPara.PriceDP).ToString();
                     mlstSpecSource[i].GoodsAllLocation = strTmpAllGoodsLocation;
 
                     // The reader has already been closed and set to null above, so this block does
@@ -458,7 +458,7 @@ namespace seltalor.GoodsFolder
                 mstrCurCategoryName = null;
 
                 //是否显示条码列
-                if (gVar.gSysParas.EnabledBarcode)
+                if (gVar.SysPara.EnabledBarcode)
                 {
                     txtBarcode.Visibility = Visibility.Visible;
                     chkAutoGenBarcode.Visibility = Visibility.Visible;
@@ -495,7 +495,7 @@ namespace seltalor.GoodsFolder
                 grdSpecs.Columns[3].Visibility = Visibility.Collapsed;
 
                 //初始化库存资料界面
-                if (gVar.gSysParas.EnabledGoodsLocation)
+                if (gVar.SysPara.EnabledGoodsLocation)
                 {
                     txtTitleOfInitialData.Text = gFun.ReadTextFromLanguage("10626"); //"初始化库存." & str商品单位	
                     // Column 5 of the single-variant grid and column

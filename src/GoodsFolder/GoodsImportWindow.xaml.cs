@@ -66,7 +66,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 //一单双位
-                if (gVar.gSysParas.EnabledDoubleUnits)
+                if (gVar.SysPara.EnabledDoubleUnits)
                 {
                     this.chkDoubleUnits.Visibility = Visibility.Visible;
                 }
@@ -362,7 +362,7 @@ namespace seltalor.GoodsFolder
                 sheets = oExceWorkbook.Worksheets;
                 oSheet = (Worksheet)sheets.get_Item(1);  //第一个Sheet
                 //2.1 条码列
-                if (gVar.gSysParas.EnabledBarcode)
+                if (gVar.SysPara.EnabledBarcode)
                 {
                     oSheet.Range["B:B", missing].EntireColumn.Hidden = false;
                 }
@@ -417,33 +417,33 @@ namespace seltalor.GoodsFolder
 
                 //2.4 处理自定义
                 oSheet.Range["W:AA", missing].EntireColumn.Hidden = true;
-                if (gVar.gSysParas.EnabledGoodsUDF)
+                if (gVar.SysPara.EnabledGoodsUDF)
                 {
-                    if (gVar.gSysParas.EnabledGoodsUDF1)
+                    if (gVar.SysPara.EnabledGoodsUDF1)
                     {
                         oSheet.Range["W:W", missing].EntireColumn.Hidden = false;
-                        oSheet.Cells[4, "W"].value = gVar.gSysParas.GoodsUDFName1;
+                        oSheet.Cells[4, "W"].value = gVar.SysPara.GoodsUDFName1;
                     }
 
-                    if (gVar.gSysParas.EnabledGoodsUDF2)
+                    if (gVar.SysPara.EnabledGoodsUDF2)
                     {
                         oSheet.Range["X:X", missing].EntireColumn.Hidden = false;
-                        oSheet.Cells[4, "X"].value = gVar.gSysParas.GoodsUDFName2;
+                        oSheet.Cells[4, "X"].value = gVar.SysPara.GoodsUDFName2;
                     }
-                    if (gVar.gSysParas.EnabledGoodsUDF3)
+                    if (gVar.SysPara.EnabledGoodsUDF3)
                     {
                         oSheet.Range["Y:Y", missing].EntireColumn.Hidden = false;
-                        oSheet.Cells[4, "Y"].value = gVar.gSysParas.GoodsUDFName3;
+                        oSheet.Cells[4, "Y"].value = gVar.SysPara.GoodsUDFName3;
                     }
-                    if (gVar.gSysParas.EnabledGoodsUDF4)
+                    if (gVar.SysPara.EnabledGoodsUDF4)
                     {
                         oSheet.Range["Z:Z", missing].EntireColumn.Hidden = false;
-                        oSheet.Cells[4, "Z"].value = gVar.gSysParas.GoodsUDFName4;
+                        oSheet.Cells[4, "Z"].value = gVar.SysPara.GoodsUDFName4;
                     }
-                    if (gVar.gSysParas.EnabledGoodsUDF5)
+                    if (gVar.SysPara.EnabledGoodsUDF5)
                     {
                         oSheet.Range["AA:AA", missing].EntireColumn.Hidden = false;
-                        oSheet.Cells[4, "AA"].value = gVar.gSysParas.GoodsUDFName5;
+                        oSheet.Cells[4, "AA"].value = gVar.SysPara.GoodsUDFName5;
                     }
                 }
                 //3.4 自动创建数据表格

@@ -51,7 +51,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (gVar.gSysParas.EnabledGoodsLocation)
+                if (gVar.SysPara.EnabledGoodsLocation)
                 {
                     // The location column appears only when goods locations are enabled
                     // system-wide.
@@ -162,8 +162,8 @@ namespace seltalor.GoodsFolder
 
                 // Totals are rounded only when written back, using the system decimal places for
                 // quantity and price.
-                mlstSpecSource[mintIndex].InitialTotalQty = Math.Round(decStockQty, gVar.gSysParas.QtyDecimalPlaces).ToString();
-                mlstSpecSource[mintIndex].AvgUnitCost = Math.Round(decAvgUnitCost, gVar.gSysParas.PriceDecimalPlaces).ToString();
+                mlstSpecSource[mintIndex].InitialTotalQty = Math.Round(decStockQty, gVar.SysPara.QtyDP).ToString();
+                mlstSpecSource[mintIndex].AvgUnitCost = Math.Round(decAvgUnitCost, gVar.SysPara.PriceDP).ToString();
                 mlstSpecSource[mintIndex].GoodsAllLocation  = strGoodsLocation;
                
 
@@ -294,9 +294,9 @@ namespace seltalor.GoodsFolder
 
                         if (string.Compare(mlstInitial[j].WarehouseID, strWarehouseID) == 0)
                         {
-                            mlstInitial[j].InitialQty = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].InitialQty), gVar.gSysParas.QtyDecimalPlaces).ToString();
-                            mlstInitial[j].UnitCost = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].UnitCost), gVar.gSysParas.PriceDecimalPlaces).ToString();
-                            mlstInitial[j].Amount = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].Amount), gVar.gSysParas.AmountDecimalPlaces).ToString();
+                            mlstInitial[j].InitialQty = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].InitialQty), gVar.SysPara.QtyDP).ToString();
+                            mlstInitial[j].UnitCost = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].UnitCost), gVar.SysPara.PriceDP).ToString();
+                            mlstInitial[j].Amount = Math.Round(decimal.Parse(mlstSpecSource[intIndex].colInitial[i].Amount), gVar.SysPara.AmountDP).ToString();
                             mlstInitial[j].GoodsLocation = mlstSpecSource[intIndex].colInitial[i].GoodsLocation;
                             break;
                         }
@@ -385,12 +385,12 @@ namespace seltalor.GoodsFolder
         private void txtUnitCost_KeyDown(object sender, KeyEventArgs e)
         {
             // Typing is limited to decimals with the system's price decimal places.
-            e.Handled = MyClass.gFun.AllowTextBoxDecimal(sender, e, gVar.gSysParas.PriceDecimalPlaces, false);
+            e.Handled = MyClass.gFun.AllowTextBoxDecimal(sender, e, gVar.SysPara.PriceDP, false);
         }
 
         private void txtQty_KeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = MyClass.gFun.AllowTextBoxDecimal(sender, e, gVar.gSysParas.QtyDecimalPlaces, false);
+            e.Handled = MyClass.gFun.AllowTextBoxDecimal(sender, e, gVar.SysPara.QtyDP, false);
         }
 
         private void txtQty_TextChanged(object sender, TextChangedEventArgs e)

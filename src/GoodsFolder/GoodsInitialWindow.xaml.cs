@@ -97,7 +97,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (gVar.gSysParas.EnabledGoodsLocation == true)
+                if (gVar.SysPara.EnabledGoodsLocation == true)
                 {
                     this.Title = gFun.ReadTextFromLanguage("10626");
                     this.grdInitialStock.Columns[5].Visibility = Visibility.Visible;
@@ -184,7 +184,7 @@ namespace seltalor.GoodsFolder
                 {
                     // When locations are disabled, strLocation stays empty. @location is still
                     // added below but the SQL does not reference it.
-                    if (gVar.gSysParas.EnabledGoodsLocation == true)
+                    if (gVar.SysPara.EnabledGoodsLocation == true)
                     {
                         strLocation = mlstInitial[i].GoodsLocation;
                         if (strLocation == null)
@@ -200,14 +200,14 @@ namespace seltalor.GoodsFolder
                         strSQL = "update goods_initial set initial_qty=@initial_qty,initial_qty_small_unit=@initial_qty"
                                                         + ",initial_unit_cost=@unit_cost"
                                                         + ",initial_amount=@amount";
-                        if (gVar.gSysParas.EnabledGoodsLocation == true)
+                        if (gVar.SysPara.EnabledGoodsLocation == true)
                             strSQL += ",location=@location";
                         strSQL += " where row_id=" + strSQLExisted;
                     }
                     else
                     {
                         strSQL = "insert into goods_initial(owner_id,goods_id,warehouse_id,initial_qty,initial_qty_small_unit,initial_unit_cost,initial_amount";
-                        if (gVar.gSysParas.EnabledGoodsLocation == true)
+                        if (gVar.SysPara.EnabledGoodsLocation == true)
                             strSQL += ",location";
                         strSQL += ") values(" + gVar.gstrOwnerID
                                           + "," + mstrGoodsID
@@ -216,7 +216,7 @@ namespace seltalor.GoodsFolder
                                           + ",@initial_qty"
                                           + ",@unit_cost"
                                           + ",@amount";
-                        if (gVar.gSysParas.EnabledGoodsLocation == true)
+                        if (gVar.SysPara.EnabledGoodsLocation == true)
                             strSQL += ",@location";
                         strSQL += ")";
                     }
@@ -388,9 +388,9 @@ namespace seltalor.GoodsFolder
                     {
                         if (string.Compare(mlstInitial[iRow].WarehouseID, strWarehouseID) == 0)
                         {
-                            mlstInitial[iRow].InitialQty = Math.Round(decimal.Parse(myReader["initial_qty"].ToString()), gVar.gSysParas.QtyDecimalPlaces).ToString();
-                            mlstInitial[iRow].UnitCost = Math.Round(decimal.Parse(myReader["initial_unit_cost"].ToString()), gVar.gSysParas.PriceDecimalPlaces).ToString();
-                            mlstInitial[iRow].Amount = Math.Round(decimal.Parse(myReader["initial_amount"].ToString()), gVar.gSysParas.AmountDecimalPlaces).ToString();
+                            mlstInitial[iRow].InitialQty = Math.Round(decimal.Parse(myReader["initial_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
+                            mlstInitial[iRow].UnitCost = Math.Round(decimal.Parse(myReader["initial_unit_cost"].ToString()), gVar.SysPara.PriceDP).ToString();
+                            mlstInitial[iRow].Amount = Math.Round(decimal.Parse(myReader["initial_amount"].ToString()), gVar.SysPara.AmountDP).ToString();
                             mlstInitial[iRow].GoodsLocation = myReader["location"].ToString();
                             break;
                         }
@@ -482,12 +482,12 @@ namespace seltalor.GoodsFolder
 
         private void txtUnitCost_KeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.gSysParas.PriceDecimalPlaces, false);
+            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.SysPara.PriceDP, false);
         }
 
         private void txtQty_KeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.gSysParas.QtyDecimalPlaces, false);
+            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.SysPara.QtyDP, false);
         }
 
 

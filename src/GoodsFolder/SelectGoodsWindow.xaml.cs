@@ -34,19 +34,10 @@ namespace seltalor.GoodsFolder
         /// </summary>
         int mintCurLevelID = -1;
         string mstrAllCategoryID;
+        // Message id of the screen that opened the window (its own gConst id, e.g. 1 quotation,
+        // 10/11 sales bill/return, 33 customer specific prices, 352 stock count); the goods are
+        // handed to that screen by its type, see AddGoods.
         int mintCurOPObject;
-        /*
-            10  指定Sq,Sqt,Smt
-             1  指定SaleOrder
-             2  指定销售单
-             3  指定客户专场价格
-             4  指定采购入库单
-             5  指定采购订单
-             6  指定调拨单
-             7  指定盘点单
-             8  内部入库单
-            9  内部出库单            
-         */
         UserControl moFromUC;
         /// <summary>
         /// This stays true until Window_Loaded runs. Until then the combo SelectionChanged handlers
@@ -85,7 +76,7 @@ namespace seltalor.GoodsFolder
                 InitCtrls();
                 // This fills the page-size combo. Its SelectionChanged event is ignored at this
                 // point because mblnFirstTimeLoad is already true after InitVar.
-                sysFun.cboLoadPaging(cboRowsOfEachPage, 0);
+                sysFun.cboLoadPaging(cboRowsOfEachPage, "10", 100);
                 // Both visibility methods index grd.Columns, so they must run after
                 // InitializeComponent has built the columns.
                 SetVisibleForBigUnit();
@@ -102,7 +93,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 //条码的显示隐藏
-                if (gVar.gSysParas.EnabledBarcode)
+                if (gVar.SysPara.EnabledBarcode)
                 {
                     grd.Columns[GRID_INDEX_BARCODE].Visibility = Visibility.Visible;
                 }
@@ -113,10 +104,10 @@ namespace seltalor.GoodsFolder
 
                 //自定义列
                 int intColIndex = GRID_INDEX_CUSTOM_GOODS_PROPERTY;//UDF1是第13个字段，从第13个开始循环
-                if (gVar.gSysParas.EnabledGoodsUDF1)
+                if (gVar.SysPara.EnabledGoodsUDF1)
                 {
                     grd.Columns[intColIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intColIndex].Header = gVar.gSysParas.GoodsUDFName1;
+                    grd.Columns[intColIndex].Header = gVar.SysPara.GoodsUDFName1;
                 }
                 else
                 {
@@ -124,10 +115,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColIndex += 1;
 
-                if (gVar.gSysParas.EnabledGoodsUDF2)
+                if (gVar.SysPara.EnabledGoodsUDF2)
                 {
                     grd.Columns[intColIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intColIndex].Header = gVar.gSysParas.GoodsUDFName2;
+                    grd.Columns[intColIndex].Header = gVar.SysPara.GoodsUDFName2;
                 }
                 else
                 {
@@ -135,10 +126,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColIndex += 1;
 
-                if (gVar.gSysParas.EnabledGoodsUDF3)
+                if (gVar.SysPara.EnabledGoodsUDF3)
                 {
                     grd.Columns[intColIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intColIndex].Header = gVar.gSysParas.GoodsUDFName3;
+                    grd.Columns[intColIndex].Header = gVar.SysPara.GoodsUDFName3;
                 }
                 else
                 {
@@ -146,10 +137,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColIndex += 1;
 
-                if (gVar.gSysParas.EnabledGoodsUDF4)
+                if (gVar.SysPara.EnabledGoodsUDF4)
                 {
                     grd.Columns[intColIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intColIndex].Header = gVar.gSysParas.GoodsUDFName4;
+                    grd.Columns[intColIndex].Header = gVar.SysPara.GoodsUDFName4;
                 }
                 else
                 {
@@ -157,10 +148,10 @@ namespace seltalor.GoodsFolder
                 }
                 intColIndex += 1;
 
-                if (gVar.gSysParas.EnabledGoodsUDF5)
+                if (gVar.SysPara.EnabledGoodsUDF5)
                 {
                     grd.Columns[intColIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intColIndex].Header = gVar.gSysParas.GoodsUDFName5;
+                    grd.Columns[intColIndex].Header = gVar.SysPara.GoodsUDFName5;
                 }
                 else
                 {
@@ -265,10 +256,10 @@ namespace seltalor.GoodsFolder
                     ",goods_pic.small_pic,tblsmall_unit.unit_name as small_unit_name,tblbig_unit.unit_name as big_unit_name, " +
                     "FORMAT(goods.initial_qty+ifnull((select sum(stock_io.qty_small_unit) from stock_io " +
                     "where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id),0) ," +
-                    gVar.gSysParas.QtyDecimalPlaces.ToString() + ")" +
+                    gVar.SysPara.QtyDP.ToString() + ")" +
                     " as  inventory_small_unit, if(enabled_double_units=0,1,0) as" +
                     " updated_qty_big_unit,if(enabled_double_units=0,null,CONCAT_WS('','1',tblbig_unit.unit_name,'=',FORMAT(unit_conversion_rate," +
-                    gVar.gSysParas.ConversationRateDecimalPlaces.ToString() + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
+                    gVar.SysPara.ConversationRateDP.ToString() + "),tblsmall_unit.unit_name)) as new_unit_conversion_rate," +
                     "tblsmall_unit.unit_name as small_unit_name,tblbig_unit.unit_name as big_unit_name," +
                     "purchase_price_big_unit,"+
                     "\tretail_price_big_unit,wholesale_price_big_unit ";
@@ -568,10 +559,8 @@ namespace seltalor.GoodsFolder
                 }
                 else
                 {
-                    System.Data.DataRowView drv = cboRowsOfEachPage.SelectedItem as DataRowView;
-                    // The combo rows come from cboLoadPaging, and rows_of_show must hold an
-                    // integer. A size of 0 would make the division in ShowGoodsForPaging throw.
-                    mintPageSize = int.Parse(drv["rows_of_show"].ToString());
+                    // The combo rows come from cboLoadPaging; their id is the page size.
+                    mintPageSize = int.Parse(cboRowsOfEachPage.SelectedValue.ToString());
                 }
                 RefreshDatagrid(blnNeedGetTotalRec:false);
             }
@@ -613,16 +602,26 @@ namespace seltalor.GoodsFolder
         }
 
         /// <summary>
-        /// intOPObject picks which form type moFromUC is cast to in AddGoods; the codes are listed
-        /// next to mintCurOPObject. Only codes 3 and 7 show the "add all" button, and only those
-        /// two are handled in btnAddSearchResult_Click.
+        /// Form used by PO: the caller's message id and the search keywords.
         /// </summary>
-        public void ReceiveData(UserControl oFromUC, int intOPObject, string strKeywords=null, string strWarehouseID=null)
+        public void ReceiveData(UserControl oFromUC, int intMsgID, string strKeywords = null, string strWarehouseID = null)
+        {
+            ReceiveData(oFromUC, intMsgID, 0, strKeywords, strWarehouseID);
+        }
+
+        /// <summary>
+        /// oFromUC is the screen the chosen goods are handed to through its AddToCart; intMsgID
+        /// is the caller's message id (kept in mintCurOPObject). The row count and the customer
+        /// arguments the sales screens pass are accepted, the window does not use them. Only
+        /// customer specific prices and stock count show the "add all" button.
+        /// </summary>
+        public void ReceiveData(UserControl oFromUC, int intMsgID, int intTotalRows, string strKeywords = null, string strWarehouseID = null,
+            string strCustomerID = null, string strCustomerName = null, int intCustomerIsReserved = 0)
         {
             try
             {
-                mintCurOPObject = intOPObject;
-                if (intOPObject == 7 || intOPObject == 3)//盘点单
+                mintCurOPObject = intMsgID;
+                if (oFromUC is seltalor.Inventory.InventoryAdjustment || oFromUC is seltalor.Settings.CustomerSpecificPrice)//盘点单
                 {
                     btnAddAll.Visibility = Visibility.Visible;
                 }
@@ -655,45 +654,53 @@ namespace seltalor.GoodsFolder
             bool blnAllOK = false;
             try
             {
-                // moFromUC must be the form type that matches this code, or the cast throws and is
-                // caught below. An unknown code returns without adding anything and without a
-                // tooltip.
-                switch (mintCurOPObject)
+                // The goods go to the screen that opened the window. Any other screen returns
+                // without adding anything and without a tooltip.
+                if (moFromUC is Qtn)
                 {
-                    case 10:
-                        blnAllOK = ((Sq)moFromUC).AddToCart(strGoodsID);
-                        break;
-                    case 1:
-                        blnAllOK = ((SaleOrder)moFromUC).AddToCart(strGoodsID);
-                        break;
-                    case 2:
-                        blnAllOK = ((SaleBill)moFromUC).AddToCart(strGoodsID);
-                        break;
-                    case 3:
-                         // A single add passes true for these flags; the bulk add in
-                         // btnAddSearchResult_Click passes false for the same call.
-                         blnAllOK = ((ExclusivePrice)moFromUC).AddToCart(strGoodsID, true, true);
-                        break;
-                    case 4:
-                        blnAllOK = ((seltalor.Purchase.PI)moFromUC).AddToCart(strGoodsID);
-                        break;
-                   case 5:
-                        blnAllOK = ((seltalor.Purchase.PO)moFromUC).AddToCart(strGoodsID);
-                        break;
-                    case 6:
-                        blnAllOK = ((seltalor.Inventory.GoodsTransfer)moFromUC).AddToCart(strGoodsID);
-                        break;
-                    case 7:
-                        blnAllOK = ((seltalor.Inventory.StockCount)moFromUC).AddToCart(strGoodsID, true);
-                        break;
-                    case 8:
-                        blnAllOK = ((seltalor.Inventory.InternalStockIn)moFromUC).AddToCart(strGoodsID);
-                        break;
-                    case 9:
-                        blnAllOK = ((seltalor.Inventory.InternalStockOut)moFromUC).AddToCart(strGoodsID);
-                        break;
-                    default:
-                        return;
+                    blnAllOK = ((Qtn)moFromUC).AddToCart(strGoodsID);
+                }
+                else if (moFromUC is SaleOrder)
+                {
+                    blnAllOK = ((SaleOrder)moFromUC).AddToCart(strGoodsID);
+                }
+                else if (moFromUC is Invoice)
+                {
+                    blnAllOK = ((Invoice)moFromUC).AddToCart(strGoodsID);
+                }
+                else if (moFromUC is seltalor.Settings.CustomerSpecificPrice)
+                {
+                    // A single add passes true for these flags; the bulk add in
+                    // btnAddSearchResult_Click passes false for the same call.
+                    blnAllOK = ((seltalor.Settings.CustomerSpecificPrice)moFromUC).AddToCart(strGoodsID, true, true);
+                }
+                else if (moFromUC is PurchaseReceipt)
+                {
+                    blnAllOK = ((PurchaseReceipt)moFromUC).AddToCart(strGoodsID);
+                }
+                else if (moFromUC is PO)
+                {
+                    blnAllOK = ((PO)moFromUC).AddToCart(strGoodsID);
+                }
+                else if (moFromUC is seltalor.Inventory.InventoryTransfer)
+                {
+                    blnAllOK = ((seltalor.Inventory.InventoryTransfer)moFromUC).AddToCart(strGoodsID);
+                }
+                else if (moFromUC is seltalor.Inventory.InventoryAdjustment)
+                {
+                    blnAllOK = ((seltalor.Inventory.InventoryAdjustment)moFromUC).AddToCart(true, strGoodsID);
+                }
+                else if (moFromUC is seltalor.Inventory.InternalGoodsReceipt)
+                {
+                    blnAllOK = ((seltalor.Inventory.InternalGoodsReceipt)moFromUC).AddToCart(strGoodsID);
+                }
+                else if (moFromUC is seltalor.Inventory.InternalGoodsIssue)
+                {
+                    blnAllOK = ((seltalor.Inventory.InternalGoodsIssue)moFromUC).AddToCart(strGoodsID);
+                }
+                else
+                {
+                    return;
                 }
 
                 if (blnAllOK)
@@ -855,16 +862,13 @@ namespace seltalor.GoodsFolder
                     {
                         strGoodsID = this.mDataSetGoods.Tables[0].Rows[intRow]["goods_id"].ToString();
                         //分别执行每个窗体的专场价格的函数。
-                        switch (mintCurOPObject)
+                        if (moFromUC is seltalor.Settings.CustomerSpecificPrice)
                         {
-                            case 3:
-                                blnAllOK = ((ExclusivePrice)moFromUC).AddToCart(strGoodsID, false, false);
-                                break;
-                            case 7://增加盘点单
-                                blnAllOK = ((seltalor.Inventory.StockCount)moFromUC).AddToCart(strGoodsID, false);
-                                break;
-                            default:
-                                break;
+                            blnAllOK = ((seltalor.Settings.CustomerSpecificPrice)moFromUC).AddToCart(strGoodsID, false, false);
+                        }
+                        else if (moFromUC is seltalor.Inventory.InventoryAdjustment)//增加盘点单
+                        {
+                            blnAllOK = ((seltalor.Inventory.InventoryAdjustment)moFromUC).AddToCart(true, strGoodsID);
                         }
 
                         // The loop stops at the first add that fails. blnAllOK is then false, so
@@ -892,15 +896,9 @@ namespace seltalor.GoodsFolder
                 Mouse.OverrideCursor = null;
                 if (blnAllOK)
                 {
-                    switch (mintCurOPObject)
+                    if (moFromUC is seltalor.Settings.CustomerSpecificPrice)
                     {
-                        case 3:
-                            ((ExclusivePrice)moFromUC).ShowGoodsForPaging(1);//显示专场价格窗口的第一页
-                            break;
-                        case 7://增盘点单
-                            break;
-                        default:
-                            break;
+                        ((seltalor.Settings.CustomerSpecificPrice)moFromUC).ShowPaging(1);//显示专场价格窗口的第一页
                     }
                     MessageBox.Show(gFun.ReadTextFromLanguage("30085"));
                 }

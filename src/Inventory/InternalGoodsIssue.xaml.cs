@@ -618,7 +618,7 @@ namespace seltalor.Inventory
 
                         // Leaving the batch box creates the batch record if it does not yet exist,
                         // even before the voucher is saved.
-                        text2 = sysFun.InsertAndGetBatchID(mcolGoodsChose[num].GoodsID, text4);
+                        text2 = sysFun.InsertAndGetBatchID(mcolGoodsChose[num].GoodsID, text4, true);
                         mcolGoodsChose[num].BatchID = text2;
                         mcolGoodsChose[num].BatchNo = text4;
                         if (!gVar.SysPara.EnabledBatchNo || text2 == null || text2.Length <= 0)

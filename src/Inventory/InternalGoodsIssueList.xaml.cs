@@ -218,7 +218,7 @@ namespace seltalor.Inventory
                     String strOwnerIDList;
                     strSql = "select GROUP_CONCAT(distinct goods_id SEPARATOR ',') from stock_io " +
                       " where owner_id=" + gVar.gstrOwnerID +
-                      " and voucher_type_id=" + ((int)VOUCHER_TYPE_ID.VOUCHER_TYPE_ID_INTERNAL_STOCK_OUT).ToString();
+                      " and voucher_type_id=" + (gConst.DOC_TYPE_IGI).ToString();
 
                     if (strVoucherDateFrom != null)
                     {
@@ -264,7 +264,7 @@ namespace seltalor.Inventory
                 // cost_new is added only when the user can view cost, and the cost total further
                 // down is guarded by the same check, so the column is never summed when it is
                 // absent from the result.
-                strSqlQuery += (MyClass.sysFun.CanViewCost()) ? ",(select round(sum(avg_unit_cost_su*abs(qty_small_unit))," + gVar.SysPara.AmountDP + ") from stock_io where stock_io.owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + ((int)VOUCHER_TYPE_ID.VOUCHER_TYPE_ID_INTERNAL_STOCK_OUT).ToString() +
+                strSqlQuery += (MyClass.sysFun.CanViewCost()) ? ",(select round(sum(avg_unit_cost_su*abs(qty_small_unit))," + gVar.SysPara.AmountDP + ") from stock_io where stock_io.owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + (gConst.DOC_TYPE_IGI).ToString() +
                     " and stock_io.voucher_id=internal_stockout.row_id) as cost_new " : "";
 
                 strSqlQuery += (MyClass.sysFun.CanViewCost()) ? "," + gFun.SngQuote(gVar.PrimaryCurrency.CurrencySymbol) + " as currency_symbol_new " +
@@ -289,7 +289,7 @@ namespace seltalor.Inventory
                 // The stock_io condition here turns the stock_io left join into an inner one, so a
                 // voucher with no internal stock-out lines never appears in the list.
                 strSqlQuery += " where internal_stockout.owner_id=" + gVar.gstrOwnerID +
-                    " and stock_io.voucher_type_id=" + ((int)VOUCHER_TYPE_ID.VOUCHER_TYPE_ID_INTERNAL_STOCK_OUT).ToString();
+                    " and stock_io.voucher_type_id=" + (gConst.DOC_TYPE_IGI).ToString();
 
 
                 strKeywords = txtKeywords.Text.Trim().ToLower();

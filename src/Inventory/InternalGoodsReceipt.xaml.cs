@@ -254,7 +254,7 @@ namespace seltalor.Inventory
             // view history can not void
             if (gVar.gUser.ItemReturnAdd == 1 || gVar.gUser.ItemReturnEdit == 1 || gVar.gUser.IsAdmin == 1)
             {
-                if (intOPType != gVar.OP_TYPE.OP_VIEW_HISTORY)
+                if (intOPType != gConst.OP_TYPE_VIEW)
                 {
                     blnCanVoid = true;
                 }
@@ -288,7 +288,7 @@ namespace seltalor.Inventory
                 {
                     btnSave.Visibility = Visibility.Visible;
 
-                    if (intOPType == gVar.OP_TYPE.OP_ADD)
+                    if (intOPType == gConst.OP_TYPE_ADD)
                     {
                         btnSaveAndNew.Visibility = Visibility.Visible;
                     }
@@ -339,7 +339,7 @@ namespace seltalor.Inventory
                 // new button visible
                 if (gVar.gUser.ItemReturnAdd == 1 || gVar.gUser.IsAdmin == 1)
                 {
-                    if (intOPType != gVar.OP_TYPE.OP_VIEW_HISTORY)
+                    if (intOPType != gConst.OP_TYPE_VIEW)
                     {
                         btnNew.Visibility = Visibility.Visible;
                     }
@@ -542,7 +542,7 @@ namespace seltalor.Inventory
                     j = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
                 }
 
-                blnAdded = sysFun.AddItemToListFromDB(gVar.MsgID.MSG_INTERNAL_IN, mcolGoodsChose, strGoodsID, ref mintSN,
+                blnAdded = sysFun.AddItemToListFromDB(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, mcolGoodsChose, strGoodsID, ref mintSN,
                     null, gVar.PrimaryCurrency, grd, null, chkShowInventory.IsChecked == true, false, blnIsFromPopup, 
                     j, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1);
 
@@ -766,7 +766,7 @@ namespace seltalor.Inventory
 
                 GoodsFolder.SelectGoodsWindow oGoodsWindow = new GoodsFolder.SelectGoodsWindow();
                 oGoodsWindow.Owner = System.Windows.Window.GetWindow(this) as MainWindow;
-                oGoodsWindow.ReceiveData(this, gVar.MsgID.MSG_INTERNAL_IN, intTotalGoodsSelected, strKeywords, strWarehouseID);
+                oGoodsWindow.ReceiveData(this, gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, intTotalGoodsSelected, strKeywords, strWarehouseID);
 
                 oGoodsWindow.ShowDialog();
 
@@ -817,7 +817,7 @@ namespace seltalor.Inventory
                 {
                     GoodsFolder.SelectBatchNoWindow oWindow = new GoodsFolder.SelectBatchNoWindow();
                     oWindow.Owner = Window.GetWindow(this) as MainWindow;
-                    oWindow.ReceiveData(this, gVar.MsgID.MSG_INTERNAL_IN, j, mcolGoodsChose[j]);
+                    oWindow.ReceiveData(this, gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, j, mcolGoodsChose[j]);
 
                     oWindow.ShowDialog();
                 }
@@ -1074,7 +1074,7 @@ namespace seltalor.Inventory
                     if (mcolGoodsChose[i].SN.Equals(strSN))
                     {
                         // for edit ; new added rows will not be record
-                        if (mintOPType == gVar.OP_TYPE.OP_EDIT && mcolGoodsChose[i].GoodsID != null)
+                        if (mintOPType == gConst.OP_TYPE_EDIT && mcolGoodsChose[i].GoodsID != null)
                         {
                             mcolGoodsRemove.Add(mcolGoodsChose[i]);
                         }
@@ -1140,12 +1140,12 @@ namespace seltalor.Inventory
             {
                 switch (intOPType)
                 {
-                    case gVar.OP_TYPE.OP_ADD:
+                    case gConst.OP_TYPE_ADD:
                         spVoucherNo.Visibility = Visibility.Collapsed;
                         spTime.Visibility = Visibility.Collapsed;
                         break;
-                    case gVar.OP_TYPE.OP_EDIT:
-                    case gVar.OP_TYPE.OP_VIEW_HISTORY:
+                    case gConst.OP_TYPE_EDIT:
+                    case gConst.OP_TYPE_VIEW:
                         spVoucherNo.Visibility = Visibility.Visible;
                         spTime.Visibility = Visibility.Visible;
                         break;
@@ -1171,16 +1171,16 @@ namespace seltalor.Inventory
                 mstrID = strID;
                 mintOPType = intOPType;
 
-                EmployeeClass.cboLoadEmployee(cboReceivedFrom, gVar.MsgID.MSG_INTERNAL_IN, "EMPLOYEE", intOPType == gVar.OP_TYPE.OP_ADD, true);
+                EmployeeClass.cboLoadEmployee(cboReceivedFrom, gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, "EMPLOYEE", intOPType == gConst.OP_TYPE_ADD, true);
 
-                if (mintOPType == gVar.OP_TYPE.OP_ADD)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     dateVoucher.SelectedDate = System.DateTime.Now;
                     chkShowInventory.IsChecked = true;
 
                     sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows);
                 }
-                else if (mintOPType == gVar.OP_TYPE.OP_EDIT || mintOPType == gVar.OP_TYPE.OP_VIEW_HISTORY)
+                else if (mintOPType == gConst.OP_TYPE_EDIT || mintOPType == gConst.OP_TYPE_VIEW)
                 {
                     mstrID = strID;
 
@@ -1190,10 +1190,10 @@ namespace seltalor.Inventory
                     LoadBaseInfo(mstrID, false);
 
                     // Goods Detail
-                    sysFun.LoadDocDetailsFromDB(gVar.MsgID.MSG_INTERNAL_IN, mintOPType, ref mintSN, strID,
+                    sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, mintOPType, ref mintSN, strID,
                         gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false);
 
-                    if (mintOPType == gVar.OP_TYPE.OP_EDIT)
+                    if (mintOPType == gConst.OP_TYPE_EDIT)
                     {
                         // The change-detection baseline is taken right after loading, so NeedSave
                         // compares against the data as stored.
@@ -1225,7 +1225,7 @@ namespace seltalor.Inventory
                 string strSQL = null;
                 List<MySqlParameter> lstParams = new List<MySqlParameter>();
 
-                if (mintOPType == gVar.OP_TYPE.OP_ADD)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     // INSERT INTO table (field1, field2,...fieldN) VALUES (value1, value2,...valueN);
                     strSQL = "insert into internal_stockin(owner_id,voucher_no,voucher_date,description,total_qty,handled_by,created_by)value(" +
@@ -1310,9 +1310,9 @@ namespace seltalor.Inventory
 
             try
             {
-                int intIOType = gVar.INT_IO_TYPE.STOCKIN_INTERNAL;
+                int intIOType = gConst.DOC_TYPE_IGR;
 
-                if (mintOPType == gVar.OP_TYPE.OP_ADD)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     // detail
                     strSQL = "select row_id from internal_stockin where owner_id= " + gVar.gstrOwnerID + 
@@ -1329,7 +1329,7 @@ namespace seltalor.Inventory
                         return intResult;
                     }
                 }
-                else if(mintOPType == gVar.OP_TYPE.OP_EDIT)
+                else if(mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     strLastID = mstrID;
 
@@ -1380,11 +1380,11 @@ namespace seltalor.Inventory
                     // Rows with no GoodsID are blank placeholder rows and are never saved.
                     if (mcolGoodsChose[i].GoodsID == null) continue;
 
-                    if (mintOPType == gVar.OP_TYPE.OP_ADD)
+                    if (mintOPType == gConst.OP_TYPE_ADD)
                     {
                         blnNeedSave = true;
                     }
-                    else if (mintOPType == gVar.OP_TYPE.OP_EDIT)
+                    else if (mintOPType == gConst.OP_TYPE_EDIT)
                     {
                         // new added line but not reference
                         if (mcolGoodsChose[i].IsNewAdded)
@@ -1622,7 +1622,7 @@ namespace seltalor.Inventory
                     if (strGoodsID != null)
                     {
                         // goods not disabled
-                        AddToCart(strGoodsID, true, 1, false, gVar.IS_SMALL_UNIT_YES, false, -1, false, oBarCode);
+                        AddToCart(strGoodsID, true, 1, false, (int)gVar.IsUsingSU.SmallUnit, false, -1, false, oBarCode);
 
                         gFun.ScrollToEnd(scrMain);
                         UpdateTotalQty();
@@ -1739,9 +1739,9 @@ namespace seltalor.Inventory
             {
                 MainWindow oMainWindow = ((MainWindow)Window.GetWindow(this));
                 string strText = gFun.ReadTextFromLanguage("10504");
-                oMainWindow.TabIsOpened(gVar.MsgID.MSG_INTERNAL_IN).Header = strText;
+                oMainWindow.TabIsOpened(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT).Header = strText;
 
-                ReceiveData(gVar.OP_TYPE.OP_EDIT, mstrID);
+                ReceiveData(gConst.OP_TYPE_EDIT, mstrID);
             }
             catch (Exception ex)
             {
@@ -1773,9 +1773,9 @@ namespace seltalor.Inventory
                 // before print, we must check whether we have a default printer or not
                 // 在打印前，首先要确保有选择一部默认打印机
 
-                if (intPrintType == gVar.gintPrintNormal)
+                if (intPrintType == gConst.PRINT_TYPE_PRINT)
                 {
-                    string strActivePrinter = gVar.giniLocal.ReadString("active_printer", gVar.MsgID.MSG_INTERNAL_IN.ToString(), "");
+                    string strActivePrinter = gVar.giniLocal.ReadString("active_printer", gConst.MSG_ID_INTERNAL_GOODS_RECEIPT.ToString(), "");
 
                     if (strActivePrinter.Length <= 0)
                     {
@@ -1800,7 +1800,7 @@ namespace seltalor.Inventory
 
                 switch (mintOPType)
                 {
-                    case gVar.OP_TYPE.OP_ADD:
+                    case gConst.OP_TYPE_ADD:
                         if (gVar.gUser.ItemReturnAdd == 1 || gVar.gUser.IsAdmin == 1)
                         {
                             // Save is called with no success message and the wait cursor kept,
@@ -1820,7 +1820,7 @@ namespace seltalor.Inventory
                             }
 
                             // not normal print: switch to edit mode
-                            if (intPrintType != gVar.gintPrintNormal)
+                            if (intPrintType != gConst.PRINT_TYPE_PRINT)
                             {
                                 ChangeFromAddToEdit();
                                 strVoucherNo = txtVoucherNo.Text;
@@ -1837,7 +1837,7 @@ namespace seltalor.Inventory
                         }
 
                         break;
-                    case gVar.OP_TYPE.OP_EDIT:
+                    case gConst.OP_TYPE_EDIT:
                         if (gVar.gUser.ItemReturnEdit == 1 || gVar.gUser.IsAdmin == 1)
                         {
                             // current page need save?
@@ -1871,11 +1871,11 @@ namespace seltalor.Inventory
 
                 if (blnCancelPrintSetting)
                 {
-                    ExcelHelper.PrintDoc(gVar.MsgID.MSG_INTERNAL_IN, mcolGoodsOriginal, mstrID, intPrintType, null, strVoucherNo, false);
+                    ExcelHelper.PrintDoc(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, mcolGoodsOriginal, mstrID, intPrintType, null, strVoucherNo, false);
                 }
                 else
                 {
-                    ExcelHelper.PrintDoc(gVar.MsgID.MSG_INTERNAL_IN, mcolGoodsChose, mstrID, intPrintType, null, strVoucherNo, false);
+                    ExcelHelper.PrintDoc(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, mcolGoodsChose, mstrID, intPrintType, null, strVoucherNo, false);
                 }
             }
             catch (Exception ex)
@@ -1905,7 +1905,7 @@ namespace seltalor.Inventory
 
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, gVar.gintPrintPreview);
+            HandlePrint(sender, e, gConst.PRINT_TYPE_PREVIEW);
         }
 
         #endregion
@@ -1954,7 +1954,7 @@ namespace seltalor.Inventory
         {
             try
             {
-                HandlePrint(sender, e, gVar.gintPrintNormal);
+                HandlePrint(sender, e, gConst.PRINT_TYPE_PRINT);
             }
             catch (Exception ex)
             {
@@ -1972,7 +1972,7 @@ namespace seltalor.Inventory
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             MainWindow oMainWindow = (MainWindow)Window.GetWindow(this);
-            oMainWindow.OpenTab(sender, e, gVar.MsgID.MSG_INTERNAL_IN_QUERY_LIST, -1);
+            oMainWindow.OpenTab(sender, e, gConst.MSG_ID_INTERNAL_STOCK_IN_LIST, -1);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
@@ -1980,7 +1980,7 @@ namespace seltalor.Inventory
             Settings.PrinterSetupWindow oWindow = new Settings.PrinterSetupWindow();
             oWindow.Owner = Window.GetWindow(this) as MainWindow;
 
-            oWindow.ReceiverData(gVar.MsgID.MSG_INTERNAL_IN);
+            oWindow.ReceiverData(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT);
             oWindow.ShowDialog();
         }
 
@@ -2070,7 +2070,7 @@ namespace seltalor.Inventory
 
         private void btnSelectBatchNo_Click(object sender, RoutedEventArgs e)
         {
-            sysFun.HandelOnSelectBatchNo(gVar.MsgID.MSG_INTERNAL_IN, this, sender, mcolGoodsChose);
+            sysFun.HandelOnSelectBatchNo(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, this, sender, mcolGoodsChose);
         }
 
         // wareouse in grid
@@ -2123,7 +2123,7 @@ namespace seltalor.Inventory
                     grd.Columns[INDEX_INVENTORY].Visibility = Visibility.Collapsed;
                 }
 
-                if (mintOPType == gVar.OP_TYPE.OP_EDIT)
+                if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     chkShowInventory.Visibility = Visibility.Visible;
                 }
@@ -2146,11 +2146,11 @@ namespace seltalor.Inventory
             bool blnVisible = false;
             try
             {
-                if (mintOPType == gVar.OP_TYPE.OP_VIEW_HISTORY)
+                if (mintOPType == gConst.OP_TYPE_VIEW)
                 {
                     blnVisible = false;
                 }
-                else if (mintOPType == gVar.OP_TYPE.OP_EDIT)
+                else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     if (chkShowInventory.IsChecked == true)
                     {
@@ -2208,7 +2208,7 @@ namespace seltalor.Inventory
             {
                 ThreadDelegate dts = new ThreadDelegate(() =>
                 {
-                    InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChose);
+                    InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChose, false);
                     mblnIsThreadRunning = false;
                 });
 
@@ -2234,10 +2234,10 @@ namespace seltalor.Inventory
                 dateVoucher.SelectedDate = DateTime.Now;
                 gFun.PlaceAbove(txtDesc, srcBottom);
 
-                int intMsgID = gVar.MsgID.MSG_INTERNAL_IN;
+                int intMsgID = gConst.MSG_ID_INTERNAL_GOODS_RECEIPT;
 
                 MainWindow oMainWindow = (MainWindow)Window.GetWindow(this);                
-                oMainWindow.OpenTab(sender, e, intMsgID, gVar.OP_TYPE.OP_ADD);
+                oMainWindow.OpenTab(sender, e, intMsgID, gConst.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -2252,7 +2252,7 @@ namespace seltalor.Inventory
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, gVar.gintPrintExportExcel);
+            HandlePrint(sender, e, gConst.PRINT_TYPE_EXPORT);
         }
 
         /// <summary>
@@ -2310,7 +2310,7 @@ namespace seltalor.Inventory
                 // On add, the full date and time are saved and the voucher-count limit for the
                 // date is checked. On edit, the time comes from the hour, minute and second
                 // combos, which SetCtrlsVisible shows only in edit and view modes.
-                if (mintOPType == gVar.OP_TYPE.OP_ADD)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     strVoucherDate = gFun.FormatDateTime(dtVoucherDate);
 
@@ -2344,12 +2344,12 @@ namespace seltalor.Inventory
                 blnTransactionInit = true;
 
                 // get doc no
-                if (mintOPType == gVar.OP_TYPE.OP_ADD)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     // The voucher number is generated only on add. On edit the header update
                     // leaves voucher_no unchanged.
                     strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, (DateTime)dateVoucher.SelectedDate, 
-                        gVar.INT_IO_TYPE.STOCKIN_INTERNAL, false);
+                        gConst.DOC_TYPE_IGR, false);
 
                     if (strVoucherNo == null || strVoucherNo.Length <= 0)
                     {
@@ -2364,7 +2364,7 @@ namespace seltalor.Inventory
                 }
                 
                 // detail
-                if (mintOPType == gVar.OP_TYPE.OP_ADD)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     // The newest row with this voucher number gives the id that the cost flag
                     // update uses.
@@ -2382,7 +2382,7 @@ namespace seltalor.Inventory
                 }
 
                 // mark flag
-                if(!CostClass.UpdateFlagWhenSave(transaction, gVar.INT_IO_TYPE.STOCKIN_INTERNAL, strLastID, strVoucherDate,
+                if(!CostClass.UpdateFlagWhenSave(transaction, gConst.DOC_TYPE_IGR, strLastID, strVoucherDate,
                     mstrOldDateTime, mintOPType, mcolGoodsChose, mcolGoodsRemove, mcolGoodsOriginal))
                 {
                     return false;
@@ -2419,9 +2419,9 @@ namespace seltalor.Inventory
                         gVar.NeedRefreshInternalStockinQuery = true;
 
                         // save warehouse ID to ini
-                        sysFun.WriteIniByMsgIDAndUser(gVar.MsgID.MSG_INTERNAL_IN, "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
+                        sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
 
-                        if (mintOPType == gVar.OP_TYPE.OP_ADD)
+                        if (mintOPType == gConst.OP_TYPE_ADD)
                         {
                             if (blnIsClickedSaveAndNewButton)
                             {
@@ -2437,7 +2437,7 @@ namespace seltalor.Inventory
                                 ChangeFromAddToEdit();
                             }
                         }
-                        else if (mintOPType == gVar.OP_TYPE.OP_EDIT)
+                        else if (mintOPType == gConst.OP_TYPE_EDIT)
                         {
                             // clear remove goods
                             mcolGoodsRemove.Clear();
@@ -2446,7 +2446,7 @@ namespace seltalor.Inventory
                             // reload doc detail to add null row id
                             if (SalesClass.ExistNullRowIDOfDocDetail(mcolGoodsChose))
                             {
-                                sysFun.LoadDocDetailsFromDB(gVar.MsgID.MSG_INTERNAL_IN, mintOPType, ref mintSN, mstrID, gVar.PrimaryCurrency,
+                                sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, mintOPType, ref mintSN, mstrID, gVar.PrimaryCurrency,
                                     mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false);
                             }
                             
@@ -2633,7 +2633,7 @@ namespace seltalor.Inventory
                 }
 
                 // add the selected goods
-                if (AddToCart(mstrGoodsIDOnListView, true, 1, false, gVar.IS_SMALL_UNIT_YES, true, mintSNPopup, true))
+                if (AddToCart(mstrGoodsIDOnListView, true, 1, false, (int)gVar.IsUsingSU.SmallUnit, true, mintSNPopup, true))
                 {
                     if (!blnOldHasGoodsID && 
                         mcolGoodsChose[mcolGoodsChose.Count-1].GoodsID != null)
@@ -2696,13 +2696,13 @@ namespace seltalor.Inventory
         // paging popup
         private void imgPrevPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(gVar.PAGE.PAGE_PREV, sender, lsvSearchGoods, txtCurPage,
+            GridClass.ListViewPaging(2, sender, lsvSearchGoods, txtCurPage,
                 txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
         }
 
         private void imgNextPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(gVar.PAGE.PAGE_NEXT, sender, lsvSearchGoods, txtCurPage,
+            GridClass.ListViewPaging(3, sender, lsvSearchGoods, txtCurPage,
                 txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
         }
 

@@ -427,7 +427,7 @@ namespace seltalor.Inventory
                 strID = img.Tag.ToString();
 
                 MainWindow mainwindow = (MainWindow)Window.GetWindow(this);
-                mainwindow.OpenTab(sender, e, 352, (int)MyEnums.eVoucherOperate.vouVIEW, strID);
+                mainwindow.OpenTab(sender, e, 352, gConst.OP_TYPE_VIEW, strID);
             }
             catch (Exception ex)
             {
@@ -451,7 +451,7 @@ namespace seltalor.Inventory
                 strID = img.Tag.ToString();
 
                 MainWindow mainwindow = (MainWindow)Window.GetWindow(this);
-                mainwindow.OpenTab(sender, e, 352, (int)MyEnums.eVoucherOperate.vouEDIT, strID);
+                mainwindow.OpenTab(sender, e, 352, gConst.OP_TYPE_EDIT, strID);
             }
             catch (Exception ex)
             {
@@ -637,7 +637,7 @@ namespace seltalor.Inventory
             try
             {
                 MainWindow mainwindow = (MainWindow)Window.GetWindow(this);
-                mainwindow.OpenTab(sender, e, 352, (int)MyEnums.eVoucherOperate.vouADD);
+                mainwindow.OpenTab(sender, e, 352, gConst.OP_TYPE_ADD);
 
             }
             catch (Exception ex)
@@ -722,11 +722,11 @@ namespace seltalor.Inventory
                 //有修改权限
                 if (HasRightModifyVoucher(strID, false))
                 {
-                    mainwindow.OpenTab(sender, e, 352, (int)MyEnums.eVoucherOperate.vouEDIT, strID);
+                    mainwindow.OpenTab(sender, e, 352, gConst.OP_TYPE_EDIT, strID);
                 }
                 else
                 {
-                    mainwindow.OpenTab(sender, e, 352, (int)MyEnums.eVoucherOperate.vouVIEW, strID);
+                    mainwindow.OpenTab(sender, e, 352, gConst.OP_TYPE_VIEW, strID);
                 }
             }
             catch (Exception ex)

@@ -466,7 +466,7 @@ namespace seltalor.Inventory
                 oVoucher.SN = mintSN.ToString();
                 oVoucher.VoucherDate = gFun.ReadTextFromLanguage("10616");
 
-                oVoucher.VoucherTypeID = ((int)gVar.VoucherType.gsvInitial).ToString();
+                oVoucher.VoucherTypeID = ((int)gConst.DOC_TYPE_INITIAL_DATA).ToString();
                 oVoucher.VoucherTypeName = null;
 
                 oVoucher.VoucherNo = null;
@@ -920,35 +920,35 @@ namespace seltalor.Inventory
                     // returns.
                     switch (voucher_type_id)
                     {
-                        case (int)gVar.VoucherType.gsvSB:
-                        case (int)gVar.VoucherType.gsvSBReturn:
+                        case (int)gConst.DOC_TYPE_SB:
+                        case (int)gConst.DOC_TYPE_SR:
                             if (strSB_IDs.Length > 0) strSB_IDs += ",";
                             strSB_IDs += voucher_id;
                             break;
 
 
-                        case (int)gVar.VoucherType.gsvPI:
-                        case (int)gVar.VoucherType.gsvPIReturn:
+                        case (int)gConst.DOC_TYPE_PURCHASE_RECEIPT:
+                        case (int)gConst.DOC_TYPE_PR:
                             if (strPI_IDs.Length > 0) strPI_IDs += ",";
                             strPI_IDs += voucher_id;
                             break;
 
-                        case (int)gVar.VoucherType.gsvGoodsTransfer:
+                        case (int)gConst.DOC_TYPE_INVENTORY_TRANSFER:
                             if (strTransfer_IDs.Length > 0) strTransfer_IDs += ",";
                             strTransfer_IDs += voucher_id;
                             break;
 
-                        case (int)gVar.VoucherType.gsvStockCount:
+                        case (int)gConst.DOC_TYPE_INVENTORY_ADJUSTMENT:
                             if (strCount_IDs.Length > 0) strCount_IDs += ",";
                             strCount_IDs += voucher_id;
                             break;
 
-                        case (int)gVar.VoucherType.gsvOtherStockIn:
+                        case (int)gConst.DOC_TYPE_IGR:
                             if (strOtherInbound_IDs.Length > 0) strOtherInbound_IDs += ",";
                             strOtherInbound_IDs += voucher_id;
                             break;
 
-                        case (int)gVar.VoucherType.gsvOtherStockOut:
+                        case (int)gConst.DOC_TYPE_IGI:
                             if (strOtherOutbound_IDs.Length > 0) strOtherOutbound_IDs += ",";
                             strOtherOutbound_IDs += voucher_id;
                             break;
@@ -961,9 +961,9 @@ namespace seltalor.Inventory
                     // Cash customers with a reserved flag are shown under a fixed label instead of
                     // their record name.
                     strSql = "select distinct sb.sbid,sb.is_return,sb.invoice_no,sb.voucher_no, " +
-                            "(case when customer_supplier.is_reserved=" + ((int)gVar.CustomerSupplierReserved.rvPOSCash).ToString() +
+                            "(case when customer_supplier.is_reserved=" + ((int)gConst.RESERVED_CUSTOMER_RETAIL).ToString() +
                              " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) +
-                             " when customer_supplier.is_reserved=" + ((int)gVar.CustomerSupplierReserved.rvCash2Credit).ToString() +
+                             " when customer_supplier.is_reserved=" + ((int)gConst.RESERVED_CUSTOMER_WHOLESALE).ToString() +
                              " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) +
                              " else customer_supplier.cs_name end)" +
                              " as customer_name " +
@@ -1234,12 +1234,12 @@ namespace seltalor.Inventory
 
                     switch (intVoucherTypeID) 
                     {
-                        case (int)(gVar.VoucherType.gsvSB):
-                        case (int)(gVar.VoucherType.gsvSBReturn):
+                        case (int)(gConst.DOC_TYPE_SB):
+                        case (int)(gConst.DOC_TYPE_SR):
                                 // A normal sale with a positive quantity is shown as stock in, and
                                 // zero or negative as stock out; a sales return is always shown as
                                 // stock in.
-                                if (intVoucherTypeID == (int)gVar.VoucherType.gsvSB)
+                                if (intVoucherTypeID == (int)gConst.DOC_TYPE_SB)
                                 {
                                     if (gVar.gblnIsInstalledInternationalSW)
                                         strVoucherName = gFun.ReadTextFromLanguage("10820");
@@ -1300,8 +1300,8 @@ namespace seltalor.Inventory
                                 if (!AddSB(dtSB, oVoucher, strPaySql)) return;
                             break;
 
-                        case (int)(gVar.VoucherType.gsvPI):
-                        case (int)(gVar.VoucherType.gsvPIReturn):
+                        case (int)(gConst.DOC_TYPE_PURCHASE_RECEIPT):
+                        case (int)(gConst.DOC_TYPE_PR):
                                 //cost
                                 strSN = null;
                                 if (NeedShowCost())
@@ -1351,7 +1351,7 @@ namespace seltalor.Inventory
                                     }
                                 }
 
-                                if (voucher_type_id == ((int)gVar.VoucherType.gsvPI).ToString())
+                                if (voucher_type_id == ((int)gConst.DOC_TYPE_PURCHASE_RECEIPT).ToString())
                                 {
                                     //purchase
                                     strVoucherName = gFun.ReadTextFromLanguage("20506");
@@ -1387,7 +1387,7 @@ namespace seltalor.Inventory
                                 if (!AddPI(dtPI, oVoucher, strPaySql)) return;
                             break;
 
-                        case (int)(gVar.VoucherType.gsvGoodsTransfer):
+                        case (int)(gConst.DOC_TYPE_INVENTORY_TRANSFER):
                                 strVoucherName = gFun.ReadTextFromLanguage("20607");
                                 oVoucher.VoucherTypeName = strVoucherName;
 
@@ -1423,7 +1423,7 @@ namespace seltalor.Inventory
                                 if (!AddGoodsTransfer(dtTransfer, oVoucher, strPaySql)) return;
                             break;
 
-                        case (int)(gVar.VoucherType.gsvStockCount):
+                        case (int)(gConst.DOC_TYPE_INVENTORY_ADJUSTMENT):
                                 strVoucherName = gFun.ReadTextFromLanguage("20605");
                                 oVoucher.VoucherTypeName = strVoucherName;
 
@@ -1457,7 +1457,7 @@ namespace seltalor.Inventory
                                 if (!AddStockCount(dtCount, oVoucher, strPaySql)) return;
                             break;
 
-                        case (int)(gVar.VoucherType.gsvOtherStockIn):
+                        case (int)(gConst.DOC_TYPE_IGR):
                                 oVoucher.InQtySmallUnit = strQtyStr;
                                 oVoucher.InQtyBigUnit = strQty;
 
@@ -1473,7 +1473,7 @@ namespace seltalor.Inventory
                                 if (!AddOtherInboundOutbound(dtOtherInbound, oVoucher, strPaySql)) return;
                             break;
 
-                        case (int)(gVar.VoucherType.gsvOtherStockOut):
+                        case (int)(gConst.DOC_TYPE_IGI):
                                 oVoucher.OutQtySmallUnit = strQtyStr;
                                 oVoucher.OutQtyBigUnit = strQty;
 

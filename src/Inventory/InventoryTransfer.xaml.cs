@@ -19,7 +19,7 @@ namespace seltalor.Inventory
         /// operation type. ReceiveData overwrites them each time it runs.
         /// </summary>
         public static string mstrID = null;
-        public static int mintOPType = gVar.OPType_Add;
+        public static int mintOPType = gConst.OP_TYPE_ADD;
         private bool mblnNeedToRefreshTotalQTY = false;
         /// <summary>
         /// mcolGoodsChose holds the rows bound to the grid. mcolGoodsRemove collects stored
@@ -193,7 +193,7 @@ namespace seltalor.Inventory
         {
             if ((gVar.gUser.ItemTransferAdd == 1) || (gVar.gUser.ItemTransferEdit == 1) || (gVar.gUser.IsAdmin == 1))
             {
-                if (intOPType != gVar.OPType_View)
+                if (intOPType != gConst.OP_TYPE_VIEW)
                 {
                     return true;
                 }
@@ -220,7 +220,7 @@ namespace seltalor.Inventory
                 if (blnCanAddEdit)
                 {
                     this.btnSave.Visibility = Visibility.Visible;
-                    if(intOPType==gVar.OPType_Add)
+                    if(intOPType==gConst.OP_TYPE_ADD)
                     {
                         this.btnSaveAndNew.Visibility = Visibility.Visible;
                     }                    
@@ -270,7 +270,7 @@ namespace seltalor.Inventory
                 // hidden in View mode.
                 if (((gVar.gUser.ItemTransferAdd == 1) || (gVar.gUser.IsAdmin == 1)))
                 {
-                    if (intOPType != gVar.OPType_View)
+                    if (intOPType != gConst.OP_TYPE_VIEW)
                     {
                         this.btnNew.Visibility = Visibility.Visible;
                     }
@@ -382,7 +382,7 @@ namespace seltalor.Inventory
                 }
                 // Rows are sorted by sort_id first, which SaveDetail fills with the on-screen row
                 // number. This keeps the user's row order when the voucher is reopened.
-                strSQL = strSQL + " where stock_io.voucher_id=" + strID + " and stock_io.voucher_type_id=" + (int)VoucherTypeClass.VoucherType.InventoryTransfer + " and stock_io.qty<0 and goods.owner_id = " + gVar.gstrOwnerID + " order by stock_io.sort_id asc,stock_io.row_id asc ";
+                strSQL = strSQL + " where stock_io.voucher_id=" + strID + " and stock_io.voucher_type_id=" + gConst.DOC_TYPE_INVENTORY_TRANSFER + " and stock_io.qty<0 and goods.owner_id = " + gVar.gstrOwnerID + " order by stock_io.sort_id asc,stock_io.row_id asc ";
 
                 MySqlCommand myCommand = new MySqlCommand(strSQL, MysqlClass.Connection);
                 myCommand.CommandTimeout = 100;
@@ -504,7 +504,7 @@ namespace seltalor.Inventory
                     
                     // In View mode rows are disabled, which also hides the switch-unit icon and
                     // the add and remove icons.
-                    colOJ.IsEnabled = !(mintOPType == gVar.OPType_View);
+                    colOJ.IsEnabled = !(mintOPType == gConst.OP_TYPE_VIEW);
                     // IsNewAdded = false marks the row as already stored. SaveDetail updates such
                     // rows in place instead of inserting them.
                     colOJ.IsNewAdded = false;
@@ -574,7 +574,7 @@ namespace seltalor.Inventory
                 }
                 this.mcolGoodsAll.Clear();
 
-                MySqlCommand myCommand = new MySqlCommand("select distinct *  from  stock_io  where voucher_id=" + strID + " and voucher_type_id=" + (int)VoucherTypeClass.VoucherType.InventoryTransfer + " and owner_id = " + gVar.gstrOwnerID + " order by row_id asc", MysqlClass.Connection);
+                MySqlCommand myCommand = new MySqlCommand("select distinct *  from  stock_io  where voucher_id=" + strID + " and voucher_type_id=" + gConst.DOC_TYPE_INVENTORY_TRANSFER + " and owner_id = " + gVar.gstrOwnerID + " order by row_id asc", MysqlClass.Connection);
                 myCommand.CommandTimeout = 100;
                 dbRead = myCommand.ExecuteReader();
 
@@ -1036,7 +1036,7 @@ namespace seltalor.Inventory
                 this.mcolGoodsChose.Clear();
                 if (blnAddEmptyRow)
                 {
-                    sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gVar.OPType_View, this.txtTotalRows);
+                    sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.OP_TYPE_VIEW, this.txtTotalRows);
                 }
                 this.txtTotalQty.Text = "0";
                 this.txtDesc.Text = "";
@@ -1097,7 +1097,7 @@ namespace seltalor.Inventory
 
                 GoodsFolder.SelectGoodsWindow oSelectGoodsWindow = new GoodsFolder.SelectGoodsWindow();
                 oSelectGoodsWindow.Owner = Window.GetWindow(this);
-                oSelectGoodsWindow.ReceiveData(this, gVar.tintMenuType_InventoryTransfer, intOJRowNoFrom, strKeywords, strWarehouseID);
+                oSelectGoodsWindow.ReceiveData(this, gConst.MSG_ID_INVENTORY_TRANSFER, intOJRowNoFrom, strKeywords, strWarehouseID);
                 oSelectGoodsWindow.ShowDialog();
 
                 if (this.mblnNeedToRefreshTotalQTY)
@@ -1582,7 +1582,7 @@ namespace seltalor.Inventory
                         // When editing, a stored row is recorded for deletion together with its
                         // incoming partner, so both halves are removed on save. Rows added in this
                         // session have no DetailID and are just dropped from the list.
-                        if ((mintOPType==gVar.OPType_Edit) && (this.mcolGoodsChose[i].GoodsID != null))
+                        if ((mintOPType==gConst.OP_TYPE_EDIT) && (this.mcolGoodsChose[i].GoodsID != null))
                         {
                             string strDetailID = this.mcolGoodsChose[i].DetailID;
 
@@ -1609,7 +1609,7 @@ namespace seltalor.Inventory
                         {
                             // Removing the last row leaves an empty placeholder, so the user still
                             // has a row to type into.
-                            sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gVar.OPType_View, this.txtTotalRows);
+                            sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.OP_TYPE_VIEW, this.txtTotalRows);
                         }
                         sysFun.UpdateAllRowNo(this.mcolGoodsChose);          
                         UpdateTotalQty();
@@ -1652,12 +1652,12 @@ namespace seltalor.Inventory
             {
                 switch (intOPType)
                 {
-                    case gVar.OPType_Add:
+                    case gConst.OP_TYPE_ADD:
                         this.spSaleVoucherNo.Visibility = Visibility.Collapsed;
                         this.spTime.Visibility = Visibility.Collapsed;
                         break;
-                    case gVar.OPType_Edit:
-                    case gVar.OPType_View:
+                    case gConst.OP_TYPE_EDIT:
+                    case gConst.OP_TYPE_VIEW:
                         this.spSaleVoucherNo.Visibility = Visibility.Visible;
                         this.spTime.Visibility = Visibility.Visible;
                         break;
@@ -1683,23 +1683,23 @@ namespace seltalor.Inventory
                 mstrID = null;
                 // The Add flag is passed to the employee loader, which receives whether this is a
                 // new voucher.
-                EmployeeClass.cboLoadEmployee(this.cboHandleBy, gVar.tintMenuType_InventoryTransfer, EmployeeClass.EmployeeType.EMPLOYEE, (intOPType == gVar.OPType_Add), true);
+                EmployeeClass.cboLoadEmployee(this.cboHandleBy, gConst.MSG_ID_INVENTORY_TRANSFER, gConst.INI_EMPLOYEE, (intOPType == gConst.OP_TYPE_ADD), true);
 
                 sysFun.SetSaveButtonContent(btnSaveAndNew, intOPType);
 
-                if (mintOPType == gVar.OPType_Add)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     this.dateVoucher.SelectedDate = DateTime.Now;
                     EmployeeClass.SelectEmployeeByUser(this.cboHandleBy);
-                    sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gVar.OPType_View, this.txtTotalRows);
+                    sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.OP_TYPE_VIEW, this.txtTotalRows);
                 }
-                else if ((mintOPType == gVar.OPType_Edit) || (mintOPType == gVar.OPType_View))
+                else if ((mintOPType == gConst.OP_TYPE_EDIT) || (mintOPType == gConst.OP_TYPE_VIEW))
                 {
                     mstrID = strID;
                     this.LoadBaseInfo(mstrID, false);
                     this.LoadDetail(mstrID, false);
 
-                    if (mintOPType == gVar.OPType_Edit)
+                    if (mintOPType == gConst.OP_TYPE_EDIT)
                     {
                         mstrOldFlagSave = GetFlagForNeedSave();
                     }
@@ -1735,7 +1735,7 @@ namespace seltalor.Inventory
                 myCommand.CommandTimeout = 100;
                 myCommand.Connection = MysqlClass.Connection;
 
-                if (mintOPType == gVar.OPType_Add)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     sqlCommand = "insert into goods_transfer(owner_id,warehouse_id_from,warehouse_id_to,handled_by_id_from,voucher_no,voucher_date,description,total_qty,created_by)value(@owner_id,@warehouse_id_from,@warehouse_id_to,@handled_by_id_from,@voucher_no,@voucher_date,@description,@total_qty,@created_by)";
                     myCommand.Parameters.Add("@owner_id", MySqlDbType.Int32);
@@ -1838,10 +1838,10 @@ namespace seltalor.Inventory
 
             try
             {
-                intVoucherType = (int)VoucherTypeClass.VoucherType.InventoryTransfer;
+                intVoucherType = gConst.DOC_TYPE_INVENTORY_TRANSFER;
                 // Deletions are applied only in Edit mode, before any inserts or updates. They
                 // include the incoming partners that imgRemove added to mcolGoodsRemove.
-                if ((mintOPType != gVar.OPType_Add) && (mintOPType == gVar.OPType_Edit))
+                if ((mintOPType != gConst.OP_TYPE_ADD) && (mintOPType == gConst.OP_TYPE_EDIT))
                 {
                     strIDs = "";
                     for (i = 0; i < this.mcolGoodsRemove.Count; i++)
@@ -1870,11 +1870,11 @@ namespace seltalor.Inventory
                 {
                     if (this.mcolGoodsChose[i].GoodsID != null)
                     {
-                        if (mintOPType == gVar.OPType_Add)
+                        if (mintOPType == gConst.OP_TYPE_ADD)
                         {
                             blnAddNew = true;
                         }
-                        else if (mintOPType == gVar.OPType_Edit)
+                        else if (mintOPType == gConst.OP_TYPE_EDIT)
                         {
                             if (this.mcolGoodsChose[i].IsNewAdded)
                             {
@@ -2151,7 +2151,7 @@ namespace seltalor.Inventory
                 {
                     GoodsFolder.SelectBatchNoWindow oSelectBatchNoWindow = new GoodsFolder.SelectBatchNoWindow();
                     oSelectBatchNoWindow.Owner = Window.GetWindow(this);
-                    oSelectBatchNoWindow.ReceiveData(this, gVar.tintMenuType_InventoryTransfer, intIndex, this.mcolGoodsChose[intIndex]);
+                    oSelectBatchNoWindow.ReceiveData(this, gConst.MSG_ID_INVENTORY_TRANSFER, intIndex, this.mcolGoodsChose[intIndex]);
                     oSelectBatchNoWindow.ShowDialog();
                 }
             }
@@ -2320,8 +2320,8 @@ namespace seltalor.Inventory
             {
                 MainWindow oMainWindow = (MainWindow)Window.GetWindow(this);
                 string strHeaderText = gFun.ReadTextFromLanguage("10510");
-                oMainWindow.TabIsOpened(gVar.tintMenuType_InventoryTransfer).Header = strHeaderText;
-                ReceiveData(gVar.OPType_Edit, mstrID);
+                oMainWindow.TabIsOpened(gConst.MSG_ID_INVENTORY_TRANSFER).Header = strHeaderText;
+                ReceiveData(gConst.OP_TYPE_EDIT, mstrID);
             }
             catch (Exception ex)
             {
@@ -2350,9 +2350,9 @@ namespace seltalor.Inventory
                 // A real print needs a configured active printer that still exists. Otherwise the
                 // printer settings dialog is opened from the finally block, after the buttons are
                 // enabled again.
-                if (intPrintType == gVar.tintPrintType_Print)
+                if (intPrintType == gConst.PRINT_TYPE_PRINT)
                 {
-                    strActPrinter = gVar.giniLocal.ReadString("active_printer", gVar.tintMenuType_InventoryTransfer.ToString(), "");
+                    strActPrinter = gVar.giniLocal.ReadString("active_printer", gConst.MSG_ID_INVENTORY_TRANSFER.ToString(), "");
                     if (strActPrinter.Length <= 0)
                     {
                         blnNeedPrinterSettings = true;
@@ -2373,7 +2373,7 @@ namespace seltalor.Inventory
                 sysFun.RemoveEmptyRows(this.mcolGoodsChose);
                 switch (mintOPType)
                 {
-                    case gVar.OPType_Add:
+                    case gConst.OP_TYPE_ADD:
                         if ((gVar.gUser.ItemTransferAdd == 1) || (gVar.gUser.IsAdmin == 1))
                         {
                             if (!Save(false, false))
@@ -2386,7 +2386,7 @@ namespace seltalor.Inventory
                                 MessageBox.Show(gFun.ReadTextFromLanguage("30025"));
                                 return;
                             }                            
-                            if (intPrintType != gVar.tintPrintType_Print)
+                            if (intPrintType != gConst.PRINT_TYPE_PRINT)
                             {
                                 ChangeFromAddToEdit();
                                 strVoucherNo = this.txtVoucherNo.Text;
@@ -2401,7 +2401,7 @@ namespace seltalor.Inventory
                             return;
                         }
                         break;
-                    case gVar.OPType_Edit:
+                    case gConst.OP_TYPE_EDIT:
                         if ((gVar.gUser.ItemTransferEdit == 1) || (gVar.gUser.IsAdmin == 1))
                         {
                             if (this.NeedSave())
@@ -2444,11 +2444,11 @@ namespace seltalor.Inventory
 
                 if (blnDoNotSaveYet)
                 {
-                    ExcelHelper.PrintDoc(gVar.tintMenuType_InventoryTransfer, this.mcolGoodsOriginal, mstrID, intPrintType, null, strVoucherNo);
+                    ExcelHelper.PrintDoc(gConst.MSG_ID_INVENTORY_TRANSFER, this.mcolGoodsOriginal, mstrID, intPrintType, null, strVoucherNo);
                 }
                 else
                 {
-                    ExcelHelper.PrintDoc(gVar.tintMenuType_InventoryTransfer, this.mcolGoodsChose, mstrID, intPrintType, null, strVoucherNo);
+                    ExcelHelper.PrintDoc(gConst.MSG_ID_INVENTORY_TRANSFER, this.mcolGoodsChose, mstrID, intPrintType, null, strVoucherNo);
                 }                
             }
             catch (Exception ex)
@@ -2479,7 +2479,7 @@ namespace seltalor.Inventory
 
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, gVar.tintPrintType_Preview);
+            HandlePrint(sender, e, gConst.PRINT_TYPE_PREVIEW);
         }
 
         /// <summary>
@@ -2537,7 +2537,7 @@ namespace seltalor.Inventory
         {
             try
             {
-                HandlePrint(sender, e, gVar.tintPrintType_Print);
+                HandlePrint(sender, e, gConst.PRINT_TYPE_PRINT);
             }
             catch (Exception ex)
             {
@@ -2609,14 +2609,14 @@ namespace seltalor.Inventory
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             MainWindow oMainWindow = (MainWindow)Window.GetWindow(this);
-            oMainWindow.OpenTab(sender, e, gVar.tintMenuType_InventoryTransferQuery);
+            oMainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_TRANSFER_LIST);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
         {
             Settings.PrinterSetupWindow oPrinterSetupWindow = new Settings.PrinterSetupWindow();
             oPrinterSetupWindow.Owner = Window.GetWindow(this);
-            oPrinterSetupWindow.ReceiverData(gVar.tintMenuType_InventoryTransfer);
+            oPrinterSetupWindow.ReceiverData(gConst.MSG_ID_INVENTORY_TRANSFER);
             oPrinterSetupWindow.ShowDialog();
         }
 
@@ -2682,7 +2682,7 @@ namespace seltalor.Inventory
 
         private void btnSelectBatchNo_Click(object sender, RoutedEventArgs e)
         {
-            sysFun.HandelOnSelectBatchNo(gVar.tintMenuType_InventoryTransfer, this, sender, this.mcolGoodsChose);
+            sysFun.HandelOnSelectBatchNo(gConst.MSG_ID_INVENTORY_TRANSFER, this, sender, this.mcolGoodsChose);
         }
 
         private void btnNew_Click(object sender, RoutedEventArgs e)
@@ -2692,9 +2692,9 @@ namespace seltalor.Inventory
                 this.ClearData();
                 this.dateVoucher.SelectedDate = DateTime.Now;
                 gFun.PlaceAbove(this.txtDesc, this.srcBottom, 0);
-                int intTabItemType = gVar.tintMenuType_InventoryTransfer;
+                int intTabItemType = gConst.MSG_ID_INVENTORY_TRANSFER;
                 MainWindow oMainWindow = (MainWindow)Window.GetWindow(this);
-                oMainWindow.OpenTab(sender, e, intTabItemType, gVar.OPType_Add);
+                oMainWindow.OpenTab(sender, e, intTabItemType, gConst.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -2704,7 +2704,7 @@ namespace seltalor.Inventory
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, gVar.tintPrintType_Export);
+            HandlePrint(sender, e, gConst.PRINT_TYPE_EXPORT);
         }
 
         private void txtBatchNo_GotFocus(object sender, RoutedEventArgs e)
@@ -2826,9 +2826,9 @@ namespace seltalor.Inventory
                 // A new voucher gets its number from the voucher date and stores the picker's
                 // date-time. An edit combines the picked date with the hour, minute and second
                 // boxes.
-                if (mintOPType == gVar.OPType_Add)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
-                    strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, (DateTime)this.dateVoucher.SelectedDate, (int)VoucherTypeClass.VoucherType.InventoryTransfer);
+                    strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, (DateTime)this.dateVoucher.SelectedDate, gConst.DOC_TYPE_INVENTORY_TRANSFER);
                     if ((strVoucherNo == null) || (strVoucherNo.Length <= 0))
                     {
                         return false;
@@ -2844,7 +2844,7 @@ namespace seltalor.Inventory
                 {
                     return false;
                 }
-                if (mintOPType == gVar.OPType_Add)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     // The new header's id is found by voucher number and creator, newest first,
                     // before the rows are written under it.
@@ -2869,7 +2869,7 @@ namespace seltalor.Inventory
 
                 // The cost flags receive the old rows, the removed rows and the new rows, with
                 // both the old and new dates, so cost can be recalculated for the affected period.
-                if (!CostClass.UpdateFlagWhenSave(oSqlTransaction, (int)VoucherTypeClass.VoucherType.InventoryTransfer, strID, strVoucherDate, mstrOldDateTime, mintOPType, this.mcolGoodsChose, this.mcolGoodsRemove, this.mcolGoodsOriginal))
+                if (!CostClass.UpdateFlagWhenSave(oSqlTransaction, gConst.DOC_TYPE_INVENTORY_TRANSFER, strID, strVoucherDate, mstrOldDateTime, mintOPType, this.mcolGoodsChose, this.mcolGoodsRemove, this.mcolGoodsOriginal))
                 {
                     return false;
                 }
@@ -2903,7 +2903,7 @@ namespace seltalor.Inventory
                         gVar.NeedRefresh_BatchNoList = true;
                         gVar.NeedRefreshGoodsTransferQuery = true;
 
-                        if (mintOPType == gVar.OPType_Add)
+                        if (mintOPType == gConst.OP_TYPE_ADD)
                         {
                             if (blnIsClickedSaveAndNewButton)
                             {
@@ -2917,7 +2917,7 @@ namespace seltalor.Inventory
                         }
                         else
                         {
-                            if (mintOPType == gVar.OPType_Edit)
+                            if (mintOPType == gConst.OP_TYPE_EDIT)
                             {
                                 this.mcolGoodsRemove.Clear();
                                 this.LoadDetail(mstrID, false);
@@ -2948,7 +2948,7 @@ namespace seltalor.Inventory
         /// </summary>
         private void imgAdd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            sysFun.InsertRow(this.grd, this.mcolGoodsChose, (sender as Image).Tag.ToString(), ref this.mintSN, gVar.OPType_View, "txtQty", this.txtTotalRows, "1");
+            sysFun.InsertRow(this.grd, this.mcolGoodsChose, (sender as Image).Tag.ToString(), ref this.mintSN, gConst.OP_TYPE_VIEW, "txtQty", this.txtTotalRows, "1");
         }
 
         /// <summary>
@@ -3108,7 +3108,7 @@ namespace seltalor.Inventory
                         // The index is looked up before the new blank row is added, while mintSN
                         // is still the SN of the row just filled.
                         intRowIndex = sysFun.GetIndexOfmcolGoods(this.mcolGoodsChose, mintSN.ToString());
-                        sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gVar.OPType_View, this.txtTotalRows);
+                        sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.OP_TYPE_VIEW, this.txtTotalRows);
                         sysFun.FocusTextBoxOnGrid(this.grd, intRowIndex, "txtQty");
                     }
                     else
@@ -3156,12 +3156,12 @@ namespace seltalor.Inventory
 
         private void imgPrevPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(gVar.tintDirection_Previous, sender, this.lsvSearchGoods, this.txtCurPage, this.txtTotalPage, this.txtTotalRecords, this.mtxtCurGoodsName.Text);
+            GridClass.ListViewPaging(2, sender, this.lsvSearchGoods, this.txtCurPage, this.txtTotalPage, this.txtTotalRecords, this.mtxtCurGoodsName.Text);
         }
 
         private void imgNextPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(gVar.tintDirection_Next, sender, this.lsvSearchGoods, this.txtCurPage, this.txtTotalPage, this.txtTotalRecords, this.mtxtCurGoodsName.Text);
+            GridClass.ListViewPaging(3, sender, this.lsvSearchGoods, this.txtCurPage, this.txtTotalPage, this.txtTotalRecords, this.mtxtCurGoodsName.Text);
         }
 
         private void grd_PreviewKeyDown(object sender, KeyEventArgs e)

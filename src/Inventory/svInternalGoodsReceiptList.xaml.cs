@@ -150,7 +150,7 @@ namespace seltalor.Inventory
                         +" left join brand on brand.brand_id=goods.brand_id "
                         +" left join goods_batch_no on goods_batch_no.batch_id=stock_io.batch_id "
                         + " where internal_stockin.owner_id=" + gVar.gstrOwnerID
-                        + "  and stock_io.voucher_type_id=" + ((int)VoucherEnum.InternalStockIn).ToString()
+                        + "  and stock_io.voucher_type_id=" + (gConst.DOC_TYPE_IGR).ToString()
                         ;
 
                 // The keyword is lowercased and matched against goods, brand, line remark and
@@ -275,7 +275,7 @@ namespace seltalor.Inventory
                 strID = (((System.Windows.Controls.Image)sender).Tag).ToString();
 
                 MainWindow win = (MainWindow)System.Windows.Window.GetWindow(this);
-                win.OpenTab(sender, e, (int)MenuEnum.InternalGoodsReceiptVoucher, (int)MenuOpenMode.View , strID);
+                win.OpenTab(sender, e, gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, gConst.OP_TYPE_VIEW , strID);
 
             }
             catch (Exception ex)
@@ -298,7 +298,7 @@ namespace seltalor.Inventory
                 strID = (((System.Windows.Controls.Image)sender).Tag).ToString();
 
                 MainWindow win = (MainWindow)System.Windows.Window.GetWindow(this);
-                win.OpenTab(sender, e, (int)MenuEnum.InternalGoodsReceiptVoucher, (int)MenuOpenMode.Modify , strID);
+                win.OpenTab(sender, e, gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, gConst.OP_TYPE_EDIT , strID);
 
             }
             catch (Exception ex)
@@ -465,7 +465,7 @@ namespace seltalor.Inventory
             try
             {
                 MainWindow win = (MainWindow)System.Windows.Window.GetWindow(this);
-                win.OpenTab(sender, e, (int)MenuEnum.InternalGoodsReceiptVoucher, (int)MenuOpenMode.Add);
+                win.OpenTab(sender, e, gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, gConst.OP_TYPE_ADD);
 
             }
             catch (Exception ex)
@@ -547,11 +547,11 @@ namespace seltalor.Inventory
                 MainWindow win = (MainWindow)System.Windows.Window.GetWindow(this);
                 if (HasRightModifyVoucher(mstrRowID, false))
                 {
-                    win.OpenTab(sender, e, (int)MenuEnum.InternalGoodsReceiptVoucher, (int)MenuOpenMode.Modify, mstrRowID);
+                    win.OpenTab(sender, e, gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, gConst.OP_TYPE_EDIT, mstrRowID);
                 }
                 else
                 {
-                    win.OpenTab(sender, e, (int)MenuEnum.InternalGoodsReceiptVoucher, (int)MenuOpenMode.View, mstrRowID);
+                    win.OpenTab(sender, e, gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, gConst.OP_TYPE_VIEW, mstrRowID);
                 }
 
             }

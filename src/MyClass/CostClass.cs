@@ -505,28 +505,28 @@ namespace seltalor.MyClass
                 }
                 switch (intMsg)
                 {
-                    case (int)CommonVar.WindownName.inu_actionrecalculate_1:
+                    case (int)gConst.MSG_ID_GROSS_PROFIT:
                         (oUC as Finance.GrossProfit).ShowProgressBar(dblProgress);
                         break;
-                    case (int)CommonVar.WindownName.inu_actionrecalculate_2:
+                    case (int)gConst.MSG_ID_NET_PROFIT:
                         (oUC as Finance.NetProfit).ShowProgressBar(dblProgress);
                         break;
-                    case (int)CommonVar.WindownName.inu_gi_line:
+                    case (int)gConst.MSG_ID_INVENTORY_GOODS_ISSUE_LIST:
                         (oUC as Inventory.InternalGoodsIssueList).ShowProgressBar(dblProgress);
                         break;
-                    case (int)CommonVar.WindownName.inu_priceadjustment_line:
+                    case (int)gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST:
                         (oUC as Inventory.InventoryAdjustmentList).ShowProgressBar(dblProgress);
                         break;
-                    case (int)CommonVar.WindownName.inu_reportstockio:
+                    case (int)gConst.MSG_ID_INVENTORY_REPORT:
                         (oUC as Inventory.InventoryReport).ShowProgressBar(dblProgress);
                         break;
-                    case (int)CommonVar.WindownName.inu_reportstockiodetail:
+                    case (int)gConst.MSG_ID_INVENTORY_DETAIL_REPORT:
                         (oUC as Inventory.InventoryDetails).ShowProgressBar(dblProgress);
                         break;
-                    case (int)CommonVar.WindownName.inu_inventorystatisticreport:
+                    case (int)gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY:
                         (oUC as Inventory.StockInOutSummary).ShowProgressBar(dblProgress);
                         break;
-                    case (int)CommonVar.WindownName.inu_action_recalculatecost:
+                    case (int)gConst.MSG_ID_RECALCULATE_COST:
                         (oWindow as Settings.RecalculateCostWindow).ShowProgressBar(dblProgress);
                         break;
                     default:

@@ -137,7 +137,7 @@ namespace seltalor.MyClass
                 {
                     strIODueAdded = "0";
                 }
-                strRetValue = Math.Round(decimal.Parse(strInitialDue) + decimal.Parse(strIODueAdded), gVar.gSysParas.AmountDecimalPlaces).ToString();
+                strRetValue = Math.Round(decimal.Parse(strInitialDue) + decimal.Parse(strIODueAdded), gVar.SysPara.AmountDP).ToString();
             }
             catch (Exception e)
             {
@@ -182,7 +182,7 @@ namespace seltalor.MyClass
                 {
                     strIODueAdded = "0";
                 }
-                strRetValue = Math.Round(decimal.Parse(strInitialDue) + decimal.Parse(strIODueAdded), gVar.gSysParas.AmountDecimalPlaces).ToString();
+                strRetValue = Math.Round(decimal.Parse(strInitialDue) + decimal.Parse(strIODueAdded), gVar.SysPara.AmountDP).ToString();
             }
             catch (Exception e)
             {
@@ -390,11 +390,11 @@ namespace seltalor.MyClass
             string strID = null;
             try
             {
-                for (int intIndex = 0; intIndex < gVar.glstPriceLevel.Count; intIndex++)
+                for (int intIndex = 0; intIndex < gVar.lstPriceType.Count; intIndex++)
                 {
-                    if (gVar.glstPriceLevel[intIndex].text.Equals(strName))
+                    if (gVar.lstPriceType[intIndex].text.Equals(strName))
                     {
-                        strID = (gVar.glstPriceLevel[intIndex].id).ToString();
+                        strID = (gVar.lstPriceType[intIndex].id).ToString();
                         break;
                     }
                 }
@@ -506,7 +506,7 @@ namespace seltalor.MyClass
                     // cannot throw on them.
                     if (strValue != null && strValue.Length > 0)
                     {
-                        strValue = Math.Round(decimal.Parse(strValue), gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        strValue = Math.Round(decimal.Parse(strValue), gVar.SysPara.PriceDP).ToString();
                     }
                 }
                 return strValue;
@@ -538,7 +538,7 @@ namespace seltalor.MyClass
             try
             {
                 string strSQL;
-                strSQL = "select cs_name from customer_supplier where row_id=" + ToSqlInteger(strCustomerID) + " and price_level_id=" + ((int)PRICE_LEVEL.exclusivecustomerprice).ToString();
+                strSQL = "select cs_name from customer_supplier where row_id=" + ToSqlInteger(strCustomerID) + " and price_level_id=" + ((int)gConst.PRICE_LEVEL_PERSONALISED).ToString();
                 blnRetValue = MysqlClass.ExistedData(strSQL);
             }
             catch (Exception e)
@@ -580,7 +580,7 @@ namespace seltalor.MyClass
                 strSQL = "select row_id from customer_supplier where cs_name=" + gFun.SngQuote(strCustomerName)
                     + " and owner_id=" + gVar.gstrOwnerID
                     //修改客户则一定是自己的客户
-                    + " and (type=" + ((int)CS_TYPE.ct_customer).ToString() + " or type=" + ((int)CS_TYPE.ct_both_customer_and_supplier).ToString() + ")";
+                    + " and (type=" + ((int)gConst.TYPE_CUSTOMER).ToString() + " or type=" + ((int)gConst.TYPE_CUSTOMER_AND_SUPPLIER).ToString() + ")";
                 strRetValue = MysqlClass.GetOneFieldValue(strSQL);
             }
             catch (Exception e)
@@ -605,7 +605,7 @@ namespace seltalor.MyClass
             {
                 myCommand = new MySqlCommand();
                 myCommand.Connection = MysqlClass.Connection;
-                if (intOPType == (int)EDIT_OP_TYPE.ADD)
+                if (intOPType == (int)gConst.OP_TYPE_ADD)
                 {
                     //insert
                     strSQL = "insert customer_supplier(owner_id,cs_name,status_id,type,category_id"
@@ -643,8 +643,8 @@ namespace seltalor.MyClass
                     // order above. Inserting a parameter in the middle shifts every later index.
                     myCommand.Parameters[0].Value = gVar.gstrOwnerID;
                     myCommand.Parameters[1].Value = strCustomerName;
-                    myCommand.Parameters[2].Value = (int)PUB_STATUS_TYPE.AVAILABLE;
-                    myCommand.Parameters[3].Value = (int)CS_TYPE.ct_customer;
+                    myCommand.Parameters[2].Value = (int)gConst.CS_STATUS_ACTIVE;
+                    myCommand.Parameters[3].Value = (int)gConst.TYPE_CUSTOMER;
                     myCommand.Parameters[4].Value = strCategoryID;
                     myCommand.Parameters[5].Value = strPriceLevelID;
                     myCommand.Parameters[6].Value = strPriceLevelForNotSetExclusive;
@@ -751,7 +751,7 @@ namespace seltalor.MyClass
                             // 2.50 give 30.00.
                             if (strPrice == null || strPrice.Length <= 0)
                             {
-                                decimal decConversionRate = Math.Round(decimal.Parse(myReader["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
+                                decimal decConversionRate = Math.Round(decimal.Parse(myReader["unit_conversion_rate"].ToString()), gVar.SysPara.ConversationRateDP);
                                 decimal decRetailPrice = decimal.Parse(myReader["retail_price"].ToString());
                                 strPrice = (decConversionRate * decRetailPrice).ToString();
                             }
@@ -769,7 +769,7 @@ namespace seltalor.MyClass
                     }
                     // Throws when the goods row is missing, because strPrice is still null. The
                     // catch then returns null.
-                    strPrice = Math.Round(decimal.Parse(strPrice), gVar.gSysParas.PriceDecimalPlaces).ToString();
+                    strPrice = Math.Round(decimal.Parse(strPrice), gVar.SysPara.PriceDP).ToString();
                     return strPrice;
                 }
 
@@ -795,7 +795,7 @@ namespace seltalor.MyClass
                     }
                     myReader = null;
                 }
-                if (intPriceLevelID == ((int)PRICE_LEVEL.exclusivecustomerprice))
+                if (intPriceLevelID == ((int)gConst.PRICE_LEVEL_PERSONALISED))
                 {
 
                     // An empty exclusive price counts as not set and drops through to the fallback
@@ -840,7 +840,7 @@ namespace seltalor.MyClass
 
                 if (strPrice != null && strPrice.Length > 0)
                 {
-                    strPrice = Math.Round(decimal.Parse(strPrice), gVar.gSysParas.PriceDecimalPlaces).ToString();
+                    strPrice = Math.Round(decimal.Parse(strPrice), gVar.SysPara.PriceDP).ToString();
                 }
                 return strPrice;
             }
@@ -959,7 +959,7 @@ namespace seltalor.MyClass
                     }
                 }
                 // Rounding happens after the discount so the result has PriceDecimalPlaces digits.
-                strPrice = Math.Round(decimal.Parse(strPrice) * decDiscountRate, gVar.gSysParas.PriceDecimalPlaces).ToString();
+                strPrice = Math.Round(decimal.Parse(strPrice) * decDiscountRate, gVar.SysPara.PriceDP).ToString();
                 return strPrice;
             }
             catch (Exception e)
@@ -998,7 +998,7 @@ namespace seltalor.MyClass
             string strRetValue = null;
             try
             {
-                strRetValue = "(" + ((int)VOUCHER_TYPE.SB).ToString() + "," + ((int)VOUCHER_TYPE.SBRTN).ToString() + "," + ((int)VOUCHER_TYPE.SELL_CASH).ToString() + "," + ((int)VOUCHER_TYPE.EXPAND_PAYMENT_AND_STOCK).ToString() + ")";
+                strRetValue = "(" + ((int)gConst.DOC_TYPE_SB).ToString() + "," + ((int)gConst.DOC_TYPE_SR).ToString() + "," + ((int)gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString() + "," + ((int)gConst.DOC_TYPE_SO_DEPOSITE).ToString() + ")";
             }
             catch (Exception e)
             {

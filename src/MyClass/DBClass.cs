@@ -2098,7 +2098,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
 
 
                         //取出客户
-                        oDataTable = MysqlClass.GetDataTable("select row_id  from customer_supplier where is_reserved=0 and (type=" + ((int)DialogCustomerSupplierOthers.DialogMode.customer).ToString() + " or type=" + ((int)DialogCustomerSupplierOthers.DialogMode.customerAndSupplier).ToString() + ") order by cs_name asc ");
+                        oDataTable = MysqlClass.GetDataTable("select row_id  from customer_supplier where is_reserved=0 and (type=" + gConst.TYPE_CUSTOMER.ToString() + " or type=" + gConst.TYPE_CUSTOMER_AND_SUPPLIER.ToString() + ") order by cs_name asc ");
                         // Customer and supplier codes are counted separately, so one customer and
                         // one supplier can both hold '001'.
                         intMax_cs_code_of_customer = 0;
@@ -2129,7 +2129,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
 
 
                         //取出供应商
-                        oDataTable = MysqlClass.GetDataTable("select row_id  from customer_supplier where type=" + ((int)DialogCustomerSupplierOthers.DialogMode.supplier).ToString() + " order by cs_name asc ");
+                        oDataTable = MysqlClass.GetDataTable("select row_id  from customer_supplier where type=" + gConst.TYPE_SUPPLIER.ToString() + " order by cs_name asc ");
                         intMax_cs_code_of_supplier = 0;
                         for (int iii = 0; iii < oDataTable.Rows.Count; iii++)
                         {

@@ -84,9 +84,9 @@ namespace seltalor.MyClass
                 // Decimal places come from system settings and are concatenated into the SQL. The
                 // ids are passed as parameters.
                 cmdSql = new MySql.Data.MySqlClient.MySqlCommand("select stock_io.*, " +
-                    "ROUND(abs(stock_io.qty)," + gVar.gSysParas.QtyDecimalPlaces + ") as qty_abs, " +
-                    " ROUND(abs(stock_io.price_after_discount)," + gVar.gSysParas.PriceDecimalPlaces + ") as price_after_discount_new, " +
-                    " ROUND(abs(stock_io.amount)," + gVar.gSysParas.AmountDecimalPlaces + ") as amount_new, " +
+                    "ROUND(abs(stock_io.qty)," + gVar.SysPara.QtyDP + ") as qty_abs, " +
+                    " ROUND(abs(stock_io.price_after_discount)," + gVar.SysPara.PriceDP + ") as price_after_discount_new, " +
+                    " ROUND(abs(stock_io.amount)," + gVar.SysPara.AmountDP + ") as amount_new, " +
                     " unit.unit_name, " +
                     " goods.goods_code,goods.spec,brand.brand_name,goods.model,goods.goods_name, goods.barcode,goods.spec,goods_category.category_name, goods.udf1 as goods_udf1,goods.udf2 as goods_udf2,goods.udf3 as goods_udf3,goods.udf4 as goods_udf4,goods.udf5 as goods_udf5, warehouse.warehouse_name,goods_initial.location, goods.unit_conversion_rate,goods.enabled_double_units,tbl_big_unit.unit_name as big_unit_name " +
                     " from goods inner join stock_io on goods.goods_id=stock_io.goods_id " +
@@ -219,8 +219,8 @@ namespace seltalor.MyClass
                                         {
                                             // The absolute value is used, so the split never
                                             // carries a sign, even on a return bill.
-                                            dblTotalQty = Math.Abs(Math.Round(decimal.Parse(dtrSql["qty_small_unit"].ToString()), gVar.gSysParas.QtyDecimalPlaces));
-                                            dblConversationRate = Math.Round(decimal.Parse(dtrSql["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
+                                            dblTotalQty = Math.Abs(Math.Round(decimal.Parse(dtrSql["qty_small_unit"].ToString()), gVar.SysPara.QtyDP));
+                                            dblConversationRate = Math.Round(decimal.Parse(dtrSql["unit_conversion_rate"].ToString()), gVar.SysPara.ConversationRateDP);
                                             tmpSmallUnitName = dtrSql["unit_name"].ToString();
                                             tmpBigUnitName = dtrSql["big_unit_name"].ToString();
                                             // A zero rate would throw on division, so the cell is
@@ -236,7 +236,7 @@ namespace seltalor.MyClass
                                                 tmpQtyForBigUnit = tmpUnitIntPart.ToString() + tmpBigUnitName;
                                                 if (dblTotalQty % dblConversationRate != 0)
                                                 {
-                                                    tmpQtyForBigUnit += Math.Round((dblTotalQty % dblConversationRate), gVar.gSysParas.QtyDecimalPlaces) + tmpSmallUnitName;
+                                                    tmpQtyForBigUnit += Math.Round((dblTotalQty % dblConversationRate), gVar.SysPara.QtyDP) + tmpSmallUnitName;
                                                 }
                                             }
                                         }
@@ -247,7 +247,7 @@ namespace seltalor.MyClass
                                         tmpConversationRate = "";
                                         if (int.Parse(dtrSql["enabled_double_units"].ToString()) == 1)
                                         {
-                                            dblConversationRate = Math.Round(decimal.Parse(dtrSql["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
+                                            dblConversationRate = Math.Round(decimal.Parse(dtrSql["unit_conversion_rate"].ToString()), gVar.SysPara.ConversationRateDP);
                                             tmpSmallUnitName = dtrSql["unit_name"].ToString();
                                             tmpBigUnitName = dtrSql["big_unit_name"].ToString();
                                             tmpConversationRate = "1" + tmpBigUnitName + "=" + dblConversationRate + tmpSmallUnitName;
@@ -332,11 +332,11 @@ namespace seltalor.MyClass
                 cmdSql = new MySql.Data.MySqlClient.MySqlCommand("select sb.*,customer_supplier.cs_name as customer_name," +
                     "user.fullname as salesman,settlement_account.account_name, " +
                     "DATE_FORMAT(sb.voucher_date,'%Y-%m-%d') as voucher_date_new , " +
-                    "ROUND(sb.total_qty," + gVar.gSysParas.QtyDecimalPlaces + ") as total_qty_new, " +
-                    "ROUND(sb.total_amount," + gVar.gSysParas.AmountDecimalPlaces + ") as total_amount_new, " +
-                    "ROUND(sb.total_amount_after_discount," + gVar.gSysParas.AmountDecimalPlaces + ") as total_amount_after_discount_new, " +
-                    " ROUND(sb.this_collection," + gVar.gSysParas.AmountDecimalPlaces + ") as this_collection_new, " +
-                    " ROUND(total_amount_after_discount-this_collection," + gVar.gSysParas.AmountDecimalPlaces + ") as this_debt, " +
+                    "ROUND(sb.total_qty," + gVar.SysPara.QtyDP + ") as total_qty_new, " +
+                    "ROUND(sb.total_amount," + gVar.SysPara.AmountDP + ") as total_amount_new, " +
+                    "ROUND(sb.total_amount_after_discount," + gVar.SysPara.AmountDP + ") as total_amount_after_discount_new, " +
+                    " ROUND(sb.this_collection," + gVar.SysPara.AmountDP + ") as this_collection_new, " +
+                    " ROUND(total_amount_after_discount-this_collection," + gVar.SysPara.AmountDP + ") as this_debt, " +
                     " table_created_by.fullname as name_created_by, customer_supplier_addr.address as addr_new, customer_supplier_addr.contact as contact_new, customer_supplier_addr.mobile as mobile_new, customer_supplier_addr.tel as tel_new " +
                     " from sb " +
                     " left join customer_supplier on customer_supplier.row_id=sb.customer_id " +
@@ -368,7 +368,7 @@ namespace seltalor.MyClass
 
                     // Parsed again from the rounded text so that the amount in words matches the
                     // printed total.
-                    decimal dblTotalAmountAfterDiscount = Math.Round(decimal.Parse(dtrSql["total_amount_after_discount_new"].ToString()), gVar.gSysParas.AmountDecimalPlaces);
+                    decimal dblTotalAmountAfterDiscount = Math.Round(decimal.Parse(dtrSql["total_amount_after_discount_new"].ToString()), gVar.SysPara.AmountDP);
                     RepalceAllStrOnExcel(objWorkSheet, FIELD_AMOUNT_IN_WORDS, gFun.AmountInWords(dblTotalAmountAfterDiscount), false);
 
                     RepalceAllStrOnExcel(objWorkSheet, FIELD_THIS_COLLECTION, dtrSql["this_collection_new"].ToString(), false);
@@ -399,7 +399,7 @@ namespace seltalor.MyClass
                 {
                     // The title row comes from local config. A value of -1 means none is set, and
                     // the title is then left unchanged.
-                    intTitleRowNo = gVar.giniLocalConfig.ReadInt("print_template_title_row_no", "sb", -1);
+                    intTitleRowNo = gVar.giniLocal.ReadInt("print_template_title_row_no", "sb", -1);
                     if (intTitleRowNo != -1)
                     {
                         // The title is overwritten only when column A holds text and column K is
@@ -431,7 +431,7 @@ namespace seltalor.MyClass
                     case 1:
                         // A printer name in local config sends the job to that printer. An empty
                         // name uses Excel's default printer.
-                        strTmp = gVar.giniLocalConfig.ReadString("active_printer", "sb", "");
+                        strTmp = gVar.giniLocal.ReadString("active_printer", "sb", "");
                         if (strTmp.Length > 0)
                         {
                             objWorkBook.PrintOut(missingValue, missingValue, missingValue, missingValue, strTmp, missingValue, missingValue, missingValue);
@@ -474,7 +474,7 @@ namespace seltalor.MyClass
                 {
                     if (objWorkSheet != null)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(objWorkSheet);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(objWorkSheet)) System.Runtime.InteropServices.Marshal.ReleaseComObject(objWorkSheet);
                         objWorkSheet = null;
                     }
                     if (objApp != null)

@@ -169,7 +169,7 @@ namespace seltalor.MyClass
             {
 
                 // Language id 0 selects the Chinese file names and any other id selects the
-                // English ones. Both branches accept only ids 1 to 4.
+                // English ones. Both branches accept ids 1 to 5.
                 if (gVar.gintCurLanguageID == 0)
                 {
                     switch (intTemplateImportTypeID)
@@ -189,6 +189,9 @@ namespace seltalor.MyClass
                         //商品导入模板
                         case 4:
                             strTemplateName = "商品资料导入模板.xlsx";
+                            break;
+                        case 5:
+                            strTemplateName = gConst.PRINT_TEMPLATE_IMPORT_INVENTORY_ADJUSTMENT;
                             break;
 
                         default:
@@ -217,6 +220,9 @@ namespace seltalor.MyClass
                         //商品导入模板
                         case 4:
                             strTemplateName = "template_goods_import.xlsx";
+                            break;
+                        case 5:
+                            strTemplateName = gConst.PRINT_TEMPLATE_IMPORT_INVENTORY_ADJUSTMENT;
                             break;
 
                         default:

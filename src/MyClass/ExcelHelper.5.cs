@@ -89,7 +89,7 @@ namespace seltalor.MyClass
                 //find bill-details fill row
                 int iStartRowNoOfDataGrid = ExcelHelper.GetStartRowNoOfDataGrid(oSheet, iRow, iColumn, ExcelHelper.FIELD_SN);
 
-                if (gVar.gSysParas.EnabledBarcode)
+                if (gVar.SysPara.EnabledBarcode)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("C:C", m).EntireColumn.Hidden = false;
 
@@ -101,11 +101,11 @@ namespace seltalor.MyClass
 
 
                 //启用规格1
-                if (gVar.gSysParas.EnabledGoodsUDF1)
+                if (gVar.SysPara.EnabledGoodsUDF1)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC1_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = false;
                     // The caption row of the grid is the row just above the first data row.
-                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "H"].value = gVar.gSysParas.GoodsUDFName1;
+                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "H"].value = gVar.SysPara.GoodsUDFName1;
                 }
                 else
                 {
@@ -113,10 +113,10 @@ namespace seltalor.MyClass
                 }
 
                 //启用规格2
-                if (gVar.gSysParas.EnabledGoodsUDF2)
+                if (gVar.SysPara.EnabledGoodsUDF2)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC2_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = false;
-                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "I"].value = gVar.gSysParas.GoodsUDFName2;
+                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "I"].value = gVar.SysPara.GoodsUDFName2;
                 }
                 else
                 {
@@ -124,10 +124,10 @@ namespace seltalor.MyClass
                 }
 
                 //启用规格3
-                if (gVar.gSysParas.EnabledGoodsUDF3)
+                if (gVar.SysPara.EnabledGoodsUDF3)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC3_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = false;
-                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "J"].value = gVar.gSysParas.GoodsUDFName3;
+                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "J"].value = gVar.SysPara.GoodsUDFName3;
                 }
                 else
                 {
@@ -135,10 +135,10 @@ namespace seltalor.MyClass
                 }
 
                 //启用规格4
-                if (gVar.gSysParas.EnabledGoodsUDF4)
+                if (gVar.SysPara.EnabledGoodsUDF4)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("K:K", m).EntireColumn.Hidden = false;
-                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "K"].value = gVar.gSysParas.GoodsUDFName4;
+                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "K"].value = gVar.SysPara.GoodsUDFName4;
                 }
                 else
                 {
@@ -146,17 +146,17 @@ namespace seltalor.MyClass
                 }
 
                 //启用规格5
-                if (gVar.gSysParas.EnabledGoodsUDF5)
+                if (gVar.SysPara.EnabledGoodsUDF5)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("L:L", m).EntireColumn.Hidden = false;
-                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "L"].value = gVar.gSysParas.GoodsUDFName5;
+                    oSheet.Cells[iStartRowNoOfDataGrid - 1, "L"].value = gVar.SysPara.GoodsUDFName5;
                 }
                 else
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("L:L", m).EntireColumn.Hidden = true;
                 }
 
-                if (gVar.gSysParas.EnabledDoubleUnits)
+                if (gVar.SysPara.EnabledDoubleUnits)
                 {
                     ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("O:Q", m).EntireColumn.Hidden = false;
                 }
@@ -268,7 +268,7 @@ namespace seltalor.MyClass
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["new_unit_conversion_rate"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_INVENTORY_OF_BIG_UNIT) && gVar.gSysParas.EnabledDoubleUnits == true)
+                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_INVENTORY_OF_BIG_UNIT) && gVar.SysPara.EnabledDoubleUnits == true)
                                 {
                                     // This is the per-item double-unit flag from the data set. A
                                     // value that is not an integer makes int.Parse throw, and the
@@ -284,10 +284,10 @@ namespace seltalor.MyClass
                                         // stock 30 give 2 big units with 6 small left over. A rate
                                         // of 0 skips the block, so the cell keeps its placeholder
                                         // text.
-                                        dConversionRate = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
+                                        dConversionRate = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["unit_conversion_rate"].ToString()), gVar.SysPara.ConversationRateDP);
                                         if (dConversionRate != 0)
                                         {
-                                            dRet = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["inventory_small_unit"].ToString()), gVar.gSysParas.QtyDecimalPlaces);
+                                            dRet = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["inventory_small_unit"].ToString()), gVar.SysPara.QtyDP);
                                             // The cast to int drops the fraction, so this is the
                                             // whole number of big units. The remainder on the next
                                             // line carries the rest.
@@ -301,7 +301,7 @@ namespace seltalor.MyClass
                                                 // The text is the big count, the big unit name, the
                                                 // remainder and the small unit name, with no
                                                 // separators.
-                                                strInventory = iQty_big_temp.ToString() + oDS.Tables[0].Rows[i]["big_unit_name"].ToString() + Math.Round(dQty_small, gVar.gSysParas.QtyDecimalPlaces).ToString() + oDS.Tables[0].Rows[i]["small_unit_name"].ToString();
+                                                strInventory = iQty_big_temp.ToString() + oDS.Tables[0].Rows[i]["big_unit_name"].ToString() + Math.Round(dQty_small, gVar.SysPara.QtyDP).ToString() + oDS.Tables[0].Rows[i]["small_unit_name"].ToString();
                                             }
                                             else
                                             {
@@ -373,7 +373,7 @@ namespace seltalor.MyClass
                 // after success because Excel stays open for the user.
                 if (oSheet != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oSheet);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oSheet)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oSheet);
                     oSheet = null;
                 }
                 // On failure the hidden Excel instance is ended so that no background process is

@@ -57,7 +57,7 @@ namespace seltalor.MyClass
         /// </summary>
         public decimal UnitConversionRate { get; set; }
         public string UnitConversionRateDetail { get; set; }
-        public bool UnsingSmallUnit { get; set; }
+        public bool UsingSmallUnit { get; set; }
 
 
         public bool IsEnabled { get; set; }
@@ -393,6 +393,234 @@ namespace seltalor.MyClass
 
 
 
+
+        // Prices with and without tax, the discount off (100 - discount rate) and the values
+        // shown in the grid (taxed or untaxed, per the tax-inclusive setting).
+        public string DiscPrice { get; set; }
+        public string TaxedPrice { get; set; }
+        public string TaxedDiscPrice { get; set; }
+        public string TaxedAmount { get; set; }
+        public string Off { get; set; }
+        public string BatchID { get; set; }
+        public DateTime ExpirationDate { get; set; }
+        public bool EnabledBatchNo { get; set; }
+        public string BatchNoInventoryWarehouseTo { get; set; }
+        public string InventorySmallUnit { get; set; }
+        public int TrackInventory { get; set; }
+        public string WarehouseIDForInventory { get; set; }
+        public string Category { get; set; }
+        public string SOID { get; set; }
+        public string SONo { get; set; }
+        public string POID { get; set; }
+        public string PONo { get; set; }
+        public string RowIDOfPODetail { get; set; }
+        public string CurrencySymbol { get; set; }
+        public decimal ExRate { get; set; }
+        public string LimitPriceSmallUnit { get; set; }
+        public string LimitPriceBigUnit { get; set; }
+        public decimal SalesPriceSUPriCurrency { get; set; }
+        public decimal SalesPriceLUPriCurrency { get; set; }
+        public bool IsReadySalesPriceSUPriCurrency { get; set; }
+        public bool IsReadySalesPriceLUPriCurrency { get; set; }
+        public int MaxLengthQty { get; set; }
+        public int MaxLengthPrice { get; set; }
+        public int MaxLengthAmount { get; set; }
+        public bool IsEnabledPrice { get; set; }
+        public bool IsEnabledTaxRate { get; set; }
+        public bool IsVisibleRemove { get; set; }
+        public bool IsVisibleUnitPriceHistoryIcon { get; set; }
+        public bool IsVisibleTaxInclusivePriceHistoryIcon { get; set; }
+        public string ShippingCompanyID { get; set; }
+        public string SAIDFreight { get; set; }
+        public bool IsVisibleSAIDFreight { get; set; }
+        public int CurrencyIDShipping { get; set; }
+        public string CurrencyCodeShipping { get; set; }
+        public string CurrencySymbolShipping { get; set; }
+        public string ExRateShipping { get; set; }
+
+        // Grid columns that code recalculates while the line is shown: they notify like Amount.
+
+        private string mstrTaxRate;
+        public string TaxRate
+        {
+            get { return mstrTaxRate; }
+            set
+            {
+                mstrTaxRate = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("TaxRate"));
+                }
+            }
+        }
+
+        private string mstrTax;
+        public string Tax
+        {
+            get { return mstrTax; }
+            set
+            {
+                mstrTax = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("Tax"));
+                }
+            }
+        }
+
+        private string mstrDisplayedPrice;
+        public string DisplayedPrice
+        {
+            get { return mstrDisplayedPrice; }
+            set
+            {
+                mstrDisplayedPrice = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("DisplayedPrice"));
+                }
+            }
+        }
+
+        private string mstrDisplayedDiscPrice;
+        public string DisplayedDiscPrice
+        {
+            get { return mstrDisplayedDiscPrice; }
+            set
+            {
+                mstrDisplayedDiscPrice = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("DisplayedDiscPrice"));
+                }
+            }
+        }
+
+        private string mstrDisplayedAmount;
+        public string DisplayedAmount
+        {
+            get { return mstrDisplayedAmount; }
+            set
+            {
+                mstrDisplayedAmount = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("DisplayedAmount"));
+                }
+            }
+        }
+
+        private string mstrBatchNo;
+        public string BatchNo
+        {
+            get { return mstrBatchNo; }
+            set
+            {
+                mstrBatchNo = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("BatchNo"));
+                }
+            }
+        }
+
+        private string mstrBatchNoInventory;
+        public string BatchNoInventory
+        {
+            get { return mstrBatchNoInventory; }
+            set
+            {
+                mstrBatchNoInventory = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("BatchNoInventory"));
+                }
+            }
+        }
+
+        private string mstrInventory;
+        public string Inventory
+        {
+            get { return mstrInventory; }
+            set
+            {
+                mstrInventory = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("Inventory"));
+                }
+            }
+        }
+
+        private string mstrDisplayedExpirationDate;
+        public string DisplayedExpirationDate
+        {
+            get { return mstrDisplayedExpirationDate; }
+            set
+            {
+                mstrDisplayedExpirationDate = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("DisplayedExpirationDate"));
+                }
+            }
+        }
+
+        private string mstrTrackingNo;
+        public string TrackingNo
+        {
+            get { return mstrTrackingNo; }
+            set
+            {
+                mstrTrackingNo = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("TrackingNo"));
+                }
+            }
+        }
+
+        private string mstrUnitPriceFreight;
+        public string UnitPriceFreight
+        {
+            get { return mstrUnitPriceFreight; }
+            set
+            {
+                mstrUnitPriceFreight = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("UnitPriceFreight"));
+                }
+            }
+        }
+
+        private string mstrAmountFreight;
+        public string AmountFreight
+        {
+            get { return mstrAmountFreight; }
+            set
+            {
+                mstrAmountFreight = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("AmountFreight"));
+                }
+            }
+        }
+
+        private string mstrPaidFreight;
+        public string PaidFreight
+        {
+            get { return mstrPaidFreight; }
+            set
+            {
+                mstrPaidFreight = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("PaidFreight"));
+                }
+            }
+        }
     }
 
 }

@@ -516,7 +516,7 @@ namespace seltalor.MyClass
                     strTableName = "expense_category";
                     strResourceKeyName = "KeyExpenseCategory";
                 }
-                ExpenseCollection List = Application.Current.Resources[strResourceKeyName] as ExpenseCollection;
+                ObservableCollection<IncomeExpenseClass> List = Application.Current.Resources[strResourceKeyName] as ObservableCollection<IncomeExpenseClass>;
                 List.Clear();
                 strSQL = "select * from " + strTableName + " where owner_id ="
                     + gVar.gstrOwnerID + " order by category_name ";

@@ -27,34 +27,34 @@ namespace seltalor.MyClass
             {
 
                 //价格类型
-                gVar.glstPriceLevel.Clear();//先清空价格类型
-                gVar.glstPriceLevel.Add(new IDTextClass { id = null, text = "" });
-                gVar.glstPriceLevel.Add(new IDTextClass { id = gVar.PRICE_LEVEL_TYPE_1.ToString(), text = gFun.ReadTextFromLanguage("10017") });
-                gVar.glstPriceLevel.Add(new IDTextClass { id = gVar.PRICE_LEVEL_TYPE_2.ToString(), text = gFun.ReadTextFromLanguage("10018") });
-                gVar.glstPriceLevel.Add(new IDTextClass { id = gVar.PRICE_LEVEL_TYPE_3.ToString(), text = gFun.ReadTextFromLanguage("20418") });
+                gVar.lstPriceType.Clear();//先清空价格类型
+                gVar.lstPriceType.Add(new IDTextClass { id = null, text = "" });
+                gVar.lstPriceType.Add(new IDTextClass { id = gConst.PRICE_LEVEL_RETAIL.ToString(), text = gFun.ReadTextFromLanguage("10017") });
+                gVar.lstPriceType.Add(new IDTextClass { id = gConst.PRICE_LEVEL_WHOLESALE.ToString(), text = gFun.ReadTextFromLanguage("10018") });
+                gVar.lstPriceType.Add(new IDTextClass { id = gConst.PRICE_LEVEL_PERSONALISED.ToString(), text = gFun.ReadTextFromLanguage("20418") });
 
                 //销售订单的状态
-                gVar.glstSalesOrderStatus.Clear();//先清空状态
-                gVar.glstSalesOrderStatus.Add(new IDTextClass { id = null, text = null });
-                gVar.glstSalesOrderStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10552") });
-                gVar.glstSalesOrderStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10553") });//已出库部分货品
-                gVar.glstSalesOrderStatus.Add(new IDTextClass { id = "2", text = gFun.ReadTextFromLanguage("10554") });
-                gVar.glstSalesOrderStatus.Add(new IDTextClass { id = "3", text = gFun.ReadTextFromLanguage("10555") });
+                gVar.lstSalesOrderStatus.Clear();//先清空状态
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = null, text = null });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10552") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10553") });//已出库部分货品
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = "2", text = gFun.ReadTextFromLanguage("10554") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = "3", text = gFun.ReadTextFromLanguage("10555") });
 
                 //报价单的状态
-                gVar.glstPriceQuoteStatus.Clear();//先清空状态
-                gVar.glstPriceQuoteStatus.Add(new IDTextClass { id = null, text = null });
-                gVar.glstPriceQuoteStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10568") });
-                gVar.glstPriceQuoteStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10569") });
-                gVar.glstPriceQuoteStatus.Add(new IDTextClass { id = "10", text = gFun.ReadTextFromLanguage("10570") });
+                gVar.lstQtnStatus.Clear();//先清空状态
+                gVar.lstQtnStatus.Add(new IDTextClass { id = null, text = null });
+                gVar.lstQtnStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10568") });
+                gVar.lstQtnStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10569") });
+                gVar.lstQtnStatus.Add(new IDTextClass { id = "10", text = gFun.ReadTextFromLanguage("10570") });
 
                 //采购单的状态
-                gVar.glstPOStatus.Clear();//先清空状态
-                gVar.glstPOStatus.Add(new IDTextClass { id = null, text = null });
-                gVar.glstPOStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10573") });
-                gVar.glstPOStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10574") });
-                gVar.glstPOStatus.Add(new IDTextClass { id = "2", text = gFun.ReadTextFromLanguage("10575") });//已入库部分货品
-                gVar.glstPOStatus.Add(new IDTextClass { id = "3", text = gFun.ReadTextFromLanguage("10576") });
+                gVar.lstPOStatus.Clear();//先清空状态
+                gVar.lstPOStatus.Add(new IDTextClass { id = null, text = null });
+                gVar.lstPOStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10573") });
+                gVar.lstPOStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10574") });
+                gVar.lstPOStatus.Add(new IDTextClass { id = "2", text = gFun.ReadTextFromLanguage("10575") });//已入库部分货品
+                gVar.lstPOStatus.Add(new IDTextClass { id = "3", text = gFun.ReadTextFromLanguage("10576") });
 
             }
             catch (Exception ex)
@@ -329,7 +329,7 @@ namespace seltalor.MyClass
             try
             {
                 string strUrl;
-                if (gVar.gblnIsInternationalVersion)
+                if (gVar.gblnIsInstalledInternationalSW)
                 {
                     strUrl = "http://www.vendor.example/index.php?option=com_k2&view=item&layout=item&id=21&Itemid=629";
                 }
@@ -448,7 +448,7 @@ namespace seltalor.MyClass
 
                 if (blnOnlyForExclusivePrice)
                 {
-                    strSql += " and price_level_id=" + gVar.PRICE_LEVEL_TYPE_3;
+                    strSql += " and price_level_id=" + gConst.PRICE_LEVEL_PERSONALISED;
                 }
                 if (strKeyword != null && strKeyword.Length > 0)
                 {
@@ -519,7 +519,7 @@ namespace seltalor.MyClass
                     }
                     if (blnOnlyForExclusivePrice)
                     {
-                        strSql += " and price_level_id=" + gVar.PRICE_LEVEL_TYPE_3;
+                        strSql += " and price_level_id=" + gConst.PRICE_LEVEL_PERSONALISED;
                     }
                 }
                 else
@@ -661,7 +661,7 @@ namespace seltalor.MyClass
                 gVar.NeedRefreshSupplier_PI = blnNeedRefresh;
                 gVar.NeedRefreshSupplier_SupplierStatement = blnNeedRefresh;
                 gVar.NeedRefreshSupplier_SupplierDue = blnNeedRefresh;
-                gVar.NeedRefreshSupplier_PaymentBill = blnNeedRefresh;
+                gVar.NeedRefreshSupplier_MakePayment = blnNeedRefresh;
             }
             catch (Exception ex)
             {
@@ -673,11 +673,11 @@ namespace seltalor.MyClass
             try
             {
                 gVar.NeedRefreshCustomer_SO = true;
-                gVar.NeedRefreshCustomer_SB = true;
+                gVar.NeedRefreshCustomer_Invoice = true;
                 gVar.NeedRefreshCustomer_CustomerStatement = true;
                 gVar.NeedRefreshCustomer_CustomerDue = true;
                 gVar.NeedRefreshCustomer_GrossProfit = true;
-                gVar.NeedRefreshCustomer_Receipt = true;
+                gVar.NeedRefreshCustomer_ReceivePayment = true;
                 gVar.NeedRefreshCustomer_ExclusivePrice = true;
             }
             catch (Exception ex)
@@ -709,17 +709,17 @@ namespace seltalor.MyClass
                 {
                     if (blnIsSmallUnit)
                     {
-                        strPrice = Math.Round(decimal.Parse(mrdRead["purchase_price"].ToString()), gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        strPrice = Math.Round(decimal.Parse(mrdRead["purchase_price"].ToString()), gVar.SysPara.PriceDP).ToString();
                     }
                     else
                     {
                         //先从大单位取
-                        strPrice = Math.Round(decimal.Parse(mrdRead["purchase_price_big_unit"].ToString()), gVar.gSysParas.PriceDecimalPlaces).ToString();
+                        strPrice = Math.Round(decimal.Parse(mrdRead["purchase_price_big_unit"].ToString()), gVar.SysPara.PriceDP).ToString();
                         if (strPrice == null || strPrice.Length <= 0)
                         {
-                            decimal decRate = Math.Round(decimal.Parse(mrdRead["unit_conversion_rate"].ToString()), gVar.gSysParas.ConversationRateDecimalPlaces);
-                            decimal decPurchasePrice = Math.Round(decimal.Parse(mrdRead["purchase_price"].ToString()), gVar.gSysParas.PriceDecimalPlaces); ;
-                            strPrice = Math.Round(decRate * decPurchasePrice, gVar.gSysParas.PriceDecimalPlaces).ToString();
+                            decimal decRate = Math.Round(decimal.Parse(mrdRead["unit_conversion_rate"].ToString()), gVar.SysPara.ConversationRateDP);
+                            decimal decPurchasePrice = Math.Round(decimal.Parse(mrdRead["purchase_price"].ToString()), gVar.SysPara.PriceDP); ;
+                            strPrice = Math.Round(decRate * decPurchasePrice, gVar.SysPara.PriceDP).ToString();
                         }
                     }
                 }
@@ -739,7 +739,7 @@ namespace seltalor.MyClass
                 }
                 else
                 {
-                    decPrice = Math.Round(decimal.Parse(strPrice), gVar.gSysParas.PriceDecimalPlaces);
+                    decPrice = Math.Round(decimal.Parse(strPrice), gVar.SysPara.PriceDP);
                     if (decPrice == 0)
                     {
                         blnNeedFinalProcess = true;
@@ -759,7 +759,7 @@ namespace seltalor.MyClass
                     }
                     else
                     {
-                        decPrice = Math.Round(decimal.Parse(strPrice), gVar.gSysParas.PriceDecimalPlaces);
+                        decPrice = Math.Round(decimal.Parse(strPrice), gVar.SysPara.PriceDP);
                     }
                 }
             }
@@ -799,10 +799,10 @@ namespace seltalor.MyClass
         {
             try
             {
-                if (gVar.gSysParas.EnabledGoodsUDF1)
+                if (gVar.SysPara.EnabledGoodsUDF1)
                 {
                     grd.Columns[intStartIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intStartIndex].Header = gVar.gSysParas.GoodsUDFName1;
+                    grd.Columns[intStartIndex].Header = gVar.SysPara.GoodsUDFName1;
                 }
                 else
                 {
@@ -810,10 +810,10 @@ namespace seltalor.MyClass
                 }
                 intStartIndex++;
 
-                if (gVar.gSysParas.EnabledGoodsUDF2)
+                if (gVar.SysPara.EnabledGoodsUDF2)
                 {
                     grd.Columns[intStartIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intStartIndex].Header = gVar.gSysParas.GoodsUDFName2;
+                    grd.Columns[intStartIndex].Header = gVar.SysPara.GoodsUDFName2;
                 }
                 else
                 {
@@ -821,10 +821,10 @@ namespace seltalor.MyClass
                 }
                 intStartIndex++;
 
-                if (gVar.gSysParas.EnabledGoodsUDF3)
+                if (gVar.SysPara.EnabledGoodsUDF3)
                 {
                     grd.Columns[intStartIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intStartIndex].Header = gVar.gSysParas.GoodsUDFName3;
+                    grd.Columns[intStartIndex].Header = gVar.SysPara.GoodsUDFName3;
                 }
                 else
                 {
@@ -832,10 +832,10 @@ namespace seltalor.MyClass
                 }
                 intStartIndex++;
 
-                if (gVar.gSysParas.EnabledGoodsUDF4)
+                if (gVar.SysPara.EnabledGoodsUDF4)
                 {
                     grd.Columns[intStartIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intStartIndex].Header = gVar.gSysParas.GoodsUDFName4;
+                    grd.Columns[intStartIndex].Header = gVar.SysPara.GoodsUDFName4;
                 }
                 else
                 {
@@ -843,10 +843,10 @@ namespace seltalor.MyClass
                 }
                 intStartIndex++;
 
-                if (gVar.gSysParas.EnabledGoodsUDF5)
+                if (gVar.SysPara.EnabledGoodsUDF5)
                 {
                     grd.Columns[intStartIndex].Visibility = Visibility.Visible;
-                    grd.Columns[intStartIndex].Header = gVar.gSysParas.GoodsUDFName5;
+                    grd.Columns[intStartIndex].Header = gVar.SysPara.GoodsUDFName5;
                 }
                 else
                 {
@@ -895,11 +895,11 @@ namespace seltalor.MyClass
                 }
                 if (blnIsAmount)
                 {
-                    intDecimalPlaces = gVar.gSysParas.AmountDecimalPlaces;
+                    intDecimalPlaces = gVar.SysPara.AmountDP;
                 }
                 else
                 {
-                    intDecimalPlaces = gVar.gSysParas.QtyDecimalPlaces;
+                    intDecimalPlaces = gVar.SysPara.QtyDP;
                 }
                 decTotalAmount = Math.Round(decTotalAmount, intDecimalPlaces);
 
@@ -1002,10 +1002,10 @@ namespace seltalor.MyClass
 
                 cbo.Items.Clear();
 
-                dt.Rows.Add(gVar.PAGING_10);
-                dt.Rows.Add(gVar.PAGING_20);
-                dt.Rows.Add(gVar.PAGING_50);
-                dt.Rows.Add(gVar.PAGING_100);
+                dt.Rows.Add(gConst.PAGING_10);
+                dt.Rows.Add(gConst.PAGING_20);
+                dt.Rows.Add(gConst.PAGING_50);
+                dt.Rows.Add(gConst.PAGING_100);
                 cbo.DataContext = dt;
                 if (intDefaultIndex < dt.Rows.Count)
                 {
@@ -1032,17 +1032,17 @@ namespace seltalor.MyClass
                 {
                     MysqlClass.CloseCnn();
                 }
-                gVar.gSysParas.VoucherNoIncludeTime = false;
+                gVar.SysPara.VoucherNoIncludeTime = false;
                 mrdTemp = new MySqlCommand("select is_included_time from voucher_no_start_letter where owner_id=" + gVar.gstrOwnerID, MysqlClass.Connection).ExecuteReader();
                 if (mrdTemp.Read())
                 {
                     if (int.Parse(mrdTemp["is_included_time"].ToString()) == 1)
                     {
-                        gVar.gSysParas.VoucherNoIncludeTime = true;
+                        gVar.SysPara.VoucherNoIncludeTime = true;
                     }
                     else
                     {
-                        gVar.gSysParas.VoucherNoIncludeTime=false;
+                        gVar.SysPara.VoucherNoIncludeTime=false;
                     }
                 }
             }
@@ -1079,150 +1079,150 @@ namespace seltalor.MyClass
             string strPriceName = null;
             try
             {
-                gVar.gSysParas = new SysPara();
+                gVar.SysPara = new sysParaClass();
                 mrdTemp = new MySqlCommand("select * from sys_para where owner_id=" + gVar.gstrOwnerID + " limit 0,1", MysqlClass.Connection).ExecuteReader();
                 if (mrdTemp.Read())
                 {
                     if (int.Parse(mrdTemp["enabled_double_units"].ToString()) == 0)
                     {
-                        gVar.gSysParas.EnabledDoubleUnits = false;
+                        gVar.SysPara.EnabledDoubleUnits = false;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledDoubleUnits = true;
+                        gVar.SysPara.EnabledDoubleUnits = true;
                     }
 
                     if (int.Parse(mrdTemp["default_full_payment_for_sales_bill"].ToString()) == 0)
                     {
-                        gVar.gSysParas.DefaultFullPaymentForSaleBill = false;
+                        gVar.SysPara.DefaultFullPaymentForSaleBill = false;
                     }
                     else
                     {
-                        gVar.gSysParas.DefaultFullPaymentForSaleBill = true;
+                        gVar.SysPara.DefaultFullPaymentForSaleBill = true;
                     }
 
                     if (int.Parse(mrdTemp["enabled_single_row_discount"].ToString()) == 0)
                     {
-                        gVar.gSysParas.EnabledSingleRowDiscount = false;
+                        gVar.SysPara.EnabledSingleRowDiscount = false;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledSingleRowDiscount = true;
+                        gVar.SysPara.EnabledSingleRowDiscount = true;
                     }
                     if (int.Parse(mrdTemp["enabled_whole_discount"].ToString()) == 0)
                     {
-                        gVar.gSysParas.EnabledWholeDiscount = false;
+                        gVar.SysPara.EnabledAdjustment = false;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledWholeDiscount = true;
+                        gVar.SysPara.EnabledAdjustment = true;
                     }
                     if (int.Parse(mrdTemp["allow_negative_inventory"].ToString()) == 0)
                     {
-                        gVar.gSysParas.AllowNegativeInventory = false;
+                        gVar.SysPara.AllowNegativeInventory = false;
                     }
                     else
                     {
-                        gVar.gSysParas.AllowNegativeInventory = true;
+                        gVar.SysPara.AllowNegativeInventory = true;
                     }
                     if (int.Parse(mrdTemp["enabled_barcode"].ToString()) == 0)
                     {
-                        gVar.gSysParas.EnabledBarcode = false;
+                        gVar.SysPara.EnabledBarcode = false;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledBarcode = true;
+                        gVar.SysPara.EnabledBarcode = true;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_location"].ToString()) == 0)
                     {
-                        gVar.gSysParas.EnabledGoodsLocation = false;
+                        gVar.SysPara.EnabledGoodsLocation = false;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledGoodsLocation = true;
+                        gVar.SysPara.EnabledGoodsLocation = true;
                     }
 
-                    gVar.gSysParas.QtyDecimalPlaces = int.Parse(mrdTemp["qty_decimal_places"].ToString());
-                    gVar.gSysParas.ConversationRateDecimalPlaces = int.Parse(mrdTemp["conversation_rate_decimal_places"].ToString());
-                    gVar.gSysParas.UnitCostDecimalPlaces = int.Parse(mrdTemp["unitcost_decimal_places"].ToString());
-                    gVar.gSysParas.PriceDecimalPlaces = int.Parse(mrdTemp["price_decimal_places"].ToString());
-                    gVar.gSysParas.AmountDecimalPlaces = int.Parse(mrdTemp["amount_decimal_places"].ToString());
+                    gVar.SysPara.QtyDP = int.Parse(mrdTemp["qty_decimal_places"].ToString());
+                    gVar.SysPara.ConversationRateDP = int.Parse(mrdTemp["conversation_rate_decimal_places"].ToString());
+                    gVar.SysPara.UnitCostDP = int.Parse(mrdTemp["unitcost_decimal_places"].ToString());
+                    gVar.SysPara.PriceDP = int.Parse(mrdTemp["price_decimal_places"].ToString());
+                    gVar.SysPara.AmountDP = int.Parse(mrdTemp["amount_decimal_places"].ToString());
 
-                    gVar.gSysParas.DefaultShowRecentMonthsForQuery = int.Parse(mrdTemp["default_show_recent_months_for_query"].ToString());
-                    if (gVar.gSysParas.DefaultShowRecentMonthsForQuery == 0)
+                    gVar.SysPara.DefaultShowRecentMonthsForQuery = int.Parse(mrdTemp["default_show_recent_months_for_query"].ToString());
+                    if (gVar.SysPara.DefaultShowRecentMonthsForQuery == 0)
                     {
-                        gVar.gSysParas.DefaultShowRecentMonthsForQuery = -3;
+                        gVar.SysPara.DefaultShowRecentMonthsForQuery = -3;
                     }
 
 
                     if (int.Parse(mrdTemp["so_separate_ship_date"].ToString()) == 0)
                     {
-                        gVar.gSysParas.SeparateShipDateSO = false;
+                        gVar.SysPara.SeparateShipDateSO = false;
                     }
                     else
                     {
-                        gVar.gSysParas.SeparateShipDateSO = true;
+                        gVar.SysPara.SeparateShipDateSO = true;
                     }
 
                     intToken = 0;
                     if (int.Parse(mrdTemp["enabled_goods_udf1"].ToString()) == 0)
                     {
-                        gVar.gSysParas.EnabledGoodsUDF1 = false;
+                        gVar.SysPara.EnabledGoodsUDF1 = false;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledGoodsUDF1 = true;
-                        gVar.gSysParas.GoodsUDFName1 = mrdTemp["goods_udf_name1"].ToString();
+                        gVar.SysPara.EnabledGoodsUDF1 = true;
+                        gVar.SysPara.GoodsUDFName1 = mrdTemp["goods_udf_name1"].ToString();
                         intToken++;
                     }
 
                     if (int.Parse(mrdTemp["enabled_goods_udf2"].ToString()) == 0)
                     {
-                        gVar.gSysParas.EnabledGoodsUDF2 = false;
+                        gVar.SysPara.EnabledGoodsUDF2 = false;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledGoodsUDF2 = true;
-                        gVar.gSysParas.GoodsUDFName2 = mrdTemp["goods_udf_name2"].ToString();
+                        gVar.SysPara.EnabledGoodsUDF2 = true;
+                        gVar.SysPara.GoodsUDFName2 = mrdTemp["goods_udf_name2"].ToString();
                         intToken++;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_udf3"].ToString()) == 0)
                     {
-                        gVar.gSysParas.EnabledGoodsUDF3 = false;
+                        gVar.SysPara.EnabledGoodsUDF3 = false;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledGoodsUDF3 = true;
-                        gVar.gSysParas.GoodsUDFName3 = mrdTemp["goods_udf_name3"].ToString();
+                        gVar.SysPara.EnabledGoodsUDF3 = true;
+                        gVar.SysPara.GoodsUDFName3 = mrdTemp["goods_udf_name3"].ToString();
                         intToken++;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_udf4"].ToString()) == 0)
                     {
-                        gVar.gSysParas.EnabledGoodsUDF4 = false;
+                        gVar.SysPara.EnabledGoodsUDF4 = false;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledGoodsUDF4 = true;
-                        gVar.gSysParas.GoodsUDFName4 = mrdTemp["goods_udf_name4"].ToString();
+                        gVar.SysPara.EnabledGoodsUDF4 = true;
+                        gVar.SysPara.GoodsUDFName4 = mrdTemp["goods_udf_name4"].ToString();
                         intToken++;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_udf5"].ToString()) == 0)
                     {
-                        gVar.gSysParas.EnabledGoodsUDF5 = false;
+                        gVar.SysPara.EnabledGoodsUDF5 = false;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledGoodsUDF5 = true;
-                        gVar.gSysParas.GoodsUDFName5 = mrdTemp["goods_udf_name5"].ToString();
+                        gVar.SysPara.EnabledGoodsUDF5 = true;
+                        gVar.SysPara.GoodsUDFName5 = mrdTemp["goods_udf_name5"].ToString();
                         intToken++;
                     }
                     if (intToken > 0)
                     {
-                        gVar.gSysParas.EnabledGoodsUDF = true;
+                        gVar.SysPara.EnabledGoodsUDF = true;
                     }
                     else
                     {
-                        gVar.gSysParas.EnabledGoodsUDF = false;
+                        gVar.SysPara.EnabledGoodsUDF = false;
                     }
                 }
 
@@ -1236,37 +1236,37 @@ namespace seltalor.MyClass
                 }
 
                 //加载自定义价格字段
-                gVar.gSysParas.EnabledUDFPriceLevel1 = false;
-                gVar.gSysParas.EnabledUDFPriceLevel2 = false;
-                gVar.gSysParas.EnabledUDFPriceLevel3 = false;
-                gVar.gSysParas.EnabledUDFPriceLevel4 = false;
-                gVar.gSysParas.EnabledUDFPriceLevel5 = false;
-                mrdTemp = new MySqlCommand("select * from customer_price_level where owner_id=" + gVar.gstrOwnerID + " and is_enabled=1  and price_level_id>=" + gVar.PRICE_LEVEL_TYPE_4 + " order by price_level_id asc ", MysqlClass.Connection).ExecuteReader();
+                gVar.SysPara.EnabledCustomPriceType1 = false;
+                gVar.SysPara.EnabledCustomPriceType2 = false;
+                gVar.SysPara.EnabledCustomPriceType3 = false;
+                gVar.SysPara.EnabledCustomPriceType4 = false;
+                gVar.SysPara.EnabledCustomPriceType5 = false;
+                mrdTemp = new MySqlCommand("select * from customer_price_level where owner_id=" + gVar.gstrOwnerID + " and is_enabled=1  and price_level_id>=" + gConst.PRICE_LEVEL_CUSTOM1 + " order by price_level_id asc ", MysqlClass.Connection).ExecuteReader();
                 while (mrdTemp.Read())
                 {
                     intCalCount = int.Parse(mrdTemp["price_level_id"].ToString());
                     strPriceName = mrdTemp["price_level_name"].ToString();
                     switch (intCalCount)
                     {
-                        case gVar.PRICE_LEVEL_TYPE_4:
-                            gVar.gSysParas.EnabledUDFPriceLevel1 = true;
-                            gVar.gSysParas.UDFPriceLevelName1 = strPriceName;
+                        case gConst.PRICE_LEVEL_CUSTOM1:
+                            gVar.SysPara.EnabledCustomPriceType1 = true;
+                            gVar.SysPara.CustomPriceTypeName1 = strPriceName;
                             break;
-                        case gVar.PRICE_LEVEL_TYPE_5:
-                            gVar.gSysParas.EnabledUDFPriceLevel2 = true;
-                            gVar.gSysParas.UDFPriceLevelName2 = strPriceName;
+                        case gConst.PRICE_LEVEL_CUSTOM2:
+                            gVar.SysPara.EnabledCustomPriceType2 = true;
+                            gVar.SysPara.CustomPriceTypeName2 = strPriceName;
                             break;
-                        case gVar.PRICE_LEVEL_TYPE_6:
-                            gVar.gSysParas.EnabledUDFPriceLevel3 = true;
-                            gVar.gSysParas.UDFPriceLevelName3 = strPriceName;
+                        case gConst.PRICE_LEVEL_CUSTOM3:
+                            gVar.SysPara.EnabledCustomPriceType3 = true;
+                            gVar.SysPara.CustomPriceTypeName3 = strPriceName;
                             break;
-                        case gVar.PRICE_LEVEL_TYPE_7:
-                            gVar.gSysParas.EnabledUDFPriceLevel4 = true;
-                            gVar.gSysParas.UDFPriceLevelName4 = strPriceName;
+                        case gConst.PRICE_LEVEL_CUSTOM4:
+                            gVar.SysPara.EnabledCustomPriceType4 = true;
+                            gVar.SysPara.CustomPriceTypeName4 = strPriceName;
                             break;
-                        case gVar.PRICE_LEVEL_TYPE_8:
-                            gVar.gSysParas.EnabledUDFPriceLevel5 = true;
-                            gVar.gSysParas.UDFPriceLevelName5 = strPriceName;
+                        case gConst.PRICE_LEVEL_CUSTOM5:
+                            gVar.SysPara.EnabledCustomPriceType5 = true;
+                            gVar.SysPara.CustomPriceTypeName5 = strPriceName;
                             break;
                         default:
                             break;
@@ -1520,9 +1520,9 @@ namespace seltalor.MyClass
                 {
                     gVar.giniConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Config\\config.ini");
                 }
-                if (gVar.giniLocalConfig == null)
+                if (gVar.giniLocal == null)
                 {
-                    gVar.giniLocalConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\local_config.ini");
+                    gVar.giniLocal = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\local_config.ini");
                 }
             }
             catch (Exception ex)
@@ -1616,7 +1616,7 @@ namespace seltalor.MyClass
                 strNoInfo = MysqlClass.GetOneFieldValue("select "+strFiledName+" from voucher_no_start_letter where owner_id=" + gVar.gstrOwnerID + "  limit 0,1");
 
                 strCurDateTime = DateTime.Now.Year.ToString() + string.Format("{0:D2}", int.Parse(DateTime.Now.Month.ToString())) + string.Format("{0:D2}", int.Parse(DateTime.Now.Day.ToString()));
-                if (gVar.gSysParas.VoucherNoIncludeTime)
+                if (gVar.SysPara.VoucherNoIncludeTime)
                 {
                     strCurDateTime += string.Format("{0:D2}", int.Parse(DateTime.Now.Hour.ToString())) + string.Format("{0:D2}", int.Parse(DateTime.Now.Minute.ToString()));
                 }

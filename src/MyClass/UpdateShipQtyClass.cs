@@ -5,6 +5,8 @@ namespace seltalor.MyClass
         public string GoodsID { get; set; }
         public string ShippedQty { get; set; }
         public string UnitID { get; set; }
+        public string SOID { get; set; }
+        public string RowIDOfSoDetail { get; set; }
     }
 
 }

@@ -886,6 +886,13 @@ namespace seltalor.MyClass
         public const int TYPE_SUPPLIER = 2;
         public const int TYPE_CUSTOMER_AND_SUPPLIER = 3;
 
+        //customer_supplier.status_id of an active customer/supplier (status_def 1 = enabled)
+        public const int CS_STATUS_ACTIVE = 1;
+
+        //yes/no flags stored as int (1/0)
+        public const int YES = 1;
+        public const int NO = 0;
+
         //导入Excel
         public const int PROGRESS_MAX_IMPORT_FROM_EXCEL_GOODS_IMPORT = 20; // 20%
         public const int PROGRESS_MAX_CHECK_VALID_GOODS_IMPORT = 5; // 5%
@@ -901,6 +908,13 @@ namespace seltalor.MyClass
         //默认DB名称
         public const string MYSQL_SYS_DB_NAME = "(\'information_schema\',\'mysql\',\'performance_schema\',\'sys\',\'__recycle_bin__\')";
         public const string DEFAULT_DB_NAME = "seltalor";
+        //local_config.ini section and keys of the database connection (read by MysqlClass)
+        public const string INI_DATABASE = "database";
+        public const string INI_DB_SERVER = "server";
+        public const string INI_DB_PORT = "port";
+        public const string INI_DB_USER = "user";
+        public const string INI_DB_PASSWORD = "password";
+        public const string INI_DB_NAME = "database";
 
         //单据类型 - 2023-09-12
         public const int DOC_CATEGORY_SALES=1;
@@ -933,6 +947,10 @@ namespace seltalor.MyClass
         public const int DOC_TYPE_SO_DEPOSITE=23;
         public const int DOC_TYPE_EXPENSE=24;
         public const int DOC_TYPE_INCOME=25;
+        //money_io sources named by sysFun.GetRemarkOfMoneyIO (cash/bank transfer, social-security deduction, currency exchange)
+        public const int DOC_TYPE_TRANSFER_MONEY=26;
+        public const int DOC_TYPE_MANAGE_CIVIL_AFFAIR=27;
+        public const int DOC_TYPE_EXCHANGE_MONEY=28;
 
         public const int DOC_TYPE_INVENTORY_TRANSFER=30;
         public const int DOC_TYPE_INVENTORY_ADJUSTMENT=31;
@@ -946,6 +964,24 @@ namespace seltalor.MyClass
         /// Ten items are shown per page by default.
         /// </summary>
         public const int DEFAULT_PAGE_SIZE = 10;
+        //rows per page offered by the paging combo boxes
+        public const int PAGING_10 = 10;
+        public const int PAGING_20 = 20;
+        public const int PAGING_50 = 50;
+        public const int PAGING_100 = 100;
+
+        //special fields offered by sysFun.cboLoadField (field_id)
+        public const int SPECIAL_FIELD_COST = 1;
+        public const int SPECIAL_FIELD_VALUATION_METHOD = 2;
+        public const int SPECIAL_FIELD_UNIT_PRICE = 3;
+        public const int SPECIAL_FIELD_VALUATION_EX_COST = 4;
+        public const int SPECIAL_FIELD_VALUATION_PRICE = 5;
+        public const int SPECIAL_FIELD_SALES_PRICE = 6;
+        public const int SPECIAL_FIELD_PURCHASE_PRICE = 7;
+        public const int SPECIAL_FIELD_YEAR_CUT_OFF_TIME = 8;
+        public const int SPECIAL_FIELD_MONTH_END_CUT_OFF = 9;
+        public const int SPECIAL_FIELD_WEEK_END_CUT_OFF = 10;
+        public const int SPECIAL_FIELD_NORMAL = 11;
 
         /// <summary>
         /// These status values overlap numerically with the payment and picking statuses above.

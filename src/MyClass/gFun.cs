@@ -346,14 +346,14 @@ internal partial class gFun
     }
 
     //取得检阅文字
-    public static string ReadTextFromLanguage(string strKeyName)
+    public static string ReadTextFromLanguage(string strKeyName, string strDefaultText = null)
     {
         string strText = null;
         try
         {
-            // A missing key gives null. A resource of another type makes the cast throw, which is
-            // caught and shown.
-            strText = (string)Application.Current.Resources[strKeyName];
+            // A missing key gives strDefaultText (null when none is given). A resource of another
+            // type makes the cast throw, which is caught and shown.
+            strText = (string)Application.Current.Resources[strKeyName] ?? strDefaultText;
         }
         catch (Exception ex)
         {

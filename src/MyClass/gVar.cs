@@ -258,6 +258,11 @@ namespace seltalor.MyClass
         public static LicenseClass gLicense = null;
 
         /// <summary>
+        /// Language keys bound by name in XAML ({x:Static local:gVar.gResourcePath}).
+        /// </summary>
+        public static ResourcePathClass gResourcePath = new ResourcePathClass();
+
+        /// <summary>
         /// 保存常规设置
         /// </summary>
         public static sysParaClass SysPara = null;

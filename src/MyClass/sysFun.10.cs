@@ -85,7 +85,7 @@ namespace seltalor.MyClass
                     // Only reached when the goods row is missing or yields a zero price; falls
                     // back to the newest stock-in row for this goods and unit, taking its
                     // price_after_discount as the price.
-                    strSQL = "select price_after_discount from stock_io where goods_id=@goods_id and unit_id=@unit_id and voucher_type_id=" + gVar.enumVouchType.StockIn.GetHashCode().ToString() + " order by voucher_date desc  limit 0,1 ";
+                    strSQL = "select price_after_discount from stock_io where goods_id=@goods_id and unit_id=@unit_id and voucher_type_id=" + gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + " order by voucher_date desc  limit 0,1 ";
                     MySqlCommand cmdStock = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
                     cmdStock.Parameters.AddWithValue("@goods_id", strGoodsID);
                     cmdStock.Parameters.AddWithValue("@unit_id", strUnitID);
@@ -327,47 +327,47 @@ namespace seltalor.MyClass
                     switch (i)
                     {
                         case 1:
-                            dr["field_id"] =(short)enumSpecialFieldType.Cost;
+                            dr["field_id"] =(short)gConst.SPECIAL_FIELD_COST;
                             strText = gFun.ReadTextFromLanguage("10675");
                             break;
                         case 2:
-                            dr["field_id"] = (short)enumSpecialFieldType.ValuationMethod;
+                            dr["field_id"] = (short)gConst.SPECIAL_FIELD_VALUATION_METHOD;
                             strText = gFun.ReadTextFromLanguage("10676");
                             break;
                         case 3:
-                            dr["field_id"] = (short)enumSpecialFieldType.UnitPrice;
+                            dr["field_id"] = (short)gConst.SPECIAL_FIELD_UNIT_PRICE;
                             strText = gFun.ReadTextFromLanguage("10677");
                             break;
                         case 4:
-                            dr["field_id"] = (short)enumSpecialFieldType.ValuationExCost;
+                            dr["field_id"] = (short)gConst.SPECIAL_FIELD_VALUATION_EX_COST;
                             strText = gFun.ReadTextFromLanguage("10678");
                             break;
                         case 5:
-                            dr["field_id"] = (short)enumSpecialFieldType.ValuationPrice;
+                            dr["field_id"] = (short)gConst.SPECIAL_FIELD_VALUATION_PRICE;
                             strText = gFun.ReadTextFromLanguage("10679");
                             break;
                         case 6:
-                            dr["field_id"] = (short)enumSpecialFieldType.SalesPrice;
+                            dr["field_id"] = (short)gConst.SPECIAL_FIELD_SALES_PRICE;
                             strText = gFun.ReadTextFromLanguage("10680");
                             break;
                         case 7:
-                            dr["field_id"] = (short)enumSpecialFieldType.PurchasePrice;
+                            dr["field_id"] = (short)gConst.SPECIAL_FIELD_PURCHASE_PRICE;
                             strText = gFun.ReadTextFromLanguage("10681");
                             break;
                         case 8:
-                            dr["field_id"] = (short)enumSpecialFieldType.YearCutOffTime;
+                            dr["field_id"] = (short)gConst.SPECIAL_FIELD_YEAR_CUT_OFF_TIME;
                             strText = gFun.ReadTextFromLanguage("10682");
                             break;
                         case 9:
-                            dr["field_id"] = (short)enumSpecialFieldType.MonthEndCutOff;
+                            dr["field_id"] = (short)gConst.SPECIAL_FIELD_MONTH_END_CUT_OFF;
                             strText = gFun.ReadTextFromLanguage("10683");
                             break;
                         case 10:
-                            dr["field_id"] = (short)enumSpecialFieldType.WeekEndCutOff;
+                            dr["field_id"] = (short)gConst.SPECIAL_FIELD_WEEK_END_CUT_OFF;
                             strText = gFun.ReadTextFromLanguage("10684");
                             break;
                         case 11:
-                            dr["field_id"] = (short)enumSpecialFieldType.Normal;
+                            dr["field_id"] = (short)gConst.SPECIAL_FIELD_NORMAL;
                             strText = gFun.ReadTextFromLanguage("10685");
                             break;
                         default:
@@ -558,18 +558,18 @@ namespace seltalor.MyClass
                 gVar.gcolPrintParas.Clear();
                 // Payment documents are always excluded; Picking and Invoice are excluded
                 // depending on licence, settings and install type.
-                strSQL = "select  * from sys_para_print where owner_id=" + gVar.gstrOwnerID + " and msg_id!=" + enumMsg.Receive_Payment.GetHashCode().ToString() + " and msg_id!=" + enumMsg.Make_Payment.GetHashCode().ToString();
+                strSQL = "select  * from sys_para_print where owner_id=" + gVar.gstrOwnerID + " and msg_id!=" + gConst.MSG_ID_PAYMENT_RECEIPT.ToString() + " and msg_id!=" + gConst.MSG_ID_PAYMENT_VOUCHER.ToString();
 
                 if (gVar.gLicense == null ||
                     gVar.gLicense.CanUsePickup == 0 ||
                     !gVar.SysPara.EnabledPicking)
                 {
-                    strSQL = strSQL + " and  msg_id!= " + enumMsg.Picking.GetHashCode().ToString();
+                    strSQL = strSQL + " and  msg_id!= " + gConst.MSG_ID_PICKING.ToString();
                 }
 
                 if (!gVar.gblnIsInstalledInternationalSW)
                 {
-                    strSQL = strSQL + " and  msg_id!= " + enumMsg.Invoice.GetHashCode().ToString();
+                    strSQL = strSQL + " and  msg_id!= " + gConst.MSG_ID_INVOICE.ToString();
                 }
 
                 strSQL = strSQL + " order by sort_id asc,row_id asc ";
@@ -634,87 +634,87 @@ namespace seltalor.MyClass
                 string strSQL = "insert into sys_para_print (owner_id,msg_id,allow_fix_rows,is_fix_rows,number_of_rows,is_insert_blank_rows,is_autofit_row_height,remark) values ";
 
                 //报价单
-                strSQL = strSQL + "(" + gVar.gstrOwnerID + "," + enumMsg.Quotation.GetHashCode().ToString() + ",1,0," + gParm.PrintRowsDefaultValue.GetHashCode().ToString() + ",0,1,'Quotation')";
+                strSQL = strSQL + "(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_QTN.ToString() + ",1,0," + gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE.ToString() + ",0,1,'Quotation')";
                 //销售订单
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Sales_Order.GetHashCode().ToString() + ",1,0," + gParm.PrintRowsDefaultValue.GetHashCode().ToString() + ",0,1,'sales order')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_SO.ToString() + ",1,0," + gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE.ToString() + ",0,1,'sales order')";
                 //Invoice
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Invoice.GetHashCode().ToString() + ",1,0," + gParm.PrintRowsDefaultValue.GetHashCode().ToString() + ",0,1,'invoice')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_INVOICE.ToString() + ",1,0," + gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE.ToString() + ",0,1,'invoice')";
 
                 //销货单
-                int intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", enumMsg.Sales.GetHashCode().ToString(), 0);
+                int intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", gConst.MSG_ID_SB.ToString(), 0);
                 if (intRows == 0)
                 {
-                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", "sb", gParm.PrintRowsDefaultValue.GetHashCode());
+                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", "sb", gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE);
                 }
-                int intUseBlankRow = gVar.giniLocal.ReadInt("use_blank_row", enumMsg.Sales.GetHashCode().ToString(), 0);
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Sales.GetHashCode().ToString() + ",1,1," + intRows.ToString() + "," + intUseBlankRow.ToString() + ",1,'bill of sale')";
+                int intUseBlankRow = gVar.giniLocal.ReadInt("use_blank_row", gConst.MSG_ID_SB.ToString(), 0);
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_SB.ToString() + ",1,1," + intRows.ToString() + "," + intUseBlankRow.ToString() + ",1,'bill of sale')";
 
                 //销售小票
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.POS.GetHashCode().ToString() + ",0,0,0,0,0,'sales receipts')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_POS.ToString() + ",0,0,0,0,0,'sales receipts')";
 
                 //销货退回单
-                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", enumMsg.Sales.GetHashCode().ToString(), 0);
+                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", gConst.MSG_ID_SB.ToString(), 0);
                 if (intRows == 0)
                 {
-                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", "sb", gParm.PrintRowsDefaultValue.GetHashCode());
+                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", "sb", gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE);
                 }
-                intUseBlankRow = gVar.giniLocal.ReadInt("use_blank_row", enumMsg.Sales.GetHashCode().ToString(), 0);
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Sales_Return.GetHashCode().ToString() + ",1,1," + intRows.ToString() + "," + intUseBlankRow.ToString() + ",1,'Sales Return')";
+                intUseBlankRow = gVar.giniLocal.ReadInt("use_blank_row", gConst.MSG_ID_SB.ToString(), 0);
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_SR.ToString() + ",1,1," + intRows.ToString() + "," + intUseBlankRow.ToString() + ",1,'Sales Return')";
 
                 //配货单
-                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", enumMsg.Picking.GetHashCode().ToString(), 0);
+                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", gConst.MSG_ID_PICKING.ToString(), 0);
                 if (intRows == 0)
                 {
                     // Repeats the same key with a default, so a stored zero stays zero and the
                     // default applies only when the key is absent.
-                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", enumMsg.Picking.GetHashCode().ToString(), gParm.PrintRowsDefaultValue.GetHashCode());
+                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", gConst.MSG_ID_PICKING.ToString(), gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE);
                 }
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Picking.GetHashCode().ToString() + ",1,1," + intRows.ToString() + ",0,1,'picking')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_PICKING.ToString() + ",1,1," + intRows.ToString() + ",0,1,'picking')";
 
                 //采购订单
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.PO.GetHashCode().ToString() + ",1,0,0,0,1,'PO')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_PO.ToString() + ",1,0,0,0,1,'PO')";
 
                 //收货单
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Receive.GetHashCode().ToString() + ",1,0," + gParm.PrintRowsDefaultValue.GetHashCode().ToString() + ",0,1,'Receive items')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_PURCHASE_RECEIPT.ToString() + ",1,0," + gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE.ToString() + ",0,1,'Receive items')";
 
                 //采购退货
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Purchase_Return.GetHashCode().ToString() + ",1,0," + gParm.PrintRowsDefaultValue.GetHashCode().ToString() + ",0,1,'Purchase Return')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_PURCHASE_RETURN.ToString() + ",1,0," + gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE.ToString() + ",0,1,'Purchase Return')";
 
                 //收款单
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Receive_Payment.GetHashCode().ToString() + ",1,0,0,0,1,'receive payment')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_PAYMENT_RECEIPT.ToString() + ",1,0,0,0,1,'receive payment')";
 
                 //付款单
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Make_Payment.GetHashCode().ToString() + ",1,0,0,0,1,'make payment')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_PAYMENT_VOUCHER.ToString() + ",1,0,0,0,1,'make payment')";
 
                 //客户对账单
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.AR_Statement.GetHashCode().ToString() + ",0,0,0,0,1,'customer statement')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_CUSTOMER_STATEMENT.ToString() + ",0,0,0,0,1,'customer statement')";
 
                 //供应商对账单
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.AP_Statement.GetHashCode().ToString() + ",0,0,0,0,1,'supplier statement')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_SUPPLIER_STATEMENT.ToString() + ",0,0,0,0,1,'supplier statement')";
 
                 //盘盈单
-                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", enumMsg.Profit_Lost.GetHashCode().ToString(), 0);
+                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", gConst.MSG_ID_INTERNAL_GOODS_RECEIPT.ToString(), 0);
                 if (intRows == 0)
                 {
-                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", enumMsg.Profit_Lost.GetHashCode().ToString(), gParm.PrintRowsDefaultValue.GetHashCode());
+                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", gConst.MSG_ID_INTERNAL_GOODS_RECEIPT.ToString(), gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE);
                 }
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Profit_Lost.GetHashCode().ToString() + ",1,1," + intRows.ToString() + ",0,1,'Internal Stock In')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_INTERNAL_GOODS_RECEIPT.ToString() + ",1,1," + intRows.ToString() + ",0,1,'Internal Stock In')";
 
                 //报废单
-                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", enumMsg.Scrap.GetHashCode().ToString(), 0);
+                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", gConst.MSG_ID_INVENTORY_GOODS_ISSUE.ToString(), 0);
                 if (intRows == 0)
                 {
-                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", enumMsg.Scrap.GetHashCode().ToString(), gParm.PrintRowsDefaultValue.GetHashCode());
+                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", gConst.MSG_ID_INVENTORY_GOODS_ISSUE.ToString(), gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE);
                 }
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Scrap.GetHashCode().ToString() + ",1,1," + intRows.ToString() + ",0,1,'Internal Stock Out')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_INVENTORY_GOODS_ISSUE.ToString() + ",1,1," + intRows.ToString() + ",0,1,'Internal Stock Out')";
 
                 //调拨单
-                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", enumMsg.Transfer.GetHashCode().ToString(), 0);
+                intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", gConst.MSG_ID_INVENTORY_TRANSFER.ToString(), 0);
                 if (intRows == 0)
                 {
-                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", enumMsg.Transfer.GetHashCode().ToString(), gParm.PrintRowsDefaultValue.GetHashCode());
+                    intRows = gVar.giniLocal.ReadInt("print_rows_of_goods_each_page", gConst.MSG_ID_INVENTORY_TRANSFER.ToString(), gConst.DEFAULT_PRINT_ROWS_OF_GOODS_EACH_PAGE);
                 }
-                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + enumMsg.Transfer.GetHashCode().ToString() + ",1,1," + intRows.ToString() + ",0,1,'inventory transfter')";
+                strSQL = strSQL + ",(" + gVar.gstrOwnerID + "," + gConst.MSG_ID_INVENTORY_TRANSFER.ToString() + ",1,1," + intRows.ToString() + ",0,1,'inventory transfter')";
 
                 // All defaults go in as one multi-row insert, so either every document type gets a
                 // row or none does.

@@ -659,7 +659,7 @@ namespace seltalor.MyClass
                 // The owner id is passed as a parameter, while the level threshold is a constant
                 // that is concatenated into the SQL. Rows are ordered by price_level_id, so custom
                 // types 1 to 5 map to levels 4 to 8 in order.
-                command = new MySqlCommand("select * from customer_price_level  where owner_id=@owner_id and is_enabled=1  and price_level_id>=" + CustomerPriceLevel.PriceLevel4 + " order by price_level_id asc ", MysqlClass.Connection);
+                command = new MySqlCommand("select * from customer_price_level  where owner_id=@owner_id and is_enabled=1  and price_level_id>=" + gConst.PRICE_LEVEL_CUSTOM1 + " order by price_level_id asc ", MysqlClass.Connection);
                 command.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 command.CommandTimeout = 100;
                 reader = command.ExecuteReader();
@@ -672,7 +672,7 @@ namespace seltalor.MyClass
                     // but they are still added to lstPriceType below.
                     switch (i)
                     {
-                        case CustomerPriceLevel.PriceLevel4:
+                        case gConst.PRICE_LEVEL_CUSTOM1:
                             gVar.SysPara.EnabledCustomPriceType1 = true;
                             if (!gVar.SysPara.EnabledCustomPriceType)
                             {
@@ -680,7 +680,7 @@ namespace seltalor.MyClass
                             }
                             gVar.SysPara.CustomPriceTypeName1 = text2;
                             break;
-                        case CustomerPriceLevel.PriceLevel5:
+                        case gConst.PRICE_LEVEL_CUSTOM2:
                             gVar.SysPara.EnabledCustomPriceType2 = true;
                             if (!gVar.SysPara.EnabledCustomPriceType)
                             {
@@ -688,7 +688,7 @@ namespace seltalor.MyClass
                             }
                             gVar.SysPara.CustomPriceTypeName2 = text2;
                             break;
-                        case CustomerPriceLevel.PriceLevel6:
+                        case gConst.PRICE_LEVEL_CUSTOM3:
                             gVar.SysPara.EnabledCustomPriceType3 = true;
                             if (!gVar.SysPara.EnabledCustomPriceType)
                             {
@@ -696,7 +696,7 @@ namespace seltalor.MyClass
                             }
                             gVar.SysPara.CustomPriceTypeName3 = text2;
                             break;
-                        case CustomerPriceLevel.PriceLevel7:
+                        case gConst.PRICE_LEVEL_CUSTOM4:
                             gVar.SysPara.EnabledCustomPriceType4 = true;
                             if (!gVar.SysPara.EnabledCustomPriceType)
                             {
@@ -705,7 +705,7 @@ namespace seltalor.MyClass
                             gVar.SysPara.CustomPriceTypeName4 = text2;
                             break;
                             
-                        case CustomerPriceLevel.PriceLevel8:
+                        case gConst.PRICE_LEVEL_CUSTOM5:
                             gVar.SysPara.EnabledCustomPriceType5 = true;
                             if (!gVar.SysPara.EnabledCustomPriceType)
                             {

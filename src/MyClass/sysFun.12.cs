@@ -277,49 +277,49 @@ namespace seltalor.MyClass
             {
                 switch (intVoucherType)
                 {
-                    case (int)ENUM_VOUCHER_TYPE.SALE_QUOTATION:
+                    case gConst.DOC_TYPE_QTN:
                         strFieldName = "sq";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.SALE_BILL:
+                    case gConst.DOC_TYPE_SB:
                         strFieldName = "sale_bill";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.SALE_BILL_RETURN:
+                    case gConst.DOC_TYPE_SR:
                         strFieldName = "sale_bill_return";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.SALE_ORDER:
+                    case gConst.DOC_TYPE_SO:
                         strFieldName = "sale_order";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.RECEIPT:
+                    case gConst.DOC_TYPE_RECEIVE_PAYMENT:
                         strFieldName = "receipt";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.PAYMENT_BILL:
+                    case gConst.DOC_TYPE_MAKE_PAYMENT:
                         strFieldName = "payment_bill";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.PURCHASE_BILL:
+                    case gConst.DOC_TYPE_PURCHASE_RECEIPT:
                         strFieldName = "pi";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.PURCHASE_BILL_RETURN:
+                    case gConst.DOC_TYPE_PR:
                         strFieldName = "pi_return";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.PURCHASE_ORDER:
+                    case gConst.DOC_TYPE_PO:
                         strFieldName = "po";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.EXPENSE:
+                    case gConst.DOC_TYPE_EXPENSE:
                         strFieldName = "expense";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.INCOME:
+                    case gConst.DOC_TYPE_INCOME:
                         strFieldName = "income";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.GOODS_TRANSFER:
+                    case gConst.DOC_TYPE_INVENTORY_TRANSFER:
                         strFieldName = "goods_transfer";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.STOCK_COUNT:
+                    case gConst.DOC_TYPE_INVENTORY_ADJUSTMENT:
                         strFieldName = "stock_count";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.INTERNAL_STOCKIN:
+                    case gConst.DOC_TYPE_IGR:
                         strFieldName = "internal_stockin";
                         break;
-                    case (int)ENUM_VOUCHER_TYPE.INTERNAL_STOCKOUT:
+                    case gConst.DOC_TYPE_IGI:
                         strFieldName = "internal_stockout";
                         break;
                     default:
@@ -526,6 +526,14 @@ namespace seltalor.MyClass
         }
 
 
+        /// <summary>
+        /// Other records (customers, suppliers, goods ...) of an expired online trial: same as
+        /// SysFunction.IsOverRestrictedQtyOfOthers.
+        /// </summary>
+        public static bool IsOverRestrictedQtyOfOthers(string strTableName, bool blnShowMsg = true)
+        {
+            return SysFunction.IsOverRestrictedQtyOfOthers(strTableName, blnShowMsg);
+        }
         /// <summary>
         /// 超过当前允许新增商品数量  20201025
         /// </summary>

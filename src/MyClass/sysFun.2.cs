@@ -1110,7 +1110,7 @@ namespace seltalor.MyClass
                 {
                     // Templated cells are searched a few levels deep for the first TextBlock.
                     // Cells without one copy nothing.
-                    TextBlock txtTemp = GridClass.FindVisualChild<TextBlock>(element, level: 5, name: "", blnAllowHeader: false);
+                    TextBlock txtTemp = GridClass.FindVisualChild<TextBlock>(element, gConst.CTRL_TEXTBLOCK, "", false);
                     if (txtTemp != null)
                     {
                         strCBValue = txtTemp.Text;
@@ -1146,7 +1146,7 @@ namespace seltalor.MyClass
                 var row = grd.ItemContainerGenerator.ContainerFromIndex(intIndex) as DataGridRow;
                 if (row != null)
                 {
-                    TextBox txt = GridClass.FindVisualChild<TextBox>(row, level: 0, name: strTextBoxName);
+                    TextBox txt = GridClass.FindVisualChild<TextBox>(row, gConst.CTRL_TEXTBOX, strTextBoxName);
                     if (txt != null)
                     {
                         txt.Focus();

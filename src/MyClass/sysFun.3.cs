@@ -351,7 +351,7 @@ namespace seltalor.MyClass
                 {
                     case 3:
                         // Message 3 stamps the current time as the ship date.
-                        oGoods.ShipDate = DateTime.Now;
+                        oGoods.ShipDate = gFun.FormatDate(DateTime.Now);
                         break;
                     case 10:
                         // For message 10 the sign of the quantity follows blnIsReturn. Other sales
@@ -536,7 +536,7 @@ namespace seltalor.MyClass
         /// row_id and unit_id from dr. Type 3 also makes the line read-only.
         /// </summary>
         private static void SetGoodsBaseInfoFromDR(int intDocCategory,int intMsgID, GoodsChoseClass oGoods, MySqlDataReader dr,int intOPType,int intSN,int intMaxLengthQty,int intMaxLengthPrice,int intMaxLengthAmount
-            ,bool blnSpecifyUnit,int intIsUsingSU=1,int intCurUnitID=-1)
+            ,bool blnSpecifyUnit=false,int intIsUsingSU=1,int intCurUnitID=-1)
         {
             int intDefaultUnit=0;
             try

@@ -76,7 +76,7 @@ namespace seltalor.MyClass
                         // stock_io holds several voucher kinds under the same voucher_id column,
                         // so the voucher type filter keeps other kinds out of this document's
                         // lines.
-                        strOtherFilter = " and stock_io.voucher_type_id in (" + ((int)PublicVar.enumStockIOVoucher.SalesDeliveryBill).ToString() + "," + ((int)PublicVar.enumStockIOVoucher.PackagingSlip).ToString() + ")";
+                        strOtherFilter = " and stock_io.voucher_type_id in (" + gConst.DOC_TYPE_SB.ToString() + "," + gConst.DOC_TYPE_SR.ToString() + ")";
                         break;
                     case 101:
                         strTable = "po_detail";
@@ -92,18 +92,18 @@ namespace seltalor.MyClass
                     case 105:
                         strTable = "stock_io";
                         strTableIDName = "voucher_id";
-                        strOtherFilter = " and stock_io.voucher_type_id in (" + ((int)PublicVar.enumStockIOVoucher.PurchaseBill).ToString() + "," + ((int)PublicVar.enumStockIOVoucher.PurchaseMemo).ToString() + ")";
+                        strOtherFilter = " and stock_io.voucher_type_id in (" + gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + "," + gConst.DOC_TYPE_PR.ToString() + ")";
                         break;
                     case 356:
                         strTable = "stock_io";
                         strTableIDName = "voucher_id";
-                        strOtherFilter = " and stock_io.voucher_type_id=" + ((int)PublicVar.enumStockIOVoucher.InventoryAdditions).ToString();
+                        strOtherFilter = " and stock_io.voucher_type_id=" + gConst.DOC_TYPE_IGI.ToString();
 
                         break;
                     case 354:
                         strTable = "stock_io";
                         strTableIDName = "voucher_id";
-                        strOtherFilter = " and stock_io.voucher_type_id=" + ((int)PublicVar.enumStockIOVoucher.InventoryReductions).ToString();
+                        strOtherFilter = " and stock_io.voucher_type_id=" + gConst.DOC_TYPE_IGR.ToString();
 
                         break;
                     default:
@@ -291,13 +291,13 @@ namespace seltalor.MyClass
                             {
                                 // When ship dates are kept per line, a line loaded under id 6 gets
                                 // the current time instead of a stored date.
-                                oGoodsClass.ShipDate = DateTime.Now;
+                                oGoodsClass.ShipDate = gFun.FormatDate(DateTime.Now);
                             }
                             break;
                         case 3:
                             strReadyFillData = gFun.Thousands(decimal.Parse(dr["order_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
                             oGoodsClass.ShippedQTY = gFun.Thousands(decimal.Parse(dr["shipped_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
-                            oGoodsClass.ShipDate = DateTime.Parse(dr["ship_date"].ToString());
+                            oGoodsClass.ShipDate = gFun.FormatDate(DateTime.Parse(dr["ship_date"].ToString()));
                             // A sales order line that has already shipped some quantity cannot be
                             // removed while it is still editable.
                             if (decimal.Parse(oGoodsClass.ShippedQTY) > 0 && oGoodsClass.IsEnabled)
@@ -382,7 +382,7 @@ namespace seltalor.MyClass
                                 }
                                 if (!(dr["SoShipDate"] is DBNull))
                                 {
-                                    oGoodsClass.ShipDate = DateTime.Parse(dr["SoShipDate"].ToString());
+                                    oGoodsClass.ShipDate = gFun.FormatDate(DateTime.Parse(dr["SoShipDate"].ToString()));
                                 }
                             }
                             oGoodsClass.RowIDOfSODetail = dr["row_id_of_so_detail"].ToString();
@@ -815,7 +815,7 @@ namespace seltalor.MyClass
                     {
                         // Premium is compared through GetHashCode(), which for an enum value gives
                         // its underlying integer.
-                        if (gVar.gLicense.EditionType == jalletia_enum.enumEditionType.Premium.GetHashCode() || gVar.gLicense.CanUseInventoryAlert == 1)
+                        if (gVar.gLicense.EditionType == gConst.EDITION_INTERNATIONAL_ULTIMATE || gVar.gLicense.CanUseInventoryAlert == 1)
                         {
                             blnResult = true;
                         }
@@ -845,7 +845,7 @@ namespace seltalor.MyClass
                     }
                     else
                     {
-                        if (gVar.gLicense.EditionType == jalletia_enum.enumEditionType.Premium.GetHashCode() || gVar.gLicense.CanUseTaxedPrice == 1)
+                        if (gVar.gLicense.EditionType == gConst.EDITION_INTERNATIONAL_ULTIMATE || gVar.gLicense.CanUseTaxedPrice == 1)
                         {
                             blnResult = true;
                         }
@@ -882,7 +882,7 @@ namespace seltalor.MyClass
                     }
                     else
                     {
-                        if (gVar.gLicense.EditionType == jalletia_enum.enumEditionType.Premium.GetHashCode())
+                        if (gVar.gLicense.EditionType == gConst.EDITION_INTERNATIONAL_ULTIMATE)
                         {
                             blnResult = true;
                         }

@@ -67,19 +67,19 @@ namespace seltalor.MyClass
                 decimal decPaid = decimal.Parse(strPaid);
                 if (decPaid > decAmount && decAmount != decimal.Zero && decPaid != decimal.Zero)
                 {
-                    intStatus = PurchaseInvoicePaymentStatusValues._Overpaid;
+                    intStatus = gConst.STATUS_OVERPAYMENT;
                 }
                 else if (decPaid == decAmount)
                 {
-                    intStatus = PurchaseInvoicePaymentStatusValues._Paid;
+                    intStatus = gConst.STATUS_PAID;
                 }
                 else if (decPaid < decAmount && decPaid != decimal.Zero)
                 {
-                    intStatus = PurchaseInvoicePaymentStatusValues._Partial;
+                    intStatus = gConst.STATUS_PARTIALLY_PAID;
                 }
                 else
                 {
-                    intStatus = PurchaseInvoicePaymentStatusValues._Unpaid;
+                    intStatus = gConst.STATUS_UNPAID;
                 }
 
             }
@@ -102,31 +102,31 @@ namespace seltalor.MyClass
                 decimal decPaid = decimal.Parse(strPaid);
                 if (decPaid > decAmount && decPaid != decimal.Zero)
                 {
-                    intStatus = PaymentStatusValues._Overpaid; // 20100204 新规定销售POS消费时会overpaid
+                    intStatus = gConst.STATUS_OVERPAYMENT; // 20100204 新规定销售POS消费时会overpaid
                 }
                 else if (decPaid == decAmount)
                 {
-                    intStatus = PaymentStatusValues._Paid;
+                    intStatus = gConst.STATUS_PAID;
                 }
                 else if (decPaid < decAmount && decPaid != decimal.Zero)
                 {
-                    intStatus = PaymentStatusValues._Partial;
+                    intStatus = gConst.STATUS_PARTIALLY_PAID;
                 }
-                else if (((intMsgID == PurchaseEnumSubMsgCode._Menu_PI) || (intMsgID == SalesSubMsgCode._Menu_SB) || (intMsgID == PurchaseEnumSubMsgCode._Menu_PI_Return) || (intMsgID == SalesSubMsgCode._Menu_SB_Return) || (intMsgID == ReplacementSubMsgCode._Menu))
+                else if (((intMsgID == gConst.MSG_ID_PURCHASE_RECEIPT) || (intMsgID == gConst.MSG_ID_SB) || (intMsgID == gConst.MSG_ID_PURCHASE_RETURN) || (intMsgID == gConst.MSG_ID_SR) || (intMsgID == gConst.MSG_ID_PICKING))
                     && (gVar.gLicense != null && gVar.gLicense.CanUsePickup == 1 && gVar.SysPara != null && gVar.SysPara.EnabledPicking))
                 {
-                    if (intMsgID == ReplacementSubMsgCode._Menu)
+                    if (intMsgID == gConst.MSG_ID_PICKING)
                     {
-                        intStatus = PaymentStatusValues._Pickup;
+                        intStatus = gConst.STATUS_PICKED;
                     }
                     else
                     {
-                        intStatus = PaymentStatusValues._Unpaid;
+                        intStatus = gConst.STATUS_UNPAID;
                     }
                 }
                 else
                 {
-                    intStatus = PaymentStatusValues._Unpaid;
+                    intStatus = gConst.STATUS_UNPAID;
                 }
             }
             catch (Exception Exc)
@@ -425,15 +425,15 @@ namespace seltalor.MyClass
                         }
                         break;
 
-                    case VoucherTypeCode._Transfer_Money:
+                    case gConst.DOC_TYPE_TRANSFER_MONEY:
                         strReturn = gFun.ReadTextFromLanguage("11110") + strVoucherNo; // "由现金银行转账而来"
                         break;
 
-                    case VoucherTypeCode._Manage_Civil_Affair:
+                    case gConst.DOC_TYPE_MANAGE_CIVIL_AFFAIR:
                         strReturn = gFun.ReadTextFromLanguage("10082") + strVoucherNo; // "来自员工社保/公积金管理的政府扣款"
                         break;
 
-                    case VoucherTypeCode._Exchange_Money:
+                    case gConst.DOC_TYPE_EXCHANGE_MONEY:
                         strReturn = gFun.ReadTextFromLanguage("11304") + strVoucherNo;// "来自汇率兑换货币，调整累加时间";
                         break;
 
@@ -488,7 +488,7 @@ namespace seltalor.MyClass
                 blnNoPaymentPosition = (decPayment == 0);
                 strPaidReal = gFun.StandardSQLNumber(decPayment.ToString());
                 strSourcePaidReal = gFun.StandardSQLNumber(decPaymentReal.ToString());
-                if (intOPType == MenuItemActionValue._Edit || intOPType == 5)
+                if (intOPType == gConst.OP_TYPE_EDIT || intOPType == 5)
                 {
                     blnAlreadyExist = false;
                 }
@@ -647,7 +647,7 @@ namespace seltalor.MyClass
                         strSQLTemp = "insert into make_payment_vs_receive_items(owner_id,payment_id"
                          + ",from_doc_type_id,piid,currency_id,ex_rate,payment,poid,created_by)"
                          + " values(" + gVar.gstrOwnerID + ",-1"
-                         + "," + VoucherTypeCode._Purchase_Order.ToString() + "," + strPiID
+                         + "," + gConst.DOC_TYPE_PO.ToString() + "," + strPiID
                          + "," + intCurrencyID.ToString()
                          + "," + strExRate + "," + gFun.StandardSQLNumber(decDepositDeduction.ToString()) 
                          + "," + strPOID + "," + gVar.gUser.UserID.ToString()

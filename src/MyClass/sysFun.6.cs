@@ -355,7 +355,7 @@ namespace seltalor.MyClass
                     int i;
                     ObservableCollection<GoodsChoseClass> mcolGoodsChoseTemp = CopymcolGoodsChose(mcolGoodsChose);
 
-                    InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChoseTemp);
+                    InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChoseTemp, true);
                     // 需要库存跟则到这个步骤才有数据
                     for (i = 0; i < mcolGoodsChoseTemp.Count; i++)
                     {

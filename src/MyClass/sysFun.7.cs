@@ -657,7 +657,7 @@ namespace seltalor.MyClass
                 if (gVar.CustomerIDReservedRetail==-1 || gVar.CustomerIDReservedWholesale==-1)
                 {
                     mdr = (new MySql.Data.MySqlClient.MySqlCommand("select row_id,is_reserved from " +
-                    "customer_supplier  where owner_id = " + gVar.gstrOwnerID + " and type=" + ((int)(COMMON.CUSTOMER_TYPE.Customer)).ToString() +
+                    "customer_supplier  where owner_id = " + gVar.gstrOwnerID + " and type=" + gConst.TYPE_CUSTOMER.ToString() +
                     " and is_reserved>0", MysqlClass.Connection) { CommandTimeout = 100 }).ExecuteReader();
                     while (mdr.Read() )
                     {
@@ -853,10 +853,10 @@ namespace seltalor.MyClass
         public static int GetAutoCheckNewVersionFromINI()
         {
 
-            int blnReturn = (int)COMMON.CHECK_SWITCH.ON;
+            int blnReturn = gConst.YES;
             try
             {
-                blnReturn = gVar.giniLocal.ReadInt("settings", "auto_check_new_version_when_startup", (int)COMMON.CHECK_SWITCH.ON);
+                blnReturn = gVar.giniLocal.ReadInt("settings", "auto_check_new_version_when_startup", gConst.YES);
             }
             catch (Exception Ex)
             {
@@ -889,10 +889,10 @@ namespace seltalor.MyClass
         public static int GetShowUpgradeBtnFromINI()
         {
 
-            int blnReturn = (int)COMMON.CHECK_SWITCH.ON;
+            int blnReturn = gConst.YES;
             try
             {
-                blnReturn = gVar.giniLocal.ReadInt("settings", "show_upgrade_btn_on_about", (int)COMMON.CHECK_SWITCH.ON);
+                blnReturn = gVar.giniLocal.ReadInt("settings", "show_upgrade_btn_on_about", gConst.YES);
             }
             catch (Exception Ex)
             {
@@ -1126,8 +1126,8 @@ namespace seltalor.MyClass
                 }
 
                 // Admins and users allowed to sell below the limit price never get a limit check.
-                if (gVar.gUser.IsAdmin == (int)COMMON.USER_IS_ADMIN.IS_ADMIN ||
-                         gVar.gUser.AllowBelowLimitPriceSales == (int)COMMON.USER_BELOW_LIMIT_PRICE.TRUE)
+                if (gVar.gUser.IsAdmin == gConst.YES ||
+                         gVar.gUser.AllowBelowLimitPriceSales == gConst.YES)
                 {
                     return false;
                 }

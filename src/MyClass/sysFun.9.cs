@@ -29,24 +29,24 @@ namespace seltalor.MyClass
             {
                 gVar.lstSalesOrderStatus.Clear();
                 gVar.lstSalesOrderStatus.Add(new IDTextClass { id = null, text = null });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = ((int)EnumDef.SOStatus.Waiting4Approval).ToString(), text = gFun.ReadTextFromLanguage("10552") });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = (int)EnumDef.SOStatus.WaiitingReceiveGoods + "", text = gFun.ReadTextFromLanguage("10553") });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = (int)EnumDef.SOStatus.Partial + "", text = gFun.ReadTextFromLanguage("10554") });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = (int)EnumDef.SOStatus.Completed + "", text = gFun.ReadTextFromLanguage("10555") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = gConst.STATUS_NOT_STARTED_YET.ToString(), text = gFun.ReadTextFromLanguage("10552") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = gConst.STATUS_PARTLY_DONE + "", text = gFun.ReadTextFromLanguage("10553") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = gConst.STATUS_NOT_DONE + "", text = gFun.ReadTextFromLanguage("10554") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = gConst.STATUS_DONE + "", text = gFun.ReadTextFromLanguage("10555") });
 
                 
                 gVar.lstQtnStatus.Clear();
                 gVar.lstQtnStatus.Add(new IDTextClass { id = null, text = null });
-                gVar.lstQtnStatus.Add(new IDTextClass { id = ((int)EnumDef.QuoteStatus.Waiting4OutStock).ToString(), text = gFun.ReadTextFromLanguage("10568") });
-                gVar.lstQtnStatus.Add(new IDTextClass { id = (int)EnumDef.QuoteStatus.OutStocked + "", text = gFun.ReadTextFromLanguage("10570") });
+                gVar.lstQtnStatus.Add(new IDTextClass { id = gConst.QTN_STATUS_QUOTED.ToString(), text = gFun.ReadTextFromLanguage("10568") });
+                gVar.lstQtnStatus.Add(new IDTextClass { id = gConst.QTN_STATUS_CANCEL + "", text = gFun.ReadTextFromLanguage("10570") });
 
 
                 gVar.lstPOStatus.Clear();
                 gVar.lstPOStatus.Add(new IDTextClass { id = null, text = null });
-                gVar.lstPOStatus.Add(new IDTextClass { id = ((int)EnumDef.POStatus.Waiting4Approval).ToString(), text = gFun.ReadTextFromLanguage("10573") });
-                gVar.lstPOStatus.Add(new IDTextClass { id = (int)EnumDef.POStatus.WaitingReceiveGoods + "", text = gFun.ReadTextFromLanguage("10574") });
-                gVar.lstPOStatus.Add(new IDTextClass { id = (int)EnumDef.POStatus.Partial + "", text = gFun.ReadTextFromLanguage("10575") });
-                gVar.lstPOStatus.Add(new IDTextClass { id = (int)EnumDef.POStatus.Completed + "", text = gFun.ReadTextFromLanguage("10576") });
+                gVar.lstPOStatus.Add(new IDTextClass { id = gConst.STATUS_NOT_STARTED_YET.ToString(), text = gFun.ReadTextFromLanguage("10573") });
+                gVar.lstPOStatus.Add(new IDTextClass { id = gConst.STATUS_PARTLY_DONE + "", text = gFun.ReadTextFromLanguage("10574") });
+                gVar.lstPOStatus.Add(new IDTextClass { id = gConst.STATUS_NOT_DONE + "", text = gFun.ReadTextFromLanguage("10575") });
+                gVar.lstPOStatus.Add(new IDTextClass { id = gConst.STATUS_DONE + "", text = gFun.ReadTextFromLanguage("10576") });
 
 
                 gVar.lstRowsPerPage.Clear();
@@ -542,11 +542,11 @@ namespace seltalor.MyClass
 
                 if (blnIsCustomer)
                 {
-                    strCSType = ((int)EnumDef.CSType.Customer).ToString();
+                    strCSType = gConst.TYPE_CUSTOMER.ToString();
                 }
                 else
                 {
-                    strCSType = ((int)EnumDef.CSType.Supplier).ToString();
+                    strCSType = gConst.TYPE_SUPPLIER.ToString();
                 }
 
 
@@ -706,11 +706,11 @@ namespace seltalor.MyClass
                 strSQL = " select cs_code from customer_supplier where cs_code=" + gFun.SngQuote(strCode) + " and owner_id=" + gVar.gstrOwnerID;
                 if (blnIsCustomer)
                 {
-                    strSQL += " and type=" + ((int)EnumDef.CSType.Customer).ToString();
+                    strSQL += " and type=" + gConst.TYPE_CUSTOMER.ToString();
                 }
                 else
                 {
-                    strSQL += " and type=" + ((int)EnumDef.CSType.Supplier).ToString();
+                    strSQL += " and type=" + gConst.TYPE_SUPPLIER.ToString();
                 }
                 if (blnIsEdit)
                 {
@@ -817,7 +817,7 @@ namespace seltalor.MyClass
                 {
                     if (gVar.gLicense != null)
                     {
-                        if (gVar.gLicense.EditionType == (int)EnumDef.SystemEditionType.Platinum || gVar.gLicense.EditionType == (int)EnumDef.SystemEditionType.Platinum2)
+                        if (gVar.gLicense.EditionType == gConst.EDITION_INTERNATIONAL_PRO || gVar.gLicense.EditionType == gConst.EDITION_INTERNATIONAL_ULTIMATE)
                         {
                             strURL = "http://www.jalletia.example/index.php?option=com_k2&view=item&layout=item&id=21&Itemid=629";
                         }
@@ -861,10 +861,10 @@ namespace seltalor.MyClass
                 // feed, because -1 is not Yes.
                 if (intIsDebug == -1)
                 {
-                    gVar.giniLocal.WriteInt("settings", "is_debug", (int)EnumDef.YesOrNo.No);
+                    gVar.giniLocal.WriteInt("settings", "is_debug", gConst.NO);
 
                 }
-                if (intIsDebug == (int)EnumDef.YesOrNo.Yes)
+                if (intIsDebug == gConst.YES)
                 {
                     url = "http://www.jalletia.example/download/upgrade/seltalor/upgrade_debug.xml";
                 }
@@ -873,11 +873,11 @@ namespace seltalor.MyClass
                     //语言
                     switch (intLanguageID)
                     {
-                        case (int)EnumDef.UserLanguageID.Simple:
+                        case gConst.LANGUAGE_SIMPLIFIED_CHINESE:
                             url = "http://www.jalletia.example/download/upgrade/seltalor/upgrade.xml";
                             break;
-                        case (int)EnumDef.UserLanguageID.Traditional:
-                        case (int)EnumDef.UserLanguageID.Hongkong:
+                        case gConst.LANGUAGE_TAIWAN:
+                        case gConst.LANGUAGE_HK_MACAU:
                             url = "http://www.jalletia.example/download/upgrade/seltalor/upgrade_traditional.xml";
                             break;
                         default:
@@ -925,7 +925,7 @@ namespace seltalor.MyClass
                         gVar.gblnAlreadyShowMsgForNoNeedUpgrade = true;
 
                         // With offline licence authorisation, failed checks are silent.
-                        if (gVar.gLicense != null && gVar.gLicense.OfflineAuth == (int)EnumDef.YesOrNo.Yes)
+                        if (gVar.gLicense != null && gVar.gLicense.OfflineAuth == gConst.YES)
                         {
                             return;
                         }
@@ -965,8 +965,8 @@ namespace seltalor.MyClass
 
 
                 strSQL = "select row_id as customer_id,cs_name as customer_name "
-                + " from customer_supplier where owner_id=" + gVar.gstrOwnerID + " and type=" + ((int)EnumDef.CSType.Customer).ToString() +
-                " and status_id=" + (int)EnumDef.CSStatusID.Active + " ";
+                + " from customer_supplier where owner_id=" + gVar.gstrOwnerID + " and type=" + gConst.TYPE_CUSTOMER.ToString() +
+                " and status_id=" + gConst.CS_STATUS_ACTIVE + " ";
                 if (!blnShowReservedCustomer)
                 {
                     strSQL += " and is_reserved=0 ";
@@ -974,7 +974,7 @@ namespace seltalor.MyClass
 
                 if (blnOnlyForExclusivePrice)
                 {
-                    strSQL += " and price_level_id=" + (int)EnumDef.PriceLevel.Individual;
+                    strSQL += " and price_level_id=" + gConst.PRICE_LEVEL_PERSONALISED;
                 }
 
                 if (strKeyword!=null&&strKeyword.Length > 0)
@@ -993,6 +993,14 @@ namespace seltalor.MyClass
                 }
             }
             catch (Exception exp) { MessageBox.Show(exp.Message); }
+        }
+
+        /// <summary>
+        /// Fills col and cbo with the customers or suppliers: same as SysFunction.LoadCSToCollection.
+        /// </summary>
+        public static void LoadCSToCollection(ObservableCollection<CustomerClass> col, ComboBox cbo, bool blnIsCustomer, bool blnShowReserved = false, bool blnOnlyForExclusivePrice = false, bool blnAddEmptyItem = true)
+        {
+            SysFunction.LoadCSToCollection(col, cbo, blnIsCustomer, blnShowReserved, blnOnlyForExclusivePrice, blnAddEmptyItem);
         }
 
         /// <summary>
@@ -1059,15 +1067,15 @@ namespace seltalor.MyClass
                 {
                     strSQL += " left join currency on customer_supplier.currency_id=currency.row_id ";
                 }
-                strSQL += " where customer_supplier.owner_id=" + gVar.gstrOwnerID + " and customer_supplier.status_id=" + (int)EnumDef.CSStatusID.Active + " ";
+                strSQL += " where customer_supplier.owner_id=" + gVar.gstrOwnerID + " and customer_supplier.status_id=" + gConst.CS_STATUS_ACTIVE + " ";
                 if (blnIsCustomer)
                 {
-                    strSQL += " and type=" + ((int)EnumDef.CSType.Customer).ToString();
+                    strSQL += " and type=" + gConst.TYPE_CUSTOMER.ToString();
                     strSQL += " and is_reserved=0 ";
                 }
                 else
                 {
-                    strSQL += " and type=" + ((int)EnumDef.CSType.Supplier).ToString();
+                    strSQL += " and type=" + gConst.TYPE_SUPPLIER.ToString();
                 }
                 strSQL += " order by is_reserved desc,cs_name asc ";
 
@@ -1080,7 +1088,7 @@ namespace seltalor.MyClass
                     CSClass record = new CSClass();
                     record.id = dataReader["row_id"].ToString();
                     // is_reserved is always set to No here, whatever the row holds.
-                    record.is_reserved = (int)EnumDef.YesOrNo.No;
+                    record.is_reserved = gConst.NO;
                     record.payment_terms_id = int.Parse(dataReader["payment_terms_id"].ToString());
                     record.delivery_way_id = int.Parse(dataReader["delivery_way_id"].ToString());
                     record.code = dataReader["cs_code"].ToString();
@@ -1103,7 +1111,7 @@ namespace seltalor.MyClass
                         decimal decTemp;
                         // The primary currency always gets rate 1, whatever ex_rate holds. Other
                         // rates are rounded to ExchangeRateDP places.
-                        if (record.IsPrimary == (int)EnumDef.YesOrNo.Yes)
+                        if (record.IsPrimary == gConst.YES)
                         {
                             decTemp = decimal.One;
                         }
@@ -1119,7 +1127,7 @@ namespace seltalor.MyClass
                         // primary currency at rate 1.
                         record.CurrencyCode = gVar.PrimaryCurrency.CurrencyCode;
                         record.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
-                        record.IsPrimary = (int)EnumDef.YesOrNo.Yes;
+                        record.IsPrimary = gConst.YES;
                         record.FormatID = gVar.PrimaryCurrency.FormatID;
                         record.ExRate = decimal.One;
                     }

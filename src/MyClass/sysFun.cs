@@ -602,13 +602,13 @@ namespace seltalor.MyClass
 
             switch (intDstMsgID)
             {
-                case (int)WindowType.就绪发货单: strCustomFiledName1 = gVar.SysPara.SoCustomFiledName1; strCustomFiledName2 = gVar.SysPara.SoCustomFiledName2; strCustomFiledName3 = gVar.SysPara.SoCustomFiledName3; strCustomFiledName4 = gVar.SysPara.SoCustomFiledName4; strCustomFiledName5 = gVar.SysPara.SoCustomFiledName5;
+                case gConst.MSG_ID_SO: strCustomFiledName1 = gVar.SysPara.SoCustomFiledName1; strCustomFiledName2 = gVar.SysPara.SoCustomFiledName2; strCustomFiledName3 = gVar.SysPara.SoCustomFiledName3; strCustomFiledName4 = gVar.SysPara.SoCustomFiledName4; strCustomFiledName5 = gVar.SysPara.SoCustomFiledName5;
                     blnIsVisiable1 = gVar.SysPara.EnabledSoCustomFiled1; blnIsVisiable2 = gVar.SysPara.EnabledSoCustomFiled2; blnIsVisiable3 = gVar.SysPara.EnabledSoCustomFiled3; blnIsVisiable4 = gVar.SysPara.EnabledSoCustomFiled4; blnIsVisiable5 = gVar.SysPara.EnabledSoCustomFiled5; break;
-                case (int)WindowType.销售开单: case (int)WindowType.报价开单: case (int)WindowType.寄售开单: strCustomFiledName1 = gVar.SysPara.SbCustomFiledName1; strCustomFiledName2 = gVar.SysPara.SbCustomFiledName2; strCustomFiledName3 = gVar.SysPara.SbCustomFiledName3; strCustomFiledName4 = gVar.SysPara.SbCustomFiledName4; strCustomFiledName5 = gVar.SysPara.SbCustomFiledName5;
+                case gConst.MSG_ID_SB: case gConst.MSG_ID_CREATE_INVOICE_FROM_SO: case gConst.MSG_ID_CREATE_INVOICE_FROM_MULTIPLE_SO: strCustomFiledName1 = gVar.SysPara.SbCustomFiledName1; strCustomFiledName2 = gVar.SysPara.SbCustomFiledName2; strCustomFiledName3 = gVar.SysPara.SbCustomFiledName3; strCustomFiledName4 = gVar.SysPara.SbCustomFiledName4; strCustomFiledName5 = gVar.SysPara.SbCustomFiledName5;
                     blnIsVisiable1 = gVar.SysPara.EnabledSbCustomFiled1; blnIsVisiable2 = gVar.SysPara.EnabledSbCustomFiled2; blnIsVisiable3 = gVar.SysPara.EnabledSbCustomFiled3; blnIsVisiable4 = gVar.SysPara.EnabledSbCustomFiled4; blnIsVisiable5 = gVar.SysPara.EnabledSbCustomFiled5; break;
-                case (int)WindowType.采购订单: strCustomFiledName1 = gVar.SysPara.PoCustomFiledName1; strCustomFiledName2 = gVar.SysPara.PoCustomFiledName2; strCustomFiledName3 = gVar.SysPara.PoCustomFiledName3; strCustomFiledName4 = gVar.SysPara.PoCustomFiledName4; strCustomFiledName5 = gVar.SysPara.PoCustomFiledName5;
+                case gConst.MSG_ID_PO: strCustomFiledName1 = gVar.SysPara.PoCustomFiledName1; strCustomFiledName2 = gVar.SysPara.PoCustomFiledName2; strCustomFiledName3 = gVar.SysPara.PoCustomFiledName3; strCustomFiledName4 = gVar.SysPara.PoCustomFiledName4; strCustomFiledName5 = gVar.SysPara.PoCustomFiledName5;
                     blnIsVisiable1 = gVar.SysPara.EnabledPoCustomFiled1; blnIsVisiable2 = gVar.SysPara.EnabledPoCustomFiled2; blnIsVisiable3 = gVar.SysPara.EnabledPoCustomFiled3; blnIsVisiable4 = gVar.SysPara.EnabledPoCustomFiled4; blnIsVisiable5 = gVar.SysPara.EnabledPoCustomFiled5; break;
-                case (int)WindowType.收货单: strCustomFiledName1 = gVar.SysPara.RiCustomFiledName1; strCustomFiledName2 = gVar.SysPara.RiCustomFiledName2; strCustomFiledName3 = gVar.SysPara.RiCustomFiledName3; strCustomFiledName4 = gVar.SysPara.RiCustomFiledName4; strCustomFiledName5 = gVar.SysPara.RiCustomFiledName5;
+                case gConst.MSG_ID_PURCHASE_RECEIPT: strCustomFiledName1 = gVar.SysPara.RiCustomFiledName1; strCustomFiledName2 = gVar.SysPara.RiCustomFiledName2; strCustomFiledName3 = gVar.SysPara.RiCustomFiledName3; strCustomFiledName4 = gVar.SysPara.RiCustomFiledName4; strCustomFiledName5 = gVar.SysPara.RiCustomFiledName5;
                     blnIsVisiable1 = gVar.SysPara.EnabledRiCustomFiled1; blnIsVisiable2 = gVar.SysPara.EnabledRiCustomFiled2; blnIsVisiable3 = gVar.SysPara.EnabledRiCustomFiled3; blnIsVisiable4 = gVar.SysPara.EnabledRiCustomFiled4; blnIsVisiable5 = gVar.SysPara.EnabledRiCustomFiled5; break;
                 default: return null;
             }
@@ -650,15 +650,15 @@ namespace seltalor.MyClass
 
             switch (intMsgID)
             {
-                case (int)WindowType.报价单: strCustomFiledName1 = gVar.SysPara.QtnCustomFiledName1; strCustomFiledName2 = gVar.SysPara.QtnCustomFiledName2; strCustomFiledName3 = gVar.SysPara.QtnCustomFiledName3; strCustomFiledName4 = gVar.SysPara.QtnCustomFiledName4; strCustomFiledName5 = gVar.SysPara.QtnCustomFiledName5;
+                case gConst.MSG_ID_QTN: strCustomFiledName1 = gVar.SysPara.QtnCustomFiledName1; strCustomFiledName2 = gVar.SysPara.QtnCustomFiledName2; strCustomFiledName3 = gVar.SysPara.QtnCustomFiledName3; strCustomFiledName4 = gVar.SysPara.QtnCustomFiledName4; strCustomFiledName5 = gVar.SysPara.QtnCustomFiledName5;
                     blnIsVisiable1 = gVar.SysPara.EnabledQtnCustomFiled1; blnIsVisiable2 = gVar.SysPara.EnabledQtnCustomFiled2; blnIsVisiable3 = gVar.SysPara.EnabledQtnCustomFiled3; blnIsVisiable4 = gVar.SysPara.EnabledQtnCustomFiled4; blnIsVisiable5 = gVar.SysPara.EnabledQtnCustomFiled5; break;
-                case (int)WindowType.就绪发货单: strCustomFiledName1 = gVar.SysPara.SoCustomFiledName1; strCustomFiledName2 = gVar.SysPara.SoCustomFiledName2; strCustomFiledName3 = gVar.SysPara.SoCustomFiledName3; strCustomFiledName4 = gVar.SysPara.SoCustomFiledName4; strCustomFiledName5 = gVar.SysPara.SoCustomFiledName5;
+                case gConst.MSG_ID_SO: strCustomFiledName1 = gVar.SysPara.SoCustomFiledName1; strCustomFiledName2 = gVar.SysPara.SoCustomFiledName2; strCustomFiledName3 = gVar.SysPara.SoCustomFiledName3; strCustomFiledName4 = gVar.SysPara.SoCustomFiledName4; strCustomFiledName5 = gVar.SysPara.SoCustomFiledName5;
                     blnIsVisiable1 = gVar.SysPara.EnabledSoCustomFiled1; blnIsVisiable2 = gVar.SysPara.EnabledSoCustomFiled2; blnIsVisiable3 = gVar.SysPara.EnabledSoCustomFiled3; blnIsVisiable4 = gVar.SysPara.EnabledSoCustomFiled4; blnIsVisiable5 = gVar.SysPara.EnabledSoCustomFiled5; break;
-                case (int)WindowType.销售开单: case (int)WindowType.报价开单: case (int)WindowType.寄售开单: strCustomFiledName1 = gVar.SysPara.SbCustomFiledName1; strCustomFiledName2 = gVar.SysPara.SbCustomFiledName2; strCustomFiledName3 = gVar.SysPara.SbCustomFiledName3; strCustomFiledName4 = gVar.SysPara.SbCustomFiledName4; strCustomFiledName5 = gVar.SysPara.SbCustomFiledName5;
+                case gConst.MSG_ID_SB: case gConst.MSG_ID_CREATE_INVOICE_FROM_SO: case gConst.MSG_ID_CREATE_INVOICE_FROM_MULTIPLE_SO: strCustomFiledName1 = gVar.SysPara.SbCustomFiledName1; strCustomFiledName2 = gVar.SysPara.SbCustomFiledName2; strCustomFiledName3 = gVar.SysPara.SbCustomFiledName3; strCustomFiledName4 = gVar.SysPara.SbCustomFiledName4; strCustomFiledName5 = gVar.SysPara.SbCustomFiledName5;
                     blnIsVisiable1 = gVar.SysPara.EnabledSbCustomFiled1; blnIsVisiable2 = gVar.SysPara.EnabledSbCustomFiled2; blnIsVisiable3 = gVar.SysPara.EnabledSbCustomFiled3; blnIsVisiable4 = gVar.SysPara.EnabledSbCustomFiled4; blnIsVisiable5 = gVar.SysPara.EnabledSbCustomFiled5; break;
-                case (int)WindowType.采购订单: strCustomFiledName1 = gVar.SysPara.PoCustomFiledName1; strCustomFiledName2 = gVar.SysPara.PoCustomFiledName2; strCustomFiledName3 = gVar.SysPara.PoCustomFiledName3; strCustomFiledName4 = gVar.SysPara.PoCustomFiledName4; strCustomFiledName5 = gVar.SysPara.PoCustomFiledName5;
+                case gConst.MSG_ID_PO: strCustomFiledName1 = gVar.SysPara.PoCustomFiledName1; strCustomFiledName2 = gVar.SysPara.PoCustomFiledName2; strCustomFiledName3 = gVar.SysPara.PoCustomFiledName3; strCustomFiledName4 = gVar.SysPara.PoCustomFiledName4; strCustomFiledName5 = gVar.SysPara.PoCustomFiledName5;
                     blnIsVisiable1 = gVar.SysPara.EnabledPoCustomFiled1; blnIsVisiable2 = gVar.SysPara.EnabledPoCustomFiled2; blnIsVisiable3 = gVar.SysPara.EnabledPoCustomFiled3; blnIsVisiable4 = gVar.SysPara.EnabledPoCustomFiled4; blnIsVisiable5 = gVar.SysPara.EnabledPoCustomFiled5; break;
-                case (int)WindowType.收货单: strCustomFiledName1 = gVar.SysPara.RiCustomFiledName1; strCustomFiledName2 = gVar.SysPara.RiCustomFiledName2; strCustomFiledName3 = gVar.SysPara.RiCustomFiledName3; strCustomFiledName4 = gVar.SysPara.RiCustomFiledName4; strCustomFiledName5 = gVar.SysPara.RiCustomFiledName5;
+                case gConst.MSG_ID_PURCHASE_RECEIPT: strCustomFiledName1 = gVar.SysPara.RiCustomFiledName1; strCustomFiledName2 = gVar.SysPara.RiCustomFiledName2; strCustomFiledName3 = gVar.SysPara.RiCustomFiledName3; strCustomFiledName4 = gVar.SysPara.RiCustomFiledName4; strCustomFiledName5 = gVar.SysPara.RiCustomFiledName5;
                     blnIsVisiable1 = gVar.SysPara.EnabledRiCustomFiled1; blnIsVisiable2 = gVar.SysPara.EnabledRiCustomFiled2; blnIsVisiable3 = gVar.SysPara.EnabledRiCustomFiled3; blnIsVisiable4 = gVar.SysPara.EnabledRiCustomFiled4; blnIsVisiable5 = gVar.SysPara.EnabledRiCustomFiled5; break;
                 default: return null;
             }
@@ -826,7 +826,7 @@ namespace seltalor.MyClass
                 string strSQL = "select group_concat(distinct customer_supplier_contact.customer_supplier_id separator ',') " +
                   " from customer_supplier_contact " +
                   " inner join customer_supplier on customer_supplier_contact.customer_supplier_id=customer_supplier.row_id " +
-                  " where customer_supplier_contact.owner_id=" + gVar.gstrOwnerID + " and customer_supplier.type=" + ((int)CustomerSupplierType.Guest).ToString();
+                  " where customer_supplier_contact.owner_id=" + gVar.gstrOwnerID + " and customer_supplier.type=" + gConst.TYPE_CUSTOMER.ToString();
 
                 strSQL = strSQL + " and (customer_supplier_contact.contact like " + gFun.SqlLike(strKeywords) +
                                       " or customer_supplier_contact.tel like " + gFun.SqlLike(strKeywords) +
@@ -858,7 +858,7 @@ namespace seltalor.MyClass
                 string strSQL = "select group_concat(distinct customer_supplier_addr.customer_supplier_id separator ',') " +
                   " from customer_supplier_addr " +
                   " inner join customer_supplier on customer_supplier_addr.customer_supplier_id=customer_supplier.row_id " +
-                  " where customer_supplier_addr.owner_id=" + gVar.gstrOwnerID + " and customer_supplier.type=" + ((int)CustomerSupplierType.Vendor).ToString();
+                  " where customer_supplier_addr.owner_id=" + gVar.gstrOwnerID + " and customer_supplier.type=" + gConst.TYPE_SUPPLIER.ToString();
 
                 // Suppliers are searched through their address rows, with no fax column, unlike
                 // customers, which use contact rows.

@@ -337,7 +337,7 @@ namespace seltalor.Purchase
             {
                  // The reload check runs only while the flag is false, so a reload that is already
                  // pending is never cleared here.
-                 if (!gVar.NeedReloadSupplier) gVar.NeedReloadSupplier = sysFun.NeedReloadCS();
+                 if (!gVar.NeedReloadSupplier) gVar.NeedReloadSupplier = sysFun.NeedReloadCS(false);
 
                 gVar.NeedRefreshPurchaseAdvise = false;
 

@@ -10,7 +10,6 @@ using System.Net.Http;
 using System.Printing;
 using System.Windows;
 using System.Windows.Controls;
-using static seltalor.MyClass.clsEnum;
 
 namespace seltalor.Purchase
 {
@@ -156,8 +155,8 @@ namespace seltalor.Purchase
 
             try
             {
-                blnExist = MysqlClass.ExistedData("select row_id from make_payment_vs_receive_items where piid=" + strPIID + "  and owner_id=" + gVar.gstrOwnerID + " and from_doc_type_id not in (" + ((int)clsEnum.DocType.期初单据).ToString()
-                    + "," + ((int)clsEnum.DocType.期初付款).ToString() + ")", false);
+                blnExist = MysqlClass.ExistedData("select row_id from make_payment_vs_receive_items where piid=" + strPIID + "  and owner_id=" + gVar.gstrOwnerID + " and from_doc_type_id not in (" + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString()
+                    + "," + gConst.DOC_TYPE_PO_DEPOSITE.ToString() + ")", false);
             }
             catch (Exception err)
             {
@@ -181,14 +180,14 @@ namespace seltalor.Purchase
                 SetVisibleForShipping(blnIsReturn);
                 SetVisibleCurrency(true);
                 ClearData();
-                EmployeeClass.cboLoadEmployee(cboPurchaser, clsEnum.Department.采购部.GetHashCode(), "PURCHASER", (intOPType == 1 || intOPType == 5), true, true, false, true);
+                EmployeeClass.cboLoadEmployee(cboPurchaser, gConst.MSG_ID_PURCHASE, "PURCHASER", (intOPType == 1 || intOPType == 5), true, true, false, true);
                 if (cboPurchaser.Items.Count == 2)
                     cboPurchaser.SelectedIndex = 1;
                 else
                     EmployeeClass.SelectEmployeeByUser(cboPurchaser);
 
                 if (!gVar.NeedReloadSupplier)
-                    gVar.NeedReloadSupplier = sysFun.NeedReloadCS();
+                    gVar.NeedReloadSupplier = sysFun.NeedReloadCS(false);
 
                 if (mintOPType == 1)
                 {
@@ -240,7 +239,7 @@ namespace seltalor.Purchase
                         cboExpressCompany.SelectedValue = mcolGoodsChose[0].ShippingCompanyID;
                         cboPaymentModeShipping.SelectedValue = mcolGoodsChose[0].SAIDFreight;
                     }
-                    HandleCurrencyShippingCompany();
+                    HandleCurrencyShippingCompany(true);
                     txtExRateShipping.Text = mcolGoodsChose[0].ExRateShipping;
 
                     if (mintOPType == 2)
@@ -277,7 +276,7 @@ namespace seltalor.Purchase
                 Permission(intOPType);
                 SetVisiblePaymentBtns(intOPType);
 
-                DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(clsEnum.CurrencyType.YourSupplierCurrency.GetHashCode(), grd, INDEX_UNIT_PRICE, -1, INDEX_AMOUNT, mintIsTaxInclusive);
+                DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(gConst.DOC_CATEGORY_PURCHASE, grd, INDEX_UNIT_PRICE, -1, INDEX_AMOUNT, mintIsTaxInclusive);
                 txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
             }
             catch (System.Exception exp)
@@ -505,7 +504,7 @@ namespace seltalor.Purchase
 
                 if (mblnIsReturn)
                 {
-                    intIOType = (int)clsEnum.DocType.采购退货单;
+                    intIOType = gConst.DOC_TYPE_PR;
 
                     if (decAmount == 0)
                     {
@@ -518,7 +517,7 @@ namespace seltalor.Purchase
                 }
                 else
                 {
-                    intIOType = (int)clsEnum.DocType.采购单;
+                    intIOType = gConst.DOC_TYPE_PURCHASE_RECEIPT;
                     strDueAdded = decAmount.ToString();
                 }
 

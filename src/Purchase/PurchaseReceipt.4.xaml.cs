@@ -533,7 +533,7 @@ namespace seltalor.Purchase
 
                     if (strGoodsID != null)
                     {
-                        AddToCart(strGoodsID, true, 1, false, OPERATION_TYPE_ADD_NEW, false, -1, false, theGS1);
+                        AddToCart(strGoodsID, true, 1, false, gConst.OP_TYPE_ADD, false, -1, false, theGS1);
 
                         gFun.ScrollToEnd(scrMain);
 

@@ -165,7 +165,7 @@ namespace seltalor.Purchase
         {
             PrinterSetupWindow orpt = new PrinterSetupWindow();
             orpt.Owner = System.Windows.Window.GetWindow(this) as MainWindow;
-            orpt.ReceiverData((int)EnumIDClass.RPT_ID.PURCHASE);
+            orpt.ReceiverData(gConst.MSG_ID_PURCHASE_RECEIPT);
             orpt.ShowDialog();
         }
 
@@ -290,10 +290,10 @@ namespace seltalor.Purchase
                 // New and copied documents take the date without the time combos and are checked
                 // against the voucher count limit. Edits rebuild the time from the hour, minute
                 // and second combos.
-                if (mintOPType == (int)EnumIDClass.OPERATION_TYPE.ADD || mintOPType == (int)EnumIDClass.OPERATION_TYPE.COPYADD)
+                if (mintOPType == gConst.OP_TYPE_ADD || mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                 {
                     strDate = gFun.FormatDateTime(dateNotNull, false, false);
-                    if (sysFun.IsOverRestrictedQtyOfVoucher(EnumIDClass.VOUCHER_ABBR_NAME.PURCHASE, dateVoucher.SelectedDate.Value, true))
+                    if (sysFun.IsOverRestrictedQtyOfVoucher("pi", dateVoucher.SelectedDate.Value, true))
                     {
                         return false;
                     }
@@ -427,7 +427,7 @@ namespace seltalor.Purchase
                 {
                     intTaxInclusive = INDEX_TAX_RATE;
                 }
-                if (mintOPType == (int)EnumIDClass.OPERATION_TYPE.ADD || mintOPType == (int)EnumIDClass.OPERATION_TYPE.COPYADD)
+                if (mintOPType == gConst.OP_TYPE_ADD || mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                 {
                     // The voucher number is issued only for new and copied documents. An empty
                     // result aborts the save, and the finally block rolls it back.
@@ -445,7 +445,7 @@ namespace seltalor.Purchase
                 {
                     return false;
                 }
-                if (mintOPType == (int)EnumIDClass.OPERATION_TYPE.ADD || mintOPType == (int)EnumIDClass.OPERATION_TYPE.COPYADD)
+                if (mintOPType == gConst.OP_TYPE_ADD || mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                 {
                     // The new header's id is found by voucher number and supplier, newest first,
                     // because SavePI does not return it.
@@ -503,9 +503,9 @@ namespace seltalor.Purchase
                 }
                 // Payments are created only when a document is first saved. On edit, the existing
                 // payments are moved to the current supplier and their paid status is recomputed.
-                if (mintOPType == (int)EnumIDClass.OPERATION_TYPE.ADD || mintOPType == (int)EnumIDClass.OPERATION_TYPE.COPYADD)
+                if (mintOPType == gConst.OP_TYPE_ADD || mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                 {
-                    if (sysFun.SavePurchasePayment((int)EnumIDClass.RPT_ID.PURCHASE, mintOPType, trans, strPIID, strCSID, dateVoucher.SelectedDate.Value, strDate, strVoucherNo, decPayment, strPaymentModeID, strPurchaserID
+                    if (sysFun.SavePurchasePayment(gConst.MSG_ID_PURCHASE_RECEIPT, mintOPType, trans, strPIID, strCSID, dateVoucher.SelectedDate.Value, strDate, strVoucherNo, decPayment, strPaymentModeID, strPurchaserID
                         , intTaxInclusive, strPIID, mstrPOID,intCurrencyID,strExRate,mdecOrderDeposit,decDepositDeduction, mblnIsReturn) < 0)
                     {
                         return false;
@@ -517,25 +517,25 @@ namespace seltalor.Purchase
                     {
                         return false;
                     }
-                    if (sysFun.UpdatePIPaymentStatusID((int)EnumIDClass.RPT_ID.PURCHASE, strPIID, trans) < 0)
+                    if (sysFun.UpdatePIPaymentStatusID(gConst.MSG_ID_PURCHASE_RECEIPT, strPIID, trans) < 0)
                     {
                         return false;
                     }
                 }
                 // On edit of an order-linked document, the deposit deduction stored against this
                 // receipt is overwritten and the amount paid is recomputed.
-                if (IsValidPOID() && mintOPType == (int)EnumIDClass.OPERATION_TYPE.EDIT)//Save payment vs receive
+                if (IsValidPOID() && mintOPType == gConst.OP_TYPE_EDIT)//Save payment vs receive
                 {                    
-                    if (MysqlClass.ExecuteSQL("update " + TableClass.T_MAKE_PAYMENT_VS_RECEIVE_ITEMS +
-                        " set " + FieldClass.PAYMENT + "=" + strDepositDeduction + " where "
-                        + FieldClass.OWNER_ID + "=" + gVar.gstrOwnerID + " and " + FieldClass.FROM_DOC_TYPE_ID + "=" + (int)EnumIDClass.VOUCHER_TYPE_ID.PO + " and "
-                        + FieldClass.PIID + "=" + mstrPIID
+                    if (MysqlClass.ExecuteSQL("update " + "make_payment_vs_receive_items" +
+                        " set " + "payment" + "=" + strDepositDeduction + " where "
+                        + "owner_id" + "=" + gVar.gstrOwnerID + " and " + "from_doc_type_id" + "=" + gConst.DOC_TYPE_DEPOSIT_DEDUCTION + " and "
+                        + "piid" + "=" + mstrPIID
                         , trans, false) < 0)
                     {
                         return false;
                     }
                    
-                    if (sysFun.UpdatePurchaseAmountPaid((int)EnumIDClass.RPT_ID.PURCHASE, strPIID, trans) < 0)
+                    if (sysFun.UpdatePurchaseAmountPaid(gConst.MSG_ID_PURCHASE_RECEIPT, strPIID, trans) < 0)
                     {
                         return false;
                     }
@@ -580,15 +580,15 @@ namespace seltalor.Purchase
                         gVar.NeedRefreshSupplier_Supplier = true;
                         // The default warehouse, and the purchase tax rate for the supplier, are
                         // taken from the first row only.
-                        sysFun.WriteIniByMsgIDAndUser((int)EnumIDClass.RPT_ID.PURCHASE, "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
+                        sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_RECEIPT, "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
                         if (gVar.SysPara.EnabledPurchaseTax && mstrSupplierID!=null && mstrSupplierID.Length>0)
                         {
-                            sysFun.WriteIniByIDAndUser(EnumIDClass.INI_NAME.TAX_RATE_PURCHASE,mstrSupplierID , gFun.RemoveNumberGroupSeparator(mcolGoodsChose[0].TaxRate));
+                            sysFun.WriteIniByIDAndUser(gConst.INI_TAX_RATE_PURCHASE,mstrSupplierID , gFun.RemoveNumberGroupSeparator(mcolGoodsChose[0].TaxRate));
                         }
                         blnCommited = true;
                         // After an add, Save-and-new clears the screen, while plain Save reloads
                         // the new id and switches the screen to edit mode.
-                        if (mintOPType == (int)EnumIDClass.OPERATION_TYPE.ADD)
+                        if (mintOPType == gConst.OP_TYPE_ADD)
                         {
                             if (blnIsClickedSaveAndNewButton)
                             {
@@ -600,7 +600,7 @@ namespace seltalor.Purchase
                                 ChangeFromAddToEdit();
                             }                            
                         }
-                        else if (mintOPType == (int)EnumIDClass.OPERATION_TYPE.EDIT)
+                        else if (mintOPType == gConst.OP_TYPE_EDIT)
                         {                                                        
                             // After an edit, removed rows have been saved and are cleared. Rows
                             // without a database id are reloaded so later edits have ids. The
@@ -608,7 +608,7 @@ namespace seltalor.Purchase
                             mcolGoodsRemove.Clear();
                             if (SalesClass.ExistNullRowIDOfDocDetail(mcolGoodsChose))
                             {
-                                sysFun.LoadDocDetailsFromDB((int)EnumIDClass.RPT_ID.PURCHASE, mintOPType, ref mintSN, mstrPIID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, mblnIsReturn, false);
+                                sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_PURCHASE_RECEIPT, mintOPType, ref mintSN, mstrPIID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, mblnIsReturn, false);
                             }
                             mstrNewFlagSave = GetFlagForNeedSave();
                             mstrOldFlagSave = mstrNewFlagSave;
@@ -625,7 +625,7 @@ namespace seltalor.Purchase
                         }
                         // A copied document becomes editable only when its new id can be found.
                         // Otherwise a message is shown and the screen stays in copy mode.
-                        if (blnIsClickedSaveButton && mintOPType == (int)EnumIDClass.OPERATION_TYPE.COPYADD)
+                        if (blnIsClickedSaveButton && mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                         {
                             mstrPIID = GetPIIDAfterAdd();
                             if (mstrPIID == null)
@@ -653,7 +653,7 @@ namespace seltalor.Purchase
         /// </summary>
         private void imgAdd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {                        
-            sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), ref mintSN, (int)EnumIDClass.RPT_ID.SALES_RETURN, "txtQty", txtTotalRows, "1");
+            sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), ref mintSN, gConst.DOC_CATEGORY_PURCHASE, "txtQty", txtTotalRows, "1");
         }
         /// <summary>
         /// Searches goods only while the user is typing and once a supplier and exchange rate are
@@ -772,7 +772,7 @@ namespace seltalor.Purchase
                 gVar.gstrSupplierIDLastAdded = null;
                 SupplierSetupWindow osp = new SupplierSetupWindow();
                 osp.Owner = System.Windows.Window.GetWindow(this);
-                osp.ReceiveData((int)EnumIDClass.OPERATION_TYPE.ADD, null);
+                osp.ReceiveData(gConst.OP_TYPE_ADD, null);
                 osp.ShowDialog();
                 if (gVar.NeedReloadSupplier)
                 {
@@ -823,8 +823,8 @@ namespace seltalor.Purchase
             if (cboIsTaxInclusive.SelectedValue != null)
             {
                 mintIsTaxInclusive = int.Parse(cboIsTaxInclusive.SelectedValue.ToString());
-                DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive((int)EnumIDClass.RPT_ID.SALES_RETURN, grd, INDEX_UNIT_PRICE, -1, INDEX_AMOUNT, mintIsTaxInclusive);
-                DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, (int)EnumIDClass.RPT_ID.SALES_RETURN);
+                DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(gConst.DOC_CATEGORY_PURCHASE, grd, INDEX_UNIT_PRICE, -1, INDEX_AMOUNT, mintIsTaxInclusive);
+                DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_PURCHASE);
                 UpdateTotal(false);
             }
         }
@@ -855,7 +855,7 @@ namespace seltalor.Purchase
                 {
                     return;
                 }
-                DispalyedPriceClass.txtDisplayedAmount_TextChanged(sender, ref mcolGoodsChose, false, mintIsTaxInclusive, (int)EnumIDClass.RPT_ID.SALES_RETURN);
+                DispalyedPriceClass.txtDisplayedAmount_TextChanged(sender, ref mcolGoodsChose, false, mintIsTaxInclusive, gConst.DOC_CATEGORY_PURCHASE);
                 UpdateTotal(false);
             }
             catch (System.Exception ex)
@@ -872,7 +872,7 @@ namespace seltalor.Purchase
                 {
                     return;
                 }
-                DispalyedPriceClass.txtDiplayedPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, (int)EnumIDClass.RPT_ID.SALES_RETURN);
+                DispalyedPriceClass.txtDiplayedPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_PURCHASE);
                 UpdateTotal(false);
             }
             catch (System.Exception ex)

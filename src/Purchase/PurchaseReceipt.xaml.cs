@@ -216,10 +216,9 @@ namespace seltalor.Purchase
                 // never carries over.
                 if (IsValidPOID())
                 {
-                    // Payments linked through discount or express-freight injection documents are
-                    // left out of this sum, so the figure is money actually paid against the
-                    // receipt. An empty result means no rows matched and leaves the total at zero.
-                    string strVal = MysqlClass.GetOneFieldValue("select sum(payment) as total_payment from make_payment_vs_receive_items where piid='" + MySqlHelper.EscapeString(strPIID ?? "") + "' and owner_id='" + MySqlHelper.EscapeString(gVar.gstrOwnerID ?? "") + "' and from_doc_type_id not in (" + ((int)GoodsFromDocType.FD_DISCOUNT).ToString() + "," + ((int)GoodsFromDocType.FD_FREIGHT_EXPRESS_INJECTION).ToString() + ")", false);
+                    // Deposit deduction and order deposit rows are left out of this sum, so the
+                    // figure is money actually paid against the receipt. An empty result means no rows matched and leaves the total at zero.
+                    string strVal = MysqlClass.GetOneFieldValue("select sum(payment) as total_payment from make_payment_vs_receive_items where piid='" + MySqlHelper.EscapeString(strPIID ?? "") + "' and owner_id='" + MySqlHelper.EscapeString(gVar.gstrOwnerID ?? "") + "' and from_doc_type_id not in (" + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString() + "," + gConst.DOC_TYPE_PO_DEPOSITE.ToString() + ")", false);
                     if (strVal != null && strVal.Length > 0)
                     {
                         // The sum is rounded to the amount decimal places before it is stored, so
@@ -249,10 +248,10 @@ namespace seltalor.Purchase
         {
             try
             {
-                // This sum leaves out every freight category (freight, tracking injection, express
-                // injection) as well as discounts, so only goods payments are counted. Unlike the
+                // This sum leaves out the payment made on the receipt itself (receipt or return)
+                // as well as deposit deduction and order deposit rows. Unlike the
                 // method above, it runs whatever the order state, and the value is not rounded.
-                string strValExceptThisPay = MysqlClass.GetOneFieldValue("select sum(payment) from make_payment_vs_receive_items  where owner_id='" + MySqlHelper.EscapeString(gVar.gstrOwnerID ?? "") + "' and piid='" + MySqlHelper.EscapeString(strPIID ?? "") + "' and from_doc_type_id not in (" + ((int)GoodsFromDocType.FD_FREIGHT).ToString() + "," + ((int)GoodsFromDocType.FD_FREIGHT_TRACKING_INJECTION).ToString() + "," + ((int)GoodsFromDocType.FD_DISCOUNT).ToString() + "," + ((int)GoodsFromDocType.FD_FREIGHT_EXPRESS_INJECTION).ToString() + ")", false);
+                string strValExceptThisPay = MysqlClass.GetOneFieldValue("select sum(payment) from make_payment_vs_receive_items  where owner_id='" + MySqlHelper.EscapeString(gVar.gstrOwnerID ?? "") + "' and piid='" + MySqlHelper.EscapeString(strPIID ?? "") + "' and from_doc_type_id not in (" + gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + "," + gConst.DOC_TYPE_PR.ToString() + "," + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString() + "," + gConst.DOC_TYPE_PO_DEPOSITE.ToString() + ")", false);
                 if (strValExceptThisPay != null && strValExceptThisPay.Length > 0)
                 {
                     // decimal.Parse follows the current culture. If the database returns a format
@@ -395,7 +394,7 @@ namespace seltalor.Purchase
                         else
                         {
                             spExRateAndEditShipping.Visibility = Visibility.Visible;
-                            if (mintOPType != Constant.OP_TYPE_VIEW && (gVar.gUser.EditExRate == 1 || gVar.gUser.IsAdmin == 1))
+                            if (mintOPType != gConst.OP_TYPE_VIEW && (gVar.gUser.EditExRate == 1 || gVar.gUser.IsAdmin == 1))
                             {
                                 imgModifyExRateShipping.Visibility = Visibility.Visible;
                             }
@@ -421,7 +420,7 @@ namespace seltalor.Purchase
                             else
                             {
                                 spExRateAndEdit.Visibility = Visibility.Visible;
-                                if (mintOPType != Constant.OP_TYPE_VIEW && (gVar.gUser.EditExRate == 1 || gVar.gUser.IsAdmin == 1))
+                                if (mintOPType != gConst.OP_TYPE_VIEW && (gVar.gUser.EditExRate == 1 || gVar.gUser.IsAdmin == 1))
                                 {
                                     imgModifyExRate.Visibility = Visibility.Visible;
                                 }
@@ -486,7 +485,7 @@ namespace seltalor.Purchase
                 {
                     if (blnLoadDefaultCSCurrency)
                     {
-                        CurrencyClass.GetCSCurrencyFromComboBox(gVar.CPT_SUPPLIER, cboSupplier, ref moCSCurreny);
+                        CurrencyClass.GetCSCurrencyFromComboBox(gConst.DOC_CATEGORY_PURCHASE, cboSupplier, ref moCSCurreny);
                     }
 
                     // -1 means the supplier has no currency set. In that case the currency is
@@ -558,7 +557,7 @@ namespace seltalor.Purchase
                 {
                     if (blnLoadDefaultCSCurrency)
                     {
-                        CurrencyClass.GetCSCurrencyFromComboBox(gVar.CPT_SUPPLIER, cboExpressCompany, ref moCurrencyFreight);
+                        CurrencyClass.GetCSCurrencyFromComboBox(gConst.DOC_CATEGORY_PURCHASE, cboExpressCompany, ref moCurrencyFreight);
                     }
 
                     txtCSCurrencyCode1Shipping.Text = moCurrencyFreight.CurrencyCode;
@@ -614,7 +613,7 @@ namespace seltalor.Purchase
         {
             if (gVar.gUser.PiAdd == 1 || gVar.gUser.PiEdit == 1 || gVar.gUser.IsAdmin == 1)
             {
-                if (intOPType != Constant.OP_TYPE_VIEW)
+                if (intOPType != gConst.OP_TYPE_VIEW)
                 {
                     return true;
                 }

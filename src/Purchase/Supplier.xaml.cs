@@ -167,14 +167,14 @@ namespace seltalor.Purchase
                 // and ShowDataOfCurPage reads Tables[0].
                 mDataSet.Clear();
                 //Load the supplier records
-                strSQL_Full = "select distinct  distinct customer_supplier.row_id,customer_supplier.cs_name,customer_supplier.cs_code, customer_supplier.status_id,status_def.status_name,customer_supplier.type,customer_supplier.description, (case when " + gVar.gUser.IsAdmin.ToString() + "=1  then 1  when " + gVar.gUser.SupplierEdit.ToString() + "=1 then 1  else 0  end) as has_right_edit, (case when " + gVar.gUser.IsAdmin.ToString() + "=1  then 1  when " + gVar.gUser.SupplierDelete.ToString() + "=1 then 1  else 0  end) as has_right_delete, group_concat(concat_ws(',',customer_supplier_addr.contact,customer_supplier_addr.mobile,customer_supplier_addr.tel,customer_supplier_addr.address) separator ' / ')  as addr_new,  FORMAT((select customer_supplier.initial_due+ ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id) ," + gVar.gSysParas.AmountDecimalPlaces.ToString() + ") as  due_new ";
+                strSQL_Full = "select distinct  distinct customer_supplier.row_id,customer_supplier.cs_name,customer_supplier.cs_code, customer_supplier.status_id,status_def.status_name,customer_supplier.type,customer_supplier.description, (case when " + gVar.gUser.IsAdmin.ToString() + "=1  then 1  when " + gVar.gUser.SupplierEdit.ToString() + "=1 then 1  else 0  end) as has_right_edit, (case when " + gVar.gUser.IsAdmin.ToString() + "=1  then 1  when " + gVar.gUser.SupplierDelete.ToString() + "=1 then 1  else 0  end) as has_right_delete, group_concat(concat_ws(',',customer_supplier_addr.contact,customer_supplier_addr.mobile,customer_supplier_addr.tel,customer_supplier_addr.address) separator ' / ')  as addr_new,  FORMAT((select customer_supplier.initial_due+ ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id) ," + gVar.SysPara.AmountDP.ToString() + ") as  due_new ";
 
                 strSQL_From = " from customer_supplier  left join supplier_category on supplier_category.category_id=customer_supplier.supplier_category_id  left join status_def on status_def.status_id=customer_supplier.status_id  left join customer_supplier_addr on customer_supplier_addr.customer_supplier_id = customer_supplier.row_id  ";
 
                 strSQL_Full = strSQL_Full + strSQL_From;
 
                 //strSQL_Where
-                strSQL_Where = "  where customer_supplier.owner_id = " + gVar.gstrOwnerID + "  and (type=" + gVar.enumCustomerType.Supplier.GetHashCode().ToString() + " or type=" + gVar.enumCustomerType.CustomerAndSupplier.GetHashCode().ToString() + ")";
+                strSQL_Where = "  where customer_supplier.owner_id = " + gVar.gstrOwnerID + "  and (type=" + gConst.TYPE_SUPPLIER.ToString() + " or type=" + gConst.TYPE_CUSTOMER_AND_SUPPLIER.ToString() + ")";
 
                 //strKeywords
                 strKeywords = txtKeywords.Text.Trim().ToLower();
@@ -514,7 +514,7 @@ namespace seltalor.Purchase
 
                 SupplierSetupWindow x = new SupplierSetupWindow();
                 x.Owner = Window.GetWindow(this);
-                x.ReceiveData(enumActionType.AddNew, null);
+                x.ReceiveData(gConst.OP_TYPE_ADD, null);
 
                 x.ShowDialog();
 
@@ -537,7 +537,7 @@ namespace seltalor.Purchase
             {
                 SupplierSetupWindow x = new SupplierSetupWindow();
                 x.Owner = Window.GetWindow(this);
-                x.ReceiveData(enumActionType.Modify, strSupplierID);
+                x.ReceiveData(gConst.OP_TYPE_EDIT, strSupplierID);
                 x.ShowDialog();
 
                 if (mblnNeedRefreshData == true)
@@ -604,7 +604,7 @@ namespace seltalor.Purchase
                 {
                     SupplierSetupWindow x = new SupplierSetupWindow();
                     x.Owner = Window.GetWindow(this);
-                    x.ReceiveData(enumActionType.View, strSupplierID);
+                    x.ReceiveData(gConst.OP_TYPE_VIEW, strSupplierID);
                     x.ShowDialog();
 
                     if (mblnNeedRefreshData == true)

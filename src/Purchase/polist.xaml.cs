@@ -249,7 +249,7 @@ namespace seltalor.Purchase
             {
                 if (!MyClass.gVar.NeedReloadSupplier)
                 {
-                    MyClass.gVar.NeedReloadSupplier = MyClass.sysFun.NeedReloadCS();
+                    MyClass.gVar.NeedReloadSupplier = MyClass.sysFun.NeedReloadCS(false);
                 }
 
                 MyClass.EmployeeClass.cboLoadEmployee(cboPurchaser, -1, null);
@@ -384,18 +384,18 @@ namespace seltalor.Purchase
                     "prepare_person.fullname as prepared_by_name," +
                     "modify_person.fullname as modified_by_name, " +                    
                     " (CASE po.status_id " +
-                    " when " + (int)(MyClass.gVar.POStatus.Finish) + " then 'Green' " +
-                    " when " + (int)(MyClass.gVar.POStatus.NotFinish) + " then 'Blue' " +
+                    " when " + MyClass.gConst.STATUS_DONE + " then 'Green' " +
+                    " when " + MyClass.gConst.STATUS_PARTLY_DONE + " then 'Blue' " +
                     " else 'Red' end) as StatusColor, " +
 
                      " (CASE po.status_id " +
-                    " when " + (int)(MyClass.gVar.POStatus.Finish) + " then 0 " +
+                    " when " + MyClass.gConst.STATUS_DONE + " then 0 " +
                     " else 1 end) as is_visible_of_ship_btn, " +
 
                     " (CASE po.status_id " +  
-                     " when " + (int)(MyClass.gVar.POStatus.Finish) + " then " + 
+                     " when " + MyClass.gConst.STATUS_DONE + " then " + 
                      MyClass.gFun.SngQuote(MyClass.gFun.ReadTextFromLanguage("10576")) +
-                     " when " + (int)(MyClass.gVar.POStatus.NotFinish) + " then " +
+                     " when " + MyClass.gConst.STATUS_PARTLY_DONE + " then " +
                      MyClass.gFun.SngQuote(MyClass.gFun.ReadTextFromLanguage("10574")) +
                     " else " + MyClass.gFun.SngQuote(MyClass.gFun.ReadTextFromLanguage("10573")) +
                     " end) as status_name, " +
@@ -519,9 +519,9 @@ namespace seltalor.Purchase
                     string strStatusID = cboOrderStatus.SelectedValue.ToString();
                     // "Unfinished" is a filter-only status that covers both New and NotFinish
                     // orders.
-                    if (int.Parse(strStatusID) == (int)(MyClass.gVar.POStatus.Unfinished))    //unfinished
+                    if (int.Parse(strStatusID) == MyClass.gConst.STATUS_NOT_DONE)    //unfinished
                     {
-                        strWhere += " and (po.status_id=" + ((int)(MyClass.gVar.POStatus.New)).ToString() + " or po.status_id=" + ((int)(MyClass.gVar.POStatus.NotFinish)).ToString() + ")";
+                        strWhere += " and (po.status_id=" + MyClass.gConst.STATUS_NOT_STARTED_YET.ToString() + " or po.status_id=" + (MyClass.gConst.STATUS_PARTLY_DONE).ToString() + ")";
                     }
                     else
                     {
@@ -789,7 +789,7 @@ namespace seltalor.Purchase
 
                  var theMainWindow = (MainWindow)Window.GetWindow(this);
                
-                 theMainWindow.OpenTab(sender, e, 101, (int)(MyClass.gVar.FormAction.View),
+                 theMainWindow.OpenTab(sender, e, 101, MyClass.gConst.OP_TYPE_VIEW,
                      strPOID
                      );
             }
@@ -812,7 +812,7 @@ namespace seltalor.Purchase
                 string strPOID = (sender as System.Windows.Controls.Image).Tag.ToString();
 
                 var theMainWindow = (MainWindow)Window.GetWindow(this);                
-                theMainWindow.OpenTab(sender, e, 101, (int)(MyClass.gVar.FormAction.Edit), strPOID);               
+                theMainWindow.OpenTab(sender, e, 101, MyClass.gConst.OP_TYPE_EDIT, strPOID);               
             }
             catch (Exception ex)
             {
@@ -932,7 +932,7 @@ namespace seltalor.Purchase
 
                 // Only orders still in New status can be deleted. The status is read again from
                 // the database instead of taken from the grid, so recent changes are respected.
-                if (int.Parse(GetOrderStatus(strPOID))!=(int)(MyClass.gVar.POStatus.New))
+                if (int.Parse(GetOrderStatus(strPOID))!=MyClass.gConst.STATUS_NOT_STARTED_YET)
                 {
                     System.Windows.MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30230"));
                     return;
@@ -1083,7 +1083,7 @@ namespace seltalor.Purchase
                 string strPOID = (sender as System.Windows.Controls.Image).Tag.ToString();
                 // Finished orders cannot receive goods. This is checked again here in case the
                 // status changed after the page was drawn.
-                if (int.Parse(GetOrderStatus(strPOID)) == (int)(MyClass.gVar.POStatus.Finish))
+                if (int.Parse(GetOrderStatus(strPOID)) == MyClass.gConst.STATUS_DONE)
                 {
                     System.Windows.MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30229"));
                     return;
@@ -1091,7 +1091,7 @@ namespace seltalor.Purchase
 
                 var theMainWindow = (MainWindow)Window.GetWindow(this);
 
-                theMainWindow.OpenTab(sender, e, 105, (int)(MyClass.gVar.FormAction.ReceiveGoods), strPOID);
+                theMainWindow.OpenTab(sender, e, 105, MyClass.gConst.OP_TYPE_ADD_FROM_ORDER, strPOID);
             }
             catch (Exception ex)
             {
@@ -1118,7 +1118,7 @@ namespace seltalor.Purchase
             {
                 var theMainWindow = (MainWindow)Window.GetWindow(this);
 
-                theMainWindow.OpenTab(sender, e, 101, (int)(MyClass.gVar.FormAction.Add));
+                theMainWindow.OpenTab(sender, e, 101, MyClass.gConst.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -1188,11 +1188,11 @@ namespace seltalor.Purchase
 
                 if (HasRightModifyVoucher(mstrPOID, false))
                 {                
-                    theMainWindow.OpenTab(sender, e, 101, (int)(MyClass.gVar.FormAction.Edit), mstrPOID);
+                    theMainWindow.OpenTab(sender, e, 101, MyClass.gConst.OP_TYPE_EDIT, mstrPOID);
                 }
                 else
                 {
-                    theMainWindow.OpenTab(sender, e, 101, (int)(MyClass.gVar.FormAction.View), mstrPOID);
+                    theMainWindow.OpenTab(sender, e, 101, MyClass.gConst.OP_TYPE_VIEW, mstrPOID);
                 }
             }
             catch (Exception ex)
@@ -1498,7 +1498,7 @@ namespace seltalor.Purchase
                     // Receiving goods needs admin or PiAdd, and the order must not be Finished.
                     if (MyClass.gVar.gUser.IsAdmin == 1 || MyClass.gVar.gUser.PiAdd == 1)
                     {
-                        if (intStatusID != ((int)(MyClass.gVar.POStatus.Finish)))
+                        if (intStatusID != (MyClass.gConst.STATUS_DONE))
                         {
                             intHasRightToRecGoods = 1;
                         } 

@@ -216,7 +216,7 @@ namespace seltalor.Purchase
                     Mouse.OverrideCursor = Cursors.Wait;
                 }
 
-                if (sysFun.LoadCSToCollectionFromDB(needOpenConnection: false, reload: blnReloadData))
+                if (sysFun.LoadCSToCollectionFromDB(false, blnReloadData))
                 {
                     sysFun.CopyToColCSFromMem(cboSupplier, ref mcolSuppliers, false, true, false, true);
                     gVar.NeedRefreshSupplier_ReceiveItemsDetails = false;

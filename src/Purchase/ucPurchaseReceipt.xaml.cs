@@ -21,8 +21,6 @@ namespace seltalor.Purchase
     /// </summary>
     public partial class PurchaseReceipt : UserControl
     {
-        public delegate void ThreadDelegate();
-
         private void txtDiscountRate_KeyDown(object sender, KeyEventArgs e)
         {
             e.Handled = gFun.AllowTextBoxDecimal(sender, e, 2, false);
@@ -770,9 +768,9 @@ namespace seltalor.Purchase
 
                 // The show-inventory checkbox is visible only in return and edit-return modes. The
                 // column follows the checkbox in every mode.
-                if (mintOPType == (int)OPMode.EDIT_RETURN)
+                if (mintOPType == gConst.OP_TYPE_EDIT)
                     chkShowInventory.Visibility = Visibility.Visible;
-                else if (mintOPType == (int)OPMode.RETURN)
+                else if (mintOPType == gConst.OP_TYPE_ADD)
                     chkShowInventory.Visibility = Visibility.Visible;
                 else
                     chkShowInventory.Visibility = Visibility.Hidden;
@@ -842,7 +840,7 @@ namespace seltalor.Purchase
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e,(int) ReceiptExport.EXCEL);
+            HandlePrint(sender, e,gConst.PRINT_TYPE_EXPORT);
         }
         /// <summary>
         /// Freight amount equals quantity times unit freight price, both taken as absolute values
@@ -939,7 +937,7 @@ namespace seltalor.Purchase
 
                 MainWindow window = (MainWindow)Window.GetWindow(this);
 
-                window.OpenTab(sender, e, (int)MsgID.MSG_MAKE_PAYMENTS, (int)OPMode.EDITS_FROM_PURCHASE_RECEIVE_NAVI, strSupplierID, strVoucherNo, strVoucherDateNew, null, null,null);
+                window.OpenTab(sender, e, gConst.MSG_ID_PAYMENT_VOUCHER_LIST, -1, strSupplierID, strVoucherNo, strVoucherDateNew, null, null,null);
             }
             catch (Exception myerr)
             {
@@ -980,7 +978,7 @@ namespace seltalor.Purchase
 
                 MainWindow window = (MainWindow)Window.GetWindow(this);
 
-                window.OpenTab(sender, e, (int)MsgID.MSG_MAKE_PAYMENT, (int)OPMode.NEW, null, strSupplierID, this.txtVoucherNo.Text, null, null,null);
+                window.OpenTab(sender, e, gConst.MSG_ID_PAYMENT_VOUCHER, gConst.OP_TYPE_ADD, null, strSupplierID, this.txtVoucherNo.Text, null, null,null);
             }
             catch (Exception myerr)
             {
@@ -1052,7 +1050,7 @@ namespace seltalor.Purchase
                  + " from make_payment_vs_receive_items "
                  + " inner join payment_bill on payment_bill.payment_id=make_payment_vs_receive_items.payment_id "
                     + " where make_payment_vs_receive_items.owner_id=@owner_id and make_payment_vs_receive_items.piid=@piid and make_payment_vs_receive_items.payment_id>0"
-                    +  " and make_payment_vs_receive_items.from_doc_type_id not in (" + ((int)syllabusType.TYPE_DOC_RECEIVE).ToString()  + ",22) "
+                    +  " and make_payment_vs_receive_items.from_doc_type_id not in (" + (gConst.DOC_TYPE_DEPOSIT_DEDUCTION).ToString()  + ",22) "
                     + " order by payment_bill.voucher_date asc ", MysqlClass.Connection);
                 objCmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 objCmd.Parameters.AddWithValue("@piid", this.mstrPIID);
@@ -1106,7 +1104,7 @@ namespace seltalor.Purchase
 
                     }
 
-                    window.OpenTab(sender, e, (int)MsgID.MSG_MAKE_PAYMENTS, (int)OPMode.EDITS_FROM_PURCHASE_RECEIVE_NAVI, strSupplierID, strVoucherNo, strVoucherDateNew, null, null,null);
+                    window.OpenTab(sender, e, gConst.MSG_ID_PAYMENT_VOUCHER_LIST, -1, strSupplierID, strVoucherNo, strVoucherDateNew, null, null,null);
 
 
                 }
@@ -1116,12 +1114,12 @@ namespace seltalor.Purchase
                     // payment in view-only mode.
                     int intOPModes;
                     if (gVar.gUser.MakePaymentEdit == 1 || gVar.gUser.IsAdmin == 1)
-                        intOPModes = (int)OPMode.MODIFY;
+                        intOPModes = gConst.OP_TYPE_EDIT;
                     else
-                        intOPModes = (int)OPMode.VIEW;
+                        intOPModes = gConst.OP_TYPE_VIEW;
 
 
-                    window.OpenTab(sender, e, (int)MsgID.MSG_MAKE_PAYMENT, intOPModes, strPaymentID, null, null, null, null,null);
+                    window.OpenTab(sender, e, gConst.MSG_ID_PAYMENT_VOUCHER, intOPModes, strPaymentID, null, null, null, null,null);
 
                 }
 
@@ -1181,7 +1179,7 @@ namespace seltalor.Purchase
 
                 MainWindow window = (MainWindow)Window.GetWindow(this);
 
-                window.OpenTab(sender, e, (int)MsgID.MSG_MAKE_PAYMENT, (int)OPMode.NEW, null, strSupplierID, this.txtVoucherNo.Text, null,null,null);
+                window.OpenTab(sender, e, gConst.MSG_ID_PAYMENT_VOUCHER, gConst.OP_TYPE_ADD, null, strSupplierID, this.txtVoucherNo.Text, null,null,null);
             }
             catch (Exception myerr)
             {
@@ -1218,7 +1216,7 @@ namespace seltalor.Purchase
 
                 MainWindow window = (MainWindow)Window.GetWindow(this);
 
-                window.OpenTab(sender, e, (int)MsgID.MSG_PURCHASE,(int)OPMode.NEW, null, null, null, null, null,null);
+                window.OpenTab(sender, e, gConst.MSG_ID_PURCHASE_RECEIPT, gConst.OP_TYPE_ADD, null, null, null, null, null,null);
 
             }
             catch (Exception myerr)

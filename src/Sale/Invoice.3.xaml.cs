@@ -54,11 +54,11 @@ namespace seltalor.Sale
                 // type.
                 if (mblnIsReturn)
                 {
-                    strSQL += " and receipt.from_doc_type=" + (int)(MyClass.gVar.FROM_DOC_TYPES.ftRSB);
+                    strSQL += " and receipt.from_doc_type=" + gConst.DOC_TYPE_SR;
                 }
                 else
                 {
-                    strSQL += " and receipt.from_doc_type=" + (int)(MyClass.gVar.FROM_DOC_TYPES.ftSB);
+                    strSQL += " and receipt.from_doc_type=" + gConst.DOC_TYPE_SB;
                 }
                 if (gVar.SysPara.EnableMCurrencySales)
                 {

@@ -9,7 +9,7 @@ using Application = System.Windows.Application;
 
 namespace seltalor.Sale
 {
-    public partial class Invoice : UserControl, IComponentConnector, IStyleConnector
+    public partial class Invoice : UserControl
     {
         public void ReceiveData(int intOPType , string strID = null ,bool blnIsReturn = false  )
         {
@@ -122,9 +122,9 @@ namespace seltalor.Sale
             {
                 string strTemp = MysqlClass.GetOneFieldValue(@"select sum(payment) from receive_payement_vs_invoice 
                                                            where owner_id=" + gVar.gstrOwnerID + " and sbid=" + strSBID +
-                                                           " and from_doc_type_id not in (" + ((int)gConstant.emDocType.DocReceive).ToString() + ","
-                                                           + ((int)gConstant.emDocType.DocDepositDeduction).ToString() + ","
-                                                           + ((int)gConstant.emDocType.DocRefund).ToString() +","+((int)gConstant.emDocType.DocDepositReturn).ToString() +")" , false);
+                                                           " and from_doc_type_id not in (" + gConst.DOC_TYPE_SB.ToString() + ","
+                                                           + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString() + ","
+                                                           + gConst.DOC_TYPE_SR.ToString() +","+gConst.DOC_TYPE_SO_DEPOSITE.ToString() +")" , false);
                 if (strTemp != null && strTemp.Length > 0)
                 {
                     mdecTotalPaidExceptThisPayAndDepositDeduction = decimal.Parse(strTemp);

@@ -38,7 +38,7 @@ namespace seltalor.Sale
 
                 // True only when the caller asked for the batch-number layout, which
                 // btnPrint_Click does when the international software is installed.
-                bool blnBacthPrint = (intMsgID == gVar.INDEX_BATCH_NO);
+                bool blnBacthPrint = (intMsgID == INDEX_BATCH_NO);
 
                 //Read a4 or pos
                 if (gVar.giniLocal.ReadInt("active_printer", "is_a4", 1) == 0)
@@ -46,7 +46,7 @@ namespace seltalor.Sale
                     // Receipt printing is used only when the local ini says the active printer is
                     // not A4 and the message ID is one of these two. Every other case prints a
                     // full document.
-                    if (intMsgID == gVar.INDEX_UNIT_PRICE || intMsgID == gVar.INDEX_OFF)
+                    if (intMsgID == INDEX_UNIT_PRICE || intMsgID == INDEX_OFF)
                         blnPOSPrint = true;
                     else
                         blnPOSPrint = false;
@@ -177,7 +177,7 @@ namespace seltalor.Sale
                     // Returns always print with the return layout's message ID, whatever ID the
                     // caller passed.
                     if(mblnIsReturn)                    
-                        intMsgID = gVar.INDEX_OFF;                    
+                        intMsgID = INDEX_OFF;                    
 
                     // mcolGoodsOriginal is used only when the user chose not to save the edits.
                     if (blnUseOriginalProductList)
@@ -337,13 +337,13 @@ namespace seltalor.Sale
         {
             try
             {
-                int iIndex = gVar.INDEX_UNIT_PRICE;
+                int iIndex = INDEX_UNIT_PRICE;
 
                 // With the international software installed, printing uses the batch-number
                 // layout. Otherwise it uses the unit-price layout. The printer button follows the
                 // same rule.
                 if (gVar.gblnIsInstalledInternationalSW)
-                    iIndex = gVar.INDEX_BATCH_NO;
+                    iIndex = INDEX_BATCH_NO;
 
                 HandlePrint(sender, iIndex);
             }
@@ -450,7 +450,7 @@ namespace seltalor.Sale
 
         private void txtDisplayedPrice_KeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.SysPara.PriceDP, IsReturn: false);
+            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.SysPara.PriceDP, blnAllowMinus: false);
         }
 
 
@@ -461,7 +461,7 @@ namespace seltalor.Sale
 
         private void txtDisplayedDiscPrice_KeyDown(object sender, KeyEventArgs e)
         {
-            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.SysPara.PriceDP, IsReturn: false);
+            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.SysPara.PriceDP, blnAllowMinus: false);
         }
 
         private void txtDisplayedAmount_KeyDown(object sender, KeyEventArgs e)
@@ -472,7 +472,7 @@ namespace seltalor.Sale
         private void txtAdjustment_KeyDown(object sender, KeyEventArgs e)
         {
             // Adjustment may be negative on invoices and on returns alike.
-            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.SysPara.AmountDP, IsReturn: true);
+            e.Handled = gFun.AllowTextBoxDecimal(sender, e, gVar.SysPara.AmountDP, blnAllowMinus: true);
         }
 
         private void txtThisPayment_KeyDown(object sender, KeyEventArgs e)
@@ -483,7 +483,7 @@ namespace seltalor.Sale
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             MainWindow parent = (MainWindow)Window.GetWindow(this);
-            parent.OpenTab(sender, e, gVar.INDEX_DISCOUNT_RATE, -1, null, null, null, null, null, null);
+            parent.OpenTab(sender, e, INDEX_DISCOUNT_RATE, -1, null, null, null, null, null, null);
         }
 
         private void HandlePrinterSetting(int intMsgID)
@@ -506,9 +506,9 @@ namespace seltalor.Sale
             int intMsgID;
             //pos
             if (gVar.gblnIsInstalledInternationalSW)
-                intMsgID = gVar.INDEX_BATCH_NO;
+                intMsgID = INDEX_BATCH_NO;
             else
-                intMsgID = gVar.INDEX_UNIT_PRICE;
+                intMsgID = INDEX_UNIT_PRICE;
 
             HandlePrinterSetting(intMsgID);
         }
@@ -577,7 +577,7 @@ namespace seltalor.Sale
 
         private void btnSelectBatchNo_Click(object sender, RoutedEventArgs e)
         {
-            sysFun.HandelOnSelectBatchNo(gVar.INDEX_UNIT_PRICE, this, sender, mcolGoodsChose, null);           
+            sysFun.HandelOnSelectBatchNo(INDEX_UNIT_PRICE, this, sender, mcolGoodsChose, null);           
         }
 
         private void txtBatchNo_LostFocus(object sender, RoutedEventArgs e)
@@ -627,7 +627,7 @@ namespace seltalor.Sale
                         // Batch stock is read only when batch numbers are enabled and a batch ID
                         // came back. Otherwise it is set to null.
                         if (gVar.SysPara.EnabledBatchNo && strBatchID != null && strBatchID.Length > 0)
-                            mcolGoodsChose[iIndex].BatchNoInventory = InventoryClass.ReadInventory(mcolGoodsChose[iIndex].GoodsID, mcolGoodsChose[iIndex].WarehouseID, mcolGoodsChose[iIndex].UsingSmallUnit, BatchID: strBatchID);
+                            mcolGoodsChose[iIndex].BatchNoInventory = InventoryClass.ReadInventory(mcolGoodsChose[iIndex].GoodsID, mcolGoodsChose[iIndex].WarehouseID, mcolGoodsChose[iIndex].UsingSmallUnit, strBatchID: strBatchID);
                         else
                             mcolGoodsChose[iIndex].BatchNoInventory = null;
 
@@ -669,7 +669,7 @@ namespace seltalor.Sale
                 // gets selected afterwards.
                 gVar.gstrCustomerIDLastAdded = null;
 
-                CustomerSetupWindow childWindow = new CustomerSetupWindow();
+                Sales.CustomerSetupWindow childWindow = new Sales.CustomerSetupWindow();
                 childWindow.Owner = Window.GetWindow(this);
                 childWindow.ReceiveData(1, null);
                 childWindow.ShowDialog();
@@ -871,7 +871,7 @@ namespace seltalor.Sale
         {
             PrinterSetupWindow childWindow = new PrinterSetupWindow();
             childWindow.Owner = (MainWindow)Window.GetWindow(this);
-            childWindow.ReceiverData(gVar.INDEX_BATCH_NO); //here is index for a4 invoice 
+            childWindow.ReceiverData(INDEX_BATCH_NO); //here is index for a4 invoice 
             childWindow.ShowDialog();
         }
 
@@ -1008,7 +1008,7 @@ namespace seltalor.Sale
 
                 if (cboDeliveryWay.SelectedValue != null)
                 {
-                    sysFun.WriteIniByMsgIDAndUser(gVar.INDEX_UNIT_PRICE, "DELIVERY_WAY", cboDeliveryWay.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(INDEX_UNIT_PRICE, "DELIVERY_WAY", cboDeliveryWay.SelectedValue.ToString());
                 }
             }
             catch (Exception ex)
@@ -1030,9 +1030,9 @@ namespace seltalor.Sale
                 int iIndex;
 
                 if (mblnIsReturn) 
-                    iIndex = gVar.INDEX_OFF;
+                    iIndex = INDEX_OFF;
                 else
-                    iIndex = gVar.INDEX_UNIT_PRICE;
+                    iIndex = INDEX_UNIT_PRICE;
 
                 MainWindow parent = (MainWindow)Window.GetWindow(this);
                 parent.OpenTab(sender, e, iIndex, 1, null, null, null, null, null, null);

@@ -521,6 +521,343 @@ namespace seltalor.Sale
             btnHidePopup.Click += btnHidePopup_Click;
 
             txtDesc = new TextBox();
+
+            PlaceControls();
+        }
+
+        private static TextBlock NewLabel(string strText)
+        {
+            return new TextBlock() { Text = strText, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(5, 0, 2, 0) };
+        }
+
+        private static StackPanel AddRow(Panel pnlParent, StackPanel sp, params UIElement[] children)
+        {
+            sp.Orientation = Orientation.Horizontal;
+            sp.Margin = new Thickness(0, 2, 0, 2);
+            foreach (UIElement child in children)
+            {
+                sp.Children.Add(child);
+            }
+            if (pnlParent != null)
+            {
+                pnlParent.Children.Add(sp);
+            }
+            return sp;
+        }
+
+        /// <summary>
+        /// Puts the controls created above into the screen: totals, payment and buttons docked at
+        /// the bottom in srcBottom, the header fields, goods grid and description in scrMain.
+        /// </summary>
+        private void PlaceControls()
+        {
+            // bottom: totals
+            StackPanel spBottom = new StackPanel();
+            srcBottom.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+            srcBottom.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
+            srcBottom.Content = spBottom;
+            DockPanel.SetDock(srcBottom, Dock.Bottom);
+            dockMain.Children.Add(srcBottom);
+
+            txtTaxRate.MinWidth = 50;
+            txtShipping.MinWidth = 60;
+            txtOtherFees.MinWidth = 60;
+            txtAdjustment.MinWidth = 60;
+            AddRow(null, spTaxRate, NewLabel("Tax rate:"), txtTaxRate, new TextBlock() { Text = "%" });
+            AddRow(null, spTaxAndRate, spTaxRate, NewLabel("Tax:"), txtSymbolTax, txtTotalTax);
+            AddRow(null, spSubtotal, NewLabel("Subtotal:"), txtSymbolSubtotal, txtSubtotal);
+            AddRow(null, spTaxedSubtotal, NewLabel("Taxed subtotal:"), txtSymbolTaxedSubtotal, txtTaxedSubtotal);
+            AddRow(null, spShipping, NewLabel("Shipping:"), txtSymbolShipping, txtShipping);
+            AddRow(null, spOtherFees, NewLabel("Other fees:"), txtSymbolOtherFees, txtOtherFees);
+            AddRow(null, spAdjustment, NewLabel("Adjustment:"), txtSymbolAdjustment, txtAdjustment);
+            AddRow(spBottom, spTotalAmount, NewLabel("Rows:"), txtTotalRows, NewLabel("Qty:"), txtTotalQty, spSubtotal, spTaxAndRate, spTaxedSubtotal,
+                spShipping, spOtherFees, NewLabel("Total:"), txtCodeAndSymbolTotalAmount, txtTotalAmount, spAdjustment,
+                NewLabel("Grand total:"), txtCodeAndSymbolTotalAmountAfterDiscount, txtTotalAmountAfterDiscount);
+
+            // bottom: deposit and payment
+            txtDepositDeduction.MinWidth = 60;
+            txtPaymentReceived.MinWidth = 60;
+            txtThisPayment.MinWidth = 60;
+            cboPaymentMode.MinWidth = 100;
+            btnPayInFull.Content = "Pay in full";
+            imgEditPayment.Width = 16;
+            imgEditPayment.Height = 16;
+            imgAddPayment.Width = 16;
+            imgAddPayment.Height = 16;
+            AddRow(null, spDeposit, NewLabel("Deposit:"), txtSymbolDeposit, txtDepositBalance);
+            AddRow(null, spDepositDeduction, NewLabel("Deposit deduction:"), txtSymbolDepositDeduction, txtDepositDeduction);
+            AddRow(null, spTotalPaid, NewLabel("Total paid:"), txtSymbolTotalPaid, txtTotalPaid);
+            AddRow(null, spBalanceDue, NewLabel("Balance due:"), txtSymbolBalanceDue, txtBalanceDue);
+            AddRow(spBottom, new StackPanel(), spDeposit, spDepositDeduction, spTotalPaid, spBalanceDue);
+            AddRow(null, spSmallChange, NewLabel("Change:"), txtSymbolSmallChange, txtSmallChange);
+            AddRow(null, spWholeSmallChange, NewLabel("Received:"), txtSymbolActualPaid, txtPaymentReceived, spSmallChange);
+            AddRow(null, spThisPayment, NewLabel("This payment:"), txtSymbolPayment, txtThisPayment, btnPayInFull);
+            AddRow(null, spOtherPaymentInfo, NewLabel("Payment mode:"), cboPaymentMode, imgEditPayment, imgAddPayment);
+            AddRow(spBottom, spFastPayment, spWholeSmallChange, spThisPayment, spOtherPaymentInfo);
+
+            // bottom: buttons
+            btnSaveAndNew.Content = "Save and New";
+            btnSave.Content = "Save";
+            btnPrint.Content = "Print";
+            btnPrint.Tag = "1";
+            btnPreview.Content = "Preview";
+            btnPreview.Tag = "2";
+            btnExport.Content = "Export";
+            btnExport.Tag = "3";
+            btnPrinter.Content = "Printer";
+            btnPrintSB.Content = "Print bill";
+            btnPrintSB.Tag = "1";
+            btnPreviewSB.Content = "Preview bill";
+            btnPreviewSB.Tag = "2";
+            btnExportSB.Content = "Export bill";
+            btnExportSB.Tag = "3";
+            btnPrinterSB.Content = "Printer";
+            btnPrintDN.Content = "Print delivery note";
+            btnPrintDN.Tag = "1";
+            btnPreviewDN.Content = "Preview delivery note";
+            btnPreviewDN.Tag = "2";
+            btnExportDN.Content = "Export delivery note";
+            btnExportDN.Tag = "3";
+            btnPrinterDN.Content = "Printer";
+            btnQuery.Content = "Query";
+            btnNew.Content = "New";
+            AddRow(null, spPrint, btnPrint, btnPreview, btnExport, btnPrinter);
+            AddRow(null, spPrintSB, btnPrintSB, btnPreviewSB, btnExportSB, btnPrinterSB);
+            AddRow(null, spPrintDN, btnPrintDN, btnPreviewDN, btnExportDN, btnPrinterDN);
+            StackPanel spMore = new StackPanel();
+            spMore.Children.Add(spPrintSB);
+            spMore.Children.Add(spPrintDN);
+            ppMore.PopupContent = spMore;
+            AddRow(spBottom, spButtons, btnSaveAndNew, btnSave, spPrint, ppMore, btnQuery, btnNew);
+            foreach (UIElement element in new UIElement[] { btnSaveAndNew, btnSave, btnPrint, btnPreview, btnExport, btnPrinter, btnQuery, btnNew })
+            {
+                ((Button)element).Margin = new Thickness(2);
+            }
+
+            // main part: header fields
+            scrMain.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+            scrMain.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
+            scrMain.Content = spMain;
+            dockMain.Children.Add(scrMain);
+            spMain.Margin = new Thickness(5);
+
+            AddRow(null, spInvoiceNo, NewLabel("Invoice No.:"), txtInvoiceNo);
+            txtSBNoTitle.Text = "Voucher No.:";
+            txtSBNoTitle.Margin = new Thickness(5, 0, 2, 0);
+            AddRow(null, spBillNo, txtSBNoTitle, txtVoucherNo);
+            AddRow(null, spOrderVoucherNo, NewLabel("Sales order No.:"), txtOrderVoucherNo);
+            AddRow(spMain, spNo, spInvoiceNo, spBillNo, spOrderVoucherNo);
+
+            cboCustomer.MinWidth = 200;
+            cboCustomer.IsEditable = true;
+            cboCustomer.ContextMenu = new ContextMenu();
+            mnuitemRefreshCS.Header = "Refresh";
+            cboCustomer.ContextMenu.Items.Add(mnuitemRefreshCS);
+            imgAddCustomer.Width = 16;
+            imgAddCustomer.Height = 16;
+            imgModifyExRate.Width = 16;
+            imgModifyExRate.Height = 16;
+            AddRow(null, spPriceType, NewLabel("Price type:"), txtPriceType);
+            AddRow(null, spCSCurrencyCode, NewLabel("Currency:"), txtCSCurrencyCode1);
+            AddRow(null, spExRateAndEdit, NewLabel("1"), txtCSCurrencyCode2, NewLabel("="), txtExRate, txtPrimary, imgModifyExRate);
+            AddRow(null, spWholeExRate, spCSCurrencyCode, spExRateAndEdit);
+            AddRow(spMain, new StackPanel(), NewLabel("Customer:"), cboCustomer, imgAddCustomer, spPriceType, spWholeExRate);
+
+            cboSales.MinWidth = 120;
+            cboDeliveryWay.MinWidth = 100;
+            cboDeliveryStatus.MinWidth = 100;
+            AddRow(null, spTime, cboHour, cboMinute, cboSecond);
+            AddRow(spMain, new StackPanel(), NewLabel("Salesperson:"), cboSales, NewLabel("Delivery method:"), cboDeliveryWay,
+                NewLabel("Delivery status:"), cboDeliveryStatus, NewLabel("Date:"), dateVoucher, spTime);
+
+            foreach (TextBox txt in new TextBox[] { txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5 })
+            {
+                txt.MinWidth = 100;
+                txt.Margin = new Thickness(2, 0, 2, 0);
+            }
+            AddRow(spMain, spCustomeFields, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
+
+            cboCustomerAddr.MinWidth = 250;
+            cboCustomerAddr.IsEditable = true;
+            cboCustomerContact.MinWidth = 120;
+            cboCustomerContact.IsEditable = true;
+            txtCustomerTel.MinWidth = 100;
+            txtCustomerFax.MinWidth = 100;
+            AddRow(spMain, new StackPanel(), NewLabel("Address:"), cboCustomerAddr, NewLabel("Contact:"), cboCustomerContact,
+                NewLabel("Tel:"), txtCustomerTel, NewLabel("Fax:"), txtCustomerFax);
+
+            txtCustomerPONo.MinWidth = 100;
+            cboPaymentTerms.MinWidth = 100;
+            cboPaymentTerms.IsEditable = true;
+            cboRoute.MinWidth = 100;
+            AddRow(spMain, new StackPanel(), NewLabel("Customer PO No.:"), txtCustomerPONo, NewLabel("Payment terms:"), cboPaymentTerms,
+                NewLabel("Route:"), cboRoute, NewLabel("Delivery date:"), dateDelivery);
+
+            txtKeywords.MinWidth = 150;
+            btnSelectGoods.Content = "Select Goods";
+            chkSynWarehouse.Content = "Same warehouse";
+            chkSynQTY.Content = "Same qty";
+            chkSynDiscountRate.Content = "Same discount rate";
+            chkSynBatchNo.Content = "Same batch No.";
+            chkShowInventory.Content = "Show inventory";
+            foreach (CheckBox chk in new CheckBox[] { chkSynWarehouse, chkSynQTY, chkSynDiscountRate, chkSynBatchNo, chkShowInventory })
+            {
+                chk.VerticalAlignment = VerticalAlignment.Center;
+                chk.Margin = new Thickness(5, 0, 0, 0);
+            }
+            AddRow(spMain, new StackPanel(), txtKeywords, btnSelectGoods, chkSynWarehouse, chkSynQTY, chkSynDiscountRate, chkSynBatchNo,
+                chkShowInventory, cboIsTaxInclusive);
+
+            // goods grid with the quick-search popup below its name cells
+            grd.AutoGenerateColumns = false;
+            grd.CanUserAddRows = false;
+            grd.CanUserDeleteRows = false;
+            grd.MinHeight = 200;
+            mnuitemCopyCell.Header = "Copy";
+            mnuitemClearList.Header = "Clear list";
+            menu.Items.Add(mnuitemCopyCell);
+            menu.Items.Add(mnuitemClearList);
+            grd.ContextMenu = menu;
+            BuildGridColumns();
+            spMain.Children.Add(grd);
+
+            imgPrevPage.Width = 16;
+            imgPrevPage.Height = 16;
+            imgNextPage.Width = 16;
+            imgNextPage.Height = 16;
+            btnHidePopup.Content = "X";
+            lsvSearchGoods.MaxHeight = 300;
+            spResult.Children.Add(lsvSearchGoods);
+            AddRow(spResult, new StackPanel(), txtTotalRecords, NewLabel(" "), txtCurPage, NewLabel("/"), txtTotalPage, imgPrevPage, imgNextPage, btnHidePopup);
+            border.BorderThickness = new Thickness(1);
+            border.BorderBrush = System.Windows.Media.Brushes.Gray;
+            border.Background = System.Windows.Media.Brushes.White;
+            border.Child = spResult;
+            popSearchGoods.Child = border;
+            popSearchGoods.StaysOpen = true;
+            popSearchGoods.Placement = PlacementMode.Bottom;
+            spMain.Children.Add(popSearchGoods);
+
+            txtDesc.MinWidth = 400;
+            txtDesc.TextWrapping = TextWrapping.Wrap;
+            txtDesc.AcceptsReturn = true;
+            AddRow(spMain, new StackPanel(), NewLabel("Description:"), txtDesc);
+        }
+
+        private static FrameworkElementFactory NewCellFactory(System.Type type, string strName, string strBindingPath, DependencyProperty dpBinding)
+        {
+            FrameworkElementFactory factory = new FrameworkElementFactory(type, strName);
+            if (strBindingPath != null)
+            {
+                factory.SetBinding(dpBinding, new System.Windows.Data.Binding(strBindingPath) { UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged });
+            }
+            factory.SetBinding(FrameworkElement.TagProperty, new System.Windows.Data.Binding("SN"));
+            return factory;
+        }
+
+        private static FrameworkElementFactory NewCellTextBox(string strName, string strBindingPath, TextChangedEventHandler textChanged,
+            RoutedEventHandler gotFocus, RoutedEventHandler lostFocus, System.Windows.Input.KeyEventHandler keyDown)
+        {
+            FrameworkElementFactory factory = NewCellFactory(typeof(TextBox), strName, strBindingPath, TextBox.TextProperty);
+            factory.SetValue(FrameworkElement.MinWidthProperty, 60d);
+            if (textChanged != null) factory.AddHandler(TextBoxBase.TextChangedEvent, textChanged);
+            if (gotFocus != null) factory.AddHandler(UIElement.GotFocusEvent, gotFocus);
+            if (lostFocus != null) factory.AddHandler(UIElement.LostFocusEvent, lostFocus);
+            if (keyDown != null) factory.AddHandler(UIElement.KeyDownEvent, keyDown);
+            return factory;
+        }
+
+        private static FrameworkElementFactory NewCellImage(System.Windows.Input.MouseButtonEventHandler mouseDown, string strTagPath = "SN")
+        {
+            FrameworkElementFactory factory = new FrameworkElementFactory(typeof(Image));
+            factory.SetValue(FrameworkElement.WidthProperty, 16d);
+            factory.SetValue(FrameworkElement.HeightProperty, 16d);
+            factory.SetValue(FrameworkElement.CursorProperty, System.Windows.Input.Cursors.Hand);
+            factory.SetBinding(FrameworkElement.TagProperty, new System.Windows.Data.Binding(strTagPath));
+            factory.AddHandler(UIElement.MouseLeftButtonDownEvent, mouseDown);
+            return factory;
+        }
+
+        private static FrameworkElementFactory NewCellPanel(params FrameworkElementFactory[] children)
+        {
+            FrameworkElementFactory factory = new FrameworkElementFactory(typeof(StackPanel));
+            factory.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            foreach (FrameworkElementFactory child in children)
+            {
+                factory.AppendChild(child);
+            }
+            return factory;
+        }
+
+        private void AddTemplateColumn(string strHeader, FrameworkElementFactory factory)
+        {
+            DataGridTemplateColumn column = new DataGridTemplateColumn();
+            column.Header = strHeader;
+            column.CellTemplate = new DataTemplate() { VisualTree = factory };
+            grd.Columns.Add(column);
+        }
+
+        private void AddTextColumn(string strHeader, string strBindingPath)
+        {
+            grd.Columns.Add(new DataGridTextColumn() { Header = strHeader, Binding = new System.Windows.Data.Binding(strBindingPath), IsReadOnly = true });
+        }
+
+        /// <summary>
+        /// The grid columns in the order of the INDEX_* constants (Invoice.xaml.cs): the code
+        /// shows and hides them by those positions. 17 is the warehouse and 18 the remark.
+        /// </summary>
+        private void BuildGridColumns()
+        {
+            AddTemplateColumn("", NewCellPanel(NewCellImage(imgRemove_MouseLeftButtonDown), NewCellImage(imgAdd_MouseLeftButtonDown), NewCellImage(imgPic_MouseLeftButtonDown, "GoodsID")));   // 0
+            AddTextColumn("No.", "RowNo");                                                                                   // 1
+            AddTextColumn("Code", "GoodsCode");                                                                              // 2
+            FrameworkElementFactory txtGoodsName = NewCellTextBox("txtGoodsName", "GoodsName", txtGoodsName_TextChanged, txtGoodsName_GotFocus, txtGoodsName_LostFocus, null);
+            txtGoodsName.AddHandler(UIElement.PreviewKeyDownEvent, new System.Windows.Input.KeyEventHandler(txtGoodsName_PreviewKeyDown));
+            txtGoodsName.SetValue(FrameworkElement.MinWidthProperty, 150d);
+            AddTemplateColumn("Name", txtGoodsName);                                                                         // 3
+            AddTextColumn("Model", "Model");                                                                                 // 4
+            AddTextColumn("Spec", "Spec");                                                                                   // 5
+            AddTemplateColumn("Qty", NewCellPanel(NewCellTextBox("txtQty", "QTY", txtQty_TextChanged, txtQty_GotFocus, txtQty_LostFocus, txtQty_KeyDown),
+                NewCellImage(imgSwitchUnit_MouseLeftButtonDown)));                                                           // 6
+            AddTextColumn("Order qty", "OrderQTY");                                                                          // 7
+            AddTextColumn("Shipped qty", "ShippedQTY");                                                                      // 8
+            AddTextColumn("Not shipped qty", "UnShippedQTY");                                                                // 9
+            FrameworkElementFactory txtDisplayedPrice = NewCellTextBox("txtDisplayedPrice", "DisplayedPrice", txtDisplayedPrice_TextChanged, txtDisplayedPrice_GotFocus, txtDisplayedPrice_LostFocus, txtDisplayedPrice_KeyDown);
+            txtDisplayedPrice.AddHandler(UIElement.PreviewTextInputEvent, new System.Windows.Input.TextCompositionEventHandler(txtPrice_PreviewTextInput));
+            AddTemplateColumn("Unit Price", NewCellPanel(txtDisplayedPrice, NewCellImage(imgViewPriceHistory_MouseLeftButtonDown, "GoodsID")));  // 10
+            AddTemplateColumn("Off", NewCellTextBox("txtOff", null, txtOff_TextChanged, txtDiscountRate_GotFocus, txtDiscountRate_LostFocus, txtDiscountRate_KeyDown));  // 11
+            AddTemplateColumn("Discount Rate", NewCellTextBox("txtDiscountRate", "DiscountRate", txtDiscountRate_TextChanged, txtDiscountRate_GotFocus, txtDiscountRate_LostFocus, txtDiscountRate_KeyDown));  // 12
+            AddTemplateColumn("Disc. Price", NewCellTextBox("txtDisplayedDiscPrice", "DisplayedDiscPrice", txtDisplayedDiscPrice_TextChanged, txtDisplayedDiscPrice_GotFocus, txtDisplayedDiscPrice_LostFocus, txtDisplayedDiscPrice_KeyDown));  // 13
+            AddTemplateColumn("Amount", NewCellTextBox("txtDisplayedAmount", "DisplayedAmount", txtDisplayedAmount_TextChanged, txtDisplayedAmount_GotFocus, txtDisplayedAmount_LostFocus, txtDisplayedAmount_KeyDown));  // 14
+            AddTemplateColumn("Tax Rate", NewCellTextBox("txtItemTaxRate", "TaxRate", txtItemTaxRate_TextChanged, txtItemTaxRate_GotFocus, txtItemTaxRate_LostFocus, txtTaxRate_KeyDown));  // 15
+            AddTextColumn("Tax", "Tax");                                                                                     // 16
+            FrameworkElementFactory cboWarehouseGrd = NewCellFactory(typeof(ComboBox), "cboWarehouseGrd", "WarehouseID", System.Windows.Controls.Primitives.Selector.SelectedValueProperty);
+            cboWarehouseGrd.SetResourceReference(ItemsControl.ItemsSourceProperty, "WarehouseList");
+            cboWarehouseGrd.SetValue(System.Windows.Controls.Primitives.Selector.SelectedValuePathProperty, "WarehouseID");
+            cboWarehouseGrd.SetValue(ItemsControl.DisplayMemberPathProperty, "WarehouseName");
+            cboWarehouseGrd.SetValue(FrameworkElement.MinWidthProperty, 100d);
+            cboWarehouseGrd.AddHandler(System.Windows.Controls.Primitives.Selector.SelectionChangedEvent, new SelectionChangedEventHandler(cboWarehouseGrd_SelectionChanged));
+            cboWarehouseGrd.AddHandler(UIElement.GotFocusEvent, new RoutedEventHandler(cboWarehouseGrd_GotFocus));
+            cboWarehouseGrd.AddHandler(UIElement.LostFocusEvent, new RoutedEventHandler(cboWarehouseGrd_LostFocus));
+            AddTemplateColumn("Warehouse", cboWarehouseGrd);                                                                 // 17
+            AddTemplateColumn("Remark", NewCellTextBox("txtRemark", "Remark", null, txtRemark_GotFocus, null, null));      // 18
+            AddTextColumn("Inventory", "Inventory");                                                                         // 19
+            FrameworkElementFactory btnSelectBatchNo = new FrameworkElementFactory(typeof(Button));
+            btnSelectBatchNo.SetValue(ContentControl.ContentProperty, "...");
+            btnSelectBatchNo.SetBinding(FrameworkElement.TagProperty, new System.Windows.Data.Binding("SN"));
+            btnSelectBatchNo.AddHandler(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, new RoutedEventHandler(btnSelectBatchNo_Click));
+            AddTemplateColumn("Batch No.", NewCellPanel(NewCellTextBox("txtBatchNo", "BatchNo", txtBatchNo_TextChanged, null, txtBatchNo_LostFocus, txtBatchNo_KeyDown), btnSelectBatchNo));  // 20
+            FrameworkElementFactory dateExpiration = NewCellFactory(typeof(DatePicker), "dateExpiration", "ExpirationDate", DatePicker.SelectedDateProperty);
+            dateExpiration.AddHandler(DatePicker.SelectedDateChangedEvent, new System.EventHandler<SelectionChangedEventArgs>(dateExpiration_SelectedDateChanged));
+            AddTemplateColumn("Expiration date", dateExpiration);                                                            // 21
+            AddTextColumn("Batch inventory", "BatchNoInventory");                                                            // 22
+            AddTextColumn("UDF1", "UDF1");                                                                                   // 23
+            AddTextColumn("UDF2", "UDF2");                                                                                   // 24
+            AddTextColumn("UDF3", "UDF3");                                                                                   // 25
+            AddTextColumn("UDF4", "UDF4");                                                                                   // 26
+            AddTextColumn("UDF5", "UDF5");                                                                                   // 27
+            AddTextColumn("Barcode", "Barcode");                                                                             // 28
+            AddTextColumn("SO No.", "SOVoucherNo");                                                                          // 29
         }
     }
 }

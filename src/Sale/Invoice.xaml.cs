@@ -13,8 +13,12 @@ using System.Windows.Markup;
 
 namespace seltalor.Sale
 {
-	public partial class Invoice : UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+	public partial class Invoice : UserControl
 	{
+		private const int OPTYPE_ADD = gConst.OP_TYPE_ADD;
+		private const int OPTYPE_EDIT = gConst.OP_TYPE_EDIT;
+		private const int OPTYPE_SHOW = gConst.OP_TYPE_VIEW;
+		private const int OPTYPE_ADD_FROM_VO = gConst.OP_TYPE_ADD_FROM_ORDER;
 		private const int INDEX_MODEL = 4;
 		private const int INDEX_SPEC = 5;
 		private const int INDEX_QTY = 6;

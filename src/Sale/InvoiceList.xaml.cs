@@ -474,7 +474,7 @@ namespace seltalor.Sale
                 + " ,DATE_FORMAT(sb.voucher_date,'%Y-%m-%d %H:%i:%s') as voucher_date_new "
                 + " ,DATE_FORMAT(sb.created_datetime,'%Y-%m-%d %H:%i:%s') as created_datetime_new "
                 + " ,DATE_FORMAT(sb.modified_datetime,'%Y-%m-%d %H:%i:%s') as modified_datetime_new "
-                + " ,(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName((int)eVoucherType.SalesReturn)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName((int)eVoucherType.Sales)) + " end ) as doc_type";
+                + " ,(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(gConst.DOC_TYPE_SR)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(gConst.DOC_TYPE_SB)) + " end ) as doc_type";
 
                 if (gVar.SysPara.EnabledSbCustomFileds == true)
                 {
@@ -496,7 +496,7 @@ namespace seltalor.Sale
 
                 // Reserved cash and other customers get a language text in place of their stored
                 // name.
-                strSql = strSql + " ,(case when customer_supplier.is_reserved=" + ((int)eCSRessIDLite.ReservedForCash).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved=" + ((int)eCSRessIDLite.ReservedForOthers).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " else customer_supplier.cs_name end) as customer_name "
+                strSql = strSql + " ,(case when customer_supplier.is_reserved=" + gConst.RESERVED_CUSTOMER_RETAIL.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved=" + gConst.RESERVED_CUSTOMER_WHOLESALE.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " else customer_supplier.cs_name end) as customer_name "
                 + " ,customer_supplier.cs_code";
 
                 // so_no is a comma list of every SO linked through stock_io, for example
@@ -542,19 +542,19 @@ namespace seltalor.Sale
                     // With picking enabled, Draft and WaitingPicking get their own texts, and any
                     // unmatched status shows the WaitingPicking text. Without picking, unmatched
                     // statuses fall to text 11271.
-                    strSql = strSql + ",(case when sb.status_id = " + ((int)eSalesPaymentStatus.Draft).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10968"))
-                    + " when sb.status_id=" + ((int)eSalesPaymentStatus.WaitingPicking).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10969")) + " when sb.status_id = " + ((int)eSalesPaymentStatus.ProductOntheWay).ToString() + "  then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11274")) + " when sb.status_id=" + ((int)eSalesPaymentStatus.Delivered).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11273")) + " when sb.status_id=" + ((int)eSalesPaymentStatus.Paid).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11272")) + " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("10969")) + "  end) as status_new";
+                    strSql = strSql + ",(case when sb.status_id = " + gConst.STATUS_NOT_PICK.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10968"))
+                    + " when sb.status_id=" + gConst.STATUS_PICKED.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10969")) + " when sb.status_id = " + gConst.STATUS_OVERPAYMENT.ToString() + "  then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11274")) + " when sb.status_id=" + gConst.STATUS_PAID.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11273")) + " when sb.status_id=" + gConst.STATUS_PARTIALLY_PAID.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11272")) + " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("10969")) + "  end) as status_new";
                 }
                 else
                 {
-                    strSql = strSql + ",(case when sb.status_id=" + ((int)eSalesPaymentStatus.ProductOntheWay).ToString() + "  then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11274"))
-      + " when sb.status_id=" + ((int)eSalesPaymentStatus.Delivered).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11273")) + " when sb.status_id=" + ((int)eSalesPaymentStatus.Paid).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11272")) + " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("11271")) + "  end) as status_new";
+                    strSql = strSql + ",(case when sb.status_id=" + gConst.STATUS_OVERPAYMENT.ToString() + "  then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11274"))
+      + " when sb.status_id=" + gConst.STATUS_PAID.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11273")) + " when sb.status_id=" + gConst.STATUS_PARTIALLY_PAID.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("11272")) + " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("11271")) + "  end) as status_new";
                 }
 
                 // The value is a WPF colour name bound to the Status cell Foreground, so it has to
                 // stay a valid brush name.
-                strSql = strSql + ",(case when sb.status_id=" + ((int)eSalesPaymentStatus.ProductOntheWay).ToString() + "  then 'Green'"
-       + " when sb.status_id=" + ((int)eSalesPaymentStatus.Delivered).ToString() + " then  'Green' " + " when sb.status_id=" + ((int)eSalesPaymentStatus.Paid).ToString() + " then 'Blue' " + " else 'Black' " + " end) as status_color";
+                strSql = strSql + ",(case when sb.status_id=" + gConst.STATUS_OVERPAYMENT.ToString() + "  then 'Green'"
+       + " when sb.status_id=" + gConst.STATUS_PAID.ToString() + " then  'Green' " + " when sb.status_id=" + gConst.STATUS_PARTIALLY_PAID.ToString() + " then 'Blue' " + " else 'Black' " + " end) as status_color";
 
                 if (gVar.SysPara.EnabledSalesTax == true)
                 {
@@ -617,7 +617,7 @@ namespace seltalor.Sale
         + " left join user as prepare_person on prepare_person.user_id=sb.created_by "
         + " left join user as modify_person on modify_person.user_id=sb.modified_by "
         //批次信息与货号信息，只用于搜索，没有输出
-        + " left join stock_io on stock_io.voucher_id=sb.sbid and stock_io.voucher_type_id in (" + ((int)eVoucherType.Sales).ToString() + "," + ((int)eVoucherType.SalesReturn).ToString() + ") "
+        + " left join stock_io on stock_io.voucher_id=sb.sbid and stock_io.voucher_type_id in (" + gConst.DOC_TYPE_SB.ToString() + "," + gConst.DOC_TYPE_SR.ToString() + ") "
         + " left join goods on goods.goods_id=stock_io.goods_id ";
 
                 //这里通过SO关联进来 
@@ -625,7 +625,7 @@ namespace seltalor.Sale
              + "  SELECT stock_io.voucher_id AS sbid, GROUP_CONCAT(DISTINCT so.voucher_no ORDER BY so.voucher_no SEPARATOR ',') AS so_no "
              + "  FROM stock_io "
              + "  INNER JOIN so "
-             + "  ON stock_io.soid = so.soid AND stock_io.voucher_type_id in (" + ((int)eVoucherType.Sales).ToString() + "," + ((int)eVoucherType.SalesReturn).ToString() + ") where stock_io.soid>0";
+             + "  ON stock_io.soid = so.soid AND stock_io.voucher_type_id in (" + gConst.DOC_TYPE_SB.ToString() + "," + gConst.DOC_TYPE_SR.ToString() + ") where stock_io.soid>0";
 
                 if (dateVoucherFrom.SelectedDate.HasValue)
                 {
@@ -703,9 +703,9 @@ namespace seltalor.Sale
                     string strPaymentStatus = cboPaymentStatus.SelectedValue.ToString();
                     // Choosing Delivered also matches ProductOntheWay, in line with the Status
                     // column, which colours both green.
-                    if (Int32.Parse(strPaymentStatus) == (int)eSalesPaymentStatus.Delivered)
+                    if (Int32.Parse(strPaymentStatus) == gConst.STATUS_PAID)
                     {
-                        strQueryCondition = strQueryCondition + " and sb.status_id in (" + Convert.ToInt32(eSalesPaymentStatus.Delivered).ToString() + "," + Convert.ToInt32(eSalesPaymentStatus.ProductOntheWay).ToString() + ")";
+                        strQueryCondition = strQueryCondition + " and sb.status_id in (" + gConst.STATUS_PAID.ToString() + "," + gConst.STATUS_OVERPAYMENT.ToString() + ")";
 
                     }
                     else
@@ -1050,7 +1050,7 @@ namespace seltalor.Sale
                 //点击放大镜打开查看
 
                 string strSBID = ((Image)sender).Tag.ToString();
-                ViewEdit(sender, e, strSBID, (int)(eEditMode.ViewEdit));
+                ViewEdit(sender, e, strSBID, gConst.OP_TYPE_VIEW);
 
             }
             catch (Exception ex)
@@ -1067,7 +1067,7 @@ namespace seltalor.Sale
         {
             try
             {
-                if (intOPType == (int)eEditMode.Edit)
+                if (intOPType == gConst.OP_TYPE_EDIT)
                 {
                     if (HasRightModifyVoucher(strSBID) == false)
                     {
@@ -1121,7 +1121,7 @@ namespace seltalor.Sale
             try
             {
                 string strSBID = ((Image)sender).Tag.ToString();
-                ViewEdit(sender, e, strSBID, (int)(eEditMode.Edit));
+                ViewEdit(sender, e, strSBID, gConst.OP_TYPE_EDIT);
 
             }
             catch (Exception ex)
@@ -1225,7 +1225,7 @@ namespace seltalor.Sale
             string strVoucherNo = null;
             string strVoucherDate = null;
             string strSOID = null;
-            int intVoucherTypeID = (int)eVoucherType.Sales;
+            int intVoucherTypeID = gConst.DOC_TYPE_SB;
             int intIsFromMultipleSO = 0;
             string strSql;
             MySqlDataReader oDataReader = null;
@@ -1243,7 +1243,7 @@ namespace seltalor.Sale
                 strSql = "select GROUP_CONCAT(receipt.voucher_no SEPARATOR ',') as all_rp_doc_no "
                 + "  from receive_payement_vs_invoice "
                 + " inner join receipt on receipt.receipt_id=receive_payement_vs_invoice.rpid "
-                + " where receive_payement_vs_invoice.owner_id=" + gVar.gstrOwnerID + " and receive_payement_vs_invoice.sbid=" + strSBID + " and receive_payement_vs_invoice.from_doc_type_id=" + Convert.ToInt32(eVoucherType.Receipt).ToString()
+                + " where receive_payement_vs_invoice.owner_id=" + gVar.gstrOwnerID + " and receive_payement_vs_invoice.sbid=" + strSBID + " and receive_payement_vs_invoice.from_doc_type_id=" + gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString()
                 + "  GROUP BY receive_payement_vs_invoice.sbid ";
                 strRefDocNoList = gFun.RemoveExtraChar(MysqlClass.GetOneFieldValue(strSql, false), ",");
                 if (strRefDocNoList != null && strRefDocNoList.Length > 0)
@@ -1268,11 +1268,11 @@ namespace seltalor.Sale
                 {
                     if (int.Parse(oDataReader["is_return"].ToString()) == 1)
                     {
-                        intVoucherTypeID = (int)eVoucherType.SalesReturn;
+                        intVoucherTypeID = gConst.DOC_TYPE_SR;
                     }
                     else
                     {
-                        intVoucherTypeID = (int)eVoucherType.Sales;
+                        intVoucherTypeID = gConst.DOC_TYPE_SB;
                     }
 
                     strVoucherDate = oDataReader["voucher_date_new"].ToString();
@@ -1431,7 +1431,7 @@ namespace seltalor.Sale
             try
             {
                 MainWindow oMainWin = (MainWindow)(Window.GetWindow(this));
-                oMainWin.OpenTab(sender, e, DOC_TYPE_SALES, (int)eEditMode.New,
+                oMainWin.OpenTab(sender, e, DOC_TYPE_SALES, gConst.OP_TYPE_ADD,
                    null,
                    null,
                    null,//第5个参数：strExtensionID
@@ -1461,11 +1461,11 @@ namespace seltalor.Sale
                 int intEditMode;
                 if (HasRightModifyVoucher(mstrSBID, false) == false)
                 {
-                    intEditMode = (int)eEditMode.ViewEdit; //没有权限编辑时，使用视图编辑
+                    intEditMode = gConst.OP_TYPE_VIEW; //没有权限编辑时，使用视图编辑
                 }
                 else
                 {
-                    intEditMode = (int)eEditMode.Edit; //有权限编辑时，使用编辑模式
+                    intEditMode = gConst.OP_TYPE_EDIT; //有权限编辑时，使用编辑模式
                 }
                 ViewEdit(sender, e, mstrSBID, intEditMode);
             }

@@ -2978,7 +2978,7 @@ namespace seltalor.Sale
             try
             {
                 gVar.gstrCustomerIDLastAdded = null;
-                var win = new CustomerSetupWindow();
+                var win = new Sales.CustomerSetupWindow();
                 win.Owner = System.Windows.Window.GetWindow(this);
                 win.ReceiveData(1, null);
                 win.ShowDialog();

@@ -548,13 +548,13 @@ namespace seltalor.Sale
                     " customer_supplier.cs_name as customer_name,customer_supplier.cs_code, sales.fullname as sales_name, " +
                     " prepare_person.fullname as prepared_by_name,modify_person.fullname as modified_by_name, delivery_way.note as delivery_way_note, " +
                     " (CASE sq.status_id " +
-                    " when " + EnumData.SalesOrderStatus.Pending.Value.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10568")) +
-                    " when " + EnumData.SalesOrderStatus.Invalid.Value.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10569")) +
+                    " when " + gConst.QTN_STATUS_QUOTED.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10568")) +
+                    " when " + gConst.QTN_STATUS_PLACE_ORDER.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10569")) +
                     " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("10570")) +
                     " end) as status_name " +
                     " , CONCAT(FORMAT(sq.tax_rate," + gVar.SysPara.TaxRateDP.ToString() + "," + gFun.GetMySQLLocale() + "),'%') as tax_rate_note " +
                     " , ( CASE sq.status_id " +
-                    " when " + EnumData.SalesOrderStatus.Closed.Value.ToString() + " then 0 " +
+                    " when " + gConst.QTN_STATUS_CANCEL.ToString() + " then 0 " +
                     " else 1 end) as is_visible_of_ship_btn " +
                     " , 0 as has_right_create_so " +
                     " , 0 as has_right_create_sb " +
@@ -578,10 +578,10 @@ namespace seltalor.Sale
                     strCol += ",payment_terms.note as payment_terms_note";
                 }
                 
-                // Descriptions longer than ConstVar.MaxLenOfVoucherDescDisplay characters are cut
+                // Descriptions longer than gConst.MAX_LEN_SHOW_DESC characters are cut
                 // to that many characters and given a trailing "...".
-                strCol += ",if (char_length(sq.description)>" + ConstVar.MaxLenOfVoucherDescDisplay.ToString() +
-                    ",Concat(SUBSTRING(sq.description, 1, " + ConstVar.MaxLenOfVoucherDescDisplay.ToString() +  "),'...'),sq.description) as desc_new ";
+                strCol += ",if (char_length(sq.description)>" + gConst.MAX_LEN_SHOW_DESC.ToString() +
+                    ",Concat(SUBSTRING(sq.description, 1, " + gConst.MAX_LEN_SHOW_DESC.ToString() +  "),'...'),sq.description) as desc_new ";
 
                 if (gVar.SysPara.EnableMCurrencySales)
                 {
@@ -785,7 +785,7 @@ namespace seltalor.Sale
                 String strID = (sender as Image).Tag.ToString();
 
                 MainWindow objTab = (MainWindow)Window.GetWindow(this);
-                objTab.OpenTab(sender, e, EnumData.VoucherType.Qtn.Value, EnumData.OpenVoucherMode.view.Value, strID);
+                objTab.OpenTab(sender, e, gConst.MSG_ID_QTN, gConst.OP_TYPE_VIEW, strID);
 
 
             }
@@ -859,7 +859,7 @@ namespace seltalor.Sale
 
                 MainWindow objTab = (MainWindow)Window.GetWindow(this);
 
-                objTab.OpenTab(sender, e, EnumData.VoucherType.Qtn.Value, EnumData.OpenVoucherMode.edit.Value, strID);
+                objTab.OpenTab(sender, e, gConst.MSG_ID_QTN, gConst.OP_TYPE_EDIT, strID);
             }
             catch (Exception ex)
             {
@@ -916,7 +916,7 @@ namespace seltalor.Sale
 
                 // An Invalid quotation cannot be deleted. When no row is found, the status stays
                 // at -1 and the confirm dialog still appears with an empty voucher number.
-                if (intStatus == EnumData.SalesOrderStatus.Invalid.Value)
+                if (intStatus == gConst.QTN_STATUS_PLACE_ORDER)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("10925"));
                     return;
@@ -1017,7 +1017,7 @@ namespace seltalor.Sale
                 string strID = (sender as Image).Tag.ToString();
 
                 MainWindow objTab = (MainWindow)Window.GetWindow(this);
-                objTab.OpenTab(sender, e, EnumData.VoucherType.So.Value, EnumData.OpenVoucherMode.convertToSo.Value, strID);
+                objTab.OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_ADD_FROM_QTN, strID);
             }
             catch (Exception ex)
             {
@@ -1044,7 +1044,7 @@ namespace seltalor.Sale
             {
 
                 MainWindow objTab = (MainWindow)Window.GetWindow(this);
-                objTab.OpenTab(sender, e, EnumData.VoucherType.Qtn.Value, EnumData.OpenVoucherMode.add.Value, null);
+                objTab.OpenTab(sender, e, gConst.MSG_ID_QTN, gConst.OP_TYPE_ADD, null);
             }
             catch (Exception ex)
             {
@@ -1069,11 +1069,11 @@ namespace seltalor.Sale
                 if (HasRightModifyVoucher(mstrSQID, false))
 
                 {
-                    objTab.OpenTab(sender, e, EnumData.VoucherType.Qtn.Value, EnumData.OpenVoucherMode.edit.Value, mstrSQID);
+                    objTab.OpenTab(sender, e, gConst.MSG_ID_QTN, gConst.OP_TYPE_EDIT, mstrSQID);
                 }
                 else
                 {
-                    objTab.OpenTab(sender, e, EnumData.VoucherType.Qtn.Value, EnumData.OpenVoucherMode.view.Value, mstrSQID);
+                    objTab.OpenTab(sender, e, gConst.MSG_ID_QTN, gConst.OP_TYPE_VIEW, mstrSQID);
                 }
             }
             catch (Exception ex)
@@ -1359,7 +1359,7 @@ namespace seltalor.Sale
                         // Even an administrator gets no delete right on a voucher whose status is
                         // Invalid. imgDelete_MouseLeftButtonDown applies the same status check
                         // before it deletes.
-                        if ((intStatusID != EnumData.SalesOrderStatus.Invalid.Value))
+                        if ((intStatusID != gConst.QTN_STATUS_PLACE_ORDER))
                         {
                             intHasRightDelete = 1;
                         }
@@ -1374,7 +1374,7 @@ namespace seltalor.Sale
                                 intHasRightEdit = 1;
                             }
 
-                            if (gVar.gUser.SqDelete == 1 && (intStatusID != EnumData.SalesOrderStatus.Invalid.Value))
+                            if (gVar.gUser.SqDelete == 1 && (intStatusID != gConst.QTN_STATUS_PLACE_ORDER))
                             {
                                 intHasRightDelete = 1;
                             }
@@ -1388,7 +1388,7 @@ namespace seltalor.Sale
                                     intHasRightEdit = 1;
                                 }
 
-                                if (gVar.gUser.SqDelete == 1 && (intStatusID != EnumData.SalesOrderStatus.Invalid.Value))
+                                if (gVar.gUser.SqDelete == 1 && (intStatusID != gConst.QTN_STATUS_PLACE_ORDER))
                                 {
                                     intHasRightDelete = 1;
                                 }
@@ -1402,7 +1402,7 @@ namespace seltalor.Sale
                     // right, and only a Pending quotation qualifies.
                     if (gVar.gUser.IsAdmin == 1 || gVar.gUser.SoAdd == 1)
                     {
-                        if (intStatusID == EnumData.SalesOrderStatus.Pending.Value)
+                        if (intStatusID == gConst.QTN_STATUS_QUOTED)
                         {
                             intHasRightCreateSO = 1;
                         }

@@ -300,7 +300,7 @@ namespace seltalor.Sale
         {
             try
             {
-                if (gVar.gUser.SoFollowUpExport == YNC.YES || gVar.gUser.IsAdmin == 1)
+                if (gVar.gUser.SoFollowUpExport == 1 || gVar.gUser.IsAdmin == 1)
                 {
                     this.btnExport.Visibility = Visibility.Visible;
                 }
@@ -408,7 +408,7 @@ namespace seltalor.Sale
                 this.cboOrderStatus.ItemsSource = gVar.lstSalesOrderStatus;
                 // The default filter is "unshipped", meaning any line whose shipped quantity is
                 // still below the ordered quantity.
-                this.cboOrderStatus.SelectedValue = ((int)SalesOrderStatus.unshipped).ToString(); 
+                this.cboOrderStatus.SelectedValue = gConst.STATUS_NOT_DONE.ToString(); 
 
                 sysFun.SetVisibleGridForItemBase(this.grd, INDEX_BARCODE, INDEX_BRAND, INDEX_MODEL, INDEX_SPEC);
 
@@ -727,11 +727,11 @@ namespace seltalor.Sale
                 }
                 else
                 {
-                    if (gVar.gUser.SbEdit != YNC.YES)
+                    if (gVar.gUser.SbEdit != 1)
                         return (false);
                     else
                     {
-                        if (gVar.gUser.EditOtherVoucher == YNC.YES)
+                        if (gVar.gUser.EditOtherVoucher == 1)
                         {
                             blnCanModify = true;
                             return (true);
@@ -800,11 +800,11 @@ namespace seltalor.Sale
                 int oprMode;
                 if (HasRightModifyVoucher(mstrSOID))
                 {
-                    oprMode = (int)OperationMode.Edit;
+                    oprMode = gConst.OP_TYPE_EDIT;
                 }
                 else
                 {
-                    oprMode = (int)OperationMode.Browse;
+                    oprMode = gConst.OP_TYPE_VIEW;
                 }
                 ViewEdit(sender, e, mstrSOID, oprMode);
             }
@@ -1110,24 +1110,24 @@ namespace seltalor.Sale
                     //Filter by Order Status
                     switch (int.Parse(this.cboOrderStatus.SelectedValue.ToString()))
                     {
-                        case (int)SalesOrderStatus.non_shipped :
+                        case gConst.STATUS_NOT_STARTED_YET :
                             {
                                 strWhere += " and so_detail.shipped_qty=0 ";
                                 break;
                             }
-                        case (int)SalesOrderStatus.partial_shipped :
+                        case gConst.STATUS_PARTLY_DONE :
                             {
                                 strWhere += " and so_detail.shipped_qty>0 and so_detail.shipped_qty<so_detail.order_qty";
                                 break;
                             }
-                        case (int)SalesOrderStatus.unshipped :
+                        case gConst.STATUS_NOT_DONE :
                             {
                                 strWhere += " and so_detail.shipped_qty<so_detail.order_qty";
                                 break;
                             }
                         // "Unshipped" covers both not-shipped and partially shipped lines. Any
                         // status value not listed here adds no condition.
-                        case (int)SalesOrderStatus.full_shipped :
+                        case gConst.STATUS_DONE :
                             {
                                 strWhere += " and so_detail.shipped_qty>=so_detail.order_qty";
                                 break;
@@ -1171,7 +1171,7 @@ namespace seltalor.Sale
             try
             {
                 string strTag = (sender as System.Windows.Controls.Image).Tag.ToString();
-                ViewEdit(sender, e, strTag, (int)OperationMode.Browse);
+                ViewEdit(sender, e, strTag, gConst.OP_TYPE_VIEW);
             }
             catch (Exception exp)
             {
@@ -1218,7 +1218,7 @@ namespace seltalor.Sale
             try
             {
                 string strTag = (sender as System.Windows.Controls.Image).Tag.ToString();
-                ViewEdit(sender, e, strTag, (int)OperationMode.Edit);
+                ViewEdit(sender, e, strTag, gConst.OP_TYPE_EDIT);
             }
             catch (Exception exp)
             {

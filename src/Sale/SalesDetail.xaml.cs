@@ -427,7 +427,7 @@ namespace seltalor.Sale
                 }
 
                 //Change the price column for index/indicator
-                sysFun.SetGridTemplateColumnStyle(this.grd, intPriceColumnForIndex);
+                sysFun.SetGridTemplateColumnStyle(this.grd, intPriceColumnForIndex, true);
 
                 //Currency
 
@@ -740,11 +740,11 @@ namespace seltalor.Sale
                 // The edit icon asks for Modify directly.
                 if (HasRightModifyVoucher(this.mstrSBID))
                 {
-                    intOPType = (int)OPMode.Modify;
+                    intOPType = gConst.OP_TYPE_EDIT;
                 }
                 else
                 {
-                    intOPType = (int)OPMode.View; //VIEW mode
+                    intOPType = gConst.OP_TYPE_VIEW; //VIEW mode
                 }
 
                 ViewEdit(sender, e, this.mstrSBID, intOPType);
@@ -1052,16 +1052,16 @@ namespace seltalor.Sale
 
                 // is_return=1 is labelled with the holdSales voucher type name and the rest with
                 // the Sales name. The WHERE clause below limits rows to these two voucher types.
-                strSql += ",(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName((int)SBEnums.VoucherType.holdSales
+                strSql += ",(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(gConst.DOC_TYPE_SR
                                                                             )) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(
-                                                                                (int)SBEnums.VoucherType.Sales)) + " end ) as doc_type ";
+                                                                                gConst.DOC_TYPE_SB)) + " end ) as doc_type ";
 
 
                 // Reserved customers (hidden and cash sales) show a fixed language text instead of
                 // their stored name.
-                strSql += ",(case when customer_supplier.is_reserved=" + CSEnums.ReservedCS.DoNotShowCustomer.ToString("d")
+                strSql += ",(case when customer_supplier.is_reserved=" + gConst.RESERVED_CUSTOMER_RETAIL.ToString("d")
                 + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved="
-                + CSEnums.ReservedCS.CashSales.ToString("d") + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519"))
+                + gConst.RESERVED_CUSTOMER_WHOLESALE.ToString("d") + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519"))
                  + " else customer_supplier.cs_name end) as customer_name ,customer_supplier.cs_code";
 
                 //Currency
@@ -1136,8 +1136,8 @@ namespace seltalor.Sale
                 //Where            
                 //Mandatory
                 string strWhere = " where stock_io.owner_id=" + gVar.gstrOwnerID
-                                  + " and  stock_io.voucher_type_id in (" + SBEnums.VoucherType.Sales.ToString("d")
-                                  + "," + SBEnums.VoucherType.holdSales.ToString("d") + ")";
+                                  + " and  stock_io.voucher_type_id in (" + gConst.DOC_TYPE_SB.ToString("d")
+                                  + "," + gConst.DOC_TYPE_SR.ToString("d") + ")";
 
                 //Date
                 if (this.dateFrom.SelectedDate.HasValue)
@@ -1157,11 +1157,11 @@ namespace seltalor.Sale
                 if (this.cboDocType.SelectedValue != null)
                 {
                     string strVoucherType = this.cboDocType.SelectedValue.ToString();
-                    if (int.Parse(strVoucherType) == (int)InterfaceMenu.salesEntry)
+                    if (int.Parse(strVoucherType) == gConst.MSG_ID_SB)
                     {
                         strWhere += " and sb.is_return=0";
                     }
-                    else if (int.Parse(strVoucherType) == (int)InterfaceMenu.salesReturnEntry)
+                    else if (int.Parse(strVoucherType) == gConst.MSG_ID_SR)
                     {
                         strWhere += " and sb.is_return=1";
                     }
@@ -1301,7 +1301,7 @@ namespace seltalor.Sale
             try
             {
                 string strSBID = (sender as Image).Tag.ToString();
-                ViewEdit(sender, e, strSBID, (int)OPMode.View);
+                ViewEdit(sender, e, strSBID, gConst.OP_TYPE_VIEW);
             }
             catch (Exception ex)
             {
@@ -1395,7 +1395,7 @@ namespace seltalor.Sale
             try
             {
                 string strSBID = (sender as Image).Tag.ToString();
-                ViewEdit(sender, e, strSBID, (int)OPMode.Modify);
+                ViewEdit(sender, e, strSBID, gConst.OP_TYPE_EDIT);
             }
             catch (Exception ex)
             {
@@ -1413,12 +1413,12 @@ namespace seltalor.Sale
                 // everything else in the sales entry screen.
                 if (MysqlClass.ExistedData("select sbid from sb where sbid=" + strSBID + " and is_return=1 "))
                 {
-                    intMsgID = (int)InterfaceMenu.salesReturnEntry;
-                    strPara = ((int)SBEnums.IsReturn.IsReturn).ToString();
+                    intMsgID = gConst.MSG_ID_SR;
+                    strPara = 1.ToString();
                 }
                 else
                 {
-                    intMsgID = (int)InterfaceMenu.salesEntry;
+                    intMsgID = gConst.MSG_ID_SB;
                     strPara = null;
                 }
 

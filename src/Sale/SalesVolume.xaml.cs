@@ -198,7 +198,7 @@ namespace seltalor.Sale
 
                 if (sysFun.LoadCSToCollectionFromDB(true, blnReloadData))
                 {
-                    sysFun.CopyToColCSFromMem(cboCustomer, ref mcolCustomers);
+                    sysFun.CopyToColCSFromMem(cboCustomer, ref mcolCustomers, true);
                     // Clears the refresh flag that belongs to this report, so the next drop-down
                     // click does not reload again.
                     gVar.NeedRefreshCustomer_SalesQtyReport = false;

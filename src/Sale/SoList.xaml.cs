@@ -401,7 +401,7 @@ namespace seltalor.Sale
                     gVar.NeedReloadCustomerComboBox = sysFun.NeedReloadCS(true);
 
                 // employee sales
-                EmployeeClass.cboLoadEmployee(this.cboSales, (int)EmployeeClass.CBOEmployeeItemType.everyone, null, true, true, true, true, false, false);
+                EmployeeClass.cboLoadEmployee(this.cboSales, -1, null, true, true, true, true, false, false);
                 
                 // Defaults the date filter to the first day of the month six months back. For
                 // example, on day 15 it goes back six months and then subtracts 14 days, which
@@ -572,7 +572,7 @@ namespace seltalor.Sale
                 // placeholders so that ShowCurPage has columns to write the per-user rights into.
                 // Descriptions longer than 100 characters are cut to 100 and followed by '...'.
                 // Unshipped quantity is shown as 0 when it would be negative.
-                strSQLText = "select distinct so.*,payment_terms.note as payment_terms_note, DATE_FORMAT(so.created_datetime,'%Y-%m-%d %H:%i:%s') as created_datetime_new, DATE_FORMAT(so.voucher_date, '%Y-%m-%d')  as voucher_date_new, ( CASE so.status_id  when " + ((int)VoucherStatus.Finished).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10555")) + " when " + ((int)VoucherStatus.Liability).ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10553")) + " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("10552")) + " end) as status_name, DATE_FORMAT(so.ship_date, '%Y-%m-%d')  as ship_date_new, FORMAT(so.total_order_qty," + gVar.SysPara.QtyDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_order_qty_new,  FORMAT(so.total_shiped_qty," + gVar.SysPara.QtyDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_shiped_qty_new,  if ((so.total_order_qty-so.total_shiped_qty)>=0,FORMAT(so.total_order_qty-so.total_shiped_qty," + gVar.SysPara.QtyDP.ToString() + "," + gFun.GetMySQLLocale() + "),0)  as unshipped_qty_new,  FORMAT(so.subtotal," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as subtotal_new,  CONCAT(FORMAT(so.tax_rate," + gVar.SysPara.TaxRateDP.ToString() + "," + gFun.GetMySQLLocale() + "),'%') as tax_rate_note, FORMAT(so.tax," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as tax_new,  delivery_way.note as delivery_way_note,settlement_account.account_name as payment_method_note,if (char_length(so.description)>" + 100.ToString() + ",Concat(SUBSTRING(so.description, 1, " + 100.ToString() + "),'...'),so.description) as desc_new  ,FORMAT(so.taxed_subtotal," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as taxed_subtotal_new,  FORMAT(so.other_fees," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as other_fees_new,  FORMAT(so.shipping," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as shipping_new,  FORMAT(so.total_amount," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_amount_new,  FORMAT(so.adjustment," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as adjustment_new,  FORMAT(so.total_amount_after_discount," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_amount_after_discount_new,  FORMAT(so.deposit," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as deposit_new, customer_supplier.cs_name as customer_name,customer_supplier.cs_code, sales.fullname as sales_name,prepare_person.fullname as prepared_by_name,modify_person.fullname as modified_by_name, ( CASE so.status_id  when " + ((int)VoucherStatus.Finished).ToString() + " then 'Green'  when " + ((int)VoucherStatus.Liability).ToString() + " then 'Blue'  else 'Red' end) as StatusColor, ( CASE so.status_id  when " + ((int)VoucherStatus.Finished).ToString() + " then 0  else 1 end) as is_visible_of_ship_btn , sq.voucher_no as qtn_no, 0 as has_right_ship_invoice, 0 as has_right_ship_sb, 0 as has_right_edit, 0 as has_right_delete, so.currency_id,so.ex_rate ";
+                strSQLText = "select distinct so.*,payment_terms.note as payment_terms_note, DATE_FORMAT(so.created_datetime,'%Y-%m-%d %H:%i:%s') as created_datetime_new, DATE_FORMAT(so.voucher_date, '%Y-%m-%d')  as voucher_date_new, ( CASE so.status_id  when " + gConst.STATUS_DONE.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10555")) + " when " + gConst.STATUS_PARTLY_DONE.ToString() + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10553")) + " else " + gFun.SngQuote(gFun.ReadTextFromLanguage("10552")) + " end) as status_name, DATE_FORMAT(so.ship_date, '%Y-%m-%d')  as ship_date_new, FORMAT(so.total_order_qty," + gVar.SysPara.QtyDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_order_qty_new,  FORMAT(so.total_shiped_qty," + gVar.SysPara.QtyDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_shiped_qty_new,  if ((so.total_order_qty-so.total_shiped_qty)>=0,FORMAT(so.total_order_qty-so.total_shiped_qty," + gVar.SysPara.QtyDP.ToString() + "," + gFun.GetMySQLLocale() + "),0)  as unshipped_qty_new,  FORMAT(so.subtotal," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as subtotal_new,  CONCAT(FORMAT(so.tax_rate," + gVar.SysPara.TaxRateDP.ToString() + "," + gFun.GetMySQLLocale() + "),'%') as tax_rate_note, FORMAT(so.tax," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as tax_new,  delivery_way.note as delivery_way_note,settlement_account.account_name as payment_method_note,if (char_length(so.description)>" + 100.ToString() + ",Concat(SUBSTRING(so.description, 1, " + 100.ToString() + "),'...'),so.description) as desc_new  ,FORMAT(so.taxed_subtotal," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as taxed_subtotal_new,  FORMAT(so.other_fees," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as other_fees_new,  FORMAT(so.shipping," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as shipping_new,  FORMAT(so.total_amount," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_amount_new,  FORMAT(so.adjustment," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as adjustment_new,  FORMAT(so.total_amount_after_discount," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as total_amount_after_discount_new,  FORMAT(so.deposit," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as deposit_new, customer_supplier.cs_name as customer_name,customer_supplier.cs_code, sales.fullname as sales_name,prepare_person.fullname as prepared_by_name,modify_person.fullname as modified_by_name, ( CASE so.status_id  when " + gConst.STATUS_DONE.ToString() + " then 'Green'  when " + gConst.STATUS_PARTLY_DONE.ToString() + " then 'Blue'  else 'Red' end) as StatusColor, ( CASE so.status_id  when " + gConst.STATUS_DONE.ToString() + " then 0  else 1 end) as is_visible_of_ship_btn , sq.voucher_no as qtn_no, 0 as has_right_ship_invoice, 0 as has_right_ship_sb, 0 as has_right_edit, 0 as has_right_delete, so.currency_id,so.ex_rate ";
                 // multi curreny relatived
                 if (MyClass.gVar.SysPara.EnableMCurrencySales)
                 {
@@ -662,7 +662,7 @@ namespace seltalor.Sale
                     // Status value 2 in the status list stands for "not finished" and matches both
                     // Draft and Liability. Any other value is compared to status_id directly.
                     if (int.Parse(strStatus) == 2)
-                        strWhere = strWhere + " and (so.status_id=" + ((int)VoucherStatus.Draft).ToString() + " or so.status_id=" + ((int)VoucherStatus.Liability).ToString() + ")";
+                        strWhere = strWhere + " and (so.status_id=" + gConst.STATUS_NOT_STARTED_YET.ToString() + " or so.status_id=" + gConst.STATUS_PARTLY_DONE.ToString() + ")";
                     else
                     {
                         strWhere = strWhere + " and so.status_id=@status_id";
@@ -734,7 +734,7 @@ namespace seltalor.Sale
                 // click cannot open the same order twice.
                 grd.IsEnabled = false;
                 string strSOID = (sender as Image).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)TabControlIndex.SalesOrder, (int)OperationFlag.Reference, strSOID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_VIEW, strSOID);
             }
             catch (Exception ex)
             {
@@ -798,7 +798,7 @@ namespace seltalor.Sale
                     return;
 
                 grd.IsEnabled = false;
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)TabControlIndex.SalesOrder, (int)OperationFlag.Edit, strSOID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_EDIT, strSOID);
             }
             catch (Exception ex)
             {
@@ -828,8 +828,8 @@ namespace seltalor.Sale
                 // a message and the method returns without changes.
                 switch (int.Parse(GetOrderStatus(strSOID)))
                 {
-                    case ((int)VoucherStatus.Draft):
-                    case ((int)VoucherStatus.PartiallyFinished):
+                    case gConst.STATUS_NOT_STARTED_YET:
+                    case gConst.STATUS_PARTLY_DONE:
                         {
                             #region "delete"
                             // get voucher no of the record that will be deleted.
@@ -965,12 +965,12 @@ namespace seltalor.Sale
             {
                 string strSOID = (sender as Image).Tag.ToString();
                 string strStatusID = GetOrderStatus(strSOID);
-                if (int.Parse(strStatusID) == (int)VoucherStatus.Finished)
+                if (int.Parse(strStatusID) == gConst.STATUS_DONE)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30249"));
                     return;
                 }
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)TabControlIndex.Shipping, (int)OperationFlag.Transfer, strSOID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_SB, gConst.OP_TYPE_ADD_FROM_ORDER, strSOID);
             }
             catch (Exception ex)
             {
@@ -993,7 +993,7 @@ namespace seltalor.Sale
         {
             try
             {
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)TabControlIndex.SalesOrder, (int)OperationFlag.AddNew);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -1016,9 +1016,9 @@ namespace seltalor.Sale
                 // read-only view, and no rights message is shown.
                 bool blnHasRightModifyVoucher = HasRightModifyVoucher(mstrSOID,false);
                 if (blnHasRightModifyVoucher)
-                    f.OpenTab(sender, e, (int)TabControlIndex.SalesOrder, (int)OperationFlag.Edit, mstrSOID);
+                    f.OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_EDIT, mstrSOID);
                 else
-                    f.OpenTab(sender, e, (int)TabControlIndex.SalesOrder, (int)OperationFlag.Reference, mstrSOID);
+                    f.OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_VIEW, mstrSOID);
             }
             catch (Exception ex) {
                 MessageBox.Show(ex.Message);
@@ -1262,7 +1262,7 @@ namespace seltalor.Sale
                     //determine ship voucher right
                     if (gVar.gUser.IsAdmin == 1 || gVar.gUser.SbAdd == 1)
                     {
-                        if (intCurStatus != (int)VoucherStatus.Finished)
+                        if (intCurStatus != gConst.STATUS_DONE)
                         {
                             blnHasRight_ShipVoucher = 1;
                         }

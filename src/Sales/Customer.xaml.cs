@@ -206,7 +206,7 @@ namespace seltalor.Sales
                         // commit, so the view never shows deletions that were rolled back.
                         tn.Commit();
                         RefreshGrid(false);
-                        MyClass.sysFun.SetFlagOfCustomer();
+                        MyClass.sysFun.SetFlagOfCustomer(true);
 
                         strMsg = MyClass.gFun.ReadTextFromLanguage("11090") + intDeleteRecords.ToString();
 
@@ -654,9 +654,9 @@ namespace seltalor.Sales
             {
                 strCustomerID = (sender as System.Windows.Controls.Image).Tag.ToString();
 
-                // If the customer is in use, nothing is deleted. IsUsingCustomer is called here
-                // with its default second argument, unlike the batch path.
-                if (MyClass.CSClass.IsUsingCustomer(strCustomerID))
+                // If the customer is in use, nothing is deleted. IsUsingCustomer shows its
+                // message here, unlike the batch path.
+                if (MyClass.CSClass.IsUsingCustomer(strCustomerID, true))
                 {
                     return;
                 }
@@ -679,7 +679,7 @@ namespace seltalor.Sales
                 // point.
                 if (blnRetVal)
                 {
-                    MyClass.sysFun.SetFlagOfCustomer();
+                    MyClass.sysFun.SetFlagOfCustomer(true);
                     DeleteFromDataSet(strCustomerID);
                     ShowCurPage(mintCurPage);
                     System.Windows.MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30018"));

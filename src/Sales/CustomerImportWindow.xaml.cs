@@ -54,7 +54,7 @@ namespace seltalor.Sales
         {
             try
             {
-                ExcelHelper.DownloadExcelTemplate((int)gEnumerator.ExportExcelType.ImportCustomerTemplate);
+                ExcelHelper.DownloadExcelTemplate(gConst.TEMPLATE_IMPORT_CUSTOMER);
             }
             catch (Exception ex)
             {

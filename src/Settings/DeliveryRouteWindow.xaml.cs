@@ -174,7 +174,7 @@ namespace seltalor.Settings
             Boolean blnIsUsed = false;
             try
             {
-                if (MysqlClass.ExistedData("select row_id from customer_supplier_addr where route_id= " + strID + " and owner_id=" + gVar.gstrOwnerID + "  limit 0,1"))
+                if (MysqlClass.ExistedData("select address_id from customer_supplier_addr where route_id= " + strID + " and owner_id=" + gVar.gstrOwnerID + "  limit 0,1"))
                 {
                     blnIsUsed = true;
                 }

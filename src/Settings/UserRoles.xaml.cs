@@ -366,13 +366,13 @@ namespace seltalor.Settings
 
         private void btnAddNew_Click(object sender, RoutedEventArgs e)
         {
-            this.OpenRole(sender, e, (int)FormState.AddNew);
+            this.OpenRole(sender, e, gConst.OP_TYPE_ADD);
         }
 
         private void OpenRole(object sender, RoutedEventArgs e, int intOPType, string strRoleID = null)
         {
             MainWindow mw = (MainWindow)Window.GetWindow(this);
-            mw.OpenTab(sender, e, (int)ToolForm.Frm_Role, intOPType, strRoleID);
+            mw.OpenTab(sender, e, gConst.MSG_ID_ROLE_EDIT, intOPType, strRoleID);
 
             // The grid is reloaded only if the opened form set NeedRefresh_Roles; otherwise the
             // current rows and page are kept.
@@ -395,7 +395,7 @@ namespace seltalor.Settings
                     return;
                 }
 
-                this.OpenRole(sender, e, (int)FormState.Edit, strID);
+                this.OpenRole(sender, e, gConst.OP_TYPE_EDIT, strID);
             }
             catch (Exception ex)
             {
@@ -414,7 +414,7 @@ namespace seltalor.Settings
                     return;
                 }
 
-                this.OpenRole(sender, e, (int)FormState.Preview, strID);
+                this.OpenRole(sender, e, gConst.OP_TYPE_VIEW, strID);
             }
             catch (Exception ex)
             {
@@ -442,11 +442,11 @@ namespace seltalor.Settings
                 // read-only preview otherwise, matching the can_edit rule.
                 if (gVar.gUser.IsAdmin == 1 || gVar.gUser.UserEdit == 1)
                 {
-                    intOPType = (int)FormState.Edit; //允许修改时默认打开编辑界面
+                    intOPType = gConst.OP_TYPE_EDIT; //允许修改时默认打开编辑界面
                 }
                 else
                 {
-                   intOPType= (int)FormState.Preview; //不允许修改时才打开预览界面
+                   intOPType= gConst.OP_TYPE_VIEW; //不允许修改时才打开预览界面
                 }
 
                 OpenRole(sender, e, intOPType, mstrRoleID);
@@ -499,7 +499,7 @@ namespace seltalor.Settings
                         {
                           
 
-                                 this.OpenRole(sender, e, (int)FormState.Edit, id);
+                                 this.OpenRole(sender, e, gConst.OP_TYPE_EDIT, id);
                             
 
 

@@ -167,7 +167,7 @@ namespace seltalor.Settings
                     + "  limit 0,1", MysqlClass.Connection) { CommandTimeout = 100 })
                 {
                     cmd.Parameters.AddWithValue("@category_id", strID);
-                    cmd.Parameters.AddWithValue("@voucher_type_id", Convert.ToInt32(MyEnum.VoucherType.Expenses));
+                    cmd.Parameters.AddWithValue("@voucher_type_id", gConst.DOC_TYPE_EXPENSE);
                     cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     if (cmd.ExecuteScalar() != null)
                     {

@@ -1,0 +1,378 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Data;
+using System.IO;
+using System.Windows;
+using MySql.Data.MySqlClient;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace seltalor.MyClass
+{
+    /// <summary>
+    /// The imports: goods, customers, customer-specific prices and stock counts, read from the
+    /// sheets made from the import templates (their header rows are described with each reader).
+    /// </summary>
+    partial class ExcelHelper
+    {
+        /// <summary>Text of a cell, trimmed; null when the cell is empty.</summary>
+        private static string CellText(Excel.Worksheet oSheet, int intRow, string strColumn)
+        {
+            object oValue = oSheet.Cells[intRow, strColumn].Value2;
+            if (oValue == null)
+                return null;
+            string strValue = oValue.ToString().Trim();
+            return strValue.Length > 0 ? strValue : null;
+        }
+
+        private static string CellText(Excel.Worksheet oSheet, int intRow, int intColumn)
+        {
+            return CellText(oSheet, intRow, NumberToExcelColLetter(intColumn));
+        }
+
+        /// <summary>Opens the file and gives its first sheet.</summary>
+        private static Excel.Worksheet OpenFirstSheet(string strFilePath, out Excel.Application oXL, out Excel.Workbook oWB)
+        {
+            oXL = new Excel.Application();
+            oXL.Application.DisplayAlerts = false;
+            oWB = oXL.Workbooks.Open(strFilePath);
+            return (Excel.Worksheet)oWB.Worksheets.get_Item(1);
+        }
+
+        /// <summary>The valid warehouses of the owner, in the order of their columns in the goods sheets.</summary>
+        public static void LoadWarehouseToCol(ref ObservableCollection<WarehouseClass> colWarehouse)
+        {
+            try
+            {
+                DataTable dt = QueryTable("select warehouse_id, warehouse_name from warehouse where is_valid=1 and owner_id=@owner_id order by warehouse_id",
+                    new MySqlParameter("@owner_id", gVar.gstrOwnerID));
+                foreach (DataRow dr in dt.Rows)
+                {
+                    WarehouseClass oWarehouse = new WarehouseClass();
+                    oWarehouse.WarehouseID = dr["warehouse_id"].ToString();
+                    oWarehouse.WarehouseName = dr["warehouse_name"].ToString();
+                    colWarehouse.Add(oWarehouse);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The file name proposed for a downloaded import template: the template's name without
+        /// its extension (the caller adds the time and ".xlsx").
+        /// </summary>
+        public static string GetSaveNameForImportTemplate(int intTemplateImportTypeID)
+        {
+            string strName = GetImportTemplateName(intTemplateImportTypeID);
+            if (strName == null)
+                return null;
+            return Path.GetFileNameWithoutExtension(strName);
+        }
+
+        /// <summary>
+        /// Reads the goods sheet made from the goods import template: captions on row
+        /// ROW_NO_TITLE_GOODS_IMPORT (4), one goods per row below it until a row without code and
+        /// name, in the COLUMN_*_GOODS_IMPORT columns; from column
+        /// COLUMN_START_NO_INITIAL_DATA_GOODS_IMPORT on, a quantity and a cost column per
+        /// warehouse (LoadWarehouseToCol order). Null when the file cannot be read.
+        /// </summary>
+        public static ObservableCollection<GoodsExcel> ImportGoodsFromExcel(string strFilePath)
+        {
+            Excel.Application oXL = null;
+            Excel.Workbook oWB = null;
+            Excel.Worksheet oSheet = null;
+            ObservableCollection<GoodsExcel> colGoods = null;
+            try
+            {
+                ObservableCollection<WarehouseClass> colWarehouse = new ObservableCollection<WarehouseClass>();
+                LoadWarehouseToCol(ref colWarehouse);
+                oSheet = OpenFirstSheet(strFilePath, out oXL, out oWB);
+                colGoods = new ObservableCollection<GoodsExcel>();
+                int intLastRow = oSheet.UsedRange.Row + oSheet.UsedRange.Rows.Count - 1;
+                for (int intRow = ROW_NO_TITLE_GOODS_IMPORT + 1; intRow <= intLastRow; intRow++)
+                {
+                    if (gVar.gblnNeedToCancelImportGoods)
+                        break;
+                    GoodsExcel oGoods = new GoodsExcel();
+                    oGoods.GoodsCode = CellText(oSheet, intRow, COLUMN_GOODS_CODE_GOODS_IMPORT);
+                    oGoods.GoodsName = CellText(oSheet, intRow, COLUMN_GOODS_NAME_GOODS_IMPORT);
+                    if (oGoods.GoodsCode == null && oGoods.GoodsName == null)
+                        break;
+                    oGoods.Barcode = CellText(oSheet, intRow, COLUMN_BARCODE_GOODS_IMPORT);
+                    oGoods.CategoryName = CellText(oSheet, intRow, COLUMN_CATEGORY_GOODS_IMPORT);
+                    oGoods.BrandID = null;
+                    oGoods.Model = CellText(oSheet, intRow, COLUMN_MODEL_GOODS_IMPORT);
+                    oGoods.Spec = CellText(oSheet, intRow, COLUMN_SPEC_GOODS_IMPORT);
+                    oGoods.SpecName1 = CellText(oSheet, intRow, COLUMN_MULTI_SPEC1_GOODS_IMPORT);
+                    oGoods.SpecName2 = CellText(oSheet, intRow, COLUMN_MULTI_SPEC2_GOODS_IMPORT);
+                    oGoods.SpecName3 = CellText(oSheet, intRow, COLUMN_MULTI_SPEC3_GOODS_IMPORT);
+                    oGoods.IsMultiSpec = (oGoods.SpecName1 != null || oGoods.SpecName2 != null || oGoods.SpecName3 != null) ? "1" : "0";
+                    oGoods.SmallUnitName = CellText(oSheet, intRow, COLUMN_SMALL_UNIT_GOODS_IMPORT);
+                    oGoods.BigUnitName = CellText(oSheet, intRow, COLUMN_BIG_UNIT_GOODS_IMPORT);
+                    oGoods.ConversionRate = CellText(oSheet, intRow, COLUMN_CONVERSION_RATE_GOODS_IMPORT);
+                    oGoods.EnabledDoubleUnits = (oGoods.BigUnitName != null && oGoods.ConversionRate != null) ? "1" : "0";
+                    oGoods.PurchasingPrice = CellText(oSheet, intRow, COLUMN_PURCHASING_PRICE_GOODS_IMPORT);
+                    oGoods.RetailPrice = CellText(oSheet, intRow, COLUMN_RETAIL_PRICE_GOODS_IMPORT);
+                    oGoods.WholesalePrice = CellText(oSheet, intRow, COLUMN_WHOLESALE_PRICE_GOODS_IMPORT);
+                    oGoods.PurchasingPriceOfBigUnit = CellText(oSheet, intRow, COLUMN_PURCHASING_PRICE_BIG_UNIT_GOODS_IMPORT);
+                    oGoods.RetailPriceOfBigUnit = CellText(oSheet, intRow, COLUMN_RETAIL_PRICE_BIG_UNIT_GOODS_IMPORT);
+                    oGoods.WholesalePriceOfBigUnit = CellText(oSheet, intRow, COLUMN_WHOLESALE_PRICE_BIG_UNIT_GOODS_IMPORT);
+                    oGoods.ProductionPlace = CellText(oSheet, intRow, COLUMN_PRODUCTION_PLACE_GOODS_IMPORT);
+                    oGoods.Grade = CellText(oSheet, intRow, COLUMN_GRADE_GOODS_IMPORT);
+                    oGoods.Remark = CellText(oSheet, intRow, COLUMN_REMARK_GOODS_IMPORT);
+                    oGoods.UDF1 = CellText(oSheet, intRow, COLUMN_UDF1_GOODS_IMPORT);
+                    oGoods.UDF2 = CellText(oSheet, intRow, COLUMN_UDF2_GOODS_IMPORT);
+                    oGoods.UDF3 = CellText(oSheet, intRow, COLUMN_UDF3_GOODS_IMPORT);
+                    oGoods.UDF4 = CellText(oSheet, intRow, COLUMN_UDF4_GOODS_IMPORT);
+                    oGoods.UDF5 = CellText(oSheet, intRow, COLUMN_UDF5_GOODS_IMPORT);
+
+                    oGoods.InitialData = new ObservableCollection<GoodsInitialExcel>();
+                    int intColumn = COLUMN_START_NO_INITIAL_DATA_GOODS_IMPORT;
+                    foreach (WarehouseClass oWarehouse in colWarehouse)
+                    {
+                        string strQty = CellText(oSheet, intRow, intColumn);
+                        if (strQty != null)
+                        {
+                            GoodsInitialExcel oInitial = new GoodsInitialExcel();
+                            oInitial.WarehouseID = oWarehouse.WarehouseID;
+                            oInitial.InitialQTY = strQty;
+                            oInitial.InitialCost = CellText(oSheet, intRow, intColumn + 1) ?? "0";
+                            oGoods.InitialData.Add(oInitial);
+                        }
+                        intColumn += 2;
+                    }
+                    colGoods.Add(oGoods);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                colGoods = null;
+            }
+            finally
+            {
+                KillExcel(oXL, oWB, oSheet);
+            }
+            return colGoods;
+        }
+
+        /// <summary>
+        /// Reads the stock count sheet made from import_inventory_adjustment.xlsx: captions on
+        /// row 4, from row 5 the goods code in column B and the counted quantity in column I.
+        /// Rows without a goods code are skipped. Null when the file cannot be read.
+        /// </summary>
+        public static ObservableCollection<InventoryAdjustmentExcel> ImportInventoryAdjustmentFromExcel(string strFileName)
+        {
+            Excel.Application oXL = null;
+            Excel.Workbook oWB = null;
+            Excel.Worksheet oSheet = null;
+            ObservableCollection<InventoryAdjustmentExcel> colGoods = null;
+            try
+            {
+                oSheet = OpenFirstSheet(strFileName, out oXL, out oWB);
+                colGoods = new ObservableCollection<InventoryAdjustmentExcel>();
+                int intLastRow = oSheet.UsedRange.Row + oSheet.UsedRange.Rows.Count - 1;
+                for (int intRow = 5; intRow <= intLastRow; intRow++)
+                {
+                    if (gVar.gblnNeedToCancelImportInventoryAdjustment)
+                        break;
+                    string strGoodsCode = CellText(oSheet, intRow, "B");
+                    if (strGoodsCode == null)
+                        continue;
+                    InventoryAdjustmentExcel oGoods = new InventoryAdjustmentExcel();
+                    oGoods.GoodsCode = strGoodsCode;
+                    oGoods.ActualQty = CellText(oSheet, intRow, "I") ?? "0";
+                    colGoods.Add(oGoods);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                colGoods = null;
+            }
+            finally
+            {
+                KillExcel(oXL, oWB, oSheet);
+            }
+            return colGoods;
+        }
+
+        /// <summary>
+        /// Adds the customers of the customer import sheet (captions on row 8, one customer per
+        /// row from row 9): A code, B name, C contact, D mobile, E tel, F exchange rate to the
+        /// primary currency, G category, H address, I email, J description, K initial due. A code
+        /// or name already used is skipped. Rows stop at the first without code and name, or when
+        /// the import is cancelled. False when nothing could be read.
+        /// </summary>
+        public static bool ImportCustomer(string strFilePath)
+        {
+            return ImportCustomerSupplier(strFilePath, true);
+        }
+
+        /// <summary>
+        /// Adds the suppliers of the supplier import sheet, laid out as the customer sheet but with
+        /// E exchange rate, F category and G tel.
+        /// </summary>
+        public static bool ImportSupplier(string strFilePath)
+        {
+            return ImportCustomerSupplier(strFilePath, false);
+        }
+
+        private static bool ImportCustomerSupplier(string strFilePath, bool blnIsCustomer)
+        {
+            Excel.Application oXL = null;
+            Excel.Workbook oWB = null;
+            Excel.Worksheet oSheet = null;
+            int intAdded = 0;
+            int intType = blnIsCustomer ? gConst.TYPE_CUSTOMER : gConst.TYPE_SUPPLIER;
+            string strTelColumn = blnIsCustomer ? "E" : "G";
+            string strExRateColumn = blnIsCustomer ? "F" : "E";
+            string strCategoryColumn = blnIsCustomer ? "G" : "F";
+            try
+            {
+                oSheet = OpenFirstSheet(strFilePath, out oXL, out oWB);
+                int intLastRow = oSheet.UsedRange.Row + oSheet.UsedRange.Rows.Count - 1;
+                for (int intRow = 9; intRow <= intLastRow; intRow++)
+                {
+                    if (blnIsCustomer ? gVar.gblnNeedToCancelImportCustomer : gVar.gblnNeedToCancelImportSupplier)
+                        break;
+                    string strCode = CellText(oSheet, intRow, "A");
+                    string strName = CellText(oSheet, intRow, "B");
+                    if (strCode == null && strName == null)
+                        break;
+                    if (strCode == null || strName == null)
+                        continue;
+                    if (FirstRow(QueryTable("select row_id from customer_supplier where owner_id=@owner_id and type=@type and (cs_code=@code or cs_name=@name)",
+                        new MySqlParameter("@owner_id", gVar.gstrOwnerID), new MySqlParameter("@type", intType),
+                        new MySqlParameter("@code", strCode), new MySqlParameter("@name", strName))) != null)
+                        continue;
+
+                    decimal decExRate, decInitialDue;
+                    if (!decimal.TryParse(CellText(oSheet, intRow, strExRateColumn), out decExRate)) decExRate = 1;
+                    if (!decimal.TryParse(CellText(oSheet, intRow, "K"), out decInitialDue)) decInitialDue = 0;
+                    string strCategory = CellText(oSheet, intRow, strCategoryColumn);
+                    DataRow drCategory = strCategory == null ? null : FirstRow(QueryTable("select category_id from " + (blnIsCustomer ? "customer_category" : "supplier_category") +
+                        " where category_name=@name and owner_id=@owner_id", new MySqlParameter("@name", strCategory), new MySqlParameter("@owner_id", gVar.gstrOwnerID)));
+
+                    MySqlCommand cmd = new MySqlCommand("insert into customer_supplier(owner_id,cs_code,cs_name,status_id,type," + (blnIsCustomer ? "category_id" : "supplier_category_id") +
+                        ",description,initial_due,initial_ex_rate,currency_id,created_by) " +
+                        "values(@owner_id,@code,@name,1,@type,@category_id,@desc,@initial_due,@ex_rate,@currency_id,@created_by)", MysqlClass.Connection);
+                    cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
+                    cmd.Parameters.AddWithValue("@code", strCode);
+                    cmd.Parameters.AddWithValue("@name", strName);
+                    cmd.Parameters.AddWithValue("@type", intType);
+                    cmd.Parameters.AddWithValue("@category_id", drCategory == null ? (object)(-1) : drCategory["category_id"]);
+                    cmd.Parameters.AddWithValue("@desc", CellText(oSheet, intRow, "J") ?? "");
+                    cmd.Parameters.AddWithValue("@initial_due", decInitialDue);
+                    cmd.Parameters.AddWithValue("@ex_rate", decExRate);
+                    cmd.Parameters.AddWithValue("@currency_id", gVar.PrimaryCurrency.CurrencyID);
+                    cmd.Parameters.AddWithValue("@created_by", gVar.gUser.UserID);
+                    cmd.ExecuteNonQuery();
+                    long lngCSID = cmd.LastInsertedId;
+
+                    MySqlCommand cmdAddr = new MySqlCommand("insert into customer_supplier_addr(owner_id,customer_supplier_id,contact,mobile,tel,address,email,is_default) " +
+                        "values(@owner_id,@cs_id,@contact,@mobile,@tel,@address,@email,1)", MysqlClass.Connection);
+                    cmdAddr.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
+                    cmdAddr.Parameters.AddWithValue("@cs_id", lngCSID);
+                    cmdAddr.Parameters.AddWithValue("@contact", CellText(oSheet, intRow, "C") ?? "");
+                    cmdAddr.Parameters.AddWithValue("@mobile", CellText(oSheet, intRow, "D") ?? "");
+                    cmdAddr.Parameters.AddWithValue("@tel", CellText(oSheet, intRow, strTelColumn) ?? "");
+                    cmdAddr.Parameters.AddWithValue("@address", CellText(oSheet, intRow, "H") ?? "");
+                    cmdAddr.Parameters.AddWithValue("@email", CellText(oSheet, intRow, "I") ?? "");
+                    cmdAddr.ExecuteNonQuery();
+                    intAdded++;
+                }
+                MessageBox.Show(gFun.ReadTextFromLanguage("11843") + intAdded.ToString());
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return false;
+            }
+            finally
+            {
+                KillExcel(oXL, oWB, oSheet);
+                MysqlClass.CloseCnn();
+            }
+        }
+
+        /// <summary>
+        /// Stores the customer-specific prices of the import sheet (captions on row 3, one price
+        /// per row from row 4): A customer code, B goods code, C unit name, D price. The price is
+        /// the big-unit price when C names the goods' big unit, else the small-unit price; an
+        /// existing price of the customer for the goods is updated. Rows whose customer or goods
+        /// is not found are skipped. False when nothing could be read.
+        /// </summary>
+        public static bool ImportPP(string strFilePath)
+        {
+            Excel.Application oXL = null;
+            Excel.Workbook oWB = null;
+            Excel.Worksheet oSheet = null;
+            int intSaved = 0;
+            try
+            {
+                oSheet = OpenFirstSheet(strFilePath, out oXL, out oWB);
+                int intLastRow = oSheet.UsedRange.Row + oSheet.UsedRange.Rows.Count - 1;
+                for (int intRow = 4; intRow <= intLastRow; intRow++)
+                {
+                    string strCustomerCode = CellText(oSheet, intRow, "A");
+                    string strGoodsCode = CellText(oSheet, intRow, "B");
+                    string strUnit = CellText(oSheet, intRow, "C");
+                    decimal decPrice;
+                    if (strCustomerCode == null || strGoodsCode == null || !decimal.TryParse(CellText(oSheet, intRow, "D"), out decPrice))
+                        continue;
+                    DataRow drCustomer = FirstRow(QueryTable("select row_id from customer_supplier where cs_code=@code and type=@type and owner_id=@owner_id",
+                        new MySqlParameter("@code", strCustomerCode), new MySqlParameter("@type", gConst.TYPE_CUSTOMER),
+                        new MySqlParameter("@owner_id", gVar.gstrOwnerID)));
+                    DataRow drGoods = FirstRow(QueryTable("select goods.goods_id, goods.small_unit_id, goods.big_unit_id, unit_b.unit_name as big_unit_name " +
+                        "from goods left join unit as unit_b on unit_b.unit_id=goods.big_unit_id where goods.goods_code=@code and goods.owner_id=@owner_id",
+                        new MySqlParameter("@code", strGoodsCode), new MySqlParameter("@owner_id", gVar.gstrOwnerID)));
+                    if (drCustomer == null || drGoods == null)
+                        continue;
+                    bool blnBigUnit = strUnit != null && strUnit == drGoods["big_unit_name"].ToString();
+
+                    DataRow drExisting = FirstRow(QueryTable("select row_id from customer_exclusive_price where customer_id=@customer_id and goods_id=@goods_id and owner_id=@owner_id",
+                        new MySqlParameter("@customer_id", drCustomer["row_id"]), new MySqlParameter("@goods_id", drGoods["goods_id"]),
+                        new MySqlParameter("@owner_id", gVar.gstrOwnerID)));
+                    MySqlCommand cmd;
+                    if (drExisting == null)
+                    {
+                        cmd = new MySqlCommand("insert into customer_exclusive_price(owner_id,customer_id,goods_id,small_unit_id,big_unit_id," +
+                            (blnBigUnit ? "exclusive_price_big_unit" : "exclusive_price_small_unit") + ",created_by) " +
+                            "values(@owner_id,@customer_id,@goods_id,@small_unit_id,@big_unit_id,@price,@user_id)", MysqlClass.Connection);
+                    }
+                    else
+                    {
+                        cmd = new MySqlCommand("update customer_exclusive_price set " + (blnBigUnit ? "exclusive_price_big_unit" : "exclusive_price_small_unit") +
+                            "=@price, small_unit_id=@small_unit_id, big_unit_id=@big_unit_id, modified_by=@user_id, modified_datetime=now() where row_id=@row_id", MysqlClass.Connection);
+                        cmd.Parameters.AddWithValue("@row_id", drExisting["row_id"]);
+                    }
+                    cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
+                    cmd.Parameters.AddWithValue("@customer_id", drCustomer["row_id"]);
+                    cmd.Parameters.AddWithValue("@goods_id", drGoods["goods_id"]);
+                    cmd.Parameters.AddWithValue("@small_unit_id", drGoods["small_unit_id"]);
+                    cmd.Parameters.AddWithValue("@big_unit_id", drGoods["big_unit_id"]);
+                    cmd.Parameters.AddWithValue("@price", decPrice);
+                    cmd.Parameters.AddWithValue("@user_id", gVar.gUser.UserID);
+                    cmd.ExecuteNonQuery();
+                    intSaved++;
+                }
+                MessageBox.Show(gFun.ReadTextFromLanguage("11843") + intSaved.ToString());
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return false;
+            }
+            finally
+            {
+                KillExcel(oXL, oWB, oSheet);
+                MysqlClass.CloseCnn();
+            }
+        }
+    }
+}
