@@ -738,7 +738,7 @@ namespace seltalor
                         blnIsNewWindow = true;
                         blnIsNew = false;
                         // blnIsAdd is false for the sale id and true for the return id. It is
-                        // passed to SaleBill.ReceiveData as its third argument and chooses which
+                        // passed to Invoice.ReceiveData as its third argument and chooses which
                         // title set is used.
                         if (mintHandlerMsgID == gConst.MSG_ID_SB)
                         {
@@ -821,7 +821,7 @@ namespace seltalor
                             }
                         }
 
-                        // A new SaleBill is built whenever there is no match, including inside a
+                        // A new Invoice is built whenever there is no match, including inside a
                         // reused tab, and it replaces that tab's content.
                         if (blnIsNewWindow)
                         {
@@ -1127,8 +1127,8 @@ namespace seltalor
                         e.Handled = true;
                         break;
                     // Same pattern as the sale bill: the purchase id and the purchase-return id
-                    // share the PI form, blnIsAdd is true for the return id, and each variant
-                    // keeps its own static op type and ID.
+                    // share the PurchaseReceipt form, blnIsAdd is true for the return id, and each variant
+                    // keeps its own tab, matched by the open form's op type and ID.
                     case gConst.MSG_ID_PURCHASE_RECEIPT:        // purchase
                     case gConst.MSG_ID_PURCHASE_RETURN:        // return
                         blnIsNewWindow = true;

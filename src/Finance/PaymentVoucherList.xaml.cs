@@ -346,7 +346,7 @@ namespace seltalor.Finance
                 + gFun.SngQuote(gFun.ReadTextFromLanguage("20504"))
                 + " when payment_bill.from_doc_type=" + ((int)MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT).ToString() + " then "
                 + gFun.SngQuote(gFun.ReadTextFromLanguage("20506"))
-                + " when payment_bill.from_doc_type=" + ((int)MyClass.gConst.DOC_TYPE_EXPENSE).ToString() + " then "
+                + " when payment_bill.from_doc_type=" + ((int)MyClass.gConst.DOC_TYPE_PR).ToString() + " then "
                 + gFun.SngQuote(gFun.ReadTextFromLanguage("20508"))
                 + " else " + gFun.SngQuote("")
                 + " end ) as source_from"

@@ -514,6 +514,14 @@ namespace seltalor.GoodsFolder
         /// when only the page changes, so the stored total is reused and the count query is
         /// skipped. The wait cursor is always reset in finally.
         /// </summary>
+        /// <summary>
+        /// Progress of the goods export (NPOIClass.ExportGoods), 0 to 100.
+        /// </summary>
+        public void ShowProgressBar(double dblProgress)
+        {
+            this.Dispatcher.Invoke(new Action(() => progressBar.Value = dblProgress));
+        }
+
         public void RefreshDatagrid(bool blnNeedCloseCnn = true, bool blnNeedGetTotalRec = true)
         {
             Mouse.OverrideCursor = Cursors.Wait;

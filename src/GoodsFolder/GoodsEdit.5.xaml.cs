@@ -95,7 +95,8 @@ namespace seltalor.GoodsFolder
                     MysqlClass.CloseCnn();
                 }
 
-                MySqlCommand comm = new MySqlCommand("select goods.*,goods_pic.big_pic from goods left join goods_pic on goods_pic.goods_id=goods.goods_id"
+                MySqlCommand comm = new MySqlCommand("select goods.*,goods_pic.big_pic,goods_category.category_name from goods left join goods_pic on goods_pic.goods_id=goods.goods_id"
+                    + " left join goods_category on goods_category.category_id=goods.category_id"
                     + " where goods.goods_id=@goods_id and goods.owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = 100 };
                 comm.Parameters.AddWithValue("@goods_id", strGoodsID);
                 comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
@@ -144,6 +145,8 @@ namespace seltalor.GoodsFolder
                 txtMaxStock.Text = DBText(rd["max_stock"]);
                 txtRemark.Text = DBText(rd["remark"]);
                 mstrCurCategoryID = DBText(rd["category_id"]);
+                mstrCurCategoryName = DBText(rd["category_name"]);
+                txtCategory.Text = mstrCurCategoryName;
 
                 if (!(rd["big_pic"] is DBNull))
                 {
@@ -495,6 +498,64 @@ namespace seltalor.GoodsFolder
             }
         }
 
+        /// <summary>
+        /// Picks the picture of a single-spec item; btnSave reads the file named in imgPic.Tag.
+        /// </summary>
+        private void imgPic_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            try
+            {
+                if (mintOPType == 3)
+                {
+                    return;
+                }
+
+                Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
+                dlg.Filter = "图片|*.jpg;*.jpeg;*.png";
+                if (dlg.ShowDialog() == true)
+                {
+                    System.Windows.Media.Imaging.BitmapImage bitmapImage = new System.Windows.Media.Imaging.BitmapImage();
+                    bitmapImage.BeginInit();
+                    bitmapImage.UriSource = new Uri(dlg.FileName);
+                    bitmapImage.DecodePixelWidth = 120;
+                    bitmapImage.EndInit();
+                    imgPic.Source = bitmapImage;
+                    imgPic.Tag = dlg.FileName;
+                    imgRemovePic.Visibility = Visibility.Visible;
+                    mblnNeedToSavePicSingleSpec = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Picks the goods category; the choice comes back through gVar and FeedbackGoodsCategory.
+        /// </summary>
+        private void btnSelectCategory_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                gVar.CategoryName = null;
+                CategoryWindow oWin = new CategoryWindow();
+                oWin.Owner = Window.GetWindow(this);
+                oWin.ReceiveData(gConst.MSG_ID_GOODS_EDIT);
+                oWin.ShowDialog();
+
+                if (gVar.CategoryName != null)
+                {
+                    FeedbackGoodsCategory(gVar.CategoryID, gVar.CategoryName, gVar.CategoryLevel);
+                    txtCategory.Text = mstrCurCategoryName;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
         private void chkEnabledTwoUnits_Click(object sender, RoutedEventArgs e)
         {
             SetVisibleForSpecAndUnit();
@@ -508,6 +569,12 @@ namespace seltalor.GoodsFolder
         {
             try
             {
+                // A new item starts as single spec.
+                if (rdobtnMultiSpec.IsChecked != true && rdobtnSingleSpec.IsChecked != true)
+                {
+                    rdobtnSingleSpec.IsChecked = true;
+                }
+
                 bool blnMulti = rdobtnMultiSpec.IsChecked == true;
                 bool blnTwoUnits = chkEnabledTwoUnits.IsChecked == true;
                 Visibility visSingle = blnMulti ? Visibility.Collapsed : Visibility.Visible;
@@ -557,6 +624,7 @@ namespace seltalor.GoodsFolder
                     || (mintOPType == 1 && gVar.gUser.GoodsAdd == 1)
                     || (mintOPType == 2 && gVar.gUser.GoodsEdit == 1);
                 btnSave.Visibility = (mintOPType != 3 && blnCanSave) ? Visibility.Visible : Visibility.Collapsed;
+                btnSelectCategory.IsEnabled = mintOPType != 3;
                 grdSpecs.IsReadOnly = mintOPType == 3;
                 grdInitialDataSingleSpec.IsReadOnly = mintOPType == 3;
             }
@@ -598,7 +666,7 @@ namespace seltalor.GoodsFolder
 
                 foreach (string strID in lstRemoved)
                 {
-                    foreach (string strTable in new string[] { "goods_initial", "goods_pic", "goods" })
+                    foreach (string strTable in new string[] { "goods_initial", "goods_pic", "goods_detail", "goods_batch_no", "goods_inventory_alert", "customer_exclusive_price", "goods" })
                     {
                         MySqlCommand comm = new MySqlCommand("delete from " + strTable + " where goods_id=@goods_id and owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = 100 };
                         comm.Parameters.AddWithValue("@goods_id", strID);

@@ -535,7 +535,7 @@ namespace seltalor.Inventory
                     intRow = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
                 }
 
-                flag = sysFun.AddItemToListFromDB(356, mcolGoodsChose, strGoodsID, ref mintSN, null, gVar.PrimaryCurrency, grd, null, chkShowInventory.IsChecked == (true), blnNeedSmallUnit: false, blnIsFromPopup, intRow, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1);
+                flag = sysFun.AddItemToListFromDB(356, mcolGoodsChose, strGoodsID, ref mintSN, null, gVar.PrimaryCurrency, grd, null, chkShowInventory.IsChecked == (true), false, blnIsFromPopup, intRow, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1);
                 txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
                 sysFun.UpdateAllRowNo(mcolGoodsChose);
                 UpdateTotalQty();
@@ -650,7 +650,7 @@ namespace seltalor.Inventory
                 {
                     txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
                     sysFun.UpdateAllRowNo(mcolGoodsChose);
-                    sysFun.DatagridScrollIntoRow(grd, mcolGoodsChose.Count - 1, goalAsTotalRows: false);
+                    sysFun.DatagridScrollIntoRow(grd, mcolGoodsChose.Count - 1, false);
                 }
 
                 result = true;
@@ -833,7 +833,7 @@ namespace seltalor.Inventory
                     {
                         if (mcolGoodsChose[j].GoodsID != null && mcolGoodsChose[j].SN.Equals(value))
                         {
-                            InventoryClass.ReadInventoryForChoseGoods(mcolGoodsChose[j], blnNeedCloseCnn: true);
+                            InventoryClass.ReadInventoryForChoseGoods(mcolGoodsChose[j], true);
                             break;
                         }
                     }
@@ -1161,7 +1161,7 @@ namespace seltalor.Inventory
                     mstrID = strID;
                     chkShowInventory.IsChecked = false;
                     LoadBaseInfo(mstrID, blnNeedCloseCnn: false);
-                    sysFun.LoadDocDetailsFromDB(356, mintOPType, ref mintSN, strID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, blnNeedIncSortIDOfGrd: false, blnNeedAddEmptyRowIfEmptyDS: false);
+                    sysFun.LoadDocDetailsFromDB(356, mintOPType, ref mintSN, strID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
                     UpdateTotalQty();
                     if (mintOPType == 2)
                     {
@@ -1314,7 +1314,7 @@ namespace seltalor.Inventory
                             // A batch number is resolved to a batch ID, which is created if
                             // needed, together with its expiration date. A null ID aborts the
                             // whole save.
-                            empty2 = sysFun.InsertAndGetBatchID(mcolGoodsChose[num2].GoodsID, text4, blnHaveExpirationDate: true, expirationDate, mcolGoodsChose[num2].DisplayedExpirationDate);
+                            empty2 = sysFun.InsertAndGetBatchID(mcolGoodsChose[num2].GoodsID, text4, true, expirationDate, mcolGoodsChose[num2].DisplayedExpirationDate);
                             if (empty2 == null)
                             {
                                 return -1;
@@ -1879,7 +1879,7 @@ namespace seltalor.Inventory
                 // to bound collection items. The flag is cleared there once the read has finished.
                 ThreadDelegateReadInventory threadDelegateReadInventory = delegate
                 {
-                    InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChose, blnNeedCloseCnn: false);
+                    InventoryClass.ReadAllInventoryForChoseGoods(mcolGoodsChose, false);
                     mblnIsThreadRunningReadInventory = false;
                 };
                 base.Dispatcher.BeginInvoke(DispatcherPriority.Normal, threadDelegateReadInventory);
@@ -2193,7 +2193,7 @@ namespace seltalor.Inventory
                 if (mintOPType == 1)
                 {
                     // The restricted-quantity check only applies to new vouchers. Edits skip it.
-                    if (sysFun.IsOverRestrictedQtyOfVoucher("internal_stockout", dateVoucher.SelectedDate.Value, blnIgnore: true))
+                    if (sysFun.IsOverRestrictedQtyOfVoucher("internal_stockout", dateVoucher.SelectedDate.Value, true))
                     {
                         return false;
                     }
@@ -2225,7 +2225,7 @@ namespace seltalor.Inventory
                 flag2 = true;
                 if (mintOPType == 1)
                 {
-                    text5 = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, 15, blnNeedCloseCnn: false);
+                    text5 = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, 15, false);
                     if (text5 == null || text5.Length <= 0)
                     {
                         return false;
@@ -2255,7 +2255,7 @@ namespace seltalor.Inventory
 
                 // The inventory-exceeded check runs after the detail rows have been written inside
                 // the transaction. Refusing here still discards them through rollback.
-                if (!sysFun.CanContinueIfExceedInventory(mcolGoodsChose, blnIsOUTDoc: true))
+                if (!sysFun.CanContinueIfExceedInventory(mcolGoodsChose, true))
                 {
                     return false;
                 }
@@ -2315,7 +2315,7 @@ namespace seltalor.Inventory
                                     // IDs so a later save updates them instead of inserting again.
                                     if (SalesClass.ExistNullRowIDOfDocDetail(mcolGoodsChose))
                                     {
-                                        sysFun.LoadDocDetailsFromDB(356, mintOPType, ref mintSN, mstrID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, blnNeedIncSortIDOfGrd: false, blnNeedAddEmptyRowIfEmptyDS: false);
+                                        sysFun.LoadDocDetailsFromDB(356, mintOPType, ref mintSN, mstrID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
                                     }
 
                                     if (chkShowInventory.IsChecked == (true))
@@ -2367,7 +2367,7 @@ namespace seltalor.Inventory
                 mtxtCurGoodsName = sender as TextBox;
                 string strSN = (sender as TextBox).Tag.ToString();
                 int indexOfmcolGoods = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, strSN);
-                GridClass.SearchTextBox_TextChanged(sender as TextBox, grd, indexOfmcolGoods, popSearchGoods, lsvSearchGoods, spResult, txtCurPage, txtTotalPage, txtTotalRecords, blnShowCurRow: true);
+                GridClass.SearchTextBox_TextChanged(sender as TextBox, grd, indexOfmcolGoods, popSearchGoods, lsvSearchGoods, spResult, txtCurPage, txtTotalPage, txtTotalRecords, true);
             }
             catch (Exception ex)
             {
@@ -2419,7 +2419,7 @@ namespace seltalor.Inventory
         private void txtGoodsName_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             int indexOfmcolGoods = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, (sender as TextBox).Tag.ToString());
-            GridClass.HandletxtGoodsNamePreviewDown(sender, e, grd, indexOfmcolGoods, popSearchGoods, lsvSearchGoods, spResult, txtCurPage, txtTotalPage, txtTotalRecords, blnIsRemovePopup: true);
+            GridClass.HandletxtGoodsNamePreviewDown(sender, e, grd, indexOfmcolGoods, popSearchGoods, lsvSearchGoods, spResult, txtCurPage, txtTotalPage, txtTotalRecords, true);
         }
 
         private void txtGoodsName_GotFocus(object sender, RoutedEventArgs e)
@@ -2494,7 +2494,7 @@ namespace seltalor.Inventory
                 else
                 {
                     popSearchGoods.IsOpen = true;
-                    GridClass.ListViewScrollIntoRow(lsvSearchGoods, 0, blnIsUsingDispatcherInvoke: true);
+                    GridClass.ListViewScrollIntoRow(lsvSearchGoods, 0, true);
                 }
             }
             catch (Exception ex)

@@ -21,6 +21,29 @@ namespace seltalor.MyClass
 
         public bool IsVisibleDeleteBtn { get; set; }
 
+        public int SN { get; set; }
+
+        public string Fax { get; set; }
+
+        public string RouteID { get; set; }
+
+        private bool mblnIsDefault;
+        /// <summary>
+        /// Notifies, so the default radio button of the other rows follows when code changes it.
+        /// </summary>
+        public bool IsDefault
+        {
+            get { return mblnIsDefault; }
+            set
+            {
+                mblnIsDefault = value;
+                if (this.PropertyChanged != null)
+                {
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("IsDefault"));
+                }
+            }
+        }
+
 
         public string Contact
         {

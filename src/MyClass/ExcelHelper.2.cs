@@ -188,7 +188,7 @@ namespace seltalor.MyClass
                 File.Copy(strLocalTemplateFolder, strBackupFolder, true);
 
                 //open excel
-                xlApp = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+                xlApp = new Microsoft.Office.Interop.Excel.Application();
 
                 // Alerts are off so Excel raises no prompts while this instance opens the
                 // workbook.

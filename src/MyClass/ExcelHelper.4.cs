@@ -259,10 +259,9 @@ namespace seltalor.MyClass
                 // A null name means the id was unknown and the message has already been shown.
                 if (strTemplateName == null) return;
                 //启动Excel进程
-                oExcel = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+                oExcel = new Microsoft.Office.Interop.Excel.Application();
                 //设置整个程序不显示警告信息
                 oExcel.Application.DisplayAlerts = false;
-                //do not create object using: = new Microsoft.Office.Interop.Excel.Application();
 
                 object oMissing = System.Reflection.Missing.Value;
 

@@ -73,8 +73,8 @@ namespace seltalor.MyClass
 
         /// <summary>
         /// Reads the goods sheet made from the goods import template: captions on row
-        /// ROW_NO_TITLE_GOODS_IMPORT (4), one goods per row below it until a row without code and
-        /// name, in the COLUMN_*_GOODS_IMPORT columns; from column
+        /// ROW_NO_TITLE_GOODS_IMPORT (4), one goods per row below it in the COLUMN_*_GOODS_IMPORT
+        /// columns (rows without code and name are skipped); from column
         /// COLUMN_START_NO_INITIAL_DATA_GOODS_IMPORT on, a quantity and a cost column per
         /// warehouse (LoadWarehouseToCol order). Null when the file cannot be read.
         /// </summary>
@@ -99,7 +99,7 @@ namespace seltalor.MyClass
                     oGoods.GoodsCode = CellText(oSheet, intRow, COLUMN_GOODS_CODE_GOODS_IMPORT);
                     oGoods.GoodsName = CellText(oSheet, intRow, COLUMN_GOODS_NAME_GOODS_IMPORT);
                     if (oGoods.GoodsCode == null && oGoods.GoodsName == null)
-                        break;
+                        continue;
                     oGoods.Barcode = CellText(oSheet, intRow, COLUMN_BARCODE_GOODS_IMPORT);
                     oGoods.CategoryName = CellText(oSheet, intRow, COLUMN_CATEGORY_GOODS_IMPORT);
                     oGoods.BrandID = null;
@@ -200,11 +200,12 @@ namespace seltalor.MyClass
         }
 
         /// <summary>
-        /// Adds the customers of the customer import sheet (captions on row 8, one customer per
-        /// row from row 9): A code, B name, C contact, D mobile, E tel, F exchange rate to the
-        /// primary currency, G category, H address, I email, J description, K initial due. A code
-        /// or name already used is skipped. Rows stop at the first without code and name, or when
-        /// the import is cancelled. False when nothing could be read.
+        /// Adds the customers of the customer import sheet (captions on row 8 as
+        /// TranslateImportCustomer writes them, one customer per row below): A code, B name,
+        /// E category, F exchange rate to the primary currency, H address, J description, and the
+        /// contact L, email M, mobile N, tel O. Rows without code or name are skipped, as is a
+        /// code or name already used. Stops when the import is cancelled. False when the file
+        /// cannot be read.
         /// </summary>
         public static bool ImportCustomer(string strFilePath)
         {
@@ -212,8 +213,9 @@ namespace seltalor.MyClass
         }
 
         /// <summary>
-        /// Adds the suppliers of the supplier import sheet, laid out as the customer sheet but with
-        /// E exchange rate, F category and G tel.
+        /// Adds the suppliers of the supplier import sheet (captions on row 8 as
+        /// TranslateImportSupplier writes them): A code, B name, D category, E exchange rate,
+        /// G address, H description, contact J, email K, mobile L, tel M.
         /// </summary>
         public static bool ImportSupplier(string strFilePath)
         {
@@ -227,9 +229,8 @@ namespace seltalor.MyClass
             Excel.Worksheet oSheet = null;
             int intAdded = 0;
             int intType = blnIsCustomer ? gConst.TYPE_CUSTOMER : gConst.TYPE_SUPPLIER;
-            string strTelColumn = blnIsCustomer ? "E" : "G";
-            string strExRateColumn = blnIsCustomer ? "F" : "E";
-            string strCategoryColumn = blnIsCustomer ? "G" : "F";
+            // Columns of category, exchange rate, address, description, contact, email, mobile, tel.
+            string[] arrColumns = blnIsCustomer ? new[] { "E", "F", "H", "J", "L", "M", "N", "O" } : new[] { "D", "E", "G", "H", "J", "K", "L", "M" };
             try
             {
                 oSheet = OpenFirstSheet(strFilePath, out oXL, out oWB);
@@ -240,8 +241,6 @@ namespace seltalor.MyClass
                         break;
                     string strCode = CellText(oSheet, intRow, "A");
                     string strName = CellText(oSheet, intRow, "B");
-                    if (strCode == null && strName == null)
-                        break;
                     if (strCode == null || strName == null)
                         continue;
                     if (FirstRow(QueryTable("select row_id from customer_supplier where owner_id=@owner_id and type=@type and (cs_code=@code or cs_name=@name)",
@@ -249,23 +248,21 @@ namespace seltalor.MyClass
                         new MySqlParameter("@code", strCode), new MySqlParameter("@name", strName))) != null)
                         continue;
 
-                    decimal decExRate, decInitialDue;
-                    if (!decimal.TryParse(CellText(oSheet, intRow, strExRateColumn), out decExRate)) decExRate = 1;
-                    if (!decimal.TryParse(CellText(oSheet, intRow, "K"), out decInitialDue)) decInitialDue = 0;
-                    string strCategory = CellText(oSheet, intRow, strCategoryColumn);
+                    decimal decExRate;
+                    if (!decimal.TryParse(CellText(oSheet, intRow, arrColumns[1]), out decExRate)) decExRate = 1;
+                    string strCategory = CellText(oSheet, intRow, arrColumns[0]);
                     DataRow drCategory = strCategory == null ? null : FirstRow(QueryTable("select category_id from " + (blnIsCustomer ? "customer_category" : "supplier_category") +
                         " where category_name=@name and owner_id=@owner_id", new MySqlParameter("@name", strCategory), new MySqlParameter("@owner_id", gVar.gstrOwnerID)));
 
                     MySqlCommand cmd = new MySqlCommand("insert into customer_supplier(owner_id,cs_code,cs_name,status_id,type," + (blnIsCustomer ? "category_id" : "supplier_category_id") +
-                        ",description,initial_due,initial_ex_rate,currency_id,created_by) " +
-                        "values(@owner_id,@code,@name,1,@type,@category_id,@desc,@initial_due,@ex_rate,@currency_id,@created_by)", MysqlClass.Connection);
+                        ",description,initial_ex_rate,currency_id,created_by) " +
+                        "values(@owner_id,@code,@name,1,@type,@category_id,@desc,@ex_rate,@currency_id,@created_by)", MysqlClass.Connection);
                     cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     cmd.Parameters.AddWithValue("@code", strCode);
                     cmd.Parameters.AddWithValue("@name", strName);
                     cmd.Parameters.AddWithValue("@type", intType);
                     cmd.Parameters.AddWithValue("@category_id", drCategory == null ? (object)(-1) : drCategory["category_id"]);
-                    cmd.Parameters.AddWithValue("@desc", CellText(oSheet, intRow, "J") ?? "");
-                    cmd.Parameters.AddWithValue("@initial_due", decInitialDue);
+                    cmd.Parameters.AddWithValue("@desc", CellText(oSheet, intRow, arrColumns[3]) ?? "");
                     cmd.Parameters.AddWithValue("@ex_rate", decExRate);
                     cmd.Parameters.AddWithValue("@currency_id", gVar.PrimaryCurrency.CurrencyID);
                     cmd.Parameters.AddWithValue("@created_by", gVar.gUser.UserID);
@@ -276,11 +273,11 @@ namespace seltalor.MyClass
                         "values(@owner_id,@cs_id,@contact,@mobile,@tel,@address,@email,1)", MysqlClass.Connection);
                     cmdAddr.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     cmdAddr.Parameters.AddWithValue("@cs_id", lngCSID);
-                    cmdAddr.Parameters.AddWithValue("@contact", CellText(oSheet, intRow, "C") ?? "");
-                    cmdAddr.Parameters.AddWithValue("@mobile", CellText(oSheet, intRow, "D") ?? "");
-                    cmdAddr.Parameters.AddWithValue("@tel", CellText(oSheet, intRow, strTelColumn) ?? "");
-                    cmdAddr.Parameters.AddWithValue("@address", CellText(oSheet, intRow, "H") ?? "");
-                    cmdAddr.Parameters.AddWithValue("@email", CellText(oSheet, intRow, "I") ?? "");
+                    cmdAddr.Parameters.AddWithValue("@address", CellText(oSheet, intRow, arrColumns[2]) ?? "");
+                    cmdAddr.Parameters.AddWithValue("@contact", CellText(oSheet, intRow, arrColumns[4]) ?? "");
+                    cmdAddr.Parameters.AddWithValue("@email", CellText(oSheet, intRow, arrColumns[5]) ?? "");
+                    cmdAddr.Parameters.AddWithValue("@mobile", CellText(oSheet, intRow, arrColumns[6]) ?? "");
+                    cmdAddr.Parameters.AddWithValue("@tel", CellText(oSheet, intRow, arrColumns[7]) ?? "");
                     cmdAddr.ExecuteNonQuery();
                     intAdded++;
                 }

@@ -125,9 +125,7 @@ namespace seltalor.MyClass
                 if (strLocalExcelPath.Length > 0 && File.Exists(strLocalExcelPath) == true)
                 {
 
-                    // Creates the Excel application through its COM class ID rather than by type
-                    // name.
-                    xlApp = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+                    xlApp = new Microsoft.Office.Interop.Excel.Application();
                     xlWorkbook = xlApp.Workbooks.Open(strLocalExcelPath);
 
                     // Only the first sheet is translated. Templates keep their printable layout

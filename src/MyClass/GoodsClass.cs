@@ -10,9 +10,8 @@ namespace seltalor.MyClass {
     /// <summary>
     /// A goods id (as collected by the cost recalculation), and the goods helpers: goods codes and
     /// ids, brands, and the goods category tree. Categories form a tree in goods_category: one
-    /// root per owner at level 0, user categories at levels 1 to gConst.MAX_CATEGORY_LEVEL, and
-    /// the system category "other" (is_sys=1) at level 1. Tree nodes carry
-    /// "category_id-level-is_sys" in the column id_level_issys.
+    /// root per owner at level 0 and user categories at levels 1 to gConst.MAX_CATEGORY_LEVEL.
+    /// Tree nodes carry "category_id-level-system flag" in the column id_level_issys.
     /// </summary>
     public class GoodsClass {
         public int GoodsID { get; set; }
@@ -161,21 +160,11 @@ namespace seltalor.MyClass {
         }
 
         /// <summary>
-        /// The id of the owner's system category "other" (level 1, is_sys=1), where goods without
-        /// a category go; the root category when there is none.
+        /// The category that goods without a category go to: the owner's root category (the
+        /// schema has no separate system category "other").
         /// </summary>
         public static string GetOtherCategoryID(string strOwnerID) {
-            try {
-                MySqlCommand cmd = NewCommand("select category_id from goods_category where owner_id=@owner_id and level=1 and is_sys=1 order by category_id limit 0,1");
-                cmd.Parameters["@owner_id"].Value = strOwnerID;
-                string strID = ScalarToString(cmd);
-                if (strID != null) return strID;
-                return GetRootCategoryID(strOwnerID);
-            }
-            catch (Exception ex) {
-                MessageBox.Show(ex.Message);
-            }
-            return null;
+            return GetRootCategoryID(strOwnerID);
         }
 
         /// <summary>
@@ -270,8 +259,10 @@ namespace seltalor.MyClass {
                 if (blnNeedCloseCnn) MysqlClass.CloseCnn();
                 ds.Relations.Clear();
                 ds.Tables.Clear();
-                MySqlCommand cmd = NewCommand("select category_id,category_name,level,parent_category_id,is_sys"
-                    + ",concat(category_id,'-',level,'-',is_sys) as id_level_issys"
+                // goods_category has no system flag: no category is a system one (the root is
+                // protected by its level 0)
+                MySqlCommand cmd = NewCommand("select category_id,category_name,level,parent_category_id"
+                    + ",concat(category_id,'-',level,'-0') as id_level_issys"
                     + " from goods_category where owner_id=@owner_id order by level,category_name");
                 using (MySqlDataAdapter adapter = new MySqlDataAdapter(cmd)) {
                     adapter.Fill(ds, "goods_category");

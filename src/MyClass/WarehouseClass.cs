@@ -55,7 +55,7 @@ namespace seltalor.MyClass {
                 DataTable dt = GetValidWarehouses();
                 DataRow dr = dt.NewRow();
                 dr["warehouse_id"] = gConst.ID_FOR_ALL_WAREHOUSE;
-                dr["warehouse_name"] = gFun.ReadTextFromLanguage("10062");
+                dr["warehouse_name"] = gFun.ReadTextFromLanguage("10061");
                 dt.Rows.InsertAt(dr, 0);
                 cbo.DisplayMemberPath = "warehouse_name";
                 cbo.SelectedValuePath = "warehouse_id";

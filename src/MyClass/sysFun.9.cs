@@ -97,6 +97,15 @@ namespace seltalor.MyClass
         }
 
         /// <summary>
+        /// The same filtering for a list of CustomerClass: same as
+        /// SysFunction.SearchCustomerSupplierOnComboBox.
+        /// </summary>
+        public static void SearchCustomerSupplierOnComboBox(object sender, KeyEventArgs e, ObservableCollection<CustomerClass> colCS)
+        {
+            SysFunction.SearchCustomerSupplierOnComboBox(sender, e, colCS);
+        }
+
+        /// <summary>
         /// Filters a customer or supplier combo box as the user types, using the full list colCS.
         /// Typing keys and Enter filter the list. Navigation, modifier, lock and function keys fall
         /// through with Handled=false so the combo box handles them normally.

@@ -39,6 +39,10 @@ namespace seltalor.Purchase
                 WarehouseClass.LoadWarehouseToAppRes(gVar.NeedReloadWarehouse, false);
                 sysFun.LoadPaymentTerms(cboPaymentTerms);
                 sysFun.InitcboIsTaxInclusive(cboIsTaxInclusive, gConst.DOC_CATEGORY_PURCHASE);
+                if (cboIsTaxInclusive.Visibility == Visibility.Visible && cboIsTaxInclusive.SelectedValue != null)
+                {
+                    mintIsTaxInclusive = int.Parse(cboIsTaxInclusive.SelectedValue.ToString());
+                }
                 EmployeeClass.cboLoadEmployee(cboPurchaser, gConst.MSG_ID_PURCHASE, "PURCHASER", true, true, true, false, true);
             }
             catch (Exception ex)
@@ -94,16 +98,26 @@ namespace seltalor.Purchase
 
         public bool AddToCart(string strGoodsID)
         {
+            return AddToCart(strGoodsID, false, (int)gVar.IsUsingSU.SmallUnit);
+        }
+
+        private bool AddToCart(string strGoodsID, bool blnSpecifyUnit, int intIsUsingSU)
+        {
             bool blnRes = false;
             try
             {
+                if (moCS == null)
+                {
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30039"));
+                    return false;
+                }
                 // A lone empty row (added when the supplier was picked) is replaced.
                 if (mcolGoodsChose.Count == 1 && mcolGoodsChose[0].GoodsID == null)
                 {
                     mcolGoodsChose.Clear();
                 }
                 blnRes = sysFun.AddItemToListFromDB(gConst.MSG_ID_PO, mcolGoodsChose, strGoodsID, ref mintSN, moCS, moCSCurreny, grd, null, false,
-                    false, false, -1, 1, false, 1, null, mintIsTaxInclusive);
+                    false, false, -1, 1, blnSpecifyUnit, intIsUsingSU, null, mintIsTaxInclusive);
                 if (blnRes && mcolGoodsChose.Count > 0)
                 {
                     GoodsChoseClass oLast = mcolGoodsChose[mcolGoodsChose.Count - 1];
@@ -126,7 +140,9 @@ namespace seltalor.Purchase
         {
             for (int i = 0; i < col.Count; i++)
             {
-                if (col[i].GoodsID == null || !AddToCart(col[i].GoodsID))
+                // Each line keeps the unit the sales order line was picked in.
+                int intIsUsingSU = col[i].IsSmallUnit ? (int)gVar.IsUsingSU.SmallUnit : (int)gVar.IsUsingSU.BigUnit;
+                if (col[i].GoodsID == null || !AddToCart(col[i].GoodsID, true, intIsUsingSU))
                 {
                     continue;
                 }
@@ -358,7 +374,7 @@ namespace seltalor.Purchase
             {
                 if (cboSupplier.SelectedValue == null)
                 {
-                    MessageBox.Show(gFun.ReadTextFromLanguage("30025"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30039"));
                     cboSupplier.Focus();
                     return false;
                 }
@@ -471,6 +487,11 @@ namespace seltalor.Purchase
                 {
                     return false;
                 }
+                // Changed quantities of an order that has received goods change its status.
+                if (mintOPType == gConst.OP_TYPE_EDIT && !PurchaseClass.UpdateRecQty(trans, strPOID))
+                {
+                    return false;
+                }
                 mstrPOID = strPOID;
                 blnRet = true;
             }
@@ -574,6 +595,11 @@ namespace seltalor.Purchase
 
         private void btnSelectGoods_Click(object sender, RoutedEventArgs e)
         {
+            if (moCS == null)
+            {
+                MessageBox.Show(gFun.ReadTextFromLanguage("30039"));
+                return;
+            }
             var oGoodsSelectWindow = new GoodsFolder.SelectGoodsWindow
             {
                 Owner = Window.GetWindow(this)

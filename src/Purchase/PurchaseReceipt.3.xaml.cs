@@ -155,7 +155,7 @@ namespace seltalor.Purchase
 
             try
             {
-                blnExist = MysqlClass.ExistedData("select row_id from make_payment_vs_receive_items where piid=" + strPIID + "  and owner_id=" + gVar.gstrOwnerID + " and from_doc_type_id not in (" + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString()
+                blnExist = MysqlClass.ExistedData("select row_id from make_payment_vs_receive_items where piid=" + strPIID + "  and owner_id=" + gVar.gstrOwnerID + " and from_doc_type_id not in (" + gConst.DOC_TYPE_PO.ToString()
                     + "," + gConst.DOC_TYPE_PO_DEPOSITE.ToString() + ")", false);
             }
             catch (Exception err)
@@ -239,7 +239,7 @@ namespace seltalor.Purchase
                         cboExpressCompany.SelectedValue = mcolGoodsChose[0].ShippingCompanyID;
                         cboPaymentModeShipping.SelectedValue = mcolGoodsChose[0].SAIDFreight;
                     }
-                    HandleCurrencyShippingCompany(true);
+                    HandleCurrencyShippingCompany(false);
                     txtExRateShipping.Text = mcolGoodsChose[0].ExRateShipping;
 
                     if (mintOPType == 2)

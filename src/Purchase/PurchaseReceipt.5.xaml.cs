@@ -528,7 +528,7 @@ namespace seltalor.Purchase
                 {                    
                     if (MysqlClass.ExecuteSQL("update " + "make_payment_vs_receive_items" +
                         " set " + "payment" + "=" + strDepositDeduction + " where "
-                        + "owner_id" + "=" + gVar.gstrOwnerID + " and " + "from_doc_type_id" + "=" + gConst.DOC_TYPE_DEPOSIT_DEDUCTION + " and "
+                        + "owner_id" + "=" + gVar.gstrOwnerID + " and " + "from_doc_type_id" + "=" + gConst.DOC_TYPE_PO + " and "
                         + "piid" + "=" + mstrPIID
                         , trans, false) < 0)
                     {

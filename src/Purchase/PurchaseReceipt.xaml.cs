@@ -218,7 +218,7 @@ namespace seltalor.Purchase
                 {
                     // Deposit deduction and order deposit rows are left out of this sum, so the
                     // figure is money actually paid against the receipt. An empty result means no rows matched and leaves the total at zero.
-                    string strVal = MysqlClass.GetOneFieldValue("select sum(payment) as total_payment from make_payment_vs_receive_items where piid='" + MySqlHelper.EscapeString(strPIID ?? "") + "' and owner_id='" + MySqlHelper.EscapeString(gVar.gstrOwnerID ?? "") + "' and from_doc_type_id not in (" + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString() + "," + gConst.DOC_TYPE_PO_DEPOSITE.ToString() + ")", false);
+                    string strVal = MysqlClass.GetOneFieldValue("select sum(payment) as total_payment from make_payment_vs_receive_items where piid='" + MySqlHelper.EscapeString(strPIID ?? "") + "' and owner_id='" + MySqlHelper.EscapeString(gVar.gstrOwnerID ?? "") + "' and from_doc_type_id not in (" + gConst.DOC_TYPE_PO.ToString() + "," + gConst.DOC_TYPE_PO_DEPOSITE.ToString() + ")", false);
                     if (strVal != null && strVal.Length > 0)
                     {
                         // The sum is rounded to the amount decimal places before it is stored, so
@@ -251,7 +251,7 @@ namespace seltalor.Purchase
                 // This sum leaves out the payment made on the receipt itself (receipt or return)
                 // as well as deposit deduction and order deposit rows. Unlike the
                 // method above, it runs whatever the order state, and the value is not rounded.
-                string strValExceptThisPay = MysqlClass.GetOneFieldValue("select sum(payment) from make_payment_vs_receive_items  where owner_id='" + MySqlHelper.EscapeString(gVar.gstrOwnerID ?? "") + "' and piid='" + MySqlHelper.EscapeString(strPIID ?? "") + "' and from_doc_type_id not in (" + gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + "," + gConst.DOC_TYPE_PR.ToString() + "," + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString() + "," + gConst.DOC_TYPE_PO_DEPOSITE.ToString() + ")", false);
+                string strValExceptThisPay = MysqlClass.GetOneFieldValue("select sum(payment) from make_payment_vs_receive_items  where owner_id='" + MySqlHelper.EscapeString(gVar.gstrOwnerID ?? "") + "' and piid='" + MySqlHelper.EscapeString(strPIID ?? "") + "' and from_doc_type_id not in (" + gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + "," + gConst.DOC_TYPE_PR.ToString() + "," + gConst.DOC_TYPE_PO.ToString() + "," + gConst.DOC_TYPE_PO_DEPOSITE.ToString() + ")", false);
                 if (strValExceptThisPay != null && strValExceptThisPay.Length > 0)
                 {
                     // decimal.Parse follows the current culture. If the database returns a format

@@ -131,7 +131,7 @@ namespace seltalor.Purchase
                 string strName = txtSupplierName.Text.Trim();
                 if (strName.Length <= 0)
                 {
-                    MessageBox.Show(gFun.ReadTextFromLanguage("30243"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30240"));
                     txtSupplierName.Focus();
                     return;
                 }
@@ -155,7 +155,7 @@ namespace seltalor.Purchase
                 cmdCheck.Parameters.AddWithValue("@row_id", mstrSupplierID ?? "-1");
                 if (cmdCheck.ExecuteScalar() != null)
                 {
-                    MessageBox.Show(gFun.ReadTextFromLanguage("30242"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30241"));
                     txtSupplierName.Focus();
                     return;
                 }

@@ -1043,14 +1043,14 @@ namespace seltalor.Purchase
                   
 
 
-                // Rows whose from_doc_type_id is the receive document type or 22 are left out, and
+                // Rows of the deposit deduction (from_doc_type_id DOC_TYPE_PO) or the order deposit (22) are left out, and
                 // so are rows with payment_id 0 or less. Ordering by voucher date ascending makes
                 // the first non-null date the earliest one.
                 objCmd = new MySqlCommand("select distinct make_payment_vs_receive_items.payment_id,payment_bill.voucher_date,DATE_FORMAT(payment_bill.voucher_date, '%Y-%m-%d')  as voucher_date_new "
                  + " from make_payment_vs_receive_items "
                  + " inner join payment_bill on payment_bill.payment_id=make_payment_vs_receive_items.payment_id "
                     + " where make_payment_vs_receive_items.owner_id=@owner_id and make_payment_vs_receive_items.piid=@piid and make_payment_vs_receive_items.payment_id>0"
-                    +  " and make_payment_vs_receive_items.from_doc_type_id not in (" + (gConst.DOC_TYPE_DEPOSIT_DEDUCTION).ToString()  + ",22) "
+                    +  " and make_payment_vs_receive_items.from_doc_type_id not in (" + (gConst.DOC_TYPE_PO).ToString()  + ",22) "
                     + " order by payment_bill.voucher_date asc ", MysqlClass.Connection);
                 objCmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 objCmd.Parameters.AddWithValue("@piid", this.mstrPIID);
