@@ -309,7 +309,7 @@ namespace seltalor.MyClass {
 
         /// <summary>
         /// A receipt, its money row and its links; the received amounts and status of the sales
-        /// bills it paid are recounted.
+        /// bills it paid are recounted, and a sales order deposit it recorded is cleared.
         /// </summary>
         public static bool DeleteReceivePayment(string strRPID, int intFromDocType, int intFromDocID) {
             MySqlTransaction trans = null;
@@ -317,6 +317,10 @@ namespace seltalor.MyClass {
                 trans = MysqlClass.Connection.BeginTransaction();
                 string strSBIDs = GetIDList(trans, "select distinct sbid from receive_payement_vs_invoice where rpid=@id and owner_id=@owner_id and sbid>0", "@id", strRPID);
                 DeleteReceipt(trans, strRPID);
+                // a sales order deposit is gone with its receipt
+                if (intFromDocType == gConst.DOC_TYPE_SO_DEPOSITE) {
+                    Exec(trans, "update so set deposit=0 where soid=@soid and owner_id=@owner_id", "@soid", intFromDocID);
+                }
                 if (sysFun.UpdateSalesAmountReceived(gConst.MSG_ID_SB, strSBIDs, trans) < 0) {
                     Rollback(trans);
                     return false;
@@ -333,7 +337,7 @@ namespace seltalor.MyClass {
 
         /// <summary>
         /// A payment, its money row and its links; the paid amounts and status of the purchase
-        /// receipts it paid are recounted.
+        /// receipts it paid are recounted, and a purchase order deposit it recorded is cleared.
         /// </summary>
         public static bool DeleteMakePayment(string strPaymentID, int intFromDocType, int intFromDocID) {
             MySqlTransaction trans = null;
@@ -341,6 +345,10 @@ namespace seltalor.MyClass {
                 trans = MysqlClass.Connection.BeginTransaction();
                 string strPIIDs = GetIDList(trans, "select distinct piid from make_payment_vs_receive_items where payment_id=@id and owner_id=@owner_id and piid>0", "@id", strPaymentID);
                 DeletePaymentBill(trans, strPaymentID);
+                // a purchase order deposit is gone with its payment
+                if (intFromDocType == gConst.DOC_TYPE_PO_DEPOSITE) {
+                    Exec(trans, "update po set deposit=0 where poid=@poid and owner_id=@owner_id", "@poid", intFromDocID);
+                }
                 if (sysFun.UpdatePurchaseAmountPaid(gConst.MSG_ID_PURCHASE_RECEIPT, strPIIDs, trans) < 0) {
                     Rollback(trans);
                     return false;

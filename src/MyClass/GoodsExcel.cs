@@ -34,9 +34,9 @@ namespace seltalor.MyClass {
         public string UDF5 { get; set; }
         public string IsMultiSpec { get; set; }
         public string GroupID { get; set; }
-        public string SpecTypeID1 { get; set; }
-        public string SpecTypeID2 { get; set; }
-        public string SpecTypeID3 { get; set; }
+        public int SpecTypeID1 { get; set; }
+        public int SpecTypeID2 { get; set; }
+        public int SpecTypeID3 { get; set; }
         public string SpecName1 { get; set; }
         public string SpecName2 { get; set; }
         public string SpecName3 { get; set; }
