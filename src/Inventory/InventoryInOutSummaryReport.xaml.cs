@@ -517,7 +517,7 @@ namespace seltalor.Inventory
                 }
 
                 strSql += " ),0) +" +
-                      "ifnull((select sum(stock_io.qty_small_unit*stock_io.stock_io) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.gFun.SngQuote(voucherDate)
+                      "ifnull((select sum(stock_io.qty_small_unit*stock_io.avg_unit_cost_su) from stock_io where stock_io.is_valid=1 and stock_io.goods_id=goods.goods_id and DATE_FORMAT(stock_io.voucher_date,'%Y-%m-%d')>=" + MyClass.gFun.SngQuote(voucherDate)
                       + " and  DATE_FORMAT(stock_io.voucher_date, '%Y-%m-%d') <= " + MyClass.gFun.SngQuote(strVoucherDate2)
 
 

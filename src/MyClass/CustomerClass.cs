@@ -240,7 +240,7 @@ namespace seltalor.MyClass
                 }
                 // Only valid sb rows count here. The column name is spelled as the table defines
                 // it in this query.
-                strSQL = "select * from sb where is_valid=1 and custeomer_address_id=" + ToSqlInteger(strAddressID) + " limit 0,1 ";
+                strSQL = "select * from sb where is_valid=1 and customer_address_id=" + ToSqlInteger(strAddressID) + " limit 0,1 ";
                 blnRetValue = MysqlClass.ExistedData(strSQL);
             }
             catch (Exception e)

@@ -342,7 +342,7 @@ namespace seltalor.MyClass
                     " left join customer_supplier on customer_supplier.row_id=sb.customer_id " +
                     " left join user on user.user_id=sb.sales_id" +
                     " left join user as table_created_by on table_created_by.user_id=sb.created_by " +
-                    " left join customer_supplier_addr on customer_supplier_addr.address_id=sb.custeomer_address_id " +
+                    " left join customer_supplier_addr on customer_supplier_addr.address_id=sb.customer_address_id " +
                     " left join settlement_account on settlement_account.account_id=sb.settlement_account_id " +
                     " where sb.sbid=@bill_id", MysqlClass.Connection);
                 cmdSql.Parameters.AddWithValue("@bill_id", strBillID);

@@ -612,7 +612,7 @@ namespace seltalor.Sale
                     default:
                         break;
                 }
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 250, intOpType, strPayRec, mstrSBID, strCustSp);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 250, intOpType, strPayRec, strCustSp, mstrSBID);
             }
             catch (Exception ex)
             {
