@@ -575,8 +575,7 @@ namespace seltalor
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("20418");
                             seltalor.Settings.CustomerSpecificPrice oExclusivePrice = new Settings.CustomerSpecificPrice();
-                            // The exclusive price form receives the first parameter only on first
-                            // open. Reselecting an open tab keeps its current content.
+                            // Opened from a customer list with that customer's id: its prices are shown.
                             if (gstrPara1 != null)
                             {
                                 oExclusivePrice.ReceiveData(gstrPara1);
@@ -586,6 +585,8 @@ namespace seltalor
                         }
                         else
                         {
+                            // An open tab is switched to the customer asked for.
+                            if (gstrPara1 != null) ((Settings.CustomerSpecificPrice)oTabItem.Content).ReceiveData(gstrPara1);
                             tabControl.SelectedItem = oTabItem;
                         }
                         e.Handled = true;

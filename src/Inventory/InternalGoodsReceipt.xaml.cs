@@ -673,12 +673,12 @@ namespace seltalor.Inventory
                 
                 // set default warehouse by ini
 
-                int intDefaultWarehouseID = sysFun.GetDefaultWarehouseID(356, mcolGoodsChose);
+                int intDefaultWarehouseID = sysFun.GetDefaultWarehouseID(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, mcolGoodsChose);
 
                 // if usr change the warehouse, write to default warehouse
                 if (int.Parse(strSelectedWarehouseID) != intDefaultWarehouseID)
                 {
-                    sysFun.WriteIniByMsgIDAndUser(356, "DEF_WAREHOUSE_ID", strSelectedWarehouseID);
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, "DEF_WAREHOUSE_ID", strSelectedWarehouseID);
                 }
 
                 if ((sender as ComboBox).Tag != null)

@@ -29,8 +29,9 @@ namespace seltalor.Inventory
                 MainWindow.AddMenuButton(wpMenu, gFun.ReadTextFromLanguage("30347"), gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY);
                 MainWindow.AddMenuButton(wpMenu, "Batch numbers", gConst.MSG_ID_BATCH_NO_LIST);
                 MainWindow.AddMenuButton(wpMenu, "Warehouses", () => new Settings.WarehouseWindow());
-                MainWindow.AddMenuButton(wpMenu, "Barcodes", () => new GoodsFolder.BarcodeGen());
-                MainWindow.AddMenuButton(wpMenu, "Print barcodes", CreateBarcodePrint);
+                // Barcodes are an edition feature (sysFun.CanUseBarcode).
+                MainWindow.AddMenuButton(wpMenu, "Barcodes", () => new GoodsFolder.BarcodeGen(), sysFun.CanUseBarcode());
+                MainWindow.AddMenuButton(wpMenu, "Print barcodes", CreateBarcodePrint, sysFun.CanUseBarcode());
             }
             catch (Exception ex)
             {

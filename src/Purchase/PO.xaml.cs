@@ -150,7 +150,7 @@ namespace seltalor.Purchase
                 oLine.RowIDOfSODetail = col[i].RowIDOfSODetail;
                 oLine.SONo = col[i].SONo;
                 oLine.Remark = col[i].Remark;
-                decimal decQty = col[i].UnpurchasedQty;
+                decimal decQty = decimal.Parse(col[i].ThisTimePurchaseQTY);
                 oLine.QTY = gFun.Thousands(decQty, gVar.SysPara.QtyDP);
                 DispalyedPriceClass.HandleQtyChange(decQty, oLine.SN, ref mcolGoodsChose, false, mintIsTaxInclusive, gConst.DOC_CATEGORY_PURCHASE);
             }
@@ -576,6 +576,13 @@ namespace seltalor.Purchase
         {
             if (Save())
             {
+                // As DeleteClass.DeletePO does, the sales order lines an order made from sales
+                // orders serves get their purchased quantities recounted after the commit.
+                if (mblnIsFromSO)
+                {
+                    PurchaseToSOClass.UpdatePurchaedQtyForSO(mcolGoodsChose);
+                    PurchaseToSOClass.UpdatePurchaedQtyForSO(mcolGoodsRemove);
+                }
                 MessageBox.Show(gFun.ReadTextFromLanguage("30014"));
                 // The saved order is shown again in edit mode, so its lines carry their row ids.
                 ReceiveData(gConst.OP_TYPE_EDIT, mstrPOID, null);

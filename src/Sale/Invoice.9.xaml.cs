@@ -311,7 +311,7 @@ namespace seltalor.Sale
 
             spOtherPaymentInfo = new StackPanel();
 
-            cboPaymentMode = new ComboBox();
+            cboPaymentMode = new ComboBox() { DisplayMemberPath = "payment_mode_name", SelectedValuePath = "payment_mode_id" };
             cboPaymentMode.SelectionChanged += cboPaymentMode_SelectionChanged;
 
             imgEditPayment = new Image();
@@ -401,7 +401,7 @@ namespace seltalor.Sale
             txtOrderVoucherNo.MouseLeftButtonDown += txtOrderVoucherNo_MouseLeftButtonDown;
             txtOrderVoucherNo.MouseLeave += txtOrderVoucherNo_MouseLeave;
 
-            cboCustomer = new ComboBox();
+            cboCustomer = new ComboBox() { DisplayMemberPath = "name", SelectedValuePath = "id" };
             cboCustomer.SelectionChanged += cboCustomer_SelectionChanged;
             cboCustomer.KeyUp += cboCustomer_KeyUp;
             cboCustomer.PreviewMouseLeftButtonDown += cboCustomer_PreviewMouseLeftButtonDown;
@@ -427,13 +427,13 @@ namespace seltalor.Sale
             imgModifyExRate = new Image();
             imgModifyExRate.MouseLeftButtonDown += imgModifyExRate_MouseLeftButtonDown;
 
-            cboSales = new ComboBox();
+            cboSales = new ComboBox() { DisplayMemberPath = "fullname", SelectedValuePath = "user_id" };
             cboSales.SelectionChanged += cboSales_SelectionChanged;
 
-            cboDeliveryWay = new ComboBox();
+            cboDeliveryWay = new ComboBox() { DisplayMemberPath = "note", SelectedValuePath = "row_id" };
             cboDeliveryWay.SelectionChanged += cboDeliveryWay_SelectionChanged;
 
-            cboDeliveryStatus = new ComboBox();
+            cboDeliveryStatus = new ComboBox() { DisplayMemberPath = "note", SelectedValuePath = "row_id" };
             dateVoucher = new DatePicker();
             spTime = new StackPanel();
             cboHour = new ComboBox();
@@ -446,11 +446,11 @@ namespace seltalor.Sale
             txtCustomField4 = new TextBox();
             txtCustomField5 = new TextBox();
 
-            cboCustomerAddr = new ComboBox();
+            cboCustomerAddr = new ComboBox() { DisplayMemberPath = "address", SelectedValuePath = "address_id" };
             cboCustomerAddr.PreviewMouseLeftButtonDown += cboCustomerAddr_PreviewMouseLeftButtonDown;
             cboCustomerAddr.SelectionChanged += cboCustomerAddr_SelectionChanged;
 
-            cboCustomerContact = new ComboBox();
+            cboCustomerContact = new ComboBox() { DisplayMemberPath = "contact", SelectedValuePath = "row_id" };
             cboCustomerContact.SelectionChanged += cboCustomerContact_SelectionChanged;
             cboCustomerContact.PreviewMouseLeftButtonDown += cboCustomerContact_PreviewMouseLeftButtonDown;
 
@@ -458,10 +458,10 @@ namespace seltalor.Sale
             txtCustomerFax = new TextBox();
             txtCustomerPONo = new TextBox();
 
-            cboPaymentTerms = new ComboBox();
+            cboPaymentTerms = new ComboBox() { DisplayMemberPath = "note", SelectedValuePath = "row_id" };
             cboPaymentTerms.PreviewMouseLeftButtonDown += cboPaymentTerms_PreviewMouseLeftButtonDown;
 
-            cboRoute = new ComboBox();
+            cboRoute = new ComboBox() { DisplayMemberPath = "note", SelectedValuePath = "row_id" };
             cboRoute.SelectionChanged += cboRoute_SelectionChanged;
 
             dateDelivery = new DatePicker();
@@ -481,7 +481,7 @@ namespace seltalor.Sale
             chkShowInventory.Checked += chkShowInventory_Checked;
             chkShowInventory.Unchecked += chkShowInventory_Unchecked;
 
-            cboIsTaxInclusive = new ComboBox();
+            cboIsTaxInclusive = new ComboBox() { DisplayMemberPath = "text", SelectedValuePath = "id" };
             cboIsTaxInclusive.SelectionChanged += cboIsTaxInclusive_SelectionChanged;
 
             grd = new DataGrid();
@@ -580,8 +580,10 @@ namespace seltalor.Sale
             txtThisPayment.MinWidth = 60;
             cboPaymentMode.MinWidth = 100;
             btnPayInFull.Content = "Pay in full";
+            imgEditPayment.Source = Icon("edit");
             imgEditPayment.Width = 16;
             imgEditPayment.Height = 16;
+            imgAddPayment.Source = Icon("add");
             imgAddPayment.Width = 16;
             imgAddPayment.Height = 16;
             AddRow(null, spDeposit, NewLabel("Deposit:"), txtSymbolDeposit, txtDepositBalance);
@@ -653,8 +655,10 @@ namespace seltalor.Sale
             cboCustomer.ContextMenu = new ContextMenu();
             mnuitemRefreshCS.Header = "Refresh";
             cboCustomer.ContextMenu.Items.Add(mnuitemRefreshCS);
+            imgAddCustomer.Source = Icon("add");
             imgAddCustomer.Width = 16;
             imgAddCustomer.Height = 16;
+            imgModifyExRate.Source = Icon("edit");
             imgModifyExRate.Width = 16;
             imgModifyExRate.Height = 16;
             AddRow(null, spPriceType, NewLabel("Price type:"), txtPriceType);
@@ -721,12 +725,22 @@ namespace seltalor.Sale
             BuildGridColumns();
             spMain.Children.Add(grd);
 
+            imgPrevPage.Source = Icon("prev");
             imgPrevPage.Width = 16;
             imgPrevPage.Height = 16;
+            imgNextPage.Source = Icon("next");
             imgNextPage.Width = 16;
             imgNextPage.Height = 16;
             btnHidePopup.Content = "X";
             lsvSearchGoods.MaxHeight = 300;
+            // the search list's columns in GridClass's order (3 model, 4 spec)
+            GridView gvSearchGoods = new GridView();
+            gvSearchGoods.Columns.Add(new GridViewColumn() { Header = "", CellTemplate = new DataTemplate() { VisualTree = NewCellImage(imgPic_MouseLeftButtonDown, "goods_id_and_pic_tag") } });
+            foreach (string[] col in new string[][] { new[] { "Code", "goods_code" }, new[] { "Name", "goods_name" }, new[] { "Model", "model" }, new[] { "Spec", "spec" } })
+            {
+                gvSearchGoods.Columns.Add(new GridViewColumn() { Header = col[0], DisplayMemberBinding = new System.Windows.Data.Binding(col[1]) });
+            }
+            lsvSearchGoods.View = gvSearchGoods;
             spResult.Children.Add(lsvSearchGoods);
             AddRow(spResult, new StackPanel(), txtTotalRecords, NewLabel(" "), txtCurPage, NewLabel("/"), txtTotalPage, imgPrevPage, imgNextPage, btnHidePopup);
             border.BorderThickness = new Thickness(1);
@@ -767,9 +781,15 @@ namespace seltalor.Sale
             return factory;
         }
 
-        private static FrameworkElementFactory NewCellImage(System.Windows.Input.MouseButtonEventHandler mouseDown, string strTagPath = "SN")
+        private static System.Windows.Media.ImageSource Icon(string strName)
+        {
+            return new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/Images/" + strName + ".png"));
+        }
+
+        private static FrameworkElementFactory NewCellImage(System.Windows.Input.MouseButtonEventHandler mouseDown, string strTagPath = "SN", string strIcon = null)
         {
             FrameworkElementFactory factory = new FrameworkElementFactory(typeof(Image));
+            if (strIcon != null) factory.SetValue(Image.SourceProperty, Icon(strIcon));
             factory.SetValue(FrameworkElement.WidthProperty, 16d);
             factory.SetValue(FrameworkElement.HeightProperty, 16d);
             factory.SetValue(FrameworkElement.CursorProperty, System.Windows.Input.Cursors.Hand);
@@ -808,7 +828,7 @@ namespace seltalor.Sale
         /// </summary>
         private void BuildGridColumns()
         {
-            AddTemplateColumn("", NewCellPanel(NewCellImage(imgRemove_MouseLeftButtonDown), NewCellImage(imgAdd_MouseLeftButtonDown), NewCellImage(imgPic_MouseLeftButtonDown, "GoodsID")));   // 0
+            AddTemplateColumn("", NewCellPanel(NewCellImage(imgRemove_MouseLeftButtonDown, "SN", "remove"), NewCellImage(imgAdd_MouseLeftButtonDown, "SN", "add"), NewCellImage(imgPic_MouseLeftButtonDown, "GoodsID")));   // 0
             AddTextColumn("No.", "RowNo");                                                                                   // 1
             AddTextColumn("Code", "GoodsCode");                                                                              // 2
             FrameworkElementFactory txtGoodsName = NewCellTextBox("txtGoodsName", "GoodsName", txtGoodsName_TextChanged, txtGoodsName_GotFocus, txtGoodsName_LostFocus, null);
@@ -818,13 +838,13 @@ namespace seltalor.Sale
             AddTextColumn("Model", "Model");                                                                                 // 4
             AddTextColumn("Spec", "Spec");                                                                                   // 5
             AddTemplateColumn("Qty", NewCellPanel(NewCellTextBox("txtQty", "QTY", txtQty_TextChanged, txtQty_GotFocus, txtQty_LostFocus, txtQty_KeyDown),
-                NewCellImage(imgSwitchUnit_MouseLeftButtonDown)));                                                           // 6
+                NewCellImage(imgSwitchUnit_MouseLeftButtonDown, "SN", "switch")));                                                           // 6
             AddTextColumn("Order qty", "OrderQTY");                                                                          // 7
             AddTextColumn("Shipped qty", "ShippedQTY");                                                                      // 8
             AddTextColumn("Not shipped qty", "UnShippedQTY");                                                                // 9
             FrameworkElementFactory txtDisplayedPrice = NewCellTextBox("txtDisplayedPrice", "DisplayedPrice", txtDisplayedPrice_TextChanged, txtDisplayedPrice_GotFocus, txtDisplayedPrice_LostFocus, txtDisplayedPrice_KeyDown);
             txtDisplayedPrice.AddHandler(UIElement.PreviewTextInputEvent, new System.Windows.Input.TextCompositionEventHandler(txtPrice_PreviewTextInput));
-            AddTemplateColumn("Unit Price", NewCellPanel(txtDisplayedPrice, NewCellImage(imgViewPriceHistory_MouseLeftButtonDown, "GoodsID")));  // 10
+            AddTemplateColumn("Unit Price", NewCellPanel(txtDisplayedPrice, NewCellImage(imgViewPriceHistory_MouseLeftButtonDown, "GoodsCode", "price")));  // 10
             AddTemplateColumn("Off", NewCellTextBox("txtOff", null, txtOff_TextChanged, txtDiscountRate_GotFocus, txtDiscountRate_LostFocus, txtDiscountRate_KeyDown));  // 11
             AddTemplateColumn("Discount Rate", NewCellTextBox("txtDiscountRate", "DiscountRate", txtDiscountRate_TextChanged, txtDiscountRate_GotFocus, txtDiscountRate_LostFocus, txtDiscountRate_KeyDown));  // 12
             AddTemplateColumn("Disc. Price", NewCellTextBox("txtDisplayedDiscPrice", "DisplayedDiscPrice", txtDisplayedDiscPrice_TextChanged, txtDisplayedDiscPrice_GotFocus, txtDisplayedDiscPrice_LostFocus, txtDisplayedDiscPrice_KeyDown));  // 13

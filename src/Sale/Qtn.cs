@@ -3493,7 +3493,7 @@ namespace seltalor.Sale
         {
             try
             {
-                // The Tag is the row's GoodsID, which is null for blank rows. Price history needs
+                // The Tag is the row's GoodsCode (SalesDetail filters by code), which is null for blank rows. Price history needs
                 // a selected customer, and without one ToString throws and the catch reports it.
                 if ((sender as Image).Tag == null)
                 {

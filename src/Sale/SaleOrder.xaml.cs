@@ -92,7 +92,6 @@ namespace seltalor.Sale
                         mcolGoodsChose[i].IsEnabled = true;
                     }
                     txtVoucherNo.Text = "";
-                    txtQtnNo.Text = MysqlClass.GetOneFieldValue("select voucher_no from sq where sqid=" + strID + " and owner_id=" + gVar.gstrOwnerID, false);
                 }
                 else if (mintOPType == gConst.OP_TYPE_EDIT || mintOPType == gConst.OP_TYPE_VIEW)
                 {
@@ -185,6 +184,10 @@ namespace seltalor.Sale
                         }
                         txtCustomerPONo.Text = dr["customer_po_no"].ToString();
                         mstrSQID = dr["sqid"] == DBNull.Value ? "-1" : dr["sqid"].ToString();
+                    }
+                    else
+                    {
+                        txtQtnNo.Text = dr["voucher_no"].ToString();
                     }
                 }
                 dr.Close();
@@ -542,6 +545,9 @@ namespace seltalor.Sale
                 }
                 transaction.Commit();
                 transaction = null;
+                gVar.NeedRefreshSOList = true;
+                gVar.NeedRefreshSOFollowUp = true;
+                if (mintOPType == gConst.OP_TYPE_ADD_FROM_QTN) gVar.NeedRefreshQtnList = true;
 
                 MessageBox.Show(gFun.ReadTextFromLanguage("30014"));
                 ReceiveData(gConst.OP_TYPE_EDIT, strSOID);

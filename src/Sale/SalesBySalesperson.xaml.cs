@@ -264,10 +264,8 @@ namespace seltalor.Sale
                     oitem.EmployeeID = Reader["sales_id"].ToString();
                     oitem.EmployeeName = Reader["fullname"].ToString();
 
-                    // total_pri is null for a salesperson with no matching vouchers; ToString then
-                    // gives an empty string and decimal.Parse throws, which the catch below
-                    // reports.
-                    dblAmount = gFun.MyRound(decimal.Parse(Reader["total_pri"].ToString()), gVar.SysPara.AmountDP);
+                    // total_pri is null for a salesperson with no matching vouchers: shown as 0.
+                    dblAmount = Reader["total_pri"] == DBNull.Value ? 0 : gFun.MyRound(decimal.Parse(Reader["total_pri"].ToString()), gVar.SysPara.AmountDP);
                     oitem.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
                     oitem.SalesAmount = gFun.Thousands(dblAmount, gVar.SysPara.AmountDP);
                     // The grand total adds the rounded row amounts, so it always equals the sum of
