@@ -45,6 +45,7 @@ namespace seltalor.GoodsFolder
         private const int GRID_INDEX_UDF1 = 30;
         private const int GRID_INDEX_BARCODE = 35;
         private const int GRID_INDEX_GOODS_LOCATION = 38;
+        private const int GRID_INDEX_INVENTORY_ALERT = 40;
 
         private int mintTotalPage;
         private int mintTotal;
@@ -502,6 +503,8 @@ namespace seltalor.GoodsFolder
                     grd.Columns[GRID_INDEX_GOODS_LOCATION].Visibility = System.Windows.Visibility.Collapsed;
                 }
                 #endregion
+
+                grd.Columns[GRID_INDEX_INVENTORY_ALERT].Visibility = sysFun.CanUseInventoryAlert() ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
             }
             catch (Exception ex)
             {
@@ -1310,6 +1313,21 @@ namespace seltalor.GoodsFolder
             oWin.Owner = (MainWindow)Window.GetWindow(this);
             oWin.PassParameters(oImg.Tag.ToString());
             oWin.ShowDialog();
+        }
+
+        private void imgInventoryAlert_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                InventoryAlertEditWindow oWin = new InventoryAlertEditWindow();
+                oWin.Owner = (MainWindow)Window.GetWindow(this);
+                oWin.ReceiveData((sender as Image).Tag.ToString());
+                oWin.ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         private void imgViewGoodsLocation_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
