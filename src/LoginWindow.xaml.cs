@@ -58,7 +58,7 @@ namespace seltalor
             gVar.giniLocal.WriteString(gConst.INI_DATABASE, gConst.INI_DB_USER, txtDBUser.Text.Trim());
             gVar.giniLocal.WriteString(gConst.INI_DATABASE, gConst.INI_DB_PASSWORD, pswDBPassword.Password);
             gVar.giniLocal.WriteString(gConst.INI_DATABASE, gConst.INI_DB_NAME, txtDatabase.Text.Trim());
-            MysqlClass.ReloadSettings();
+            MysqlClass.ReloadSettings(gVar.giniLocal);
             return true;
         }
 

@@ -24,25 +24,34 @@ namespace seltalor.MyClass
         {
             get
             {
-                if (mstrConnectionString == null) ReloadSettings();
                 if (mCnn == null) mCnn = new MySqlConnection(mstrConnectionString);
                 if (mCnn.State != ConnectionState.Open)
                 {
                     if (mCnn.State != ConnectionState.Closed) mCnn.Close();
                     mCnn.Open();
+                    // The statements join their values into the SQL text and group by keys while
+                    // selecting other columns; the strict and full-group-by modes of current
+                    // servers would refuse them.
+                    using (MySqlCommand cmd = new MySqlCommand("SET SESSION sql_mode='NO_ENGINE_SUBSTITUTION'", mCnn))
+                    {
+                        cmd.ExecuteNonQuery();
+                    }
                 }
                 return mCnn;
             }
         }
 
         /// <summary>
-        /// Reads the connection settings from the local ini again (called by the login window after
-        /// they were changed); the next use of Connection opens a connection with them.
+        /// Reads the connection settings from the local ini (the login window passes gVar.giniLocal
+        /// after saving them); the next use of Connection opens a connection with them.
         /// </summary>
-        public static void ReloadSettings()
+        public static void ReloadSettings(IniFile oIni)
         {
-            CloseCnn(false);
-            IniFile oIni = gVar.giniLocal ?? new IniFile(sysFun.GetLocalDir() + @"local_config.ini");
+            if (mCnn != null)
+            {
+                mCnn.Dispose();
+                mCnn = null;
+            }
             MySqlConnectionStringBuilder oBuilder = new MySqlConnectionStringBuilder();
             oBuilder.Server = oIni.ReadString(gConst.INI_DATABASE, gConst.INI_DB_SERVER, "127.0.0.1");
             oBuilder.Port = (uint)oIni.ReadInt(gConst.INI_DATABASE, gConst.INI_DB_PORT, 3306);

@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using MySql.Data.MySqlClient;
+using seltalor.MyClass;
+using Xunit;
+
+namespace seltalor.Tests
+{
+    /// <summary>
+    /// The connection settings as the login window leaves them in the local ini, pointed at the
+    /// MariaDB that test.sh starts with the shipped schema (port in SELTALOR_TEST_DB_PORT).
+    /// </summary>
+    public class DatabaseFixture
+    {
+        public DatabaseFixture()
+        {
+            IniFile oIni = new IniFile(Path.Combine(Path.GetTempPath(), "seltalor-tests-" + Guid.NewGuid().ToString("N") + ".ini"));
+            oIni.WriteString(gConst.INI_DATABASE, gConst.INI_DB_SERVER, "127.0.0.1");
+            oIni.WriteInt(gConst.INI_DATABASE, gConst.INI_DB_PORT, int.Parse(Environment.GetEnvironmentVariable("SELTALOR_TEST_DB_PORT") ?? "3306"));
+            oIni.WriteString(gConst.INI_DATABASE, gConst.INI_DB_USER, "seltalor");
+            oIni.WriteString(gConst.INI_DATABASE, gConst.INI_DB_PASSWORD, "seltalor");
+            MysqlClass.ReloadSettings(oIni);
+        }
+    }
+
+    [CollectionDefinition("database")]
+    public class DatabaseCollection : ICollectionFixture<DatabaseFixture> { }
+
+    [Collection("database")]
+    public class DatabaseTests
+    {
+        [Fact]
+        public void ConnectionFromIniSettingsFindsTheUpgradedSchema()
+        {
+            // DBClass.UpdateDBStructure reads this version and skips every step up to it.
+            ResultClass oVersion = MysqlClass.GetOneValue("select version_no from db_version where owner_id=-1");
+            Assert.Equal(1, oVersion.Code);
+            Assert.Equal("19", oVersion.Result);
+            Assert.Equal("NO_ENGINE_SUBSTITUTION", MysqlClass.GetOneValue("select @@SESSION.sql_mode").Result);
+        }
+
+        [Fact]
+        public void GetOneValueTellsNoRowFromAnError()
+        {
+            Assert.Equal(0, MysqlClass.GetOneValue("select user_id from user where user_id=-12345").Code);
+            ResultClass oError = MysqlClass.GetOneValue("select no_such_column from user");
+            Assert.Equal(-1, oError.Code);
+            Assert.Contains("no_such_column", oError.Result);
+        }
+
+        [Fact]
+        public void FirstStartRowsLetTheAdminLogIn()
+        {
+            // The login window's lookup: user name and password, not forbidden, owner set.
+            ResultClass oUser = MysqlClass.GetOneValue("select concat(psw,'|',owner_id,'|',forbid_login,'|',is_admin) from user where fullname='admin'");
+            Assert.Equal("123456|1|0|1", oUser.Result);
+        }
+
+        [Fact]
+        public void KeywordSearchFindsNamesWithQuotes()
+        {
+            const string strName = "O'Brien Tools";
+            using (MySqlCommand cmd = new MySqlCommand("insert into goods(owner_id, goods_code, goods_name) values(-99, 'T-LIKE', @name)", MysqlClass.Connection))
+            {
+                cmd.Parameters.AddWithValue("@name", strName);
+                cmd.ExecuteNonQuery();
+            }
+            try
+            {
+                ResultClass oFound = MysqlClass.GetOneValue("select goods_name from goods where owner_id=-99 and goods_name like " + gFun.SqlLike("'Brien T"));
+                Assert.Equal(strName, oFound.Result);
+                Assert.Equal(0, MysqlClass.GetOneValue("select goods_name from goods where owner_id=-99 and goods_name like " + gFun.SqlLike("Brien's")).Code);
+            }
+            finally
+            {
+                using (MySqlCommand cmd = new MySqlCommand("delete from goods where owner_id=-99", MysqlClass.Connection))
+                {
+                    cmd.ExecuteNonQuery();
+                }
+            }
+        }
+    }
+}
