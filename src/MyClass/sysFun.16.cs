@@ -1,6 +1,3 @@
-using System;
-using System.Data;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace seltalor.MyClass
@@ -14,27 +11,7 @@ namespace seltalor.MyClass
         /// </summary>
         public static void cboLoadPaging(ComboBox cbo, int intDefaultIndex)
         {
-            try
-            {
-                DataTable dt = new DataTable();
-                dt.Columns.Add(new DataColumn("rows_of_show", typeof(Int16)));
-
-                cbo.Items.Clear();
-
-                dt.Rows.Add(gConst.PAGING_10);
-                dt.Rows.Add(gConst.PAGING_20);
-                dt.Rows.Add(gConst.PAGING_50);
-                dt.Rows.Add(gConst.PAGING_100);
-                cbo.DataContext = dt;
-                if (intDefaultIndex < dt.Rows.Count)
-                {
-                    cbo.SelectedIndex = intDefaultIndex;
-                }
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
+            SysFunction.cboLoadPaging(cbo, intDefaultIndex);
         }
     }
 }
