@@ -4,12 +4,14 @@ using System.Windows;
 using System.Windows.Controls;
 using MySql.Data.MySqlClient;
 
-namespace seltalor.MyClass {
+namespace seltalor.MyClass
+{
     /// <summary>
     /// A warehouse (id and name), and the warehouse helpers: combo loading, the shared warehouse
     /// resource, the reserved (default) warehouse and the in-use check before a delete.
     /// </summary>
-    public class WarehouseClass {
+    public class WarehouseClass
+    {
         public string WarehouseID { get; set; }
         public string WarehouseName { get; set; }
 
@@ -17,17 +19,21 @@ namespace seltalor.MyClass {
         /// Fills the combo with the owner's valid warehouses (value warehouse_id, text
         /// warehouse_name). With needAllOption an empty first item stands for all warehouses.
         /// </summary>
-        public static void cboLoadWarehouse(ComboBox cbo, bool needAllOption) {
-            try {
+        public static void cboLoadWarehouse(ComboBox cbo, bool needAllOption)
+        {
+            try
+            {
                 DataTable dt = GetValidWarehouses();
-                if (needAllOption) {
+                if (needAllOption)
+                {
                     dt.Rows.InsertAt(dt.NewRow(), 0);
                 }
                 cbo.DisplayMemberPath = "warehouse_name";
                 cbo.SelectedValuePath = "warehouse_id";
                 cbo.ItemsSource = dt.DefaultView;
             }
-            catch (Exception ex) {
+            catch (Exception ex)
+            {
                 MessageBox.Show(ex.Message);
             }
         }
@@ -35,12 +41,15 @@ namespace seltalor.MyClass {
         /// <summary>
         /// The owner's valid warehouses (warehouse_id, warehouse_name) by name.
         /// </summary>
-        private static DataTable GetValidWarehouses() {
+        private static DataTable GetValidWarehouses()
+        {
             DataTable dt = new DataTable();
             MySqlCommand cmd = new MySqlCommand("select warehouse_id,warehouse_name from warehouse where owner_id=@owner_id and is_valid=1 order by warehouse_name ",
-                MysqlClass.Connection) { CommandTimeout = 100 };
+                MysqlClass.Connection)
+            { CommandTimeout = 100 };
             cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
-            using (MySqlDataAdapter adapter = new MySqlDataAdapter(cmd)) {
+            using (MySqlDataAdapter adapter = new MySqlDataAdapter(cmd))
+            {
                 adapter.Fill(dt);
             }
             return dt;
@@ -50,8 +59,10 @@ namespace seltalor.MyClass {
         /// Fills the combo with an "all warehouses" first item (id gConst.ID_FOR_ALL_WAREHOUSE)
         /// followed by the owner's valid warehouses, and selects the item at intSelectedIndex.
         /// </summary>
-        public static void cboLoadWarehouseWithTextAll(ComboBox cbo, int intSelectedIndex = 0) {
-            try {
+        public static void cboLoadWarehouseWithTextAll(ComboBox cbo, int intSelectedIndex = 0)
+        {
+            try
+            {
                 DataTable dt = GetValidWarehouses();
                 DataRow dr = dt.NewRow();
                 dr["warehouse_id"] = gConst.ID_FOR_ALL_WAREHOUSE;
@@ -60,14 +71,17 @@ namespace seltalor.MyClass {
                 cbo.DisplayMemberPath = "warehouse_name";
                 cbo.SelectedValuePath = "warehouse_id";
                 cbo.ItemsSource = dt.DefaultView;
-                if (intSelectedIndex >= 0 && intSelectedIndex < cbo.Items.Count) {
+                if (intSelectedIndex >= 0 && intSelectedIndex < cbo.Items.Count)
+                {
                     cbo.SelectedIndex = intSelectedIndex;
                 }
-                else {
+                else
+                {
                     cbo.SelectedIndex = 0;
                 }
             }
-            catch (Exception ex) {
+            catch (Exception ex)
+            {
                 MessageBox.Show(ex.Message);
             }
         }
@@ -78,39 +92,48 @@ namespace seltalor.MyClass {
         /// absent. A list already filled is kept unless blnNeedReload; blnAddVoidItem puts an
         /// empty warehouse first.
         /// </summary>
-        public static void LoadWarehouseToAppRes(bool blnNeedReload, bool blnAddVoidItem = false) {
+        public static void LoadWarehouseToAppRes(bool blnNeedReload, bool blnAddVoidItem = false)
+        {
             MySqlDataReader reader = null;
-            try {
+            try
+            {
                 WarehouseCollection col = Application.Current.Resources["WarehouseSource"] as WarehouseCollection;
-                if (col == null) {
+                if (col == null)
+                {
                     col = new WarehouseCollection();
                 }
-                else if (!blnNeedReload && col.Count > 0) {
+                else if (!blnNeedReload && col.Count > 0)
+                {
                     Application.Current.Resources["WarehouseList"] = col;
                     return;
                 }
                 col.Clear();
                 MySqlCommand cmd = new MySqlCommand("select warehouse_id,warehouse_name from warehouse where owner_id=@owner_id and is_valid=1 order by warehouse_name ",
-                    MysqlClass.Connection) { CommandTimeout = 100 };
+                    MysqlClass.Connection)
+                { CommandTimeout = 100 };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 reader = cmd.ExecuteReader();
-                while (reader.Read()) {
+                while (reader.Read())
+                {
                     WarehouseClass oWarehouse = new WarehouseClass();
                     oWarehouse.WarehouseID = reader["warehouse_id"].ToString();
                     oWarehouse.WarehouseName = reader["warehouse_name"].ToString();
                     col.Add(oWarehouse);
                 }
-                if (blnAddVoidItem) {
+                if (blnAddVoidItem)
+                {
                     col.Insert(0, new WarehouseClass());
                 }
                 Application.Current.Resources["WarehouseSource"] = col;
                 Application.Current.Resources["WarehouseList"] = col;
                 gVar.NeedReloadWarehouse = false;
             }
-            catch (Exception ex) {
+            catch (Exception ex)
+            {
                 MessageBox.Show(ex.Message);
             }
-            finally {
+            finally
+            {
                 if (reader != null && !reader.IsClosed) reader.Close();
             }
         }
@@ -118,16 +141,20 @@ namespace seltalor.MyClass {
         /// <summary>
         /// The id of the owner's reserved (default) warehouse; null when there is none.
         /// </summary>
-        public static string GetReservedWarehouseID() {
+        public static string GetReservedWarehouseID()
+        {
             string strID = null;
-            try {
+            try
+            {
                 MySqlCommand cmd = new MySqlCommand("select warehouse_id from warehouse where owner_id=@owner_id and is_reserved=1 order by warehouse_id limit 0,1",
-                    MysqlClass.Connection) { CommandTimeout = 100 };
+                    MysqlClass.Connection)
+                { CommandTimeout = 100 };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 object obj = cmd.ExecuteScalar();
                 if (obj != null && obj != DBNull.Value) strID = obj.ToString();
             }
-            catch (Exception ex) {
+            catch (Exception ex)
+            {
                 MessageBox.Show(ex.Message);
             }
             return strID;
@@ -137,8 +164,10 @@ namespace seltalor.MyClass {
         /// True when any opening stock, stock movement, transfer, stock count or purchase order
         /// line refers to the warehouse.
         /// </summary>
-        public static bool WarehouseIsUsed(string strWarehouseID) {
-            try {
+        public static bool WarehouseIsUsed(string strWarehouseID)
+        {
+            try
+            {
                 string[] arrSql = {
                     "select warehouse_id from goods_initial where warehouse_id=@id and owner_id=@owner_id limit 0,1",
                     "select warehouse_id from stock_io where warehouse_id=@id and owner_id=@owner_id limit 0,1",
@@ -146,16 +175,19 @@ namespace seltalor.MyClass {
                     "select warehouse_id from stock_count where warehouse_id=@id and owner_id=@owner_id limit 0,1",
                     "select warehouse_id from po_detail where warehouse_id=@id and owner_id=@owner_id limit 0,1"
                 };
-                foreach (string strSql in arrSql) {
+                foreach (string strSql in arrSql)
+                {
                     MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = 100 };
                     cmd.Parameters.AddWithValue("@id", strWarehouseID);
                     cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
-                    using (MySqlDataReader reader = cmd.ExecuteReader()) {
+                    using (MySqlDataReader reader = cmd.ExecuteReader())
+                    {
                         if (reader.HasRows) return true;
                     }
                 }
             }
-            catch (Exception ex) {
+            catch (Exception ex)
+            {
                 MessageBox.Show(ex.Message);
                 return true;
             }
