@@ -49,6 +49,7 @@ namespace seltalor.GoodsFolder
 
         private int mintTotalPage;
         private int mintTotal;
+        private string mstrWhere = "";
 
         /// <summary>
         /// Pages are 1-based; the SQL offset and the row header number are both derived from this
@@ -233,10 +234,9 @@ namespace seltalor.GoodsFolder
                     btnImportGoods.Visibility = Visibility.Collapsed;
                 }
 
-                // Both branches collapse the Export button, so it is hidden for every user.
                 if (gVar.gUser.IsAdmin == 1 || gVar.gUser.GoodsExport == 1)
                 {
-                    btnExportGoods.Visibility = Visibility.Collapsed;
+                    btnExportGoods.Visibility = Visibility.Visible;
                 }
                 else
                 {
@@ -708,6 +708,7 @@ namespace seltalor.GoodsFolder
                 }
 
                 strSQL = strSQL + strWhere;
+                mstrWhere = strWhere;
 
                 // Ordering by code keeps LIMIT paging stable, so a row does not appear on two
                 // pages.
@@ -1238,6 +1239,61 @@ namespace seltalor.GoodsFolder
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void btnExportGoods_Click(object sender, RoutedEventArgs e)
+        {
+            DataSet oDataSet = new DataSet();
+            try
+            {
+                if (mintTotal <= 0)
+                {
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30022"));
+                    return;
+                }
+
+                btnExportGoods.IsEnabled = false;
+                Mouse.OverrideCursor = Cursors.Wait;
+                progressBar.Visibility = Visibility.Visible;
+                ShowProgressBar(0);
+
+                // The columns NPOIClass.ExportGoods reads, for the goods the list's filters match.
+                string strSQL = "select goods_code,barcode,goods_category.category_name,brand.brand_name,goods_name,model,spec," +
+                    "tblsmall_unit.unit_name as small_unit_name,tblbig_unit.unit_name as big_unit_name,unit_conversion_rate as conversion_rate," +
+                    "currency.currency_code as currency_code_purchase,ex_rate_purchase,enabled_double_units,enabled_batch_no,enabled_inventory_alert,track_inventory," +
+                    "round(purchase_price,@price_dp) as purchase_price_new,round(purchase_price_big_unit,@price_dp) as purchase_price_lu," +
+                    "round(retail_price,@price_dp) as retail_price_new,round(retail_price_big_unit,@price_dp) as retail_price_lu," +
+                    "round(wholesale_price,@price_dp) as wholesale_price_new,round(wholesale_price_big_unit,@price_dp) as wholesale_price_lu," +
+                    "round(limit_price,@price_dp) as limit_price_new,round(limit_price_big_unit,@price_dp) as limit_price_lu,round(min_stock,@qty_dp) as min_stock_new,";
+                for (int i = 1; i <= 5; i++)
+                {
+                    strSQL += "round(udf_price" + i + ",@price_dp) as custom_price" + i + ",round(udf_price" + i + "_big_unit,@price_dp) as custom_price" + i + "_lu,goods.udf" + i + " as goods_udf" + i + ",";
+                }
+                strSQL += "goods.remark,goods_detail.detail as item_detail," +
+                    "(select group_concat(concat_ws(',',warehouse_id,initial_qty,initial_unit_cost) separator '|') from goods_initial where goods_initial.goods_id=goods.goods_id) as initial_combination" +
+                    " from goods left join goods_category on goods.category_id=goods_category.category_id left join brand on goods.brand_id=brand.brand_id" +
+                    " left join unit as tblsmall_unit on goods.small_unit_id=tblsmall_unit.unit_id left join unit as tblbig_unit on goods.big_unit_id=tblbig_unit.unit_id" +
+                    " left join currency on currency.row_id=goods.currency_id_purchase left join goods_detail on goods_detail.goods_id=goods.goods_id" +
+                    mstrWhere + " order by goods.goods_code asc ";
+                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection);
+                cmd.Parameters.AddWithValue("@price_dp", gVar.SysPara.PriceDP);
+                cmd.Parameters.AddWithValue("@qty_dp", gVar.SysPara.QtyDP);
+                new MySqlDataAdapter(cmd).Fill(oDataSet, "goods");
+
+                if (NPOIClass.ExportGoods(this, oDataSet))
+                {
+                    progressBar.Visibility = Visibility.Collapsed;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                btnExportGoods.IsEnabled = true;
+                Mouse.OverrideCursor = null;
             }
         }
 
