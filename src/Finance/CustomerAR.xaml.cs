@@ -363,9 +363,9 @@ namespace seltalor.Finance
 
                     // The list is built in one query: the opening balance is initial_due plus
                     // valid money_io rows dated before the start day, debit is invoices and debit
-                    // notes inside the range, and credit is credit notes inside the range with the
-                    // sign flipped. The closing balance is left empty here and is filled in
-                    // afterwards.
+                    // notes inside the range, and credit is returns, receipts and order deposits
+                    // inside the range with the sign flipped. The closing balance is left empty
+                    // here and is filled in afterwards.
                     strSQL = "select distinct customer_supplier.row_id,customer_supplier.cs_code,customer_supplier.cs_name,customer_supplier.is_reserved,customer_supplier.currency_id";
 
                     // Dates are compared as 'yyyy-MM-dd' strings, so both bounds are whole days
@@ -384,7 +384,7 @@ namespace seltalor.Finance
                               gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as " +
                               " debit " +
                               " , FORMAT((select ifnull(sum(-money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and " +
-                              " money_io.voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_SR).ToString() +
+                              " money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_SR).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_SO_DEPOSITE).ToString() + ")" +
                               " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=@dateFrom and " +
                               " DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=@dateTo)," +
                               gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as " +
@@ -417,7 +417,7 @@ namespace seltalor.Finance
                                     gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as " +
                                     "               debit_pri " +
                                     "               , FORMAT((select ifnull(sum(-money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and " +
-                                    "               money_io.voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_SR).ToString() +
+                                    "               money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_SR).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_SO_DEPOSITE).ToString() + ")" +
                                     "               and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=@dateFrom and " +
                                     "               DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=@dateTo)," +
                                     gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ")  as credit_pri" +

@@ -168,6 +168,8 @@ namespace seltalor.Finance
         {
             if (Save())
             {
+                gVar.NeedRefreshOtherExpenseQuery = true;
+                gVar.NeedRefreshRunningAccount = true;
                 MessageBox.Show(gFun.ReadTextFromLanguage("30014"));
                 // Shown again in edit mode so the saved lines carry their money_io row ids.
                 ReceiveData(gConst.OP_TYPE_EDIT, mstrVoucherID);

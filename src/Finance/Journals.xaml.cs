@@ -239,7 +239,7 @@ namespace seltalor.Finance
         }
         /// <summary>
         /// Adds the opening row: the sum of valid movements dated before the From date, for the
-        /// selected account. Without a From date every earlier movement is included.
+        /// selected account. Without a From date nothing lies before the list, so it is zero.
         /// </summary>
         private bool LoadBeginningBalance()
         {
@@ -253,6 +253,10 @@ namespace seltalor.Finance
                  if(dateFrom.SelectedDate.HasValue)
                  {
                      strSql+= " and voucher_date<" + MyClass.gFun.SngQuote(MyClass.gFun.FormatDate(dateFrom.SelectedDate.Value));
+                 }
+                 else
+                 {
+                     strSql += " and 1=0";
                  }
                  if(cboPaymentMode.SelectedValue!=null)
                  {

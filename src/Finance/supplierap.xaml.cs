@@ -364,10 +364,10 @@ namespace seltalor.Finance
                         + " debit "
                         ;
 
-                // Refund rows are summed negated, so a refund stored with a negative due_added
-                // appears here as a positive credit.
+                // Return, payment and order-deposit rows are summed negated, so a payment stored
+                // with a negative due_added appears here as a positive credit.
                 SQLCmd += ",FORMAT((select ifnull(sum(-money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and "
-                  + " money_io.voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_PR).ToString() + " and "
+                  + " money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_PR).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE).ToString() + ") and "
                   + "DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") as "
                   + " credit "
                   ;
@@ -398,7 +398,7 @@ namespace seltalor.Finance
                             ;
 
                     SQLCmd += ",FORMAT((select ifnull(sum(-money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and "
-                      + " money_io.voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_PR).ToString() + " and "
+                      + " money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_PR).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE).ToString() + ") and "
                       + " DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") "
                       + " as credit_pri "
                       ;

@@ -805,17 +805,17 @@ namespace seltalor.Inventory
                                 + " and voucher_type_id= " + intVoucherTypeID.ToString()
                                 + strWhereWarehouse;
                     // Transfers in and out share voucher type 30. Only the sign of qty_small_unit
-                    // separates them: this pass (trans_in) takes rows with qty < 0. Swapping the
-                    // two filters swaps the columns.
+                    // separates them: this pass (trans_in) takes the destination's rows, qty > 0.
+                    // Swapping the two filters swaps the columns.
                     if (i == 7)
                     {
-                        strSQL += " and stock_io.qty_small_unit<0 ";
+                        strSQL += " and stock_io.qty_small_unit>0 ";
                     }
-                    // This pass (trans_out) takes the type-30 rows with qty > 0, the mirror of the
-                    // trans_in filter above.
+                    // This pass (trans_out) takes the source's type-30 rows, qty < 0, the mirror
+                    // of the trans_in filter above.
                     if (i == 8)
                     {
-                        strSQL += " and stock_io.qty_small_unit>0 ";
+                        strSQL += " and stock_io.qty_small_unit<0 ";
                     }
                     strSQL += " group by goods_id ";
 
