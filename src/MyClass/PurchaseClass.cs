@@ -35,7 +35,7 @@ namespace seltalor.MyClass
                 cmd.Parameters.AddWithValue("@piid", strPIID);
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 object obj = cmd.ExecuteScalar();
-                if (obj != null && obj != DBNull.Value) return obj.ToString();
+                if (obj != null && obj != DBNull.Value && Convert.ToInt32(obj) > 0) return obj.ToString();
             }
             catch (Exception ex)
             {

@@ -384,7 +384,7 @@ namespace seltalor.Purchase
                 }
                 if (sysFun.GetTotalRows(mcolGoodsChose) <= 0)
                 {
-                    MessageBox.Show(gFun.ReadTextFromLanguage("30027"));
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30218"));
                     return false;
                 }
                 for (int i = 0; i < mcolGoodsChose.Count; i++)

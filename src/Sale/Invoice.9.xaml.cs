@@ -877,7 +877,7 @@ namespace seltalor.Sale
             AddTextColumn("UDF4", "UDF4");                                                                                   // 26
             AddTextColumn("UDF5", "UDF5");                                                                                   // 27
             AddTextColumn("Barcode", "Barcode");                                                                             // 28
-            AddTextColumn("SO No.", "SOVoucherNo");                                                                          // 29
+            AddTextColumn("SO No.", "SONo");                                                                                 // 29
         }
     }
 }

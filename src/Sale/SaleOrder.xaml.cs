@@ -49,11 +49,20 @@ namespace seltalor.Sale
             {
                 InitializeComponent();
                 dateVoucher.SelectedDate = DateTime.Now;
+                dateShip.SelectedDate = DateTime.Now;
                 grd.ItemsSource = mcolGoodsChose;
                 if (!gVar.SysPara.EnabledSalesTax)
                 {
                     spTaxRate.Visibility = Visibility.Collapsed;
                 }
+                spPaymentTerms.Visibility = gVar.SysPara.EnabledPaymentTerms ? Visibility.Visible : Visibility.Collapsed;
+                spDeliveryWay.Visibility = gVar.SysPara.EnabledDeliveryWay ? Visibility.Visible : Visibility.Collapsed;
+                sysFun.LoadPaymentTerms(cboPaymentTerms);
+                sysFun.LoadDeliveryWay(gConst.MSG_ID_SO, cboDeliveryWay, true, false);
+                PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, gConst.MSG_ID_SO, "PAYMENT_MODE", false, false);
+                // Sets mintIsTaxInclusive through cboIsTaxInclusive_SelectionChanged when the
+                // choice is shown; otherwise prices exclude tax.
+                sysFun.InitcboIsTaxInclusive(cboIsTaxInclusive, 1);
             }
             catch (Exception ex)
             {
@@ -123,6 +132,8 @@ namespace seltalor.Sale
             txtCustomerPONo.IsReadOnly = !blnCanEdit;
             txtDesc.IsReadOnly = !blnCanEdit;
             txtTaxRate.IsReadOnly = !blnCanEdit;
+            spOtherInfo.IsEnabled = blnCanEdit;
+            spDeposit.IsEnabled = blnCanEdit;
             grd.IsReadOnly = !blnCanEdit;
             grd.IsEnabled = blnCanEdit;
             btnSelectGoods.IsEnabled = blnCanEdit;
@@ -155,6 +166,8 @@ namespace seltalor.Sale
         {
             MySqlDataReader dr = null;
             string strCustomerID = null;
+            string strCustomerAddrID = null;
+            string strCustomerContactID = null;
             try
             {
                 MySqlCommand cmd = new MySqlCommand("select * from " + strTable + " where " + strIDName + "=@id and owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = 100 };
@@ -164,8 +177,14 @@ namespace seltalor.Sale
                 if (dr.Read())
                 {
                     strCustomerID = dr["customer_id"].ToString();
+                    strCustomerAddrID = dr["customer_address_id"].ToString();
+                    strCustomerContactID = dr["customer_contact_id"].ToString();
                     cboSales.SelectedValue = dr["sales_id"].ToString();
+                    cboDeliveryWay.SelectedValue = dr["delivery_way_id"].ToString();
+                    // The order keeps the column name payment_tearms_id; the quotation has payment_terms_id.
+                    cboPaymentTerms.SelectedValue = dr[strTable == "so" ? "payment_tearms_id" : "payment_terms_id"].ToString();
                     mintIsTaxInclusive = int.Parse(dr["is_tax_inclusive"].ToString());
+                    cboIsTaxInclusive.SelectedValue = mintIsTaxInclusive;
                     txtDesc.Text = dr["description"].ToString();
                     txtTaxRate.Text = gFun.MyRound(decimal.Parse(dr["tax_rate"].ToString()), gVar.SysPara.TaxRateDP).ToString();
                     moCSCurreny = CurrencyClass.LoadCurrencyOfCustomer(strCustomerID) ?? moCSCurreny;
@@ -183,6 +202,8 @@ namespace seltalor.Sale
                             dateShip.SelectedDate = Convert.ToDateTime(dr["ship_date"]);
                         }
                         txtCustomerPONo.Text = dr["customer_po_no"].ToString();
+                        txtDeposit.Text = gFun.MyRound(decimal.Parse(dr["deposit"].ToString()), gVar.SysPara.AmountDP).ToString();
+                        cboPaymentMode.SelectedValue = dr["settlement_account_id"].ToString();
                         mstrSQID = dr["sqid"] == DBNull.Value ? "-1" : dr["sqid"].ToString();
                     }
                     else
@@ -194,6 +215,9 @@ namespace seltalor.Sale
                 dr = null;
                 cboCustomer.SelectedValue = strCustomerID;
                 ShowCustomer();
+                CSClass.cboLoadCustomerAddr(cboCustomerAddr, strCustomerID, strCustomerAddrID);
+                CSClass.cboLoadCustomerContact(cboCustomerContact, strCustomerID, false);
+                cboCustomerContact.SelectedValue = strCustomerContactID;
             }
             catch (Exception ex)
             {
@@ -247,6 +271,12 @@ namespace seltalor.Sale
                     }
                 }
                 ShowCustomer();
+                CSClass.cboLoadCustomerAddr(cboCustomerAddr, cboCustomer.SelectedValue.ToString(), null);
+                CSClass.cboLoadCustomerContact(cboCustomerContact, cboCustomer.SelectedValue.ToString(), true);
+                if (moCS != null && gVar.SysPara.EnabledDeliveryWay)
+                {
+                    cboDeliveryWay.SelectedValue = moCS.delivery_way_id;
+                }
                 if (mcolGoodsChose.Count > 0 && !(mcolGoodsChose.Count == 1 && mcolGoodsChose[0].GoodsID == null))
                 {
                     SalesClass.ReadAllPricesFromDB(mcolGoodsChose, moCS, moCSCurreny, mintIsTaxInclusive);
@@ -372,6 +402,20 @@ namespace seltalor.Sale
         private void txtTaxRate_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (!txtTaxRate.IsKeyboardFocused) return;
+            // The header rate is copied into every line, as the quotation does.
+            SalesClass.UpdateAllTaxRate(txtTaxRate.Text.Trim().Length > 0 ? txtTaxRate.Text.Trim() : "0", ref mcolGoodsChose);
+            UpdateTotal();
+        }
+
+        /// <summary>
+        /// Switching tax-inclusive rederives each line from its displayed figures, as the
+        /// quotation does.
+        /// </summary>
+        private void cboIsTaxInclusive_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (mblnLoading || cboIsTaxInclusive.SelectedValue == null) return;
+            mintIsTaxInclusive = int.Parse(cboIsTaxInclusive.SelectedValue.ToString());
+            DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, 1);
             UpdateTotal();
         }
 
@@ -473,6 +517,12 @@ namespace seltalor.Sale
                     }
                 }
                 UpdateTotal();
+                decimal decDeposit = gFun.IsDecimal(txtDeposit.Text.Trim()) ? decimal.Parse(txtDeposit.Text.Trim()) : 0;
+                if (decDeposit != 0 && cboPaymentMode.SelectedValue == null)
+                {
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30024"));
+                    return false;
+                }
 
                 bool blnIsAdd = mintOPType == gConst.OP_TYPE_ADD || mintOPType == gConst.OP_TYPE_ADD_FROM_QTN;
                 string strVoucherNo = txtVoucherNo.Text;
@@ -485,6 +535,14 @@ namespace seltalor.Sale
                     }
                 }
                 string strTaxRate = gVar.SysPara.EnabledSalesTax ? SqlNumber(txtTaxRate.Text.Trim()) : "0";
+                // Typed addresses, contacts, delivery methods and payment terms are found or added
+                // as the quotation does; -1 means none.
+                string strCustomerID = cboCustomer.SelectedValue.ToString();
+                string strCustomerAddrID = sysFun.GetCustomerAddrID(cboCustomerAddr, strCustomerID) ?? "-1";
+                string strCustomerContactID = sysFun.GetCustomerContactID(cboCustomerContact, "", strCustomerID, "") ?? "-1";
+                string strDeliveryWayID = sysFun.GetDeliveryWayID(cboDeliveryWay, null) ?? "-1";
+                string strPaymentTermsID = sysFun.GetPaymentTermsID(cboPaymentTerms.Text.Trim()) ?? "-1";
+                string strPaymentModeID = decDeposit != 0 ? cboPaymentMode.SelectedValue.ToString() : "-1";
 
                 transaction = MysqlClass.Connection.BeginTransaction();
                 MySqlCommand cmd = new MySqlCommand();
@@ -492,23 +550,29 @@ namespace seltalor.Sale
                 cmd.Transaction = transaction;
                 if (blnIsAdd)
                 {
-                    cmd.CommandText = "insert into so(owner_id,customer_id,customer_address_id,customer_contact_id,sales_id,voucher_no,voucher_date,ship_date,customer_po_no,description,is_tax_inclusive,total_order_qty,total_shiped_qty,subtotal,tax_rate,tax,taxed_subtotal,shipping,other_fees,total_amount,adjustment,total_amount_after_discount,deposit,currency_id,ex_rate,status_id,sqid,delivery_way_id,payment_tearms_id,created_by)"
-                        + " values(@owner_id,@customer_id,-1,-1,@sales_id,@voucher_no,@voucher_date,@ship_date,@customer_po_no,@description,@is_tax_inclusive,@total_order_qty,0,@subtotal,@tax_rate,@tax,@taxed_subtotal,0,0,@total_amount,0,@total_amount,0,@currency_id,@ex_rate,@status_id,@sqid,-1,-1,@user_id)";
+                    cmd.CommandText = "insert into so(owner_id,customer_id,customer_address_id,customer_contact_id,sales_id,voucher_no,voucher_date,ship_date,customer_po_no,description,is_tax_inclusive,total_order_qty,total_shiped_qty,subtotal,tax_rate,tax,taxed_subtotal,shipping,other_fees,total_amount,adjustment,total_amount_after_discount,deposit,currency_id,ex_rate,status_id,sqid,delivery_way_id,payment_tearms_id,settlement_account_id,created_by)"
+                        + " values(@owner_id,@customer_id,@customer_address_id,@customer_contact_id,@sales_id,@voucher_no,@voucher_date,@ship_date,@customer_po_no,@description,@is_tax_inclusive,@total_order_qty,0,@subtotal,@tax_rate,@tax,@taxed_subtotal,0,0,@total_amount,0,@total_amount,@deposit,@currency_id,@ex_rate,@status_id,@sqid,@delivery_way_id,@payment_tearms_id,@settlement_account_id,@user_id)";
                     cmd.Parameters.AddWithValue("@voucher_no", strVoucherNo);
                     cmd.Parameters.AddWithValue("@status_id", gConst.STATUS_NOT_STARTED_YET);
                     cmd.Parameters.AddWithValue("@sqid", mstrSQID);
                 }
                 else
                 {
-                    cmd.CommandText = "update so set customer_id=@customer_id,sales_id=@sales_id,voucher_date=@voucher_date,ship_date=@ship_date,customer_po_no=@customer_po_no,description=@description,is_tax_inclusive=@is_tax_inclusive,total_order_qty=@total_order_qty,subtotal=@subtotal,tax_rate=@tax_rate,tax=@tax,taxed_subtotal=@taxed_subtotal,total_amount=@total_amount,total_amount_after_discount=@total_amount+ifnull(adjustment,0),currency_id=@currency_id,ex_rate=@ex_rate,modified_by=@user_id"
+                    cmd.CommandText = "update so set customer_id=@customer_id,customer_address_id=@customer_address_id,customer_contact_id=@customer_contact_id,delivery_way_id=@delivery_way_id,payment_tearms_id=@payment_tearms_id,deposit=@deposit,settlement_account_id=@settlement_account_id,sales_id=@sales_id,voucher_date=@voucher_date,ship_date=@ship_date,customer_po_no=@customer_po_no,description=@description,is_tax_inclusive=@is_tax_inclusive,total_order_qty=@total_order_qty,subtotal=@subtotal,tax_rate=@tax_rate,tax=@tax,taxed_subtotal=@taxed_subtotal,total_amount=@total_amount,total_amount_after_discount=@total_amount+ifnull(adjustment,0),currency_id=@currency_id,ex_rate=@ex_rate,modified_by=@user_id"
                         + " where soid=@soid and owner_id=@owner_id";
                     cmd.Parameters.AddWithValue("@soid", mstrCurOrderID);
                 }
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
-                cmd.Parameters.AddWithValue("@customer_id", cboCustomer.SelectedValue.ToString());
+                cmd.Parameters.AddWithValue("@customer_id", strCustomerID);
+                cmd.Parameters.AddWithValue("@customer_address_id", strCustomerAddrID);
+                cmd.Parameters.AddWithValue("@customer_contact_id", strCustomerContactID);
+                cmd.Parameters.AddWithValue("@delivery_way_id", strDeliveryWayID);
+                cmd.Parameters.AddWithValue("@payment_tearms_id", strPaymentTermsID);
+                cmd.Parameters.AddWithValue("@deposit", decDeposit);
+                cmd.Parameters.AddWithValue("@settlement_account_id", strPaymentModeID);
                 cmd.Parameters.AddWithValue("@sales_id", cboSales.SelectedValue.ToString());
                 cmd.Parameters.AddWithValue("@voucher_date", dateVoucher.SelectedDate.Value);
-                cmd.Parameters.AddWithValue("@ship_date", dateShip.SelectedDate.HasValue ? (object)dateShip.SelectedDate.Value.Date : DBNull.Value);
+                cmd.Parameters.AddWithValue("@ship_date", (dateShip.SelectedDate ?? dateVoucher.SelectedDate).Value.Date);
                 cmd.Parameters.AddWithValue("@customer_po_no", txtCustomerPONo.Text.Trim());
                 cmd.Parameters.AddWithValue("@description", txtDesc.Text.Trim());
                 cmd.Parameters.AddWithValue("@is_tax_inclusive", mintIsTaxInclusive);
@@ -529,6 +593,14 @@ namespace seltalor.Sale
                 string strSOID = blnIsAdd ? cmd.LastInsertedId.ToString() : mstrCurOrderID;
 
                 if (!SaveDetail(transaction, strSOID, strTaxRate))
+                {
+                    transaction.Rollback();
+                    return false;
+                }
+                // The deposit is a receipt from the order (from-document type 23), as the receipt
+                // screen and the order's delete read it back.
+                if (sysFun.SaveSalesPayment(gConst.MSG_ID_SO, mintOPType, transaction, strSOID, strCustomerID, dateVoucher.SelectedDate.Value, gFun.FormatDate(dateVoucher.SelectedDate.Value), strVoucherNo,
+                    decDeposit, strPaymentModeID, cboSales.SelectedValue.ToString(), gConst.DOC_TYPE_SO_DEPOSITE, strSOID, strSOID, moCSCurreny.CurrencyID, gFun.StandardSQLNumber(moCSCurreny.ExRate.ToString()), 0) < 0)
                 {
                     transaction.Rollback();
                     return false;
@@ -613,7 +685,7 @@ namespace seltalor.Sale
                 cmd.Parameters.AddWithValue("@currency_id", moCSCurreny.CurrencyID);
                 cmd.Parameters.AddWithValue("@ex_rate", moCSCurreny.ExRate);
                 cmd.Parameters.AddWithValue("@sort_id", oGoods.RowNo);
-                cmd.Parameters.AddWithValue("@ship_date", dateShip.SelectedDate.HasValue ? (object)dateShip.SelectedDate.Value.Date : DBNull.Value);
+                cmd.Parameters.AddWithValue("@ship_date", (dateShip.SelectedDate ?? dateVoucher.SelectedDate).Value.Date);
                 if (cmd.ExecuteNonQuery() < 0)
                 {
                     return false;
@@ -628,6 +700,25 @@ namespace seltalor.Sale
             {
                 var mw = (MainWindow)Window.GetWindow(this);
                 mw.OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_ADD, null, null, null, null, null, null);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Prints (or previews) the order on the sales-order template; a new order is saved first.
+        /// </summary>
+        private void btnPrint_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (mstrCurOrderID == null && !Save())
+                {
+                    return;
+                }
+                ExcelHelper.PrintDoc(gConst.MSG_ID_SO, mcolGoodsChose, mstrCurOrderID, sender == btnPreview ? gConst.PRINT_TYPE_PREVIEW : gConst.PRINT_TYPE_PRINT, moCSCurreny, txtVoucherNo.Text);
             }
             catch (Exception ex)
             {
