@@ -418,7 +418,7 @@ namespace seltalor.Purchase
                 cmd.Parameters.AddWithValue("@supplier_id", cboSupplier.SelectedValue.ToString());
                 cmd.Parameters.AddWithValue("@buyer_id", cboPurchaser.SelectedValue == null ? "-1" : cboPurchaser.SelectedValue.ToString());
                 cmd.Parameters.AddWithValue("@voucher_date", strDate);
-                cmd.Parameters.AddWithValue("@ship_date", dateShip.SelectedDate == null ? (object)DBNull.Value : gFun.FormatDate(dateShip.SelectedDate.Value));
+                cmd.Parameters.AddWithValue("@ship_date", gFun.FormatDate((dateShip.SelectedDate ?? dateVoucher.SelectedDate).Value));
                 cmd.Parameters.AddWithValue("@payment_terms_id", cboPaymentTerms.SelectedValue == null ? "-1" : cboPaymentTerms.SelectedValue.ToString());
                 cmd.Parameters.AddWithValue("@description", txtDesc.Text.Trim());
                 cmd.Parameters.AddWithValue("@currency_id", intCurrencyID);
