@@ -73,6 +73,7 @@ namespace seltalor
             {
                 if (txtUserName.Text.Trim().Length <= 0)
                 {
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30372"));
                     txtUserName.Focus();
                     return;
                 }
@@ -81,29 +82,9 @@ namespace seltalor
                     return;
                 }
 
-                // An online-trial installation belongs to the tenant of its trial.ini; its users are
-                // looked up in that company only, after the users over the free limit are disabled.
-                int intTrialCompanyID = sysFun.GetTrialCompanyID();
-                gVar.gblnIsUsingOnlineTrial = intTrialCompanyID > 0;
-                if (gVar.gblnIsUsingOnlineTrial)
-                {
-                    gVar.gstrOwnerID = intTrialCompanyID.ToString();
-                    if (gVar.gLicense == null)
-                    {
-                        gVar.gLicense = new LicenseClass();
-                    }
-                    sysFun.DisableUserWhenBecameFreeEdition(gVar.gstrOwnerID);
-                }
-
-                string strSQL = "select user_id, owner_id, psw, forbid_login from user where fullname=@fullname";
-                if (gVar.gblnIsUsingOnlineTrial)
-                {
-                    strSQL = strSQL + " and owner_id=@owner_id";
-                }
-                strSQL = strSQL + " order by user_id asc limit 1";
+                string strSQL = "select user_id, owner_id, psw, forbid_login from user where fullname=@fullname order by user_id asc limit 1";
                 MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@fullname", txtUserName.Text.Trim());
-                cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 msdr = cmd.ExecuteReader();
                 if (msdr.Read())
                 {
@@ -116,13 +97,13 @@ namespace seltalor
 
                 if (strUserID == null || !string.Equals(strPSW, pswPassword.Password))
                 {
-                    MessageBox.Show("Wrong user name or password.");
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30373"));
                     pswPassword.Focus();
                     return;
                 }
                 if (intForbidLogin == 1)
                 {
-                    MessageBox.Show("This user is not allowed to log in.");
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30374"));
                     return;
                 }
 

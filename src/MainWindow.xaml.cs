@@ -380,7 +380,7 @@ namespace seltalor
                     {
                         // -1 is the default when the key is missing. It is not 0, so a missing
                         // setting also triggers the switch to simplified Chinese.
-                        int intLastLanguageID = gVar.giniLocal.ReadInt("ge", "default", -1);
+                        int intLastLanguageID = gVar.giniLocal.ReadInt(gConst.INI_LANGUAGE, gConst.INI_DEFAULT, -1);
                         // The switch runs only when the stored language is not already 0, so
                         // repeated starts do not switch again.
                         if (intLastLanguageID != 0)  // 上次选择的不是简体中文
@@ -2250,7 +2250,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = "Sales details";
+                            oTabItem.Header = gFun.ReadTextFromLanguage("11174");
                             seltalor.Sale.SalesDetail oSalesDetail = new seltalor.Sale.SalesDetail();
                             if (gstrPara1 != null || gstrPara2 != null)
                             {
@@ -2279,7 +2279,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = "Purchase details";
+                            oTabItem.Header = gFun.ReadTextFromLanguage("11725");
                             seltalor.Purchase.PurchaseDetails oPurchaseDetails = new seltalor.Purchase.PurchaseDetails();
                             if (gstrPara1 != null || gstrPara2 != null)
                             {
@@ -2308,7 +2308,7 @@ namespace seltalor
                             var tabItemStyle = this.FindResource("TabItemWithCloseButton") as Style;
                             oTabItem.Style = tabItemStyle;
                             oTabItem.Tag = mintHandlerMsgID;
-                            oTabItem.Header = "Batch numbers";
+                            oTabItem.Header = gFun.ReadTextFromLanguage("10707");
                             seltalor.Inventory.BatchNoList oBatchNoList = new seltalor.Inventory.BatchNoList();
                             if (gstrPara1 != null || gstrPara2 != null)
                             {
@@ -2786,7 +2786,7 @@ namespace seltalor
         {
             try
             {
-                int intLastLanguageID = gVar.giniLocal.ReadInt("ge", "default", -1);
+                int intLastLanguageID = gVar.giniLocal.ReadInt(gConst.INI_LANGUAGE, gConst.INI_DEFAULT, -1);
                 if (intLastLanguageID == 0)  // 上次选择的是简体中文
                 {
                     intLastLanguageID = 888;     // 强制切换为英文

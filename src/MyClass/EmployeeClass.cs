@@ -1,5 +1,6 @@
 using MySql.Data.MySqlClient;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -193,6 +194,8 @@ public class RouteClass
             }
 
             Application.Current.Resources["RouteSource"] = col;
+            // The address grid's route combo binds "lstRoute" by id/text.
+            Application.Current.Resources["lstRoute"] = col.Select(o => new IDTextClass { id = o.RouteID, text = o.RouteName }).ToList();
         }
         catch (Exception ex)
         {

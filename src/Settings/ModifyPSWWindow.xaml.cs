@@ -25,19 +25,19 @@ namespace seltalor.Settings
                 object oPSW = cmd.ExecuteScalar();
                 if (oPSW == null || !string.Equals(oPSW.ToString(), pswOld.Password))
                 {
-                    MessageBox.Show("The current password is wrong.");
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30375"));
                     pswOld.Focus();
                     return;
                 }
                 if (pswNew.Password.Length < gConst.LEN_MIN_PSW)
                 {
-                    MessageBox.Show("The new password needs at least " + gConst.LEN_MIN_PSW.ToString() + " characters.");
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30376").Replace("?", gConst.LEN_MIN_PSW.ToString()));
                     pswNew.Focus();
                     return;
                 }
                 if (!string.Equals(pswNew.Password, pswConfirm.Password))
                 {
-                    MessageBox.Show("The two new passwords differ.");
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30377"));
                     pswConfirm.Focus();
                     return;
                 }

@@ -133,7 +133,7 @@ namespace seltalor.Settings
                 cmd.Parameters.AddWithValue("@user_id", mstrEditUserID ?? "-1");
                 if (cmd.ExecuteScalar() != null)
                 {
-                    MessageBox.Show("This user name exists already.");
+                    MessageBox.Show(gFun.ReadTextFromLanguage("30013"));
                     txtFullname.Focus();
                     return;
                 }

@@ -35,7 +35,7 @@ namespace seltalor.Settings
                 }
                 else
                 {
-                    txtLicenseState.Text = "Not activated";
+                    txtLicenseState.Text = gFun.ReadTextFromLanguage("20403");
                 }
 
                 if (gVar.gLicense != null && gVar.gLicense.IsActived == 1)
