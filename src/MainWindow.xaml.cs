@@ -451,7 +451,7 @@ namespace seltalor
                 }
                 else
                 {
-                    strSoftwareName = strSoftwareName + " " + gFun.ReadTextFromLanguage("20402");
+                    strSoftwareName = strSoftwareName + " " + gFun.ReadTextFromLanguage(gVar.gLicense != null && gVar.gLicense.IsActived == 1 ? "20402" : "20403");
                 }
 
                 // Both branches set Title only here, so if the language read throws, the previous
