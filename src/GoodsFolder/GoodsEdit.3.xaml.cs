@@ -1042,10 +1042,11 @@ namespace seltalor.GoodsFolder
             {
                 mlstInitial[i].InitialQty = "0";
                 mlstInitial[i].UnitCost = "0";
+                mlstInitial[i].Amount = "0";
             }
         }
 
-        public static void FeedbackGoodsCategory(string strCategoryID, string strCategoryName, int intLevel)
+        public void FeedbackGoodsCategory(string strCategoryID, string strCategoryName, int intLevel)
         {
             mstrCurCategoryID = strCategoryID;
             mstrCurCategoryName = strCategoryName;

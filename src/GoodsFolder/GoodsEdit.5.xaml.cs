@@ -20,12 +20,12 @@ namespace seltalor.GoodsFolder
         private ObservableCollection<InitialClass> mlstInitial = new ObservableCollection<InitialClass>();
 
         /// <summary>
-        /// Category of the goods being edited; static because FeedbackGoodsCategory sets it. Empty
-        /// means the "other" category is used on save.
+        /// Category of the goods being edited in this editor. Empty means the "other" category is
+        /// used on save.
         /// </summary>
-        private static string mstrCurCategoryID = "";
-        private static string mstrCurCategoryName;
-        private static int mintCurCategoryLevel;
+        private string mstrCurCategoryID = "";
+        private string mstrCurCategoryName;
+        private int mintCurCategoryLevel;
 
         /// <summary>True while check boxes are set from the database, so the spec rows are not rebuilt.</summary>
         private bool mblnLoadingSpecs = false;

@@ -90,6 +90,9 @@ namespace seltalor.MyClass
                 LoadWarehouseToCol(ref colWarehouse);
                 oSheet = OpenFirstSheet(strFilePath, out oXL, out oWB);
                 colGoods = new ObservableCollection<GoodsExcel>();
+                int intSpecTypeID1 = GetSpecTypeIDOfColumn(oSheet, COLUMN_MULTI_SPEC1_GOODS_IMPORT);
+                int intSpecTypeID2 = GetSpecTypeIDOfColumn(oSheet, COLUMN_MULTI_SPEC2_GOODS_IMPORT);
+                int intSpecTypeID3 = GetSpecTypeIDOfColumn(oSheet, COLUMN_MULTI_SPEC3_GOODS_IMPORT);
                 int intLastRow = oSheet.UsedRange.Row + oSheet.UsedRange.Rows.Count - 1;
                 for (int intRow = ROW_NO_TITLE_GOODS_IMPORT + 1; intRow <= intLastRow; intRow++)
                 {
@@ -108,6 +111,9 @@ namespace seltalor.MyClass
                     oGoods.SpecName1 = CellText(oSheet, intRow, COLUMN_MULTI_SPEC1_GOODS_IMPORT);
                     oGoods.SpecName2 = CellText(oSheet, intRow, COLUMN_MULTI_SPEC2_GOODS_IMPORT);
                     oGoods.SpecName3 = CellText(oSheet, intRow, COLUMN_MULTI_SPEC3_GOODS_IMPORT);
+                    oGoods.SpecTypeID1 = intSpecTypeID1;
+                    oGoods.SpecTypeID2 = intSpecTypeID2;
+                    oGoods.SpecTypeID3 = intSpecTypeID3;
                     oGoods.IsMultiSpec = (oGoods.SpecName1 != null || oGoods.SpecName2 != null || oGoods.SpecName3 != null) ? "1" : "0";
                     oGoods.SmallUnitName = CellText(oSheet, intRow, COLUMN_SMALL_UNIT_GOODS_IMPORT);
                     oGoods.BigUnitName = CellText(oSheet, intRow, COLUMN_BIG_UNIT_GOODS_IMPORT);
@@ -159,6 +165,18 @@ namespace seltalor.MyClass
         }
 
         /// <summary>
+        /// The spec type named by the caption the template download writes over a multi-spec
+        /// column ("*" + spec type name); 0 when the caption names none.
+        /// </summary>
+        private static int GetSpecTypeIDOfColumn(Excel.Worksheet oSheet, string strColumn)
+        {
+            string strName = CellText(oSheet, ROW_NO_TITLE_GOODS_IMPORT, strColumn);
+            DataRow dr = strName == null ? null : FirstRow(QueryTable("select spec_type_id from goods_spec_type where spec_type_name=@name and owner_id=@owner_id",
+                new MySqlParameter("@name", strName.TrimStart('*')), new MySqlParameter("@owner_id", gVar.gstrOwnerID)));
+            return dr == null ? 0 : Convert.ToInt32(dr["spec_type_id"]);
+        }
+
+        /// <summary>
         /// Reads the stock count sheet made from import_inventory_adjustment.xlsx: captions on
         /// row 4, from row 5 the goods code in column B and the counted quantity in column I.
         /// Rows without a goods code are skipped. Null when the file cannot be read.
@@ -200,10 +218,10 @@ namespace seltalor.MyClass
         }
 
         /// <summary>
-        /// Adds the customers of the customer import sheet (captions on row 8 as
-        /// TranslateImportCustomer writes them, one customer per row below): A code, B name,
-        /// E category, F exchange rate to the primary currency, H address, J description, and the
-        /// contact L, email M, mobile N, tel O. Rows without code or name are skipped, as is a
+        /// Adds the customers of the customer import sheet (captions on row 8, one customer per
+        /// row below): A code, B name, E category, F exchange rate to the primary currency,
+        /// H address, I price level, J description, and the contact L, email M, mobile N, tel O
+        /// (also stored as the default contact). Rows without code or name are skipped, as is a
         /// code or name already used. Stops when the import is cancelled. False when the file
         /// cannot be read.
         /// </summary>
@@ -255,8 +273,8 @@ namespace seltalor.MyClass
                         " where category_name=@name and owner_id=@owner_id", new MySqlParameter("@name", strCategory), new MySqlParameter("@owner_id", gVar.gstrOwnerID)));
 
                     MySqlCommand cmd = new MySqlCommand("insert into customer_supplier(owner_id,cs_code,cs_name,status_id,type," + (blnIsCustomer ? "category_id" : "supplier_category_id") +
-                        ",description,initial_ex_rate,currency_id,created_by) " +
-                        "values(@owner_id,@code,@name,1,@type,@category_id,@desc,@ex_rate,@currency_id,@created_by)", MysqlClass.Connection);
+                        ",description,initial_ex_rate,currency_id,created_by,initial_due,price_level_id) " +
+                        "values(@owner_id,@code,@name,1,@type,@category_id,@desc,@ex_rate,@currency_id,@created_by,0,@price_level_id)", MysqlClass.Connection);
                     cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     cmd.Parameters.AddWithValue("@code", strCode);
                     cmd.Parameters.AddWithValue("@name", strName);
@@ -266,6 +284,9 @@ namespace seltalor.MyClass
                     cmd.Parameters.AddWithValue("@ex_rate", decExRate);
                     cmd.Parameters.AddWithValue("@currency_id", gVar.PrimaryCurrency.CurrencyID);
                     cmd.Parameters.AddWithValue("@created_by", gVar.gUser.UserID);
+                    // The customer's price level named in column I; retail (1), the setup window's
+                    // default, when the cell is empty or names no level.
+                    cmd.Parameters.AddWithValue("@price_level_id", blnIsCustomer ? (CSClass.GetPriceLevelID(CellText(oSheet, intRow, "I")) ?? "1") : "0");
                     cmd.ExecuteNonQuery();
                     long lngCSID = cmd.LastInsertedId;
 
@@ -279,6 +300,14 @@ namespace seltalor.MyClass
                     cmdAddr.Parameters.AddWithValue("@mobile", CellText(oSheet, intRow, arrColumns[6]) ?? "");
                     cmdAddr.Parameters.AddWithValue("@tel", CellText(oSheet, intRow, arrColumns[7]) ?? "");
                     cmdAddr.ExecuteNonQuery();
+                    if (blnIsCustomer)
+                    {
+                        // A customer's contacts are read from customer_supplier_contact (setup window,
+                        // contact search, document contact combos); an empty one is not stored.
+                        cmdAddr.CommandText = "insert into customer_supplier_contact(owner_id,customer_supplier_id,contact,mobile,tel,email,is_default) " +
+                            "select @owner_id,@cs_id,@contact,@mobile,@tel,@email,1 from dual where concat(@contact,@mobile,@tel,@email)<>''";
+                        cmdAddr.ExecuteNonQuery();
+                    }
                     intAdded++;
                 }
                 MessageBox.Show(gFun.ReadTextFromLanguage("11843") + intAdded.ToString());
