@@ -456,7 +456,7 @@ namespace seltalor.GoodsFolder
                     if (this.chkSameCost.IsChecked == true)
                     {
                         decQty = decimal.Parse(mlstInitial[i].InitialQty);
-                        mlstInitial[i].UnitCost = decUnitCost.ToString();
+                        mlstInitial[i].UnitCost = strTxt;
                         decAmount = decQty * decUnitCost;
                         mlstInitial[i].Amount = decAmount.ToString();
                     }

@@ -9,7 +9,7 @@ namespace seltalor.Tests
     /// The opening-stock lines of GoodsEdit's grid: the editor saves each line's quantity, cost and
     /// amount, and goods.initial_unit_cost as total amount / total quantity.
     /// </summary>
-    public class ImportTests
+    public class OpeningStockTests
     {
         [Fact]
         public void OpeningStockLineWorksOutAmountAndTellsTheGrid()
