@@ -49,11 +49,11 @@ namespace seltalor.Tests
         }
 
         [Fact]
-        public void FirstStartRowsLetTheAdminLogIn()
+        public void QuotedTextReachesTheDatabaseAsTyped()
         {
-            // The login window's lookup: user name and password, not forbidden, owner set.
-            ResultClass oUser = MysqlClass.GetOneValue("select concat(psw,'|',owner_id,'|',forbid_login,'|',is_admin) from user where fullname='admin'");
-            Assert.Equal("123456|1|0|1", oUser.Result);
+            // gFun.SngQuote puts names, remarks and dates into the SQL the screens save with.
+            const string strText = @"O'Brien \ 5"" C:\new\";
+            Assert.Equal(strText, MysqlClass.GetOneValue("select " + gFun.SngQuote(strText)).Result);
         }
 
         [Fact]

@@ -1,0 +1,94 @@
+using System;
+using System.Data;
+using System.Reflection;
+using seltalor.MyClass;
+using Xunit;
+
+namespace seltalor.Tests
+{
+    /// <summary>Rules of the WPF-free MyClass code that the reports, imports and SQL rest on.</summary>
+    public class RuleTests
+    {
+        private static string CallPrivate(Type oType, string strMethod, string strArg)
+        {
+            try
+            {
+                return (string)oType.GetMethod(strMethod, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { strArg });
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        [Fact]
+        public void StockReportTakesEachGoodsQuantityFromItsOwnRow()
+        {
+            // InventoryReport/StockInOutSummary: the goods list gets the quantities by goods_id;
+            // goods with no stock row keep their value, stock rows of other goods are ignored.
+            DataTable dtGoods = new DataTable();
+            dtGoods.Columns.Add("goods_id", typeof(int));
+            dtGoods.Columns.Add("inventory_qty_su", typeof(string));
+            DataTable dtStock = dtGoods.Clone();
+            foreach (int intID in new[] { 1, 2, 3 }) dtGoods.Rows.Add(intID, "0");
+            dtStock.Rows.Add(3, "5.00");
+            dtStock.Rows.Add(9, "7.00");
+            dtStock.Rows.Add(DBNull.Value, "8.00");
+            dtStock.Rows.Add(1, "-2.50");
+            InventoryClass.UpdateFiledValueBetweenTwoDataTables(dtGoods, dtStock, "goods_id", "inventory_qty_su", "inventory_qty_su", false, 2, false);
+            Assert.Equal(new[] { "-2.50", "0", "5.00" }, new[] { dtGoods.Rows[0][1], dtGoods.Rows[1][1], dtGoods.Rows[2][1] });
+        }
+
+        [Fact]
+        public void ExcelColumnLettersGiveZeroBasedIndexes()
+        {
+            // NPOIClass hides and titles the goods import template's columns through these.
+            Assert.Equal(0, gFun.ExcelColumnNameToIndex("A"));
+            Assert.Equal(25, gFun.ExcelColumnNameToIndex("Z"));
+            Assert.Equal(26, gFun.ExcelColumnNameToIndex("AA"));
+            Assert.Equal(35, gFun.ExcelColumnNameToIndex("aj"));
+            Assert.Equal(43, gFun.ExcelColumnNameToIndex("AR"));
+        }
+
+        [Fact]
+        public void MyRoundRoundsHalvesAwayFromZero()
+        {
+            Assert.Equal(2.35m, gFun.MyRound(2.345m, 2));
+            Assert.Equal(-2.35m, gFun.MyRound(-2.345m, 2));
+            Assert.Equal(3m, gFun.MyRound(2.5m, 0));
+            Assert.Equal(2.34m, gFun.MyRound(2.344m, 2));
+        }
+
+        [Fact]
+        public void StrToDateReadsTheDatabaseDateText()
+        {
+            // The lists and statements read DATE_FORMAT(...,'%Y-%m-%d [%H:%i:%s]') through it.
+            Assert.Equal(new DateTime(2024, 3, 5), gFun.StrToDate("2024-03-05"));
+            Assert.Equal(new DateTime(2024, 12, 31, 23, 59, 59), gFun.StrToDate("2024-12-31 23:59:59"));
+        }
+
+        [Fact]
+        public void IdListsPutIntoSqlHoldOnlyNumbers()
+        {
+            // CostClass (cost recalculation), SalesClass (shipped qty of sales orders) and
+            // PurchaseToSOClass (purchased qty of sales orders) splice these into their SQL.
+            Assert.Equal("(3,12,7)", CallPrivate(typeof(CostClass), "IDListWithBracket", " (3, 12,7) "));
+            Assert.Equal("(5,6)", CallPrivate(typeof(CostClass), "IDListWithBracket", "5,6"));
+            Assert.Throws<FormatException>(() => CallPrivate(typeof(CostClass), "IDListWithBracket", "(1) or (1=1)"));
+            Assert.Equal("42", CallPrivate(typeof(CostClass), "NumericID", " 42 "));
+            Assert.Throws<FormatException>(() => CallPrivate(typeof(CostClass), "NumericID", "42 or 1=1"));
+            Assert.Equal("12,7", CallPrivate(typeof(SalesClass), "NormalizeIDList", "'12', 7"));
+            Assert.Throws<FormatException>(() => CallPrivate(typeof(SalesClass), "NormalizeIDList", "12,7)"));
+            Assert.Equal("8", CallPrivate(typeof(PurchaseToSOClass), "SqlId", "8"));
+            Assert.Throws<FormatException>(() => CallPrivate(typeof(PurchaseToSOClass), "SqlId", "8 or 1=1"));
+        }
+
+        [Fact]
+        public void CopiedRowColumnNamesAreQuoted()
+        {
+            // sysFun.CloneTableRow builds its INSERT ... SELECT from these names.
+            Assert.Equal("`goods_name`", CallPrivate(typeof(sysFun), "QuoteIdentifier", "goods_name"));
+            Assert.Equal("`a``b`", CallPrivate(typeof(sysFun), "QuoteIdentifier", "a`b"));
+        }
+    }
+}
