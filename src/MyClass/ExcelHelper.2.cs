@@ -69,13 +69,13 @@ namespace seltalor.MyClass
                 switch (intMsgID)
                 {
                     case 1:
-                        strResult = "price_quote.xlsx";
+                        strResult = gConst.PRINT_TEMPLATE_QUOTATION;
                         break;
                     case 10:
                         strResult = "bill_of_sale.xlsx";
                         break;
                     case 3:
-                        strResult = "sales_order.xlsx";
+                        strResult = gConst.PRINT_TEMPLATE_SALES_ORDER;
                         break;
                     case 101:
                         strResult = "purchase_order.xlsx";
@@ -84,10 +84,10 @@ namespace seltalor.MyClass
                         strResult = "warehouse_receipt.xlsx";
                         break;
                     case 53:
-                        strResult = "customer_statement.xlsx";
+                        strResult = gConst.PRINT_TEMPLATE_CUSTOMER_STATEMENT;
                         break;
                     case 120:
-                        strResult = "supplier_statement.xlsx";
+                        strResult = gConst.PRINT_TEMPLATE_SUPPLIER_STATEMENT;
                         break;
                     default:
                         break;

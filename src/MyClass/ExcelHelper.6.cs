@@ -230,8 +230,11 @@ namespace seltalor.MyClass
         /// Fills the data rows: each item gets a copy of the template row holding strStartField,
         /// inserted above it, whose [field] tokens are replaced from the item (a DataRow or an
         /// object), then the template row is deleted. Returns the number of rows written.
+        /// oPara, the print parameters of a document (none for an export): rows are fitted to
+        /// their contents only when it says so; with a fixed number of rows per page, blank rows
+        /// fill the last page when asked, and a page break follows every that many rows.
         /// </summary>
-        private static int FillDataRows(Excel.Worksheet oSheet, string strStartField, IEnumerable items)
+        private static int FillDataRows(Excel.Worksheet oSheet, string strStartField, IEnumerable items, PrintParaClass oPara = null)
         {
             object m = System.Reflection.Missing.Value;
             int iRow = oSheet.UsedRange.Row + oSheet.UsedRange.Rows.Count - 1;
@@ -240,6 +243,7 @@ namespace seltalor.MyClass
             if (irow_temp > iRow)
                 return 0;
 
+            int intStartRow = irow_temp;
             int intSN = 0;
             if (items != null)
             {
@@ -249,10 +253,23 @@ namespace seltalor.MyClass
                     range.Insert(Excel.XlInsertShiftDirection.xlShiftDown, range.Copy(Type.Missing));
                     intSN++;
                     ReplaceFieldsInRow(oSheet, irow_temp, iColumn, intSN, oItem);
-                    SetAutoRowHeight(oSheet, irow_temp);
+                    if (oPara == null || oPara.IsAutoFitRowHeight == 1)
+                        SetAutoRowHeight(oSheet, irow_temp);
                     irow_temp++;
                 }
             }
+            int intRowsPerPage = (oPara != null && oPara.AllowFixRows == 1 && oPara.IsFixRows == 1) ? oPara.NumberOfRowsOrginal : 0;
+            int intRows = intSN;
+            while (intRowsPerPage > 0 && oPara.IsInsertBlankRows == 1 && intRows % intRowsPerPage != 0)
+            {
+                Excel.Range range = oSheet.Range["A" + irow_temp.ToString()].EntireRow;
+                range.Insert(Excel.XlInsertShiftDirection.xlShiftDown, range.Copy(Type.Missing));
+                ReplaceFieldsInRow(oSheet, irow_temp, iColumn, 0, null);
+                irow_temp++;
+                intRows++;
+            }
+            for (int i = intRowsPerPage; intRowsPerPage > 0 && i < intRows; i += intRowsPerPage)
+                oSheet.Rows[intStartRow + i, m].PageBreak = (int)Excel.XlPageBreak.xlPageBreakManual;
             if (intSN > 0)
             {
                 oSheet.Rows[irow_temp, m].Delete(Excel.XlDeleteShiftDirection.xlShiftUp);
@@ -322,7 +339,8 @@ namespace seltalor.MyClass
         /// <summary>
         /// The value of a field in a DataRow (column name), a dictionary (key) or an object
         /// (property named like the field without underscores, e.g. goods_name - GoodsName), also
-        /// under the field's other names. Null when the source does not hold it.
+        /// under the field's other names. Null when the source does not hold it or holds no value
+        /// (null, DBNull), so that the next source can answer.
         /// </summary>
         private static string GetFieldValue(object oSource, string strField)
         {
@@ -349,23 +367,24 @@ namespace seltalor.MyClass
                 {
                     // A list's query gives its formatted value as <column>_new, which is preferred.
                     DataRow dr = (DataRow)oSource;
-                    if (dr.Table.Columns.Contains(strName + "_new"))
+                    if (dr.Table.Columns.Contains(strName + "_new") && dr[strName + "_new"] != DBNull.Value)
                         return FormatFieldValue(strName, dr[strName + "_new"]);
-                    if (dr.Table.Columns.Contains(strName))
+                    if (dr.Table.Columns.Contains(strName) && dr[strName] != DBNull.Value)
                         return FormatFieldValue(strName, dr[strName]);
                 }
                 else if (oSource is IDictionary<string, string>)
                 {
                     IDictionary<string, string> dic = (IDictionary<string, string>)oSource;
-                    if (dic.ContainsKey(strName))
-                        return dic[strName] ?? "";
+                    if (dic.ContainsKey(strName) && dic[strName] != null)
+                        return dic[strName];
                 }
                 else
                 {
                     string strProperty = strName.Replace("_", "");
                     foreach (PropertyInfo oProperty in oSource.GetType().GetProperties())
                     {
-                        if (string.Equals(oProperty.Name, strProperty, StringComparison.OrdinalIgnoreCase) && oProperty.GetIndexParameters().Length == 0)
+                        if (string.Equals(oProperty.Name, strProperty, StringComparison.OrdinalIgnoreCase) && oProperty.GetIndexParameters().Length == 0
+                            && oProperty.GetValue(oSource, null) != null)
                             return FormatFieldValue(strName, oProperty.GetValue(oSource, null));
                     }
                 }
@@ -393,6 +412,22 @@ namespace seltalor.MyClass
                 return Math.Round(dValue, intDP).ToString();
             }
             return oValue.ToString();
+        }
+
+        /// <summary>
+        /// The print parameters saved for the document (Settings, print parameters), loaded when
+        /// not yet loaded. Null when the document has none.
+        /// </summary>
+        private static PrintParaClass GetPrintPara(int intMsgID)
+        {
+            if (gVar.gcolPrintParas.Count <= 0)
+                sysFun.LoadSysParaPrint();
+            foreach (PrintParaClass oPara in gVar.gcolPrintParas)
+            {
+                if (oPara.MsgID == intMsgID)
+                    return oPara;
+            }
+            return null;
         }
 
         /// <summary>A table read with the given parameters on the shared connection.</summary>

@@ -78,8 +78,8 @@ namespace seltalor.MyClass
 
         /// <summary>
         /// The names behind the ids of a document's header: customer or supplier (with the
-        /// address of the document or the default one), creator, modifier, salesperson or buyer,
-        /// warehouses of a transfer.
+        /// address of the document or the default one), creator, modifier, salesperson or buyer
+        /// (employees), handler and warehouses of the inventory documents.
         /// </summary>
         private static DataRow GetDocNames(string strTable, string strKey, string strDocID)
         {
@@ -93,7 +93,7 @@ namespace seltalor.MyClass
                         "a.mobile as customer_mobile, a.tel as customer_tel, a.email as customer_email, u1.fullname as created_by, u2.fullname as modified_by, u3.fullname as salesman " +
                         "from " + strTable + " t left join customer_supplier cs on cs.row_id=t.customer_id " +
                         "left join customer_supplier_addr a on a.address_id=t.customer_address_id " +
-                        "left join user u1 on u1.user_id=t.created_by left join user u2 on u2.user_id=t.modified_by left join user u3 on u3.user_id=t.sales_id ";
+                        "left join user u1 on u1.user_id=t.created_by left join user u2 on u2.user_id=t.modified_by left join employee u3 on u3.row_id=t.sales_id ";
                     break;
                 case "po":
                 case "pi":
@@ -101,16 +101,16 @@ namespace seltalor.MyClass
                         "a.mobile as supplier_mobile, a.tel as supplier_tel, u1.fullname as created_by, u2.fullname as modified_by, u3.fullname as buyer " +
                         "from " + strTable + " t left join customer_supplier cs on cs.row_id=t.supplier_id " +
                         "left join customer_supplier_addr a on a.customer_supplier_id=t.supplier_id and a.is_default=1 " +
-                        "left join user u1 on u1.user_id=t.created_by left join user u2 on u2.user_id=t.modified_by left join user u3 on u3.user_id=t.buyer_id ";
+                        "left join user u1 on u1.user_id=t.created_by left join user u2 on u2.user_id=t.modified_by left join employee u3 on u3.row_id=t.buyer_id ";
                     break;
                 case "goods_transfer":
-                    strSQL = "select w1.warehouse_name as warehouse_from, w2.warehouse_name as warehouse_to, u1.fullname as created_by, u2.fullname as modified_by " +
+                    strSQL = "select w1.warehouse_name as warehouse_from, w2.warehouse_name as warehouse_to, u1.fullname as created_by, u2.fullname as modified_by, u3.fullname as handled_by " +
                         "from goods_transfer t left join warehouse w1 on w1.warehouse_id=t.warehouse_id_from left join warehouse w2 on w2.warehouse_id=t.warehouse_id_to " +
-                        "left join user u1 on u1.user_id=t.created_by left join user u2 on u2.user_id=t.modified_by ";
+                        "left join user u1 on u1.user_id=t.created_by left join user u2 on u2.user_id=t.modified_by left join employee u3 on u3.row_id=t.handled_by_id_from ";
                     break;
                 default:
-                    strSQL = "select u1.fullname as created_by, u2.fullname as modified_by from " + strTable + " t " +
-                        "left join user u1 on u1.user_id=t.created_by left join user u2 on u2.user_id=t.modified_by ";
+                    strSQL = "select u1.fullname as created_by, u2.fullname as modified_by, u3.fullname as handled_by from " + strTable + " t " +
+                        "left join user u1 on u1.user_id=t.created_by left join user u2 on u2.user_id=t.modified_by left join employee u3 on u3.row_id=t.handled_by ";
                     break;
             }
             return FirstRow(QueryTable(strSQL + "where t." + strKey + "=@doc_id", new MySqlParameter("@doc_id", strDocID)));
@@ -176,7 +176,7 @@ namespace seltalor.MyClass
                 objWorkSheet = objWorkBook.Sheets[1];
                 TranslateDoc(intMsgID, objWorkSheet);
 
-                int intRows = FillDataRows(objWorkSheet, strStartField, colStatementItems ?? colGoods);
+                int intRows = FillDataRows(objWorkSheet, strStartField, colStatementItems ?? colGoods, GetPrintPara(intMsgID));
                 dicOthers["total_number"] = intRows.ToString();
                 dicOthers["total_records"] = intRows.ToString();
                 dicOthers["transaction_time"] = gFun.FormatDateTime(DateTime.Now);
@@ -189,6 +189,10 @@ namespace seltalor.MyClass
                     decimal decTotal;
                     if (decimal.TryParse(strTotal, out decTotal))
                         dicOthers["amount_in_words"] = gFun.AmountInWords(decTotal);
+                    // The balance due of the customer or supplier, as its statement closes it.
+                    foreach (string strCSColumn in new[] { "customer_id", "supplier_id" })
+                        if (drHeader.Table.Columns.Contains(strCSColumn))
+                            dicOthers["total_debt"] = CSClass.GetTotalDue(drHeader[strCSColumn].ToString());
                 }
                 ReplaceFieldsInSheet(objWorkSheet, lstSources.ToArray());
 

@@ -416,7 +416,7 @@ namespace seltalor.MyClass
                 { "voucher_date_range", strRange },
                 { "total_amount", strTotalAmount },
             };
-            return ExportToTemplate(gConst.PRINT_TEMPLATE_SALES_PERFORMANCE, "sales_performance_" + gFun.GetCurTimeStr(false), colItems,
+            return ExportToTemplate("[employee_name]", gConst.PRINT_TEMPLATE_SALES_PERFORMANCE, "sales_performance_" + gFun.GetCurTimeStr(false), colItems,
                 (oSheet, n) => ExcelTranslateClass.TranslateSalesBySalesperson(oSheet, strRange, gVar.PrimaryCurrency.CurrencyCode), dic);
         }
 

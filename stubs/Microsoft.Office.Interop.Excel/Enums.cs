@@ -23,6 +23,12 @@ namespace Microsoft.Office.Interop.Excel
         xlDialogPrintPreview = 222,
     }
 
+    public enum XlPageBreak
+    {
+        xlPageBreakManual = -4135,
+        xlPageBreakNone = -4142,
+    }
+
     public enum XlSearchDirection
     {
         xlNext = 1,

@@ -2,8 +2,8 @@
 // Excel is a host program and is not available here. A Range is a block of cells of an NPOI sheet
 // (rows R1..R2, columns C1..C2, 1-based). Value/Value2 read and write the cells; Insert, Delete
 // and Copy work on whole rows (the way the program uses them: EntireRow and Rows[i]); Find and
-// FindNext search the cell texts; MergeCells, HorizontalAlignment, Font.Bold and Hidden are
-// applied to the sheet.
+// FindNext search the cell texts; MergeCells, HorizontalAlignment, Font.Bold, Hidden and
+// PageBreak are applied to the sheet.
 using System;
 using System.Collections.Generic;
 using NPOI.SS.UserModel;
@@ -304,6 +304,22 @@ namespace Microsoft.Office.Interop.Excel
                 if (row != null) row.Height = -1;
             }
             return true;
+        }
+
+        /// <summary>
+        /// xlPageBreakManual puts a manual page break above the first row of the range, any other
+        /// value removes it.
+        /// </summary>
+        public int PageBreak
+        {
+            get { return Sheet.IsRowBroken(R1 - 2) ? (int)XlPageBreak.xlPageBreakManual : (int)XlPageBreak.xlPageBreakNone; }
+            set
+            {
+                if (value == (int)XlPageBreak.xlPageBreakManual)
+                    Sheet.SetRowBreak(R1 - 2);
+                else
+                    Sheet.RemoveRowBreak(R1 - 2);
+            }
         }
 
         /// <summary>Makes the top-left cell the active cell of the sheet.</summary>
