@@ -78,7 +78,7 @@ namespace seltalor.MyClass
 
         /// <summary>
         /// The names behind the ids of a document's header: customer or supplier (with the
-        /// address of the document or the default one), creator, modifier, salesperson or buyer
+        /// address and contact of the document or the default ones), creator, modifier, salesperson or buyer
         /// (employees), handler and warehouses of the inventory documents.
         /// </summary>
         private static DataRow GetDocNames(string strTable, string strKey, string strDocID)
@@ -89,18 +89,19 @@ namespace seltalor.MyClass
                 case "sq":
                 case "so":
                 case "sb":
-                    strSQL = "select cs.cs_name as customer_name, cs.cs_code as customer_code, a.address as customer_address, a.contact as customer_contact, " +
-                        "a.mobile as customer_mobile, a.tel as customer_tel, a.email as customer_email, u1.fullname as created_by, u2.fullname as modified_by, u3.fullname as salesman " +
+                    strSQL = "select cs.cs_name as customer_name, cs.cs_code as customer_code, a.address as customer_address, c.contact as customer_contact, " +
+                        "c.mobile as customer_mobile, c.tel as customer_tel, c.email as customer_email, u1.fullname as created_by, u2.fullname as modified_by, u3.fullname as salesman " +
                         "from " + strTable + " t left join customer_supplier cs on cs.row_id=t.customer_id " +
-                        "left join customer_supplier_addr a on a.address_id=t.customer_address_id " +
+                        "left join customer_supplier_addr a on a.address_id=t.customer_address_id left join customer_supplier_contact c on c.row_id=t.customer_contact_id " +
                         "left join user u1 on u1.user_id=t.created_by left join user u2 on u2.user_id=t.modified_by left join employee u3 on u3.row_id=t.sales_id ";
                     break;
                 case "po":
                 case "pi":
-                    strSQL = "select cs.cs_name as supplier_name, cs.cs_code as supplier_code, a.address as supplier_address, a.contact as supplier_contact, " +
-                        "a.mobile as supplier_mobile, a.tel as supplier_tel, u1.fullname as created_by, u2.fullname as modified_by, u3.fullname as buyer " +
+                    strSQL = "select cs.cs_name as supplier_name, cs.cs_code as supplier_code, a.address as supplier_address, c.contact as supplier_contact, " +
+                        "c.mobile as supplier_mobile, c.tel as supplier_tel, u1.fullname as created_by, u2.fullname as modified_by, u3.fullname as buyer " +
                         "from " + strTable + " t left join customer_supplier cs on cs.row_id=t.supplier_id " +
                         "left join customer_supplier_addr a on a.customer_supplier_id=t.supplier_id and a.is_default=1 " +
+                        "left join customer_supplier_contact c on c.customer_supplier_id=t.supplier_id and c.is_default=1 " +
                         "left join user u1 on u1.user_id=t.created_by left join user u2 on u2.user_id=t.modified_by left join employee u3 on u3.row_id=t.buyer_id ";
                     break;
                 case "goods_transfer":
