@@ -160,8 +160,10 @@ namespace seltalor.MyClass
                 {
                     lstSources.Add(FirstRow(QueryTable("select cs_name as customer_name, cs_name as supplier_name, cs_code as customer_code, cs_code as supplier_code " +
                         "from customer_supplier where row_id=@cs_id", new MySqlParameter("@cs_id", oStatement.CSID))));
-                    lstSources.Add(FirstRow(QueryTable("select address as customer_address, address as supplier_address, contact as customer_contact, contact as supplier_contact, " +
-                        "mobile as customer_mobile, mobile as supplier_mobile, tel as customer_tel, tel as supplier_tel from customer_supplier_addr " +
+                    lstSources.Add(FirstRow(QueryTable("select address as customer_address, address as supplier_address from customer_supplier_addr " +
+                        "where customer_supplier_id=@cs_id order by is_default desc limit 1", new MySqlParameter("@cs_id", oStatement.CSID))));
+                    lstSources.Add(FirstRow(QueryTable("select contact as customer_contact, contact as supplier_contact, " +
+                        "mobile as customer_mobile, mobile as supplier_mobile, tel as customer_tel, tel as supplier_tel from customer_supplier_contact " +
                         "where customer_supplier_id=@cs_id order by is_default desc limit 1", new MySqlParameter("@cs_id", oStatement.CSID))));
                     lstSources.Add(oStatement);
                     dicOthers["statement_date"] = gFun.FormatDate(DateTime.Now);
