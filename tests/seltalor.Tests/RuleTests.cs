@@ -24,19 +24,21 @@ namespace seltalor.Tests
         [Fact]
         public void StockReportTakesEachGoodsQuantityFromItsOwnRow()
         {
-            // InventoryReport/StockInOutSummary: the goods list gets the quantities by goods_id;
-            // goods with no stock row keep their value, stock rows of other goods are ignored.
+            // StockInOutSummary: begin_qty starts '' and gets the opening quantity by goods_id, not by
+            // row position; goods with no stock row keep '', rows of other goods are ignored.
             DataTable dtGoods = new DataTable();
             dtGoods.Columns.Add("goods_id", typeof(int));
-            dtGoods.Columns.Add("inventory_qty_su", typeof(string));
-            DataTable dtStock = dtGoods.Clone();
-            foreach (int intID in new[] { 1, 2, 3 }) dtGoods.Rows.Add(intID, "0");
-            dtStock.Rows.Add(3, "5.00");
-            dtStock.Rows.Add(9, "7.00");
-            dtStock.Rows.Add(DBNull.Value, "8.00");
-            dtStock.Rows.Add(1, "-2.50");
-            InventoryClass.UpdateFiledValueBetweenTwoDataTables(dtGoods, dtStock, "goods_id", "inventory_qty_su", "inventory_qty_su", false, 2, false);
-            Assert.Equal(new[] { "-2.50", "0", "5.00" }, new[] { dtGoods.Rows[0][1], dtGoods.Rows[1][1], dtGoods.Rows[2][1] });
+            dtGoods.Columns.Add("begin_qty", typeof(string));
+            foreach (int intID in new[] { 7, 3, 5 }) dtGoods.Rows.Add(intID, "");
+            DataTable dtStock = new DataTable();
+            dtStock.Columns.Add("goods_id", typeof(int));
+            dtStock.Columns.Add("inventory_qty_su", typeof(decimal));
+            dtStock.Rows.Add(5, 4m);
+            dtStock.Rows.Add(9, 6m);
+            dtStock.Rows.Add(DBNull.Value, 8m);
+            dtStock.Rows.Add(7, -2m);
+            InventoryClass.UpdateFiledValueBetweenTwoDataTables(dtGoods, dtStock, "goods_id", "inventory_qty_su", "begin_qty", false, 2);
+            Assert.Equal(new[] { "-2", "", "4" }, new[] { dtGoods.Rows[0][1], dtGoods.Rows[1][1], dtGoods.Rows[2][1] });
         }
 
         [Fact]
