@@ -273,8 +273,8 @@ namespace seltalor.MyClass
                         " where category_name=@name and owner_id=@owner_id", new MySqlParameter("@name", strCategory), new MySqlParameter("@owner_id", gVar.gstrOwnerID)));
 
                     MySqlCommand cmd = new MySqlCommand("insert into customer_supplier(owner_id,cs_code,cs_name,status_id,type," + (blnIsCustomer ? "category_id" : "supplier_category_id") +
-                        ",description,initial_ex_rate,currency_id,created_by,initial_due,price_level_id) " +
-                        "values(@owner_id,@code,@name,1,@type,@category_id,@desc,@ex_rate,@currency_id,@created_by,0,@price_level_id)", MysqlClass.Connection);
+                        ",description,initial_ex_rate,currency_id,created_by,initial_due,price_level_id,price_level_for_not_set) " +
+                        "values(@owner_id,@code,@name,1,@type,@category_id,@desc,@ex_rate,@currency_id,@created_by,0,@price_level_id,@price_level_for_not_set)", MysqlClass.Connection);
                     cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     cmd.Parameters.AddWithValue("@code", strCode);
                     cmd.Parameters.AddWithValue("@name", strName);
@@ -287,6 +287,8 @@ namespace seltalor.MyClass
                     // The customer's price level named in column I; retail (1), the setup window's
                     // default, when the cell is empty or names no level.
                     cmd.Parameters.AddWithValue("@price_level_id", blnIsCustomer ? (CSClass.GetPriceLevelID(CellText(oSheet, intRow, "I")) ?? "1") : "0");
+                    // Goods without a customer price fall back to wholesale (2), the setup window's default.
+                    cmd.Parameters.AddWithValue("@price_level_for_not_set", blnIsCustomer ? gConst.PRICE_LEVEL_WHOLESALE : 0);
                     cmd.ExecuteNonQuery();
                     long lngCSID = cmd.LastInsertedId;
 

@@ -735,7 +735,9 @@ namespace seltalor.Sale
             lsvSearchGoods.MaxHeight = 300;
             // the search list's columns in GridClass's order (3 model, 4 spec)
             GridView gvSearchGoods = new GridView();
-            gvSearchGoods.Columns.Add(new GridViewColumn() { Header = "", CellTemplate = new DataTemplate() { VisualTree = NewCellImage(imgPic_MouseLeftButtonDown, "goods_id_and_pic_tag") } });
+            FrameworkElementFactory imgPic = NewCellImage(imgPic_MouseLeftButtonDown, "goods_id_and_pic_tag");
+            imgPic.SetBinding(Image.SourceProperty, new System.Windows.Data.Binding("small_pic"));
+            gvSearchGoods.Columns.Add(new GridViewColumn() { Header = "", CellTemplate = new DataTemplate() { VisualTree = imgPic } });
             foreach (string[] col in new string[][] { new[] { "Code", "goods_code" }, new[] { "Name", "goods_name" }, new[] { "Model", "model" }, new[] { "Spec", "spec" } })
             {
                 gvSearchGoods.Columns.Add(new GridViewColumn() { Header = col[0], DisplayMemberBinding = new System.Windows.Data.Binding(col[1]) });
@@ -828,7 +830,7 @@ namespace seltalor.Sale
         /// </summary>
         private void BuildGridColumns()
         {
-            AddTemplateColumn("", NewCellPanel(NewCellImage(imgRemove_MouseLeftButtonDown, "SN", "remove"), NewCellImage(imgAdd_MouseLeftButtonDown, "SN", "add"), NewCellImage(imgPic_MouseLeftButtonDown, "GoodsID")));   // 0
+            AddTemplateColumn("", NewCellPanel(NewCellImage(imgRemove_MouseLeftButtonDown, "SN", "remove"), NewCellImage(imgAdd_MouseLeftButtonDown, "SN", "add")));   // 0
             AddTextColumn("No.", "RowNo");                                                                                   // 1
             AddTextColumn("Code", "GoodsCode");                                                                              // 2
             FrameworkElementFactory txtGoodsName = NewCellTextBox("txtGoodsName", "GoodsName", txtGoodsName_TextChanged, txtGoodsName_GotFocus, txtGoodsName_LostFocus, null);

@@ -84,6 +84,7 @@ namespace seltalor.Sale
                     mstrCurOrderID = null;
                     spVoucherNo.Visibility = Visibility.Collapsed;
                     EmployeeClass.SelectEmployeeByUser(cboSales);
+                    if (gVar.SysPara.EnabledSalesTax) txtTaxRate.Text = sysFun.GetDefaultSalesTaxRate();
                 }
                 else if (mintOPType == gConst.OP_TYPE_ADD_FROM_QTN)
                 {
