@@ -1,5 +1,7 @@
 using System;
+using System.Data;
 using System.IO;
+using System.Reflection;
 using MySql.Data.MySqlClient;
 using seltalor.MyClass;
 using Xunit;
@@ -77,6 +79,31 @@ namespace seltalor.Tests
                 {
                     cmd.ExecuteNonQuery();
                 }
+            }
+        }
+            [Fact]
+        public void PrintedDocumentsShowTheirContact()
+        {
+            // PrintDoc's header: a sales document prints the contact it was saved with, a purchase
+            // document the supplier's default contact.
+            Action<string> Execute = strSQL => new MySqlCommand(strSQL, MysqlClass.Connection).ExecuteNonQuery();
+            Execute("insert into customer_supplier_contact(row_id, contact, customer_supplier_id, is_default, tel) values " +
+                "(-91, 'Wang Wu', -90, 0, '010-1'), (-92, 'Li Si', -90, 1, '010-2'), (-93, 'Qian Liu', -80, 1, '020-3'), (-94, 'Zhao Qi', -80, 0, '020-4')");
+            Execute("insert into so(soid, customer_id, customer_contact_id) values (-95, -90, -91)");
+            Execute("insert into po(poid, supplier_id) values (-96, -80)");
+            try
+            {
+                MethodInfo oMethod = typeof(ExcelHelper).GetMethod("GetDocNames", BindingFlags.NonPublic | BindingFlags.Static);
+                DataRow drSO = (DataRow)oMethod.Invoke(null, new object[] { "so", "soid", "-95" });
+                DataRow drPO = (DataRow)oMethod.Invoke(null, new object[] { "po", "poid", "-96" });
+                Assert.Equal(new[] { "Wang Wu", "010-1", "Qian Liu", "020-3" },
+                    new[] { drSO["customer_contact"], drSO["customer_tel"], drPO["supplier_contact"], drPO["supplier_tel"] });
+            }
+            finally
+            {
+                Execute("delete from customer_supplier_contact where row_id<-90");
+                Execute("delete from so where soid=-95");
+                Execute("delete from po where poid=-96");
             }
         }
     }
