@@ -218,9 +218,10 @@ namespace seltalor.MyClass
         }
 
         /// <summary>
-        /// Adds the customers of the customer import sheet (captions on row 8, one customer per
-        /// row below): A code, B name, E category, F exchange rate to the primary currency,
-        /// H address, I price level, J description, and the contact L, email M, mobile N, tel O
+        /// Adds the customers of the customer import sheet (captions on row 8 as
+        /// TranslateImportCustomer writes them, one customer per row below): A name, B code,
+        /// E category, F exchange rate to the primary currency, H address, I price level,
+        /// J description, and the contact L, email M, mobile N, tel O
         /// (also stored as the default contact). Rows without code or name are skipped, as is a
         /// code or name already used. Stops when the import is cancelled. False when the file
         /// cannot be read.
@@ -257,8 +258,8 @@ namespace seltalor.MyClass
                 {
                     if (blnIsCustomer ? gVar.gblnNeedToCancelImportCustomer : gVar.gblnNeedToCancelImportSupplier)
                         break;
-                    string strCode = CellText(oSheet, intRow, "A");
-                    string strName = CellText(oSheet, intRow, "B");
+                    string strCode = CellText(oSheet, intRow, blnIsCustomer ? "B" : "A");
+                    string strName = CellText(oSheet, intRow, blnIsCustomer ? "A" : "B");
                     if (strCode == null || strName == null)
                         continue;
                     if (FirstRow(QueryTable("select row_id from customer_supplier where owner_id=@owner_id and type=@type and (cs_code=@code or cs_name=@name)",
