@@ -78,8 +78,8 @@ namespace seltalor.MyClass
 
         /// <summary>
         /// The names behind the ids of a document's header: customer or supplier (with the
-        /// address and contact of the document or the default ones), creator, modifier, salesperson or buyer
-        /// (employees), handler and warehouses of the inventory documents.
+        /// address and contact of the document or the default ones), creator, modifier,
+        /// salesperson or buyer (employees), handler and warehouses of the inventory documents.
         /// </summary>
         private static DataRow GetDocNames(string strTable, string strKey, string strDocID)
         {

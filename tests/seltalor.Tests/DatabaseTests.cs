@@ -81,7 +81,8 @@ namespace seltalor.Tests
                 }
             }
         }
-            [Fact]
+
+        [Fact]
         public void PrintedDocumentsShowTheirContact()
         {
             // PrintDoc's header: a sales document prints the contact it was saved with, a purchase
