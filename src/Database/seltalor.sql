@@ -224,7 +224,7 @@ CREATE TABLE IF NOT EXISTS `goods` (
   `enabled_batch_no` TINYINT NOT NULL DEFAULT 0,
   `enabled_double_units` TINYINT NOT NULL DEFAULT 0,
   `enabled_inventory_alert` TINYINT NOT NULL DEFAULT 0,
-  `ex_rate_purchase` DECIMAL(16,6) NULL,
+  `ex_rate_purchase` DECIMAL(16,6) NULL DEFAULT 1,
   `goods_code` VARCHAR(50) NULL,
   `goods_name` VARCHAR(100) NULL,
   `grade_id` INT NULL,

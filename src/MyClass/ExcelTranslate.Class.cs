@@ -29,7 +29,7 @@ namespace seltalor.MyClass
                 oSheet.Cells[row,   "A"].value    = gFun.ReadTextFromLanguage("10077");
                 oSheet.Cells[row,   "B"].value    = gFun.ReadTextFromLanguage("21157");
                 oSheet.Cells[row,   "C"].value    = gFun.ReadTextFromLanguage("10010");
-                oSheet.Cells[row,   "D"].value    = gFun.ReadTextFromLanguage("10148");
+                oSheet.Cells[row,   "D"].value    = gFun.ReadTextFromLanguage("10013");
                 oSheet.Cells[row,   "E"].value    = gFun.ReadTextFromLanguage("10014");
                 oSheet.Cells[row,   "F"].value    = gFun.ReadTextFromLanguage("10015");
                 oSheet.Cells[row,   "G"].value    = gFun.ReadTextFromLanguage("10011");

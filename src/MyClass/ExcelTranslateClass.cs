@@ -75,7 +75,7 @@ namespace seltalor.MyClass
                 oSheet.Cells[9, "B"].value = gFun.ReadTextFromLanguage("10010");
                 oSheet.Cells[9, "C"].value = gFun.ReadTextFromLanguage("10011");
                 oSheet.Cells[9, "D"].value = gFun.ReadTextFromLanguage("10012");
-                oSheet.Cells[9, "E"].value = "*" + gFun.ReadTextFromLanguage("10148");
+                oSheet.Cells[9, "E"].value = "*" + gFun.ReadTextFromLanguage("10013");
                 oSheet.Cells[9, "F"].value = gFun.ReadTextFromLanguage("10014");
                 oSheet.Cells[9, "G"].value = gFun.ReadTextFromLanguage("10015");
 

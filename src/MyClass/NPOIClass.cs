@@ -805,7 +805,7 @@ namespace seltalor.MyClass
                 SetCellValueByRowNoColName(sheet, 9, "B", gFun.ReadTextFromLanguage("10010"));
                 SetCellValueByRowNoColName(sheet, 9, "C", gFun.ReadTextFromLanguage("10011"));
                 SetCellValueByRowNoColName(sheet, 9, "D", gFun.ReadTextFromLanguage("10012"));
-                SetCellValueByRowNoColName(sheet, 9, "E", "*" + gFun.ReadTextFromLanguage("10148"));
+                SetCellValueByRowNoColName(sheet, 9, "E", "*" + gFun.ReadTextFromLanguage("10013"));
                 SetCellValueByRowNoColName(sheet, 9, "F", gFun.ReadTextFromLanguage("10014"));
                 SetCellValueByRowNoColName(sheet, 9, "G", gFun.ReadTextFromLanguage("10015"));
                 SetCellValueByRowNoColName(sheet, 9, "K", "*" + gFun.ReadTextFromLanguage("11529"));

@@ -10,8 +10,8 @@ namespace seltalor.MyClass
         public string DeleteBtn { get { return null; } }
         public string OrderGoodsCode { get { return "10008"; } }
         public string OrderGoodsName { get { return "10148"; } }
-        public string GSModel { get { return "10013"; } }
-        public string GSSpec { get { return "10012"; } }
+        public string GSModel { get { return "10014"; } }
+        public string GSSpec { get { return "10015"; } }
         public string GSBarcode { get { return "10587"; } }
         public string RetailPrice { get { return "10017"; } }
         public string WholesalesPrice { get { return "10018"; } }
