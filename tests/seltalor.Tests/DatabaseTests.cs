@@ -83,6 +83,22 @@ namespace seltalor.Tests
         }
 
         [Fact]
+        public void GoodsMadeWithoutAPurchaseRateAreCostedAtTheirPurchasePrice()
+        {
+            // The goods screen and the import insert no ex_rate_purchase; a never-bought good's
+            // rows are costed at purchase_price*ex_rate_purchase (CostClass_5).
+            new MySqlCommand("insert goods(goods_name, goods_code, purchase_price, owner_id) values('C', 'T-RATE', 4, -98)", MysqlClass.Connection).ExecuteNonQuery();
+            try
+            {
+                Assert.Equal("4.00", MysqlClass.GetOneValue("select round(purchase_price*ex_rate_purchase, 2) from goods where owner_id=-98").Result);
+            }
+            finally
+            {
+                new MySqlCommand("delete from goods where owner_id=-98", MysqlClass.Connection).ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
         public void PrintedDocumentsShowTheirContact()
         {
             // PrintDoc's header: a sales document prints the contact it was saved with, a purchase
