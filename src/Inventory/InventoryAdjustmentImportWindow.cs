@@ -180,7 +180,7 @@ namespace seltalor.Inventory
                     arrOutput[i, 1] = oDS.Tables[0].Rows[intI]["goods_code"].ToString();
                     arrOutput[i, 3] = oDS.Tables[0].Rows[intI]["goods_name"].ToString();
                     // When barcode, model or spec is disabled, the cell stays null and its column
-                    // is also hidden at 132-136.
+                    // is also hidden above.
                     if (gVar.SysPara.EnabledBarcode)
                     {
                         arrOutput[i, 2] = oDS.Tables[0].Rows[intI]["barcode"].ToString();

@@ -105,7 +105,8 @@ namespace seltalor.MyClass
                         continue;
                     oGoods.Barcode = CellText(oSheet, intRow, COLUMN_BARCODE_GOODS_IMPORT);
                     oGoods.CategoryName = CellText(oSheet, intRow, COLUMN_CATEGORY_GOODS_IMPORT);
-                    oGoods.BrandID = null;
+                    string strBrand = CellText(oSheet, intRow, COLUMN_BRAND_NAME_GOODS_IMPORT);
+                    oGoods.BrandID = strBrand == null ? null : GoodsClass.GetBrandID(strBrand);
                     oGoods.Model = CellText(oSheet, intRow, COLUMN_MODEL_GOODS_IMPORT);
                     oGoods.Spec = CellText(oSheet, intRow, COLUMN_SPEC_GOODS_IMPORT);
                     oGoods.SpecName1 = CellText(oSheet, intRow, COLUMN_MULTI_SPEC1_GOODS_IMPORT);

@@ -26,22 +26,22 @@ namespace seltalor.MyClass
 
                 int intRow = 7;
 
-                oSheet.Cells[intRow, "A"].value = gFun.ReadTextFromLanguage("10077"); // 料号
-                oSheet.Cells[intRow, "B"].value = gFun.ReadTextFromLanguage("10008"); // 条码
-                oSheet.Cells[intRow, "C"].value = gFun.ReadTextFromLanguage("10010"); // 品名
-                oSheet.Cells[intRow, "D"].value = gFun.ReadTextFromLanguage("10012"); // 规格
-                oSheet.Cells[intRow, "E"].value = gFun.ReadTextFromLanguage("10013"); // 型号
-                oSheet.Cells[intRow, "F"].value = gFun.ReadTextFromLanguage("10014"); // SN
-                oSheet.Cells[intRow, "G"].value = gFun.ReadTextFromLanguage("10015"); // 库位
-                // Columns H to L are skipped, so anything already in those cells on row 7 stays as
-                // it is.
-                oSheet.Cells[intRow, "M"].value = gFun.ReadTextFromLanguage("10016"); //质保
+                oSheet.Cells[intRow, "A"].value = gFun.ReadTextFromLanguage("10077"); // 序号
+                oSheet.Cells[intRow, "B"].value = gFun.ReadTextFromLanguage("10008"); // 商品编码
+                oSheet.Cells[intRow, "C"].value = gFun.ReadTextFromLanguage("10010"); // 条码
+                oSheet.Cells[intRow, "D"].value = gFun.ReadTextFromLanguage("10012"); // 品牌
+                oSheet.Cells[intRow, "E"].value = gFun.ReadTextFromLanguage("10013"); // 商品名称
+                oSheet.Cells[intRow, "F"].value = gFun.ReadTextFromLanguage("10014"); // 型号
+                oSheet.Cells[intRow, "G"].value = gFun.ReadTextFromLanguage("10015"); // 规格
+                // Columns H to L are skipped: the template's own captions there (category,
+                // warehouse, stock, counted qty, expiration date) stay as they are.
+                oSheet.Cells[intRow, "M"].value = gFun.ReadTextFromLanguage("10016"); //单位
                 oSheet.Cells[intRow, "N"].value = gFun.ReadTextFromLanguage("10448"); //批号
-                oSheet.Cells[intRow, "O"].value = gFun.ReadTextFromLanguage("10587"); //国际编码
-                oSheet.Cells[intRow, "P"].value = gFun.ReadTextFromLanguage("10450"); //有效期
-                oSheet.Cells[intRow, "Q"].value = gFun.ReadTextFromLanguage("10236"); //币别
-                oSheet.Cells[intRow, "R"].value = gFun.ReadTextFromLanguage("10451"); //批次
-                oSheet.Cells[intRow, "S"].value = gFun.ReadTextFromLanguage("10027"); //数量
+                oSheet.Cells[intRow, "O"].value = gFun.ReadTextFromLanguage("10587"); //国际编码 (no data under it)
+                oSheet.Cells[intRow, "P"].value = gFun.ReadTextFromLanguage("10450"); //盈亏数量
+                oSheet.Cells[intRow, "Q"].value = gFun.ReadTextFromLanguage("10236"); //单位成本
+                oSheet.Cells[intRow, "R"].value = gFun.ReadTextFromLanguage("10451"); //盈亏金额
+                oSheet.Cells[intRow, "S"].value = gFun.ReadTextFromLanguage("10027"); //金额 (no data under it)
             }
             catch (Exception ex)
             {

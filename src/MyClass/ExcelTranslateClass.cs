@@ -32,8 +32,6 @@ namespace seltalor.MyClass
             // and is shown in a message box, so the sheet can be left partly filled.
             try
             {
-                // The sales price wording is worked out here but no cell below uses it; every
-                // price label uses strCostDes.
                 string strPriceDes;
                 if (gVar.SysPara.IsSalesPriceTaxInclusive)
                     strPriceDes = gFun.ReadTextFromLanguage("10571");
@@ -61,11 +59,11 @@ namespace seltalor.MyClass
                 oSheet.Cells[8, "A"].value = gFun.ReadTextFromLanguage("11525").ToUpper();
                 oSheet.Cells[8, "H"].value = gFun.ReadTextFromLanguage("20804").ToUpper();
                 oSheet.Cells[8, "K"].value = gFun.ReadTextFromLanguage("10016").ToUpper();
-                // Group headers are upper-cased, and the tax wording in brackets follows the
-                // purchase price setting.
+                // Group headers are upper-cased; the tax wording in brackets follows the purchase
+                // or the sales price setting.
                 oSheet.Cells[8, "N"].value = gFun.ReadTextFromLanguage("11453").ToUpper() + "(" + strCostDes + ")";
-                oSheet.Cells[8, "R"].value = gFun.ReadTextFromLanguage("11526").ToUpper() + "(" + gFun.ReadTextFromLanguage("11380") + gVar.PrimaryCurrency.CurrencyCode + "," + strCostDes + ")";
-                oSheet.Cells[8, "Z"].value = gFun.ReadTextFromLanguage("11527").ToUpper() + "(" + gFun.ReadTextFromLanguage("11380") + gVar.PrimaryCurrency.CurrencyCode + "," + strCostDes + ")";
+                oSheet.Cells[8, "R"].value = gFun.ReadTextFromLanguage("11526").ToUpper() + "(" + gFun.ReadTextFromLanguage("11380") + gVar.PrimaryCurrency.CurrencyCode + "," + strPriceDes + ")";
+                oSheet.Cells[8, "Z"].value = gFun.ReadTextFromLanguage("11527").ToUpper() + "(" + gFun.ReadTextFromLanguage("11380") + gVar.PrimaryCurrency.CurrencyCode + "," + strPriceDes + ")";
 
                 oSheet.Cells[8, "AJ"].value = gFun.ReadTextFromLanguage("21137").ToUpper();
                 oSheet.Cells[8, "AQ"].value = gFun.ReadTextFromLanguage("10911").ToUpper();
@@ -80,10 +78,10 @@ namespace seltalor.MyClass
                 oSheet.Cells[9, "G"].value = gFun.ReadTextFromLanguage("10015");
 
                 oSheet.Cells[9, "K"].value = "*" + gFun.ReadTextFromLanguage("11529");
-                oSheet.Cells[9, "L"].value = gFun.ReadTextFromLanguage("10021");
-                oSheet.Cells[9, "M"].value = gFun.ReadTextFromLanguage("10023") + "\n" + gFun.ReadTextFromLanguage("11530"); ;
+                oSheet.Cells[9, "L"].value = gFun.ReadTextFromLanguage("11530");
+                oSheet.Cells[9, "M"].value = gFun.ReadTextFromLanguage("11531");
 
-                oSheet.Cells[9, "N"].value = "*" + gFun.ReadTextFromLanguage("11531");
+                oSheet.Cells[9, "N"].value = "*" + gFun.ReadTextFromLanguage("10009");
                 // The first price column only names a unit when double units are enabled, so with
                 // a single unit its label has no unit part.
                 string strPriceDesc = gFun.ReadTextFromLanguage("11453") + "\n(" + strCostDes;
@@ -111,7 +109,7 @@ namespace seltalor.MyClass
                 oSheet.Cells[9, "AA"].value = gFun.ReadTextFromLanguage("10018");
 
                 oSheet.Cells[9, "AG"].value = gFun.ReadTextFromLanguage("11062");
-                oSheet.Cells[9, "AH"].value = gFun.ReadTextFromLanguage("10027");
+                oSheet.Cells[9, "AH"].value = gFun.ReadTextFromLanguage("50011");
                 oSheet.Cells[9, "AI"].value = gFun.ReadTextFromLanguage("11535");
 
                 oSheet.Cells[9, "AO"].value = gFun.ReadTextFromLanguage("11049");

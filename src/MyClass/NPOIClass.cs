@@ -793,10 +793,10 @@ namespace seltalor.MyClass
                 // 词汇表上标注的解释 -/+
 
                 SetCellValueByRowNoColName(sheet, 8, "H", gFun.ReadTextFromLanguage("20804").ToUpper()); // 箱规
-                SetCellValueByRowNoColName(sheet, 8, "K", gFun.ReadTextFromLanguage("10016").ToUpper()); // 小单位
+                SetCellValueByRowNoColName(sheet, 8, "K", gFun.ReadTextFromLanguage("10016").ToUpper()); // 单位
                 SetCellValueByRowNoColName(sheet, 8, "N", gFun.ReadTextFromLanguage("11453").ToUpper() + "(" + strIsPurchaseTaxInclusive + ")"); // 原币采购价
-                SetCellValueByRowNoColName(sheet, 8, "R", gFun.ReadTextFromLanguage("11526").ToUpper() + "(" + gFun.ReadTextFromLanguage("11380") + gVar.PrimaryCurrency.CurrencyCode + "," + strIsSalesTaxInclusive + ")"); // 零售价
-                SetCellValueByRowNoColName(sheet, 8, "Z", gFun.ReadTextFromLanguage("11527").ToUpper() + "(" + gFun.ReadTextFromLanguage("11380") + gVar.PrimaryCurrency.CurrencyCode + "," + strIsSalesTaxInclusive + ")"); // 大单位零售价
+                SetCellValueByRowNoColName(sheet, 8, "R", gFun.ReadTextFromLanguage("11526").ToUpper() + "(" + gFun.ReadTextFromLanguage("11380") + gVar.PrimaryCurrency.CurrencyCode + "," + strIsSalesTaxInclusive + ")"); // 销售价格
+                SetCellValueByRowNoColName(sheet, 8, "Z", gFun.ReadTextFromLanguage("11527").ToUpper() + "(" + gFun.ReadTextFromLanguage("11380") + gVar.PrimaryCurrency.CurrencyCode + "," + strIsSalesTaxInclusive + ")"); // 大单位销售价格
                 SetCellValueByRowNoColName(sheet, 8, "AJ", gFun.ReadTextFromLanguage("21137").ToUpper()); // 自定义资料
                 SetCellValueByRowNoColName(sheet, 8, "AQ", gFun.ReadTextFromLanguage("10911").ToUpper()); // 商品库存预警
 
@@ -809,9 +809,9 @@ namespace seltalor.MyClass
                 SetCellValueByRowNoColName(sheet, 9, "F", gFun.ReadTextFromLanguage("10014"));
                 SetCellValueByRowNoColName(sheet, 9, "G", gFun.ReadTextFromLanguage("10015"));
                 SetCellValueByRowNoColName(sheet, 9, "K", "*" + gFun.ReadTextFromLanguage("11529"));
-                SetCellValueByRowNoColName(sheet, 9, "L", gFun.ReadTextFromLanguage("10021"));
-                SetCellValueByRowNoColName(sheet, 9, "M", gFun.ReadTextFromLanguage("10023") + "\n" + gFun.ReadTextFromLanguage("11530"));
-                SetCellValueByRowNoColName(sheet, 9, "N", "*" + gFun.ReadTextFromLanguage("11531"));
+                SetCellValueByRowNoColName(sheet, 9, "L", gFun.ReadTextFromLanguage("11530"));
+                SetCellValueByRowNoColName(sheet, 9, "M", gFun.ReadTextFromLanguage("11531"));
+                SetCellValueByRowNoColName(sheet, 9, "N", "*" + gFun.ReadTextFromLanguage("10009"));
 
                 strTitle = gFun.ReadTextFromLanguage("11453") + "\n(" + strIsPurchaseTaxInclusive;
                 if (gVar.SysPara.EnabledDoubleUnits)
@@ -838,7 +838,7 @@ namespace seltalor.MyClass
                 SetCellValueByRowNoColName(sheet, 9, "Z", gFun.ReadTextFromLanguage("10017"));
                 SetCellValueByRowNoColName(sheet, 9, "AA", gFun.ReadTextFromLanguage("10018"));
                 SetCellValueByRowNoColName(sheet, 9, "AG", gFun.ReadTextFromLanguage("11062"));
-                SetCellValueByRowNoColName(sheet, 9, "AH", gFun.ReadTextFromLanguage("10027"));
+                SetCellValueByRowNoColName(sheet, 9, "AH", gFun.ReadTextFromLanguage("50011"));
                 SetCellValueByRowNoColName(sheet, 9, "AI", gFun.ReadTextFromLanguage("11535"));
                 SetCellValueByRowNoColName(sheet, 9, "AO", gFun.ReadTextFromLanguage("11049"));
                 SetCellValueByRowNoColName(sheet, 9, "AP", gFun.ReadTextFromLanguage("11579"));
