@@ -41,16 +41,16 @@ namespace seltalor.MyClass
                 
                 oSheet.Cells[nRow, "A"].value = gFun.ReadTextFromLanguage("10077"); //ID
                 oSheet.Cells[nRow, "B"].value = gFun.ReadTextFromLanguage("10008"); //Code
-                oSheet.Cells[nRow, "C"].value = gFun.ReadTextFromLanguage("10010"); //Category
-                oSheet.Cells[nRow, "D"].value = gFun.ReadTextFromLanguage("10012"); //Subcategory
+                oSheet.Cells[nRow, "C"].value = gFun.ReadTextFromLanguage("10010"); //Barcode
+                oSheet.Cells[nRow, "D"].value = gFun.ReadTextFromLanguage("10012"); //Brand
                 oSheet.Cells[nRow, "E"].value = gFun.ReadTextFromLanguage("10013"); //ItemName
-                oSheet.Cells[nRow, "F"].value = gFun.ReadTextFromLanguage("10014"); //Warehouse
-                oSheet.Cells[nRow, "G"].value = gFun.ReadTextFromLanguage("10015"); //UnitCost
-                oSheet.Cells[nRow, "H"].value = gFun.ReadTextFromLanguage("10016"); //UnitPrice
+                oSheet.Cells[nRow, "F"].value = gFun.ReadTextFromLanguage("10014"); //Model
+                oSheet.Cells[nRow, "G"].value = gFun.ReadTextFromLanguage("10015"); //Spec
+                oSheet.Cells[nRow, "H"].value = gFun.ReadTextFromLanguage("10016"); //Unit
                 oSheet.Cells[nRow, "I"].value = gFun.ReadTextFromLanguage("11777"); //Reorder
                 // The newline puts the currency code on a second line inside the same heading
                 // cell, e.g. the cost value label, then "(USD)" below it.
-                oSheet.Cells[nRow, "J"].value = gFun.ReadTextFromLanguage("10236") + "\n(" + strCurrencyCode + ")"; //costvalue
+                oSheet.Cells[nRow, "J"].value = gFun.ReadTextFromLanguage("10236") + "\n(" + strCurrencyCode + ")"; //unit cost
                 oSheet.Cells[nRow, "K"].value = gFun.ReadTextFromLanguage("11724") + "\n(" + strCurrencyCode + ")"; //pricevalue
 
                 oSheet.Cells[nRow, "L"].value = gFun.ReadTextFromLanguage("10824"); //BegInventory
@@ -65,10 +65,10 @@ namespace seltalor.MyClass
                 oSheet.Cells[nRow, "R"].value = gFun.ReadTextFromLanguage("10825"); //Ending
 
                 oSheet.Cells[nRow, "S"].value = gFun.ReadTextFromLanguage("10023"); //Last In
-                oSheet.Cells[nRow, "T"].value = gFun.ReadTextFromLanguage("10011"); //Label
+                oSheet.Cells[nRow, "T"].value = gFun.ReadTextFromLanguage("10011"); //Category
 
                 // Columns U to Y get no heading here; only Z does.
-                oSheet.Cells[nRow, "Z"].value = gFun.ReadTextFromLanguage("10783"); //Discontinued
+                oSheet.Cells[nRow, "Z"].value = gFun.ReadTextFromLanguage("10783"); //Status
 
 
 

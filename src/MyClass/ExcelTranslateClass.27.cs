@@ -54,8 +54,8 @@ namespace seltalor.MyClass
                oSheet.Cells[ii, "A"].value = gFun.ReadTextFromLanguage("10077");  // #
                oSheet.Cells[ii, "B"].value = gFun.ReadTextFromLanguage("10008");  // ItemCode
                 oSheet.Cells[ii, "C"].value = gFun.ReadTextFromLanguage("10115");  // Description
-                oSheet.Cells[ii, "D"].value = gFun.ReadTextFromLanguage("10016");  // Quantity
-                oSheet.Cells[ii, "E"].value = gFun.ReadTextFromLanguage("10104");  // Rate price
+                oSheet.Cells[ii, "D"].value = gFun.ReadTextFromLanguage("10016");  // Unit
+                oSheet.Cells[ii, "E"].value = gFun.ReadTextFromLanguage("10104");  // Qty
                 oSheet.Cells[ii, "F"].value = gFun.ReadTextFromLanguage("10195");  // Our Price
                 oSheet.Cells[ii, "G"].value = gFun.ReadTextFromLanguage("10103");  // Discount
                 oSheet.Cells[ii, "H"].value = gFun.ReadTextFromLanguage("10027");  // Line Total

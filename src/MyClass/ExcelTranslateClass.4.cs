@@ -33,7 +33,7 @@ namespace seltalor.MyClass
                 // The leading "*" marks these four columns as required in the import template.
                 oSheet.Cells[3, "A"] = "*" + gFun.ReadTextFromLanguage("10202");//Customer Code
                 oSheet.Cells[3, "B"] = "*" + gFun.ReadTextFromLanguage("10977");//Product Code
-                oSheet.Cells[3, "C"] = "*" + gFun.ReadTextFromLanguage("10016");//Quantity
+                oSheet.Cells[3, "C"] = "*" + gFun.ReadTextFromLanguage("10016");//Unit
                 // The price header names whether prices include tax and the primary currency code,
                 // for example "(Yes,USD)", so the template shows how the entered figures will be
                 // read.

@@ -48,7 +48,7 @@ namespace seltalor.MyClass
                 oSheet.Cells[totalRowFixedCols, "B"] = gFun.ReadTextFromLanguage("10109"); // 报价单号
                 oSheet.Cells[totalRowFixedCols, "C"] = gFun.ReadTextFromLanguage("10892"); // 附件
                 oSheet.Cells[totalRowFixedCols, "D"] = gFun.ReadTextFromLanguage("10627"); // 客户名称
-                oSheet.Cells[totalRowFixedCols, "E"] = gFun.ReadTextFromLanguage("10202"); // 付款方式
+                oSheet.Cells[totalRowFixedCols, "E"] = gFun.ReadTextFromLanguage("10202"); // 客户编码
                 oSheet.Cells[totalRowFixedCols, "F"] = gFun.ReadTextFromLanguage("10810"); // 有效日期
                 oSheet.Cells[totalRowFixedCols, "G"] = gFun.ReadTextFromLanguage("10283"); // 交货日期
                 oSheet.Cells[totalRowFixedCols, "H"] = gFun.ReadTextFromLanguage("10009"); // 币种
@@ -56,9 +56,9 @@ namespace seltalor.MyClass
 
                 // Columns J–O are amount columns; their order must match the data rows written
                 // under them.
-                oSheet.Cells[totalRowFixedCols, "J"] = gFun.ReadTextFromLanguage("10104"); // 总数
+                oSheet.Cells[totalRowFixedCols, "J"] = gFun.ReadTextFromLanguage("10104"); // 数量
                 oSheet.Cells[totalRowFixedCols, "K"] = gFun.ReadTextFromLanguage("11345"); //小计
-                oSheet.Cells[totalRowFixedCols, "L"] = gFun.ReadTextFromLanguage("11349"); //折扣额
+                oSheet.Cells[totalRowFixedCols, "L"] = gFun.ReadTextFromLanguage("11349"); //汇率
                 oSheet.Cells[totalRowFixedCols, "M"] = gFun.ReadTextFromLanguage("10563"); //成交额
 
                 oSheet.Cells[totalRowFixedCols, "N"] = gFun.ReadTextFromLanguage("10281"); // 运费
