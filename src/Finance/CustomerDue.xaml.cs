@@ -306,7 +306,7 @@ namespace seltalor.Finance
                         strTmp = "0";
                     }
                     string strTmp2 = MysqlClass.GetOneFieldValue("select ifnull(sum(money_io.due_added),0)  from customer_supplier left join money_io on "
-                        + " customer_supplier.row_id=money_io.customer_supplier_id " + strWhere);
+                        + " customer_supplier.row_id=money_io.customer_supplier_id and money_io.is_valid=1 and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + " " + strWhere);
                     decimal decSubTotal = Math.Round(decimal.Parse(strTmp) + decimal.Parse(strTmp2), gVar.gSysParas.AmountDecimalPlaces);
                     txtTotalDue.Text = decSubTotal.ToString();
                 }
