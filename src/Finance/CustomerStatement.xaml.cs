@@ -636,10 +636,18 @@ namespace seltalor.Finance
                 strCurrencyCode = mcolStatementItems[0].CurrencyCode;
                 strCurrencySymbol = mcolStatementItems[0].CurrencySymbol;
 
-                // The beginning total is taken from the first row's Balance. When the opening row
-                // is off, this is the first document's balance after its own amount, not a true
-                // opening figure.
+                // The beginning total is taken from the first row's Balance, less its own debit and
+                // plus its own credit. When the opening row is off, this gives the balance before
+                // the first document.
                 decTotalBeginningBalance = MyRound(Decimal.Parse(mcolStatementItems[0].Balance), gVar.SysPara.AmountDP);
+                if (mcolStatementItems[0].Debit != null)
+                {
+                    decTotalBeginningBalance -= MyRound(Decimal.Parse(mcolStatementItems[0].Debit), gVar.SysPara.AmountDP);
+                }
+                if (mcolStatementItems[0].Credit != null)
+                {
+                    decTotalBeginningBalance += MyRound(Decimal.Parse(mcolStatementItems[0].Credit), gVar.SysPara.AmountDP);
+                }
                 for (i = 0; i < mcolStatementItems.Count; i++)
                 {
                     mcolStatementItems[i].IsVisibleCurrencyForDebit = (int)System.Windows.Visibility.Collapsed;
@@ -998,14 +1006,14 @@ namespace seltalor.Finance
                 // Columns index + 12 to index + 15 are 21 to 24, the UDF2 to UDF5 columns that
                 // follow INDEX_UDF1 (20).
                 int index = 9;
-                // The loop covers the item columns 8 to 25. When detail is on, it shows only those
-                // below INDEX_UDF1, because i can never be greater than INDEX_GOODS_END. The UDF
-                // and tax columns are set separately below.
+                // The loop covers the item columns 8 to 25. When detail is on, it shows those
+                // below INDEX_UDF1 and the Remark column (INDEX_GOODS_END). The UDF and tax
+                // columns are set separately below.
                 for (int i = 8; i <= INDEX_GOODS_END; i++)
                 {
                     if (chkShowGoodsDetail.IsChecked == true)
                     {
-                        if (i < INDEX_UDF1 || i > INDEX_GOODS_END)
+                        if (i < INDEX_UDF1 || i == INDEX_GOODS_END)
                         {
                             grd.Columns[i].Visibility = Visibility.Visible;
                         }
@@ -1125,6 +1133,7 @@ namespace seltalor.Finance
                 // A new customer hides the grid and totals until the next search, so figures from
                 // another customer are never shown.
                 SetCtrlsVisible(false);
+                mcolStatementItems.Clear();
 
                 CurrencyClass.ShowCurrencyCodeOnTextBlock(cboCustomer, txtCSCurrencyCode, ref mstrCurCSName);
                 // With no customer chosen, the currency is reset to an empty one with id -1 for
