@@ -1017,7 +1017,8 @@ namespace seltalor.Finance
                         // currency, rounded to AmountDP.
                         dblRevenuePri = gFun.MyRound(dblRevenue * dblExRate, gVar.SysPara.AmountDP);
                         mDataSet.Tables[0].Rows[i]["revenue_pri"] = gFun.Thousands(dblRevenuePri, gVar.SysPara.AmountDP);
-                        dblSalesCostPri = decimal.Parse(mDataSet.Tables[0].Rows[i]["sales_cost_pri"].ToString());
+                        string strSalesCostPri = mDataSet.Tables[0].Rows[i]["sales_cost_pri"].ToString();
+                        dblSalesCostPri = strSalesCostPri.Length > 0 ? decimal.Parse(strSalesCostPri) : 0;
 
                         // Cost is held in primary currency in stock_io and is brought back to
                         // document currency here. For example, 360.00 primary at 7.2 gives 50.00.
