@@ -410,9 +410,9 @@ namespace seltalor.Finance
                     acc.Remark = data["remark"].ToString();
                     acc.CurrencySymbol = MyClass.gVar.PrimaryCurrency.CurrencySymbol;
                     acc.CurrencySymbolBalance = MyClass.gVar.PrimaryCurrency.CurrencySymbol;
-                    // Only types 20 and 25 add to the balance here; every other listed type is
+                    // Only types 20, 23 and 25 add to the balance here; every other listed type is
                     // subtracted as an expense.
-                    if (intVoucherType == 20 || intVoucherType == 25)
+                    if (intVoucherType == 20 || intVoucherType == 23 || intVoucherType == 25)
                     {
                         decIncome = MyClass.gFun.MyRound(decPaidPri, MyClass.gVar.SysPara.AmountDP);
                         decTotalIncome = decTotalIncome + decIncome;
