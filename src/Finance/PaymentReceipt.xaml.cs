@@ -1298,6 +1298,7 @@ namespace seltalor.Finance
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intResult = -1;
             }
             return intResult;
         }
@@ -2590,6 +2591,10 @@ namespace seltalor.Finance
                    
                     if (mcolChose[i].Payment!=null && mcolChose[i].Payment.Length>0 && decimal.Parse(mcolChose[i].Payment) == 0)
                     {
+                        if(mintOPType== Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT) && mcolChose[i].RowIDOfVSDoc!=null && mcolChose[i].RowIDOfVSDoc.Length>0 && ExistInvoiceInRemoveList(mcolChose[i].RowIDOfVSDoc)==false)
+                        {
+                            mcolRemoved.Add(mcolChose[i]);
+                        }
                         mcolChose.RemoveAt(i);
                         if(blnNeedUpdateSN==false)
                         {
@@ -2604,6 +2609,7 @@ namespace seltalor.Finance
                 if(blnNeedUpdateSN==true)
                 {
                     UpdateSN();
+                    UpdateTotal();
                 }
             }
             catch(Exception ex)
@@ -2647,6 +2653,13 @@ namespace seltalor.Finance
                     return;
                 }
 
+                foreach (DocPaymentClass oDP in mcolChose)
+                {
+                    if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT) && oDP.RowIDOfVSDoc != null && oDP.RowIDOfVSDoc.Length > 0 && ExistInvoiceInRemoveList(oDP.RowIDOfVSDoc) == false)
+                    {
+                        mcolRemoved.Add(oDP);
+                    }
+                }
                 mcolChose.Clear();
                 UpdateTotal();
             }
