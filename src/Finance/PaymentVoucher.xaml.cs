@@ -984,6 +984,7 @@ namespace seltalor.Finance
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                intRlt = -1;
             }
             return intRlt; 
         }
@@ -2082,6 +2083,11 @@ namespace seltalor.Finance
                         //考虑 负数。
                         if (mcolChose[i].Payment != null && mcolChose[i].Payment.Length>0 && decimal.Parse(mcolChose[i].Payment) == 0)
                         {
+                            if (mintOPType == MyClass.gConst.OP_TYPE_EDIT && mcolChose[i].RowIDOfVSDoc != null && mcolChose[i].RowIDOfVSDoc.Length > 0
+                                && !this.ExistDocInRemoveList(mcolChose[i].RowIDOfVSDoc))
+                            {
+                                this.mcolRemoved.Add(mcolChose[i]);
+                            }
                             mcolChose.RemoveAt(i);
                             if (!blnDeleted)
                             {
@@ -2096,6 +2102,7 @@ namespace seltalor.Finance
                     if (blnDeleted)
                     {
                         this.UpdateSN();
+                        this.UpdateTotal();
                     }
                 }
             }
@@ -2133,11 +2140,16 @@ namespace seltalor.Finance
                 //如果已有明细表已经存在数据，提示 确定要清除吗？
                 if (MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("11244"), MyClass.gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
-                    mcolChose.Clear();
                     for (int i = 0; i < mcolChose.Count; i++)
                     {
                         mcolChose[i].Payment = "0";
+                        if (mintOPType == MyClass.gConst.OP_TYPE_EDIT && mcolChose[i].RowIDOfVSDoc != null && mcolChose[i].RowIDOfVSDoc.Length > 0
+                            && !this.ExistDocInRemoveList(mcolChose[i].RowIDOfVSDoc))
+                        {
+                            this.mcolRemoved.Add(mcolChose[i]);
+                        }
                     }
+                    mcolChose.Clear();
                     this.UpdateTotal();                    
                 }
             }
