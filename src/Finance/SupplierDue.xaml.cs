@@ -100,6 +100,7 @@ namespace seltalor.Finance
             {
                 btnSearch.IsEnabled = false;
                 Mouse.OverrideCursor = Cursors.Wait;
+                mintCurPage = 1;
                 RefreshGrid();
             }
             catch (Exception ex)
@@ -326,7 +327,8 @@ namespace seltalor.Finance
 
                     //view sum
                     string strIOSum = QueryOneFieldValue("select ifnull(sum(money_io.due_added),0)  from customer_supplier left join money_io on " +
-                                " customer_supplier.row_id=money_io.customer_supplier_id " + strSql_2, strSupplierName);
+                                " customer_supplier.row_id=money_io.customer_supplier_id and money_io.is_valid=1" +
+                                " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strEndDate) + " " + strSql_2, strSupplierName);
                     decimal decTotalDue = Math.Round(decimal.Parse(strSupplierSum) + decimal.Parse(strIOSum), gVar.gSysParas.AmountDecimalPlaces);
                     txtTotalDue.Text = decTotalDue.ToString();
                 }
