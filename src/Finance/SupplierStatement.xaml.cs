@@ -99,6 +99,7 @@ namespace seltalor.Finance
             {
                 // Hidden until the next search so the old supplier's statement is not shown.
                 SetCtrlsVisible(false);
+                mcolStatementItems.Clear();
                 CurrencyClass.ShowCurrencyCodeOnTextBlock(cboSupplier, txtCSCurrencyCode, ref mstrCSName);
 
                 // With no supplier, the currency is reset so the print or export does not use the
@@ -764,9 +765,17 @@ namespace seltalor.Finance
                 strcurrencycode = mcolStatementItems[0].CurrencySymbol;
                 txtCurrencyCodeTotal.Text = mcolStatementItems[0].CurrencyCode;
 
-                // Beginning balance is row 0's balance after that row is applied. When there is no
-                // opening row, it already includes the first voucher.
+                // Beginning balance is row 0's balance less its own debit and plus its own credit.
+                // When there is no opening row, this gives the balance before the first voucher.
                 decBeginningBalance = MyClass.gFun.MyRound(decimal.Parse(mcolStatementItems[0].Balance), gVar.SysPara.AmountDP);
+                if (mcolStatementItems[0].Debit != null)
+                {
+                    decBeginningBalance -= MyClass.gFun.MyRound(decimal.Parse(mcolStatementItems[0].Debit), gVar.SysPara.AmountDP);
+                }
+                if (mcolStatementItems[0].Credit != null)
+                {
+                    decBeginningBalance += MyClass.gFun.MyRound(decimal.Parse(mcolStatementItems[0].Credit), gVar.SysPara.AmountDP);
+                }
 
                 for (intSN = 0; intSN < mcolStatementItems.Count; intSN++)
                 {
@@ -825,8 +834,9 @@ namespace seltalor.Finance
 
         /// <summary>
         /// Columns 8 to 25 are the goods columns. The loop shows those below the UDF index and
-        /// hides the whole range when detail is off. UDF and tax visibility are then set from
-        /// system parameters, so the column order in the XAML must match the INDEX_ constants.
+        /// Remark (25), and hides the whole range when detail is off. UDF and tax visibility are
+        /// then set from system parameters, so the column order in the XAML must match the
+        /// INDEX_ constants.
         /// </summary>
         private void ShowGoodsDetail()
         {
@@ -838,8 +848,8 @@ namespace seltalor.Finance
                     if (chkShowGoodsDetail.IsChecked == true)
                     {
                         // UDF columns (20–24) are skipped here and set below according to the UDF
-                        // switches. Column 25 (Remark) is not shown by this loop.
-                        if (intSN < INDEX_UDF1 || intSN > INDEX_GOODS_END)
+                        // switches. Column 25 (Remark) is shown by this loop.
+                        if (intSN < INDEX_UDF1 || intSN == INDEX_GOODS_END)
                         {
                             grd.Columns[intSN].Visibility = Visibility.Visible;
                         }
@@ -1345,8 +1355,8 @@ namespace seltalor.Finance
             try
             {
 
-                // The check is on rows loaded, not on the current supplier or dates. Whatever was
-                // last searched is printed.
+                // The check is on rows loaded, not on the dates; a new supplier clears them.
+                // Whatever was last searched is printed.
                 if (mcolStatementItems.Count <= 0)
                 {
                     System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("30022"));
