@@ -230,7 +230,8 @@ namespace seltalor.GoodsFolder
                     while (ExistBarcode(strBarcode, dtExist));
 
                     strSQLs = strSQLs + "update goods set barcode=" + gFun.SngQuote(strBarcode) +
-                        " where goods_id=" + dtNonExisted.Rows[i]["goods_id"].ToString()+ " and owner_id=" + gVar.gstrOwnerID;
+                        " where goods_id=" + dtNonExisted.Rows[i]["goods_id"].ToString()+ " and owner_id=" + gVar.gstrOwnerID +
+                        " and (barcode is null or length(barcode)=0)";
                     // Updates are sent as one multi-statement batch every 500 rows to limit round
                     // trips while keeping each command string bounded.
                     if (intExecRecNum >= 500)
