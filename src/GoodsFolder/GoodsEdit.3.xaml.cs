@@ -550,7 +550,7 @@ namespace seltalor.GoodsFolder
 
 
                 //更新商品期初數量和金額
-                strSql = "update goods set " + "	initial_qty=" + decInitialQty + ",initial_unit_cost=" + decInitialCostPrice + ",initial_amount=" + decInitialAmount + " where goods_id=" + strGoodsID;
+                strSql = "update goods set " + "	initial_qty=" + decInitialQty.ToString(CultureInfo.InvariantCulture) + ",initial_unit_cost=" + decInitialCostPrice.ToString(CultureInfo.InvariantCulture) + ",initial_amount=" + decInitialAmount.ToString(CultureInfo.InvariantCulture) + " where goods_id=" + strGoodsID;
 
                 MySqlCommand mysqlcommand = new MySqlCommand
                 {
