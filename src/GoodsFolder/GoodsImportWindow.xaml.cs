@@ -650,7 +650,15 @@ namespace seltalor.GoodsFolder
                             strFirstGoodsModel = strCurGoodsModel;
                             intSartIndex = i;
                             intLastIndex = i;
+                            if (i == colGoods.Count - 1)
+                            {
+                                UpdateGroupID(colGoods, intSartIndex, intLastIndex, colGoods[i].GoodsCode + "/" + colGoods[i].GoodsName);
+                            }
                         }
+                    }
+                    if (colGoods.Count == 1)
+                    {
+                        UpdateGroupID(colGoods, 0, 0, colGoods[0].GoodsCode + "/" + colGoods[0].GoodsName);
                     }
 
                 }
@@ -981,7 +989,7 @@ namespace seltalor.GoodsFolder
 
                     //5.大单位处理
                     strBigUnitID = null;
-                    if (int.Parse(colGoods[i].EnabledDoubleUnits) == 1)
+                    if (colGoods[i].EnabledDoubleUnits != null && int.Parse(colGoods[i].EnabledDoubleUnits) == 1)
                     {
                         if (colGoods[i].BigUnitName != null && colGoods[i].BigUnitName.Length > 0)
                         {
@@ -1209,7 +1217,7 @@ namespace seltalor.GoodsFolder
                             gVar.gstrOwnerID + "," + strGoodsID + "," +
                             SqlNumber(Convert.ToString(oGoods.InitialData[i].WarehouseID)) + "," +
                             decimal.Parse(oGoods.InitialData[i].InitialQTY).ToString(CultureInfo.InvariantCulture) + "," + decimal.Parse(oGoods.InitialData[i].InitialCost).ToString(CultureInfo.InvariantCulture) + "," +
-                            (decAmount).ToString() +
+                            (decAmount).ToString(CultureInfo.InvariantCulture) +
                             ")") <= 0)
                         {
                             return false;
@@ -1226,7 +1234,7 @@ namespace seltalor.GoodsFolder
                         decInitialCost = 0;
 
                     //8.c,同时更新商品的库存
-                    if (MysqlClass.ExecuteSQL("update goods set initial_qty=" + decTotalQTY.ToString() + ",initial_unit_cost=" + decInitialCost.ToString() + ",initial_amount=" + decTotalAmount.ToString() + ",qty_in_stock=" + decTotalQTY.ToString() + " where goods_id=" + strGoodsID) <= 0)
+                    if (MysqlClass.ExecuteSQL("update goods set initial_qty=" + decTotalQTY.ToString(CultureInfo.InvariantCulture) + ",initial_unit_cost=" + decInitialCost.ToString(CultureInfo.InvariantCulture) + ",initial_amount=" + decTotalAmount.ToString(CultureInfo.InvariantCulture) + ",qty_in_stock=" + decTotalQTY.ToString(CultureInfo.InvariantCulture) + " where goods_id=" + strGoodsID) <= 0)
                     {
                         return false;
                     }
@@ -1235,6 +1243,7 @@ namespace seltalor.GoodsFolder
             }
             catch (Exception Ex)
             {
+                blnResult = false;
                 MessageBox.Show(Ex.Message);
             }
             return blnResult;
