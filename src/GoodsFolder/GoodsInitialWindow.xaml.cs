@@ -247,9 +247,9 @@ namespace seltalor.GoodsFolder
                     dclInitialUnitCost = 0;
 
                 strSQL = "update goods set " +
-                                                        "	initial_qty=" + dclInitalQty.ToString() +
-                                                        ",initial_unit_cost=" + dclInitialUnitCost.ToString() +
-                                                        ",initial_amount=" + dclInitialAmount.ToString() +
+                                                        "	initial_qty=" + dclInitalQty.ToString(System.Globalization.CultureInfo.InvariantCulture) +
+                                                        ",initial_unit_cost=" + dclInitialUnitCost.ToString(System.Globalization.CultureInfo.InvariantCulture) +
+                                                        ",initial_amount=" + dclInitialAmount.ToString(System.Globalization.CultureInfo.InvariantCulture) +
                                                         " where goods_id=" + mstrGoodsID;
                 myCommand.CommandText = strSQL;
                 if (myCommand.ExecuteNonQuery() <= 0)
