@@ -329,7 +329,7 @@ namespace seltalor.GoodsFolder
             }
 
             mintCurPage++;
-            RefreshData(true);
+            ShowGoodsForPaging(mintCurPage);
         }
 
         private void cboPageSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -367,13 +367,13 @@ namespace seltalor.GoodsFolder
         private void btnFirstPage_Click(object sender, RoutedEventArgs e)
         {
             mintCurPage = 1;
-            RefreshData(true);
+            ShowGoodsForPaging(mintCurPage);
         }
 
         private void btnLastPage_Click(object sender, RoutedEventArgs e)
         {
             mintCurPage = mintTotalPage;
-            RefreshData(true);
+            ShowGoodsForPaging(mintCurPage);
         }
 
         private void grd_LoadingRow(object sender, DataGridRowEventArgs e)
@@ -661,7 +661,7 @@ namespace seltalor.GoodsFolder
             if (mintCurPage > 1)
             {
                 mintCurPage--;
-                RefreshData(true);
+                ShowGoodsForPaging(mintCurPage);
             }
             else
             {
