@@ -270,7 +270,9 @@ namespace seltalor.GoodsFolder
                                     " left join brand on goods.brand_id=brand.brand_id" +
                                     " left join unit as tblsmall_unit on goods.small_unit_id=tblsmall_unit.unit_id" +
                                     " left join unit as tblbig_unit on goods.big_unit_id=tblbig_unit.unit_id" +
-                                    " left join goods_pic on goods_pic.goods_id=goods.goods_id ";
+                                    " left join (select goods_id, min(row_id) as row_id from goods_pic group by goods_id) as first_pic" +
+                                    " on first_pic.goods_id=goods.goods_id" +
+                                    " left join goods_pic on goods_pic.row_id=first_pic.row_id ";
 
                 strSQL += strAllFieldsTable;
 
@@ -343,8 +345,8 @@ namespace seltalor.GoodsFolder
                 //取总记录数
                 if (blnNeedGetTotalRec)
                 {
-                    // The left join to goods_pic can return more than one row for the same goods,
-                    // so the count uses distinct goods_id.
+                    // The goods_pic join takes only each goods' first picture row, so the page
+                    // rows and this count of distinct goods_id agree.
                     strAllFieldsSelect = "select count(distinct goods.goods_id) as total ";//重设总记录数查询
                     strAllFieldsSelect += strAllFieldsTable;//+From部分
                     strAllFieldsSelect += strCondition;//+Where部分
