@@ -748,6 +748,7 @@ from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeou
                     // The Image Tag matches its Border Tag in the XAML, and that shared number is
                     // what selects the big_pic column and the border.
                     int intGetTag = int.Parse(img.Tag.ToString());
+                    this.mintCurTag = intGetTag;
                     this.ShowBigPic(intGetTag);
                     this.ChangeBorderBrush(intGetTag);
                 }
@@ -843,8 +844,9 @@ from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeou
                 win.ShowDialog();
                 if (gVar.NeedRefreshPic)
                 {
-                    // Reloading rereads every thumbnail and the main picture. It does not clear
-                    // the big picture cache, so earlier cached big pictures stay in memory.
+                    // Reloading rereads every thumbnail and the main picture. The big picture
+                    // cache is cleared first, so big pictures are read again when shown.
+                    this.InitColBigPic();
                     LoadAllPics(mstrGoodsID);
                     gVar.NeedRefreshPic = false;
                     gVar.NeedRefreshGoods_Goods = true;
