@@ -57,6 +57,7 @@ namespace seltalor.GoodsFolder
                 MyClass.MysqlClass.CloseCnn(false);
 
                 InitCtrls();
+                Permission();
 
             }
             catch (Exception ex)
