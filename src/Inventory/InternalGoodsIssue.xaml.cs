@@ -533,6 +533,12 @@ namespace seltalor.Inventory
                 if (blnIsFromPopup && mintSNPopup >= 0)
                 {
                     intRow = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
+                    // In edit mode a saved row replaced from the popup is remembered like a
+                    // removed row, so SaveStockDetail deletes its stock_io row.
+                    if (intRow >= 0 && mintOPType == 2 && mcolGoodsChose[intRow].GoodsID != null)
+                    {
+                        mcolGoodsRemove.Add(mcolGoodsChose[intRow]);
+                    }
                 }
 
                 flag = sysFun.AddItemToListFromDB(356, mcolGoodsChose, strGoodsID, ref mintSN, null, gVar.PrimaryCurrency, grd, null, chkShowInventory.IsChecked == (true), false, blnIsFromPopup, intRow, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1);
@@ -898,8 +904,8 @@ namespace seltalor.Inventory
                     }
 
                     // With "same quantity" on, every other enabled row is overwritten with the new
-                    // value. The edited row itself is skipped because its binding already holds
-                    // the typed text.
+                    // value. The edited row keeps the typed text that its binding already holds,
+                    // and only its amount is recomputed.
                     if (chkSynQTY.IsChecked == (true))
                     {
                         if (mcolGoodsChose[i].IsEnabled && !mcolGoodsChose[i].SN.Equals(strSN))
@@ -912,6 +918,10 @@ namespace seltalor.Inventory
                                 // the typed number.
                                 mcolGoodsChose[i].Amount = gFun.Thousands(decimal.Parse(mcolGoodsChose[i].UnitPrice) * decimal.Parse(mcolGoodsChose[i].QTY), gVar.SysPara.AmountDP);
                             }
+                        }
+                        else if (mcolGoodsChose[i].IsEnabled && mcolGoodsChose[i].UnitPrice != null)
+                        {
+                            mcolGoodsChose[i].Amount = gFun.Thousands(decimal.Parse(mcolGoodsChose[i].UnitPrice) * decNewQTY, gVar.SysPara.AmountDP);
                         }
                     }
                     else if (mcolGoodsChose[i].IsEnabled && mcolGoodsChose[i].SN.Equals(strSN))
@@ -1274,10 +1284,8 @@ namespace seltalor.Inventory
 
                     if (text5.Length > 0)
                     {
-                        // This delete runs through MysqlClass.ExecuteSQL rather than the passed
-                        // transaction. Whether it is undone on rollback therefore depends on that
-                        // helper, not on this method.
-                        num = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + text5 + ")");
+                        // This delete runs with the passed transaction, so a rollback undoes it.
+                        num = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + text5 + ")", trans);
                         if (num == -1)
                         {
                             return num;
