@@ -540,6 +540,11 @@ namespace seltalor.Inventory
                 // so that the goods can be placed in that row.
                 if (blnIsFromPopup && mintSNPopup >= 0) {
                     j = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
+                    // for edit ; a saved row replaced from the popup is recorded like a removed row
+                    if (j >= 0 && mintOPType == gConst.OP_TYPE_EDIT && mcolGoodsChose[j].GoodsID != null)
+                    {
+                        mcolGoodsRemove.Add(mcolGoodsChose[j]);
+                    }
                 }
 
                 blnAdded = sysFun.AddItemToListFromDB(gConst.MSG_ID_INTERNAL_GOODS_RECEIPT, mcolGoodsChose, strGoodsID, ref mintSN,
@@ -1267,7 +1272,7 @@ namespace seltalor.Inventory
                 }
 
                 // exec UPDATE/INSERT
-                intResult = ExecuteWithParameters(strSQL, null, lstParams);
+                intResult = ExecuteWithParameters(strSQL, transaction, lstParams);
             }
             catch (Exception ex)
             {
@@ -1361,9 +1366,9 @@ namespace seltalor.Inventory
                     // ’removed’ rows by user
                     if (strDetailIDBeRemoved.Length > 0)
                     {
-                        // The delete runs through MysqlClass.ExecuteSQL with no transaction
-                        // argument, not through the transaction passed in.
-                        intResult = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strDetailIDBeRemoved + ")", null);
+                        // The delete runs with the transaction passed in, like the inserts and
+                        // updates below.
+                        intResult = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strDetailIDBeRemoved + ")", transaction);
                         if (intResult == -1)
                         {
                             return intResult;
@@ -1555,9 +1560,9 @@ namespace seltalor.Inventory
 
                 if (strInsertValues.Length>0)
                 {
-                    // The last partial insert and update batches are run with a null transaction,
-                    // while the batches flushed at 500 rows pass the transaction in.
-                    intResult = ExecuteWithParameters(strInsertValues, null, lstInsertParams);
+                    // The last partial insert and update batches are run with the transaction
+                    // passed in, like the batches flushed at 500 rows.
+                    intResult = ExecuteWithParameters(strInsertValues, transaction, lstInsertParams);
                     if (intResult < 0)
                     {
                         return -1;
@@ -1566,7 +1571,7 @@ namespace seltalor.Inventory
 
                 if (strUpdateValues.Length > 0)
                 {
-                    intResult = ExecuteWithParameters(strUpdateValues, null, lstUpdateParams);
+                    intResult = ExecuteWithParameters(strUpdateValues, transaction, lstUpdateParams);
                     if (intResult < 0)
                     {
                         return -1;
