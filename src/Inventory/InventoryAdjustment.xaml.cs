@@ -639,7 +639,9 @@ namespace seltalor.Inventory
 					goodsChose.QTYStockCount = gFun.MyRound(decimal.Parse(oMyDataReader["qty_stock_count"].ToString()), gVar.SysPara.QtyDP).ToString();
 					goodsChose.QTY = strUnitCostOrAmount;
 
-					goodsChose.UnitPrice = gFun.Thousands(decUnitCost, gVar.SysPara.UnitCostDP);
+					// avg_unit_cost_su is per small unit; a big-unit row shows it times the rate, as
+					// UpdateUnitCost does, and SaveDetail divides it back.
+					goodsChose.UnitPrice = gFun.Thousands(goodsChose.UsingSmallUnit || goodsChose.UnitConversionRate == 0 ? decUnitCost : decimal.Parse(oMyDataReader["avg_unit_cost_su"].ToString()) * goodsChose.UnitConversionRate, gVar.SysPara.UnitCostDP);
 
 					decimal decTemp = gFun.MyRound(decimal.Parse(oMyDataReader["qty_small_unit"].ToString()), gVar.SysPara.QtyDP);
 
@@ -875,7 +877,14 @@ namespace seltalor.Inventory
 				// From the search popup, the item replaces the row whose SN opened the popup,
 				// found by its index.
 				if (blnIsFromPopup && mintSNPopup >= 0)
+				{
 					intIndex = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
+
+					// In edit mode a saved row replaced from the popup is recorded for deletion
+					// on save, like a removed row.
+					if (intIndex >= 0 && mintOPType == 2 && !string.IsNullOrEmpty(mcolGoodsChose[intIndex].DetailID))
+						mcolGoodsRemove.Add(mcolGoodsChose[intIndex]);
+				}
 
 				blnAdded = sysFun.AddItemToListFromDB(352, mcolGoodsChose, strGoodsID, ref mintSN, null, gVar.PrimaryCurrency, grd, "0", true, false, blnIsFromPopup, intIndex, 1, false, 1, oGS1, 0);
 
@@ -1302,6 +1311,13 @@ namespace seltalor.Inventory
 								// list but get no batch filter.
 								strConditionBatchID = strConditionBatchID + "(goods_id=" + mcolGoodsChose[i].GoodsID + " and batch_id=" + mcolGoodsChose[i].BatchID + ")";
 							}
+							else if (blnHasBatchInCondition)
+							{
+								if (strConditionBatchID.Length > 0)
+									strConditionBatchID += " or ";
+
+								strConditionBatchID = strConditionBatchID + "(goods_id=" + mcolGoodsChose[i].GoodsID + ")";
+							}
 						}
 					}
 
@@ -1314,7 +1330,7 @@ namespace seltalor.Inventory
 					if (strConditionGoodsID.Length > 0)
 					{
 						if (strConditionBatchID.Length > 0)
-							strConditionBatchID = " and " + strConditionBatchID;
+							strConditionBatchID = " and (" + strConditionBatchID + ")";
 
 						strCondition = strConditionBatchID;
 
@@ -1455,11 +1471,14 @@ namespace seltalor.Inventory
 
 
 				//最大日期单价
-				oTable = MysqlClass.GetDataTable("select distinct goods_id,max(voucher_date) as latest_date,avg_unit_cost_su  from stock_io " +
+				oTable = MysqlClass.GetDataTable("select s.goods_id,s.voucher_date as latest_date,s.avg_unit_cost_su from stock_io s " +
+									" inner join (select goods_id,max(voucher_date) as latest_date from stock_io " +
 									" where owner_id=" + gVar.gstrOwnerID +
 									" and goods_id in " + strConditionGoodsID +
 									" and voucher_date<=" + gFun.SngQuote(strDeadline) +
-									" group by goods_id,voucher_date,avg_unit_cost_su "
+									" group by goods_id) m on m.goods_id=s.goods_id and m.latest_date=s.voucher_date " +
+									" where s.owner_id=" + gVar.gstrOwnerID +
+									" order by s.goods_id,s.row_id desc "
 				);
 
 				for (i = 0; i < oTable.Rows.Count; i++)
@@ -2229,12 +2248,12 @@ namespace seltalor.Inventory
 						if (mcolGoodsChose[i].UnitConversionRate != 0)
 						{
 							// Rows entered in the big unit are stored with their small-unit
-							// equivalent and a big-unit cost. For example, QTY -2 boxes at rate 12
+							// equivalent and a small-unit cost. For example, QTY -2 boxes at rate 12
 							// gives qty_small_unit -24. A zero rate stores 0 and keeps the cost as
 							// entered.
 							strQtySmallUnit = (decimal.Parse(mcolGoodsChose[i].QTY) * mcolGoodsChose[i].UnitConversionRate).ToString();
 
-							strUnitCost = (decimal.Parse(mcolGoodsChose[i].UnitPrice) * mcolGoodsChose[i].UnitConversionRate).ToString();
+							strUnitCost = (decimal.Parse(mcolGoodsChose[i].UnitPrice) / mcolGoodsChose[i].UnitConversionRate).ToString();
 						}
 						else
 						{
