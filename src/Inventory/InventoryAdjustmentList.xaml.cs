@@ -168,6 +168,11 @@ namespace seltalor.Inventory
                 // The connection is not closed first here because this path only runs after the
                 // constructor has already closed it.
                 LoadDataFromDB(false);
+                if (mDataSet.Tables.Count == 0)
+                {
+                    this.progressBar.Visibility = Visibility.Hidden;
+                    return;
+                }
                 ShowCurPage(mintCurPage);
 
                 this.SetVisible(true);
@@ -225,16 +230,17 @@ namespace seltalor.Inventory
                 // averages.
                 if ((this.chkShowAmount.IsChecked == true) && (sysFun.CanViewCost() == true))
                 {
-                    strSQL = "select GROUP_CONCAT(distinct goods_id SEPARATOR ',') from stock_io "
+                    strSQL = "select distinct goods_id from stock_io "
                         + " where " + "owner_id=" + gVar.gstrOwnerID
                         + " and voucher_type_id=" + 31.ToString();
                     if (strVoucherDateFrom != null)
                     {
                         strSQL += " and voucher_date>=" + gFun.SngQuote(strVoucherDateFrom);
                     }
-                    // GROUP_CONCAT returns nothing when no lines match. In that case the
+                    // The list is empty when no lines match. In that case the
                     // recalculation is skipped and the query still runs.
-                    string strGoodsID = gFun.RemoveExtraChar(MysqlClass.GetOneFieldValue(strSQL), ",");
+                    DataTable objGoodsTable = MysqlClass.GetDataTable(strSQL);
+                    string strGoodsID = String.Join(",", objGoodsTable.Rows.Cast<DataRow>().Where(r => r[0] != DBNull.Value).Select(r => r[0].ToString()));
 
                     if (strGoodsID != null && strGoodsID.Length > 0)
                     {
@@ -543,6 +549,11 @@ namespace seltalor.Inventory
                         gVar.NeedRefresh_BatchNoList = true;
 
                         RemoveData(strID);
+                        sysFun.SummaryAmount(mDataSet, "total_qty_new", this.txtTotalQty);
+                        if (mDataSet.Tables[0].Columns.Contains("cost_new"))
+                        {
+                            sysFun.SummaryAmount(mDataSet, "cost_new", this.txtTotalAmount);
+                        }
                         ShowCurPage(mintCurPage);
 
                         MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
@@ -621,7 +632,7 @@ namespace seltalor.Inventory
         /// </summary>
         private void txtKeywords_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return && btnSearch.IsEnabled)
             {
                 btnSearch.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent));
             }
@@ -889,6 +900,7 @@ namespace seltalor.Inventory
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
                 // The pager arrows are hidden where moving in that direction is impossible, and
                 // all of them are hidden for a single page.
