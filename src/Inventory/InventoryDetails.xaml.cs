@@ -435,12 +435,13 @@ namespace seltalor.Inventory
                 //unit cost
                 if (NeedShowCost())
                 {
-                    // This query returns a single field from possibly many earlier rows, and no
-                    // ordering is given, so which row's cost is used depends on the database.
+                    // This query returns the cost of the latest earlier row, ordered by date and
+                    // then row_id as in the ledger.
                     strSql = "select avg_unit_cost_su from stock_io ";
                     strSql += " where owner_id=" + gVar.gstrOwnerID + " and goods_id=" + strGoodsID + " and is_valid=1";
                     if (blnFilterWarehouse) strSql += " and warehouse_id=" + strWarehouseID;
                     strSql += " and voucher_date<" + gFun.SngQuote(strDateFrom);
+                    strSql += " order by voucher_date desc,row_id desc limit 1";
                     strInitailInventoryCost = MysqlClass.GetOneFieldValue(strSql, false);
                     // When no earlier movement has a cost, the initial cost is taken from the
                     // per-warehouse initial table for one warehouse or from the goods record for
