@@ -709,8 +709,7 @@ namespace seltalor.Inventory
 
         /// <summary>
         /// Walks the rows backwards so that RemoveAt does not shift rows not yet visited. When both
-        /// flags are set, only the zero-total test runs, because the low-stock branch is an
-        /// else-if.
+        /// flags are set, a row kept by the zero-total test still goes through the low-stock test.
         /// </summary>
         public static void RemoveRowsInDataTable(DataTable dtOriginal,bool blnHideTotalQtyZero, bool blnShowOnlyLowStockAlert = false)
         {
@@ -734,9 +733,10 @@ namespace seltalor.Inventory
                         if (curInventoryQtySU + curInTransitQtySU == 0)
                         {
                             dtOriginal.Rows.RemoveAt(i);
+                            continue;
                         }
                     }
-                    else if (blnShowOnlyLowStockAlert && gVar.SysPara.EnabledInventoryAlert)
+                    if (blnShowOnlyLowStockAlert && gVar.SysPara.EnabledInventoryAlert)
                     {
                         // Goods without alerts enabled are dropped. Goods with alerts enabled but
                         // no minimum are dropped too. The rest stay only while on-hand plus
@@ -999,6 +999,8 @@ namespace seltalor.Inventory
                                         }
                                     }
                                     mDataSetGoods.Tables[0].Rows[intStartIndex]["inventory_qty_lu"] = strTemp;
+                                    if (unitConversionRate != 0)
+                                    {
 
                                     //采购在途数量 LU
                                     curInTransitQtySU = gFun.MyRound(decimal.Parse(mDataSetGoods.Tables[0].Rows[intStartIndex]["in_transit_qty_su"].ToString()), gVar.SysPara.QtyDP);
@@ -1031,6 +1033,7 @@ namespace seltalor.Inventory
                                     }
 
                                     mDataSetGoods.Tables[0].Rows[intStartIndex]["total_qty_lu"] = strTemp;
+                                    }
 
                                     // Marks the row so the three big-unit strings are built only
                                     // once per loaded row.
