@@ -198,6 +198,7 @@ namespace seltalor.Inventory
 
         private void btnSearch_Click(object sender, RoutedEventArgs e)
         {
+            mintCurPage = 1;
             RefreshGrid();
         }
 
