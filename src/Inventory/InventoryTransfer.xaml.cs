@@ -895,6 +895,17 @@ namespace seltalor.Inventory
                     // instead of adding a row after it. This keeps a single blank row at most.
                     if (blnIsFromPopup)
                     {
+                        if ((mintOPType == gConst.OP_TYPE_EDIT) && (this.mcolGoodsChose[intIndex].GoodsID != null) && (this.mcolGoodsChose[intIndex].DetailID != null) && (this.mcolGoodsChose[intIndex].DetailID.Length > 0))
+                        {
+                            this.mcolGoodsRemove.Add(this.mcolGoodsChose[intIndex]);
+                            string strDetailIDIn = GetRowIDStockIn(this.mcolGoodsChose[intIndex].DetailID);
+                            if (strDetailIDIn != null)
+                            {
+                                GoodsChoseClass colOJIn = new GoodsChoseClass();
+                                colOJIn.DetailID = strDetailIDIn;
+                                this.mcolGoodsRemove.Add(colOJIn);
+                            }
+                        }
                         this.mcolGoodsChose[intIndex] = colOJ;
                     }
                     else
@@ -1857,7 +1868,7 @@ namespace seltalor.Inventory
                     }
                     if (strIDs.Length > 0)
                     {
-                        intRowAffected = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strIDs + ")", null);
+                        intRowAffected = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strIDs + ")", transaction);
                         if (intRowAffected == -1)
                         {
                             return intRowAffected;
@@ -2030,7 +2041,7 @@ namespace seltalor.Inventory
                                 // Updates are joined with ";" and sent as one multi-statement
                                 // command. The owner_id condition restricts each update to the
                                 // current owner.
-                                strDetailsToUpdateDate = strDetailsToUpdateDate + "update stock_io set voucher_date=@voucher_date,unit_id =" + this.mcolGoodsChose[i].UnitID + ",qty=" + strQty + ",qty_small_unit=" + strQtySmallUnit + ",is_small_unit=" + strIsUsingSU + ",remark=" + oRemarkParam.ParameterName + ",batch_id=" + strBatchID + ",sort_id=" + this.mcolGoodsChose[i].RowNo + " where row_id =" + strRowID + " and owner_id=" + gVar.gstrOwnerID;
+                                strDetailsToUpdateDate = strDetailsToUpdateDate + "update stock_io set voucher_date=@voucher_date,warehouse_id=" + strWarehouseID + ",unit_id =" + this.mcolGoodsChose[i].UnitID + ",qty=" + strQty + ",qty_small_unit=" + strQtySmallUnit + ",is_small_unit=" + strIsUsingSU + ",remark=" + oRemarkParam.ParameterName + ",batch_id=" + strBatchID + ",sort_id=" + this.mcolGoodsChose[i].RowNo + " where row_id =" + strRowID + " and owner_id=" + gVar.gstrOwnerID;
 
                                 if (intExecuteRows >= 500)
                                 {
@@ -2054,7 +2065,7 @@ namespace seltalor.Inventory
                 //add left items
                 if (strDetails.Length > 0)
                 {
-                    intRowAffected = ExecuteDetailSQL(strDetails, lstInsertParams, strVoucherDate, null);
+                    intRowAffected = ExecuteDetailSQL(strDetails, lstInsertParams, strVoucherDate, transaction);
                     if (intRowAffected < 0)
                     {
                         return -1;
@@ -2063,7 +2074,7 @@ namespace seltalor.Inventory
 
                 if (strDetailsToUpdateDate.Length > 0)
                 {
-                    intRowAffected = ExecuteDetailSQL(strDetailsToUpdateDate, lstUpdateParams, strVoucherDate, null);
+                    intRowAffected = ExecuteDetailSQL(strDetailsToUpdateDate, lstUpdateParams, strVoucherDate, transaction);
                     if (intRowAffected < 0)
                     {
                         return -1;
