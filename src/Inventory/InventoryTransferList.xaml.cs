@@ -623,6 +623,8 @@ namespace seltalor.Inventory
                     intCurPage = mintTotalPage;
                 }
 
+                mintCurPage = intCurPage;
+
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 if (mintTotalPage <= 1)
