@@ -385,6 +385,7 @@ namespace seltalor.Inventory
                         gVar.NeedRefresh_InventoryDetail = true;
                         gVar.NeedRefresh_BatchNoList = true;
                         RemoveData(strID);
+                        sysFun.SummaryAmount(mDataSet, "total_qty_new", txtTotalQty);
                         ShowCurPage(mintCurPage);
                         MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
                     }
@@ -678,6 +679,7 @@ namespace seltalor.Inventory
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 // The paging buttons are hidden, not collapsed, so the bar keeps its width.
