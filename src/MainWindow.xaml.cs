@@ -2447,19 +2447,22 @@ namespace seltalor
         // 全部关闭
         void TabCloseAll(object sender, ExecutedRoutedEventArgs e)
         {
-            // This also removes tab 0, which the side menu handlers read with Items[0], so a later
-            // menu click would throw until a tab exists again.
-            tabControl.Items.Clear();
+            // Keeps tab 0, which the side menu handlers read with Items[0].
+            for (int i = tabControl.Items.Count - 1; i >= 1; i--)
+            {
+                tabControl.Items.RemoveAt(i);
+            }
         }
 
         // 除当前关闭其他
         void TabCloseAllOthers(object sender, ExecutedRoutedEventArgs e)
         {
-            // Keeps only the tab that raised the command, and that may include removing tab 0.
+            // Keeps the tab that raised the command and tab 0, which the side menu handlers read
+            // with Items[0].
             TabItem item = (TabItem)e.OriginalSource;
 
             // Walks backwards so that RemoveAt does not shift the tabs still to be checked.
-            for (int i = tabControl.Items.Count - 1; i >= 0; i--)
+            for (int i = tabControl.Items.Count - 1; i >= 1; i--)
             {
                 if (tabControl.Items[i] != item)
                 {
