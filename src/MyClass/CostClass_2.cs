@@ -155,7 +155,7 @@ namespace seltalor.MyClass
                                 decAmount += gFun.MyRound(decimal.Parse(dtblInOutData.Rows[i]["amount_freight_new"].ToString()), gVar.SysPara.AmountDP);
                             }
                             decBalanceAmount += decAmount;
-                            if (i > 0)
+                            if (i > 0 && intGoodsID == int.Parse(dtblInOutData.Rows[i - 1]["goods_id"].ToString()))
                             {
                                 decPreBalanceQty = decimal.Parse(dtblInOutData.Rows[i - 1]["balance_qty"].ToString());
                             }
