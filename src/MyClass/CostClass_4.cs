@@ -74,7 +74,8 @@ namespace seltalor.MyClass
                                     if (gVar.SysPara.EnabledShippingInPurchasing)
                                     {
                                         if (mcolGoodsChose[i].UnitPriceFreight != null
-                                             && decimal.Parse(mcolGoodsChose[i].UnitPriceFreight) != decimal.Parse(mcolGoodsOriginal[j].UnitPriceFreight))
+                                             && (string.IsNullOrEmpty(mcolGoodsOriginal[j].UnitPriceFreight)
+                                                 || decimal.Parse(mcolGoodsChose[i].UnitPriceFreight) != decimal.Parse(mcolGoodsOriginal[j].UnitPriceFreight)))
                                         {
                                             blnFreightFlag = true;
                                         }
@@ -86,7 +87,8 @@ namespace seltalor.MyClass
                                     if (intVoucherTypeID == VOUCHER_PURCHASE_INVOICE || intVoucherTypeID == VOUCHER_PURCHASE_RETURN)
                                     {
                                         if (mcolGoodsChose[i].TaxedPrice != null
-                                            && decimal.Parse(mcolGoodsChose[i].TaxedPrice) != decimal.Parse(mcolGoodsOriginal[j].TaxedPrice))
+                                            && (string.IsNullOrEmpty(mcolGoodsOriginal[j].TaxedPrice)
+                                                || decimal.Parse(mcolGoodsChose[i].TaxedPrice) != decimal.Parse(mcolGoodsOriginal[j].TaxedPrice)))
                                         {
                                             blnTaxFlag = true;
                                         }
