@@ -208,10 +208,10 @@ namespace seltalor.MyClass
                 // item is not an address row.
                 sysFun.cboLoadFromDB(cbo, strSQL, true, false);
 
-                if (blnShowFirstItem && cbo.Items.Count > 0)
+                if (blnShowFirstItem && cbo.Items.Count > 1)
                 {
-                    // Picks index 1 on the assumption above. With only one item in the combo, this
-                    // index is out of range.
+                    // Picks index 1 on the assumption above. With only one item in the combo, no
+                    // item is selected.
                     cbo.SelectedIndex = 1;
                 }
             }
