@@ -567,7 +567,10 @@ namespace seltalor.MyClass
 
                         if (blnNeedCalc)
                         {
-                            decTaxRate = decimal.Parse(mcolGoodsChose[intI].TaxRate) / 100;
+                            if ((mcolGoodsChose[intI].TaxRate != null) && (mcolGoodsChose[intI].TaxRate.Trim().Length > 0))
+                            {
+                                decTaxRate = decimal.Parse(mcolGoodsChose[intI].TaxRate) / 100;
+                            }
 
                             mcolGoodsChose[intI].DisplayedAmount = gFun.Thousands(decDisplayedPrice * decQty, gVar.SysPara.AmountDP);
                         }
@@ -1115,6 +1118,7 @@ namespace seltalor.MyClass
                                 if (decOldDisplayedAmount != decOldDisplayedPrice)
                                 {
                                     mcolGoodsChose[intIndex].DisplayedDiscPrice = mcolGoodsChose[intIndex].DisplayedPrice;
+                                    decOldDisplayedAmount = decOldDisplayedPrice;
                                 }
                                 decNewDisplayedPrice = decOldDisplayedAmount;
                             }
@@ -1373,7 +1377,7 @@ namespace seltalor.MyClass
                         if (Math.Abs(decRealAmount - decDisplayedAmount) >= 1)
                         {
                             mcolGoodsChose[intIndex].TaxedAmount = gFun.Thousands(decRealAmount, gVar.SysPara.AmountDP);
-                            mcolGoodsChose[intIndex].Tax = gFun.Thousands(decPrice *decQty* decTaxRate, gVar.SysPara.AmountDP);
+                            mcolGoodsChose[intIndex].Tax = gFun.Thousands((intIsTaxInclusive == 1 ? decPrice / (1 + decTaxRate) : decPrice) *decQty* decTaxRate, gVar.SysPara.AmountDP);
                         }
                     }
                 }
