@@ -86,6 +86,14 @@ public static void SelectEmployeeByUser(ComboBox cbo)
         return long.Parse(strID, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
+    // A query error is thrown, so IsUsing's catch treats the employee as referenced.
+    private static bool IsReferenced(string strSQL)
+    {
+        ResultClass oResult = MysqlClass.GetOneValue(strSQL);
+        if (oResult.Code < 0) throw new Exception(oResult.Result);
+        return oResult.Code == 1;
+    }
+
     /// <summary>
     /// 判断员工对象是否被已产生的单据引用
     /// </summary>
@@ -100,41 +108,41 @@ public static void SelectEmployeeByUser(ComboBox cbo)
             string strSqlID = SqlId(strID);
             // Each query stops at the first row, and the method returns true on the first table
             // that references the employee. Later tables are not checked.
-            blnExist = MysqlClass.ExistedData("select * from sb where  sales_id=" + strSqlID + " limit 0,1 ");
+            blnExist = IsReferenced("select * from sb where  sales_id=" + strSqlID + " limit 0,1 ");
             if (blnExist) { return blnExist; }
 
-            blnExist = MysqlClass.ExistedData("select * from so where  sales_id=" + strSqlID + " limit 0,1 ");
+            blnExist = IsReferenced("select * from so where  sales_id=" + strSqlID + " limit 0,1 ");
             if (blnExist) { return blnExist; }
 
-            blnExist = MysqlClass.ExistedData("select * from pi where  buyer_id=" + strSqlID + " limit 0,1 ");
+            blnExist = IsReferenced("select * from pi where  buyer_id=" + strSqlID + " limit 0,1 ");
             if (blnExist) { return blnExist; }
 
-            blnExist = MysqlClass.ExistedData("select * from po where  buyer_id=" + strSqlID + " limit 0,1 ");
+            blnExist = IsReferenced("select * from po where  buyer_id=" + strSqlID + " limit 0,1 ");
             if (blnExist) { return blnExist; }
 
-            blnExist = MysqlClass.ExistedData("select * from receipt where  payee_id=" + strSqlID + " limit 0,1 ");
+            blnExist = IsReferenced("select * from receipt where  payee_id=" + strSqlID + " limit 0,1 ");
             if (blnExist) { return blnExist; }
 
 
-            blnExist = MysqlClass.ExistedData("select * from payment_bill where  payer_id=" + strSqlID + " limit 0,1 ");
+            blnExist = IsReferenced("select * from payment_bill where  payer_id=" + strSqlID + " limit 0,1 ");
             if (blnExist) { return blnExist; }
 
-            blnExist = MysqlClass.ExistedData("select * from internal_stockin where  handled_by=" + strSqlID + " limit 0,1 ");
+            blnExist = IsReferenced("select * from internal_stockin where  handled_by=" + strSqlID + " limit 0,1 ");
             if (blnExist) { return blnExist; }
 
-            blnExist = MysqlClass.ExistedData("select * from internal_stockout where  handled_by=" + strSqlID + " limit 0,1 ");
+            blnExist = IsReferenced("select * from internal_stockout where  handled_by=" + strSqlID + " limit 0,1 ");
             if (blnExist) { return blnExist; }
 
-            blnExist = MysqlClass.ExistedData("select * from goods_transfer where  handled_by_id_from=" + strSqlID + " limit 0,1 ");
+            blnExist = IsReferenced("select * from goods_transfer where  handled_by_id_from=" + strSqlID + " limit 0,1 ");
             if (blnExist) { return blnExist; }
 
 
         }
         catch (Exception ex)
         {
-            // After an error the method returns whatever was found before it, which is false
-            // unless a match had already been seen.
+            // After an error the method returns true, so the employee is treated as referenced.
             MessageBox.Show(ex.Message);
+            blnExist = true;
         }
         return blnExist;
       
