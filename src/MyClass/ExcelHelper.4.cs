@@ -34,6 +34,7 @@ namespace seltalor.MyClass
                 strNew = strNew.Trim();
                 //在当前表格中查询指定的字符串
                 Range oRange = oSheet.Cells.Find(strOld, oMissing, oMissing, oMissing, oMissing,                                    XlSearchDirection.xlNext, oMissing, oMissing, oMissing);
+                string strFirstAddress = oRange != null ? oRange.Address : null;
                 // Find returns null when no cell contains strOld. In each found cell every
                 // occurrence is replaced, not only the first one in that cell.
                 while (oRange != null)
@@ -44,6 +45,11 @@ namespace seltalor.MyClass
 
                     //继续查找满足条件的下一个字符串（即表示当前的搜索结果不是最后一个搜索结果）
                     oRange = oSheet.Cells.FindNext(oRange);
+                    //搜索回到第一个单元格时结束
+                    if (oRange != null && oRange.Address == strFirstAddress)
+                    {
+                        break;
+                    }
                     // This check runs after FindNext, so with blnReplaceAll false exactly one cell
                     // is changed.
                     if (blnReplaceAll == false)

@@ -35,6 +35,9 @@ namespace Microsoft.Office.Interop.Excel
 
         public int Column { get { return C1; } }
 
+        /// <summary>Absolute address of the top-left cell, such as $B$3.</summary>
+        public string Address { get { return "$" + CellReference.ConvertNumToColString(C1 - 1) + "$" + R1; } }
+
         /// <summary>Rows.Count is the number of rows, Columns.Count the number of columns, else cells.</summary>
         public int Count
         {
