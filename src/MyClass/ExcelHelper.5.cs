@@ -384,7 +384,7 @@ namespace seltalor.MyClass
                 }
             }
 
-            return true;
+            return isExportExcel;
         }
     }
 }
