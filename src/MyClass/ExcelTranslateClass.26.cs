@@ -31,11 +31,11 @@ namespace seltalor.MyClass
                 oSheet.Cells[6, "A"].value = gFun.ReadTextFromLanguage("50000");
                 oSheet.Cells[6, "D"].value = gFun.ReadTextFromLanguage("50001");
                 oSheet.Cells[8, "A"].value = (object)((oSheet.Cells[8, "A"].value.ToString().Replace("Attn:", gFun.ReadTextFromLanguage("50002"))));
-                oSheet.Cells[8, "D"].value = (object)((oSheet.Cells[8, "A"].value.ToString().Replace("Attn:", gFun.ReadTextFromLanguage("50002"))));
+                oSheet.Cells[8, "D"].value = (object)((oSheet.Cells[8, "D"].value.ToString().Replace("Attn:", gFun.ReadTextFromLanguage("50002"))));
                 oSheet.Cells[9, "A"].value = (object)((oSheet.Cells[9, "A"].value.ToString().Replace("Tel:", gFun.ReadTextFromLanguage("11549"))));
-                oSheet.Cells[9, "D"].value = (object)((oSheet.Cells[9, "A"].value.ToString().Replace("Tel:", gFun.ReadTextFromLanguage("11549"))));
+                oSheet.Cells[9, "D"].value = (object)((oSheet.Cells[9, "D"].value.ToString().Replace("Tel:", gFun.ReadTextFromLanguage("11549"))));
                 oSheet.Cells[10, "A"].value = (object)((oSheet.Cells[10, "A"].value.ToString().Replace("Fax:", gFun.ReadTextFromLanguage("11551"))));
-                oSheet.Cells[10, "D"].value = (object)((oSheet.Cells[10, "A"].value.ToString().Replace("Fax:", gFun.ReadTextFromLanguage("11551"))));
+                oSheet.Cells[10, "D"].value = (object)((oSheet.Cells[10, "D"].value.ToString().Replace("Fax:", gFun.ReadTextFromLanguage("11551"))));
                 //product Information
                 int num = 12;
                 // Row 12 holds the order header labels.
