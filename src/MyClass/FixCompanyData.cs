@@ -50,6 +50,7 @@ namespace seltalor.MyClass
 
                     if (UpdateOldDataIsTaxInclusive(trans, strOwnerID) < 0)
                     {
+                        blnRtn = false;
                         return false;
                     }
                 }
