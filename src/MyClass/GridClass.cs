@@ -70,7 +70,7 @@ namespace seltalor.MyClass
 
                 // Page size 20 is also used by the keyword search and the picture refresh; keep
                 // all three the same or page numbers will not match the rows shown.
-                DataTable dt = GetDataTableByKeywords(strKeywords, intCurPage, 20, txtCurPage, txtTotalPage, txtTotalRecords, true);
+                DataTable dt = GetDataTableByKeywords(strKeywords, intCurPage, 20, txtCurPage, txtTotalPage, txtTotalRecords, true, true.Equals(lsv.Tag));
                 // If the query failed, dt is null and this line throws; the catch below shows that
                 // message.
                 lsv.ItemsSource = dt.DefaultView;
@@ -229,6 +229,8 @@ namespace seltalor.MyClass
                 // 根据搜索词加载数据
                 DataTable dt = GetDataTableByKeywords(strKeywords, 1, 20, txtCurPage, txtTotalPage, txtTotalRecords, false, blnHideNotTrackingInvenotryGoods);
                 lsv.ItemsSource = dt.DefaultView;
+                //记录本次搜索是否隐藏不跟踪库存的商品，供分页和刷新沿用
+                lsv.Tag = blnHideNotTrackingInvenotryGoods;
 
 
                 // 计算相对于整个DataGrid的偏移量
@@ -706,7 +708,7 @@ namespace seltalor.MyClass
                 if (gVar.NeedRefreshGoods_Popup)
                 {
                     int intCurPage = int.Parse(txtCurPage.Text);
-                    DataTable dt = GetDataTableByKeywords(strKeywords, intCurPage, 20, txtCurPage, txtTotalPage, txtTotalRecords, true);
+                    DataTable dt = GetDataTableByKeywords(strKeywords, intCurPage, 20, txtCurPage, txtTotalPage, txtTotalRecords, true, true.Equals(lsv.Tag));
                     lsv.ItemsSource = dt.DefaultView;
                     gVar.NeedRefreshGoods_Popup = false;
                 }
