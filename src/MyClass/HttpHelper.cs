@@ -143,9 +143,11 @@ namespace seltalor.MyClass
                         myRequest.Timeout = 5000;
                         myRequest.Credentials = CredentialCache.DefaultNetworkCredentials;
                         HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse();
+                        HttpStatusCode statusCode = myResponse.StatusCode;
+                        myResponse.Close();
 
                         //return result OK
-                        if (myResponse.StatusCode == HttpStatusCode.OK)
+                        if (statusCode == HttpStatusCode.OK)
                         {
                             blnRet = true;
                             break;
@@ -272,7 +274,7 @@ namespace seltalor.MyClass
                 WebReq = (HttpWebRequest)WebRequest.Create(Url);
                 WebReq.Method = "POST";
                 WebReq.ContentType = "application/json";
-                WebReq.ContentLength = System.Text.Encoding.UTF8.GetByteCount(strParas);
+                WebReq.ContentLength = System.Text.Encoding.GetEncoding("gb2312").GetByteCount(strParas);
                 System.IO.StreamWriter requestWriter = new System.IO.StreamWriter(WebReq.GetRequestStream(), System.Text.Encoding.GetEncoding("gb2312"));
                 requestWriter.Write(strParas);
                 requestWriter.Close();
