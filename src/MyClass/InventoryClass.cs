@@ -391,9 +391,9 @@ LIMIT 1),goods.initial_unit_cost)," + gVar.SysPara.UnitCostDP.ToString() + ") as
                     }
                     else
                     {
-                        if (intData > 0)
+                        if (intData != 0)
                         {
-                            strReturn =gFun.Thousands(intData, gVar.SysPara.QtyDP) + " " + strLargeUnitName;
+                            strReturn =gFun.Thousands(intData, gVar.SysPara.QtyDP) + " " + strLargeUnitName + " ";
                         }
                         strReturn = strReturn + gFun.Thousands(mod, gVar.SysPara.QtyDP) + " " + strSmallUnitName;
                     }
@@ -606,7 +606,16 @@ LIMIT 1),goods.initial_unit_cost)," + gVar.SysPara.UnitCostDP.ToString() + ") as
                                         {
                                             if (mcolGoodsChose[j].GoodsID != null && int.Parse(mcolGoodsChose[j].GoodsID) == intGoodsID)
                                             {
-                                                decInventorySU = decimal.Parse(dt.Rows[k]["inventory_qty_su"].ToString());
+                                                if (mcolGoodsChose[j].BatchID == null)
+                                                {
+                                                    continue;
+                                                }
+                                                DataTable dtBatch = InventoryClass.GetInventoryQtySuDataTable(strWarehouseID, "(" + mcolGoodsChose[j].GoodsID + ")", mcolGoodsChose[j].BatchID);
+                                                if (dtBatch.Rows.Count == 0)
+                                                {
+                                                    continue;
+                                                }
+                                                decInventorySU = decimal.Parse(dtBatch.Rows[0]["inventory_qty_su"].ToString());
                                                 if (mcolGoodsChose[j].UsingSmallUnit)
                                                 {
                                                     mcolGoodsChose[j].BatchNoInventory = gFun.Thousands(decInventorySU, gVar.SysPara.QtyDP);
