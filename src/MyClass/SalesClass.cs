@@ -125,7 +125,7 @@ namespace seltalor.MyClass
                         strSQL = strSQL + "update so_detail set shipped_qty=" +
                          gFun.StandardSQLNumber(mColUpdateSOTotalShipQty[intI].ShippedQty) +
                              " where goods_id=" + mColUpdateSOTotalShipQty[intI].GoodsID + " and soid=" + mColUpdateSOTotalShipQty[intI].SOID +
-                             " and unit_id=" + mColUpdateSOTotalShipQty[intI].UnitID + " and owner_id=" + gVar.gstrOwnerID;
+                             " and owner_id=" + gVar.gstrOwnerID;
 
                         if (mColUpdateSOTotalShipQty[intI].UnitID.Length > 0)
                         {
@@ -208,9 +208,9 @@ namespace seltalor.MyClass
                         strSQL = strSQL + "Update so set  total_shiped_qty=" +
                           gFun.StandardSQLNumber(mColUpdateTotalShipQty[intI].TotalShippedQty.ToString())
                            + " where soid=" + mColUpdateTotalShipQty[intI].SOID;
-                        // An order with a total of zero or less keeps status 0 without reading its
+                        // An order with a total of zero keeps status 0 without reading its
                         // detail rows.
-                        if (mColUpdateTotalShipQty[intI].TotalShippedQty <= 0)
+                        if (mColUpdateTotalShipQty[intI].TotalShippedQty == 0)
                         {
                             intStatus = 0;
                         }
@@ -406,8 +406,8 @@ namespace seltalor.MyClass
                 decTaxRate = decimal.Parse(oGoods.TaxRate) / 100;
 
                 // The stored price already includes tax, so the net price is derived from it.
-                // Example: 113 at 13% gives 100 net and 13 tax per unit. The tax here is for one
-                // unit, not multiplied by the quantity.
+                // Example: 113 at 13% gives 100 net and 13 tax per unit. The tax here is the line
+                // tax, multiplied by the quantity.
                 if (gVar.SysPara.IsSalesPriceTaxInclusive && gVar.SysPara.EnabledSalesTaxedPrice)
                 {
                     oGoods.TaxedPrice = gFun.Thousands(decTempSalesPriceForeignCurrency, gVar.SysPara.PriceDP).ToString();
@@ -416,7 +416,7 @@ namespace seltalor.MyClass
                     oGoods.UnitPrice = gFun.Thousands(decTempSalesPriceForeignCurrency / (1m + decTaxRate), gVar.SysPara.PriceDP);
                     oGoods.DiscPrice = oGoods.UnitPrice;
                     oGoods.Amount = gFun.Thousands(decimal.Parse(oGoods.DiscPrice) * decimal.Parse(oGoods.QTY), gVar.SysPara.AmountDP).ToString();
-                    decTax = decimal.Parse(oGoods.TaxedPrice) / (1m + decTaxRate) * decTaxRate;
+                    decTax = decimal.Parse(oGoods.TaxedPrice) * decimal.Parse(oGoods.QTY) / (1m + decTaxRate) * decTaxRate;
                 }
                 else
                 {
