@@ -201,7 +201,7 @@ internal partial class gFun
         Application.Current.Shutdown();
 
         // 启动当前应用程序
-        Process.Start(Application.ResourceAssembly.Location);
+        Process.Start(Process.GetCurrentProcess().MainModule.FileName);
     }
     public static string GetVersion()
     {
@@ -369,9 +369,8 @@ internal partial class gFun
         {
             TimeZoneInfo zone = TimeZoneInfo.Local;
             string strTimeZoneName = zone.DisplayName;
-            // BaseUtcOffset ignores daylight saving, so during summer time the value can differ
-            // from the current offset by an hour.
-            dblOffsetHour = zone.BaseUtcOffset.TotalHours;
+            // GetUtcOffset accounts for daylight saving, so the value is the offset in effect now.
+            dblOffsetHour = zone.GetUtcOffset(DateTime.Now).TotalHours;
         }
         catch (Exception ex)
         {
