@@ -423,7 +423,7 @@ namespace seltalor.MyClass
                   return null;
                 }
                 //读取刚刚插入的结果, 获取其编号
-                strMaxNo = MysqlClass.GetOneFieldValue("select max(max_no) as max_value from voucher_no where voucher_type_id=" + intVoucherType.ToString() + " and owner_id=" + strOwnerID + " and year_of_voucher=" + strYear);
+                strMaxNo = MysqlClass.GetOneFieldValue("select max_no from voucher_no where row_id=LAST_INSERT_ID()");
                 if (strMaxNo == null || strMaxNo.Length <= 0)
                 {
                     return null;
