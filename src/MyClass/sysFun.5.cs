@@ -227,6 +227,10 @@ namespace seltalor.MyClass
                 + " left join make_payment_vs_receive_items "
                 + " on pi.piid=make_payment_vs_receive_items.piid "
                 + " where pi.piid in (" + strAllPIID + ") and pi.owner_id=" + gVar.gstrOwnerID + " group by pi.piid");
+                if (aTBL.Rows.Count <= 0)
+                {
+                    return 1;
+                }
                 for (int i = 0; i <= aTBL.Rows.Count - 1; i++)
                 {
                     intCount++;
