@@ -543,7 +543,7 @@ namespace seltalor.Purchase
         private void btnLastPage_Click(object sender, RoutedEventArgs e)
         {
             // When there are zero pages this sets the page to 0. ShowDataOfCurPage then clamps it
-            // for display but leaves the field unchanged.
+            // and stores the clamped page back in the field.
             mintCurPage = mintTotalPage;
             ShowDataOfCurPage(mintCurPage);
         }
@@ -923,6 +923,7 @@ namespace seltalor.Purchase
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
 
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
