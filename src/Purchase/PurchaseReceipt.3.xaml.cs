@@ -393,7 +393,7 @@ namespace seltalor.Purchase
                     strSql = strSql + " where piid = " + mstrPIID + " and owner_id=" + gVar.gstrOwnerID;
                 }
 
-                if (MysqlClass.ExecuteSQL(strSql, null, false) < 0) { result = -1; return result; }
+                if (MysqlClass.ExecuteSQL(strSql, trans, false) < 0) { result = -1; return result; }
                 result = 1;
             }
             catch (Exception e)
@@ -424,7 +424,7 @@ namespace seltalor.Purchase
                     else
                         decUnitPrice = gFun.MyRound(decimal.Parse(mcolGoodsChose[intN].UnitPrice) / mcolGoodsChose[intN].UnitConversionRate, gVar.SysPara.UnitCostDP);
 
-                    if (intN > 0) strSql += ",";
+                    if (!strSql.EndsWith(" values ")) strSql += ",";
 
                     strSql += "(" + strGoodsID + "," + gFun.SngQuote(strVoucherDate) + "," + strVoucherID + "," + decUnitPrice.ToString() + ",1,1," + gVar.gstrOwnerID + ")";
 
@@ -442,7 +442,7 @@ namespace seltalor.Purchase
                 }
 
                 result = MysqlClass.ExecuteSQL(strSql, trans, false);
-                if (result != mcolGoodsChose.Count)
+                if (result != mcolGoodsChose.Count(g => g.GoodsID != null))
                 {
                     return -1;
                 }
