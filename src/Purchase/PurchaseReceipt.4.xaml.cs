@@ -54,7 +54,7 @@ namespace seltalor.Purchase
 
                     if (strIDRemove.Length > 0)
                     {
-                        intRefreshID = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strIDRemove + ")", null, false);
+                        intRefreshID = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strIDRemove + ")", trans, false);
                         if (intRefreshID == -1)
                         {
                             return intRefreshID;
@@ -371,7 +371,7 @@ namespace seltalor.Purchase
 
                 if (strVoucherIDToSaveDetail.Length > 0)
                 {
-                    intRefreshID = MysqlClass.ExecuteSQL(strVoucherIDToSaveDetail, null, false);
+                    intRefreshID = MysqlClass.ExecuteSQL(strVoucherIDToSaveDetail, trans, false);
                     if (intRefreshID < 0)
                     {
                         return -1;
@@ -380,7 +380,7 @@ namespace seltalor.Purchase
 
                 if (strUpdateDetailSQLList.Length > 0)
                 {
-                    intRefreshID = MysqlClass.ExecuteSQL(strUpdateDetailSQLList, null, false);
+                    intRefreshID = MysqlClass.ExecuteSQL(strUpdateDetailSQLList, trans, false);
                     if (intRefreshID < 0)
                     {
                         return -1;
