@@ -494,12 +494,13 @@ namespace seltalor.Purchase
                     if (moCSCurreny.CurrencyID == -1)
                     {
                         //'customer or supplier currency is not added,so set defaut currency
-                        moCSCurreny = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
-                        if (moCSCurreny == null)
+                        CurrencyClass oLoadedCurrency = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        if (oLoadedCurrency == null)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11685"));
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
 
                     }
                     // The primary currency always shows a rate of 1. Any other currency with a
