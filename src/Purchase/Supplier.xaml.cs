@@ -127,6 +127,14 @@ namespace seltalor.Purchase
                 //Load data
                 LoadDataFromDB(blnNeedCloseCnn, blnNeedGetTotalRec);
 
+                // If the total has shrunk below the current page, move to the last page and reload it.
+                int intLastPage = Math.Max(1, (mintTotal + mintPageSize - 1) / mintPageSize);
+                if (mintCurPage > intLastPage)
+                {
+                    mintCurPage = intLastPage;
+                    LoadDataFromDB(blnNeedCloseCnn, false);
+                }
+
                 //Show
                 ShowDataOfCurPage(mintCurPage);
 
