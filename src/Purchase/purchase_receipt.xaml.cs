@@ -80,6 +80,10 @@ namespace seltalor.Purchase
 
                 blnRes = sysFun.AddItemToListFromDB(105, mcolGoodsChose, strGoodsID, ref mintSN, moCS, moCSCurreny, grd, null, chkShowInventory.IsChecked == true, mblnIsReturn, blnIsFromPopup, intIndexOfmcolGoodsWhenPopup, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1
                     , mintIsTaxInclusive);
+                if (!blnRes)
+                {
+                    return false;
+                }
                 // New rows get the freight currency. This assumes AddItemToListFromDB appended the
                 // item as the last row.
                 if (gVar.SysPara.EnabledShippingInPurchasing)
