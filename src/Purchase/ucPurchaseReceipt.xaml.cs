@@ -408,7 +408,7 @@ namespace seltalor.Purchase
                 if ((sender as ComboBox).SelectedItem == null)
                     return;
 
-                moExpressCompany = (CSClass)cboSupplier.SelectedItem;
+                moExpressCompany = (CSClass)cboExpressCompany.SelectedItem;
                 HandleCurrencyShippingCompany(true);
 
 
