@@ -22,8 +22,7 @@ namespace seltalor.Sale
         /// </summary>
         private DataSet mDataSet = new DataSet();
         /// <summary>
-        /// One-based page number; it is clamped by the page buttons but not reset when a new search
-        /// shrinks the total.
+        /// One-based page number; it is clamped by the page buttons and reset to 1 by a new search.
         /// </summary>
         private int mintCurPage = 1;
         private int mintTotalPage = 0;
@@ -239,7 +238,7 @@ namespace seltalor.Sale
             if (mblnFirstTimeLoad == false)
             {
                 // Raising Click runs the same full search as the button, so the total is counted
-                // again and the current page is kept.
+                // again and the current page goes back to 1.
                 this.btnSearch.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
             }
         }
@@ -285,6 +284,7 @@ namespace seltalor.Sale
         }
         private void btnSearch_Click(object sender, RoutedEventArgs e)
         {
+            mintCurPage = 1;
             RefreshGrid(true, true);
         }
         private void txtKeywords_KeyDown(object sender, KeyEventArgs e)
@@ -654,6 +654,7 @@ namespace seltalor.Sale
                 //check the value of curpage
                 if (intCurPage < 1) intCurPage = 1;
                 else if (intCurPage > mintTotalPage) intCurPage = mintTotalPage;
+                mintCurPage = intCurPage;
 
                 //tbkCurPageNo
                 this.txtCurPageNo.Text = intCurPage + " / " + mintTotalPage;
