@@ -431,7 +431,7 @@ namespace seltalor.Sale
                     strSqlSB = strSqlSB
                          + " where sbid = " + mstrSBID + " and owner_id=" + gVar.gstrOwnerID;
                 }
-                intReturnValue = MysqlClass.ExecuteSQL(strSqlSB, null);
+                intReturnValue = MysqlClass.ExecuteSQL(strSqlSB, transaction);
                 if (intReturnValue < 0)
                 {
                     intReturnValue = -1;
