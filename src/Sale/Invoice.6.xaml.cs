@@ -86,7 +86,7 @@ namespace seltalor.Sale
 
                     if (strIDs.Length > 0)
                     {
-                        intResult = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strIDs + ") and owner_id=" + gVar.gstrOwnerID, null, false);
+                        intResult = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strIDs + ") and owner_id=" + gVar.gstrOwnerID, transaction, false);
                         if (intResult < 0)
                         {
                             return -1;
@@ -305,7 +305,7 @@ namespace seltalor.Sale
 
                 if (strPreSQLOfSioAdd.Length > 0)
                 {
-                    intResult = MysqlClass.ExecuteSQL(strPreSQLOfSioAdd, null, false);
+                    intResult = MysqlClass.ExecuteSQL(strPreSQLOfSioAdd, transaction, false);
                     if (intResult < 0)
                     {
                         return -1;
@@ -313,7 +313,7 @@ namespace seltalor.Sale
                 }
                 if (strPreSQLOfSioUpdate.Length > 0)
                 {
-                    intResult = MysqlClass.ExecuteSQL(strPreSQLOfSioUpdate, null, false);
+                    intResult = MysqlClass.ExecuteSQL(strPreSQLOfSioUpdate, transaction, false);
                     if (intResult < 0)
                     {
                         return -1;
@@ -472,7 +472,7 @@ namespace seltalor.Sale
                             }
                             strSQL += ",modified_by=" + gVar.gUser.UserID.ToString() + ",modified_datetime=" + gFun.SngQuote(gFun.GetNowDateTime()) + " where owner_id = " + gVar.gstrOwnerID + " and customer_id=" + strCustomerID + " and goods_id=" + mcolGoodsChose[i].GoodsID;
 
-                            intResult = MysqlClass.ExecuteSQL(strSQL, null, false);
+                            intResult = MysqlClass.ExecuteSQL(strSQL, transaction, false);
                             if (intResult <= 0)
                             {
                                 return intResult;
@@ -493,7 +493,7 @@ namespace seltalor.Sale
                                     "," + mcolGoodsChose[i].GoodsID + "," + mcolGoodsChose[i].BigUnitID + "," + gFun.StandardSQLNumber(mcolGoodsChose[i].DiscPrice) +
                                     "," + gVar.gUser.UserID.ToString() + ")";
                             }
-                            intResult = MysqlClass.ExecuteSQL(strSQL, null, false);
+                            intResult = MysqlClass.ExecuteSQL(strSQL, transaction, false);
                             if (intResult <= 0)
                             {
                                 return intResult;
