@@ -217,10 +217,12 @@ namespace seltalor.Sale
                         return retInt;
                     }
 
-                    // The money_io rows are keyed by the single receipt found above. If several
-                    // receipts were moved, only that one receipt's money_io rows change here.
+                    // The money_io rows of every receipt of this bill are moved as well.
                     retInt = MysqlClass.ExecuteSQL("update money_io set customer_supplier_id=" + strCustomerID +
-                        " where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + INDEX_BATCH_NO + " and voucher_id=" + strReceiptID + " and customer_supplier_id!=" + strCustomerID, trans, false);
+                        " where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + INDEX_BATCH_NO +
+                        " and voucher_id in (select receipt_id from receipt where owner_id=" + gVar.gstrOwnerID +
+                        " and from_doc_type=" + intFromDocType + " and from_doc_id=" + strSBID + ")" +
+                        " and customer_supplier_id!=" + strCustomerID, trans, false);
                 }
             }
             catch (Exception ex)
