@@ -1212,6 +1212,16 @@ namespace seltalor.Sale
             return blnIsValid;
         }
 
+        private bool HasRightDeleteVoucher(string strSBID)
+        {
+            if (gVar.gUser.IsAdmin == 1) return true;
+            if (gVar.gUser.SbDelete != 1) return false;
+            if (gVar.gUser.EditOtherVoucher == 1) return true;
+            if (Int32.Parse(MysqlClass.GetOneFieldValue("select created_by from sb where sbid=" + strSBID, false)) == gVar.gUser.UserID) return true;
+            MessageBox.Show(gFun.ReadTextFromLanguage("30032"));
+            return false;
+        }
+
         /// <summary>
         /// Deletion stops early in three cases: when the user lacks rights, when any receipt is
         /// linked, and when the user declines the prompt. The list and other screens are updated
@@ -1232,7 +1242,7 @@ namespace seltalor.Sale
             try
             {
                 strSBID = ((Image)sender).Tag.ToString();
-                if (HasRightModifyVoucher(strSBID) == false)
+                if (HasRightDeleteVoucher(strSBID) == false)
                 {
                     return;
                 }
