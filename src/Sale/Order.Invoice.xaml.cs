@@ -25,7 +25,7 @@ namespace seltalor.Sale
             string strSN;
 
             int intRealIndex;
-            bool blnWarehouseChanged = false;
+            bool blnWarehouseChanged = true;
 
             try
             {
@@ -84,9 +84,8 @@ namespace seltalor.Sale
                                 {
                                     if (mcolGoodsChose[intRealIndex].WarehouseID != strWarehouseID)
                                     {
-                                        // The flag records whether any row actually moved. A
-                                        // selection that matches every row then triggers no stock
-                                        // reread.
+                                        // The flag records whether any row actually moved. It
+                                        // starts true because the edited row has already moved.
                                         if (blnWarehouseChanged == false)
                                         {
                                             blnWarehouseChanged = true;
@@ -550,6 +549,7 @@ namespace seltalor.Sale
 
                     win.ReceiveData(INDEX_UNIT_PRICE, moCSCurreny, moCS, mcolGoodsChose, mintIsTaxInclusive);
                     win.ShowDialog();
+                    UpdateTotal(false);
 
                     if (moCSCurreny.ExRate == 0)
                     {
@@ -600,14 +600,15 @@ namespace seltalor.Sale
 
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        var oLoadedCurrency = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
                         // If the customer's currency can't be loaded, a message is shown and the
                         // labels and row symbols below are not updated.
-                        if (moCSCurreny == null)
+                        if (oLoadedCurrency == null)
                         {
                             System.Windows.MessageBox.Show(gFun.ReadTextFromLanguage("11685"));
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
 
 
