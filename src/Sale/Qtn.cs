@@ -357,10 +357,12 @@ namespace seltalor.Sale
                 if (gVar.SysPara.EnabledSalesTax)
                 {
                     spTaxAndRate.Visibility = System.Windows.Visibility.Visible;
-                    // Reset to the default sales tax rate here. This overwrites the rate LoadQtn
-                    // read from the stored quotation, because ReceiveData calls Permission after
-                    // LoadQtn.
-                    txtTaxRate.Text = sysFun.GetDefaultSalesTaxRate();
+                    // The default sales tax rate is used only for a new quotation. In modes 2 and
+                    // 3 the rate LoadQtn read from the stored quotation is kept.
+                    if (intOPType == 1)
+                    {
+                        txtTaxRate.Text = sysFun.GetDefaultSalesTaxRate();
+                    }
                     txtTaxRate.IsEnabled = gVar.SysPara.CanModifySalesTaxRate;
                     if (gVar.SysPara.EnabledSalesTaxedPrice)
                     {
@@ -1187,12 +1189,13 @@ namespace seltalor.Sale
                     // symbols unchanged.
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
-                        if (moCSCurreny == null)
+                        var oLoadedCurrency = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        if (oLoadedCurrency == null)
                         {
                             System.Windows.MessageBox.Show(seltalor.MyClass.gFun.ReadTextFromLanguage("11685"));
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
                     // The primary currency always shows rate 1. A foreign currency with rate 0
                     // shows blank so that validation asks for a rate.
@@ -1849,7 +1852,7 @@ namespace seltalor.Sale
                     {
                         // The ids are concatenated from DetailID values held in memory. Any
                         // failure aborts the save, and the caller rolls back.
-                        if (MysqlClass.ExecuteSQL("delete from sq_detail where row_id in (" + strRemoveDetailIDList + ")", null, false) < 0)
+                        if (MysqlClass.ExecuteSQL("delete from sq_detail where row_id in (" + strRemoveDetailIDList + ")", transaction, false) < 0)
                         {
                             return false;
                         }
@@ -2047,14 +2050,14 @@ namespace seltalor.Sale
                 // Sends the last partial batches that are left after the loop.
                 if (strSqlInsert.Length > 0)
                 {
-                    if (ExecuteCommand(cmdInsert, strSqlInsert, null) < 0)
+                    if (ExecuteCommand(cmdInsert, strSqlInsert, transaction) < 0)
                     {
                         return false;
                     }
                 }
                 if (strSqlUpdate.Length > 0)
                 {
-                    if (ExecuteCommand(cmdUpdate, strSqlUpdate, null) < 0)
+                    if (ExecuteCommand(cmdUpdate, strSqlUpdate, transaction) < 0)
                     {
                         return false;
                     }
