@@ -884,8 +884,9 @@ namespace seltalor.Sale
                         if (gVar.SysPara.EnabledSalesTax)
                         {
                             decTaxedAmount = gFun.MyRound(decTaxedAmount * decExRate, gVar.SysPara.AmountDP);
+                            decTax = gFun.MyRound(decTax * decExRate, gVar.SysPara.AmountDP);
                         }
-                        // In the multi-currency branch the tax is added unconverted. In the
+                        // In the multi-currency branch the tax is converted and added here. In the
                         // single-currency branch it is added further down, and only when sales tax
                         // is enabled, so each line's tax is counted once in either case.
                         decTotalTax = decTotalTax + decTax;
