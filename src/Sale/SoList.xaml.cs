@@ -789,6 +789,21 @@ namespace seltalor.Sale
         }
         #endregion
 
+        private bool HasRightDeleteVoucher(string strSOID)
+        {
+            if (gVar.gUser.IsAdmin == 1)
+                return true;
+            if (gVar.gUser.SoDelete != 1)
+                return false;
+            if (gVar.gUser.EditOtherVoucher == 1)
+                return true;
+            int intCurCreatedBy = int.Parse(MysqlClass.GetOneFieldValue("select created_by from so where soid=" + strSOID, false));
+            if (intCurCreatedBy == gVar.gUser.UserID)
+                return true;
+            MessageBox.Show(gFun.ReadTextFromLanguage("30032"));
+            return false;
+        }
+
         private void imgEdit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             try
@@ -821,7 +836,7 @@ namespace seltalor.Sale
             {
                 strSOID = (sender as Image).Tag.ToString();
 
-                if (!HasRightModifyVoucher(strSOID))
+                if (!HasRightDeleteVoucher(strSOID))
                     return;
 
                 // Only Draft and PartiallyFinished orders can be deleted. Every other status gets
