@@ -730,6 +730,16 @@ namespace seltalor.Sales {
                 if (blnTransFlag) {
                     if (this.mintOPType == 1) {
                         ClearCtrlsAfterSave();
+                    } else if (this.mintOPType == 2) {
+                        mcolContact.Clear();
+                        this.LoadContact(this.mstrCustomerID);
+                        if (mcolContact.Count <= 0) {
+                            this.AddContact(false);
+                        }
+                        this.LoadAddr(this.mstrCustomerID);
+                        if (mcolAddr.Count <= 0) {
+                            this.AddAddr(false);
+                        }
                     }
                 }
             }
