@@ -186,6 +186,11 @@ namespace seltalor.Settings
                 transaction = MysqlClass.Connection.BeginTransaction();
                 if (ExistPrimaryCurrency())
                 {
+                    if (MysqlClass.ExistedData("select row_id from currency where owner_id=" + gVar.gstrOwnerID + " and currency_code=" + gFun.SngQuote(strCode) + " and ifnull(is_primary,0)<>1 "))
+                    {
+                        MessageBox.Show(gFun.ReadTextFromLanguage("11362"));
+                        return;
+                    }
                     strSQL = "update currency set currency_code=" + gFun.SngQuote(strCode)
                             + ",currency_symbol=" + gFun.SngQuote(strSymbol)
                             + ",currency_name=" + gFun.SngQuote(strName)
