@@ -63,6 +63,7 @@ namespace seltalor.MyClass
         public int GoodsImport { get; set; }
         public int IncomeAdd { get; set; }
         public int IncomeCategoryAdd { get; set; }
+        public int IncomeCategoryDelete { get; set; }
         public int IncomeCategoryEdit { get; set; }
         public int IncomeDelete { get; set; }
         public int IncomeEdit { get; set; }
@@ -239,6 +240,7 @@ namespace seltalor.MyClass
                 oUser.GoodsImport = Flag(drFlags, "goods_import");
                 oUser.IncomeAdd = Flag(drFlags, "income_add");
                 oUser.IncomeCategoryAdd = Flag(drFlags, "income_category_add");
+                oUser.IncomeCategoryDelete = Flag(drFlags, "income_category_delete");
                 oUser.IncomeCategoryEdit = Flag(drFlags, "income_category_edit");
                 oUser.IncomeDelete = Flag(drFlags, "income_delete");
                 oUser.IncomeEdit = Flag(drFlags, "income_edit");

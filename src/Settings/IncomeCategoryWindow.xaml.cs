@@ -88,8 +88,8 @@ namespace seltalor.Settings
                 for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
                 {
                     int intUpdateFlag = 0, intDeleteFlag = 0;
-                    // Admin gets both rights. Other users get them from their ExpenseCategoryEdit
-                    // and ExpenseCategoryDelete flags.
+                    // Admin gets both rights. Other users get them from their IncomeCategoryEdit
+                    // and IncomeCategoryDelete flags.
                     if (gVar.gUser.IsAdmin == 1)
                     {
                         intUpdateFlag = 1;
@@ -97,11 +97,11 @@ namespace seltalor.Settings
                     }
                     else
                     {
-                        if (gVar.gUser.ExpenseCategoryEdit == 1)
+                        if (gVar.gUser.IncomeCategoryEdit == 1)
                         {
                             intUpdateFlag = 1;
                         }
-                        if (gVar.gUser.ExpenseCategoryDelete == 1)
+                        if (gVar.gUser.IncomeCategoryDelete == 1)
                         {
                             intDeleteFlag = 1;
                         }
@@ -239,8 +239,8 @@ namespace seltalor.Settings
                     return;
                 }
 
-                // Double click uses IncomeCategoryEdit, a separate flag from the one that sets the
-                // per-row Edit icon.
+                // Double click uses IncomeCategoryEdit, the same flag that sets the per-row Edit
+                // icon.
                 if (gVar.gUser.IsAdmin == 1 || gVar.gUser.IncomeCategoryEdit == 1)
                 {
                     ShowEdit(mstrRowID);
