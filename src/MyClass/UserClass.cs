@@ -90,6 +90,7 @@ namespace seltalor.MyClass
         public int PaymentModeDelete { get; set; }
         public int PaymentModeEdit { get; set; }
         public int PaymentTermsAdd { get; set; }
+        public int PaymentTermsDelete { get; set; }
         public int PaymentTermsEdit { get; set; }
         public int PiAdd { get; set; }
         public int PiDelete { get; set; }
@@ -267,6 +268,7 @@ namespace seltalor.MyClass
                 oUser.PaymentModeDelete = Flag(drFlags, "sa_delete");
                 oUser.PaymentModeEdit = Flag(drFlags, "sa_edit");
                 oUser.PaymentTermsAdd = Flag(drFlags, "payment_terms_add");
+                oUser.PaymentTermsDelete = Flag(drFlags, "payment_terms_delete");
                 oUser.PaymentTermsEdit = Flag(drFlags, "payment_terms_edit");
                 oUser.PiAdd = Flag(drFlags, "pi_add");
                 oUser.PiDelete = Flag(drFlags, "pi_delete");

@@ -60,7 +60,7 @@ namespace seltalor.Settings
                 }
 
                 //编辑 删除
-                if (MyClass.gVar.gUser.IsAdmin == 0 && MyClass.gVar.gUser.PaymentTermsEdit == 0 && MyClass.gVar.gUser.PaymentModeDelete == 0)
+                if (MyClass.gVar.gUser.IsAdmin == 0 && MyClass.gVar.gUser.PaymentTermsEdit == 0 && MyClass.gVar.gUser.PaymentTermsDelete == 0)
                 {
                     grd.Columns[0].Visibility = Visibility.Collapsed;
                 }
@@ -97,7 +97,7 @@ namespace seltalor.Settings
                 // DataTriggers can hide the edit or delete image of that row.
                 strSQL = "select *";
 
-                if (MyClass.gVar.gUser.IsAdmin == 1 || MyClass.gVar.gUser.PaymentModeEdit == 1)
+                if (MyClass.gVar.gUser.IsAdmin == 1 || MyClass.gVar.gUser.PaymentTermsEdit == 1)
                 {
                     strSQL = strSQL + ",1 as " + "has_right_edit ";
                 }
@@ -106,7 +106,7 @@ namespace seltalor.Settings
                     strSQL = strSQL + ",0 as " + "has_right_edit ";
                 }
 
-                if (MyClass.gVar.gUser.IsAdmin == 1 || MyClass.gVar.gUser.PaymentModeDelete == 1)
+                if (MyClass.gVar.gUser.IsAdmin == 1 || MyClass.gVar.gUser.PaymentTermsDelete == 1)
                 {
                     strSQL = strSQL + ",1 as " + "has_right_delete ";
                 }
