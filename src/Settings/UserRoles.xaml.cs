@@ -660,7 +660,13 @@ namespace seltalor.Settings
                             }
 
               
-                grd.ItemsSource = mDataSet.Tables[0].DefaultView;
+                DataTable dtPage = mDataSet.Tables[0].Clone();
+                int intStart = (intCurPage - 1) * intPageSize;
+                for (int i = intStart; i < intRecords && i < intStart + intPageSize; i++)
+                {
+                    dtPage.ImportRow(mDataSet.Tables[0].Rows[i]);
+                }
+                grd.ItemsSource = dtPage.DefaultView;
                 
 
 
