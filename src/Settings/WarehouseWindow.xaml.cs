@@ -280,6 +280,8 @@ namespace seltalor.Settings
                 // nothing.
                 if (mstrWarehouseID == null) { return; }
 
+                if (!HasRightModify(mstrWarehouseID)) { return; }
+
                 ShowEdit(mstrWarehouseID);
             }
             catch (Exception ex) { MessageBox.Show(ex.Message); }
