@@ -339,7 +339,7 @@ namespace seltalor.GoodsFolder
                 }
 
 
-                strSQL = "update goods set initial_qty=" + decInitialQty.ToString() + ",initial_unit_cost=" + decUnitCost.ToString() + ",initial_amount=" + decInitialAmount.ToString()
+                strSQL = "update goods set initial_qty=" + decInitialQty.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",initial_unit_cost=" + decUnitCost.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",initial_amount=" + decInitialAmount.ToString(System.Globalization.CultureInfo.InvariantCulture)
                          + " where goods_id=" + strGoodsID;
 
 
