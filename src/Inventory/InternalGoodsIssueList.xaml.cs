@@ -157,6 +157,12 @@ namespace seltalor.Inventory
                 SetVisible(false);
 
                 LoadDataFromDB(blnNeedCloseCnn);
+                // A first load that stopped early has no table to page; the flag stays set.
+                if (mDataSet.Tables.Count == 0)
+                {
+                    this.progressBar.Visibility = Visibility.Hidden;
+                    return;
+                }
 
                 this.ShowCurPage(mintCurPage);
 
@@ -216,7 +222,7 @@ namespace seltalor.Inventory
                 {
                     String strSql;
                     String strOwnerIDList;
-                    strSql = "select GROUP_CONCAT(distinct goods_id SEPARATOR ',') from stock_io " +
+                    strSql = "select distinct goods_id from stock_io " +
                       " where owner_id=" + gVar.gstrOwnerID +
                       " and voucher_type_id=" + (gConst.DOC_TYPE_IGI).ToString();
 
@@ -230,11 +236,12 @@ namespace seltalor.Inventory
                         strSql += " and voucher_date<=" + gFun.SngQuote(strVoucherDateTo);
                     }
 
-                    // GROUP_CONCAT returns one comma-separated string of goods ids. Stray commas
-                    // are stripped here and the list is wrapped in parentheses below so it can be
-                    // used as an IN list. An empty or null result skips the recalculation
+                    // The goods ids are read as rows (GROUP_CONCAT would be cut at the server's
+                    // length limit), joined with commas and wrapped in parentheses below so they
+                    // can be used as an IN list. An empty result skips the recalculation
                     // altogether.
-                    strOwnerIDList = gFun.RemoveExtraChar(MysqlClass.GetOneFieldValue(strSql, false), ",");
+                    DataTable dtGoods = MysqlClass.GetDataTable(strSql);
+                    strOwnerIDList = String.Join(",", dtGoods.Rows.Cast<DataRow>().Where(r => r[0] != DBNull.Value).Select(r => r[0].ToString()));
                     if (strOwnerIDList != null && strOwnerIDList.Length > 0)
                     {
                         strOwnerIDList = "(" + strOwnerIDList + ")";
@@ -527,8 +534,8 @@ namespace seltalor.Inventory
                     gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     // After a successful delete, the screens that show stock are flagged for
-                    // refresh. The row is removed locally and the page redrawn instead of
-                    // re-querying, so the totals shown are not recalculated.
+                    // refresh. The row is removed locally, the totals are summed again and the
+                    // page redrawn instead of re-querying.
                     if (DeleteClass.DeleteInternalStockOut(listTag, strVoucherDate))
                     {
                         gVar.NeedRefreshGoods_Goods = true;
@@ -536,6 +543,11 @@ namespace seltalor.Inventory
                         gVar.NeedRefresh_InventoryDetail = true;
                         gVar.NeedRefresh_BatchNoList = true;
                         RemoveData(listTag);
+                        sysFun.SummaryAmount(mDataSet, "total_qty_new", this.txtTotalQty, false);
+                        if (MyClass.sysFun.CanViewCost())
+                        {
+                            sysFun.SummaryAmount(mDataSet, "cost_new", this.txtTotalAmount, true);
+                        }
                         ShowCurPage(mintCurPage);
                         MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
                     }
@@ -602,7 +614,7 @@ namespace seltalor.Inventory
 
         private void txtKeywords_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            if (e.Key == Key.Return && btnSearch.IsEnabled)
             {
                 btnSearch.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             }
@@ -874,6 +886,7 @@ namespace seltalor.Inventory
                         intCurPage = mintTotalPage;
                     }
                 }
+                mintCurPage = intCurPage;
 
                 this.txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
