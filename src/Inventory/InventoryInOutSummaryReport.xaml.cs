@@ -222,6 +222,7 @@ namespace seltalor.Inventory
 
         private void btnSearch_Click(object sender, RoutedEventArgs e)
         {
+            this.mintCurPage = 1;
             this.RefreshGrid();
         }
 
