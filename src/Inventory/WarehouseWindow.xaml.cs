@@ -316,6 +316,7 @@ namespace seltalor.Inventory
             try
             {
                 if (mstrWarehouseID == null) return;
+                if (!HasRightModify(mstrWarehouseID)) return;
                 ShowEdit(mstrWarehouseID);
             }
             catch (Exception ex)
