@@ -45,6 +45,7 @@ namespace seltalor.MyClass
             decimal dblTotalQty, dblConversationRate;
             string tmpSmallUnitName, tmpBigUnitName;
             int tmpUnitIntPart;
+            bool blnSuccess = false;
 
             try
             {
@@ -450,10 +451,11 @@ namespace seltalor.MyClass
                     default:
                         break;
                 }
+                blnSuccess = true;
             }
             catch (Exception ex)
             {
-                // Errors are only shown to the user. The method still goes on to return true.
+                // Errors are shown to the user, and the method returns false.
                 System.Windows.MessageBox.Show(ex.Message);
             }
             finally
@@ -484,9 +486,8 @@ namespace seltalor.MyClass
                 }
             }
 
-            // Returns true even after a caught error. False is returned only when no file path was
-            // available.
-            return true;
+            // False after a caught error or when no file path was available.
+            return blnSuccess;
         }
     }
 }
