@@ -349,7 +349,7 @@ namespace seltalor.MyClass
         }
 
         /// <summary>
-        /// True when a user has the role.
+        /// True when a user has the role, and after an error, so the role is not deleted.
         /// </summary>
         public static bool IsRoleUsing(string strRoleID)
         {
@@ -364,6 +364,7 @@ namespace seltalor.MyClass
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                blnUsing = true;
             }
             return blnUsing;
         }
