@@ -620,6 +620,12 @@ namespace seltalor.Sale
                                 // is left as it is.
                                 ClearCtrlsAfterSave();
                             }
+                            else if (mintOPType == 2)
+                            {
+                                // Edit mode reloads the rows, so the saved ones get their ids and
+                                // the next save updates them instead of inserting them again.
+                                LoadAddr(mstrCustomerID);
+                            }
                         }
                     }
                     else
