@@ -137,9 +137,12 @@ namespace seltalor.Sale
                 if (gVar.SysPara.EnabledSalesTax)
                 {
                     spTaxAndRate.Visibility = Visibility.Visible;
-                    // Each call resets the tax rate box to the default sales tax rate. Any rate
-                    // typed earlier is replaced.
-                    txtTaxRate.Text = sysFun.GetDefaultSalesTaxRate();
+                    // The default sales tax rate is used only for a new bill. In modes 2, 3 and 5
+                    // the rate LoadSB or LoadSBBySO read from the stored document is kept.
+                    if (intOPType == 1)
+                    {
+                        txtTaxRate.Text = sysFun.GetDefaultSalesTaxRate();
+                    }
                     // The enabled state of the tax rate box follows only this setting. It replaces
                     // the value set from blnIsAddEdit above, even when the document is read-only.
                     if (gVar.SysPara.CanModifySalesTaxRate)
