@@ -844,6 +844,21 @@ namespace seltalor.Sale
 
             return blnHasRight;
         }
+
+        private bool HasRightDeleteVoucher(string strID)
+        {
+            if (gVar.gUser.IsAdmin == 1)
+                return true;
+            if (gVar.gUser.SqDelete != 1)
+                return false;
+            if (gVar.gUser.EditOtherVoucher == 1)
+                return true;
+            if (int.Parse(MysqlClass.GetOneFieldValue("select created_by from sq where sqid=" + strID, false)) == gVar.gUser.UserID)
+                return true;
+            MessageBox.Show(gFun.ReadTextFromLanguage("30032"));
+            return false;
+        }
+
         private void imgEdit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             try
@@ -883,7 +898,7 @@ namespace seltalor.Sale
             {
                 strID = (sender as Image).Tag.ToString();
 
-                if (HasRightModifyVoucher(strID) == false)
+                if (HasRightDeleteVoucher(strID) == false)
                 {
                     return;
                 }
