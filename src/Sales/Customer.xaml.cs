@@ -1014,7 +1014,7 @@ namespace seltalor.Sales
             {
                 // This is ceiling division with at least one page. For example, 45 rows at 20 per
                 // page gives 2 plus a remainder, so 3 pages, and 0 rows still gives 1. The page
-                // shown is clamped into that range, but mintCurPage itself is not changed.
+                // shown, and mintCurPage with it, is clamped into that range.
                 mintTotalPage = mintTotal / mintPageSize;
                 if (mintTotal % mintPageSize > 0)
                 {
@@ -1033,6 +1033,7 @@ namespace seltalor.Sales
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
 
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
