@@ -212,7 +212,10 @@ namespace seltalor.Purchase
                         return intResult;
                     }
                     intResult = MysqlClass.ExecuteSQL("update money_io set customer_supplier_id=" + strCSID
-                             + " where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + INDEX_BATCH_NO + " and voucher_id=" + strPaymentID + " and customer_supplier_id!=" + strCSID
+                             + " where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + INDEX_BATCH_NO +
+                             " and voucher_id in (select payment_id from payment_bill where owner_id=" + gVar.gstrOwnerID +
+                             " and from_doc_type=" + intTypeID + " and from_doc_id=" + strRIID + ")" +
+                             " and customer_supplier_id!=" + strCSID
                              , trans, false);
                 }
             }
