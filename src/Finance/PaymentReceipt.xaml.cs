@@ -738,12 +738,13 @@ namespace seltalor.Finance
                     }
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
-                        if (moCSCurreny == null)
+                        CurrencyClass oLoadedCurrency = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        if (oLoadedCurrency == null)
                         {
                             MessageBox.Show(gFun.ReadTextFromLanguage("11685"));
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
                     // The primary currency always shows a rate of 1. A foreign currency with rate
                     // 0 shows an empty rate, which Save later refuses.

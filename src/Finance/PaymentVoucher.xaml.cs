@@ -501,12 +501,13 @@ namespace seltalor.Finance
                     }
                     if (moCSCurreny.CurrencyID == -1)
                     {
-                        moCSCurreny = MyClass.CurrencyClass.LoadCurrencyOfCustomer(strCSID);
-                        if (moCSCurreny == null)
+                        MyClass.CurrencyClass oLoadedCurrency = MyClass.CurrencyClass.LoadCurrencyOfCustomer(strCSID);
+                        if (oLoadedCurrency == null)
                         {
                             MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("11685")); //找不到客户对应的币种。
                             return;
                         }
+                        moCSCurreny = oLoadedCurrency;
                     }
                     
                     if (moCSCurreny.CurrencyID == MyClass.gVar.PrimaryCurrency.CurrencyID)
