@@ -1622,12 +1622,14 @@ namespace seltalor.GoodsFolder
         }
 
         /// <summary>
-        /// A status change reloads with a fresh count, because the number of matching rows changes.
+        /// A status change reloads from page 1 with a fresh count, because the number of matching
+        /// rows changes.
         /// </summary>
         private void cboStatus_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (!mblnFirstTimeLoad)
             {
+                mintCurPage = 1;
                 RefreshDatagrid(true, true);
             }
         }
