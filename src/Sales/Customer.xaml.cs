@@ -356,6 +356,13 @@ namespace seltalor.Sales
                 chkSelectAll.IsChecked = false;
                 txtTotalChecked.Text = "0";
                 LoadDataFromDB(blnNeedCloseCnn);
+                // If the total has shrunk below the current page, move to the last page and reload it.
+                int intLastPage = Math.Max(1, (mintTotal + mintPageSize - 1) / mintPageSize);
+                if (mintCurPage > intLastPage)
+                {
+                    mintCurPage = intLastPage;
+                    LoadDataFromDB(blnNeedCloseCnn, false);
+                }
                 ShowCurPage(mintCurPage);
                 MyClass.gVar.NeedReloadCustomerGrid = false;
             }
