@@ -516,13 +516,14 @@ namespace seltalor.Finance
                 if (mintTotalPage <= 0)
                     mintTotalPage = 1;
 
-                // The requested page is clamped into 1..mintTotalPage only locally; mintCurPage
-                // keeps the caller's value, so later Prev/Next start from that stored value.
+                // The requested page is clamped into 1..mintTotalPage and kept in mintCurPage, so
+                // later Prev/Next start from the page shown.
                 if (intCurPage < 1)
                     intCurPage = 1;
                 else if (intCurPage > mintTotalPage)
                     intCurPage = mintTotalPage;
 
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 // Navigation buttons are hidden rather than collapsed so the pager row keeps its

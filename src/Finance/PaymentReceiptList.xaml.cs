@@ -935,6 +935,7 @@ namespace seltalor.Finance
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 if (mintTotalPage <= 1)

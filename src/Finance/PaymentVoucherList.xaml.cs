@@ -987,6 +987,7 @@ namespace seltalor.Finance
 
                 if (intCurPage < 1) { intCurPage = 1; }
                 else if (intCurPage > mintTotalPage) { intCurPage = mintTotalPage; }
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 // With one page or fewer, all four navigation buttons are hidden. Hidden rather

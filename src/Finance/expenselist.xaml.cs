@@ -563,8 +563,7 @@ namespace seltalor.Finance
                     mintTotalPage = 1; //最少有一页
                 }
 
-                // The requested page is clamped into 1..mintTotalPage. Only the local copy is
-                // clamped, while mintCurPage keeps the caller's value.
+                // The requested page is clamped into 1..mintTotalPage and kept in mintCurPage.
                 if (intCurPage < 1)
                 {
                     intCurPage = 1;
@@ -574,6 +573,7 @@ namespace seltalor.Finance
                     intCurPage = mintTotalPage;
                 }
 
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
 

@@ -817,6 +817,7 @@ namespace seltalor.Finance
                     intCurPage = mintTotalPage;
                 }
 
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 // Navigation buttons are only hidden, never collapsed, so the rest of the bottom

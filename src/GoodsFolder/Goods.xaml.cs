@@ -778,8 +778,7 @@ namespace seltalor.GoodsFolder
                     mintTotalPage = 1;
                 }
 
-                // The clamp applies only to the label and buttons; mintCurPage itself is left
-                // unchanged.
+                // The clamped page is kept in mintCurPage as well as shown.
                 if (intCurPage < 1)
                 {
                     intCurPage = 1;
@@ -788,6 +787,7 @@ namespace seltalor.GoodsFolder
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 // Hidden, not Collapsed, so the remaining buttons and the page-size combo do not

@@ -227,6 +227,7 @@ namespace seltalor.GoodsFolder
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 // 按钮可见性

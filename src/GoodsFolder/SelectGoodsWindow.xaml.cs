@@ -403,8 +403,7 @@ namespace seltalor.GoodsFolder
                 {
                     mintTotalPage = 1;
                 }
-                // Only the local page number is clamped for the display; mintCurPage itself is not
-                // changed here.
+                // The page number is clamped for the display and kept in mintCurPage.
                 if (intCurPage < 1)
                 {
                     intCurPage = 1;
@@ -413,6 +412,7 @@ namespace seltalor.GoodsFolder
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 //分页按钮显示隐藏

@@ -675,6 +675,7 @@ namespace seltalor.Inventory
                     }
                 }
 
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
                 if (mintTotalPage <= 1)
                 {

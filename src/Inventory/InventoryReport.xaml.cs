@@ -844,6 +844,7 @@ namespace seltalor.Inventory
                     intCurPage = 1;
                 }
 
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 // Navigation buttons are hidden rather than collapsed, so the pager layout does

@@ -357,6 +357,7 @@ namespace seltalor.Purchase
                     }
                 }
                 //label
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 //Button

@@ -1380,6 +1380,7 @@ namespace seltalor.Purchase
                     intCurPage = mintTotalPage;
                 }
 
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 if (mintTotalPage <= 1)

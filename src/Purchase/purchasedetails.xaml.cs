@@ -514,6 +514,7 @@ namespace seltalor.Purchase
                     intCurPage = mintTotalPage;
                 }
 
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 // Pager buttons are hidden rather than collapsed, so the page label keeps its

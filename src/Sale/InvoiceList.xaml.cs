@@ -1818,6 +1818,7 @@ namespace seltalor.Sale
                     intCurPage = mintTotalPage;
                 }
 
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 // Hidden rather than Collapsed, so the pager keeps its width and the other

@@ -1287,6 +1287,7 @@ namespace seltalor.Sale
                     }
                 }
 
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 if (mintTotalPage <= 1)

@@ -512,12 +512,12 @@ namespace seltalor.Sale
                     mintTotalPage = 1;
                 }
 
-                // The clamped value is local only. mintCurPage itself is not changed by this
-                // method.
+                // The clamped value is kept in mintCurPage.
                 if (intCurPage < 1)
                     intCurPage = 1;
                 if (intCurPage > mintTotalPage)
                     intCurPage = mintTotalPage;
+                mintCurPage = intCurPage;
 
                 this.txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
                 if (mintTotalPage <= 1)

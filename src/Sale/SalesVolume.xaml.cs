@@ -432,14 +432,15 @@ namespace seltalor.Sale
                 if (mintTotalPage <= 0)
                     mintTotalPage = 1;
 
-                // The requested page is clamped to the range 1..mintTotalPage, but only this local
-                // copy changes. mintCurPage is not written back here.
+                // The requested page is clamped to the range 1..mintTotalPage and written back to
+                // mintCurPage.
                 if (intCurPage < 1)
                     intCurPage = 1;
                 else if (intCurPage > mintTotalPage)
                     intCurPage = mintTotalPage;
 
                 /* 显示指定页号,更新页面控制 */
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
                 // Buttons are Hidden rather than Collapsed so the rest of the bottom bar keeps its
                 // position as buttons appear and disappear.

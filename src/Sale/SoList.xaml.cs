@@ -1186,6 +1186,7 @@ namespace seltalor.Sale
                     intCurPage = 1;
                 else if (intCurPage > mintTotalPage)
                     intCurPage = mintTotalPage;
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
                 // Navigation buttons are hidden, not collapsed, so the page size combo does not

@@ -555,8 +555,8 @@ namespace seltalor.Settings
                 {
                     mintTotalPage = 1;
                 }
-                // Out-of-range page numbers are clamped for display and slicing. mintCurPage
-                // itself is not changed here.
+                // Out-of-range page numbers are clamped for display and slicing, and mintCurPage
+                // keeps the clamped page.
                 if (intCurPage < 1)
                 {
                     intCurPage = 1;
@@ -565,6 +565,7 @@ namespace seltalor.Settings
                 {
                     intCurPage = mintTotalPage;
                 }
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
                 if (mintTotalPage <= 1)
                 {

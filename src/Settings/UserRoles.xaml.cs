@@ -618,6 +618,7 @@ namespace seltalor.Settings
 
 
 
+                mintCurPage = intCurPage;
                 txtCurPageNo.Text = intCurPage.ToString() + " / " + mintTotalPage.ToString();
 
 
