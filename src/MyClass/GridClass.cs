@@ -562,7 +562,8 @@ namespace seltalor.MyClass
 
 
                 //From,使用goods_detail是因为在每个模块中，会使用detail命名其他val
-                strFrom = " from goods  left join goods_pic on goods_pic.goods_id=goods.goods_id ";
+                strFrom = " from goods  left join (select goods_id, min(row_id) as row_id from goods_pic group by goods_id) as first_pic" +
+                          " on first_pic.goods_id=goods.goods_id left join goods_pic on goods_pic.row_id=first_pic.row_id ";
                 if (gVar.SysPara.EnabledMultiProductPic)
                 {
                     strFrom += " left join goods_detail on goods_detail.goods_id=goods.goods_id";
