@@ -2,6 +2,7 @@ using MySql.Data.MySqlClient;
 using System;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -827,9 +828,10 @@ namespace seltalor.MyClass
             {
                 // Returns the distinct goods of a voucher as "(1,2,3)", or null when the voucher
                 // has no rows.
-                strAllGoodsIDAdd = gFun.RemoveExtraChar(MysqlClass.GetOneFieldValue("select GROUP_CONCAT(distinct goods_id SEPARATOR ',') " +
+                DataTable dtGoodsID = MysqlClass.GetDataTable("select distinct goods_id " +
                        " from stock_io where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + intVoucherTypeID.ToString() +
-                       " and voucher_id =" + NumericID(strVoucherID), false), ",");
+                       " and voucher_id =" + NumericID(strVoucherID));
+                strAllGoodsIDAdd = String.Join(",", dtGoodsID.Rows.Cast<DataRow>().Where(r => r[0] != DBNull.Value).Select(r => r[0].ToString()));
                 if (strAllGoodsIDAdd != null && strAllGoodsIDAdd.Length > 0)
                 {
                     strAllGoodsIDAdd = "(" + strAllGoodsIDAdd + ")";
