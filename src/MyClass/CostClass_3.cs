@@ -25,7 +25,7 @@ namespace seltalor.MyClass
                     + " where owner_id=@owner_id and goods_id=@goods_id"
                     + " and voucher_type_id =" + VOUCHER_PURCHASE_INVOICE.ToString()
                     + " and voucher_date<=@voucher_date"
-                    + " order by voucher_date desc  limit 0,1";
+                    + " order by voucher_date desc,row_id desc  limit 0,1";
                 MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
@@ -56,7 +56,7 @@ namespace seltalor.MyClass
                         strSQL = "select avg_unit_cost_su from stock_io"
                     + " where owner_id=" + gVar.gstrOwnerID + " and goods_id=" + NumericID(strGoodsID)
                     + " and voucher_date<=" + gFun.SngQuote(strVoucherDate)
-                    + " order by voucher_date desc  limit 0,1";
+                    + " order by voucher_date desc,row_id desc  limit 0,1";
                         strDate = MysqlClass.GetOneFieldValue(strSQL, false);
                         if (strDate != null && strDate.Length > 0)
                         {
