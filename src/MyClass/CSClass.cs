@@ -217,7 +217,7 @@ namespace seltalor.MyClass
                 sysFun.cboLoadFromDB(cbo, strSQL, true, false, 0);
 
                 if (strAddresID != null && strAddresID.Length > 0) { cbo.SelectedValue = strAddresID; }
-                if (cbo.SelectedValue == null && cbo.Items.Count > 0) { cbo.SelectedIndex = 1; }
+                if (cbo.SelectedValue == null && cbo.Items.Count > 1) { cbo.SelectedIndex = 1; }
             }
             catch (System.Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
         }
@@ -238,7 +238,7 @@ namespace seltalor.MyClass
                 strSQL = strSQL + " order by is_default desc,contact asc ";
                 sysFun.cboLoadFromDB(cbo, strSQL, true, false, 0);
 
-                if (blnShowFirstItem && cbo.Items.Count > 0) { cbo.SelectedIndex = 1; }
+                if (blnShowFirstItem && cbo.Items.Count > 1) { cbo.SelectedIndex = 1; }
             }
             catch (System.Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
         }
@@ -246,7 +246,7 @@ namespace seltalor.MyClass
         /// <summary>
         /// True if any order, valid return or quote uses the address. Returns that are not valid
         /// (is_valid other than 1) are ignored, while quotes and orders count whatever their state.
-        /// The result is false after an error.
+        /// The result is true after an error, so the address is not deleted.
         /// </summary>
         public static bool IsUsingCustomerAddress(string strAddressID)
         {
@@ -261,7 +261,7 @@ namespace seltalor.MyClass
 
                 blnIsUsing = MysqlClass.ExistedData("select * from sq where customer_address_id=" + SqlInt(strAddressID) + " limit 0,1 ");
             }
-            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); blnIsUsing = true; }
             return blnIsUsing;
         }
 
@@ -281,14 +281,14 @@ namespace seltalor.MyClass
 
                 blnIsUsing = MysqlClass.ExistedData("select * from sq where customer_contact_id=" + SqlInt(strID) + " limit 0,1 ");
             }
-            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); blnIsUsing = true; }
             return blnIsUsing;
         }
 
         /// <summary>
         /// Checks quotes, orders, valid returns and receipts in turn. The finally block runs on
         /// every early return, so the "in use" message appears whenever a hit is found and
-        /// blnShowMsg is set. After an exception blnIsUsing stays false, so no message is shown.
+        /// blnShowMsg is set. After an exception blnIsUsing is true, so the customer is not deleted.
         /// </summary>
         public static bool IsUsingCustomer(string strCustomerID, bool blnShowMsg)
         {
@@ -312,7 +312,7 @@ namespace seltalor.MyClass
                 blnIsUsing = MysqlClass.ExistedData("select receipt_id from receipt where customer_id=" + SqlInt(strCustomerID) + " limit 0,1 ");
                 if (blnIsUsing) { return blnIsUsing; }
             }
-            catch (System.Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
+            catch (System.Exception ex) { System.Windows.MessageBox.Show(ex.Message); blnIsUsing = true; }
             finally
             {
                 if (blnIsUsing && blnShowMsg)
