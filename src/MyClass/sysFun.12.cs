@@ -870,6 +870,7 @@ namespace seltalor.MyClass
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                blnRetVal = true;
             }
             return blnRetVal;
         }
@@ -897,6 +898,7 @@ namespace seltalor.MyClass
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                blnRetVal = true;
             }
             return blnRetVal;
         }
@@ -914,6 +916,7 @@ namespace seltalor.MyClass
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                blnRetVal = true;
             }
             return blnRetVal;
         }
@@ -944,6 +947,7 @@ namespace seltalor.MyClass
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                blnRetVal = true;
             }
             return blnRetVal;
         }
@@ -974,6 +978,7 @@ namespace seltalor.MyClass
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                blnRetVal = true;
             }
             return blnRetVal;
         }
