@@ -76,6 +76,12 @@ namespace seltalor.Purchase
                 if (blnIsFromPopup && mintSNPopup >= 0)
                 {
                     intIndexOfmcolGoodsWhenPopup = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
+                    // In edit mode a saved row replaced from the popup is recorded for deletion
+                    // on save, like a removed row.
+                    if (intIndexOfmcolGoodsWhenPopup >= 0 && mintOPType == 2 && mcolGoodsChose[intIndexOfmcolGoodsWhenPopup].GoodsID != null)
+                    {
+                        mcolGoodsRemove.Add(mcolGoodsChose[intIndexOfmcolGoodsWhenPopup]);
+                    }
                 }
 
                 blnRes = sysFun.AddItemToListFromDB(105, mcolGoodsChose, strGoodsID, ref mintSN, moCS, moCSCurreny, grd, null, chkShowInventory.IsChecked == true, mblnIsReturn, blnIsFromPopup, intIndexOfmcolGoodsWhenPopup, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1

@@ -407,6 +407,12 @@ namespace seltalor.Sale
                 if (blnIsFromPopup && intSNPopup >= 0)
                 {
                     intIndexofmcolGoodsChose = MyClass.sysFun.GetIndexOfmcolGoods(mcolGoodsChose, intSNPopup.ToString());
+                    // In edit mode a saved row replaced from the popup is recorded for deletion
+                    // on save.
+                    if (intIndexofmcolGoodsChose >= 0 && mintOPType == 2 && mcolGoodsChose[intIndexofmcolGoodsChose].GoodsID != null)
+                    {
+                        mcolGoodsRemove.Add(mcolGoodsChose[intIndexofmcolGoodsChose]);
+                    }
                 }
                 // intIndexOfmcolGoodsSO is set only by the check at the top, so copying from the
                 // order happens only when that check ran and found the goods.

@@ -726,6 +726,12 @@ namespace seltalor.Sale
                     if (mintSNPopup >= 0)
                     {
                         intIndexOnListForPopup = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
+                        // In edit mode a saved row replaced from the popup is recorded for
+                        // deletion on save, like a removed row.
+                        if (intIndexOnListForPopup >= 0 && mintOPType == 2 && mcolGoodsChose[intIndexOnListForPopup].GoodsID != null)
+                        {
+                            mcolGoodsRemove.Add(mcolGoodsChose[intIndexOnListForPopup]);
+                        }
                     }
                 }
                 blnRet = sysFun.AddItemToListFromDB(1, mcolGoodsChose, strGoodsID, ref mintSN, moCS, moCSCurreny, grd, txtTaxRate.Text.Trim(), false, false, blnIsFromPopup, intIndexOnListForPopup, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1, mintIsTaxInclusive);
