@@ -130,18 +130,16 @@ namespace seltalor.Inventory
                     return;
                 }
 
-                string text = (sender as TextBox).Text.Trim();
+                string strBatchNo = (sender as TextBox).Text.Trim();
                 if (gVar.SysPara.EnabledBatchNo)
                 {
-                    bool? isChecked = chkSynBatchNo.IsChecked;
-                    if (isChecked == (true))
+                    if (chkSynBatchNo.IsChecked == true)
                     {
                         for (int i = 0; i < mcolGoodsChose.Count; i++)
                         {
                             if (mcolGoodsChose[i].GoodsID != null && mcolGoodsChose[i].EnabledBatchNo)
                             {
-                                GoodsChoseClass goodsChoseClass = mcolGoodsChose[i];
-                                goodsChoseClass.BatchNo = text;
+                                mcolGoodsChose[i].BatchNo = strBatchNo;
                             }
                         }
                     }
@@ -155,11 +153,11 @@ namespace seltalor.Inventory
 
         private void imgSelectBatchNo_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            int num = -1;
+            int intIndex = -1;
             try
             {
-                string text = (sender as Image).Tag.ToString();
-                if (text == null || text.Length <= 0)
+                string strSN = (sender as Image).Tag.ToString();
+                if (strSN == null || strSN.Length <= 0)
                 {
                     return;
                 }
@@ -167,18 +165,18 @@ namespace seltalor.Inventory
                 Mouse.OverrideCursor = Cursors.Wait;
                 for (int i = 0; i < mcolGoodsChose.Count; i++)
                 {
-                    if (mcolGoodsChose[i].GoodsID != null && mcolGoodsChose[i].SN.Equals(text))
+                    if (mcolGoodsChose[i].GoodsID != null && mcolGoodsChose[i].SN.Equals(strSN))
                     {
-                        num = i;
+                        intIndex = i;
                         break;
                     }
                 }
 
-                if (num >= 0)
+                if (intIndex >= 0)
                 {
                     GoodsFolder.SelectBatchNoWindow selectBatchNoWindow = new GoodsFolder.SelectBatchNoWindow();
                     selectBatchNoWindow.Owner = (MainWindow)Window.GetWindow(this);
-                    selectBatchNoWindow.ReceiveData(this, 356, num, mcolGoodsChose[num]);
+                    selectBatchNoWindow.ReceiveData(this, 356, intIndex, mcolGoodsChose[intIndex]);
                     selectBatchNoWindow.ShowDialog();
                 }
             }
@@ -271,15 +269,15 @@ namespace seltalor.Inventory
         {
             try
             {
-                bool flag = CanAddEdit(intOPType);
-                cboHandledBy.IsEnabled = flag;
-                dateVoucher.IsEnabled = flag;
-                txtDesc.IsEnabled = flag;
+                bool blnCanAddEdit = CanAddEdit(intOPType);
+                cboHandledBy.IsEnabled = blnCanAddEdit;
+                dateVoucher.IsEnabled = blnCanAddEdit;
+                txtDesc.IsEnabled = blnCanAddEdit;
                 btnSaveAndNew.Visibility = Visibility.Collapsed;
                 // Save is hidden rather than collapsed, so the remaining buttons keep their
                 // positions.
                 btnSave.Visibility = Visibility.Hidden;
-                if (flag)
+                if (blnCanAddEdit)
                 {
                     btnSave.Visibility = Visibility.Visible;
                     if (intOPType == 1)
@@ -389,8 +387,7 @@ namespace seltalor.Inventory
             spTotalAmount.Visibility = Visibility.Collapsed;
             if (gVar.gUser.ViewCost == 1 || gVar.gUser.IsAdmin == 1)
             {
-                bool? isChecked = chkShowCost.IsChecked;
-                if (isChecked == (true))
+                if (chkShowCost.IsChecked == true)
                 {
                     chkShowCost.Visibility = Visibility.Visible;
                     grd.Columns[7].Visibility = Visibility.Visible;
@@ -406,7 +403,7 @@ namespace seltalor.Inventory
         /// </summary>
         private void LoadBaseInfo(string strID, bool blnNeedCloseCnn = true)
         {
-            string value = null;
+            string strHandledBy = null;
             MySqlDataReader mySqlDataReader = null;
             try
             {
@@ -424,14 +421,14 @@ namespace seltalor.Inventory
                 if (mySqlDataReader.Read())
                 {
                     txtVoucherNo.Text = mySqlDataReader["voucher_no"].ToString();
-                    value = mySqlDataReader["handled_by"].ToString();
+                    strHandledBy = mySqlDataReader["handled_by"].ToString();
                     // voucher_date_short holds the date part used for the picker. The full
                     // voucher_date supplies the time combos and the old date-time used to detect
                     // date changes on save.
                     dateVoucher.SelectedDate = Convert.ToDateTime(mySqlDataReader["voucher_date_short"]);
-                    DateTime time = Convert.ToDateTime(mySqlDataReader["voucher_date"]);
-                    gFun.ShowTime(cboHour, cboMinute, cboSecond, time);
-                    mstrOldDateTime = gFun.FormatDateTime(time);
+                    DateTime dtVoucherDate = Convert.ToDateTime(mySqlDataReader["voucher_date"]);
+                    gFun.ShowTime(cboHour, cboMinute, cboSecond, dtVoucherDate);
+                    mstrOldDateTime = gFun.FormatDateTime(dtVoucherDate);
                     txtDesc.Text = mySqlDataReader["description"].ToString();
                     txtTotalQty.Text = gFun.Thousands(decimal.Parse(mySqlDataReader["total_qty"].ToString()), gVar.SysPara.QtyDP);
                     txtTotalAmount.Text = gFun.Thousands(decimal.Parse(mySqlDataReader["total_amount"].ToString()), gVar.SysPara.AmountDP);
@@ -447,7 +444,7 @@ namespace seltalor.Inventory
                     mySqlDataReader = null;
                 }
 
-                cboHandledBy.SelectedValue = value;
+                cboHandledBy.SelectedValue = strHandledBy;
             }
             catch (Exception ex)
             {
@@ -474,14 +471,14 @@ namespace seltalor.Inventory
 
         public bool AddToCart(string strGoodsID, bool blnCheckIfAlreadyAdded = true, decimal decQtyToAdd = 1m, bool blnSpecifyUnit = false, int intIsUsingSU = 1, bool blnIsFromPopup = false, int intSNPopup = -1, bool blnShowMsgIfExist = true, GS1Class oGS1 = null)
         {
-            bool flag = false;
+            bool blnAdded = false;
             try
             {
                 if (blnCheckIfAlreadyAdded)
                 {
-                    for (int num = 0; num < mcolGoodsChose.Count; num++)
+                    for (int i = 0; i < mcolGoodsChose.Count; i++)
                     {
-                        if (mcolGoodsChose[num].GoodsID == null || !mcolGoodsChose[num].GoodsID.Equals(strGoodsID))
+                        if (mcolGoodsChose[i].GoodsID == null || !mcolGoodsChose[i].GoodsID.Equals(strGoodsID))
                         {
                             continue;
                         }
@@ -491,7 +488,7 @@ namespace seltalor.Inventory
                         // row is added below.
                         if (gVar.SysPara.AllowSameItemOnList)
                         {
-                            if (blnShowMsgIfExist && MessageBox.Show(gFun.ReadTextFromLanguage("30212") + "\n" + gFun.ReadTextFromLanguage("30213") + mcolGoodsChose[num].GoodsCode + "\n" + gFun.ReadTextFromLanguage("10072") + mcolGoodsChose[num].GoodsName, gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) == MessageBoxResult.No)
+                            if (blnShowMsgIfExist && MessageBox.Show(gFun.ReadTextFromLanguage("30212") + "\n" + gFun.ReadTextFromLanguage("30213") + mcolGoodsChose[i].GoodsCode + "\n" + gFun.ReadTextFromLanguage("10072") + mcolGoodsChose[i].GoodsName, gFun.ReadTextFromLanguage("30021"), MessageBoxButton.YesNo) == MessageBoxResult.No)
                             {
                                 return false;
                             }
@@ -507,17 +504,16 @@ namespace seltalor.Inventory
                             return false;
                         }
 
-                        if (mcolGoodsChose[num].QTY != null && mcolGoodsChose[num].QTY.Length > 0)
+                        if (mcolGoodsChose[i].QTY != null && mcolGoodsChose[i].QTY.Length > 0)
                         {
                             // When the same item is scanned again and duplicates are not allowed,
                             // its quantity is increased instead of adding a row. For example, 2
                             // plus 1 gives 3, and Amount is recomputed from UnitPrice.
-                            decimal d = decimal.Parse(mcolGoodsChose[num].QTY) + decQtyToAdd;
-                            mcolGoodsChose[num].QTY = d.ToString();
-                            if (mcolGoodsChose[num].UnitPrice != null)
+                            decimal decNewQty = decimal.Parse(mcolGoodsChose[i].QTY) + decQtyToAdd;
+                            mcolGoodsChose[i].QTY = decNewQty.ToString();
+                            if (mcolGoodsChose[i].UnitPrice != null)
                             {
-                                GoodsChoseClass goodsChoseClass = mcolGoodsChose[num];
-                                goodsChoseClass.Amount = gFun.MyRound(d * decimal.Parse(mcolGoodsChose[num].UnitPrice), gVar.SysPara.AmountDP).ToString();
+                                mcolGoodsChose[i].Amount = gFun.MyRound(decNewQty * decimal.Parse(mcolGoodsChose[i].UnitPrice), gVar.SysPara.AmountDP).ToString();
                             }
 
                             UpdateTotalQty();
@@ -541,40 +537,40 @@ namespace seltalor.Inventory
                     }
                 }
 
-                flag = sysFun.AddItemToListFromDB(356, mcolGoodsChose, strGoodsID, ref mintSN, null, gVar.PrimaryCurrency, grd, null, chkShowInventory.IsChecked == (true), false, blnIsFromPopup, intRow, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1);
+                blnAdded = sysFun.AddItemToListFromDB(356, mcolGoodsChose, strGoodsID, ref mintSN, null, gVar.PrimaryCurrency, grd, null, chkShowInventory.IsChecked == true, false, blnIsFromPopup, intRow, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1);
                 txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
                 sysFun.UpdateAllRowNo(mcolGoodsChose);
                 UpdateTotalQty();
                 SetVisibleBatchNo();
-                if (chkShowCost.IsChecked == (true))
+                if (chkShowCost.IsChecked == true)
                 {
                     BeginThreadDelegateReadCost(blnReread: true);
                 }
 
                 mblnNeedToRefreshTotalQTY = true;
-                flag = true;
+                blnAdded = true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
             }
 
-            return flag;
+            return blnAdded;
         }
 
         private string GetUnitCost(GoodsChoseClass oGoods)
         {
-            string text = null;
+            string strDate = null;
             string result = null;
             try
             {
                 // Add mode uses the date alone, while edit mode includes the chosen time. The cost
                 // is averaged as of that moment.
-                DateTime value = dateVoucher.SelectedDate.Value;
-                text = ((mintOPType != 1) ? sysFun.AddSpecifyTimeToDate(value, cboHour, cboMinute, cboSecond) : gFun.FormatDateTime(value));
+                DateTime dtVoucherDate = dateVoucher.SelectedDate.Value;
+                strDate = ((mintOPType != 1) ? sysFun.AddSpecifyTimeToDate(dtVoucherDate, cboHour, cboMinute, cboSecond) : gFun.FormatDateTime(dtVoucherDate));
                 // A null RowIDOfSODetail is passed to the cost lookup as -1.
                 int intDetailIDFromPurchase = ((oGoods.RowIDOfSODetail == null) ? (-1) : int.Parse(oGoods.RowIDOfSODetail));
-                result = CostClass.GetAvgUnitCost(oGoods.GoodsID, text, intDetailIDFromPurchase, oGoods.UsingSmallUnit, oGoods.UnitConversionRate).ToString();
+                result = CostClass.GetAvgUnitCost(oGoods.GoodsID, strDate, intDetailIDFromPurchase, oGoods.UsingSmallUnit, oGoods.UnitConversionRate).ToString();
             }
             catch (Exception ex)
             {
@@ -586,54 +582,52 @@ namespace seltalor.Inventory
 
         private void txtBatchNo_LostFocus(object sender, RoutedEventArgs e)
         {
-            int num = 0;
-            string text = null;
-            string text2 = null;
-            string text3;
-            string text4 = "";
+            int i = 0;
+            string strSN = null;
+            string strBatchID = null;
+            string strBatchNo = "";
             try
             {
-                text = (sender as TextBox).Tag.ToString();
-                if (text == null)
+                strSN = (sender as TextBox).Tag.ToString();
+                if (strSN == null)
                 {
                     return;
                 }
 
-                text3 = text;
-                text4 = (sender as TextBox).Text.Trim().ToString();
-                num = 0;
+                strBatchNo = (sender as TextBox).Text.Trim().ToString();
+                i = 0;
                 while (true)
                 {
-                    if (num < mcolGoodsChose.Count)
+                    if (i < mcolGoodsChose.Count)
                     {
-                        if (mcolGoodsChose[num].GoodsID == null || !mcolGoodsChose[num].SN.Equals(text3))
+                        if (mcolGoodsChose[i].GoodsID == null || !mcolGoodsChose[i].SN.Equals(strSN))
                         {
-                            num++;
+                            i++;
                             continue;
                         }
 
                         // Clearing the batch text also clears the batch ID and the batch
                         // inventory, so a stale batch is not saved.
-                        if (text4.Length <= 0)
+                        if (strBatchNo.Length <= 0)
                         {
-                            mcolGoodsChose[num].BatchID = null;
-                            mcolGoodsChose[num].BatchNo = null;
-                            mcolGoodsChose[num].BatchNoInventory = null;
+                            mcolGoodsChose[i].BatchID = null;
+                            mcolGoodsChose[i].BatchNo = null;
+                            mcolGoodsChose[i].BatchNoInventory = null;
                             return;
                         }
 
                         // Leaving the batch box creates the batch record if it does not yet exist,
                         // even before the voucher is saved.
-                        text2 = sysFun.InsertAndGetBatchID(mcolGoodsChose[num].GoodsID, text4, true);
-                        mcolGoodsChose[num].BatchID = text2;
-                        mcolGoodsChose[num].BatchNo = text4;
-                        if (!gVar.SysPara.EnabledBatchNo || text2 == null || text2.Length <= 0)
+                        strBatchID = sysFun.InsertAndGetBatchID(mcolGoodsChose[i].GoodsID, strBatchNo, true);
+                        mcolGoodsChose[i].BatchID = strBatchID;
+                        mcolGoodsChose[i].BatchNo = strBatchNo;
+                        if (!gVar.SysPara.EnabledBatchNo || strBatchID == null || strBatchID.Length <= 0)
                         {
-                            mcolGoodsChose[num].BatchNoInventory = null;
+                            mcolGoodsChose[i].BatchNoInventory = null;
                             return;
                         }
 
-                        mcolGoodsChose[num].BatchNoInventory = InventoryClass.ReadInventory(mcolGoodsChose[num].GoodsID, mcolGoodsChose[num].WarehouseID, mcolGoodsChose[num].UsingSmallUnit, null, null, mcolGoodsChose[num].BatchID);
+                        mcolGoodsChose[i].BatchNoInventory = InventoryClass.ReadInventory(mcolGoodsChose[i].GoodsID, mcolGoodsChose[i].WarehouseID, mcolGoodsChose[i].UsingSmallUnit, null, null, mcolGoodsChose[i].BatchID);
                         return;
                     }
 
@@ -671,7 +665,7 @@ namespace seltalor.Inventory
 
         private void SetVisibleBatchNo()
         {
-            bool flag = false;
+            bool blnHasBatchNo = false;
             try
             {
                 chkSynBatchNo.Visibility = Visibility.Collapsed;
@@ -689,12 +683,12 @@ namespace seltalor.Inventory
                 {
                     if (mcolGoodsChose[i].GoodsID != null && mcolGoodsChose[i].EnabledBatchNo)
                     {
-                        flag = true;
+                        blnHasBatchNo = true;
                         break;
                     }
                 }
 
-                if (flag)
+                if (blnHasBatchNo)
                 {
                     chkSynBatchNo.Visibility = Visibility.Visible;
                     grd.Columns[11].Visibility = Visibility.Visible;
@@ -703,7 +697,7 @@ namespace seltalor.Inventory
                         grd.Columns[12].Visibility = Visibility.Visible;
                     }
 
-                    if (chkShowInventory.IsChecked == (true))
+                    if (chkShowInventory.IsChecked == true)
                     {
                         grd.Columns[13].Visibility = Visibility.Visible;
                     }
@@ -744,8 +738,8 @@ namespace seltalor.Inventory
 
         private void UpdateTotalQty()
         {
-            decimal result = 0.0m;
-            decimal result2 = 0.0m;
+            decimal decTotalQty = 0.0m;
+            decimal decTotalAmount = 0.0m;
             try
             {
                 for (int i = 0; i < mcolGoodsChose.Count; i++)
@@ -754,23 +748,21 @@ namespace seltalor.Inventory
                     {
                         if (mcolGoodsChose[i].QTY != null && mcolGoodsChose[i].QTY.Trim().Length > 0 && gFun.IsDecimal(mcolGoodsChose[i].QTY))
                         {
-                            result += decimal.Parse(mcolGoodsChose[i].QTY);
+                            decTotalQty += decimal.Parse(mcolGoodsChose[i].QTY);
                         }
 
-                        bool? isChecked = chkShowCost.IsChecked;
-                        if (isChecked == (true) && mcolGoodsChose[i].Amount != null && mcolGoodsChose[i].Amount.Trim().Length > 0)
+                        if (chkShowCost.IsChecked == true && mcolGoodsChose[i].Amount != null && mcolGoodsChose[i].Amount.Trim().Length > 0)
                         {
-                            result2 += decimal.Parse(mcolGoodsChose[i].Amount);
+                            decTotalAmount += decimal.Parse(mcolGoodsChose[i].Amount);
                         }
                     }
                 }
 
                 txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
-                txtTotalQty.Text = gFun.Thousands(result, gVar.SysPara.QtyDP).ToString();
-                bool? isChecked2 = chkShowCost.IsChecked;
-                if (isChecked2 == (true))
+                txtTotalQty.Text = gFun.Thousands(decTotalQty, gVar.SysPara.QtyDP).ToString();
+                if (chkShowCost.IsChecked == true)
                 {
-                    txtTotalAmount.Text = gFun.Thousands(result2, gVar.SysPara.AmountDP).ToString();
+                    txtTotalAmount.Text = gFun.Thousands(decTotalAmount, gVar.SysPara.AmountDP).ToString();
                 }
             }
             catch (Exception ex)
@@ -781,9 +773,9 @@ namespace seltalor.Inventory
 
         private void cboWarehouseGrd_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            string text;
-            string value;
-            bool flag = false;
+            string strWarehouseID;
+            string strSN;
+            bool blnChanged = false;
             try
             {
                 // The warehouse combo is ignored unless it has focus. This skips selection changes
@@ -793,13 +785,13 @@ namespace seltalor.Inventory
                     return;
                 }
 
-                text = ((WarehouseClass)(sender as ComboBox).SelectedItem).WarehouseID;
-                int defaultWarehouseID = sysFun.GetDefaultWarehouseID(356, mcolGoodsChose);
+                strWarehouseID = ((WarehouseClass)(sender as ComboBox).SelectedItem).WarehouseID;
+                int intDefaultWarehouseID = sysFun.GetDefaultWarehouseID(356, mcolGoodsChose);
                 // A manual choice of a different warehouse is saved as the per-user default for
                 // the next rows.
-                if (int.Parse(text) != defaultWarehouseID)
+                if (int.Parse(strWarehouseID) != intDefaultWarehouseID)
                 {
-                    sysFun.WriteIniByMsgIDAndUser(356, "DEF_WAREHOUSE_ID", text);
+                    sysFun.WriteIniByMsgIDAndUser(356, "DEF_WAREHOUSE_ID", strWarehouseID);
                 }
 
                 if ((sender as ComboBox).Tag == null)
@@ -809,35 +801,35 @@ namespace seltalor.Inventory
 
                 string strTag = (sender as ComboBox).Tag.ToString();
                 // The tag is split on '-' and part 0 is taken as the row SN.
-                value = gFun.SeparateStr(strTag, 0, '-');
+                strSN = gFun.SeparateStr(strTag, 0, '-');
                 gFun.SeparateStr(strTag, 1, '-');
-                if (chkSynWarehouse.IsChecked == (true))
+                if (chkSynWarehouse.IsChecked == true)
                 {
                     for (int i = 0; i < mcolGoodsChose.Count; i++)
                     {
-                        if (mcolGoodsChose[i].GoodsID != null && mcolGoodsChose[i].IsEnabled && !mcolGoodsChose[i].SN.Equals(value) && text != mcolGoodsChose[i].WarehouseID)
+                        if (mcolGoodsChose[i].GoodsID != null && mcolGoodsChose[i].IsEnabled && !mcolGoodsChose[i].SN.Equals(strSN) && strWarehouseID != mcolGoodsChose[i].WarehouseID)
                         {
-                            if (!flag)
+                            if (!blnChanged)
                             {
-                                flag = true;
+                                blnChanged = true;
                             }
 
-                            mcolGoodsChose[i].WarehouseID = text;
+                            mcolGoodsChose[i].WarehouseID = strWarehouseID;
                         }
                     }
 
                     // Inventory is re-read in one batch only if "same warehouse" actually changed
                     // at least one other row.
-                    if (!mblnIsThreadRunningReadInventory && flag)
+                    if (!mblnIsThreadRunningReadInventory && blnChanged)
                     {
                         BeginThreadDelegateReadInventory();
                     }
                 }
-                else if (chkShowInventory.IsChecked == (true) && !mblnIsThreadRunningReadInventory)
+                else if (chkShowInventory.IsChecked == true && !mblnIsThreadRunningReadInventory)
                 {
                     for (int j = 0; j < mcolGoodsChose.Count; j++)
                     {
-                        if (mcolGoodsChose[j].GoodsID != null && mcolGoodsChose[j].SN.Equals(value))
+                        if (mcolGoodsChose[j].GoodsID != null && mcolGoodsChose[j].SN.Equals(strSN))
                         {
                             InventoryClass.ReadInventoryForChoseGoods(mcolGoodsChose[j], true);
                             break;
@@ -861,17 +853,17 @@ namespace seltalor.Inventory
                     strWarehouseID = mcolGoodsChose[mcolGoodsChose.Count - 1].WarehouseID;
                 }
 
-                int num = 0;
+                int intTotalGoodsSelected = 0;
                 if (txtTotalRows.Text.Length > 0)
                 {
-                    num = int.Parse(txtTotalRows.Text);
+                    intTotalGoodsSelected = int.Parse(txtTotalRows.Text);
                 }
 
                 GoodsFolder.SelectGoodsWindow selectGoodsWindow = new GoodsFolder.SelectGoodsWindow
                 {
                     Owner = (MainWindow)Window.GetWindow(this)
                 };
-                selectGoodsWindow.ReceiveData(this, 356, num, strKeywords, strWarehouseID);
+                selectGoodsWindow.ReceiveData(this, 356, intTotalGoodsSelected, strKeywords, strWarehouseID);
                 selectGoodsWindow.ShowDialog();
                 // AddToCart sets this flag while the dialog adds goods, so the totals are
                 // refreshed once after the dialog closes.
@@ -906,7 +898,7 @@ namespace seltalor.Inventory
                     // With "same quantity" on, every other enabled row is overwritten with the new
                     // value. The edited row keeps the typed text that its binding already holds,
                     // and only its amount is recomputed.
-                    if (chkSynQTY.IsChecked == (true))
+                    if (chkSynQTY.IsChecked == true)
                     {
                         if (mcolGoodsChose[i].IsEnabled && !mcolGoodsChose[i].SN.Equals(strSN))
                         {
@@ -955,14 +947,14 @@ namespace seltalor.Inventory
                 }
 
                 TextBox textBox = sender as TextBox;
-                string text = textBox.Text.Trim().ToString();
-                if (text.Length > 0 && gFun.IsDecimal(text))
+                string strQty = textBox.Text.Trim().ToString();
+                if (strQty.Length > 0 && gFun.IsDecimal(strQty))
                 {
                     // This flag guards against re-entry. UpdateQty writes QTY on other rows, whose
                     // TextChanged would otherwise recurse through this handler.
                     mblnIsChangingQty = true;
                     string strSN = textBox.Tag.ToString();
-                    decimal decNewQTY = gFun.MyRound(decimal.Parse(text), gVar.SysPara.QtyDP);
+                    decimal decNewQTY = gFun.MyRound(decimal.Parse(strQty), gVar.SysPara.QtyDP);
                     UpdateQty(strSN, decNewQTY);
                     mblnIsChangingQty = false;
                 }
@@ -976,7 +968,7 @@ namespace seltalor.Inventory
 
         private void imgSwitchUnit_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            int num = 0;
+            int i = 0;
             try
             {
                 if (mblnIsThreadRunningReadInventory)
@@ -988,52 +980,52 @@ namespace seltalor.Inventory
                 mblnIsSwitchingUnit = true;
                 MysqlClass.CloseCnn();
                 string strTag = (sender as Image).Tag.ToString();
-                string text = gFun.SeparateStr(strTag, 0, '-');
-                string value = gFun.SeparateStr(strTag, 1, '-');
-                string text2 = gFun.FormatDate(dateVoucher.SelectedDate.Value);
-                num = 0;
+                string strSN = gFun.SeparateStr(strTag, 0, '-');
+                string strGoodsID = gFun.SeparateStr(strTag, 1, '-');
+                string strVoucherDate = gFun.FormatDate(dateVoucher.SelectedDate.Value);
+                i = 0;
                 while (true)
                 {
-                    if (num < mcolGoodsChose.Count)
+                    if (i < mcolGoodsChose.Count)
                     {
-                        if (mcolGoodsChose[num].GoodsID == null || !mcolGoodsChose[num].SN.Equals(text))
+                        if (mcolGoodsChose[i].GoodsID == null || !mcolGoodsChose[i].SN.Equals(strSN))
                         {
-                            num++;
+                            i++;
                             continue;
                         }
 
-                        string unitID = mcolGoodsChose[num].UnitID;
-                        string smallUnitID = mcolGoodsChose[num].SmallUnitID;
-                        string smallUnitName = mcolGoodsChose[num].SmallUnitName;
-                        string bigUnitID = mcolGoodsChose[num].BigUnitID;
-                        string bigUnitName = mcolGoodsChose[num].BigUnitName;
+                        string unitID = mcolGoodsChose[i].UnitID;
+                        string smallUnitID = mcolGoodsChose[i].SmallUnitID;
+                        string smallUnitName = mcolGoodsChose[i].SmallUnitName;
+                        string bigUnitID = mcolGoodsChose[i].BigUnitID;
+                        string bigUnitName = mcolGoodsChose[i].BigUnitName;
                         // The unit toggles between the small and big unit. Cost is re-read for the
                         // new unit, because the average cost depends on UsingSmallUnit.
                         if (unitID.Equals(smallUnitID))
                         {
-                            mcolGoodsChose[num].UnitID = bigUnitID;
-                            mcolGoodsChose[num].UnitName = bigUnitName;
-                            mcolGoodsChose[num].UsingSmallUnit = false;
+                            mcolGoodsChose[i].UnitID = bigUnitID;
+                            mcolGoodsChose[i].UnitName = bigUnitName;
+                            mcolGoodsChose[i].UsingSmallUnit = false;
                         }
                         else
                         {
-                            mcolGoodsChose[num].UnitID = smallUnitID;
-                            mcolGoodsChose[num].UnitName = smallUnitName;
-                            mcolGoodsChose[num].UsingSmallUnit = true;
+                            mcolGoodsChose[i].UnitID = smallUnitID;
+                            mcolGoodsChose[i].UnitName = smallUnitName;
+                            mcolGoodsChose[i].UsingSmallUnit = true;
                         }
 
                         UpdateTotalQty();
-                        if (chkShowCost.IsChecked == (true))
+                        if (chkShowCost.IsChecked == true)
                         {
-                            mcolGoodsChose[num].UnitPrice = GetUnitCost(mcolGoodsChose[num]);
-                            mcolGoodsChose[num].Amount = gFun.Thousands(decimal.Parse(mcolGoodsChose[num].UnitPrice) * decimal.Parse(mcolGoodsChose[num].QTY), gVar.SysPara.AmountDP);
+                            mcolGoodsChose[i].UnitPrice = GetUnitCost(mcolGoodsChose[i]);
+                            mcolGoodsChose[i].Amount = gFun.Thousands(decimal.Parse(mcolGoodsChose[i].UnitPrice) * decimal.Parse(mcolGoodsChose[i].QTY), gVar.SysPara.AmountDP);
                         }
 
-                        if (chkShowInventory.IsChecked == (true))
+                        if (chkShowInventory.IsChecked == true)
                         {
                             // Inventory is read with part 1 of the image tag as the goods ID, not
                             // the row's GoodsID.
-                            mcolGoodsChose[num].Inventory = InventoryClass.ReadInventory(value, mcolGoodsChose[num].WarehouseID, mcolGoodsChose[num].UsingSmallUnit, null, null, mcolGoodsChose[num].BatchID);
+                            mcolGoodsChose[i].Inventory = InventoryClass.ReadInventory(strGoodsID, mcolGoodsChose[i].WarehouseID, mcolGoodsChose[i].UsingSmallUnit, null, null, mcolGoodsChose[i].BatchID);
                         }
 
                         break;
@@ -1065,10 +1057,10 @@ namespace seltalor.Inventory
                     return;
                 }
 
-                string text = gFun.SeparateStr((sender as Image).Tag.ToString(), 0, '-');
+                string strSN = gFun.SeparateStr((sender as Image).Tag.ToString(), 0, '-');
                 for (int i = 0; i < mcolGoodsChose.Count; i++)
                 {
-                    if (mcolGoodsChose[i].SN.Equals(text))
+                    if (mcolGoodsChose[i].SN.Equals(strSN))
                     {
                         // In edit mode, removed saved rows are remembered so SaveStockDetail can
                         // delete their stock_io rows and the cost flags can be updated.
@@ -1204,13 +1196,13 @@ namespace seltalor.Inventory
         private int SaveVoucher(MySqlTransaction trans, string strHandledBy, string strVoucherDate, string strDesc, string strVoucherNo)
         {
             int result = -1;
-            string text = null;
+            string strSQL = null;
             List<MySqlParameter> lstParameters = new List<MySqlParameter>();
             try
             {
                 if (mintOPType == 1)
                 {
-                    text = "insert into internal_stockout" + "(owner_id,voucher_no,voucher_date,description,total_qty,total_amount,handled_by,created_by)" + "value(" + gVar.gstrOwnerID + ",@voucher_no,@voucher_date,@description," + gFun.StandardSQLNumber(txtTotalQty.Text) + "," + gFun.StandardSQLNumber(txtTotalAmount.Text) + "," + strHandledBy + "," + gVar.gUser.UserID + ")";
+                    strSQL = "insert into internal_stockout" + "(owner_id,voucher_no,voucher_date,description,total_qty,total_amount,handled_by,created_by)" + "value(" + gVar.gstrOwnerID + ",@voucher_no,@voucher_date,@description," + gFun.StandardSQLNumber(txtTotalQty.Text) + "," + gFun.StandardSQLNumber(txtTotalAmount.Text) + "," + strHandledBy + "," + gVar.gUser.UserID + ")";
                     lstParameters.Add(new MySqlParameter("@voucher_no", strVoucherNo));
                 }
                 else
@@ -1222,13 +1214,13 @@ namespace seltalor.Inventory
                         return result;
                     }
 
-                    text = "update internal_stockout set " + " voucher_date=@voucher_date,description=@description,total_qty=" + gFun.StandardSQLNumber(txtTotalQty.Text) + ",total_amount=" + gFun.StandardSQLNumber(txtTotalAmount.Text) + ",modified_by=" + gVar.gUser.UserID + ",modified_datetime=@modified_datetime,handled_by=" + strHandledBy + " where row_id =" + mstrID;
+                    strSQL = "update internal_stockout set " + " voucher_date=@voucher_date,description=@description,total_qty=" + gFun.StandardSQLNumber(txtTotalQty.Text) + ",total_amount=" + gFun.StandardSQLNumber(txtTotalAmount.Text) + ",modified_by=" + gVar.gUser.UserID + ",modified_datetime=@modified_datetime,handled_by=" + strHandledBy + " where row_id =" + mstrID;
                     lstParameters.Add(new MySqlParameter("@modified_datetime", gFun.GetNowDateTime()));
                 }
 
                 lstParameters.Add(new MySqlParameter("@voucher_date", strVoucherDate));
                 lstParameters.Add(new MySqlParameter("@description", strDesc));
-                result = ExecuteWithParameters(text, trans, lstParameters);
+                result = ExecuteWithParameters(strSQL, trans, lstParameters);
             }
             catch (Exception ex)
             {
@@ -1241,23 +1233,23 @@ namespace seltalor.Inventory
 
         private int SaveStockDetail(MySqlTransaction trans, string strVoucherNo, string strVoucherDate, string strDocID)
         {
-            int num = -1;
-            int num2 = 0;
-            string text = null;
-            string text2 = "";
-            string text3 = null;
-            string text4 = null;
-            string empty = string.Empty;
-            string text5;
-            string empty2 = "-1";
-            string text6;
-            bool flag = false;
-            string text7;
+            int intResult = -1;
+            int i = 0;
+            string strIsSU = null;
+            string strUpdateValues = "";
+            string strAvgUnitCostSU = null;
+            string strBatchNo = null;
+            string strInsertValues = string.Empty;
+            string strDetailIDBeRemoved;
+            string strBatchID = "-1";
+            string strQTY;
+            bool blnNeedSave = false;
+            string strDetailInsert;
             string strQtyS;
-            int num3 = 0;
-            int num4 = 0;
-            string text8 = "";
-            string text9 = "";
+            int intInsertCount = 0;
+            int intUpdateCount = 0;
+            string strAmount = "";
+            string strUnitPrice = "";
             List<MySqlParameter> lstInsertParams = new List<MySqlParameter>();
             List<MySqlParameter> lstUpdateParams = new List<MySqlParameter>();
             try
@@ -1265,86 +1257,86 @@ namespace seltalor.Inventory
                 int intColIndexOfGrd = 15;
                 if (mintOPType == 2)
                 {
-                    text5 = "";
-                    num2 = 0;
-                    while (num2 < mcolGoodsRemove.Count)
+                    strDetailIDBeRemoved = "";
+                    i = 0;
+                    while (i < mcolGoodsRemove.Count)
                     {
-                        if (mcolGoodsRemove[num2].DetailID != null)
+                        if (mcolGoodsRemove[i].DetailID != null)
                         {
-                            if (text5.Length > 0)
+                            if (strDetailIDBeRemoved.Length > 0)
                             {
-                                text5 += ",";
+                                strDetailIDBeRemoved += ",";
                             }
 
-                            text5 += mcolGoodsRemove[num2].DetailID;
+                            strDetailIDBeRemoved += mcolGoodsRemove[i].DetailID;
                         }
 
-                        num2++;
+                        i++;
                     }
 
-                    if (text5.Length > 0)
+                    if (strDetailIDBeRemoved.Length > 0)
                     {
                         // This delete runs with the passed transaction, so a rollback undoes it.
-                        num = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + text5 + ")", trans);
-                        if (num == -1)
+                        intResult = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strDetailIDBeRemoved + ")", trans);
+                        if (intResult == -1)
                         {
-                            return num;
+                            return intResult;
                         }
                     }
                 }
 
-                text7 = "insert into stock_io" + "(owner_id,voucher_type_id,voucher_id,voucher_date,warehouse_id,goods_id,unit_id,qty,qty_small_unit,is_small_unit,remark,batch_id,avg_unit_cost_su,unit_price,taxed_price,price_after_discount,taxed_disc_price,amount,taxed_amount,currency_id,sort_id) values ";
-                num2 = 0;
-                while (num2 < mcolGoodsChose.Count)
+                strDetailInsert = "insert into stock_io" + "(owner_id,voucher_type_id,voucher_id,voucher_date,warehouse_id,goods_id,unit_id,qty,qty_small_unit,is_small_unit,remark,batch_id,avg_unit_cost_su,unit_price,taxed_price,price_after_discount,taxed_disc_price,amount,taxed_amount,currency_id,sort_id) values ";
+                i = 0;
+                while (i < mcolGoodsChose.Count)
                 {
-                    if (mcolGoodsChose[num2].GoodsID != null)
+                    if (mcolGoodsChose[i].GoodsID != null)
                     {
                         if (mintOPType == 1)
                         {
-                            flag = true;
+                            blnNeedSave = true;
                         }
                         else if (mintOPType == 2)
                         {
                             // In edit mode, only rows flagged IsNewAdded are inserted. Every other
                             // row is updated in place by its DetailID.
-                            flag = mcolGoodsChose[num2].IsNewAdded;
+                            blnNeedSave = mcolGoodsChose[i].IsNewAdded;
                         }
 
-                        if (mcolGoodsChose[num2].BatchNo == null || mcolGoodsChose[num2].BatchNo.Length <= 0)
+                        if (mcolGoodsChose[i].BatchNo == null || mcolGoodsChose[i].BatchNo.Length <= 0)
                         {
-                            text4 = "";
-                            empty2 = "-1";
+                            strBatchNo = "";
+                            strBatchID = "-1";
                         }
                         else
                         {
-                            text4 = mcolGoodsChose[num2].BatchNo;
-                            string expirationDate = gFun.FormatDate(mcolGoodsChose[num2].ExpirationDate);
+                            strBatchNo = mcolGoodsChose[i].BatchNo;
+                            string expirationDate = gFun.FormatDate(mcolGoodsChose[i].ExpirationDate);
                             // A batch number is resolved to a batch ID, which is created if
                             // needed, together with its expiration date. A null ID aborts the
                             // whole save.
-                            empty2 = sysFun.InsertAndGetBatchID(mcolGoodsChose[num2].GoodsID, text4, true, expirationDate, mcolGoodsChose[num2].DisplayedExpirationDate);
-                            if (empty2 == null)
+                            strBatchID = sysFun.InsertAndGetBatchID(mcolGoodsChose[i].GoodsID, strBatchNo, true, expirationDate, mcolGoodsChose[i].DisplayedExpirationDate);
+                            if (strBatchID == null)
                             {
                                 return -1;
                             }
                         }
 
-                        text9 = mcolGoodsChose[num2].UnitPrice;
-                        text9 = ((text9 == null) ? "0" : gFun.StandardSQLNumber(text9));
-                        text8 = mcolGoodsChose[num2].Amount;
-                        text8 = ((text8 == null) ? "0" : gFun.StandardSQLNumber(text8));
+                        strUnitPrice = mcolGoodsChose[i].UnitPrice;
+                        strUnitPrice = ((strUnitPrice == null) ? "0" : gFun.StandardSQLNumber(strUnitPrice));
+                        strAmount = mcolGoodsChose[i].Amount;
+                        strAmount = ((strAmount == null) ? "0" : gFun.StandardSQLNumber(strAmount));
                         // An empty or non-numeric quantity aborts the save and reports the row
                         // number. By this point, earlier rows may already be queued in the batch
                         // strings, but nothing has been committed.
-                        if (mcolGoodsChose[num2].QTY == null || mcolGoodsChose[num2].QTY.Length <= 0)
+                        if (mcolGoodsChose[i].QTY == null || mcolGoodsChose[i].QTY.Length <= 0)
                         {
-                            MessageBox.Show(gFun.ReadTextFromLanguage("30345") + "\n" + gFun.ReadTextFromLanguage("30089") + mcolGoodsChose[num2].RowNo);
+                            MessageBox.Show(gFun.ReadTextFromLanguage("30345") + "\n" + gFun.ReadTextFromLanguage("30089") + mcolGoodsChose[i].RowNo);
                             return -1;
                         }
 
-                        if (!gFun.IsDecimal(mcolGoodsChose[num2].QTY))
+                        if (!gFun.IsDecimal(mcolGoodsChose[i].QTY))
                         {
-                            MessageBox.Show(gFun.ReadTextFromLanguage("11594") + "\n" + gFun.ReadTextFromLanguage("30089") + mcolGoodsChose[num2].RowNo);
+                            MessageBox.Show(gFun.ReadTextFromLanguage("11594") + "\n" + gFun.ReadTextFromLanguage("30089") + mcolGoodsChose[i].RowNo);
                             return -1;
                         }
 
@@ -1352,116 +1344,116 @@ namespace seltalor.Inventory
                         // goods out of stock. Math.Abs is applied first, so a typed value of -3 or
                         // 3 both become -3 in stock_io and the sign cannot flip an issue into a
                         // receipt.
-                        decimal d = Math.Abs(decimal.Parse(mcolGoodsChose[num2].QTY));
-                        text6 = "-" + d;
-                        if (mcolGoodsChose[num2].UsingSmallUnit)
+                        decimal decQty = Math.Abs(decimal.Parse(mcolGoodsChose[i].QTY));
+                        strQTY = "-" + decQty;
+                        if (mcolGoodsChose[i].UsingSmallUnit)
                         {
-                            text = "1";
-                            strQtyS = text6;
-                            text3 = text9;
+                            strIsSU = "1";
+                            strQtyS = strQTY;
+                            strAvgUnitCostSU = strUnitPrice;
                         }
                         else
                         {
-                            text = "0";
+                            strIsSU = "0";
                             // For a big-unit row the small-unit quantity is the big quantity times
                             // UnitConversionRate. For example, 2 boxes at a rate of 12 are written
                             // as qty -2 and qty_small_unit -24.
-                            strQtyS = "-" + Math.Abs(d * mcolGoodsChose[num2].UnitConversionRate);
+                            strQtyS = "-" + Math.Abs(decQty * mcolGoodsChose[i].UnitConversionRate);
                             // The average cost per small unit is the big-unit price divided by the
                             // conversion rate, rounded to UnitCostDP. For example, 24.00 per box
                             // at a rate of 12 gives 2.00 per piece.
-                            text3 = gFun.MyRound(decimal.Parse(text9) / mcolGoodsChose[num2].UnitConversionRate, gVar.SysPara.UnitCostDP).ToString();
-                            text3 = gFun.StandardSQLNumber(text3);
+                            strAvgUnitCostSU = gFun.MyRound(decimal.Parse(strUnitPrice) / mcolGoodsChose[i].UnitConversionRate, gVar.SysPara.UnitCostDP).ToString();
+                            strAvgUnitCostSU = gFun.StandardSQLNumber(strAvgUnitCostSU);
                         }
 
-                        text6 = gFun.StandardSQLNumber(text6);
+                        strQTY = gFun.StandardSQLNumber(strQTY);
                         strQtyS = gFun.StandardSQLNumber(strQtyS);
-                        if (flag)
+                        if (blnNeedSave)
                         {
-                            num3++;
-                            if (empty.Length <= 0)
+                            intInsertCount++;
+                            if (strInsertValues.Length <= 0)
                             {
-                                empty = text7;
+                                strInsertValues = strDetailInsert;
                                 lstInsertParams.Add(new MySqlParameter("@voucher_date", strVoucherDate));
                             }
                             else
                             {
-                                empty += ",";
+                                strInsertValues += ",";
                             }
 
                             // The literal 15 passed as intColIndexOfGrd is written as
                             // voucher_type_id. It matches the 15 given to GetNewDocNo and
                             // UpdateFlagWhenSave in Save. Despite its name, it is not a grid
                             // column index.
-                            empty = empty + "(" + gVar.gstrOwnerID + "," + intColIndexOfGrd + "," + strDocID + ",@voucher_date," + mcolGoodsChose[num2].WarehouseID + "," + mcolGoodsChose[num2].GoodsID + "," + mcolGoodsChose[num2].UnitID + "," + text6 + "," + strQtyS + "," + text + ",@remark" + num2 + "," + empty2 + "," + text3 + "," + text9 + "," + text9 + "," + text9 + "," + text9 + "," + text8 + "," + text8 + "," + gVar.PrimaryCurrency.CurrencyID + "," + mcolGoodsChose[num2].RowNo + ")";
+                            strInsertValues = strInsertValues + "(" + gVar.gstrOwnerID + "," + intColIndexOfGrd + "," + strDocID + ",@voucher_date," + mcolGoodsChose[i].WarehouseID + "," + mcolGoodsChose[i].GoodsID + "," + mcolGoodsChose[i].UnitID + "," + strQTY + "," + strQtyS + "," + strIsSU + ",@remark" + i + "," + strBatchID + "," + strAvgUnitCostSU + "," + strUnitPrice + "," + strUnitPrice + "," + strUnitPrice + "," + strUnitPrice + "," + strAmount + "," + strAmount + "," + gVar.PrimaryCurrency.CurrencyID + "," + mcolGoodsChose[i].RowNo + ")";
                             // Each remark gets its own parameter name, suffixed with the row
                             // index. This lets several rows share one multi-row INSERT without
                             // parameter names colliding.
-                            lstInsertParams.Add(new MySqlParameter("@remark" + num2, mcolGoodsChose[num2].Remark ?? string.Empty));
+                            lstInsertParams.Add(new MySqlParameter("@remark" + i, mcolGoodsChose[i].Remark ?? string.Empty));
                             // Rows are flushed in batches of 500. For inserts, the affected-row
                             // count must equal the number of rows in the batch, or the whole save
                             // returns -1 and the caller rolls back.
-                            if (num3 >= 500)
+                            if (intInsertCount >= 500)
                             {
-                                num = ExecuteWithParameters(empty, trans, lstInsertParams);
-                                if (num != num3)
+                                intResult = ExecuteWithParameters(strInsertValues, trans, lstInsertParams);
+                                if (intResult != intInsertCount)
                                 {
                                     return -1;
                                 }
 
-                                num3 = 0;
-                                empty = "";
+                                intInsertCount = 0;
+                                strInsertValues = "";
                                 lstInsertParams.Clear();
                             }
                         }
                         else
                         {
-                            num4++;
-                            if (text2.Length > 0)
+                            intUpdateCount++;
+                            if (strUpdateValues.Length > 0)
                             {
-                                text2 += ";";
+                                strUpdateValues += ";";
                             }
                             else
                             {
                                 lstUpdateParams.Add(new MySqlParameter("@voucher_date", strVoucherDate));
                             }
 
-                            text2 = text2 + "update stock_io set voucher_date=@voucher_date,warehouse_id=" + mcolGoodsChose[num2].WarehouseID + ",goods_id=" + mcolGoodsChose[num2].GoodsID + ",unit_id =" + mcolGoodsChose[num2].UnitID + ",qty=" + text6 + ",qty_small_unit=" + strQtyS + ",is_small_unit=" + text + ",remark=@remark" + num2 + ",batch_id=" + empty2 + ",unit_price=" + text9 + ",taxed_price=" + text9 + ",price_after_discount=" + text9 + ",taxed_disc_price=" + text9 + ",amount=" + text8 + ",taxed_amount=" + text8 + ",sort_id=" + mcolGoodsChose[num2].RowNo + " where row_id =" + mcolGoodsChose[num2].DetailID + " and owner_id=" + gVar.gstrOwnerID;
-                            lstUpdateParams.Add(new MySqlParameter("@remark" + num2, mcolGoodsChose[num2].Remark ?? string.Empty));
+                            strUpdateValues = strUpdateValues + "update stock_io set voucher_date=@voucher_date,warehouse_id=" + mcolGoodsChose[i].WarehouseID + ",goods_id=" + mcolGoodsChose[i].GoodsID + ",unit_id =" + mcolGoodsChose[i].UnitID + ",qty=" + strQTY + ",qty_small_unit=" + strQtyS + ",is_small_unit=" + strIsSU + ",remark=@remark" + i + ",batch_id=" + strBatchID + ",unit_price=" + strUnitPrice + ",taxed_price=" + strUnitPrice + ",price_after_discount=" + strUnitPrice + ",taxed_disc_price=" + strUnitPrice + ",amount=" + strAmount + ",taxed_amount=" + strAmount + ",sort_id=" + mcolGoodsChose[i].RowNo + " where row_id =" + mcolGoodsChose[i].DetailID + " and owner_id=" + gVar.gstrOwnerID;
+                            lstUpdateParams.Add(new MySqlParameter("@remark" + i, mcolGoodsChose[i].Remark ?? string.Empty));
                             // Updates are batched as semicolon-separated statements, also in
                             // groups of 500. Only a negative result counts as failure here,
                             // because update counts can legitimately differ from the row count.
-                            if (num4 >= 500)
+                            if (intUpdateCount >= 500)
                             {
-                                num = ExecuteWithParameters(text2, trans, lstUpdateParams);
-                                if (num < 0)
+                                intResult = ExecuteWithParameters(strUpdateValues, trans, lstUpdateParams);
+                                if (intResult < 0)
                                 {
                                     return -1;
                                 }
 
-                                num4 = 0;
-                                text2 = "";
+                                intUpdateCount = 0;
+                                strUpdateValues = "";
                                 lstUpdateParams.Clear();
                             }
                         }
                     }
 
-                    num2++;
+                    i++;
                 }
 
-                if (empty.Length > 0)
+                if (strInsertValues.Length > 0)
                 {
-                    num = ExecuteWithParameters(empty, trans, lstInsertParams);
-                    if (num < 0)
+                    intResult = ExecuteWithParameters(strInsertValues, trans, lstInsertParams);
+                    if (intResult < 0)
                     {
                         return -1;
                     }
                 }
 
-                if (text2.Length > 0)
+                if (strUpdateValues.Length > 0)
                 {
-                    num = ExecuteWithParameters(text2, trans, lstUpdateParams);
-                    if (num < 0)
+                    intResult = ExecuteWithParameters(strUpdateValues, trans, lstUpdateParams);
+                    if (intResult < 0)
                     {
                         return -1;
                     }
@@ -1469,11 +1461,11 @@ namespace seltalor.Inventory
             }
             catch (Exception ex)
             {
-                num = -1;
+                intResult = -1;
                 MessageBox.Show(ex.Message);
             }
 
-            return num;
+            return intResult;
         }
 
         private void txtKeywords_KeyDown(object sender, KeyEventArgs e)
@@ -1485,31 +1477,31 @@ namespace seltalor.Inventory
                     return;
                 }
 
-                string text = txtKeywords.Text.Trim();
-                if (text.Length <= 0)
+                string strKeywords = txtKeywords.Text.Trim();
+                if (strKeywords.Length <= 0)
                 {
                     return;
                 }
 
-                string text2 = text;
+                string strCode = strKeywords;
                 GS1Class oGS = null;
                 if (gVar.SysPara.enabled_gs1_databar_expanded_composite)
                 {
                     // When GS1 parsing succeeds, only the GTIN is looked up. The parsed object is
                     // passed along so AddToCart can use its other fields.
-                    oGS = sysFun.ParseGS1(text2);
+                    oGS = sysFun.ParseGS1(strCode);
                     if (oGS != null)
                     {
-                        text2 = oGS.GTIN;
+                        strCode = oGS.GTIN;
                     }
                 }
 
                 // The keyword is tried as a code or barcode first. If no goods ID matches, the
                 // text opens the goods picker as a search.
-                string goodsIDFromCode = sysFun.GetGoodsIDFromCode(text2);
-                if (goodsIDFromCode != null)
+                string strGoodsID = sysFun.GetGoodsIDFromCode(strCode);
+                if (strGoodsID != null)
                 {
-                    AddToCart(goodsIDFromCode, blnCheckIfAlreadyAdded: true, decimal.One, blnSpecifyUnit: false, 1, blnIsFromPopup: false, -1, blnShowMsgIfExist: false, oGS);
+                    AddToCart(strGoodsID, blnCheckIfAlreadyAdded: true, decimal.One, blnSpecifyUnit: false, 1, blnIsFromPopup: false, -1, blnShowMsgIfExist: false, oGS);
                     gFun.ScrollToEnd(scrMain);
                     UpdateTotalQty();
                     txtKeywords.Text = "";
@@ -1517,7 +1509,7 @@ namespace seltalor.Inventory
                 }
                 else
                 {
-                    SelectGoods(text);
+                    SelectGoods(strKeywords);
                 }
             }
             catch (Exception ex)
@@ -1534,48 +1526,48 @@ namespace seltalor.Inventory
         private string GetFlagForNeedSave()
         {
             string result = null;
-            string text = "";
+            string strFlag = "";
             try
             {
                 if (cboHandledBy.SelectedValue != null)
                 {
-                    text += cboHandledBy.SelectedValue.ToString();
+                    strFlag += cboHandledBy.SelectedValue.ToString();
                 }
 
                 if (dateVoucher.SelectedDate.HasValue)
                 {
-                    text += gFun.FormatDate(dateVoucher.SelectedDate.Value);
+                    strFlag += gFun.FormatDate(dateVoucher.SelectedDate.Value);
                 }
 
-                text += txtTotalQty.Text.ToString().Trim();
-                text += txtDesc.Text.ToString().Trim();
+                strFlag += txtTotalQty.Text.ToString().Trim();
+                strFlag += txtDesc.Text.ToString().Trim();
                 for (int i = 0; i < mcolGoodsChose.Count; i++)
                 {
                     if (mcolGoodsChose[i].GoodsID != null)
                     {
                         if (mcolGoodsChose[i].WarehouseID != null)
                         {
-                            text += mcolGoodsChose[i].WarehouseID;
+                            strFlag += mcolGoodsChose[i].WarehouseID;
                         }
 
                         if (mcolGoodsChose[i].UnitID != null)
                         {
-                            text += mcolGoodsChose[i].UnitID;
+                            strFlag += mcolGoodsChose[i].UnitID;
                         }
 
                         if (mcolGoodsChose[i].QTY != null)
                         {
-                            text += mcolGoodsChose[i].QTY;
+                            strFlag += mcolGoodsChose[i].QTY;
                         }
 
                         if (mcolGoodsChose[i].Remark != null)
                         {
-                            text += mcolGoodsChose[i].Remark;
+                            strFlag += mcolGoodsChose[i].Remark;
                         }
                     }
                 }
 
-                result = EncryptClass.GetMd5(text, 32);
+                result = EncryptClass.GetMd5(strFlag, 32);
             }
             catch (Exception ex)
             {
@@ -1616,9 +1608,9 @@ namespace seltalor.Inventory
         /// </summary>
         private void HandlePrint(object sender, RoutedEventArgs e, int intPrintType)
         {
-            bool flag = false;
-            bool flag2 = false;
-            bool flag3 = false;
+            bool blnOpenPrinterSettings = false;
+            bool blnClearData = false;
+            bool blnPrintOriginal = false;
             string strVoucherNo = null;
             try
             {
@@ -1632,17 +1624,17 @@ namespace seltalor.Inventory
                 btnPreview.IsEnabled = true;
                 if (intPrintType == 1)
                 {
-                    string text = gVar.giniLocal.ReadString("active_printer", "356", "");
-                    if (text.Length <= 0)
+                    string strActivePrinter = gVar.giniLocal.ReadString("active_printer", "356", "");
+                    if (strActivePrinter.Length <= 0)
                     {
-                        flag = true;
+                        blnOpenPrinterSettings = true;
                         MessageBox.Show(gFun.ReadTextFromLanguage("30030"));
                         return;
                     }
 
-                    if (!PrinterClass.ExistedPrinterName(text))
+                    if (!PrinterClass.ExistedPrinterName(strActivePrinter))
                     {
-                        flag = true;
+                        blnOpenPrinterSettings = true;
                         MessageBox.Show(gFun.ReadTextFromLanguage("30031"));
                         return;
                     }
@@ -1683,7 +1675,7 @@ namespace seltalor.Inventory
                         }
                         else
                         {
-                            flag2 = true;
+                            blnClearData = true;
                         }
 
                         break;
@@ -1704,7 +1696,7 @@ namespace seltalor.Inventory
                                     // The user declined to save their edits, so printing uses
                                     // mcolGoodsOriginal, the rows as loaded, rather than the
                                     // unsaved grid contents.
-                                    flag3 = true;
+                                    blnPrintOriginal = true;
                                 }
                             }
                         }
@@ -1716,7 +1708,7 @@ namespace seltalor.Inventory
                         break;
                 }
 
-                if (flag3)
+                if (blnPrintOriginal)
                 {
                     ExcelHelper.PrintDoc(356, mcolGoodsOriginal, mstrID, intPrintType, null, strVoucherNo, isZebraPrinter: false, "[goods_name]");
                 }
@@ -1736,14 +1728,14 @@ namespace seltalor.Inventory
                 Mouse.OverrideCursor = null;
                 // A missing or unknown printer opens the printer settings dialog once the cursor
                 // and buttons have been restored.
-                if (flag)
+                if (blnOpenPrinterSettings)
                 {
                     btnPrint.Dispatcher.Invoke(delegate
                     {
                         btnPrinterSettings.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                     });
                 }
-                else if (flag2)
+                else if (blnClearData)
                 {
                     ClearData();
                 }
@@ -1785,9 +1777,9 @@ namespace seltalor.Inventory
         {
             try
             {
-                MainWindow obj = (MainWindow)Window.GetWindow(this);
-                string text = gFun.ReadTextFromLanguage("10507");
-                obj.TabIsOpened(356).Header = text;
+                MainWindow oMainWindow = (MainWindow)Window.GetWindow(this);
+                string strText = gFun.ReadTextFromLanguage("10507");
+                oMainWindow.TabIsOpened(356).Header = strText;
                 // Reloads the control in edit mode for the voucher that was just saved.
                 ReceiveData(2, mstrID);
             }
@@ -2017,8 +2009,7 @@ namespace seltalor.Inventory
                 }
                 else if (mintOPType == 2)
                 {
-                    bool? isChecked = chkShowInventory.IsChecked;
-                    if (isChecked == (true))
+                    if (chkShowInventory.IsChecked == true)
                     {
                         result = true;
                     }
@@ -2047,8 +2038,7 @@ namespace seltalor.Inventory
                 ClearData(blnAddEmptyRow: false);
                 dateVoucher.SelectedDate = DateTime.Now;
                 gFun.PlaceAbove(txtDesc, srcBottom, 0.0);
-                int strFormID = 356;
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, strFormID, 1);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_INVENTORY_GOODS_ISSUE, gConst.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -2131,7 +2121,7 @@ namespace seltalor.Inventory
         {
             // Cost depends on the voucher date only in add mode here, so changing the date
             // re-reads every row's cost.
-            if (chkShowCost.IsChecked == (true) && mintOPType == 1 && mcolGoodsChose.Count > 0)
+            if (chkShowCost.IsChecked == true && mintOPType == 1 && mcolGoodsChose.Count > 0)
             {
                 BeginThreadDelegateReadCost(blnReread: true);
             }
@@ -2161,14 +2151,14 @@ namespace seltalor.Inventory
 
         private bool Save(object sender, RoutedEventArgs e, bool blnShowMsgOfSuccess = true, bool blnSetCursorToBeNull = true, bool blnIsClickedSaveAndNewButton = false, bool blnIsClickedSaveButton = false)
         {
-            string text = null;
-            string text2 = "-1";
-            string text3 = null;
-            string text4 = null;
-            string text5 = "";
+            string strLastID = null;
+            string strHandledBy = "-1";
+            string strVoucherDate = null;
+            string strDesc = null;
+            string strVoucherNo = "";
             MySqlTransaction mySqlTransaction = null;
-            bool flag = false;
-            bool flag2 = false;
+            bool blnSaved = false;
+            bool blnTransactionInit = false;
             bool result = false;
             try
             {
@@ -2183,7 +2173,7 @@ namespace seltalor.Inventory
                     return false;
                 }
 
-                text2 = cboHandledBy.SelectedValue.ToString();
+                strHandledBy = cboHandledBy.SelectedValue.ToString();
                 sysFun.RemoveEmptyRows(mcolGoodsChose);
                 if (mcolGoodsChose.Count <= 0 || (mcolGoodsChose.Count == 1 && mcolGoodsChose[0].GoodsID == null))
                 {
@@ -2194,10 +2184,10 @@ namespace seltalor.Inventory
                 if (!dateVoucher.SelectedDate.HasValue)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30026"));
-                    return flag;
+                    return blnSaved;
                 }
 
-                DateTime value = gFun.StrToDate(dateVoucher.SelectedDate.Value.ToShortDateString());
+                DateTime dtVoucherDate = gFun.StrToDate(dateVoucher.SelectedDate.Value.ToShortDateString());
                 if (mintOPType == 1)
                 {
                     // The restricted-quantity check only applies to new vouchers. Edits skip it.
@@ -2208,14 +2198,14 @@ namespace seltalor.Inventory
 
                     // New vouchers take the current system time on the chosen date. Edits use the
                     // hour, minute and second combos, which are hidden in add mode.
-                    text3 = sysFun.AddSystemTimeToDate(value);
+                    strVoucherDate = sysFun.AddSystemTimeToDate(dtVoucherDate);
                 }
                 else
                 {
-                    text3 = sysFun.AddSpecifyTimeToDate(value, cboHour, cboMinute, cboSecond);
+                    strVoucherDate = sysFun.AddSpecifyTimeToDate(dtVoucherDate, cboHour, cboMinute, cboSecond);
                 }
 
-                text4 = txtDesc.Text.Trim();
+                strDesc = txtDesc.Text.Trim();
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnSaveAndNew.IsEnabled = false;
                 // The connection is only closed beforehand for direct button saves. When Save is
@@ -2226,21 +2216,21 @@ namespace seltalor.Inventory
                 }
 
                 // The transaction opens here. From this point every early "return false" falls
-                // through to the finally block, which rolls back because flag stays false.
+                // through to the finally block, which rolls back because blnSaved stays false.
                 mySqlTransaction = MysqlClass.Connection.BeginTransaction();
-                // flag2 records that a transaction exists, so the finally block only commits or
-                // rolls back when BeginTransaction actually ran.
-                flag2 = true;
+                // blnTransactionInit records that a transaction exists, so the finally block only
+                // commits or rolls back when BeginTransaction actually ran.
+                blnTransactionInit = true;
                 if (mintOPType == 1)
                 {
-                    text5 = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, 15, false);
-                    if (text5 == null || text5.Length <= 0)
+                    strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, 15, false);
+                    if (strVoucherNo == null || strVoucherNo.Length <= 0)
                     {
                         return false;
                     }
                 }
 
-                if (SaveVoucher(mySqlTransaction, text2, text3, text4, text5) < 0)
+                if (SaveVoucher(mySqlTransaction, strHandledBy, strVoucherDate, strDesc, strVoucherNo) < 0)
                 {
                     return false;
                 }
@@ -2249,14 +2239,14 @@ namespace seltalor.Inventory
                 {
                     // The new row_id is looked up by the freshly generated voucher number, newest
                     // first. The stock_io rows then reference it as voucher_id.
-                    text = MysqlClass.GetOneFieldValue("select row_id from internal_stockout" + " where voucher_no=" + gFun.SngQuote(text5) + " order by row_id desc");
+                    strLastID = MysqlClass.GetOneFieldValue("select row_id from internal_stockout" + " where voucher_no=" + gFun.SngQuote(strVoucherNo) + " order by row_id desc");
                 }
                 else
                 {
-                    text = mstrID;
+                    strLastID = mstrID;
                 }
 
-                if (SaveStockDetail(mySqlTransaction, text5, text3, text) < 0)
+                if (SaveStockDetail(mySqlTransaction, strVoucherNo, strVoucherDate, strLastID) < 0)
                 {
                     return false;
                 }
@@ -2268,12 +2258,12 @@ namespace seltalor.Inventory
                     return false;
                 }
 
-                if (!CostClass.UpdateFlagWhenSave(mySqlTransaction, 15, text, text3, mstrOldDateTime, mintOPType, mcolGoodsChose, mcolGoodsRemove, mcolGoodsOriginal))
+                if (!CostClass.UpdateFlagWhenSave(mySqlTransaction, 15, strLastID, strVoucherDate, mstrOldDateTime, mintOPType, mcolGoodsChose, mcolGoodsRemove, mcolGoodsOriginal))
                 {
                     return false;
                 }
 
-                flag = true;
+                blnSaved = true;
             }
             catch (Exception ex)
             {
@@ -2288,9 +2278,9 @@ namespace seltalor.Inventory
 
                 btnSaveAndNew.IsEnabled = true;
                 btnSave.IsEnabled = true;
-                if (flag2)
+                if (blnTransactionInit)
                 {
-                    if (flag)
+                    if (blnSaved)
                     {
                         mySqlTransaction.Commit();
                         gVar.NeedRefreshInternalStockoutQuery = true;
@@ -2326,7 +2316,7 @@ namespace seltalor.Inventory
                                         sysFun.LoadDocDetailsFromDB(356, mintOPType, ref mintSN, mstrID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
                                     }
 
-                                    if (chkShowInventory.IsChecked == (true))
+                                    if (chkShowInventory.IsChecked == true)
                                     {
                                         BeginThreadDelegateReadInventory();
                                     }
@@ -2338,7 +2328,7 @@ namespace seltalor.Inventory
                                     mstrOldFlagSave = mstrNewFlagSave;
                                     // The saved date-time becomes the reference that
                                     // UpdateFlagWhenSave compares against on the next save.
-                                    mstrOldDateTime = text3;
+                                    mstrOldDateTime = strVoucherDate;
                                     break;
                                 }
                         }
@@ -2455,7 +2445,7 @@ namespace seltalor.Inventory
 
         private void HandleConfirmGoodsPopup()
         {
-            string text;
+            string strSN;
             try
             {
                 if (mstrGoodsIDOnListView == null)
@@ -2463,12 +2453,12 @@ namespace seltalor.Inventory
                     return;
                 }
 
-                text = mtxtCurGoodsName.Tag.ToString();
-                int indexOfmcolGoods = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, text);
-                bool flag = mcolGoodsChose[indexOfmcolGoods].GoodsID != null;
+                strSN = mtxtCurGoodsName.Tag.ToString();
+                int indexOfmcolGoods = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, strSN);
+                bool blnHasGoods = mcolGoodsChose[indexOfmcolGoods].GoodsID != null;
                 // Confirming the goods the row already holds just closes the popup. It restores
                 // the name only when the box is empty or unchanged.
-                if (flag && int.Parse(mstrGoodsIDOnListView) == int.Parse(mcolGoodsChose[indexOfmcolGoods].GoodsID))
+                if (blnHasGoods && int.Parse(mstrGoodsIDOnListView) == int.Parse(mcolGoodsChose[indexOfmcolGoods].GoodsID))
                 {
                     popSearchGoods.IsOpen = false;
                     if (mtxtCurGoodsName.Text.Trim().Length <= 0 || mcolGoodsChose[indexOfmcolGoods].GoodsName.Equals(mtxtCurGoodsName.Text.Trim()))
@@ -2482,7 +2472,7 @@ namespace seltalor.Inventory
                 {
                     // Filling the trailing placeholder row appends a new empty row and moves focus
                     // to the quantity of the filled row.
-                    if (!flag && mcolGoodsChose[mcolGoodsChose.Count - 1].GoodsID != null)
+                    if (!blnHasGoods && mcolGoodsChose[mcolGoodsChose.Count - 1].GoodsID != null)
                     {
                         // mintSN is read before AddEmptyGoodsItem increments it, so the index here
                         // points at the row that was just filled.
@@ -2596,16 +2586,16 @@ namespace seltalor.Inventory
                 return;
             }
 
-            string text = (sender as TextBox).Text.Trim();
-            if (text.Length <= 0)
+            string strText = (sender as TextBox).Text.Trim();
+            if (strText.Length <= 0)
             {
                 return;
             }
 
-            GS1Class gS1Class = sysFun.ParseGS1(text);
-            if (gS1Class != null)
+            GS1Class oGS1 = sysFun.ParseGS1(strText);
+            if (oGS1 != null)
             {
-                sysFun.UpdateBatchNoAndExpiration(mcolGoodsChose, gS1Class, (sender as TextBox).Tag.ToString());
+                sysFun.UpdateBatchNoAndExpiration(mcolGoodsChose, oGS1, (sender as TextBox).Tag.ToString());
             }
         }
 
