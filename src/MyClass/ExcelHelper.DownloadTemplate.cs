@@ -67,23 +67,23 @@ namespace seltalor.MyClass
 
         public static void KillProcess(Microsoft.Office.Interop.Excel.Application oExcel)
         {
-            int id = 0;
+            int intProcessID = 0;
             //获取Excel的掌柄ID
-            IntPtr t = new System.IntPtr(oExcel.Hwnd);
-            System.Diagnostics.Process p = null;
+            IntPtr ptrHwnd = new System.IntPtr(oExcel.Hwnd);
+            System.Diagnostics.Process oProcess = null;
             try
             {
                 //获取此掌柄ID的进程ID
-                GetWindowThreadProcessId(t, out id);
+                GetWindowThreadProcessId(ptrHwnd, out intProcessID);
                 //一个进程ID是一个Int类型的ID，并不是句柄类型的ID
-                p = System.Diagnostics.Process.GetProcessById(id);
+                oProcess = System.Diagnostics.Process.GetProcessById(intProcessID);
                 //杀掉进程
-                if (p != null)
+                if (oProcess != null)
                 {
                     // Kill ends Excel without letting it save or prompt. Any error here, such as a
                     // process that has already exited, is swallowed.
-                    p.Kill();
-                    p.Dispose();
+                    oProcess.Kill();
+                    oProcess.Dispose();
                 }
             }
             catch (Exception ex)
@@ -176,27 +176,27 @@ namespace seltalor.MyClass
 
                 // Language id 0 selects the Chinese file names and any other id selects the
                 // English ones. Both branches accept ids 1 to 5.
-                if (gVar.gintCurLanguageID == 0)
+                if (gVar.gintCurLanguageID == gConst.LANGUAGE_SIMPLIFIED_CHINESE)
                 {
                     switch (intTemplateImportTypeID)
                     {
                         //客户导入模板
-                        case 1:
+                        case gConst.TEMPLATE_IMPORT_CUSTOMER:
                             strTemplateName = "客户导入模板.xlsx";
                             break;
                         //供应商导入模板  
-                        case 2:
+                        case gConst.TEMPLATE_IMPORT_SUPPLIER:
                             strTemplateName = "供应商导入模板.xlsx";
                             break;
                         //客户专属价导入
-                        case 3:
+                        case gConst.TEMPLATE_IMPORT_PERSONALISED_PRICE:
                             strTemplateName = "客户专属价导入模板.xlsx";
                             break;
                         //商品导入模板
-                        case 4:
+                        case gConst.TEMPLATE_IMPORT_ITEMS:
                             strTemplateName = "商品资料导入模板.xlsx";
                             break;
-                        case 5:
+                        case gConst.TEMPLATE_IMPORT_INVENTORY_ADJUSTMENT:
                             strTemplateName = gConst.PRINT_TEMPLATE_IMPORT_INVENTORY_ADJUSTMENT;
                             break;
 
@@ -212,22 +212,22 @@ namespace seltalor.MyClass
                     switch (intTemplateImportTypeID)
                     {
                         //客户导入模板
-                        case 1:
+                        case gConst.TEMPLATE_IMPORT_CUSTOMER:
                             strTemplateName = "template_customer_import.xlsx";
                             break;
                         //供应商导入模板  
-                        case 2:
+                        case gConst.TEMPLATE_IMPORT_SUPPLIER:
                             strTemplateName = "template_supplier_import.xlsx";
                             break;
                         //客户专属价导入
-                        case 3:
+                        case gConst.TEMPLATE_IMPORT_PERSONALISED_PRICE:
                             strTemplateName = "template_personalised_price_import.xlsx";
                             break;
                         //商品导入模板
-                        case 4:
+                        case gConst.TEMPLATE_IMPORT_ITEMS:
                             strTemplateName = "template_goods_import.xlsx";
                             break;
-                        case 5:
+                        case gConst.TEMPLATE_IMPORT_INVENTORY_ADJUSTMENT:
                             strTemplateName = gConst.PRINT_TEMPLATE_IMPORT_INVENTORY_ADJUSTMENT;
                             break;
 

@@ -14,7 +14,7 @@ namespace seltalor.MyClass
             Microsoft.Office.Interop.Excel.Worksheet oSheet = null;
 
             // Missing.Value fills the optional COM parameters of get_Range.
-            object m = System.Reflection.Missing.Value;
+            object oMissing = System.Reflection.Missing.Value;
             MySql.Data.MySqlClient.MySqlDataReader myReader = null;
             int i, j;
             int iRow;
@@ -22,8 +22,8 @@ namespace seltalor.MyClass
 
             int irow_temp, iQty_big_temp;
             decimal dQty_small, dConversionRate;
-            decimal dRet;
-            Boolean bRet;
+            decimal decInventoryQty;
+            Boolean blnRowInserted;
 
             String strSaveAs;
             bool isExportExcel = false;//表示爲是否已生成excel
@@ -91,78 +91,78 @@ namespace seltalor.MyClass
 
                 if (gVar.SysPara.EnabledBarcode)
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("C:C", m).EntireColumn.Hidden = false;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("C:C", oMissing).EntireColumn.Hidden = false;
 
                 }
                 else
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("C:C", m).EntireColumn.Hidden = true;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("C:C", oMissing).EntireColumn.Hidden = true;
                 }
 
 
                 //启用规格1
                 if (gVar.SysPara.EnabledGoodsUDF1)
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC1_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = false;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC1_RANGE_GOODS_IMPORT, oMissing).EntireColumn.Hidden = false;
                     // The caption row of the grid is the row just above the first data row.
                     oSheet.Cells[iStartRowNoOfDataGrid - 1, "H"].value = gVar.SysPara.GoodsUDFName1;
                 }
                 else
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC1_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = true;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC1_RANGE_GOODS_IMPORT, oMissing).EntireColumn.Hidden = true;
                 }
 
                 //启用规格2
                 if (gVar.SysPara.EnabledGoodsUDF2)
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC2_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = false;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC2_RANGE_GOODS_IMPORT, oMissing).EntireColumn.Hidden = false;
                     oSheet.Cells[iStartRowNoOfDataGrid - 1, "I"].value = gVar.SysPara.GoodsUDFName2;
                 }
                 else
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC2_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = true;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC2_RANGE_GOODS_IMPORT, oMissing).EntireColumn.Hidden = true;
                 }
 
                 //启用规格3
                 if (gVar.SysPara.EnabledGoodsUDF3)
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC3_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = false;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC3_RANGE_GOODS_IMPORT, oMissing).EntireColumn.Hidden = false;
                     oSheet.Cells[iStartRowNoOfDataGrid - 1, "J"].value = gVar.SysPara.GoodsUDFName3;
                 }
                 else
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC3_RANGE_GOODS_IMPORT, m).EntireColumn.Hidden = true;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(ExcelHelper.COLUMN_MULTI_SPEC3_RANGE_GOODS_IMPORT, oMissing).EntireColumn.Hidden = true;
                 }
 
                 //启用规格4
                 if (gVar.SysPara.EnabledGoodsUDF4)
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("K:K", m).EntireColumn.Hidden = false;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("K:K", oMissing).EntireColumn.Hidden = false;
                     oSheet.Cells[iStartRowNoOfDataGrid - 1, "K"].value = gVar.SysPara.GoodsUDFName4;
                 }
                 else
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("K:K", m).EntireColumn.Hidden = true;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("K:K", oMissing).EntireColumn.Hidden = true;
                 }
 
                 //启用规格5
                 if (gVar.SysPara.EnabledGoodsUDF5)
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("L:L", m).EntireColumn.Hidden = false;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("L:L", oMissing).EntireColumn.Hidden = false;
                     oSheet.Cells[iStartRowNoOfDataGrid - 1, "L"].value = gVar.SysPara.GoodsUDFName5;
                 }
                 else
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("L:L", m).EntireColumn.Hidden = true;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("L:L", oMissing).EntireColumn.Hidden = true;
                 }
 
                 if (gVar.SysPara.EnabledDoubleUnits)
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("O:Q", m).EntireColumn.Hidden = false;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("O:Q", oMissing).EntireColumn.Hidden = false;
                 }
                 else
                 {
-                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("O:Q", m).EntireColumn.Hidden = true;
+                    ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("O:Q", oMissing).EntireColumn.Hidden = true;
                 }
 
 
@@ -170,18 +170,18 @@ namespace seltalor.MyClass
                 // down one, so irow_temp then points at the fresh copy, which still holds the
                 // placeholders. After the loop the untouched template row sits at irow_temp.
                 irow_temp = iStartRowNoOfDataGrid;
-                bRet = false;
-                String iQty_small_temp = null;
+                blnRowInserted = false;
+                String strCellText = null;
                 for (i = 0; i < oDS.Tables[0].Rows.Count; i++)
                 {
-                    Microsoft.Office.Interop.Excel.Range range = ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("A" + irow_temp.ToString(), m).EntireRow;                    
+                    Microsoft.Office.Interop.Excel.Range range = ((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range("A" + irow_temp.ToString(), oMissing).EntireRow;                    
                     range.Insert(Microsoft.Office.Interop.Excel.XlInsertShiftDirection.xlShiftDown, range.Copy(Type.Missing));
                     // This records that at least one row was inserted, so the leftover template
                     // row can be deleted afterwards. With an empty table the template row stays in
                     // the sheet.
-                    if (!bRet)
+                    if (!blnRowInserted)
                     {
-                        bRet = true;
+                        blnRowInserted = true;
                     }
                     // iColumn is the last used column found before any rows were inserted.
                     // Inserting whole rows does not change it.
@@ -190,85 +190,85 @@ namespace seltalor.MyClass
                         string strColName = ExcelHelper.NumberToExcelColLetter(j);
                         // Placeholders in hidden columns are never replaced, so a disabled feature
                         // leaves its template text in place.
-                        if (((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(strColName + ":" + strColName, m).EntireColumn.Hidden == false)
+                        if (((Microsoft.Office.Interop.Excel._Worksheet)oSheet).get_Range(strColName + ":" + strColName, oMissing).EntireColumn.Hidden == false)
                         {
                             if (oSheet.Cells[irow_temp, j].Value2 != null)
                             {
                                 // The cell text is trimmed before it is matched against the field
                                 // placeholders below.
-                                iQty_small_temp = oSheet.Cells[irow_temp, j].Value2.ToString().Trim();
+                                strCellText = oSheet.Cells[irow_temp, j].Value2.ToString().Trim();
                             }
                             else
                             {
-                                iQty_small_temp = null;
+                                strCellText = null;
                             }
-                            if (iQty_small_temp != null && iQty_small_temp.Length > 0)
+                            if (strCellText != null && strCellText.Length > 0)
                             {
-                                if (iQty_small_temp.Equals(ExcelHelper.FIELD_SN))
+                                if (strCellText.Equals(ExcelHelper.FIELD_SN))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = (i + 1).ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_GOODS_CODE))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_GOODS_CODE))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["goods_code"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_BARCODE))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_BARCODE))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["barcode"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_BRAND))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_BRAND))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["brand_name"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_GOODS_NAME))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_GOODS_NAME))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["goods_name"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_MODEL))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_MODEL))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["model"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_SPEC))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_SPEC))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["spec"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_UDF1))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_UDF1))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["udf1"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_UDF2))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_UDF2))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["udf2"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_UDF3))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_UDF3))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["udf3"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_UDF4))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_UDF4))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["udf4"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_UDF5))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_UDF5))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["udf5"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_UNIT))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_UNIT))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["small_unit_name"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_INVENTORY))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_INVENTORY))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["inventory_small_unit"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_BIG_UNIT))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_BIG_UNIT))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["big_unit_name"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_CONVERSION_RATE))
+                                else if (strCellText.Equals(ExcelHelper.FIELD_CONVERSION_RATE))
                                 {
                                     oSheet.Cells[irow_temp, j].Value2 = oDS.Tables[0].Rows[i]["new_unit_conversion_rate"].ToString();
                                 }
-                                else if (iQty_small_temp.Equals(ExcelHelper.FIELD_INVENTORY_OF_BIG_UNIT) && gVar.SysPara.EnabledDoubleUnits == true)
+                                else if (strCellText.Equals(ExcelHelper.FIELD_INVENTORY_OF_BIG_UNIT) && gVar.SysPara.EnabledDoubleUnits == true)
                                 {
                                     // This is the per-item double-unit flag from the data set. A
                                     // value that is not an integer makes int.Parse throw, and the
@@ -287,12 +287,12 @@ namespace seltalor.MyClass
                                         dConversionRate = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["unit_conversion_rate"].ToString()), gVar.SysPara.ConversationRateDP);
                                         if (dConversionRate != 0)
                                         {
-                                            dRet = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["inventory_small_unit"].ToString()), gVar.SysPara.QtyDP);
+                                            decInventoryQty = Math.Round(decimal.Parse(oDS.Tables[0].Rows[i]["inventory_small_unit"].ToString()), gVar.SysPara.QtyDP);
                                             // The cast to int drops the fraction, so this is the
                                             // whole number of big units. The remainder on the next
                                             // line carries the rest.
-                                            iQty_big_temp = (int)(dRet / dConversionRate);
-                                            dQty_small = dRet % dConversionRate;
+                                            iQty_big_temp = (int)(decInventoryQty / dConversionRate);
+                                            dQty_small = decInventoryQty % dConversionRate;
                                             // An exact multiple shows only the big unit. Example:
                                             // rate 12 and stock 24 show "2" followed by the big
                                             // unit name.
@@ -335,10 +335,10 @@ namespace seltalor.MyClass
                 }
 
                 //删除最后空行
-                if (bRet)
+                if (blnRowInserted)
                 {
                     // This removes the template row that was pushed below the last filled row.
-                    oSheet.Rows[irow_temp, m].Delete(Microsoft.Office.Interop.Excel.XlDeleteShiftDirection.xlShiftUp);
+                    oSheet.Rows[irow_temp, oMissing].Delete(Microsoft.Office.Interop.Excel.XlDeleteShiftDirection.xlShiftUp);
                 }
 
                 // Placeholders for the date, record count and warehouse are replaced last.

@@ -50,7 +50,7 @@ namespace seltalor.MyClass
             try
             {
                 //copy template file          
-                if (intPrintType == 3)
+                if (intPrintType == gConst.PRINT_TYPE_EXPORT)
                 {
                     newFile = strSaveFilePath;
                 }
@@ -97,7 +97,7 @@ namespace seltalor.MyClass
                     " left join goods_category on goods_category.category_id=goods.category_id " +
                     " left join warehouse on warehouse.warehouse_id=stock_io.warehouse_id" +
                     " left join goods_initial on goods_initial.goods_id=stock_io.goods_id and goods_initial.warehouse_id=stock_io.warehouse_id " +
-                    " where stock_io.voucher_id=@bill_id and (stock_io.voucher_type_id=" + 3 + " or stock_io.voucher_type_id=" + 4 + ") and stock_io.owner_id=@owner_id" +
+                    " where stock_io.voucher_id=@bill_id and (stock_io.voucher_type_id=" + gConst.DOC_TYPE_SB + " or stock_io.voucher_type_id=" + gConst.DOC_TYPE_SR + ") and stock_io.owner_id=@owner_id" +
                     " order by stock_io.row_id asc ", MysqlClass.Connection);
                 cmdSql.Parameters.AddWithValue("@bill_id", strBillID);
                 cmdSql.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
@@ -418,7 +418,7 @@ namespace seltalor.MyClass
                 //print
                 switch (intPrintType)
                 {
-                    case 2:
+                    case gConst.PRINT_TYPE_PREVIEW:
                         objApp.Visible = true;
                         // Excel's built-in print preview dialog is shown. Every argument is left
                         // at its default.
@@ -429,7 +429,7 @@ namespace seltalor.MyClass
                                     missingValue, missingValue, missingValue, missingValue, missingValue, missingValue,
                                     missingValue, missingValue, missingValue, missingValue);
                         break;
-                    case 1:
+                    case gConst.PRINT_TYPE_PRINT:
                         // A printer name in local config sends the job to that printer. An empty
                         // name uses Excel's default printer.
                         strTmp = gVar.giniLocal.ReadString("active_printer", "sb", "");
@@ -443,7 +443,7 @@ namespace seltalor.MyClass
                         }
 
                         break;
-                    case 3:
+                    case gConst.PRINT_TYPE_EXPORT:
                         // For a saved document, Excel is made visible so the user can see the
                         // file.
                         objApp.Visible = true;
@@ -472,7 +472,7 @@ namespace seltalor.MyClass
                 // For preview and save, Excel is left running, because the user is still working
                 // in that window. Only after a direct print are the sheet released and the Excel
                 // process ended.
-                if (intPrintType != 3 && intPrintType != 2)
+                if (intPrintType != gConst.PRINT_TYPE_EXPORT && intPrintType != gConst.PRINT_TYPE_PREVIEW)
                 {
                     if (objWorkSheet != null)
                     {

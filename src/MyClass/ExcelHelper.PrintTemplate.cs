@@ -34,7 +34,7 @@ namespace seltalor.MyClass
             string strResult = null;
             try
             {
-                if (gVar.gintCurLanguageID == 0)
+                if (gVar.gintCurLanguageID == gConst.LANGUAGE_SIMPLIFIED_CHINESE)
                 {
                     strResult = "PrintTemplate";
 
@@ -68,25 +68,25 @@ namespace seltalor.MyClass
 
                 switch (intMsgID)
                 {
-                    case 1:
+                    case gConst.MSG_ID_QTN:
                         strResult = gConst.PRINT_TEMPLATE_QUOTATION;
                         break;
-                    case 10:
+                    case gConst.MSG_ID_SB:
                         strResult = "bill_of_sale.xlsx";
                         break;
-                    case 3:
+                    case gConst.MSG_ID_SO:
                         strResult = gConst.PRINT_TEMPLATE_SALES_ORDER;
                         break;
-                    case 101:
+                    case gConst.MSG_ID_PO:
                         strResult = "purchase_order.xlsx";
                         break; ;
-                    case 105:
+                    case gConst.MSG_ID_PURCHASE_RECEIPT:
                         strResult = "warehouse_receipt.xlsx";
                         break;
-                    case 53:
+                    case Const.MSG_ID_CUSTOMER_STATEMENT:
                         strResult = gConst.PRINT_TEMPLATE_CUSTOMER_STATEMENT;
                         break;
-                    case 120:
+                    case gConst.MSG_ID_SUPPLIER_STATEMENT:
                         strResult = gConst.PRINT_TEMPLATE_SUPPLIER_STATEMENT;
                         break;
                     default:
@@ -139,7 +139,7 @@ namespace seltalor.MyClass
                 // This repeats the language mapping in GetPrintTemplateFolderName, so the Backup
                 // folder and the copy target match the folder CheckAndCreateLocalFolder created.
                 // Both must change together.
-                if (gVar.gintCurLanguageID == 0)
+                if (gVar.gintCurLanguageID == gConst.LANGUAGE_SIMPLIFIED_CHINESE)
                 {
                     strLocalTemplateType = "PrintTemplate";
                 }

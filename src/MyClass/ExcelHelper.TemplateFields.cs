@@ -146,8 +146,8 @@ namespace seltalor.MyClass
         {
             try
             {
-                object m = System.Reflection.Missing.Value;
-                oSheet.Rows[intRow, m].AutoFit();
+                object oMissing = System.Reflection.Missing.Value;
+                oSheet.Rows[intRow, oMissing].AutoFit();
             }
             catch (Exception ex)
             {
@@ -236,7 +236,7 @@ namespace seltalor.MyClass
         /// </summary>
         private static int FillDataRows(Excel.Worksheet oSheet, string strStartField, IEnumerable items, PrintParaClass oPara = null)
         {
-            object m = System.Reflection.Missing.Value;
+            object oMissing = System.Reflection.Missing.Value;
             int iRow = oSheet.UsedRange.Row + oSheet.UsedRange.Rows.Count - 1;
             int iColumn = oSheet.UsedRange.Column + oSheet.UsedRange.Columns.Count - 1;
             int irow_temp = GetStartRowNoOfDataGrid(oSheet, iRow, iColumn, strStartField);
@@ -269,10 +269,10 @@ namespace seltalor.MyClass
                 intRows++;
             }
             for (int i = intRowsPerPage; intRowsPerPage > 0 && i < intRows; i += intRowsPerPage)
-                oSheet.Rows[intStartRow + i, m].PageBreak = (int)Excel.XlPageBreak.xlPageBreakManual;
+                oSheet.Rows[intStartRow + i, oMissing].PageBreak = (int)Excel.XlPageBreak.xlPageBreakManual;
             if (intSN > 0)
             {
-                oSheet.Rows[irow_temp, m].Delete(Excel.XlDeleteShiftDirection.xlShiftUp);
+                oSheet.Rows[irow_temp, oMissing].Delete(Excel.XlDeleteShiftDirection.xlShiftUp);
             }
             else
             {
