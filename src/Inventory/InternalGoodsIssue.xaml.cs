@@ -176,7 +176,7 @@ namespace seltalor.Inventory
                 {
                     GoodsFolder.SelectBatchNoWindow selectBatchNoWindow = new GoodsFolder.SelectBatchNoWindow();
                     selectBatchNoWindow.Owner = (MainWindow)Window.GetWindow(this);
-                    selectBatchNoWindow.ReceiveData(this, 356, intIndex, mcolGoodsChose[intIndex]);
+                    selectBatchNoWindow.ReceiveData(this, gConst.MSG_ID_INVENTORY_GOODS_ISSUE, intIndex, mcolGoodsChose[intIndex]);
                     selectBatchNoWindow.ShowDialog();
                 }
             }
@@ -192,7 +192,7 @@ namespace seltalor.Inventory
             {
                 // Columns 15 to 19 are the five UDF columns, in order. They match INDEX_UDF1 and
                 // the column order in the XAML.
-                int intColIndexOfGrd = 15;
+                int intColIndexOfGrd = INDEX_UDF1;
                 if (gVar.SysPara.EnabledGoodsUDF1)
                 {
                     grd.Columns[intColIndexOfGrd].Visibility = Visibility.Visible;
@@ -257,7 +257,7 @@ namespace seltalor.Inventory
         {
             // Add or edit rights are granted by any one of the add, edit or admin flags. Mode 3 is
             // always read-only.
-            if ((gVar.gUser.ItemRqAdd == 1 || gVar.gUser.ItemRqEdit == 1 || gVar.gUser.IsAdmin == 1) && intOPType != 3)
+            if ((gVar.gUser.ItemRqAdd == 1 || gVar.gUser.ItemRqEdit == 1 || gVar.gUser.IsAdmin == 1) && intOPType != gConst.OP_TYPE_VIEW)
             {
                 return true;
             }
@@ -280,7 +280,7 @@ namespace seltalor.Inventory
                 if (blnCanAddEdit)
                 {
                     btnSave.Visibility = Visibility.Visible;
-                    if (intOPType == 1)
+                    if (intOPType == gConst.OP_TYPE_ADD)
                     {
                         btnSaveAndNew.Visibility = Visibility.Visible;
                     }
@@ -323,7 +323,7 @@ namespace seltalor.Inventory
                 }
 
                 SetVisibleInventory();
-                if ((gVar.gUser.ItemRqAdd == 1 || gVar.gUser.IsAdmin == 1) && intOPType != 3)
+                if ((gVar.gUser.ItemRqAdd == 1 || gVar.gUser.IsAdmin == 1) && intOPType != gConst.OP_TYPE_VIEW)
                 {
                     btnNew.Visibility = Visibility.Visible;
                 }
@@ -357,9 +357,9 @@ namespace seltalor.Inventory
                     txtKeywords.Visibility = Visibility.Hidden;
                 }
 
-                sysFun.SetVisibleGridForItemBase(grd, 20, -1, 4, 5);
+                sysFun.SetVisibleGridForItemBase(grd, INDEX_BARCODE, -1, INDEX_MODEL, INDEX_SPEC);
                 chkShowCost.IsChecked = false;
-                if (gVar.gUser.CanViewCost() && int.Parse(sysFun.ReadIniByMsgIDAndUser(356, "SHOW_COST", "0")) == 1)
+                if (gVar.gUser.CanViewCost() && int.Parse(sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, "SHOW_COST", "0")) == 1)
                 {
                     chkShowCost.IsChecked = true;
                 }
@@ -382,16 +382,16 @@ namespace seltalor.Inventory
         {
             // Columns 7 and 8 are unit cost and amount. They stay hidden unless the user may view
             // cost and "show cost" is checked.
-            grd.Columns[7].Visibility = Visibility.Collapsed;
-            grd.Columns[8].Visibility = Visibility.Collapsed;
+            grd.Columns[INDEX_UNIT_COST].Visibility = Visibility.Collapsed;
+            grd.Columns[INDEX_AMOUNT].Visibility = Visibility.Collapsed;
             spTotalAmount.Visibility = Visibility.Collapsed;
             if (gVar.gUser.ViewCost == 1 || gVar.gUser.IsAdmin == 1)
             {
                 if (chkShowCost.IsChecked == true)
                 {
                     chkShowCost.Visibility = Visibility.Visible;
-                    grd.Columns[7].Visibility = Visibility.Visible;
-                    grd.Columns[8].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_UNIT_COST].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_AMOUNT].Visibility = Visibility.Visible;
                     spTotalAmount.Visibility = Visibility.Visible;
                 }
             }
@@ -414,7 +414,7 @@ namespace seltalor.Inventory
 
                 MySqlCommand mySqlCommand = new MySqlCommand("select *,date(voucher_date) as voucher_date_short from internal_stockout " + " where row_id=@row_id", MysqlClass.Connection)
                 {
-                    CommandTimeout = 100
+                    CommandTimeout = gConst.TIMEOUT_CMD
                 };
                 mySqlCommand.Parameters.AddWithValue("@row_id", strID);
                 mySqlDataReader = mySqlCommand.ExecuteReader();
@@ -531,13 +531,13 @@ namespace seltalor.Inventory
                     intRow = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
                     // In edit mode a saved row replaced from the popup is remembered like a
                     // removed row, so SaveStockDetail deletes its stock_io row.
-                    if (intRow >= 0 && mintOPType == 2 && mcolGoodsChose[intRow].GoodsID != null)
+                    if (intRow >= 0 && mintOPType == gConst.OP_TYPE_EDIT && mcolGoodsChose[intRow].GoodsID != null)
                     {
                         mcolGoodsRemove.Add(mcolGoodsChose[intRow]);
                     }
                 }
 
-                blnAdded = sysFun.AddItemToListFromDB(356, mcolGoodsChose, strGoodsID, ref mintSN, null, gVar.PrimaryCurrency, grd, null, chkShowInventory.IsChecked == true, false, blnIsFromPopup, intRow, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1);
+                blnAdded = sysFun.AddItemToListFromDB(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, mcolGoodsChose, strGoodsID, ref mintSN, null, gVar.PrimaryCurrency, grd, null, chkShowInventory.IsChecked == true, false, blnIsFromPopup, intRow, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1);
                 txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
                 sysFun.UpdateAllRowNo(mcolGoodsChose);
                 UpdateTotalQty();
@@ -567,7 +567,7 @@ namespace seltalor.Inventory
                 // Add mode uses the date alone, while edit mode includes the chosen time. The cost
                 // is averaged as of that moment.
                 DateTime dtVoucherDate = dateVoucher.SelectedDate.Value;
-                strDate = ((mintOPType != 1) ? sysFun.AddSpecifyTimeToDate(dtVoucherDate, cboHour, cboMinute, cboSecond) : gFun.FormatDateTime(dtVoucherDate));
+                strDate = ((mintOPType != gConst.OP_TYPE_ADD) ? sysFun.AddSpecifyTimeToDate(dtVoucherDate, cboHour, cboMinute, cboSecond) : gFun.FormatDateTime(dtVoucherDate));
                 // A null RowIDOfSODetail is passed to the cost lookup as -1.
                 int intDetailIDFromPurchase = ((oGoods.RowIDOfSODetail == null) ? (-1) : int.Parse(oGoods.RowIDOfSODetail));
                 result = CostClass.GetAvgUnitCost(oGoods.GoodsID, strDate, intDetailIDFromPurchase, oGoods.UsingSmallUnit, oGoods.UnitConversionRate).ToString();
@@ -671,9 +671,9 @@ namespace seltalor.Inventory
                 chkSynBatchNo.Visibility = Visibility.Collapsed;
                 // Columns 11 to 13 are batch number, expiration date and batch inventory. They are
                 // shown only when batch numbers are enabled and at least one row uses them.
-                grd.Columns[11].Visibility = Visibility.Collapsed;
-                grd.Columns[12].Visibility = Visibility.Collapsed;
-                grd.Columns[13].Visibility = Visibility.Collapsed;
+                grd.Columns[INDEX_BATCH_NO].Visibility = Visibility.Collapsed;
+                grd.Columns[INDEX_EXPIRATION_DATE].Visibility = Visibility.Collapsed;
+                grd.Columns[INDEX_BATCH_NO_INVENTORY].Visibility = Visibility.Collapsed;
                 if (!gVar.SysPara.EnabledBatchNo)
                 {
                     return;
@@ -691,15 +691,15 @@ namespace seltalor.Inventory
                 if (blnHasBatchNo)
                 {
                     chkSynBatchNo.Visibility = Visibility.Visible;
-                    grd.Columns[11].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_BATCH_NO].Visibility = Visibility.Visible;
                     if (gVar.SysPara.EnabledExpirationDate)
                     {
-                        grd.Columns[12].Visibility = Visibility.Visible;
+                        grd.Columns[INDEX_EXPIRATION_DATE].Visibility = Visibility.Visible;
                     }
 
                     if (chkShowInventory.IsChecked == true)
                     {
-                        grd.Columns[13].Visibility = Visibility.Visible;
+                        grd.Columns[INDEX_BATCH_NO_INVENTORY].Visibility = Visibility.Visible;
                     }
                 }
             }
@@ -721,7 +721,7 @@ namespace seltalor.Inventory
                 mcolGoodsChose.Clear();
                 if (blnAddEmptyRow)
                 {
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows);
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows);
                 }
 
                 txtTotalQty.Text = "0";
@@ -786,12 +786,12 @@ namespace seltalor.Inventory
                 }
 
                 strWarehouseID = ((WarehouseClass)(sender as ComboBox).SelectedItem).WarehouseID;
-                int intDefaultWarehouseID = sysFun.GetDefaultWarehouseID(356, mcolGoodsChose);
+                int intDefaultWarehouseID = sysFun.GetDefaultWarehouseID(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, mcolGoodsChose);
                 // A manual choice of a different warehouse is saved as the per-user default for
                 // the next rows.
                 if (int.Parse(strWarehouseID) != intDefaultWarehouseID)
                 {
-                    sysFun.WriteIniByMsgIDAndUser(356, "DEF_WAREHOUSE_ID", strWarehouseID);
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, "DEF_WAREHOUSE_ID", strWarehouseID);
                 }
 
                 if ((sender as ComboBox).Tag == null)
@@ -863,7 +863,7 @@ namespace seltalor.Inventory
                 {
                     Owner = (MainWindow)Window.GetWindow(this)
                 };
-                selectGoodsWindow.ReceiveData(this, 356, intTotalGoodsSelected, strKeywords, strWarehouseID);
+                selectGoodsWindow.ReceiveData(this, gConst.MSG_ID_INVENTORY_GOODS_ISSUE, intTotalGoodsSelected, strKeywords, strWarehouseID);
                 selectGoodsWindow.ShowDialog();
                 // AddToCart sets this flag while the dialog adds goods, so the totals are
                 // refreshed once after the dialog closes.
@@ -1064,7 +1064,7 @@ namespace seltalor.Inventory
                     {
                         // In edit mode, removed saved rows are remembered so SaveStockDetail can
                         // delete their stock_io rows and the cost flags can be updated.
-                        if (mintOPType == 2 && mcolGoodsChose[i].GoodsID != null)
+                        if (mintOPType == gConst.OP_TYPE_EDIT && mcolGoodsChose[i].GoodsID != null)
                         {
                             mcolGoodsRemove.Add(mcolGoodsChose[i]);
                         }
@@ -1074,7 +1074,7 @@ namespace seltalor.Inventory
                         // when the last row goes.
                         if (mcolGoodsChose.Count == 0)
                         {
-                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows);
+                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows);
                         }
 
                         sysFun.UpdateAllRowNo(mcolGoodsChose);
@@ -1115,16 +1115,16 @@ namespace seltalor.Inventory
             {
                 switch (intOPType)
                 {
-                    case 1:
+                    case gConst.OP_TYPE_ADD:
                         spVoucherNo.Visibility = Visibility.Collapsed;
                         break;
-                    case 2:
-                    case 3:
+                    case gConst.OP_TYPE_EDIT:
+                    case gConst.OP_TYPE_VIEW:
                         spVoucherNo.Visibility = Visibility.Visible;
                         break;
                 }
 
-                if (intOPType == 1)
+                if (intOPType == gConst.OP_TYPE_ADD)
                 {
                     spTime.Visibility = Visibility.Collapsed;
                 }
@@ -1151,21 +1151,21 @@ namespace seltalor.Inventory
                 mstrID = strID;
                 mintOPType = intOPType;
                 sysFun.SetSaveButtonContent(btnSaveAndNew, intOPType);
-                EmployeeClass.cboLoadEmployee(cboHandledBy, 356, "EMPLOYEE", intOPType == 1, true, false, false, false, false, false);
-                if (mintOPType == 1)
+                EmployeeClass.cboLoadEmployee(cboHandledBy, gConst.MSG_ID_INVENTORY_GOODS_ISSUE, "EMPLOYEE", intOPType == gConst.OP_TYPE_ADD, true, false, false, false, false, false);
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
                     chkShowInventory.IsChecked = true;
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows);
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows);
                 }
-                else if (mintOPType == 2 || mintOPType == 3)
+                else if (mintOPType == gConst.OP_TYPE_EDIT || mintOPType == gConst.OP_TYPE_VIEW)
                 {
                     mstrID = strID;
                     chkShowInventory.IsChecked = false;
                     LoadBaseInfo(mstrID, blnNeedCloseCnn: false);
-                    sysFun.LoadDocDetailsFromDB(356, mintOPType, ref mintSN, strID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
+                    sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, mintOPType, ref mintSN, strID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
                     UpdateTotalQty();
-                    if (mintOPType == 2)
+                    if (mintOPType == gConst.OP_TYPE_EDIT)
                     {
                         // The fingerprint is taken after the details are loaded and the totals
                         // updated, so an untouched voucher compares equal on save.
@@ -1200,7 +1200,7 @@ namespace seltalor.Inventory
             List<MySqlParameter> lstParameters = new List<MySqlParameter>();
             try
             {
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     strSQL = "insert into internal_stockout" + "(owner_id,voucher_no,voucher_date,description,total_qty,total_amount,handled_by,created_by)" + "value(" + gVar.gstrOwnerID + ",@voucher_no,@voucher_date,@description," + gFun.StandardSQLNumber(txtTotalQty.Text) + "," + gFun.StandardSQLNumber(txtTotalAmount.Text) + "," + strHandledBy + "," + gVar.gUser.UserID + ")";
                     lstParameters.Add(new MySqlParameter("@voucher_no", strVoucherNo));
@@ -1254,8 +1254,8 @@ namespace seltalor.Inventory
             List<MySqlParameter> lstUpdateParams = new List<MySqlParameter>();
             try
             {
-                int intColIndexOfGrd = 15;
-                if (mintOPType == 2)
+                int intIOType = gConst.DOC_TYPE_IGI;
+                if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     strDetailIDBeRemoved = "";
                     i = 0;
@@ -1291,11 +1291,11 @@ namespace seltalor.Inventory
                 {
                     if (mcolGoodsChose[i].GoodsID != null)
                     {
-                        if (mintOPType == 1)
+                        if (mintOPType == gConst.OP_TYPE_ADD)
                         {
                             blnNeedSave = true;
                         }
-                        else if (mintOPType == 2)
+                        else if (mintOPType == gConst.OP_TYPE_EDIT)
                         {
                             // In edit mode, only rows flagged IsNewAdded are inserted. Every other
                             // row is updated in place by its DetailID.
@@ -1381,11 +1381,9 @@ namespace seltalor.Inventory
                                 strInsertValues += ",";
                             }
 
-                            // The literal 15 passed as intColIndexOfGrd is written as
-                            // voucher_type_id. It matches the 15 given to GetNewDocNo and
-                            // UpdateFlagWhenSave in Save. Despite its name, it is not a grid
-                            // column index.
-                            strInsertValues = strInsertValues + "(" + gVar.gstrOwnerID + "," + intColIndexOfGrd + "," + strDocID + ",@voucher_date," + mcolGoodsChose[i].WarehouseID + "," + mcolGoodsChose[i].GoodsID + "," + mcolGoodsChose[i].UnitID + "," + strQTY + "," + strQtyS + "," + strIsSU + ",@remark" + i + "," + strBatchID + "," + strAvgUnitCostSU + "," + strUnitPrice + "," + strUnitPrice + "," + strUnitPrice + "," + strUnitPrice + "," + strAmount + "," + strAmount + "," + gVar.PrimaryCurrency.CurrencyID + "," + mcolGoodsChose[i].RowNo + ")";
+                            // intIOType is written as voucher_type_id. It matches the type
+                            // given to GetNewDocNo and UpdateFlagWhenSave in Save.
+                            strInsertValues = strInsertValues + "(" + gVar.gstrOwnerID + "," + intIOType + "," + strDocID + ",@voucher_date," + mcolGoodsChose[i].WarehouseID + "," + mcolGoodsChose[i].GoodsID + "," + mcolGoodsChose[i].UnitID + "," + strQTY + "," + strQtyS + "," + strIsSU + ",@remark" + i + "," + strBatchID + "," + strAvgUnitCostSU + "," + strUnitPrice + "," + strUnitPrice + "," + strUnitPrice + "," + strUnitPrice + "," + strAmount + "," + strAmount + "," + gVar.PrimaryCurrency.CurrencyID + "," + mcolGoodsChose[i].RowNo + ")";
                             // Each remark gets its own parameter name, suffixed with the row
                             // index. This lets several rows share one multi-row INSERT without
                             // parameter names colliding.
@@ -1622,9 +1620,9 @@ namespace seltalor.Inventory
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnPrint.IsEnabled = false;
                 btnPreview.IsEnabled = true;
-                if (intPrintType == 1)
+                if (intPrintType == gConst.PRINT_TYPE_PRINT)
                 {
-                    string strActivePrinter = gVar.giniLocal.ReadString("active_printer", "356", "");
+                    string strActivePrinter = gVar.giniLocal.ReadString("active_printer", gConst.MSG_ID_INVENTORY_GOODS_ISSUE.ToString(), "");
                     if (strActivePrinter.Length <= 0)
                     {
                         blnOpenPrinterSettings = true;
@@ -1645,7 +1643,7 @@ namespace seltalor.Inventory
                 sysFun.RemoveEmptyRows(mcolGoodsChose);
                 switch (mintOPType)
                 {
-                    case 1:
+                    case gConst.OP_TYPE_ADD:
                         if (gVar.gUser.ItemRqAdd != 1 && gVar.gUser.IsAdmin != 1)
                         {
                             return;
@@ -1668,7 +1666,7 @@ namespace seltalor.Inventory
                         // After printing (type 1) a new voucher, the form is cleared for the next
                         // entry in the finally block. Preview and export instead switch the tab
                         // into edit mode on the saved voucher.
-                        if (intPrintType != 1)
+                        if (intPrintType != gConst.PRINT_TYPE_PRINT)
                         {
                             ChangeFromAddToEdit();
                             strVoucherNo = txtVoucherNo.Text;
@@ -1679,7 +1677,7 @@ namespace seltalor.Inventory
                         }
 
                         break;
-                    case 2:
+                    case gConst.OP_TYPE_EDIT:
                         if (gVar.gUser.ItemRqEdit == 1 || gVar.gUser.IsAdmin == 1)
                         {
                             if (NeedSave())
@@ -1710,11 +1708,11 @@ namespace seltalor.Inventory
 
                 if (blnPrintOriginal)
                 {
-                    ExcelHelper.PrintDoc(356, mcolGoodsOriginal, mstrID, intPrintType, null, strVoucherNo, isZebraPrinter: false, "[goods_name]");
+                    ExcelHelper.PrintDoc(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, mcolGoodsOriginal, mstrID, intPrintType, null, strVoucherNo, isZebraPrinter: false, "[goods_name]");
                 }
                 else
                 {
-                    ExcelHelper.PrintDoc(356, mcolGoodsChose, mstrID, intPrintType, null, strVoucherNo, isZebraPrinter: false, "[goods_name]");
+                    ExcelHelper.PrintDoc(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, mcolGoodsChose, mstrID, intPrintType, null, strVoucherNo, isZebraPrinter: false, "[goods_name]");
                 }
             }
             catch (Exception ex)
@@ -1744,7 +1742,7 @@ namespace seltalor.Inventory
 
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, 2);
+            HandlePrint(sender, e, gConst.PRINT_TYPE_PREVIEW);
         }
 
         private void textBoxAllow2DP_PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -1779,9 +1777,9 @@ namespace seltalor.Inventory
             {
                 MainWindow oMainWindow = (MainWindow)Window.GetWindow(this);
                 string strText = gFun.ReadTextFromLanguage("10507");
-                oMainWindow.TabIsOpened(356).Header = strText;
+                oMainWindow.TabIsOpened(gConst.MSG_ID_INVENTORY_GOODS_ISSUE).Header = strText;
                 // Reloads the control in edit mode for the voucher that was just saved.
-                ReceiveData(2, mstrID);
+                ReceiveData(gConst.OP_TYPE_EDIT, mstrID);
             }
             catch (Exception ex)
             {
@@ -1793,7 +1791,7 @@ namespace seltalor.Inventory
         {
             try
             {
-                HandlePrint(sender, e, 1);
+                HandlePrint(sender, e, gConst.PRINT_TYPE_PRINT);
             }
             catch (Exception ex)
             {
@@ -1809,14 +1807,14 @@ namespace seltalor.Inventory
 
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
-            ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 357);
+            ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_INVENTORY_GOODS_ISSUE_LIST);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
         {
             Settings.PrinterSetupWindow printerSetupWindow = new Settings.PrinterSetupWindow();
             printerSetupWindow.Owner = (MainWindow)Window.GetWindow(this);
-            printerSetupWindow.ReceiverData(356);
+            printerSetupWindow.ReceiverData(gConst.MSG_ID_INVENTORY_GOODS_ISSUE);
             printerSetupWindow.ShowDialog();
         }
 
@@ -1839,7 +1837,7 @@ namespace seltalor.Inventory
 
         private void btnSelectBatchNo_Click(object sender, RoutedEventArgs e)
         {
-            sysFun.HandelOnSelectBatchNo(356, this, sender, mcolGoodsChose);
+            sysFun.HandelOnSelectBatchNo(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, this, sender, mcolGoodsChose);
         }
 
         private void cboWarehouseGrd_GotFocus(object sender, RoutedEventArgs e)
@@ -1974,16 +1972,16 @@ namespace seltalor.Inventory
             {
                 if (IsVisibleOfInventory())
                 {
-                    grd.Columns[10].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_INVENTORY].Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    grd.Columns[10].Visibility = Visibility.Collapsed;
+                    grd.Columns[INDEX_INVENTORY].Visibility = Visibility.Collapsed;
                 }
 
                 // Only edit mode lets the user toggle inventory display. Add mode always shows it,
                 // and view mode never does.
-                if (mintOPType == 2)
+                if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     chkShowInventory.Visibility = Visibility.Visible;
                 }
@@ -2003,11 +2001,11 @@ namespace seltalor.Inventory
             bool result = false;
             try
             {
-                if (mintOPType == 3)
+                if (mintOPType == gConst.OP_TYPE_VIEW)
                 {
                     result = false;
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     if (chkShowInventory.IsChecked == true)
                     {
@@ -2104,7 +2102,7 @@ namespace seltalor.Inventory
                 if (mcolGoodsChose.Count > 0)
                 {
                     BeginThreadDelegateReadCost(blnReread: true);
-                    sysFun.WriteIniByMsgIDAndUser(356, "SHOW_COST", "1");
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, "SHOW_COST", "1");
                 }
             }
             catch (Exception ex)
@@ -2121,7 +2119,7 @@ namespace seltalor.Inventory
         {
             // Cost depends on the voucher date only in add mode here, so changing the date
             // re-reads every row's cost.
-            if (chkShowCost.IsChecked == true && mintOPType == 1 && mcolGoodsChose.Count > 0)
+            if (chkShowCost.IsChecked == true && mintOPType == gConst.OP_TYPE_ADD && mcolGoodsChose.Count > 0)
             {
                 BeginThreadDelegateReadCost(blnReread: true);
             }
@@ -2129,7 +2127,7 @@ namespace seltalor.Inventory
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, 3);
+            HandlePrint(sender, e, gConst.PRINT_TYPE_EXPORT);
         }
 
         private void uc_Unloaded(object sender, RoutedEventArgs e)
@@ -2146,7 +2144,7 @@ namespace seltalor.Inventory
         {
             EndThreadReadCost();
             SetVisibleForCost();
-            sysFun.WriteIniByMsgIDAndUser(356, "SHOW_COST", "0");
+            sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, "SHOW_COST", "0");
         }
 
         private bool Save(object sender, RoutedEventArgs e, bool blnShowMsgOfSuccess = true, bool blnSetCursorToBeNull = true, bool blnIsClickedSaveAndNewButton = false, bool blnIsClickedSaveButton = false)
@@ -2188,7 +2186,7 @@ namespace seltalor.Inventory
                 }
 
                 DateTime dtVoucherDate = gFun.StrToDate(dateVoucher.SelectedDate.Value.ToShortDateString());
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     // The restricted-quantity check only applies to new vouchers. Edits skip it.
                     if (sysFun.IsOverRestrictedQtyOfVoucher("internal_stockout", dateVoucher.SelectedDate.Value, true))
@@ -2221,9 +2219,9 @@ namespace seltalor.Inventory
                 // blnTransactionInit records that a transaction exists, so the finally block only
                 // commits or rolls back when BeginTransaction actually ran.
                 blnTransactionInit = true;
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
-                    strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, 15, false);
+                    strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, gConst.DOC_TYPE_IGI, false);
                     if (strVoucherNo == null || strVoucherNo.Length <= 0)
                     {
                         return false;
@@ -2235,7 +2233,7 @@ namespace seltalor.Inventory
                     return false;
                 }
 
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     // The new row_id is looked up by the freshly generated voucher number, newest
                     // first. The stock_io rows then reference it as voucher_id.
@@ -2258,7 +2256,7 @@ namespace seltalor.Inventory
                     return false;
                 }
 
-                if (!CostClass.UpdateFlagWhenSave(mySqlTransaction, 15, strLastID, strVoucherDate, mstrOldDateTime, mintOPType, mcolGoodsChose, mcolGoodsRemove, mcolGoodsOriginal))
+                if (!CostClass.UpdateFlagWhenSave(mySqlTransaction, gConst.DOC_TYPE_IGI, strLastID, strVoucherDate, mstrOldDateTime, mintOPType, mcolGoodsChose, mcolGoodsRemove, mcolGoodsOriginal))
                 {
                     return false;
                 }
@@ -2289,11 +2287,11 @@ namespace seltalor.Inventory
                         gVar.NeedRefresh_BatchNoList = true;
                         // The first row's warehouse is remembered as the default for next time.
                         // RemoveEmptyRows and the count check above guarantee that row 0 exists.
-                        sysFun.WriteIniByMsgIDAndUser(356, "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
+                        sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
                         result = true;
                         switch (mintOPType)
                         {
-                            case 1:
+                            case gConst.OP_TYPE_ADD:
                                 if (blnIsClickedSaveAndNewButton)
                                 {
                                     ClearData();
@@ -2305,7 +2303,7 @@ namespace seltalor.Inventory
                                 }
 
                                 break;
-                            case 2:
+                            case gConst.OP_TYPE_EDIT:
                                 {
                                     mcolGoodsRemove.Clear();
                                     // Rows inserted during this edit have no detail row ID yet.
@@ -2313,7 +2311,7 @@ namespace seltalor.Inventory
                                     // IDs so a later save updates them instead of inserting again.
                                     if (SalesClass.ExistNullRowIDOfDocDetail(mcolGoodsChose))
                                     {
-                                        sysFun.LoadDocDetailsFromDB(356, mintOPType, ref mintSN, mstrID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
+                                        sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_INVENTORY_GOODS_ISSUE, mintOPType, ref mintSN, mstrID, gVar.PrimaryCurrency, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
                                     }
 
                                     if (chkShowInventory.IsChecked == true)
@@ -2350,7 +2348,7 @@ namespace seltalor.Inventory
 
         private void imgAdd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), ref mintSN, 3, "txtQty", txtTotalRows, "1");
+            sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), ref mintSN, gConst.DOC_CATEGORY_INVENTORY, "txtQty", txtTotalRows, "1");
         }
 
         private void txtGoodsName_TextChanged(object sender, TextChangedEventArgs e)
@@ -2477,7 +2475,7 @@ namespace seltalor.Inventory
                         // mintSN is read before AddEmptyGoodsItem increments it, so the index here
                         // points at the row that was just filled.
                         indexOfmcolGoods = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSN.ToString());
-                        sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows);
+                        sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows);
                         sysFun.FocusTextBoxOnGrid(grd, indexOfmcolGoods, "txtQty");
                     }
                     else
@@ -2526,12 +2524,12 @@ namespace seltalor.Inventory
 
         private void imgPrevPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(2, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
+            GridClass.ListViewPaging(gConst.PREV_PAGE, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
         }
 
         private void imgNextPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(3, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
+            GridClass.ListViewPaging(gConst.NEXT_PAGE, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
         }
 
         private void grd_PreviewKeyDown(object sender, KeyEventArgs e)
