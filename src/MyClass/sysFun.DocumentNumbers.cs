@@ -380,12 +380,12 @@ namespace seltalor.MyClass
         /// </summary>
         public static string GetNewDocNo(string strOwnerID,int intUserID,DateTime DateDocument,int intVoucherType, Boolean blnIsReturn=false)
         {
-            string strNewDocNo = null,strTemp=null, strStartLetterFieldName= null;
+            string strNewDocNo = null,strStartLetter=null, strStartLetterFieldName= null;
             string strYear = null, strMonth = null, strDate = null, strMaxNo = null;
             string strSeparatorSign = null;
            
             int intNumberOfDigitsForYear = 1 ,intNumberOfDigitsForMinSN=4;
-            int intTemp = 0;
+            int intIncludeMonthAndDay = 0;
 
             int intMaxNoForRandTime = 0;
 
@@ -405,11 +405,11 @@ namespace seltalor.MyClass
                     MessageBox.Show(gFun.ReadTextFromLanguage("11332"));//11332=单据号前缀定义错误!请先定义各单据号前缀再尝试新增单据.
                     return "";
                 }
-                strTemp = gVar.dtblVoucherNoStartLetter.Rows[0][strStartLetterFieldName].ToString();
+                strStartLetter = gVar.dtblVoucherNoStartLetter.Rows[0][strStartLetterFieldName].ToString();
                 // Any value other than 4 gives a two-digit year, so 1, 2 or 3 all produce the same
                 // result.
                 intNumberOfDigitsForYear = int.Parse(gVar.dtblVoucherNoStartLetter.Rows[0]["number_of_digits_for_the_year"].ToString());
-                intTemp = int.Parse(gVar.dtblVoucherNoStartLetter.Rows[0]["include_month_and_day"].ToString());
+                intIncludeMonthAndDay = int.Parse(gVar.dtblVoucherNoStartLetter.Rows[0]["include_month_and_day"].ToString());
                 int intIncludeSeparatorSign = int.Parse(gVar.dtblVoucherNoStartLetter.Rows[0]["include_separator_sign"].ToString());
                 strSeparatorSign = gVar.dtblVoucherNoStartLetter.Rows[0]["separator_sign"].ToString();
                 intNumberOfDigitsForMinSN = int.Parse(gVar.dtblVoucherNoStartLetter.Rows[0]["min_num_of_digits_for_sn"].ToString());
@@ -430,7 +430,7 @@ namespace seltalor.MyClass
                 }
                 intMaxNoForRandTime = int.Parse(strMaxNo);
 
-                strNewDocNo = strTemp;
+                strNewDocNo = strStartLetter;
                 if (intNumberOfDigitsForYear != 4)
                 {
                     // strYear is always four digits from the D4 format above, so Substring(2, 2)
@@ -439,7 +439,7 @@ namespace seltalor.MyClass
                 }
                 strNewDocNo = strNewDocNo + strYear;
 
-                if (intTemp == 1)
+                if (intIncludeMonthAndDay == 1)
                 { 
                     strNewDocNo = strNewDocNo + String.Format("{0:D2}", DateDocument.Month);//取2位月份
                     strNewDocNo = strNewDocNo + String.Format("{0:D2}", DateDocument.Day);//取2位日期
@@ -451,7 +451,7 @@ namespace seltalor.MyClass
                     strNewDocNo = strNewDocNo + strSeparatorSign;
                 }
                 //根据intNumberOfDigitsForMinSN 补齐单号(左边是字母+右边是数字)
-                int num = (int)Math.Pow(10, intNumberOfDigitsForMinSN) - 1;
+                int intMaxNoWithMinDigits = (int)Math.Pow(10, intNumberOfDigitsForMinSN) - 1;
                 string formatString = "";
                 // Builds a custom numeric format of N zeros, e.g. "0000" for 4, so 7 formats as
                 // "0007".
@@ -460,7 +460,7 @@ namespace seltalor.MyClass
                     formatString += "0";
                 }
                 string strContactNoWith0 = null;
-                if (intMaxNoForRandTime < num)
+                if (intMaxNoForRandTime < intMaxNoWithMinDigits)
                 {
                     strContactNoWith0 = intMaxNoForRandTime.ToString(formatString); //得到 000001
                 }
@@ -824,18 +824,18 @@ namespace seltalor.MyClass
             Decimal decVal = 100;
             try
             {
-                double strDeviceHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
-                if (strDeviceHeight >= 1080)
+                double dblDeviceHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
+                if (dblDeviceHeight >= 1080)
                 {
                     decVal= 100;
                 }
-                else if (strDeviceHeight >= 900)
+                else if (dblDeviceHeight >= 900)
                 {
-                    decVal = gFun.MyRound((decimal)(strDeviceHeight * 0.07), 0);
+                    decVal = gFun.MyRound((decimal)(dblDeviceHeight * 0.07), 0);
                 }
                 else
                 {
-                    decVal = gFun.MyRound((decimal)(strDeviceHeight * 0.05), 0);
+                    decVal = gFun.MyRound((decimal)(dblDeviceHeight * 0.05), 0);
                 }              
             }
             catch (Exception ex)

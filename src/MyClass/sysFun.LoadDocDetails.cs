@@ -329,16 +329,16 @@ namespace seltalor.MyClass
                             // a return the quantity is always forced negative whatever its stored
                             // sign; otherwise the stored sign is flipped, e.g. a stored -3 shows
                             // as 3.
-                            var num = gFun.MyRound(decimal.Parse(dr["qty"].ToString()), gVar.SysPara.QtyDP);
+                            var decQty = gFun.MyRound(decimal.Parse(dr["qty"].ToString()), gVar.SysPara.QtyDP);
                             if (blnIsReturn)
                             {
-                                num = -Math.Abs(num);
+                                decQty = -Math.Abs(decQty);
                             }
                             else
                             {
-                                num = -num;//Negative the value
+                                decQty = -decQty;//Negative the value
                             }
-                            strReadyFillData = gFun.Thousands(num, gVar.SysPara.QtyDP);
+                            strReadyFillData = gFun.Thousands(decQty, gVar.SysPara.QtyDP);
 
                             oGoodsClass.WarehouseID = dr["warehouse_id"].ToString();
                             oGoodsClass.SOID = dr["soid"].ToString();
@@ -620,8 +620,7 @@ namespace seltalor.MyClass
                 DataContractSerializer bf = new DataContractSerializer(typeof(ObservableCollection<GoodsChoseClass>));
                 bf.WriteObject(ms, mcolGoodsChose);
                 ms.Position = 0;
-                object item = (object)bf.ReadObject(ms);
-                return (ObservableCollection<GoodsChoseClass>)item;
+                return (ObservableCollection<GoodsChoseClass>)bf.ReadObject(ms);
             }
             catch (Exception ex)
             {

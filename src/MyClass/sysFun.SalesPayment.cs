@@ -342,13 +342,13 @@ namespace seltalor.MyClass
         // 看看是否允许超库存的情况下继续操作...
         public static Boolean CanContinueIfExceedInventory(ObservableCollection<GoodsChoseClass> mcolGoodsChose, Boolean blnShowMsg=true)
         {
-            Boolean r = true;
+            Boolean blnRetVal = true;
 
             try
             {
                 if (gVar.SysPara.AllowNegativeInventory)
                 {
-                    r = true;
+                    blnRetVal = true;
                 }
                 else
                 {
@@ -365,7 +365,7 @@ namespace seltalor.MyClass
                             {
                                 MessageBox.Show(gFun.ReadTextFromLanguage("30245") + "\n" + gFun.ReadTextFromLanguage("30089") + mcolGoodsChoseTemp[i].RowNo + "\n" + gFun.ReadTextFromLanguage("30213") + mcolGoodsChoseTemp[i].GoodsCode);
                             }
-                            r = false;
+                            blnRetVal = false;
                             break;
                         }
                     }
@@ -375,7 +375,7 @@ namespace seltalor.MyClass
             {
                 MessageBox.Show(err.Message);
             }
-            return r;
+            return blnRetVal;
         }
 
         // 加载单据类型
@@ -791,31 +791,31 @@ namespace seltalor.MyClass
         // 优先从用户个人配置文件中找...
         public static string GetDefaultSalesTaxRate()
         {
-            string r="0";
+            string strRetVal="0";
             try
             {
                 // 优先从ini文件中读取...
                 if (gVar.SysPara.CanModifySalesTaxRate)
                 {
-                    r = ReadIniByMsgIDAndUser(8, "TAX_RATE_SALES", "0").ToString();
-                    if (!gFun.IsDecimal(r))
+                    strRetVal = ReadIniByMsgIDAndUser(gConst.MSG_ID_SALE, "TAX_RATE_SALES", "0").ToString();
+                    if (!gFun.IsDecimal(strRetVal))
                     {
-                        r = "0";
+                        strRetVal = "0";
                     }
                     // 如果是0，则要变成系统默认值
-                    if (decimal.Parse(r) == 0)
+                    if (decimal.Parse(strRetVal) == 0)
                     {
-                        r = gVar.SysPara.SalesTaxRate;
+                        strRetVal = gVar.SysPara.SalesTaxRate;
                     }
                 }
                 else
                 {
-                    r = gVar.SysPara.SalesTaxRate;
+                    strRetVal = gVar.SysPara.SalesTaxRate;
                 }
 
-                if (r != null && gFun.IsDecimal(r))
+                if (strRetVal != null && gFun.IsDecimal(strRetVal))
                 {
-                    r = gFun.Thousands(decimal.Parse(r), gVar.SysPara.TaxRateDP);
+                    strRetVal = gFun.Thousands(decimal.Parse(strRetVal), gVar.SysPara.TaxRateDP);
                 }
                     
             }
@@ -823,7 +823,7 @@ namespace seltalor.MyClass
             {
                 MessageBox.Show(err.Message);
             }
-            return r;
+            return strRetVal;
         }
 
         // 从配置文件中读出各种动作的课批量输入方式

@@ -22,7 +22,7 @@ namespace seltalor.MyClass
         {
             MySqlDataReader reader = null;
             int i;
-            string text2 = null;
+            string strPriceLevelName = null;
             try
             {
                 // This result gates multi-currency purchasing and sales, and batch numbers with
@@ -666,7 +666,7 @@ namespace seltalor.MyClass
                 while (reader.Read())
                 {
                     i = int.Parse(reader["price_level_id"].ToString());
-                    text2 = reader["price_level_name"].ToString();
+                    strPriceLevelName = reader["price_level_name"].ToString();
 
                     // Levels above PriceLevel8 match no case. They get no CustomPriceType flag,
                     // but they are still added to lstPriceType below.
@@ -678,7 +678,7 @@ namespace seltalor.MyClass
                             {
                                 gVar.SysPara.EnabledCustomPriceType = true;
                             }
-                            gVar.SysPara.CustomPriceTypeName1 = text2;
+                            gVar.SysPara.CustomPriceTypeName1 = strPriceLevelName;
                             break;
                         case gConst.PRICE_LEVEL_CUSTOM2:
                             gVar.SysPara.EnabledCustomPriceType2 = true;
@@ -686,7 +686,7 @@ namespace seltalor.MyClass
                             {
                                 gVar.SysPara.EnabledCustomPriceType = true;
                             }
-                            gVar.SysPara.CustomPriceTypeName2 = text2;
+                            gVar.SysPara.CustomPriceTypeName2 = strPriceLevelName;
                             break;
                         case gConst.PRICE_LEVEL_CUSTOM3:
                             gVar.SysPara.EnabledCustomPriceType3 = true;
@@ -694,7 +694,7 @@ namespace seltalor.MyClass
                             {
                                 gVar.SysPara.EnabledCustomPriceType = true;
                             }
-                            gVar.SysPara.CustomPriceTypeName3 = text2;
+                            gVar.SysPara.CustomPriceTypeName3 = strPriceLevelName;
                             break;
                         case gConst.PRICE_LEVEL_CUSTOM4:
                             gVar.SysPara.EnabledCustomPriceType4 = true;
@@ -702,7 +702,7 @@ namespace seltalor.MyClass
                             {
                                 gVar.SysPara.EnabledCustomPriceType = true;
                             }
-                            gVar.SysPara.CustomPriceTypeName4 = text2;
+                            gVar.SysPara.CustomPriceTypeName4 = strPriceLevelName;
                             break;
                             
                         case gConst.PRICE_LEVEL_CUSTOM5:
@@ -711,12 +711,12 @@ namespace seltalor.MyClass
                             {
                                 gVar.SysPara.EnabledCustomPriceType = true;
                             }
-                            gVar.SysPara.CustomPriceTypeName5 = text2;
+                            gVar.SysPara.CustomPriceTypeName5 = strPriceLevelName;
                             break;
                     }
                     // Every returned level is added to the list, including those matched by the
                     // switch, with the level id as a string.
-                    gVar.lstPriceType.Add(new IDTextClass() { id = i.ToString(), text = text2 });
+                    gVar.lstPriceType.Add(new IDTextClass() { id = i.ToString(), text = strPriceLevelName });
 
                 }
                 if (reader != null)
