@@ -73,16 +73,16 @@ namespace seltalor.MyClass
                 // Category 1 is sales, 2 is purchase and 3 is inventory, as the module regions
                 // below mark them. Any other value adds no module columns and no module handling.
                 int intDocCategory = GetDocCateogry(intMsgID);
-                blnHandleSalesModule = intDocCategory == 1 || intDocCategory == 2;
+                blnHandleSalesModule = intDocCategory == gConst.DOC_CATEGORY_SALES || intDocCategory == gConst.DOC_CATEGORY_PURCHASE;
 
                 switch (intDocCategory)
                 {
                     #region Sales Module
-                    case 1:
+                    case gConst.DOC_CATEGORY_SALES:
                         // Price level 3 is the personalized price. It is read later through its
                         // own query, so the price_su and price_lu columns are added only for the
                         // other levels.
-                        if(moCS.price_level_id!=3)
+                        if(moCS.price_level_id!=gConst.PRICE_LEVEL_PERSONALISED)
                         {
                             strSQL = strSQL + "," + SalesClass.GetFieldNamesOfPriceSULU(moCS.price_level_id);
                         }
@@ -97,7 +97,7 @@ namespace seltalor.MyClass
                         break;
                     #endregion Sales Module
                     #region Purchase Module
-                    case 2:
+                    case gConst.DOC_CATEGORY_PURCHASE:
                         strSQL += ",purchase_price";
                         if (gVar.SysPara.EnabledDoubleUnits)
                         {
@@ -123,7 +123,7 @@ namespace seltalor.MyClass
                     + " where goods_id=@goods_id";
                 // For inventory documents an extra filter is appended on track_inventory. A
                 // product that fails it returns no row, and no line is added.
-                if(intDocCategory==3) //Inventory Document
+                if(intDocCategory==gConst.DOC_CATEGORY_INVENTORY) //Inventory Document
                 {
                     strSQL += GetWhereForTrackInventory(true);
                 }
@@ -152,17 +152,17 @@ namespace seltalor.MyClass
                     // filled in, because the price setters below work from the line's currency.
                     CurrencyClass.SetCurrencyToGoodsObject(intDocCategory, oGoods, moCSCurreny);
 
-                    SetGoodsBaseInfoFromDR(intDocCategory,  intMsgID,oGoods, dr, 1, mintSN, intMaxLengthQty, intMaxLengthPrice, intMaxLengthAmount, blnSpecifyUnit, intIsUsingSU);
+                    SetGoodsBaseInfoFromDR(intDocCategory,  intMsgID,oGoods, dr, gConst.OP_TYPE_ADD, mintSN, intMaxLengthQty, intMaxLengthPrice, intMaxLengthAmount, blnSpecifyUnit, intIsUsingSU);
 
                     #region Sales Module
                     switch (intDocCategory)
                     {
-                        case 1:
+                        case gConst.DOC_CATEGORY_SALES:
                             HandleSalesModule(intMsgID, oGoods, mcolGoodsChose, moCS, moCSCurreny, dr, strTaxRateForDocument,blnIsReturn, decQtyToAdd,blnIsFromPopup,intIndexGoodsSearch,intIsTaxInclusive);
                             break;
                         #endregion Sales Module
                         #region Purchase Module
-                        case 2:
+                        case gConst.DOC_CATEGORY_PURCHASE:
                             if(blnIsReturn)
                             {
                                 // For purchase returns the quantity is forced negative whatever
@@ -215,11 +215,11 @@ namespace seltalor.MyClass
                             break;
                         #endregion Purchase Module
                         #region Inventory Module
-                        case 3:
+                        case gConst.DOC_CATEGORY_INVENTORY:
                             // Message 352 carries a stock count instead of a quantity. It only
                             // keeps the counted value already typed in the popup row, and QTY is
                             // left unset.
-                            if(intMsgID==352)
+                            if(intMsgID==gConst.MSG_ID_INVENTORY_ADJUSTMENT)
                             {
                                 if(blnIsFromPopup
                                     &&  mcolGoodsChose[intIndexGoodsSearch].QTYStockCount!=null)
@@ -255,8 +255,8 @@ namespace seltalor.MyClass
                     // Messages 1 and 352 receive no default warehouse and no inventory lookup.
                     switch (intMsgID)
                     {
-                        case 1:
-                        case 352:
+                        case gConst.MSG_ID_QTN:
+                        case gConst.MSG_ID_INVENTORY_ADJUSTMENT:
                             break;
                         default:
                             oGoods.WarehouseID = GetDefaultWarehouseID(intMsgID, mcolGoodsChose).ToString();
@@ -349,11 +349,11 @@ namespace seltalor.MyClass
                 #region Purchase Return
                 switch (intMsgID)
                 {
-                    case 3:
+                    case gConst.MSG_ID_SO:
                         // Message 3 stamps the current time as the ship date.
                         oGoods.ShipDate = gFun.FormatDate(DateTime.Now);
                         break;
-                    case 10:
+                    case gConst.MSG_ID_SB:
                         // For message 10 the sign of the quantity follows blnIsReturn. Other sales
                         // messages keep the sign passed in.
                         if (blnIsReturn)
@@ -373,7 +373,7 @@ namespace seltalor.MyClass
                 #region Get Price SU
                 // The price columns are read while dr is still open. The personalized price branch
                 // below reads from the database after dr is closed.
-                if(moCS.price_level_id!=3) //Not Personalized Price
+                if(moCS.price_level_id!=gConst.PRICE_LEVEL_PERSONALISED) //Not Personalized Price
                 {
                     if (oGoods.UsingSmallUnit)
                     {
@@ -471,7 +471,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                if(intDocCategory==1)
+                if(intDocCategory==gConst.DOC_CATEGORY_SALES)
                 {
                     if (gVar.gUser.EditSalesPrices == 1 && oGoods.IsEnabled)
                     {
@@ -543,7 +543,7 @@ namespace seltalor.MyClass
             {
                 
                 #region Common properties
-                if (intOPType == 2 || intOPType == 3)
+                if (intOPType == gConst.OP_TYPE_EDIT || intOPType == gConst.OP_TYPE_VIEW)
                 {
                     oGoods.IsNewAdded = false;
                 }
@@ -552,7 +552,7 @@ namespace seltalor.MyClass
                     oGoods.IsNewAdded = true;
                 }
 
-                if (intOPType == 3)
+                if (intOPType == gConst.OP_TYPE_VIEW)
                 {
                     oGoods.IsEnabled = false;
                 }
@@ -619,19 +619,19 @@ namespace seltalor.MyClass
                 SetVisiblePriceHistoryIcon(oGoods, intDocCategory);
                 #endregion Visible PriceHistory Icon
 
-                if (intOPType==1)
+                if (intOPType==gConst.OP_TYPE_ADD)
                 {
                     oGoods.DetailID = null;
                     switch(intDocCategory)
                     {
-                        case 1:
+                        case gConst.DOC_CATEGORY_SALES:
                             intDefaultUnit = gVar.SysPara.IsDefaultLUSales;
                             break;
-                        case 2:
+                        case gConst.DOC_CATEGORY_PURCHASE:
                             intDefaultUnit = gVar.SysPara.IsDefaultLUPurchase;
                             break;
-                        case 3:
-                            if (intMsgID == 352)
+                        case gConst.DOC_CATEGORY_INVENTORY:
+                            if (intMsgID == gConst.MSG_ID_INVENTORY_ADJUSTMENT)
                             {
                                 intDefaultUnit = 0;
                             }
@@ -690,7 +690,7 @@ namespace seltalor.MyClass
                 }
 
                 //Sales Limit Price
-                if(intDocCategory==1 && gVar.SysPara.EnabledSalesLimitPrice)
+                if(intDocCategory==gConst.DOC_CATEGORY_SALES && gVar.SysPara.EnabledSalesLimitPrice)
                 {
                     oGoods.LimitPriceSmallUnit = gFun.MyRound(decimal.Parse(dr["limit_price"].ToString()),gVar.SysPara.PriceDP).ToString();
                     if (oGoods.EnabledDoubleUnits)
@@ -716,7 +716,7 @@ namespace seltalor.MyClass
 
                 // IsEnabled is set again with the same rule as above, so this block is correct on
                 // its own before the tax rate and unit switch flags are derived from it.
-                if (intOPType == 3)
+                if (intOPType == gConst.OP_TYPE_VIEW)
                 {
                     oGoods.IsEnabled = false;
                 }
@@ -725,7 +725,7 @@ namespace seltalor.MyClass
                     oGoods.IsEnabled = true;
                 }
 
-                if (intDocCategory == 1) // Sales Module
+                if (intDocCategory == gConst.DOC_CATEGORY_SALES) // Sales Module
                 {
                     if (oGoods.IsEnabled && gVar.SysPara.CanModifySalesTaxRate)
                     {
@@ -736,7 +736,7 @@ namespace seltalor.MyClass
                         oGoods.IsEnabledTaxRate = false;
                     }
                 }
-                else if (intDocCategory == 2) //归类到一起，受IsEnabled控制的界面元素，作第二类考虑
+                else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE) //归类到一起，受IsEnabled控制的界面元素，作第二类考虑
                 {
                     oGoods.IsEnabledTaxRate = oGoods.IsEnabled;
                 }
@@ -786,12 +786,12 @@ namespace seltalor.MyClass
             }
             switch (intMsgID)
             {
-                case 10:
-                case 11:
-                case 20:
-                case 105:
-                case 354:
-                case 356:
+                case gConst.MSG_ID_SB:
+                case gConst.MSG_ID_SR:
+                case gConst.MSG_ID_INVOICE:
+                case gConst.MSG_ID_PURCHASE_RECEIPT:
+                case gConst.MSG_ID_INTERNAL_GOODS_RECEIPT:
+                case gConst.MSG_ID_INVENTORY_GOODS_ISSUE:
                     blnRet = true;
                     break;
             }

@@ -730,25 +730,25 @@ namespace seltalor.MyClass
                 // 根据单据类型ID进行分类判断
                 switch (intMsgID)
                 {
-                    case 1:
-                    case 3:
-                    case 6:
-                    case 10:
-                    case 14:
-                    case 250:
-                        intDocCategory = 1;
+                    case gConst.MSG_ID_QTN:
+                    case gConst.MSG_ID_SO:
+                    case gConst.MSG_ID_CREATE_SO_FROM_QTN:
+                    case gConst.MSG_ID_SB:
+                    case gConst.MSG_ID_CREATE_INVOICE_FROM_SO:
+                    case gConst.MSG_ID_PAYMENT_RECEIPT:
+                        intDocCategory = gConst.DOC_CATEGORY_SALES;
                         break;
-                    case 101:
-                    case 105:
-                    case 108:
-                    case 252:
-                        intDocCategory = 2;
+                    case gConst.MSG_ID_PO:
+                    case gConst.MSG_ID_PURCHASE_RECEIPT:
+                    case gConst.MSG_ID_CREATE_PURCHASE_RECEIPT_FROM_PO:
+                    case gConst.MSG_ID_PAYMENT_VOUCHER:
+                        intDocCategory = gConst.DOC_CATEGORY_PURCHASE;
                         break;
-                    case 350:
-                    case 352:
-                    case 354:
-                    case 356:
-                        intDocCategory = 3;
+                    case gConst.MSG_ID_INVENTORY_TRANSFER:
+                    case gConst.MSG_ID_INVENTORY_ADJUSTMENT:
+                    case gConst.MSG_ID_INTERNAL_GOODS_RECEIPT:
+                    case gConst.MSG_ID_INVENTORY_GOODS_ISSUE:
+                        intDocCategory = gConst.DOC_CATEGORY_INVENTORY;
                         break;
                 }
             }
@@ -883,10 +883,10 @@ namespace seltalor.MyClass
                 // actual_qty. That column must exist in the data set for 365.
                 switch (intMsgID)
                 {
-                    case 352:
+                    case gConst.MSG_ID_INVENTORY_ADJUSTMENT:
                         oGoodsChose.QTYStockCount = "0";
                         break;
-                    case 365:
+                    case gConst.MSG_ID_INVENTORY_ADJUSTMENT_IMPORT:
                         oGoodsChose.QTYStockCount = oDS.Tables[0].Rows[intIndexOfDataSet]["actual_qty"].ToString();
                         break;
                 }
