@@ -18,7 +18,7 @@ namespace seltalor.MyClass
             String strSQL;
             MySqlDataReader dr = null;
             bool blnFalg = false;
-            string strDate;
+            string strUnitCost;
             try
             {
                 strSQL = "select avg_unit_cost_su,need_update_purchase_avg_cost from stock_io"
@@ -26,7 +26,7 @@ namespace seltalor.MyClass
                     + " and voucher_type_id =" + VOUCHER_PURCHASE_INVOICE.ToString()
                     + " and voucher_date<=@voucher_date"
                     + " order by voucher_date desc,row_id desc  limit 0,1";
-                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 cmd.Parameters.AddWithValue("@voucher_date", strVoucherDate);
@@ -51,16 +51,16 @@ namespace seltalor.MyClass
                 //需要计算
                 if (!blnFalg)
                 {
-                    if (CaculateAllCost(-1, null, true, "(" + strGoodsID + ")"))
+                    if (CaculateAllCost(gConst.MSG_ID_INVALID, null, true, "(" + strGoodsID + ")"))
                     {
                         strSQL = "select avg_unit_cost_su from stock_io"
                     + " where owner_id=" + gVar.gstrOwnerID + " and goods_id=" + NumericID(strGoodsID)
                     + " and voucher_date<=" + gFun.SngQuote(strVoucherDate)
                     + " order by voucher_date desc,row_id desc  limit 0,1";
-                        strDate = MysqlClass.GetOneFieldValue(strSQL, false);
-                        if (strDate != null && strDate.Length > 0)
+                        strUnitCost = MysqlClass.GetOneFieldValue(strSQL, false);
+                        if (strUnitCost != null && strUnitCost.Length > 0)
                         {
-                            decUnitCost = gFun.MyRound(decimal.Parse(strDate), gVar.SysPara.UnitCostDP);
+                            decUnitCost = gFun.MyRound(decimal.Parse(strUnitCost), gVar.SysPara.UnitCostDP);
                         }
                         else
                         {

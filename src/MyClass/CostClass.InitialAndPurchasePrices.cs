@@ -80,7 +80,7 @@ namespace seltalor.MyClass
                     + " and goods_id=@goods_id"
                     + " and voucher_type_id=" + VOUCHER_PURCHASE_INVOICE.ToString()
                     + " order by voucher_date asc,row_id asc limit 0,1";//20170409
-                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 dr = cmd.ExecuteReader();

@@ -29,7 +29,7 @@ namespace seltalor.MyClass
                 MySqlCommand cmd = new MySqlCommand("select row_id from stock_io "
                     + " where owner_id=@owner_id"
                     + " and goods_id=@goods_id"
-                    + " and voucher_date=@voucher_date order by row_id desc", MysqlClass.Connection) { CommandTimeout = 100 };
+                    + " and voucher_date=@voucher_date order by row_id desc", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 cmd.Parameters.AddWithValue("@voucher_date", strVoucherDate);

@@ -174,11 +174,11 @@ namespace seltalor.MyClass
             {
                 switch (intOPType)
                 {
-                    case 1: //CRUD_TYPE_CREATE
-                    case 5://CRUD_TYPE_CREATE_COPIED
+                    case gConst.OP_TYPE_ADD:
+                    case gConst.OP_TYPE_ADD_FROM_ORDER:
                         lstAllGoodsID = GetAllGoodsIDForAdd(mcolGoodsChose);
                         break;
-                    case 2: //CRUD_TYPE_MODIFY
+                    case gConst.OP_TYPE_EDIT:
                         if (strOldDate != strVoucherDate || intOldCurrencyID != intNewCurrencyID)
                         {
                             // Recalculation must start from the earlier of the old and new date,
@@ -225,7 +225,7 @@ namespace seltalor.MyClass
                     if (MysqlClass.ExistedData(strSQL, false))
                     {
                         blnUpdateOtherVoucherFlag = false;
-                        if (intOPType != 4)
+                        if (intOPType != gConst.OP_TYPE_DELETE)
                         {
                             strSQL = "update stock_io set need_update_purchase_avg_cost = 0,"
                                        + "need_update_cost_after_now = 0, is_new = 0 where owner_id=" + gVar.gstrOwnerID

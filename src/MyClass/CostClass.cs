@@ -65,7 +65,7 @@ namespace seltalor.MyClass
             DataTable dtPurchaseNeedUpdateCost2 = null;
             DataTable dtblInitData = null;
             DataTable dtblInOutData = null;
-            string strPiller;
+            string strAmountColumn;
 
             ObservableCollection<GoodsClass> colAllGoodsID = new ObservableCollection<GoodsClass>();
             GoodsClass clsGoods;
@@ -96,19 +96,19 @@ namespace seltalor.MyClass
                 // at ex_rate 7 gives amount_new 700.
                 if (gVar.SysPara.EnabledPurchaseTax)
                 {
-                    strPiller = "taxed_amount";
+                    strAmountColumn = "taxed_amount";
                 }
                 else
                 {
-                    strPiller = "amount";
+                    strAmountColumn = "amount";
                 }
                 if (gVar.SysPara.EnableMCurrencyPurchase)
                 {
-                    strSQLAdd = "ex_rate*" + strPiller;
+                    strSQLAdd = "ex_rate*" + strAmountColumn;
                 }
                 else
                 {
-                    strSQLAdd=strPiller;
+                    strSQLAdd=strAmountColumn;
                 }
                 strSQLAdd += " as amount_new";
                 
@@ -294,7 +294,7 @@ namespace seltalor.MyClass
                             // built up, which keeps each round trip bounded; the remainder is sent
                             // after the loop. The count is only checked inside this branch, so a
                             // batch can grow past 500 while rows without this flag are processed.
-                            if (intNumbers >= 500)
+                            if (intNumbers >= gConst.MAX_NUMBER_OF_SQL)
                             {
                                 if (MysqlClass.ExecuteSQL(strSQLAdd, oTrans, false) < 0)
                                 {
@@ -383,7 +383,7 @@ namespace seltalor.MyClass
         public static DataTable GetDataTableOfInOutData(string strAllGoodsIDs, DataTable dtPurchaseToUpdate)
         {
             int i;
-            string strSQL, strPiller;
+            string strSQL, strAmountColumn;
             string strAddTaxQuery = "";
             string strAddFreightQuery = "";
 
@@ -397,19 +397,19 @@ namespace seltalor.MyClass
                 dateEnd = dateStart;
                 if (gVar.SysPara.EnabledPurchaseTax)
                 {
-                    strPiller = "taxed_amount";
+                    strAmountColumn = "taxed_amount";
                 }
                 else
                 {
-                    strPiller = "amount";
+                    strAmountColumn = "amount";
                 }
                 if (gVar.SysPara.EnableMCurrencyPurchase)
                 {
-                    strAddTaxQuery = "ex_rate*" + strPiller;
+                    strAddTaxQuery = "ex_rate*" + strAmountColumn;
                 }
                 else
                 {
-                    strAddTaxQuery = strPiller;
+                    strAddTaxQuery = strAmountColumn;
                 }
                 strAddTaxQuery += " as amount_new";
                 if (gVar.SysPara.EnabledShippingInPurchasing)//20160129
@@ -460,7 +460,7 @@ namespace seltalor.MyClass
                 + " where goods_id in " + IDListWithBracket(strAllGoodsIDs)
                 + " and owner_id=" + gVar.gstrOwnerID
                 + " and voucher_date>=" + gFun.SngQuote(strDateStart) + " and voucher_date<=" + gFun.SngQuote(strDateEnd)
-                + " and voucher_type_id!=30"
+                + " and voucher_type_id!=" + gConst.DOC_TYPE_INVENTORY_TRANSFER.ToString()
                 + " order by goods_id,voucher_date asc,row_id asc";
                 dtblInOutData = MysqlClass.GetDataTable(strSQL);
             }
@@ -506,28 +506,28 @@ namespace seltalor.MyClass
                 }
                 switch (intMsg)
                 {
-                    case (int)gConst.MSG_ID_GROSS_PROFIT:
+                    case gConst.MSG_ID_GROSS_PROFIT:
                         (oUC as Finance.GrossProfit).ShowProgressBar(dblProgress);
                         break;
-                    case (int)gConst.MSG_ID_NET_PROFIT:
+                    case gConst.MSG_ID_NET_PROFIT:
                         (oUC as Finance.NetProfit).ShowProgressBar(dblProgress);
                         break;
-                    case (int)gConst.MSG_ID_INVENTORY_GOODS_ISSUE_LIST:
+                    case gConst.MSG_ID_INVENTORY_GOODS_ISSUE_LIST:
                         (oUC as Inventory.InternalGoodsIssueList).ShowProgressBar(dblProgress);
                         break;
-                    case (int)gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST:
+                    case gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST:
                         (oUC as Inventory.InventoryAdjustmentList).ShowProgressBar(dblProgress);
                         break;
-                    case (int)gConst.MSG_ID_INVENTORY_REPORT:
+                    case gConst.MSG_ID_INVENTORY_REPORT:
                         (oUC as Inventory.InventoryReport).ShowProgressBar(dblProgress);
                         break;
-                    case (int)gConst.MSG_ID_INVENTORY_DETAIL_REPORT:
+                    case gConst.MSG_ID_INVENTORY_DETAIL_REPORT:
                         (oUC as Inventory.InventoryDetails).ShowProgressBar(dblProgress);
                         break;
-                    case (int)gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY:
+                    case gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY:
                         (oUC as Inventory.StockInOutSummary).ShowProgressBar(dblProgress);
                         break;
-                    case (int)gConst.MSG_ID_RECALCULATE_COST:
+                    case gConst.MSG_ID_RECALCULATE_COST:
                         (oWindow as Settings.RecalculateCostWindow).ShowProgressBar(dblProgress);
                         break;
                     default:
