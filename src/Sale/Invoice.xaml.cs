@@ -113,9 +113,9 @@ namespace seltalor.Sale
 				mtxtCurGoodsName = (sender as TextBox);
 				// The textbox Tag identifies the grid row, which is used to find the matching
 				// entry in mcolGoodsChose.
-				string tag = (sender as TextBox).Tag.ToString();
-				int indexOfmcolGoods = seltalor.MyClass.sysFun.GetIndexOfmcolGoods(mcolGoodsChose, tag);
-				seltalor.MyClass.GridClass.SearchTextBox_TextChanged(sender as TextBox, this.grd, indexOfmcolGoods, this.popSearchGoods, this.lsvSearchGoods, this.spResult, this.txtCurPage, this.txtTotalPage, this.txtTotalRecords, false);
+				string strTag = (sender as TextBox).Tag.ToString();
+				int intIndexOfmcolGoods = seltalor.MyClass.sysFun.GetIndexOfmcolGoods(mcolGoodsChose, strTag);
+				seltalor.MyClass.GridClass.SearchTextBox_TextChanged(sender as TextBox, this.grd, intIndexOfmcolGoods, this.popSearchGoods, this.lsvSearchGoods, this.spResult, this.txtCurPage, this.txtTotalPage, this.txtTotalRecords, false);
 			}
 			catch (Exception ex)
 			{
@@ -161,8 +161,8 @@ namespace seltalor.Sale
 		/// </summary>
 		private void GetDepositeBalance(int intOPType, string strSOID, string strSBID = null)
 		{
-			decimal d = 0m;
-			decimal d2 = 0m;
+			decimal decTotalDeduction = 0m;
+			decimal decDepositBalance = 0m;
 			try
 			{
 				if (this.mdecOrderDeposit > 0m)
@@ -172,27 +172,27 @@ namespace seltalor.Sale
 					// it is not counted twice against itself. Example: with a deposit of 1000,
 					// deductions of 300 on this invoice and 200 on another, the balance is 1000 -
 					// 200 = 800.
-					if (strSBID != null && (intOPType == 2 || intOPType == 3))
+					if (strSBID != null && (intOPType == OPTYPE_EDIT || intOPType == OPTYPE_SHOW))
 					{
 						strSQL = strSQL + " and sbid!=" + strSBID;
 					}
-					string oneFieldValue = seltalor.MyClass.MysqlClass.GetOneFieldValue(strSQL, false);
+					string strTotalDeduction = seltalor.MyClass.MysqlClass.GetOneFieldValue(strSQL, false);
 					// A null or empty result means no invoice has deducted from this order yet, so
 					// the whole deposit remains.
-					if (oneFieldValue == null || oneFieldValue.Length <= 0)
+					if (strTotalDeduction == null || strTotalDeduction.Length <= 0)
 					{
-						d = default(decimal);
+						decTotalDeduction = default(decimal);
 					}
 					else
 					{
-						d = gFun.MyRound(decimal.Parse(oneFieldValue), seltalor.MyClass.gVar.SysPara.AmountDP);
+						decTotalDeduction = gFun.MyRound(decimal.Parse(strTotalDeduction), seltalor.MyClass.gVar.SysPara.AmountDP);
 					}
 					// This can go negative if the deductions exceed the deposit. Nothing here
 					// clamps it.
-					d2 = this.mdecOrderDeposit - d;
+					decDepositBalance = this.mdecOrderDeposit - decTotalDeduction;
 				}
-				this.txtDepositBalance.Text = seltalor.MyClass.gFun.Thousands(d2, seltalor.MyClass.gVar.SysPara.AmountDP);
-				this.mdecDepositBalance = d2;
+				this.txtDepositBalance.Text = seltalor.MyClass.gFun.Thousands(decDepositBalance, seltalor.MyClass.gVar.SysPara.AmountDP);
+				this.mdecDepositBalance = decDepositBalance;
 			}
 			catch (Exception ex)
 			{
@@ -206,8 +206,8 @@ namespace seltalor.Sale
 		/// </summary>
 		private bool IsValidExRate()
 		{
-			bool result;
-			result = false;
+			bool blnResult;
+			blnResult = false;
 			try
 			{
 				if (seltalor.MyClass.gVar.SysPara.EnableMCurrencySales)
@@ -225,13 +225,13 @@ namespace seltalor.Sale
 						return false;
 					}
 				}
-				result = true;
+				blnResult = true;
 			}
 			catch (Exception ex)
 			{
 				System.Windows.MessageBox.Show(ex.Message);
 			}
-			return result;
+			return blnResult;
 		}
 
 		/// <summary>
@@ -311,56 +311,56 @@ namespace seltalor.Sale
 		{
 			try
 			{
-				int iNDEX_UDF;
-				iNDEX_UDF = INDEX_UDF1;
+				int intIndexUDF;
+				intIndexUDF = INDEX_UDF1;
 				if (seltalor.MyClass.gVar.SysPara.EnabledGoodsUDF1)
 				{
-					grd.Columns[iNDEX_UDF].Visibility = Visibility.Visible;
-					grd.Columns[iNDEX_UDF].Header = seltalor.MyClass.gVar.SysPara.GoodsUDFName1;
+					grd.Columns[intIndexUDF].Visibility = Visibility.Visible;
+					grd.Columns[intIndexUDF].Header = seltalor.MyClass.gVar.SysPara.GoodsUDFName1;
 				}
 				else
 				{
-					grd.Columns[iNDEX_UDF].Visibility = Visibility.Collapsed;
+					grd.Columns[intIndexUDF].Visibility = Visibility.Collapsed;
 				}
-				iNDEX_UDF++;
+				intIndexUDF++;
 				if (seltalor.MyClass.gVar.SysPara.EnabledGoodsUDF2)
 				{
-					grd.Columns[iNDEX_UDF].Visibility = Visibility.Visible;
-					grd.Columns[iNDEX_UDF].Header = seltalor.MyClass.gVar.SysPara.GoodsUDFName2;
+					grd.Columns[intIndexUDF].Visibility = Visibility.Visible;
+					grd.Columns[intIndexUDF].Header = seltalor.MyClass.gVar.SysPara.GoodsUDFName2;
 				}
 				else
 				{
-					grd.Columns[iNDEX_UDF].Visibility = Visibility.Collapsed;
+					grd.Columns[intIndexUDF].Visibility = Visibility.Collapsed;
 				}
-				iNDEX_UDF++;
+				intIndexUDF++;
 				if (seltalor.MyClass.gVar.SysPara.EnabledGoodsUDF3)
 				{
-					grd.Columns[iNDEX_UDF].Visibility = Visibility.Visible;
-					grd.Columns[iNDEX_UDF].Header = seltalor.MyClass.gVar.SysPara.GoodsUDFName3;
+					grd.Columns[intIndexUDF].Visibility = Visibility.Visible;
+					grd.Columns[intIndexUDF].Header = seltalor.MyClass.gVar.SysPara.GoodsUDFName3;
 				}
 				else
 				{
-					grd.Columns[iNDEX_UDF].Visibility = Visibility.Collapsed;
+					grd.Columns[intIndexUDF].Visibility = Visibility.Collapsed;
 				}
-				iNDEX_UDF++;
+				intIndexUDF++;
 				if (seltalor.MyClass.gVar.SysPara.EnabledGoodsUDF4)
 				{
-					grd.Columns[iNDEX_UDF].Visibility = Visibility.Visible;
-					grd.Columns[iNDEX_UDF].Header = seltalor.MyClass.gVar.SysPara.GoodsUDFName4;
+					grd.Columns[intIndexUDF].Visibility = Visibility.Visible;
+					grd.Columns[intIndexUDF].Header = seltalor.MyClass.gVar.SysPara.GoodsUDFName4;
 				}
 				else
 				{
-					grd.Columns[iNDEX_UDF].Visibility = Visibility.Collapsed;
+					grd.Columns[intIndexUDF].Visibility = Visibility.Collapsed;
 				}
-				iNDEX_UDF++;
+				intIndexUDF++;
 				if (seltalor.MyClass.gVar.SysPara.EnabledGoodsUDF5)
 				{
-					grd.Columns[iNDEX_UDF].Visibility = Visibility.Visible;
-					grd.Columns[iNDEX_UDF].Header = seltalor.MyClass.gVar.SysPara.GoodsUDFName5;
+					grd.Columns[intIndexUDF].Visibility = Visibility.Visible;
+					grd.Columns[intIndexUDF].Header = seltalor.MyClass.gVar.SysPara.GoodsUDFName5;
 				}
 				else
 				{
-					grd.Columns[iNDEX_UDF].Visibility = Visibility.Collapsed;
+					grd.Columns[intIndexUDF].Visibility = Visibility.Collapsed;
 				}
 			}
 			catch (Exception ex)
@@ -372,7 +372,7 @@ namespace seltalor.Sale
 		private bool CanAddEdit(int intOPType)
 		{
 			// Any one of add, edit or admin permission allows editing, except for op type 3.
-			if ((seltalor.MyClass.gVar.gUser.SbAdd == 1 || seltalor.MyClass.gVar.gUser.SbEdit == 1 || seltalor.MyClass.gVar.gUser.IsAdmin == 1) && intOPType != 3)
+			if ((seltalor.MyClass.gVar.gUser.SbAdd == 1 || seltalor.MyClass.gVar.gUser.SbEdit == 1 || seltalor.MyClass.gVar.gUser.IsAdmin == 1) && intOPType != OPTYPE_SHOW)
 			{
 				return true;
 			}
@@ -381,18 +381,18 @@ namespace seltalor.Sale
 
 		private bool ExistPayment(string strSBID)
 		{
-			bool result;
-			result = false;
+			bool blnExist;
+			blnExist = false;
 			try
 			{
 				// Receipts whose from_doc_type_id is 6 or 23 are not counted as existing payments.
-				result = MysqlClass.ExistedData("select row_id from receive_payement_vs_invoice where sbid=" + strSBID + "  and owner_id = " + gVar.gstrOwnerID + " and from_doc_type_id not in (" + 6.ToString() + "," + 23.ToString() + ")", false);
+				blnExist = MysqlClass.ExistedData("select row_id from receive_payement_vs_invoice where sbid=" + strSBID + "  and owner_id = " + gVar.gstrOwnerID + " and from_doc_type_id not in (" + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString() + "," + gConst.DOC_TYPE_SO_DEPOSITE.ToString() + ")", false);
 			}
 			catch (Exception ex)
 			{
 				System.Windows.MessageBox.Show(ex.Message);
 			}
-			return result;
+			return blnExist;
 		}
 
 		/// <summary>
@@ -457,7 +457,7 @@ namespace seltalor.Sale
 					}
 					// Op types 1 and 5 only offer fast payment. The add and edit icons apply only
 					// to the other op types, and only when the user holds the edit permission.
-					if (intOPType == 1 || intOPType == 5)
+					if (intOPType == OPTYPE_ADD || intOPType == OPTYPE_ADD_FROM_VO)
 					{
 						if (CanAddPayment())
 						{
@@ -466,28 +466,28 @@ namespace seltalor.Sale
 					}
 					else if (CanEditPayment())
 					{
-						decimal num;
+						decimal decTotal;
 						// These parse the displayed totals, so a non-numeric text throws and falls
 						// to the catch. Absolute values make a return (negative amounts) compare
 						// the same way as a sale.
-						num = decimal.Parse(txtTotalAmountAfterDiscount.Text);
-						num = Math.Abs(num);
-						decimal num2;
-						num2 = Math.Abs(decimal.Parse(txtTotalPaid.Text));
+						decTotal = decimal.Parse(txtTotalAmountAfterDiscount.Text);
+						decTotal = Math.Abs(decTotal);
+						decimal decTotalPaid;
+						decTotalPaid = Math.Abs(decimal.Parse(txtTotalPaid.Text));
 						// Once the amount paid covers the total, no further payment can be added.
 						// A zero total with zero paid falls through, and add is also refused there
-						// because num is 0.
-						if (num2 >= num && num2 != 0)
+						// because decTotal is 0.
+						if (decTotalPaid >= decTotal && decTotalPaid != 0)
 						{
 							imgAddPayment.Visibility = Visibility.Collapsed;
 						}
-						else if (CanAddPayment() && num != 0 && num2 < num && mintOPType != 3)
+						else if (CanAddPayment() && decTotal != 0 && decTotalPaid < decTotal && mintOPType != OPTYPE_SHOW)
 						{
 							imgAddPayment.Visibility = Visibility.Visible;
 						}
 						// Op type 3 never shows add or edit icons. CanAddEdit treats the same op
 						// type as not editable.
-						if (mintOPType != 3)
+						if (mintOPType != OPTYPE_SHOW)
 						{
 							// The database is queried only when asked. Otherwise the cached
 							// mblnExistRP from an earlier call is used.
@@ -501,7 +501,7 @@ namespace seltalor.Sale
 							{
 								imgEditPayment.Visibility = Visibility.Visible;
 							}
-							else if (CanAddPayment() && num != 0 && num2 < num)
+							else if (CanAddPayment() && decTotal != 0 && decTotalPaid < decTotal)
 							{
 								imgAddPayment.Visibility = Visibility.Visible;
 							}
