@@ -334,7 +334,7 @@ namespace seltalor.MyClass
             {
                 blnExisted = MysqlClass.ExistedData("select row_id " + 
                                                     " from customer_supplier " + 
-                                                    " where cs_name=" + gFun.SngQuote(strCustomerName) + " and type=" + ((int)gConst.TYPE_CUSTOMER).ToString() + " and owner_id=" + gVar.gstrOwnerID +
+                                                    " where cs_name=" + gFun.SngQuote(strCustomerName) + " and type=" + gConst.TYPE_CUSTOMER.ToString() + " and owner_id=" + gVar.gstrOwnerID +
                                                     " limit 0,1 ");
                 if (blnExisted) { return blnExisted; }
             }
@@ -410,25 +410,25 @@ namespace seltalor.MyClass
                 {
                        switch (intPriceLevelForNotSet)
                        {
-                            case (int)gConst.PRICE_LEVEL_RETAIL:
+                            case gConst.PRICE_LEVEL_RETAIL:
                                 if (blnIsSmallUnit) { strEP = myda["retail_price"].ToString(); } else { strEP = myda["retail_price_big_unit"].ToString(); }
                                 break;
-                            case (int)gConst.PRICE_LEVEL_WHOLESALE:
+                            case gConst.PRICE_LEVEL_WHOLESALE:
                                 if (blnIsSmallUnit) { strEP = myda["wholesale_price"].ToString(); } else { strEP = myda["wholesale_price_big_unit"].ToString(); }
                                 break;
-                            case (int)gConst.PRICE_LEVEL_CUSTOM1:
+                            case gConst.PRICE_LEVEL_CUSTOM1:
                                 if (blnIsSmallUnit) { strEP = myda["udf_price1"].ToString(); } else { strEP = myda["udf_price1_big_unit"].ToString(); }
                                 break;
-                            case (int)gConst.PRICE_LEVEL_CUSTOM2:
+                            case gConst.PRICE_LEVEL_CUSTOM2:
                                 if (blnIsSmallUnit) { strEP = myda["udf_price2"].ToString(); } else { strEP = myda["udf_price2_big_unit"].ToString(); }
                                 break;
-                            case (int)gConst.PRICE_LEVEL_CUSTOM3:
+                            case gConst.PRICE_LEVEL_CUSTOM3:
                                 if (blnIsSmallUnit) { strEP = myda["udf_price3"].ToString(); } else { strEP = myda["udf_price3_big_unit"].ToString(); }
                                 break;
-                            case (int)gConst.PRICE_LEVEL_CUSTOM4:
+                            case gConst.PRICE_LEVEL_CUSTOM4:
                                 if (blnIsSmallUnit) { strEP = myda["udf_price4"].ToString(); } else { strEP = myda["udf_price4_big_unit"].ToString(); }
                                 break; 
-                            case (int)gConst.PRICE_LEVEL_CUSTOM5:
+                            case gConst.PRICE_LEVEL_CUSTOM5:
                                 if (blnIsSmallUnit) { strEP = myda["udf_price5"].ToString(); } else { strEP = myda["udf_price5_big_unit"].ToString(); }
                                 break; 
                             default: strEP = null; break;
@@ -460,7 +460,7 @@ namespace seltalor.MyClass
             bool blnTag = false;
             try
             {
-                blnTag = MysqlClass.ExistedData("select cs_name from customer_supplier where row_id=" + SqlInt(strCustomerID) + " and price_level_id=" + ((int)gConst.PRICE_LEVEL_PERSONALISED).ToString());
+                blnTag = MysqlClass.ExistedData("select cs_name from customer_supplier where row_id=" + SqlInt(strCustomerID) + " and price_level_id=" + gConst.PRICE_LEVEL_PERSONALISED.ToString());
             }
             catch (System.Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
             return blnTag;
@@ -493,7 +493,7 @@ namespace seltalor.MyClass
             string strCustomerID=null;
             try
             {
-                strCustomerID = MysqlClass.GetOneFieldValue("select row_id from customer_supplier where cs_name=" + gFun.SngQuote(strCustomerName) + " and owner_id=" + gVar.gstrOwnerID + " and type=" + ((int)gConst.TYPE_CUSTOMER).ToString());
+                strCustomerID = MysqlClass.GetOneFieldValue("select row_id from customer_supplier where cs_name=" + gFun.SngQuote(strCustomerName) + " and owner_id=" + gVar.gstrOwnerID + " and type=" + gConst.TYPE_CUSTOMER.ToString());
             }
             catch (System.Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
             return strCustomerID;
@@ -549,7 +549,7 @@ namespace seltalor.MyClass
                                             "value(" + gVar.gstrOwnerID + "," +
                                                     gFun.SngQuote(strCustomerName) + "," +
                                                     "1" + "," +
-                                                    ((int)gConst.TYPE_CUSTOMER).ToString() + "," +
+                                                    gConst.TYPE_CUSTOMER.ToString() + "," +
                                                     strCategoryID + "," +
                                                     strPriceLevelID + "," +
                                                     strPriceLevelForNotSetExclusive + "," +
@@ -601,10 +601,10 @@ namespace seltalor.MyClass
             try
             {
                 strAllVoucherType = "("+
-                                 ((int)gConst.DOC_TYPE_SB).ToString() + "," +
-                                 ((int)gConst.DOC_TYPE_SR).ToString() + "," +
-                                 ((int)gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString() + "," +
-                                 ((int)gConst.DOC_TYPE_SO_DEPOSITE).ToString()+")";
+                                 gConst.DOC_TYPE_SB.ToString() + "," +
+                                 gConst.DOC_TYPE_SR.ToString() + "," +
+                                 gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString() + "," +
+                                 gConst.DOC_TYPE_SO_DEPOSITE.ToString()+")";
             }
             catch (System.Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
             return strAllVoucherType;

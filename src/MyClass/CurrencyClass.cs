@@ -73,7 +73,7 @@ namespace seltalor.MyClass
                     // nor -1 count as foreign-currency use. Only the first match is needed, hence
                     // limit 0,1.
                     blnValue = MysqlClass.ExistedData("select row_id from customer_supplier where owner_id=" + gVar.gstrOwnerID + " and " +
-                            "type=" + ((int)gConst.TYPE_SUPPLIER).ToString() + " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + "-1) " +
+                            "type=" + gConst.TYPE_SUPPLIER.ToString() + " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + "-1) " +
                             "limit 0,1", false);
 
 
@@ -111,7 +111,7 @@ namespace seltalor.MyClass
                     // currency. Then sb, sq and so are checked in turn, and the first hit returns
                     // early.
                     blnValue = MysqlClass.ExistedData("select row_id from customer_supplier where owner_id=" + gVar.gstrOwnerID + " and " +
-                            "type=" + ((int)gConst.TYPE_CUSTOMER).ToString() + " and is_reserved=0 and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + "-1) limit 0,1", false);
+                            "type=" + gConst.TYPE_CUSTOMER.ToString() + " and is_reserved=0 and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + "-1) limit 0,1", false);
 
                     if (blnValue == true) { return blnValue; }
                     blnValue = MysqlClass.ExistedData("select owner_id from sb where owner_id=" + gVar.gstrOwnerID +

@@ -538,7 +538,7 @@ namespace seltalor.MyClass
             try
             {
                 string strSQL;
-                strSQL = "select cs_name from customer_supplier where row_id=" + ToSqlInteger(strCustomerID) + " and price_level_id=" + ((int)gConst.PRICE_LEVEL_PERSONALISED).ToString();
+                strSQL = "select cs_name from customer_supplier where row_id=" + ToSqlInteger(strCustomerID) + " and price_level_id=" + gConst.PRICE_LEVEL_PERSONALISED.ToString();
                 blnRetValue = MysqlClass.ExistedData(strSQL);
             }
             catch (Exception e)
@@ -580,7 +580,7 @@ namespace seltalor.MyClass
                 strSQL = "select row_id from customer_supplier where cs_name=" + gFun.SngQuote(strCustomerName)
                     + " and owner_id=" + gVar.gstrOwnerID
                     //修改客户则一定是自己的客户
-                    + " and (type=" + ((int)gConst.TYPE_CUSTOMER).ToString() + " or type=" + ((int)gConst.TYPE_CUSTOMER_AND_SUPPLIER).ToString() + ")";
+                    + " and (type=" + gConst.TYPE_CUSTOMER.ToString() + " or type=" + gConst.TYPE_CUSTOMER_AND_SUPPLIER.ToString() + ")";
                 strRetValue = MysqlClass.GetOneFieldValue(strSQL);
             }
             catch (Exception e)
@@ -605,7 +605,7 @@ namespace seltalor.MyClass
             {
                 myCommand = new MySqlCommand();
                 myCommand.Connection = MysqlClass.Connection;
-                if (intOPType == (int)gConst.OP_TYPE_ADD)
+                if (intOPType == gConst.OP_TYPE_ADD)
                 {
                     //insert
                     strSQL = "insert customer_supplier(owner_id,cs_name,status_id,type,category_id"
@@ -643,8 +643,8 @@ namespace seltalor.MyClass
                     // order above. Inserting a parameter in the middle shifts every later index.
                     myCommand.Parameters[0].Value = gVar.gstrOwnerID;
                     myCommand.Parameters[1].Value = strCustomerName;
-                    myCommand.Parameters[2].Value = (int)gConst.CS_STATUS_ACTIVE;
-                    myCommand.Parameters[3].Value = (int)gConst.TYPE_CUSTOMER;
+                    myCommand.Parameters[2].Value = gConst.CS_STATUS_ACTIVE;
+                    myCommand.Parameters[3].Value = gConst.TYPE_CUSTOMER;
                     myCommand.Parameters[4].Value = strCategoryID;
                     myCommand.Parameters[5].Value = strPriceLevelID;
                     myCommand.Parameters[6].Value = strPriceLevelForNotSetExclusive;
@@ -795,7 +795,7 @@ namespace seltalor.MyClass
                     }
                     myReader = null;
                 }
-                if (intPriceLevelID == ((int)gConst.PRICE_LEVEL_PERSONALISED))
+                if (intPriceLevelID == gConst.PRICE_LEVEL_PERSONALISED)
                 {
 
                     // An empty exclusive price counts as not set and drops through to the fallback
@@ -998,7 +998,7 @@ namespace seltalor.MyClass
             string strRetValue = null;
             try
             {
-                strRetValue = "(" + ((int)gConst.DOC_TYPE_SB).ToString() + "," + ((int)gConst.DOC_TYPE_SR).ToString() + "," + ((int)gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString() + "," + ((int)gConst.DOC_TYPE_SO_DEPOSITE).ToString() + ")";
+                strRetValue = "(" + gConst.DOC_TYPE_SB.ToString() + "," + gConst.DOC_TYPE_SR.ToString() + "," + gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString() + "," + gConst.DOC_TYPE_SO_DEPOSITE.ToString() + ")";
             }
             catch (Exception e)
             {

@@ -69,7 +69,7 @@ namespace seltalor.MyClass
                 // quantity. Both sales and sales-return vouchers count. The rows are sorted by soid
                 // so that the grouping loop below sees each order's lines together.
                 mySQLDr = new MySqlCommand("SELECT soid,goods_id,unit_id,row_id_of_so_detail,sum(-qty) as total_shipped  FROM stock_io  where soid in (" + strAllSOID + ") and " +
-                       "voucher_type_id in  (" + ((int)gConst.DOC_TYPE_SB).ToString() + "," + ((int)gConst.DOC_TYPE_SR).ToString() + ") group by soid,goods_id,unit_id,row_id_of_so_detail  " +
+                       "voucher_type_id in  (" + gConst.DOC_TYPE_SB.ToString() + "," + gConst.DOC_TYPE_SR.ToString() + ") group by soid,goods_id,unit_id,row_id_of_so_detail  " +
                        " order by soid,goods_id,row_id_of_so_detail ", MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
 
 
