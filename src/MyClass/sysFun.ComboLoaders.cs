@@ -475,7 +475,7 @@ namespace seltalor.MyClass
             try
             {
                 // 1 means sales and 2 means purchase; any other value hides the combo.
-                if (intDocType == 1) //销售
+                if (intDocType == gConst.DOC_CATEGORY_SALES) //销售
                 {
                     //如果启用销售税，并且启用销售含税价
                     if (gVar.SysPara.EnabledSalesTax && gVar.SysPara.EnabledSalesTaxedPrice)
@@ -487,7 +487,7 @@ namespace seltalor.MyClass
                         }
                     }
                 }
-                else if (intDocType == 2)//采购
+                else if (intDocType == gConst.DOC_CATEGORY_PURCHASE)//采购
                 {
                     //如果启用采购税
                     if (gVar.SysPara.EnabledPurchaseTax)

@@ -583,66 +583,66 @@ namespace seltalor.MyClass
                 string strToDate;
                 switch (intDateRangeTypeID)
                 {
-                    case 1:     // 当天
+                    case gConst.DATE_RANGE_TYPE_TODAY:     // 当天
                         dateFrom.SelectedDate = DateTime.Now;
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 2:       // 最近 7 天
+                    case gConst.DATE_RANGE_TYPE_7DAYS:       // 最近 7 天
                         // AddDays(-7) reaches back seven days before today, so the span covers
                         // eight calendar days. On the 10th, it runs from the 3rd to the 10th.
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-7);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 3:       // 最近 10 天
+                    case gConst.DATE_RANGE_TYPE_10DAYS:       // 最近 10 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-10);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 4:       // 最近 15 天
+                    case gConst.DATE_RANGE_TYPE_15DAYS:       // 最近 15 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-15);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 5:       // 最近 30 天
+                    case gConst.DATE_RANGE_TYPE_30DAYS:       // 最近 30 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-30);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 6:       // 最近 60 天
+                    case gConst.DATE_RANGE_TYPE_60DAYS:       // 最近 60 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-60);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 7:       // 最近 90 天
+                    case gConst.DATE_RANGE_TYPE_90DAYS:       // 最近 90 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-90);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 8:     // 本月(至今天)
+                    case gConst.DATE_RANGE_TYPE_THIS_MONTH:     // 本月(至今天)
                         // Subtracting Day-1 days gives the first day of the current month. On the
                         // 17th this is AddDays(-16), landing on the 1st.
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 9:      // 上个月
+                    case gConst.DATE_RANGE_TYPE_LAST_MONTH:      // 上个月
                         // Moving back from the first of this month keeps the day at 1. On 17
                         // March, the range runs from 1 February to the day before 1 March (28 or
                         // 29 February).
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-1);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
-                    case 10:     // 前两个月
+                    case gConst.DATE_RANGE_TYPE_LAST_2MONTH:     // 前两个月
                         // Two whole months before the current one. On 17 March this runs from 1
                         // January to the end of February.
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-2);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
-                    case 11:     // 前三个月
+                    case gConst.DATE_RANGE_TYPE_LAST_3MONTH:     // 前三个月
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
-                    case 12:     // 今年(至今天)
+                    case gConst.DATE_RANGE_TYPE_THIS_YEAR:     // 今年(至今天)
                         // Subtracting DayOfYear-1 days gives 1 January of the current year. On 3
                         // February, DayOfYear is 34, so this is AddDays(-33).
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-DateTime.Now.DayOfYear + 1);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 20:    // 自定义
+                    case gConst.DATE_RANGE_TYPE_CUSTOM:    // 自定义
                         // The custom range is restored from the dates saved for this caller
                         // (intMsgID) and user. A missing or unparsable date falls back to the
                         // first day of the month three months back.
@@ -685,28 +685,28 @@ namespace seltalor.MyClass
 
                 switch (intDateRangeTypeID)
                 {
-                    case 1:     // 当天
+                    case gConst.DATE_RANGE_TYPE_TODAY:     // 当天
                         dateFrom.SelectedDate = DateTime.Now;
                         break;
-                    case 2:       // 最近 7 天
+                    case gConst.DATE_RANGE_TYPE_7DAYS:       // 最近 7 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-7);
                         break;
-                    case 8:     // 本月(至今天)
+                    case gConst.DATE_RANGE_TYPE_THIS_MONTH:     // 本月(至今天)
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day);
                         break;
-                    case 9:      // 上个月
+                    case gConst.DATE_RANGE_TYPE_LAST_MONTH:      // 上个月
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-1);
                         break;
-                    case 10:     // 前两个月
+                    case gConst.DATE_RANGE_TYPE_LAST_2MONTH:     // 前两个月
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-2);
                         break;
-                    case 11:     // 前三个月
+                    case gConst.DATE_RANGE_TYPE_LAST_3MONTH:     // 前三个月
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
                         break;
                     case 24:     // 今年(至今天)
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-DateTime.Now.DayOfYear + 1);
                         break;
-                    case 20:    // 自定义
+                    case gConst.DATE_RANGE_TYPE_CUSTOM:    // 自定义
                         strFromDate = ReadIniByMsgIDAndUser(intMsgID, "START_DATE", "");
                         if (strFromDate.Length > 0 && gFun.IsDate(strFromDate))
                         {
@@ -737,55 +737,55 @@ namespace seltalor.MyClass
 
                 switch (intDateRangeTypeID)
                 {
-                    case 1:     // 当天
+                    case gConst.DATE_RANGE_TYPE_TODAY:     // 当天
                         dateFrom.SelectedDate = DateTime.Now;
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 2:       // 最近 7 天
+                    case gConst.DATE_RANGE_TYPE_7DAYS:       // 最近 7 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-7);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 3:       // 最近 10 天
+                    case gConst.DATE_RANGE_TYPE_10DAYS:       // 最近 10 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-10);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 4:       // 最近 15 天
+                    case gConst.DATE_RANGE_TYPE_15DAYS:       // 最近 15 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-15);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 5:       // 最近 30 天
+                    case gConst.DATE_RANGE_TYPE_30DAYS:       // 最近 30 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-30);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 6:       // 最近 60 天
+                    case gConst.DATE_RANGE_TYPE_60DAYS:       // 最近 60 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-60);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 7:       // 最近 90 天
+                    case gConst.DATE_RANGE_TYPE_90DAYS:       // 最近 90 天
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-90);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 8:     // 本月(至今天)
+                    case gConst.DATE_RANGE_TYPE_THIS_MONTH:     // 本月(至今天)
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 9:      // 上个月
+                    case gConst.DATE_RANGE_TYPE_LAST_MONTH:      // 上个月
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-1);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
-                    case 10:     // 前两个月
+                    case gConst.DATE_RANGE_TYPE_LAST_2MONTH:     // 前两个月
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-2);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
-                    case 11:     // 前三个月
+                    case gConst.DATE_RANGE_TYPE_LAST_3MONTH:     // 前三个月
                         dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddMonths(-3);
                         dateTo.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day).AddDays(-1);
                         break;
-                    case 12:     // 今年(至今天)
+                    case gConst.DATE_RANGE_TYPE_THIS_YEAR:     // 今年(至今天)
                         dateFrom.SelectedDate = DateTime.Now.AddDays(-DateTime.Now.DayOfYear + 1);
                         dateTo.SelectedDate = DateTime.Now;
                         break;
-                    case 20:    // 自定义
+                    case gConst.DATE_RANGE_TYPE_CUSTOM:    // 自定义
                         strFromDate = ReadIniByMsgIDAndUser(intMsgID, "START_DATE", "");
                         if (strFromDate.Length > 0 && gFun.IsDate(strFromDate))
                         {

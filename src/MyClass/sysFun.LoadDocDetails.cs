@@ -53,16 +53,16 @@ namespace seltalor.MyClass
 
                 switch (intMsgID)
                 {
-                    case 1:
-                    case 6:
+                    case gConst.MSG_ID_QTN:
+                    case gConst.MSG_ID_CREATE_SO_FROM_QTN:
                         strTable = "sq_detail";
                         strTableIDName = "sqid";
                         break;
-                    case 3:
+                    case gConst.MSG_ID_SO:
                         strTable = "so_detail";
                         strTableIDName = "soid";
                         break;
-                    case 14:
+                    case gConst.MSG_ID_CREATE_INVOICE_FROM_SO:
                         strTable = "so_detail";
                         strTableIDName = "soid";
                         // Only lines with something still to ship are loaded. abs() keeps the test
@@ -70,7 +70,7 @@ namespace seltalor.MyClass
                         // is kept, and a line with order 5 and shipped 5 is dropped.
                         strOtherFilter = " and abs(so_detail.shipped_qty)<abs(so_detail.order_qty)";
                         break;
-                    case 10:
+                    case gConst.MSG_ID_SB:
                         strTable = "stock_io";
                         strTableIDName = "voucher_id";
                         // stock_io holds several voucher kinds under the same voucher_id column,
@@ -78,29 +78,29 @@ namespace seltalor.MyClass
                         // lines.
                         strOtherFilter = " and stock_io.voucher_type_id in (" + gConst.DOC_TYPE_SB.ToString() + "," + gConst.DOC_TYPE_SR.ToString() + ")";
                         break;
-                    case 101:
+                    case gConst.MSG_ID_PO:
                         strTable = "po_detail";
                         strTableIDName = "poid";
                         break;
-                    case 108:
+                    case gConst.MSG_ID_CREATE_PURCHASE_RECEIPT_FROM_PO:
                         strTable = "po_detail";
                         strTableIDName = "poid";
                         // Only purchase lines not yet fully received are loaded, e.g. qty 10 with
                         // rec_qty 10 is skipped.
                         strOtherFilter = " and po_detail.rec_qty<po_detail.qty";
                         break;
-                    case 105:
+                    case gConst.MSG_ID_PURCHASE_RECEIPT:
                         strTable = "stock_io";
                         strTableIDName = "voucher_id";
                         strOtherFilter = " and stock_io.voucher_type_id in (" + gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + "," + gConst.DOC_TYPE_PR.ToString() + ")";
                         break;
-                    case 356:
+                    case gConst.MSG_ID_INVENTORY_GOODS_ISSUE:
                         strTable = "stock_io";
                         strTableIDName = "voucher_id";
                         strOtherFilter = " and stock_io.voucher_type_id=" + gConst.DOC_TYPE_IGI.ToString();
 
                         break;
-                    case 354:
+                    case gConst.MSG_ID_INTERNAL_GOODS_RECEIPT:
                         strTable = "stock_io";
                         strTableIDName = "voucher_id";
                         strOtherFilter = " and stock_io.voucher_type_id=" + gConst.DOC_TYPE_IGR.ToString();
@@ -169,18 +169,18 @@ namespace seltalor.MyClass
                 // so_no and po_no are selected only for these ids; the reader below reads so_no
                 // for 10 and 14 and po_no for 105 and 108, so each select must stay paired with
                 // its join.
-                if (intMsgID == 10 || intMsgID == 14)
+                if (intMsgID == gConst.MSG_ID_SB || intMsgID == gConst.MSG_ID_CREATE_INVOICE_FROM_SO)
                 {
                     strSQL = strSQL + " ,so.voucher_no as so_no ";
                 }
-                else if (intMsgID == 108 || intMsgID == 105)
+                else if (intMsgID == gConst.MSG_ID_CREATE_PURCHASE_RECEIPT_FROM_PO || intMsgID == gConst.MSG_ID_PURCHASE_RECEIPT)
                 {
                     strSQL = strSQL + ",po.voucher_no as po_no";
                 }
 
                 switch (intDocCategory)
                 {
-                    case 1:
+                    case gConst.DOC_CATEGORY_SALES:
                         if (gVar.SysPara.EnabledSalesLimitPrice)
                         {
                             strSQL = strSQL + ",limit_price";
@@ -190,8 +190,8 @@ namespace seltalor.MyClass
                             }
                         }
                         break;
-                    case 2:
-                        if (intMsgID == 105 && gVar.SysPara.EnabledShippingInPurchasing)
+                    case gConst.DOC_CATEGORY_PURCHASE:
+                        if (intMsgID == gConst.MSG_ID_PURCHASE_RECEIPT && gVar.SysPara.EnabledShippingInPurchasing)
                         {
                             strSQL = strSQL + ",shipping_company_id,tracking_no,unit_price_freight,amount_freight,paid_freight,sa_id_freight";
                             if (gVar.SysPara.EnableMCurrencyPurchase)
@@ -199,7 +199,7 @@ namespace seltalor.MyClass
                                 strSQL = strSQL + ",currency_id_shipping,ex_rate_shipping";
                             }
                         }
-                        else if (intMsgID == 101 & blnIsFromSO)
+                        else if (intMsgID == gConst.MSG_ID_PO & blnIsFromSO)
                         {
                             // These aliases are read back as "OrderQTY" and "SoShipDate" in the
                             // case 101 branch below, so renaming one side means renaming both.
@@ -222,23 +222,23 @@ namespace seltalor.MyClass
                     strSQL = strSQL + " left join unit as unit_b on unit_b.unit_id=goods.big_unit_id ";
                 }
 
-                if (intMsgID == 10)
+                if (intMsgID == gConst.MSG_ID_SB)
                 {
                     strSQL = strSQL + " left join so on so.soid=stock_io.soid ";
                 }
-                else if (intMsgID == 14)
+                else if (intMsgID == gConst.MSG_ID_CREATE_INVOICE_FROM_SO)
                 {
                     strSQL = strSQL + " left join so on so.soid=so_detail.soid ";
                 }
-                else if (intMsgID == 101 & blnIsFromSO)
+                else if (intMsgID == gConst.MSG_ID_PO & blnIsFromSO)
                 {
                     strSQL = strSQL + " left join so_detail on po_detail.row_id_of_so_detail=so_detail.row_id  left join so on so.soid=so_detail.soid ";
                 }
-                else if (intMsgID == 108)
+                else if (intMsgID == gConst.MSG_ID_CREATE_PURCHASE_RECEIPT_FROM_PO)
                 {
                     strSQL = strSQL + " left join po on po.poid=po_detail.poid ";
                 }
-                else if (intMsgID == 105)
+                else if (intMsgID == gConst.MSG_ID_PURCHASE_RECEIPT)
                 {
                     strSQL = strSQL + " left join po on po.poid=stock_io.poid ";
                 }
@@ -282,10 +282,10 @@ namespace seltalor.MyClass
 
                     switch (intMsgID)
                     {
-                        case 1:
+                        case gConst.MSG_ID_QTN:
                             strReadyFillData = gFun.Thousands(decimal.Parse(dr["qty"].ToString()), gVar.SysPara.QtyDP).ToString();
                             break;
-                        case 6:
+                        case gConst.MSG_ID_CREATE_SO_FROM_QTN:
                             strReadyFillData = gFun.Thousands(decimal.Parse(dr["qty"].ToString()), gVar.SysPara.QtyDP).ToString();
                             if (gVar.SysPara.SeparateShipDateSO)
                             {
@@ -294,7 +294,7 @@ namespace seltalor.MyClass
                                 oGoodsClass.ShipDate = gFun.FormatDate(DateTime.Now);
                             }
                             break;
-                        case 3:
+                        case gConst.MSG_ID_SO:
                             strReadyFillData = gFun.Thousands(decimal.Parse(dr["order_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
                             oGoodsClass.ShippedQTY = gFun.Thousands(decimal.Parse(dr["shipped_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
                             oGoodsClass.ShipDate = gFun.FormatDate(DateTime.Parse(dr["ship_date"].ToString()));
@@ -305,7 +305,7 @@ namespace seltalor.MyClass
                                 oGoodsClass.IsVisibleRemove = false;
                             }
                             break;
-                        case 14:
+                        case gConst.MSG_ID_CREATE_INVOICE_FROM_SO:
                             oGoodsClass.OrderQTY = gFun.Thousands(decimal.Parse(dr["order_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
                             oGoodsClass.ShippedQTY = gFun.Thousands(decimal.Parse(dr["shipped_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
                             // The amount still to ship is what gets filled in as QTY, e.g. order
@@ -314,7 +314,7 @@ namespace seltalor.MyClass
                             strReadyFillData = oGoodsClass.UnShippedQTY;
                             // The warehouse comes from the default for id 10, not from the order
                             // row, because so_detail rows are read here.
-                            oGoodsClass.WarehouseID = GetDefaultWarehouseID(10, mcolGoodsChose).ToString();
+                            oGoodsClass.WarehouseID = GetDefaultWarehouseID(gConst.MSG_ID_SB, mcolGoodsChose).ToString();
                             oGoodsClass.SOID = dr["soid"].ToString();
                             if (!(dr["so_no"] is DBNull))
                             {
@@ -324,7 +324,7 @@ namespace seltalor.MyClass
                             // to the order line.
                             oGoodsClass.RowIDOfSODetail = dr["row_id"].ToString();
                             break;
-                        case 10:
+                        case gConst.MSG_ID_SB:
                             // Stock-out rows are stored with a sign opposite to what is shown. For
                             // a return the quantity is always forced negative whatever its stored
                             // sign; otherwise the stored sign is flipped, e.g. a stored -3 shows
@@ -348,7 +348,7 @@ namespace seltalor.MyClass
                             }
                             oGoodsClass.RowIDOfSODetail = dr["row_id_of_so_detail"].ToString();
                             break;
-                        case 105:
+                        case gConst.MSG_ID_PURCHASE_RECEIPT:
                             // The stored sign is dropped, and a return is shown as negative by
                             // prefixing "-" to the already formatted text, e.g. "1,200" becomes
                             // "-1,200".
@@ -365,7 +365,7 @@ namespace seltalor.MyClass
                                 oGoodsClass.PONo = dr["po_no"].ToString();
                             }
                             break;
-                        case 101:
+                        case gConst.MSG_ID_PO:
                             oGoodsClass.WarehouseID = dr["warehouse_id"].ToString();
                             strReadyFillData = gFun.Thousands(decimal.Parse(dr["qty"].ToString()), gVar.SysPara.QtyDP).ToString();
                             oGoodsClass.ShippedQTY = gFun.Thousands(decimal.Parse(dr["rec_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
@@ -387,7 +387,7 @@ namespace seltalor.MyClass
                             }
                             oGoodsClass.RowIDOfSODetail = dr["row_id_of_so_detail"].ToString();
                             break;
-                        case 108:
+                        case gConst.MSG_ID_CREATE_PURCHASE_RECEIPT_FROM_PO:
                             oGoodsClass.OrderQTY = gFun.Thousands(decimal.Parse(dr["qty"].ToString()), gVar.SysPara.QtyDP).ToString();
                             oGoodsClass.ShippedQTY = gFun.Thousands(decimal.Parse(dr["rec_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
                             oGoodsClass.UnShippedQTY = gFun.Thousands(decimal.Parse(dr["qty"].ToString()) - decimal.Parse(dr["rec_qty"].ToString()), gVar.SysPara.QtyDP).ToString();
@@ -398,7 +398,7 @@ namespace seltalor.MyClass
                             // default warehouse for id 105.
                             if (oGoodsClass.WarehouseID == null || int.Parse(oGoodsClass.WarehouseID) < 0)
                             {
-                                oGoodsClass.WarehouseID = GetDefaultWarehouseID(105, mcolGoodsChose).ToString();
+                                oGoodsClass.WarehouseID = GetDefaultWarehouseID(gConst.MSG_ID_PURCHASE_RECEIPT, mcolGoodsChose).ToString();
                             }
                             oGoodsClass.POID = dr["poid"].ToString();
                             oGoodsClass.RowIDOfPODetail = dr["row_id"].ToString();
@@ -439,7 +439,7 @@ namespace seltalor.MyClass
                     switch (intDocCategory)
                     {
 
-                        case 1:
+                        case gConst.DOC_CATEGORY_SALES:
                             decimal decTemp;
                             // A rate of 100 means no discount, and Off is its complement, e.g. a
                             // rate of 85 gives Off 15.
@@ -457,7 +457,7 @@ namespace seltalor.MyClass
 
                             oGoodsClass.TaxedPrice = gFun.Thousands(decimal.Parse(dr["taxed_price"].ToString()), gVar.SysPara.PriceDP).ToString();
                             oGoodsClass.TaxedDiscPrice = gFun.Thousands(decimal.Parse(dr["taxed_disc_price"].ToString()), gVar.SysPara.PriceDP).ToString();
-                            if (intMsgID == 14)
+                            if (intMsgID == gConst.MSG_ID_CREATE_INVOICE_FROM_SO)
                             {
                                 // For 14 only the unshipped QTY is loaded, so the stored line
                                 // amounts would be too large. They are recomputed from the
@@ -472,7 +472,7 @@ namespace seltalor.MyClass
                             }
 
                             break;
-                        case 2:
+                        case gConst.DOC_CATEGORY_PURCHASE:
 
                             // Purchase lines carry no discount, so the discounted values always
                             // equal the plain ones.
@@ -489,7 +489,7 @@ namespace seltalor.MyClass
                             oGoodsClass.TaxedDiscPrice = oGoodsClass.TaxedPrice;
 
 
-                            if (intMsgID == 108)
+                            if (intMsgID == gConst.MSG_ID_CREATE_PURCHASE_RECEIPT_FROM_PO)
                             {
                                 // For 108, QTY holds only the unreceived part, so the amounts are
                                 // recomputed from it instead of read from the table.
@@ -502,7 +502,7 @@ namespace seltalor.MyClass
                                 oGoodsClass.TaxedAmount = gFun.Thousands(decimal.Parse(dr["taxed_amount"].ToString()), gVar.SysPara.AmountDP).ToString();
                             }
 
-                            if (intMsgID == 105 && gVar.SysPara.EnabledShippingInPurchasing)
+                            if (intMsgID == gConst.MSG_ID_PURCHASE_RECEIPT && gVar.SysPara.EnabledShippingInPurchasing)
                             {
                                 oGoodsClass.UnitPriceFreight = gFun.Thousands(decimal.Parse(dr["unit_price_freight"].ToString()), gVar.SysPara.PriceDP);
                                 oGoodsClass.AmountFreight = gFun.Thousands(decimal.Parse(dr["amount_freight"].ToString()), gVar.SysPara.AmountDP);
@@ -525,7 +525,7 @@ namespace seltalor.MyClass
                                 }
                             }
                             break;
-                        case 3:
+                        case gConst.DOC_CATEGORY_INVENTORY:
                             oGoodsClass.DiscountRate = "100";
                             oGoodsClass.Off = "0";
 
@@ -533,7 +533,7 @@ namespace seltalor.MyClass
 
                             oGoodsClass.Amount = gFun.Thousands(decimal.Parse(dr["amount"].ToString()), gVar.SysPara.AmountDP).ToString();
 
-                            if (intMsgID == 356)
+                            if (intMsgID == gConst.MSG_ID_INVENTORY_GOODS_ISSUE)
                             {
                                 // avg_unit_cost_su is the cost per small unit. For a line in the
                                 // big unit it is multiplied by the conversion rate, e.g. 2.00 per
@@ -575,7 +575,7 @@ namespace seltalor.MyClass
                 // edits to mcolGoodsChose do not change it.
                 mcolGoodsOriginal = sysFun.CopymcolGoodsChose(mcolGoodsChose);
 
-                if (intDocCategory == 1 || intDocCategory == 2)
+                if (intDocCategory == gConst.DOC_CATEGORY_SALES || intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                 {
                     // Only sales and purchase documents have the tax-inclusive flag and displayed
                     // prices; stock documents (category 3) skip this.

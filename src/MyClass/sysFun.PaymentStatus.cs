@@ -413,12 +413,12 @@ namespace seltalor.MyClass
             {
                 switch (intFromDocTypeID)
                 {
-                    case 22:
-                    case 23:
+                    case gConst.DOC_TYPE_PO_DEPOSITE:
+                    case gConst.DOC_TYPE_SO_DEPOSITE:
                         strReturn = gFun.ReadTextFromLanguage("11226") + "," + strVoucherNo;
                         break;
 
-                    case 3:
+                    case gConst.DOC_TYPE_SB:
                         if (gVar.gblnIsInstalledInternationalSW)
                         {
                             strReturn = gFun.ReadTextFromLanguage("10897") + strVoucherNo; // "Link with DN# "
@@ -492,7 +492,7 @@ namespace seltalor.MyClass
                 blnNoPaymentPosition = (decPayment == 0);
                 strPaidReal = gFun.StandardSQLNumber(decPayment.ToString());
                 strSourcePaidReal = gFun.StandardSQLNumber(decPaymentReal.ToString());
-                if (intOPType == gConst.OP_TYPE_EDIT || intOPType == 5)
+                if (intOPType == gConst.OP_TYPE_EDIT || intOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                 {
                     blnAlreadyExist = false;
                 }
@@ -642,11 +642,11 @@ namespace seltalor.MyClass
                     }
                 }
 
-                if (intFromDocTypeID != 22)  // 因为收购才会使用deposit
+                if (intFromDocTypeID != gConst.DOC_TYPE_PO_DEPOSITE)  // 因为收购才会使用deposit
                 {
                     blnUpdatePaid = true;
                     strPiID = strFromDocID;
-                    if (decOrderDeposit > 0 && intOPType == 5 && decDepositDeduction > decimal.Zero)
+                    if (decOrderDeposit > 0 && intOPType == gConst.OP_TYPE_ADD_FROM_ORDER && decDepositDeduction > decimal.Zero)
                     {
                         strSQLTemp = "insert into make_payment_vs_receive_items(owner_id,payment_id"
                          + ",from_doc_type_id,piid,currency_id,ex_rate,payment,poid,created_by)"

@@ -63,9 +63,9 @@ namespace seltalor.MyClass
            
                 switch (intOPType)
                 {
-                    case 1:
-                    case 7:
-                    case 5:
+                    case gConst.OP_TYPE_ADD:
+                    case gConst.OP_TYPE_ADD_FROM_QTN:
+                    case gConst.OP_TYPE_ADD_FROM_ORDER:
                         blnAdd = true;
                         break;
                     default:
@@ -75,12 +75,12 @@ namespace seltalor.MyClass
                             " and from_doc_type=" + intFromDocTypeID + " and from_doc_id=" + strFromDocID + " order by receipt_id desc limit 0,1");
                         switch (datResult.Code)
                         {
-                            case 1:
+                            case gConst.RESULT_CODE_FOUND:
                                 // 找到后，则表示已经付了一笔
                                 blnAdd = false;
                                 strReceiptID = datResult.Result;
                                 break;
-                            case -1:
+                            case gConst.RESULT_CODE_ERROR:
                                 return -1;
                         }
                         break;
@@ -165,13 +165,13 @@ namespace seltalor.MyClass
                 
 
                 // 处理定金字段   
-                if (intFromDocTypeID != 23)
+                if (intFromDocTypeID != gConst.DOC_TYPE_SO_DEPOSITE)
                 {
                     blnUpdateSales = true;
                     strSOIDForPayment = strFromDocID;
 
                     // 定金
-                    if (decOrderDeposit > decimal.Zero && intOPType == 5 && decDepositDeduction>decimal.Zero)
+                    if (decOrderDeposit > decimal.Zero && intOPType == gConst.OP_TYPE_ADD_FROM_ORDER && decDepositDeduction>decimal.Zero)
                     {
                         strSQL = "insert into receive_payement_vs_invoice(owner_id,rpid,from_doc_type_id,sbid,currency_id,ex_rate,payment,soid,created_by) values(" +
                            gVar.gstrOwnerID + ",-1,6," + strSOIDForPayment + ","+intCurrencyID + "," + strExRate + "," + gFun.StandardSQLNumber(decDepositDeduction.ToString()) + ","+strSOID+"," + gVar.gUser.UserID + ")";
@@ -521,38 +521,38 @@ namespace seltalor.MyClass
             {
                 switch (intVoucherTypeID)
                 {
-                    case 2:
+                    case gConst.DOC_TYPE_SO:
                         strType = gFun.ReadTextFromLanguage("20412");
                         break;
-                    case 3:
+                    case gConst.DOC_TYPE_SB:
                         if(gVar.gblnIsInstalledInternationalSW)
                             strType = gFun.ReadTextFromLanguage("10820");
                         else
                             strType = gFun.ReadTextFromLanguage("20414");
                         break;
-                    case 4:
+                    case gConst.DOC_TYPE_SR:
                         strType = gFun.ReadTextFromLanguage("20416");
                         break;
-                    case 10:
+                    case gConst.DOC_TYPE_PO:
                         strType = gFun.ReadTextFromLanguage("20504");
                         break;
-                    case 12:
+                    case gConst.DOC_TYPE_PURCHASE_RECEIPT:
                         strType = gFun.ReadTextFromLanguage("20506");
                         break;
-                    case 13:
+                    case gConst.DOC_TYPE_PR:
                         strType = gFun.ReadTextFromLanguage("20508");
                         break;
                     
-                    case 30:
+                    case gConst.DOC_TYPE_INVENTORY_TRANSFER:
                         strType = gFun.ReadTextFromLanguage("20607");
                         break;
-                    case 31:
+                    case gConst.DOC_TYPE_INVENTORY_ADJUSTMENT:
                         strType = gFun.ReadTextFromLanguage("20605");
                         break;
-                    case 14:
+                    case gConst.DOC_TYPE_IGR:
                         strType = gFun.ReadTextFromLanguage("20601");
                         break;
-                    case 15:
+                    case gConst.DOC_TYPE_IGI:
                         strType = gFun.ReadTextFromLanguage("20603");
                         break;
 
@@ -578,66 +578,66 @@ namespace seltalor.MyClass
             {
                 switch (intMsgID)
                 {
-                    case 1:
+                    case gConst.MSG_ID_QTN:
                         strType = gFun.ReadTextFromLanguage("20411");
                         break;
-                    case 3:
+                    case gConst.MSG_ID_SO:
                         strType = gFun.ReadTextFromLanguage("20412");
                         break;
-                    case 10:
+                    case gConst.MSG_ID_SB:
                         strType = gFun.ReadTextFromLanguage("20414");
                         break;
-                    case 11:
+                    case gConst.MSG_ID_SR:
                         strType = gFun.ReadTextFromLanguage("20416");
                         break;
-                    case 20:
+                    case gConst.MSG_ID_INVOICE:
                         strType = gFun.ReadTextFromLanguage("10820");
                         break;
                         
-                    case 16:
+                    case gConst.MSG_ID_DN:
                         strType = gFun.ReadTextFromLanguage("11572");
                         break;
-                    case 9:
+                    case gConst.MSG_ID_POS:
                         strType = gFun.ReadTextFromLanguage("10622");
                         break;
                                        
-                    case 101:
+                    case gConst.MSG_ID_PO:
                         strType = gFun.ReadTextFromLanguage("20504");
                         break;
-                    case 105:
+                    case gConst.MSG_ID_PURCHASE_RECEIPT:
                         strType = gFun.ReadTextFromLanguage("20506");
                         break;
-                    case 106:
+                    case gConst.MSG_ID_PURCHASE_RETURN:
                         strType = gFun.ReadTextFromLanguage("20508");
                         break;
                     
-                    case 350:
+                    case gConst.MSG_ID_INVENTORY_TRANSFER:
                         strType = gFun.ReadTextFromLanguage("20607");
                         break;
-                    case 352:
+                    case gConst.MSG_ID_INVENTORY_ADJUSTMENT:
                         strType = gFun.ReadTextFromLanguage("20605");
                         break;
-                    case 354:
+                    case gConst.MSG_ID_INTERNAL_GOODS_RECEIPT:
                         strType = gFun.ReadTextFromLanguage("20601");
                         break;
-                    case 356:
+                    case gConst.MSG_ID_INVENTORY_GOODS_ISSUE:
                         strType = gFun.ReadTextFromLanguage("20603");
                         break;
 
-                    case 264:
+                    case gConst.MSG_ID_CUSTOMER_STATEMENT:
                         strType = gFun.ReadTextFromLanguage("20428");
                         break;
-                    case 120:
+                    case gConst.MSG_ID_SUPPLIER_STATEMENT:
                         strType = gFun.ReadTextFromLanguage("20514");
                         break;
-                    case 250:
+                    case gConst.MSG_ID_PAYMENT_RECEIPT:
                         strType = gFun.ReadTextFromLanguage("20700");
                         break;
-                    case 252:
+                    case gConst.MSG_ID_PAYMENT_VOUCHER:
                         strType = gFun.ReadTextFromLanguage("20702");
                         break;
                     
-                    case 13:
+                    case gConst.MSG_ID_PICKING:
                         strType = gFun.ReadTextFromLanguage("10967");
                         break;
                     default:
