@@ -370,7 +370,7 @@ namespace seltalor.MyClass
                 }
                 switch (intLanguageID)
                 {
-                    case 0:
+                    case gConst.LANGUAGE_SIMPLIFIED_CHINESE:
                         strUrl = "http://www.vendor.example/download/upgrade/seltalor/upgrade.xml";
                         break;
                     case 777:
@@ -864,7 +864,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                if (intOPType == 1)
+                if (intOPType == gConst.OP_TYPE_ADD)
                 {
                     obtn.Content = gFun.ReadTextFromLanguage("10276");
                 }
@@ -1553,10 +1553,10 @@ namespace seltalor.MyClass
             {
                 switch (intVoucherType)
                 {
-                    case 5:
+                    case gConst.DOC_TYPE_QTN:
                         strFiledName = "sq";
                         break;
-                    case 3:
+                    case gConst.DOC_TYPE_SB:
                         if (blnIsReturn)
                         {
                             strFiledName = "sale_bill_return";
@@ -1566,16 +1566,16 @@ namespace seltalor.MyClass
                             strFiledName = "sale_bill";
                         }
                         break;
-                    case 2:
+                    case gConst.DOC_TYPE_SO:
                         strFiledName = "sale_order";
                         break;
-                    case 20:
+                    case gConst.DOC_TYPE_RECEIVE_PAYMENT:
                         strFiledName = "receipt";
                         break;
-                    case 21:
+                    case gConst.DOC_TYPE_MAKE_PAYMENT:
                         strFiledName = "payment_bill";
                         break;
-                    case 12:
+                    case gConst.DOC_TYPE_PURCHASE_RECEIPT:
                         if (blnIsReturn)
                         {
                             strFiledName = "pi_return";
@@ -1585,28 +1585,28 @@ namespace seltalor.MyClass
                             strFiledName = "pi";
                         }
                         break;
-                    case 10:
+                    case gConst.DOC_TYPE_PO:
                         strFiledName = "po";
                         break;
-                    case 24:
+                    case gConst.DOC_TYPE_EXPENSE:
                         strFiledName = "expense";
                         break;
 
-                    case 25:
+                    case gConst.DOC_TYPE_INCOME:
                         strFiledName = "income";
                         break;
-                    case 30:
+                    case gConst.DOC_TYPE_INVENTORY_TRANSFER:
                         strFiledName = "goods_transfer";
                         break;
 
-                    case 31:
+                    case gConst.DOC_TYPE_INVENTORY_ADJUSTMENT:
                         strFiledName = "stock_count";
                         break;
 
-                    case 14:
+                    case gConst.DOC_TYPE_IGR:
                         strFiledName = "internal_stockin";
                         break;
-                    case 15:
+                    case gConst.DOC_TYPE_IGI:
                         strFiledName = "internal_stockout";
                         break;
                     default:

@@ -454,43 +454,43 @@ internal partial class gFun
             // through to English.
             switch (intLanguageID)
             {
-                case 0:
+                case gConst.LANGUAGE_SIMPLIFIED_CHINESE:
                     requestedCulture = @"pack://application:,,,/Resources/Language/Simplified-Chinese.xaml";
                     break;
-                case 1:
+                case gConst.LANGUAGE_HK_MACAU:
                     requestedCulture = @"pack://application:,,,/Resources/Language/zh_HK.xaml";
                     break;
-                case 14:
+                case gConst.LANGUAGE_TAIWAN:
                     requestedCulture = @"pack://application:,,,/Resources/Language/zh-TW.xaml";
                     break;
-                case 12:
+                case gConst.LANGUAGE_JAPANESE:
                     requestedCulture = @"pack://application:,,,/Resources/Language/Japanese.xaml";
                     break;
-                case 3:
+                case gConst.LANGUAGE_INDONESIAN:
                     requestedCulture = @"pack://application:,,,/Resources/Language/Indonesian.xaml";
                     break;
-                case 4:
+                case gConst.LANGUAGE_THAI:
                     requestedCulture = @"pack://application:,,,/Resources/Language/Thai.xaml";
                     break;
-                case 5:
+                case gConst.LANGUAGE_VIETNAMESE:
                     requestedCulture = @"pack://application:,,,/Resources/Language/Vietnamese.xaml";
                     break;
-                case 13:
+                case gConst.LANGUAGE_KHMER:
                     requestedCulture = @"pack://application:,,,/Resources/Language/Khmer.xaml";
                     break;
-                case 9:
+                case gConst.LANGUAGE_GERMAN:
                     requestedCulture = @"pack://application:,,,/Resources/Language/German.xaml";
                     break;
-                case 6:
+                case gConst.LANGUAGE_FRENCH:
                     requestedCulture = @"pack://application:,,,/Resources/Language/French.xaml";
                     break;
-                case 8:
+                case gConst.LANGUAGE_PORTUGUESE_Brazil:
                     requestedCulture = @"pack://application:,,,/Resources/Language/Portuguese-Brazil.xaml";
                     break;
-                case 7:
+                case gConst.LANGUAGE_SPANISH:
                     requestedCulture = @"pack://application:,,,/Resources/Language/Spanish.xaml";
                     break;
-                case 11:
+                case gConst.LANGUAGE_RUSSIAN:
                     requestedCulture = @"pack://application:,,,/Resources/Language/Russian.xaml";
                     break;
                 default:
