@@ -158,7 +158,7 @@ namespace seltalor.Sale
                 oGoodsChose.UnShippedQTY = MyClass.gFun.Thousands((decimal.Parse(ds.Tables[0].Rows[intIndex]["order_qty_new"].ToString()) - decimal.Parse(ds.Tables[0].Rows[intIndex]["shipped_qty_new"].ToString())), MyClass.gVar.SysPara.QtyDP).ToString();
                 strQTY = oGoodsChose.UnShippedQTY;
 
-                oGoodsChose.WarehouseID = MyClass.sysFun.GetDefaultWarehouseID(INDEX_UNIT_PRICE, mcolGoodsChose).ToString();
+                oGoodsChose.WarehouseID = MyClass.sysFun.GetDefaultWarehouseID(MyClass.gConst.MSG_ID_SB, mcolGoodsChose).ToString();
 
                 oGoodsChose.QTY = strQTY;
                 oGoodsChose.UnitPrice = MyClass.gFun.Thousands(decimal.Parse(ds.Tables[0].Rows[intIndex]["unit_price_new"].ToString()), MyClass.gVar.SysPara.PriceDP).ToString();
@@ -438,7 +438,7 @@ namespace seltalor.Sale
                 else
                 {
 
-                    blnIsSucceed = MyClass.sysFun.AddItemToListFromDB(INDEX_UNIT_PRICE, mcolGoodsChose, strGoodsID, ref mintSN, moCS, moCSCurreny, grd, txtTaxRate.Text.Trim(), chkShowInventory.IsChecked == true, mblnIsReturn, blnIsFromPopup, intIndexofmcolGoodsChose, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1, mintIsTaxInclusive);
+                    blnIsSucceed = MyClass.sysFun.AddItemToListFromDB(MyClass.gConst.MSG_ID_SB, mcolGoodsChose, strGoodsID, ref mintSN, moCS, moCSCurreny, grd, txtTaxRate.Text.Trim(), chkShowInventory.IsChecked == true, mblnIsReturn, blnIsFromPopup, intIndexofmcolGoodsChose, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1, mintIsTaxInclusive);
                 }
                 UpdateTotal();
                 SetVisibleBatchNo();
@@ -604,7 +604,7 @@ namespace seltalor.Sale
                     }
                     if (MyClass.gVar.NeedRefreshPaymentMode_sb)
                     {
-                        MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, INDEX_UNIT_PRICE, "PAYMENT_MODE", true, true);
+                        MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, MyClass.gConst.MSG_ID_SB, "PAYMENT_MODE", true, true);
                         MyClass.gVar.NeedRefreshPaymentMode_sb = false;
                     }
                     if (MyClass.gVar.NeedRefreshDeliveryStatus_Invoice)
@@ -614,7 +614,7 @@ namespace seltalor.Sale
                     }
                     if (MyClass.gVar.NeedRefreshDeliveryMethods_Invoice)
                     {
-                        MyClass.sysFun.LoadDeliveryWay(INDEX_UNIT_PRICE, cboDeliveryWay, true, true);
+                        MyClass.sysFun.LoadDeliveryWay(MyClass.gConst.MSG_ID_SB, cboDeliveryWay, true, true);
                         MyClass.gVar.NeedRefreshDeliveryMethods_Invoice = false;
                     }
                 }

@@ -183,8 +183,8 @@ namespace seltalor.Sale
                         }
                         strRouteID = MyData["route_id"].ToString();
                     }
-                    // INDEX_UNIT_PRICE is passed through here just as it is in LoadSBBySO.
-                    CurrencyClass.SetCurrencyOfDocByDr(INDEX_UNIT_PRICE, MyData, moCSCurreny);
+                    // The sales bill message ID is passed here, just as it is in LoadSBBySO.
+                    CurrencyClass.SetCurrencyOfDocByDr(gConst.MSG_ID_SB, MyData, moCSCurreny);
 
                     //自定义字段
                     if (gVar.SysPara.EnabledSbCustomFileds)
@@ -379,10 +379,10 @@ namespace seltalor.Sale
                                     return;
 
                             }
-                            //“so比sb多一个字段，引用sort--以so中为准”=INDEX_UNIT_PRICE
+                            //“so比sb多一个字段，引用sort--以so中为准”=MSG_ID_SB
                             if (blnIfEnabled)
                             {
-                                TextBox txtTemp = sysFun.FoundMatchTextBoxCustomFiled(strFiledName, INDEX_UNIT_PRICE, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
+                                TextBox txtTemp = sysFun.FoundMatchTextBoxCustomFiled(strFiledName, gConst.MSG_ID_SB, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
                                 if (txtTemp != null)
                                 {
                                     txtTemp.Text = strFiledValue;
@@ -390,7 +390,7 @@ namespace seltalor.Sale
                             }
                         }
                     }
-                    CurrencyClass.SetCurrencyOfDocByDr(INDEX_UNIT_PRICE, MyData, moCSCurreny);
+                    CurrencyClass.SetCurrencyOfDocByDr(gConst.MSG_ID_SB, MyData, moCSCurreny);
                 }
                 if (MyData != null)
                 {

@@ -12,12 +12,12 @@ namespace seltalor.Sale
     {
         private void cboPaymentMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (cboPaymentMode.SelectedValue != null) sysFun.WriteIniByMsgIDAndUser(INDEX_UNIT_PRICE, "PAYMENT_MODE", cboPaymentMode.SelectedValue.ToString());
+            if (cboPaymentMode.SelectedValue != null) sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SB, "PAYMENT_MODE", cboPaymentMode.SelectedValue.ToString());
         }
 
         private void cboSales_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if ((sender as ComboBox).SelectedValue != null) sysFun.WriteIniByMsgIDAndUser(8, "SALESMAN", (sender as ComboBox).SelectedValue.ToString());
+            if ((sender as ComboBox).SelectedValue != null) sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SALE, "SALESMAN", (sender as ComboBox).SelectedValue.ToString());
         }
 
         private void btnAddReceivePayment_Click(object sender, RoutedEventArgs e)
@@ -40,7 +40,7 @@ namespace seltalor.Sale
                 // other installs use the voucher number.
                 if (gVar.gblnIsInstalledInternationalSW) strAP = txtInvoiceNo.Text;
                 else strAP = txtVoucherNo.Text;
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 250, 1, null, strCustID, strAP);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_PAYMENT_RECEIPT, OPTYPE_ADD, null, strCustID, strAP);
             }
             catch (Exception ex)
             {
@@ -87,7 +87,7 @@ namespace seltalor.Sale
                     DateTime dtTemp = DateTime.Now;
                     strApDate = gFun.FormatDate(dtTemp.AddDays(1 - DateTime.Now.Day));
                 }
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 251, -1, strCustID, strAP, strApDate);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_PAYMENT_RECEIPT_LIST, -1, strCustID, strAP, strApDate);
             }
             catch (Exception ex)
             {
@@ -209,7 +209,7 @@ namespace seltalor.Sale
                 if (gVar.gblnIsInstalledInternationalSW) strAp = txtInvoiceNo.Text;
                 else strAp = txtVoucherNo.Text;
 
-                string strSql = "select distinct receive_payement_vs_invoice.rpid,receipt.voucher_date,DATE_FORMAT(receipt.voucher_date, '%Y-%m-%d')  as voucher_date_new  from receive_payement_vs_invoice inner join receipt on receipt.receipt_id=receive_payement_vs_invoice.rpid   where receive_payement_vs_invoice.owner_id=@owner_id and receive_payement_vs_invoice.sbid=@sbid and receive_payement_vs_invoice.rpid>0 and receive_payement_vs_invoice.from_doc_type_id not in (" + 6.ToString() + "," + INDEX_UDF1.ToString() + ") order by receipt.voucher_date asc ";
+                string strSql = "select distinct receive_payement_vs_invoice.rpid,receipt.voucher_date,DATE_FORMAT(receipt.voucher_date, '%Y-%m-%d')  as voucher_date_new  from receive_payement_vs_invoice inner join receipt on receipt.receipt_id=receive_payement_vs_invoice.rpid   where receive_payement_vs_invoice.owner_id=@owner_id and receive_payement_vs_invoice.sbid=@sbid and receive_payement_vs_invoice.rpid>0 and receive_payement_vs_invoice.from_doc_type_id not in (" + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString() + "," + gConst.DOC_TYPE_SO_DEPOSITE.ToString() + ") order by receipt.voucher_date asc ";
                 MySql.Data.MySqlClient.MySqlCommand cmd = new MySql.Data.MySqlClient.MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = 100 };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 cmd.Parameters.AddWithValue("@sbid", mstrSBID);
@@ -236,14 +236,14 @@ namespace seltalor.Sale
                         DateTime dtTemp = DateTime.Now;
                         strDate = gFun.FormatDate(dtTemp.AddDays(1 - DateTime.Now.Day));
                     }
-                    mw.OpenTab(sender, e, 251, -1, strCustID, strAp, strDate);
+                    mw.OpenTab(sender, e, gConst.MSG_ID_PAYMENT_RECEIPT_LIST, -1, strCustID, strAp, strDate);
                 }
                 else
                 {
                     int intOPType;
-                    if (gVar.gUser.ReceivePaymentEdit == 1 || gVar.gUser.IsAdmin == 1) intOPType = 2;
-                    else intOPType = 3;
-                    mw.OpenTab(sender, e, 250, intOPType, strRPID);
+                    if (gVar.gUser.ReceivePaymentEdit == 1 || gVar.gUser.IsAdmin == 1) intOPType = OPTYPE_EDIT;
+                    else intOPType = OPTYPE_SHOW;
+                    mw.OpenTab(sender, e, gConst.MSG_ID_PAYMENT_RECEIPT, intOPType, strRPID);
                 }
             }
             catch (Exception ex)
@@ -272,7 +272,7 @@ namespace seltalor.Sale
                 string strAP = null;
                 if (gVar.gblnIsInstalledInternationalSW) strAP = txtInvoiceNo.Text;
                 else strAP = txtVoucherNo.Text;
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 250, 1, null, strCustID, strAP);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_PAYMENT_RECEIPT, OPTYPE_ADD, null, strCustID, strAP);
             }
             catch (Exception ex)
             {
@@ -296,22 +296,22 @@ namespace seltalor.Sale
 
         private void btnPrintSB_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, INDEX_UNIT_PRICE);
+            HandlePrint(sender, gConst.MSG_ID_SB);
         }
 
         private void btnPrinterSB_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrinterSetting(INDEX_UNIT_PRICE);
+            HandlePrinterSetting(gConst.MSG_ID_SB);
         }
 
         private void btnPrinterDN_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrinterSetting(INDEX_TAX);
+            HandlePrinterSetting(gConst.MSG_ID_DN);
         }
 
         private void btnPrintDN_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, INDEX_TAX);
+            HandlePrint(sender, gConst.MSG_ID_DN);
         }
 
         private void imgViewPriceHistory_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -321,7 +321,7 @@ namespace seltalor.Sale
                 if ((sender as Image).Tag == null) return;
                 string strGoodsID = (sender as Image).Tag.ToString();
                 if (strGoodsID == null) return;
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 53, -1, cboCustomer.SelectedValue.ToString(), strGoodsID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_SALES_DETAIL, -1, cboCustomer.SelectedValue.ToString(), strGoodsID);
             }
             catch (Exception ex)
             {
@@ -601,18 +601,18 @@ namespace seltalor.Sale
                 switch (mResultRP.Code)
                 {
                     case 1: //exist,show receivepayment list
-                        intOpType = 2;
+                        intOpType = OPTYPE_EDIT;
                         strPayRec = mResultRP.Result;
                         break;
                     case 0: //not exist,add a new receivepayment record
-                        intOpType = 1;
+                        intOpType = OPTYPE_ADD;
                         break;
                     case -1: //some error
                         return;
                     default:
                         break;
                 }
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 250, intOpType, strPayRec, strCustSp, mstrSBID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_PAYMENT_RECEIPT, intOpType, strPayRec, strCustSp, mstrSBID);
             }
             catch (Exception ex)
             {
@@ -748,7 +748,7 @@ namespace seltalor.Sale
         {
             // The show-inventory setting is remembered only for the new-document modes 1 and 5.
             if (mintOPType == 1 || mintOPType == 5)
-                sysFun.WriteIniByMsgIDAndUser(INDEX_UNIT_PRICE, "SHOW_INVENTORY", intValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SB, "SHOW_INVENTORY", intValue.ToString());
         }
 
         private void uc_Unloaded(object sender, RoutedEventArgs e)

@@ -255,7 +255,7 @@ namespace seltalor.Sale
                 }
 
                 //含税，未税
-                DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(1, grd, INDEX_UNIT_PRICE, INDEX_DISC_PRICE, INDEX_AMOUNT, mintIsTaxInclusive);
+                DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(gConst.DOC_CATEGORY_SALES, grd, INDEX_UNIT_PRICE, INDEX_DISC_PRICE, INDEX_AMOUNT, mintIsTaxInclusive);
             }
             catch (Exception ex)
             {
@@ -456,9 +456,9 @@ namespace seltalor.Sale
                 txtDesc.MaxLength = 1000;
                 // mintSN starts from 0 for each new document.
                 mintSN = 0;
-                MyClass.sysFun.InitCustomFiled(INDEX_UNIT_PRICE, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
+                MyClass.sysFun.InitCustomFiled(gConst.MSG_ID_SB, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
                 gFun.cboLoadTime(cboHour, cboMinute, cboSecond, false);//时分秒
-                MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, INDEX_UNIT_PRICE, "PAYMENT_MODE", false/*只启用*/ , false);
+                MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, gConst.MSG_ID_SB, "PAYMENT_MODE", false/*只启用*/ , false);
                 txtAdjustment.MaxLength = MyClass.sysFun.GetMaxLengthAmount();
                 txtThisPayment.MaxLength = MyClass.sysFun.GetMaxLengthAmount();
                 txtPaymentReceived.MaxLength = MyClass.sysFun.GetMaxLengthAmount();
@@ -492,7 +492,7 @@ namespace seltalor.Sale
                 }
 
                 //有序列号，置灰单价、折扣、折扣后金额、含税价、税额、数量、折扣后单价、可退货数量、辅助数量         
-                sysFun.SetVisibleGridForItemBase(grd, INDEX_BARCODE, -1, 4, 5);
+                sysFun.SetVisibleGridForItemBase(grd, INDEX_BARCODE, -1, INDEX_MODEL, INDEX_SPEC);
                 #region 初始化单据日期
                 //清空
                 dateVoucher.SelectedDate = DateTime.Now;
@@ -585,7 +585,7 @@ namespace seltalor.Sale
                 // Delivery ways are loaded only when they are enabled.
                 if (gVar.SysPara.EnabledDeliveryWay)
                 {
-                    sysFun.LoadDeliveryWay(INDEX_UNIT_PRICE, cboDeliveryWay, true, false);
+                    sysFun.LoadDeliveryWay(gConst.MSG_ID_SB, cboDeliveryWay, true, false);
                 }
                 //汇率
                 txtPrimary.Text = gVar.PrimaryCurrency.CurrencyCode;

@@ -38,7 +38,7 @@ namespace seltalor.Sale
 
                 // True only when the caller asked for the batch-number layout, which
                 // btnPrint_Click does when the international software is installed.
-                bool blnBacthPrint = (intMsgID == INDEX_BATCH_NO);
+                bool blnBacthPrint = (intMsgID == gConst.MSG_ID_INVOICE);
 
                 //Read a4 or pos
                 if (gVar.giniLocal.ReadInt("active_printer", "is_a4", 1) == 0)
@@ -46,7 +46,7 @@ namespace seltalor.Sale
                     // Receipt printing is used only when the local ini says the active printer is
                     // not A4 and the message ID is one of these two. Every other case prints a
                     // full document.
-                    if (intMsgID == INDEX_UNIT_PRICE || intMsgID == INDEX_OFF)
+                    if (intMsgID == gConst.MSG_ID_SB || intMsgID == gConst.MSG_ID_SR)
                         blnPOSPrint = true;
                     else
                         blnPOSPrint = false;
@@ -177,7 +177,7 @@ namespace seltalor.Sale
                     // Returns always print with the return layout's message ID, whatever ID the
                     // caller passed.
                     if(mblnIsReturn)                    
-                        intMsgID = INDEX_OFF;                    
+                        intMsgID = gConst.MSG_ID_SR;                    
 
                     // mcolGoodsOriginal is used only when the user chose not to save the edits.
                     if (blnUseOriginalProductList)
@@ -337,13 +337,13 @@ namespace seltalor.Sale
         {
             try
             {
-                int iIndex = INDEX_UNIT_PRICE;
+                int iIndex = gConst.MSG_ID_SB;
 
                 // With the international software installed, printing uses the batch-number
                 // layout. Otherwise it uses the unit-price layout. The printer button follows the
                 // same rule.
                 if (gVar.gblnIsInstalledInternationalSW)
-                    iIndex = INDEX_BATCH_NO;
+                    iIndex = gConst.MSG_ID_INVOICE;
 
                 HandlePrint(sender, iIndex);
             }
@@ -483,7 +483,7 @@ namespace seltalor.Sale
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             MainWindow parent = (MainWindow)Window.GetWindow(this);
-            parent.OpenTab(sender, e, INDEX_DISCOUNT_RATE, -1, null, null, null, null, null, null);
+            parent.OpenTab(sender, e, gConst.MSG_ID_INVOICE_LIST, -1, null, null, null, null, null, null);
         }
 
         private void HandlePrinterSetting(int intMsgID)
@@ -506,9 +506,9 @@ namespace seltalor.Sale
             int intMsgID;
             //pos
             if (gVar.gblnIsInstalledInternationalSW)
-                intMsgID = INDEX_BATCH_NO;
+                intMsgID = gConst.MSG_ID_INVOICE;
             else
-                intMsgID = INDEX_UNIT_PRICE;
+                intMsgID = gConst.MSG_ID_SB;
 
             HandlePrinterSetting(intMsgID);
         }
@@ -577,7 +577,7 @@ namespace seltalor.Sale
 
         private void btnSelectBatchNo_Click(object sender, RoutedEventArgs e)
         {
-            sysFun.HandelOnSelectBatchNo(INDEX_UNIT_PRICE, this, sender, mcolGoodsChose, null);           
+            sysFun.HandelOnSelectBatchNo(gConst.MSG_ID_SB, this, sender, mcolGoodsChose, null);           
         }
 
         private void txtBatchNo_LostFocus(object sender, RoutedEventArgs e)
@@ -871,7 +871,7 @@ namespace seltalor.Sale
         {
             PrinterSetupWindow childWindow = new PrinterSetupWindow();
             childWindow.Owner = (MainWindow)Window.GetWindow(this);
-            childWindow.ReceiverData(INDEX_BATCH_NO); //here is index for a4 invoice 
+            childWindow.ReceiverData(gConst.MSG_ID_INVOICE); //here is index for a4 invoice 
             childWindow.ShowDialog();
         }
 
@@ -1008,7 +1008,7 @@ namespace seltalor.Sale
 
                 if (cboDeliveryWay.SelectedValue != null)
                 {
-                    sysFun.WriteIniByMsgIDAndUser(INDEX_UNIT_PRICE, "DELIVERY_WAY", cboDeliveryWay.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SB, "DELIVERY_WAY", cboDeliveryWay.SelectedValue.ToString());
                 }
             }
             catch (Exception ex)
@@ -1030,9 +1030,9 @@ namespace seltalor.Sale
                 int iIndex;
 
                 if (mblnIsReturn) 
-                    iIndex = INDEX_OFF;
+                    iIndex = gConst.MSG_ID_SR;
                 else
-                    iIndex = INDEX_UNIT_PRICE;
+                    iIndex = gConst.MSG_ID_SB;
 
                 MainWindow parent = (MainWindow)Window.GetWindow(this);
                 parent.OpenTab(sender, e, iIndex, 1, null, null, null, null, null, null);

@@ -24,12 +24,12 @@ namespace seltalor.Sale
                 mcolGoodsRemove.Clear();
                 if (blnIsReturn)
                 {
-                    mintMsgID = INDEX_OFF;   
+                    mintMsgID = gConst.MSG_ID_SR;   
                     txtSBNoTitle.Text = gFun.ReadTextFromLanguage("11110");
                 }
                 else
                 {
-                    mintMsgID = INDEX_UNIT_PRICE;
+                    mintMsgID = gConst.MSG_ID_SB;
                 }                
                 if (gVar.NeedReloadCustomerComboBox == false)
                 {
@@ -67,7 +67,7 @@ namespace seltalor.Sale
                     }
                     sysFun.LoadPaymentTerms(cboPaymentTerms);
                     LoadCustomers(false , gVar.NeedReloadCustomerComboBox);
-                    sysFun.LoadDocDetailsFromDB(INDEX_UNIT_PRICE, mintOPType, ref mintSN, mstrSBID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, blnIsReturn, false);
+                    sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_SB, mintOPType, ref mintSN, mstrSBID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, blnIsReturn, false);
                     LoadSB(mstrSBID , false);
                     GetTotalPaidExceptDepositDeduction(mstrSBID);
                     GetTotalPaidExceptThisPayAndDepositDeduction(strID);
@@ -83,7 +83,7 @@ namespace seltalor.Sale
                     sysFun.LoadPaymentTerms(cboPaymentTerms);
                     gVar.NeedRefreshPaymentTerms_sb = false;
                     LoadCustomers(false , gVar.NeedReloadCustomerComboBox);
-                    sysFun.LoadDocDetailsFromDB(INDEX_AMOUNT, intOPType, ref mintSN, strID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
+                    sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_CREATE_INVOICE_FROM_SO, intOPType, ref mintSN, strID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
                     LoadSBBySO(mstrSOID , false);
                 }
                 txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();

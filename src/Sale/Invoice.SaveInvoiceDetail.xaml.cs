@@ -589,7 +589,7 @@ namespace seltalor.Sale
                     spOtherPaymentInfo.Visibility = Visibility.Visible;
                     if (cboPaymentMode.SelectedValue == null)
                     {
-                        int intDefaultPaymentModeID = int.Parse(sysFun.ReadIniByMsgIDAndUser(INDEX_UNIT_PRICE, "PAYMENT_MODE", "-1"));
+                        int intDefaultPaymentModeID = int.Parse(sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_SB, "PAYMENT_MODE", "-1"));
                         if (intDefaultPaymentModeID < 0)
                         {
                             // 默认为现金
@@ -950,12 +950,12 @@ namespace seltalor.Sale
                 string strTitle;
                 if (mblnIsReturn)
                 {
-                    intTabIndex = INDEX_OFF;
+                    intTabIndex = gConst.MSG_ID_SR;
                     strTitle = gFun.ReadTextFromLanguage("10478");
                 }
                 else
                 {
-                    intTabIndex = INDEX_UNIT_PRICE;
+                    intTabIndex = gConst.MSG_ID_SB;
                     if (gVar.gblnIsInstalledInternationalSW)
                     {
                         if (gVar.SysPara.EnabledPrintSB)

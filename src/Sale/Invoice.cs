@@ -195,11 +195,11 @@ namespace seltalor.Sale
                 {
                     // A return looks up receipts with from_doc_type 4, a sale with 3. This matches
                     // intInvoiceType in Save.
-                    intFromDocType = 4;
+                    intFromDocType = gConst.DOC_TYPE_SR;
                 }
                 else
                 {
-                    intFromDocType = 3;
+                    intFromDocType = gConst.DOC_TYPE_SB;
                 }
 
                 // This probe avoids running the updates when every receipt already belongs to this
@@ -219,7 +219,7 @@ namespace seltalor.Sale
 
                     // The money_io rows of every receipt of this bill are moved as well.
                     retInt = MysqlClass.ExecuteSQL("update money_io set customer_supplier_id=" + strCustomerID +
-                        " where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + INDEX_BATCH_NO +
+                        " where owner_id=" + gVar.gstrOwnerID + " and voucher_type_id=" + gConst.DOC_TYPE_RECEIVE_PAYMENT +
                         " and voucher_id in (select receipt_id from receipt where owner_id=" + gVar.gstrOwnerID +
                         " and from_doc_type=" + intFromDocType + " and from_doc_id=" + strSBID + ")" +
                         " and customer_supplier_id!=" + strCustomerID, trans, false);
@@ -236,7 +236,7 @@ namespace seltalor.Sale
         {
             int intDeliveryWayID = -1;
             int intInvoiceType;
-            int intOpType;
+            int intMsgID;
             string strCustomerID;
             string strCustomerAddrID = (-1).ToString();
             string strSBID = null;
@@ -494,13 +494,13 @@ namespace seltalor.Sale
 
                 if (mblnIsReturn)
                 {
-                    intOpType = 11;
-                    intInvoiceType = 4;
+                    intMsgID = gConst.MSG_ID_SR;
+                    intInvoiceType = gConst.DOC_TYPE_SR;
                 }
                 else
                 {
-                    intOpType = INDEX_UNIT_PRICE;
-                    intInvoiceType = 3;
+                    intMsgID = gConst.MSG_ID_SB;
+                    intInvoiceType = gConst.DOC_TYPE_SB;
                 }
 
                 // Only modes 1 and 5 create a new bill, so only they draw a new voucher number and
@@ -576,7 +576,7 @@ namespace seltalor.Sale
                 // refreshes the bill status.
                 if (mintOPType == 1 || mintOPType == 5 || mblnIsReservedCustomer)
                 {
-                    if (sysFun.SaveSalesPayment(intOpType, mintOPType, trans, strSBID, strCustomerID,
+                    if (sysFun.SaveSalesPayment(intMsgID, mintOPType, trans, strSBID, strCustomerID,
                         dateVoucher.SelectedDate.Value, strDate, strTmpPara, decReceived, strPaymentModeID,
                         strSalesIDForMoney_IO, intInvoiceType, strSBID, mstrSOID,
                         intCurrencyID, strExRate, mdecOrderDeposit, decDeduction, mblnIsReturn) < 0)
@@ -591,7 +591,7 @@ namespace seltalor.Sale
                         return false;
                     }
 
-                    if (sysFun.UpdateSBStatusID(intOpType, strSBID, trans) < 0)
+                    if (sysFun.UpdateSBStatusID(intMsgID, strSBID, trans) < 0)
                     {
                         return false;
                     }
@@ -657,7 +657,7 @@ namespace seltalor.Sale
                             return false;
                         }
 
-                        if (sysFun.UpdateSalesAmountReceived(intOpType, strSBID, trans) < 0)
+                        if (sysFun.UpdateSalesAmountReceived(intMsgID, strSBID, trans) < 0)
                         {
                             return false;
                         }
@@ -668,11 +668,11 @@ namespace seltalor.Sale
                 // transaction: 4 for a return, 3 otherwise.
                 if (mblnIsReturn)
                 {
-                    intInvoiceType = 4;
+                    intInvoiceType = gConst.DOC_TYPE_SR;
                 }
                 else
                 {
-                    intInvoiceType = 3;
+                    intInvoiceType = gConst.DOC_TYPE_SB;
                 }
                 // Cost flags need the old date/time and the chosen, removed and original line
                 // lists. The flags then cover both the moved date and every changed line.
@@ -697,7 +697,7 @@ namespace seltalor.Sale
                         strTaxRate = txtTaxRate.Text.Trim();
                     }
 
-                    sysFun.WriteIniByMsgIDAndUser(8, "TAX_RATE_SALES", strTaxRate);
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SALE, "TAX_RATE_SALES", strTaxRate);
                 }
 
                 if (gVar.SysPara.EnabledDeliveryStatus)
@@ -746,7 +746,7 @@ namespace seltalor.Sale
 
                         // The first line's warehouse becomes the default for the next bill. At
                         // this point the grid holds at least one goods row.
-                        sysFun.WriteIniByMsgIDAndUser(INDEX_UNIT_PRICE, "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
+                        sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SB, "DEF_WAREHOUSE_ID", mcolGoodsChose[0].WarehouseID);
                         // The address is remembered only when the customer has more than two
                         // address choices.
                         if (cboCustomerAddr.SelectedValue != null && cboCustomer.SelectedValue != null && cboCustomerAddr.Items.Count > 2)
@@ -779,7 +779,7 @@ namespace seltalor.Sale
                             mcolGoodsRemove.Clear();
                             if (SalesClass.ExistNullRowIDOfDocDetail(mcolGoodsChose))
                             {
-                                sysFun.LoadDocDetailsFromDB(INDEX_UNIT_PRICE, mintOPType, ref mintSN, mstrSBID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, mblnIsReturn, false);
+                                sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_SB, mintOPType, ref mintSN, mstrSBID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, mblnIsReturn, false);
                             }
 
                             if (chkShowInventory.IsChecked == true)

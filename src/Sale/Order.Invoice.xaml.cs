@@ -159,7 +159,7 @@ namespace seltalor.Sale
             string strCustomerName = "";
             int intCustomerIsReserved = 0;
 
-            int intPriceType;
+            int intMsgID;
             int intTotalRows = 0;
 
             try
@@ -194,14 +194,14 @@ namespace seltalor.Sale
                     intCustomerIsReserved = cs.is_reserved;
                 }
 
-                // A return uses the INDEX_OFF price column instead of the sales unit price.
+                // A return opens goods selection as a sales return, not as a sales bill.
                 if (mblnIsReturn)
                 {
-                    intPriceType = INDEX_OFF;
+                    intMsgID = gConst.MSG_ID_SR;
                 }
                 else
                 {
-                    intPriceType = INDEX_UNIT_PRICE;// sales prices
+                    intMsgID = gConst.MSG_ID_SB;// sales prices
                 }
 
                 // An empty row count is sent as 0. A non-numeric value throws here and ends up in
@@ -213,7 +213,7 @@ namespace seltalor.Sale
 
                 // This assumes a customer is selected. IsValidCSAndExRate above is expected to
                 // guarantee it, because SelectedValue.ToString() would throw on null.
-                goodsWin.ReceiveData(this, intPriceType, intTotalRows, strKeywords, strWarehouseID, cboCustomer.SelectedValue.ToString(), strCustomerName, intCustomerIsReserved);
+                goodsWin.ReceiveData(this, intMsgID, intTotalRows, strKeywords, strWarehouseID, cboCustomer.SelectedValue.ToString(), strCustomerName, intCustomerIsReserved);
 
                 goodsWin.ShowDialog();
 
@@ -547,7 +547,7 @@ namespace seltalor.Sale
                         Owner = Window.GetWindow(this)
                     };
 
-                    win.ReceiveData(INDEX_UNIT_PRICE, moCSCurreny, moCS, mcolGoodsChose, mintIsTaxInclusive);
+                    win.ReceiveData(gConst.MSG_ID_SB, moCSCurreny, moCS, mcolGoodsChose, mintIsTaxInclusive);
                     win.ShowDialog();
                     UpdateTotal(false);
 
@@ -1222,7 +1222,7 @@ namespace seltalor.Sale
             try
             {
                 // The last argument is true only when adding a new document.
-                EmployeeClass.cboLoadEmployee(cboSales, 8, "SALESMAN", mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO);
+                EmployeeClass.cboLoadEmployee(cboSales, gConst.MSG_ID_SALE, "SALESMAN", mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO);
             }
             catch (Exception exp)
             {
@@ -1311,8 +1311,8 @@ namespace seltalor.Sale
 
 
         /// <summary>
-        /// Adds up payments received against this invoice, leaving out the document types 6 and
-        /// INDEX_UDF1, so deposit deductions aren't counted twice. The total is rounded to AmountDP
+        /// Adds up payments received against this invoice, leaving out deposit deductions and sales
+        /// order deposits, so deposit deductions aren't counted twice. The total is rounded to AmountDP
         /// and stays 0 when there is no linked order or no payment.
         /// </summary>
         private void GetTotalPaidExceptDepositDeduction(string strSBID)
@@ -1328,7 +1328,7 @@ namespace seltalor.Sale
                 {
                     strTotalPayment = MysqlClass.GetOneFieldValue("select sum(payment) as total_payment from receive_payement_vs_invoice"
                         + " where sbid='" + MySqlHelper.EscapeString(strSBID ?? "") + "' and owner_id=" + gVar.gstrOwnerID
-                        + " and from_doc_type_id not in (6," + INDEX_UDF1.ToString() + ")");
+                        + " and from_doc_type_id not in (" + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString() + "," + gConst.DOC_TYPE_SO_DEPOSITE.ToString() + ")");
 
                     if (strTotalPayment != null && strTotalPayment.Length > 0)
                     {
