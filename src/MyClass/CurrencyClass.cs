@@ -191,13 +191,13 @@ namespace seltalor.MyClass
             {
                 switch (intDocCategory)
                 {
-                    case (Int32)gConst.DOC_CATEGORY_SALES:
+                    case gConst.DOC_CATEGORY_SALES:
 
                         // Only sales and purchase categories can be multi-currency. Every other
                         // category is treated as single-currency.
                         blnValue = gVar.SysPara.EnableMCurrencySales;
                         break;
-                    case (Int32)gConst.DOC_CATEGORY_PURCHASE:
+                    case gConst.DOC_CATEGORY_PURCHASE:
                         blnValue = gVar.SysPara.EnableMCurrencyPurchase;
                         break;
                     default:
@@ -236,7 +236,7 @@ namespace seltalor.MyClass
 
                 // On purchase documents, users who cannot view cost never see the rate panel, even
                 // when multi-currency is on. spWholeExRate is left as it was in this branch.
-                if ((intDocCategory == (Int32)gConst.DOC_CATEGORY_PURCHASE) && (gVar.gUser.CanViewCost() == false))
+                if ((intDocCategory == gConst.DOC_CATEGORY_PURCHASE) && (gVar.gUser.CanViewCost() == false))
                 {
                     spExRateAndEdit.Visibility = Visibility.Hidden;
                 }
@@ -252,7 +252,7 @@ namespace seltalor.MyClass
                     else
                     {
                         spExRateAndEdit.Visibility = Visibility.Visible;
-                        if (intOPType != (Int32)gConst.OP_TYPE_VIEW)
+                        if (intOPType != gConst.OP_TYPE_VIEW)
                         {
                             if ((gVar.gUser.EditExRate == 1 || gVar.gUser.IsAdmin == 1))
                             {
@@ -350,7 +350,7 @@ namespace seltalor.MyClass
             {
                 // Here any currency other than Unknown counts, including the primary currency, so
                 // once the primary currency is assigned to data, this reports true.
-                string strWhere = " where owner_id=" + gVar.gstrOwnerID + " and currency_id not in (" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString() + ")";
+                string strWhere = " where owner_id=" + gVar.gstrOwnerID + " and currency_id not in (" + gConst.CURRENCY_ID_UNSPECIFIED.ToString() + ")";
                 string strWhere2 = " limit 0,1";
                 blnValue = MysqlClass.ExistedData("select owner_id from customer_supplier " + strWhere + " and  is_reserved=0 " + strWhere2, false);
 
@@ -358,7 +358,7 @@ namespace seltalor.MyClass
                 // goods uses currency_id_purchase rather than currency_id, so it cannot share
                 // strWhere.
                 blnValue = MysqlClass.ExistedData("select owner_id from goods where owner_id=" + gVar.gstrOwnerID +
-                                                                    " and currency_id_purchase!=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString() + strWhere2, false);
+                                                                    " and currency_id_purchase!=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString() + strWhere2, false);
 
                 if (blnValue == true) { return true; }
                 blnValue = MysqlClass.ExistedData("select owner_id from stock_io " + strWhere + strWhere2, false);
@@ -437,10 +437,10 @@ namespace seltalor.MyClass
                 // transaction. A negative result from ExecuteSQL makes the method return false,
                 // and the caller decides whether to roll back.
                 strSQL = "update goods set currency_id_purchase=" + strPrimaryCurrencyID +
-                                        " where owner_id=" + gVar.gstrOwnerID + " and currency_id_purchase=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                                        " where owner_id=" + gVar.gstrOwnerID + " and currency_id_purchase=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
                 strSQL += "update customer_supplier set currency_id=" + strPrimaryCurrencyID +
-                            " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                            " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
                 // Reserved customer_supplier rows (is_reserved>=1) are forced to the primary
                 // currency whatever currency they hold now. This is unlike the other statements,
@@ -450,63 +450,63 @@ namespace seltalor.MyClass
 
                 strSQL += ";";
                 strSQL += "update stock_io set currency_id=" + strPrimaryCurrencyID +
-                            " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                            " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
 
                 strSQL += "update money_io set currency_id=" + strPrimaryCurrencyID +
-                            " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                            " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
 
                 strSQL += ";";
                 strSQL += "update po set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
                 strSQL += "update po_detail set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
                 strSQL += "update po_detail_merge set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
 
                 strSQL += "update pi set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
                 // This sets currency_id_shipping, but it filters on currency_id, not
                 // currency_id_shipping, so it has to run before the statement above has moved
                 // those pi rows off Unknown. As written it runs after, so its filter matches only
                 // rows the statement above did not change.
                 strSQL += "update pi set currency_id_shipping=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
 
                 strSQL += "update payment_bill set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
                 strSQL += "update make_payment_vs_receive_items set currency_id=" + strPrimaryCurrencyID +
-                                                            " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                                                            " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
 
                 strSQL += "update sq set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
                 strSQL += "update sq_detail set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
                 strSQL += "update so set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
                 strSQL += "update so_detail set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
                 strSQL += "update sb set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
 
                 strSQL += ";";
                 strSQL += "update receipt set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 strSQL += ";";
 
                 strSQL += "update receive_payement_vs_invoice set currency_id=" + strPrimaryCurrencyID +
-                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + ((Int32)gConst.CURRENCY_ID_UNSPECIFIED).ToString();
+                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id=" + gConst.CURRENCY_ID_UNSPECIFIED.ToString();
                 if (MysqlClass.ExecuteSQL(strSQL, trans, false) < 0)
                 {
                     return false;
@@ -711,7 +711,7 @@ namespace seltalor.MyClass
                 }
 
                 // On purchases, the shipping symbol always follows the goods symbol.
-                if (intDocCategory == (Int32)gConst.DOC_CATEGORY_PURCHASE)
+                if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                 {
                     oGoods.CurrencySymbolShipping = oGoods.CurrencySymbol;
                 }
@@ -775,13 +775,13 @@ namespace seltalor.MyClass
                     oValue = new CurrencyClass();
                     // Unknown means the customer has no currency set, so the primary currency is
                     // used with rate 1 and no update date.
-                    if (Int32.Parse(dr["currency_id"].ToString()) == (Int32)gConst.CURRENCY_ID_UNSPECIFIED)
+                    if (Int32.Parse(dr["currency_id"].ToString()) == gConst.CURRENCY_ID_UNSPECIFIED)
                     {
                         oValue.CurrencyID = gVar.PrimaryCurrency.CurrencyID;
                         oValue.CurrencyCode = gVar.PrimaryCurrency.CurrencyCode;
                         oValue.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
                         oValue.CurrencyCodeAndSymbol = GetPrimaryCurrencyCodeAndSymbol();
-                        oValue.IsPrimary = (Int32)gConst.YES;
+                        oValue.IsPrimary = gConst.YES;
                         oValue.FormatID = gVar.PrimaryCurrency.FormatID;
                         oValue.ExRate = 1;
                         oValue.ExRateUpdatedDate = null;
@@ -866,7 +866,7 @@ namespace seltalor.MyClass
                     oCSCurreny.CurrencyCode = gVar.PrimaryCurrency.CurrencyCode;
                     oCSCurreny.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
                     oCSCurreny.CurrencyCodeAndSymbol = GetPrimaryCurrencyCodeAndSymbol();
-                    oCSCurreny.IsPrimary = (Int32)gConst.YES;
+                    oCSCurreny.IsPrimary = gConst.YES;
                     oCSCurreny.FormatID = gVar.PrimaryCurrency.FormatID;
                     oCSCurreny.ExRate = 1;
                     oCSCurreny.ExRateUpdatedDate = null;
@@ -1170,7 +1170,7 @@ namespace seltalor.MyClass
 
                 dr = new MySqlCommand("select *  from currency " +
                             " where owner_id = " + gVar.gstrOwnerID +
-                            " and is_primary=" + ((Int32)gConst.YES).ToString() + " ", MysqlClass.Connection)
+                            " and is_primary=" + gConst.YES.ToString() + " ", MysqlClass.Connection)
                 { CommandTimeout = 100 }.ExecuteReader();
 
                 // Only the first primary row is used.
@@ -1240,7 +1240,7 @@ namespace seltalor.MyClass
                 // category and the row is not Unknown. Otherwise the document falls back to the
                 // primary currency at rate 1.
                 if (CurrencyClass.HasMultiCurrency(sysFun.GetDocCateogry(intMsgID))
-                    && Int32.Parse(dr["currency_id"].ToString()) != (Int32)gConst.CURRENCY_ID_UNSPECIFIED)
+                    && Int32.Parse(dr["currency_id"].ToString()) != gConst.CURRENCY_ID_UNSPECIFIED)
                 {
                     moCurreny.CurrencyID = Int32.Parse(dr["currency_id"].ToString());
                     moCurreny.CurrencyCode = dr["currency_code"].ToString();
@@ -1270,7 +1270,7 @@ namespace seltalor.MyClass
                     moCurreny.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
                     moCurreny.CurrencyName = gVar.PrimaryCurrency.CurrencyName;
                     moCurreny.CurrencyCodeAndSymbol = CurrencyClass.GetCSCurrencyCodeAndSymbol(moCurreny);
-                    moCurreny.IsPrimary = (Int32)gConst.YES;
+                    moCurreny.IsPrimary = gConst.YES;
                     moCurreny.FormatID = gVar.PrimaryCurrency.FormatID;
                     moCurreny.ExRate = 1;
                     moCurreny.ExRateUpdatedDate = null;
