@@ -21,12 +21,12 @@ namespace seltalor.MyClass
             string strTitleAmount;
             bool blnIsEnabledTax=false;
 
-            if (intDocCategory == 1)
+            if (intDocCategory == gConst.DOC_CATEGORY_SALES)
             {
                 blnIsEnabledTax = gVar.SysPara.EnabledSalesTax;
 
             }
-            else if (intDocCategory == 2)
+            else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
             {
                 blnIsEnabledTax = gVar.SysPara.EnabledPurchaseTax;
             }
@@ -76,12 +76,12 @@ namespace seltalor.MyClass
             bool blnIsTaxInclusive = false;
             try
             {
-                if (intDocCategory == 1)
+                if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                 {
                     blnIsEnabledTax = gVar.SysPara.EnabledSalesTax;
                     blnIsTaxInclusive = gVar.SysPara.IsSalesPriceTaxInclusive;
                 }
-                else if (intDocCategory == 2)
+                else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                 {
                     blnIsEnabledTax = gVar.SysPara.EnabledPurchaseTax;
                     blnIsTaxInclusive = gVar.SysPara.IsPurchasePriceTaxInclusive;
@@ -466,7 +466,7 @@ namespace seltalor.MyClass
                             UpdateDisplayedPrice(ref mcolGoodsChose, intI, intIsTaxInclusive, intDocCategory, true, false);
                             // Only sales rows derive a discount rate from the new price; purchase
                             // rows have none.
-                            if (intDocCategory == 1)
+                            if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                             {
                                 UpdateDiscountRateFromDiscPrice(ref mcolGoodsChose, intI);//根据实际折扣后的单价，更新折扣率，但折扣率是不包含在与表格中
                             }
@@ -548,7 +548,7 @@ namespace seltalor.MyClass
                     decQty = decimal.Parse(mcolGoodsChose[intI].QTY);
                     if (blnNeedUpdateDisplayedAmount)
                     {
-                        if (intDocCategory == 1)
+                        if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                         {
                             if ((mcolGoodsChose[intI].DisplayedDiscPrice != null) && (mcolGoodsChose[intI].DisplayedDiscPrice.Trim().Length > 0))
                             {
@@ -556,7 +556,7 @@ namespace seltalor.MyClass
                                 blnNeedCalc = true;
                             }
                         }
-                        else if (intDocCategory == 2)
+                        else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                         {
                             if ((mcolGoodsChose[intI].DisplayedPrice != null) && (mcolGoodsChose[intI].DisplayedPrice.Trim().Length > 0))
                             {
@@ -580,7 +580,7 @@ namespace seltalor.MyClass
                         if ((mcolGoodsChose[intI].TaxRate != null) && (mcolGoodsChose[intI].TaxRate.Trim().Length > 0))
                         {
                             blnNeedCalc = false;
-                            if (intDocCategory == 1)
+                            if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                             {
                                 if ((mcolGoodsChose[intI].DisplayedDiscPrice != null) && (mcolGoodsChose[intI].DisplayedDiscPrice.Trim().Length > 0))
                                 {
@@ -588,7 +588,7 @@ namespace seltalor.MyClass
                                     blnNeedCalc = true;
                                 }
                             }
-                            else if (intDocCategory == 2)
+                            else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                             {
                                 if ((mcolGoodsChose[intI].DisplayedPrice != null) && (mcolGoodsChose[intI].DisplayedPrice.Trim().Length > 0))
                                 {
@@ -646,7 +646,7 @@ namespace seltalor.MyClass
                             return;
                         }
 
-                        if (intDocCategory == 1)
+                        if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                         {
                             mcolGoodsChose[intI].DisplayedDiscPrice = gFun.Thousands(decimal.Parse(mcolGoodsChose[intI].DisplayedAmount) / decQty, gVar.SysPara.PriceDP);
                             // With single-row discount off, the price before discount always
@@ -657,7 +657,7 @@ namespace seltalor.MyClass
                                 mcolGoodsChose[intI].DisplayedPrice = mcolGoodsChose[intI].DisplayedDiscPrice;
                             }
                         }
-                        else if (intDocCategory == 2)
+                        else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                         {
                             // Purchase rows keep price and discounted price identical.
                             mcolGoodsChose[intI].DisplayedPrice = gFun.Thousands(decimal.Parse(mcolGoodsChose[intI].DisplayedAmount) / decQty, gVar.SysPara.PriceDP);
@@ -669,7 +669,7 @@ namespace seltalor.MyClass
                 //根据表格数据或单价计算折扣后单价
                 if (blnUpdateDiscPriceFromPrice)
                 {
-                    if (intDocCategory == 1)
+                    if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                     {
                         if (gVar.SysPara.EnabledSingleRowDiscount)
                         {
@@ -688,7 +688,7 @@ namespace seltalor.MyClass
                             mcolGoodsChose[intI].DisplayedDiscPrice = mcolGoodsChose[intI].DisplayedPrice;
                         }
                     }
-                    else if (intDocCategory == 2)
+                    else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                     {
                         mcolGoodsChose[intI].DisplayedDiscPrice = mcolGoodsChose[intI].DisplayedPrice;
                     }
@@ -778,12 +778,12 @@ namespace seltalor.MyClass
 
             try
             {
-                if (intDocCategory == 1)
+                if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                 {
                     blnIsEnabledTax = gVar.SysPara.EnabledSalesTax;
 
                 }
-                else if (intDocCategory == 2)
+                else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                 {
                     blnIsEnabledTax = gVar.SysPara.EnabledPurchaseTax;
                 }
@@ -800,14 +800,14 @@ namespace seltalor.MyClass
                             mcolGoodsChose[intIndex].TaxedPrice = mcolGoodsChose[intIndex].DisplayedPrice;
                         }
 
-                        if (intDocCategory == 1)
+                        if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                         {
                             if (mcolGoodsChose[intIndex].DisplayedDiscPrice != mcolGoodsChose[intIndex].TaxedDiscPrice)
                             {
                                 mcolGoodsChose[intIndex].TaxedDiscPrice = mcolGoodsChose[intIndex].DisplayedDiscPrice;
                             }
                         }
-                        else if (intDocCategory == 2)
+                        else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                         {
                             // The comparison ignores number group separators, so the same value
                             // formatted differently does not count as a change.
@@ -833,14 +833,14 @@ namespace seltalor.MyClass
                                 mcolGoodsChose[intIndex].UnitPrice = gFun.Thousands((decimal.Parse(mcolGoodsChose[intIndex].TaxedPrice) / (1 + decTaxRate)), gVar.SysPara.PriceDP);
                             }
 
-                            if (intDocCategory == 1)
+                            if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                             {
                                 if ((mcolGoodsChose[intIndex].TaxedDiscPrice != null) && (mcolGoodsChose[intIndex].TaxedDiscPrice.Length > 0))
                                 {
                                     mcolGoodsChose[intIndex].DiscPrice = gFun.Thousands((decimal.Parse(mcolGoodsChose[intIndex].TaxedDiscPrice) / (1 + decTaxRate)), gVar.SysPara.PriceDP);
                                 }
                             }
-                            else if (intDocCategory == 2)
+                            else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                             {
                                 // Purchase rows have no separate discounted price, so it always
                                 // equals the unit price.
@@ -865,7 +865,7 @@ namespace seltalor.MyClass
                             mcolGoodsChose[intIndex].UnitPrice = mcolGoodsChose[intIndex].DisplayedPrice;
                         }
 
-                        if (intDocCategory == 1)
+                        if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                         {
                             if (gVar.SysPara.EnabledSingleRowDiscount)
                             {
@@ -884,7 +884,7 @@ namespace seltalor.MyClass
                                 }
                             }
                         }
-                        else if (intDocCategory == 2)
+                        else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                         {
                             if (mcolGoodsChose[intIndex].DiscPrice != mcolGoodsChose[intIndex].UnitPrice)
                             {
@@ -928,14 +928,14 @@ namespace seltalor.MyClass
                         mcolGoodsChose[intIndex].UnitPrice = mcolGoodsChose[intIndex].DisplayedPrice;
                     }
 
-                    if (intDocCategory == 1)
+                    if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                     {
                         if (mcolGoodsChose[intIndex].DisplayedDiscPrice != mcolGoodsChose[intIndex].DiscPrice)
                         {
                             mcolGoodsChose[intIndex].DiscPrice = mcolGoodsChose[intIndex].DisplayedDiscPrice;
                         }
                     }
-                    else if (intDocCategory == 2)
+                    else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                     {
                         mcolGoodsChose[intIndex].DiscPrice = mcolGoodsChose[intIndex].UnitPrice;
                     }
@@ -970,12 +970,12 @@ namespace seltalor.MyClass
             bool blnIsEnabledTax=false;
             try
             {
-                if (intDocCategory == 1)
+                if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                 {
                     blnIsEnabledTax = gVar.SysPara.EnabledSalesTax;
 
                 }
-                else if (intDocCategory == 2)
+                else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                 {
                     blnIsEnabledTax = gVar.SysPara.EnabledPurchaseTax;
                 }
@@ -1032,26 +1032,26 @@ namespace seltalor.MyClass
                 string strFieldName;
                 switch (intMsgID) 
                 {
-                    case 1:
+                    case gConst.MSG_ID_QTN:
                         strTableName = "sq";
                         strFieldName = "sqid";
                         break;
-                    case 3:
+                    case gConst.MSG_ID_SO:
                         strTableName = "so";
                         strFieldName = "soid";
                         break;
-                    case 10:
-                    case 11:
-                    case 20:
+                    case gConst.MSG_ID_SB:
+                    case gConst.MSG_ID_SR:
+                    case gConst.MSG_ID_INVOICE:
                         strTableName = "sb";
                         strFieldName = "sbid";
                         break;
-                    case 101:
+                    case gConst.MSG_ID_PO:
                         strTableName = "po";
                         strFieldName = "poid";
                         break;
 
-                    case 105:
+                    case gConst.MSG_ID_PURCHASE_RECEIPT:
                         strTableName = "pi";
                         strFieldName = "piid";
                         break;
@@ -1092,7 +1092,7 @@ namespace seltalor.MyClass
 
                 switch (intDocCategory)
                 {
-                    case 1:
+                    case gConst.DOC_CATEGORY_SALES:
                         if ((mcolGoodsChose[intIndex].QTY != null) && (mcolGoodsChose[intIndex].QTY.Trim().Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].QTY)) &&
                             (mcolGoodsChose[intIndex].DisplayedPrice != null) && (mcolGoodsChose[intIndex].DisplayedPrice.Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].DisplayedPrice)) &&
                             (mcolGoodsChose[intIndex].DisplayedDiscPrice != null) && (mcolGoodsChose[intIndex].DisplayedDiscPrice.Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].DisplayedDiscPrice)) &&
@@ -1146,7 +1146,7 @@ namespace seltalor.MyClass
                             }
                         }
                         break;
-                    case 2:
+                    case gConst.DOC_CATEGORY_PURCHASE:
                         if ((mcolGoodsChose[intIndex].QTY != null) && (mcolGoodsChose[intIndex].QTY.Trim().Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].QTY)) && (mcolGoodsChose[intIndex].DisplayedPrice != null) &&
                             (mcolGoodsChose[intIndex].DisplayedPrice.Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].DisplayedPrice)) && (mcolGoodsChose[intIndex].DisplayedAmount != null) &&
                             (mcolGoodsChose[intIndex].DisplayedAmount.Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].DisplayedAmount)))
@@ -1188,7 +1188,7 @@ namespace seltalor.MyClass
             {
                 switch (intDocCategory)
                 {
-                    case 1:
+                    case gConst.DOC_CATEGORY_SALES:
 
                         if ((mcolGoodsChose[intIndex].QTY != null) && (mcolGoodsChose[intIndex].QTY.Trim().Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].QTY)) &&
                             (mcolGoodsChose[intIndex].DiscPrice != null) && (mcolGoodsChose[intIndex].DiscPrice.Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].DiscPrice)) &&
@@ -1226,7 +1226,7 @@ namespace seltalor.MyClass
                         }
 
                         break;
-                    case 2:
+                    case gConst.DOC_CATEGORY_PURCHASE:
                         if ((mcolGoodsChose[intIndex].QTY != null) && (mcolGoodsChose[intIndex].QTY.Trim().Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].QTY)) &&
                             (mcolGoodsChose[intIndex].Amount != null) && (mcolGoodsChose[intIndex].Amount.Trim().Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].Amount)))
                         {
@@ -1299,12 +1299,12 @@ namespace seltalor.MyClass
                     decDisplayedAmount = decimal.Parse(mcolGoodsChose[intIndex].TaxedAmount);
                     switch (intDocCategory)
                     {
-                        case 1:
+                        case gConst.DOC_CATEGORY_SALES:
                             // Sales rows are gated by EnabledSalesTaxedPrice here, while the other
                             // methods read EnabledSalesTax.
                             blnIsEnabledTax = gVar.SysPara.EnabledSalesTaxedPrice;
                             break;
-                        case 2:
+                        case gConst.DOC_CATEGORY_PURCHASE:
                             blnIsEnabledTax = gVar.SysPara.EnabledPurchaseTax;
                             break;
                         default:
@@ -1318,7 +1318,7 @@ namespace seltalor.MyClass
 
                         if (intIsTaxInclusive == 1)
                         {
-                            if (intDocCategory == 1)
+                            if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                             {
                                 if ((mcolGoodsChose[intIndex].TaxedDiscPrice != null) && (mcolGoodsChose[intIndex].TaxedDiscPrice.Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].TaxedDiscPrice)))
                                 {
@@ -1326,7 +1326,7 @@ namespace seltalor.MyClass
                                     blnCanGetLegalPrice = true;
                                 }
                             }
-                            else if (intDocCategory == 2)
+                            else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                             {
                                 if ((mcolGoodsChose[intIndex].TaxedPrice != null) && (mcolGoodsChose[intIndex].TaxedPrice.Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].TaxedPrice)))
                                 {
@@ -1345,7 +1345,7 @@ namespace seltalor.MyClass
                         }
                         else
                         {
-                            if (intDocCategory == 1)
+                            if (intDocCategory == gConst.DOC_CATEGORY_SALES)
                             {
                                 if ((mcolGoodsChose[intIndex].DiscPrice != null) && (mcolGoodsChose[intIndex].DiscPrice.Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].DiscPrice)))
                                 {
@@ -1353,7 +1353,7 @@ namespace seltalor.MyClass
                                     blnCanGetLegalPrice = true;
                                 }
                             }
-                            else if (intDocCategory == 2)
+                            else if (intDocCategory == gConst.DOC_CATEGORY_PURCHASE)
                             {
                                 if ((mcolGoodsChose[intIndex].UnitPrice != null) && (mcolGoodsChose[intIndex].UnitPrice.Length > 0) && (gFun.IsDecimal(mcolGoodsChose[intIndex].UnitPrice)))
                                 {
