@@ -780,15 +780,15 @@ internal partial class gFun
     //去掉数字中的分组符号(只做千分位)
     public static string RemoveNumberGroupSeparator(string strNumber)
     {
-        string str;
+        string strGroupSeparator;
         string strTempResult = null;
         try
         {
-            str = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberGroupSeparator;
+            strGroupSeparator = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberGroupSeparator;
             // Empty or whitespace input returns null, not an empty string.
             if ((strNumber != null) && (strNumber.Trim().Length > 0))
             {
-                strTempResult = strNumber.Replace(str, string.Empty);
+                strTempResult = strNumber.Replace(strGroupSeparator, string.Empty);
 
             }
             else

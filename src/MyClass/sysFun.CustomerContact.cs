@@ -853,17 +853,17 @@ namespace seltalor.MyClass
         public static int GetAutoCheckNewVersionFromINI()
         {
 
-            int blnReturn = gConst.YES;
+            int intRetVal = gConst.YES;
             try
             {
-                blnReturn = gVar.giniLocal.ReadInt("settings", "auto_check_new_version_when_startup", gConst.YES);
+                intRetVal = gVar.giniLocal.ReadInt("settings", "auto_check_new_version_when_startup", gConst.YES);
             }
             catch (Exception Ex)
             {
                 MessageBox.Show(Ex.Message);
             }
 
-            return blnReturn;
+            return intRetVal;
 
 
         }
@@ -889,17 +889,17 @@ namespace seltalor.MyClass
         public static int GetShowUpgradeBtnFromINI()
         {
 
-            int blnReturn = gConst.YES;
+            int intRetVal = gConst.YES;
             try
             {
-                blnReturn = gVar.giniLocal.ReadInt("settings", "show_upgrade_btn_on_about", gConst.YES);
+                intRetVal = gVar.giniLocal.ReadInt("settings", "show_upgrade_btn_on_about", gConst.YES);
             }
             catch (Exception Ex)
             {
                 MessageBox.Show(Ex.Message);
             }
 
-            return blnReturn;
+            return intRetVal;
 
 
         }

@@ -13,7 +13,7 @@ namespace seltalor.MyClass
     {
         // strExpirationDate     : 批次过期日期,格式yyyy-mm-dd
         // strDisplayedDiplayed  : 批次过期日期显示格式, 用户自定义格式,user defined format
-        public static string InsertAndGetBatchID(DataTable dtblAllBatch, int strGoodsID, string strBatchNo, bool blnNeedInsertIfNotExistedBatchNo, string strExpirationDate = null, string strDisplayedExpirationDate = "")
+        public static string InsertAndGetBatchID(DataTable dtblAllBatch, int intGoodsID, string strBatchNo, bool blnNeedInsertIfNotExistedBatchNo, string strExpirationDate = null, string strDisplayedExpirationDate = "")
         {
             // Overload that matches against an already-loaded batch table first and only touches
             // the database when the batch number is new. An existing batch is returned as found:
@@ -37,7 +37,7 @@ namespace seltalor.MyClass
                     // The first row with the same goods ID and an exactly equal batch number wins;
                     // the comparison is case-sensitive and untrimmed. A goods_id that is not an
                     // int throws, and the catch below turns that into a message and a null result.
-                    if ((int.Parse(dtblAllBatch.Rows[i]["goods_id"].ToString()) == strGoodsID) && dtblAllBatch.Rows[i]["batch_no"].ToString().Equals(strBatchNo))
+                    if ((int.Parse(dtblAllBatch.Rows[i]["goods_id"].ToString()) == intGoodsID) && dtblAllBatch.Rows[i]["batch_no"].ToString().Equals(strBatchNo))
                     {
                         strBatchID = dtblAllBatch.Rows[i]["batch_id"].ToString();
                         blnFound = true;
@@ -66,7 +66,7 @@ namespace seltalor.MyClass
                             strSQL += ",expiration_date,displayed_expiration_date";
                         }
 
-                        strSQL = strSQL + ") values(" + gVar.gstrOwnerID + "," + strGoodsID.ToString() + "," + gFun.SngQuote(strBatchNo);
+                        strSQL = strSQL + ") values(" + gVar.gstrOwnerID + "," + intGoodsID.ToString() + "," + gFun.SngQuote(strBatchNo);
 
                         if (blnEnabledBatchExpirationDate)
                         {
@@ -84,7 +84,7 @@ namespace seltalor.MyClass
 
                         // The new ID is read back by the same owner, goods and batch key used for
                         // the insert, so that key has to be enough to pick out the row.
-                        strSQL = "select batch_id from goods_batch_no where goods_id=" + strGoodsID.ToString() + " and batch_no=" + gFun.SngQuote(strBatchNo) + " and owner_id=" + gVar.gstrOwnerID;
+                        strSQL = "select batch_id from goods_batch_no where goods_id=" + intGoodsID.ToString() + " and batch_no=" + gFun.SngQuote(strBatchNo) + " and owner_id=" + gVar.gstrOwnerID;
                         strBatchID = MysqlClass.GetOneFieldValue(strSQL, false);
                     }
                 }
@@ -106,7 +106,7 @@ namespace seltalor.MyClass
             // button's Tag must hold that row's SN; a sender that is not a Button throws and is
             // reported through the catch.
             int i;
-            int blnRowIndex = -1;
+            int intRowIndex = -1;
             SelectBatchNoWindow oSelectBatchNoWindow;
 
             try
@@ -123,13 +123,13 @@ namespace seltalor.MyClass
                     // matched even if their SN equals the Tag.
                     if ((mcolGoodsChose[i].GoodsID != null) && (mcolGoodsChose[i].SN.Equals(strWhichFlag)))
                     {
-                        blnRowIndex = i;
+                        intRowIndex = i;
                         break;
                     }
                 }
 
                 // No matching row means nothing to pick a batch for, and the window is not opened.
-                if (blnRowIndex < 0) return;
+                if (intRowIndex < 0) return;
 
                 // The owner is cast to MainWindow, so this only works for controls hosted in the
                 // main window. Any other host throws and ends in the message box.
@@ -141,7 +141,7 @@ namespace seltalor.MyClass
                 // The row index and the row object are both handed over, so the window can write
                 // its choice back into that position of the collection. intMsgID tells the window
                 // which caller it serves.
-                oSelectBatchNoWindow.ReceiveData(oUC, intMsgID, blnRowIndex, mcolGoodsChose[blnRowIndex], strWarehouesID);
+                oSelectBatchNoWindow.ReceiveData(oUC, intMsgID, intRowIndex, mcolGoodsChose[intRowIndex], strWarehouesID);
                 oSelectBatchNoWindow.ShowDialog();
             }
             catch (Exception ex)
