@@ -180,7 +180,7 @@ namespace seltalor.Inventory
                 winEdit.Owner = Window.GetWindow(this);
                 // Mode 2 opens the edit window on an existing warehouse; btnAddNew passes 1 with
                 // no id.
-                winEdit.PassParameters(2, strID);
+                winEdit.PassParameters(MyClass.gConst.OP_TYPE_EDIT, strID);
                 winEdit.ShowDialog();
                 if (MyClass.gVar.NeedRefreshWarehouse)
                 {
@@ -256,7 +256,7 @@ namespace seltalor.Inventory
             MyClass.gVar.NeedRefreshWarehouse = false;
             WarehouseEditWindow winEdit = new WarehouseEditWindow();
             winEdit.Owner = Window.GetWindow(this);
-            winEdit.PassParameters(1, null);
+            winEdit.PassParameters(MyClass.gConst.OP_TYPE_ADD, null);
             winEdit.ShowDialog();
             if (MyClass.gVar.NeedRefreshWarehouse)
             {
@@ -290,17 +290,17 @@ namespace seltalor.Inventory
         /// </summary>
         private bool HasRightModify(string strID, bool blnShowMsg = true)
         {
-            bool flag = false;
+            bool blnHasRight = false;
 
             try
             {
                 if (MyClass.gVar.gUser.IsAdmin == 1 || MyClass.gVar.gUser.WarehouseEdit == 1)
                 {
-                    flag = true;
+                    blnHasRight = true;
                 }
                 else
                 {
-                    flag = false;
+                    blnHasRight = false;
                 }
             }
             catch (Exception ex)
@@ -308,7 +308,7 @@ namespace seltalor.Inventory
                 MessageBox.Show(ex.Message);
             }
 
-            return flag;
+            return blnHasRight;
         }
 
         private void grd_MouseDoubleClick(object sender, MouseButtonEventArgs e)
