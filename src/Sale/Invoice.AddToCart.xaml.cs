@@ -409,7 +409,7 @@ namespace seltalor.Sale
                     intIndexofmcolGoodsChose = MyClass.sysFun.GetIndexOfmcolGoods(mcolGoodsChose, intSNPopup.ToString());
                     // In edit mode a saved row replaced from the popup is recorded for deletion
                     // on save.
-                    if (intIndexofmcolGoodsChose >= 0 && mintOPType == 2 && mcolGoodsChose[intIndexofmcolGoodsChose].GoodsID != null)
+                    if (intIndexofmcolGoodsChose >= 0 && mintOPType == OPTYPE_EDIT && mcolGoodsChose[intIndexofmcolGoodsChose].GoodsID != null)
                     {
                         mcolGoodsRemove.Add(mcolGoodsChose[intIndexofmcolGoodsChose]);
                     }
@@ -771,7 +771,7 @@ namespace seltalor.Sale
                 txtTotalAmountAfterDiscount.Text = MyClass.gFun.Thousands(decTotalAmount + decAdjustment, MyClass.gVar.SysPara.AmountDP).ToString();
 
                 //Deposit扣减
-                if (mintOPType == 5 && mdecOrderDeposit > 0)
+                if (mintOPType == OPTYPE_ADD_FROM_VO && mdecOrderDeposit > 0)
                 {
                     // Parsing the text box reads back the value just formatted by Thousands, so
                     // this depends on decimal.Parse accepting that formatted string under the

@@ -645,13 +645,13 @@ namespace seltalor.Sale
                 // An empty total counts as 0 so Parse does not throw on a new, empty invoice.
                 if (strTemp.Length <= 0) strTemp = "0";
                 decAmount = decimal.Parse(strTemp);
-                if (mintOPType == 1)
+                if (mintOPType == OPTYPE_ADD)
                 {
                     strTemp = txtThisPayment.Text;
                     if (strTemp.Length <= 0) strTemp = "0";
                     decAmountReceived = decimal.Parse(strTemp);
                 }
-                else if (mintOPType == 5)
+                else if (mintOPType == OPTYPE_ADD_FROM_VO)
                 {
                     strTemp = txtThisPayment.Text;
                     if (strTemp.Length <= 0) strTemp = "0";
@@ -747,7 +747,7 @@ namespace seltalor.Sale
         private void SaveINIShowInventory(int intValue)
         {
             // The show-inventory setting is remembered only for the new-document modes 1 and 5.
-            if (mintOPType == 1 || mintOPType == 5)
+            if (mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO)
                 sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SB, "SHOW_INVENTORY", intValue.ToString());
         }
 

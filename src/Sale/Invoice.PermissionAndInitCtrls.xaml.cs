@@ -72,7 +72,7 @@ namespace seltalor.Sale
                 {
                     // The discount columns show if the user may edit sales prices, or if the
                     // operation type is 2 or 3, even without that right.
-                    if (gVar.gUser.EditSalesPrices != 0 || intOPType == 2 || intOPType == 3)
+                    if (gVar.gUser.EditSalesPrices != 0 || intOPType == OPTYPE_EDIT || intOPType == OPTYPE_SHOW)
                     {
                         // The international build shows the discount amount column. Other builds
                         // show the discount rate column instead. Only one of the two is ever
@@ -114,7 +114,7 @@ namespace seltalor.Sale
                     txtKeywords.Visibility = Visibility.Visible;
                     btnSelectGoods.Visibility = Visibility.Visible;
                     btnSave.Visibility = Visibility.Visible;
-                    if (intOPType == 1)
+                    if (intOPType == OPTYPE_ADD)
                     {
                         btnSaveAndNew.Visibility = Visibility.Visible;
                     }
@@ -139,7 +139,7 @@ namespace seltalor.Sale
                     spTaxAndRate.Visibility = Visibility.Visible;
                     // The default sales tax rate is used only for a new bill. In modes 2, 3 and 5
                     // the rate LoadSB or LoadSBBySO read from the stored document is kept.
-                    if (intOPType == 1)
+                    if (intOPType == OPTYPE_ADD)
                     {
                         txtTaxRate.Text = sysFun.GetDefaultSalesTaxRate();
                     }
@@ -179,7 +179,7 @@ namespace seltalor.Sale
                 }
 
                 // Operation type 3 never shows the New button, even for an admin.
-                if ((gVar.gUser.SbAdd == 1 || gVar.gUser.IsAdmin == 1) && intOPType != 3)
+                if ((gVar.gUser.SbAdd == 1 || gVar.gUser.IsAdmin == 1) && intOPType != OPTYPE_SHOW)
                 {
                     btnNew.Visibility = Visibility.Visible;
                 }

@@ -671,7 +671,7 @@ namespace seltalor.Sale
 
                 Sales.CustomerSetupWindow childWindow = new Sales.CustomerSetupWindow();
                 childWindow.Owner = Window.GetWindow(this);
-                childWindow.ReceiveData(1, null);
+                childWindow.ReceiveData(OPTYPE_ADD, null);
                 childWindow.ShowDialog();
 
                 if (gVar.NeedReloadCustomerComboBox)
@@ -1035,7 +1035,7 @@ namespace seltalor.Sale
                     iIndex = gConst.MSG_ID_SB;
 
                 MainWindow parent = (MainWindow)Window.GetWindow(this);
-                parent.OpenTab(sender, e, iIndex, 1, null, null, null, null, null, null);
+                parent.OpenTab(sender, e, iIndex, OPTYPE_ADD, null, null, null, null, null, null);
             }
             catch (Exception ex)
             {

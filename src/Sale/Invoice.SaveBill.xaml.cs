@@ -37,7 +37,7 @@ namespace seltalor.Sale
                 }
                 LoadSalesperson();
                 sysFun.cboLoadDeliveryStatus(mintMsgID , cboDeliveryStatus , false);
-                if (mintOPType == 1)
+                if (mintOPType == OPTYPE_ADD)
                 {                    
                     dateVoucher.SelectedDate = System.DateTime.Now;
                     mdecOrderDeposit = 0;
@@ -58,7 +58,7 @@ namespace seltalor.Sale
                         chkShowInventory.IsChecked = false;
                     }
                 }
-                else if (mintOPType == 2 || mintOPType == 3)                    
+                else if (mintOPType == OPTYPE_EDIT || mintOPType == OPTYPE_SHOW)                    
                 {
                     mstrSBID = strID;
                     if (chkShowInventory.IsChecked == true)
@@ -74,7 +74,7 @@ namespace seltalor.Sale
                     mblnIsReservedCustomer = IsReservedCustomer();
                     mblnExistRP = ExistPayment(mstrSBID);
                 }
-                else if (mintOPType == 5)
+                else if (mintOPType == OPTYPE_ADD_FROM_VO)
                 {
                     dateVoucher.SelectedDate = System.DateTime.Now;
                     mstrSOID = strID;
@@ -88,7 +88,7 @@ namespace seltalor.Sale
                 }
                 txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
                 GetDepositeBalance(intOPType , mstrSOID , mstrSBID);
-                if (mintOPType != 1 && cboCustomer.SelectedValue != null)
+                if (mintOPType != OPTYPE_ADD && cboCustomer.SelectedValue != null)
                 {
                     HandleReservedCustomer(cboCustomer.SelectedValue.ToString());
                 }                
@@ -105,7 +105,7 @@ namespace seltalor.Sale
                     HandleCurrency(cboCustomer.SelectedValue.ToString(), false);
                     UpdateTotal(false);
                 }
-                if (mintOPType == 2)
+                if (mintOPType == OPTYPE_EDIT)
                 {
                     mstrOldFlagSave = GetFlagForNeedSave();
                 }
@@ -374,7 +374,7 @@ namespace seltalor.Sale
                 {
                     intIsMultipleSO = 0;
                 }
-                if (mintOPType == 1 || mintOPType == 5)
+                if (mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO)
                 {
                     strSqlSB = "insert into sb(owner_id,is_tax_inclusive,customer_id,sales_id,voucher_no,invoice_no,voucher_date,description,this_collection,settlement_account_id,total_qty,subtotal,tax_rate,tax,taxed_subtotal,shipping,other_fees,total_amount,total_amount_after_discount,discount_rate_for_whole,created_by,customer_address_id,customer_contact_id,soid,is_from_multiple_so,is_return,customer_po_no,payment_tearms_id,delivery_way_id,delivery_date,route_id,actual_paid,small_change,currency_id,ex_rate,deposit_deduction,adjustment,delivery_status_id";
                     if (gVar.SysPara.EnabledSbCustomFileds)
@@ -458,7 +458,7 @@ namespace seltalor.Sale
                 decimal decDueAdded = decAmount;
                 strPaymentAmount = gFun.StandardSQLNumber(decAmount.ToString());
                 strDueAdded = gFun.StandardSQLNumber(decDueAdded.ToString());
-                if (mintOPType == 1 || mintOPType == 5)
+                if (mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO)
                 {
                     strSql = "insert into money_io(owner_id,customer_supplier_id,voucher_type_id,voucher_id,voucher_date,amount,paid,settlement_account_id,due_added,created_by,currency_id,ex_rate)  values("
                         + gVar.gstrOwnerID + "," + strCustomerID + "," + intVoucherType.ToString() + "," + strSBID + ","

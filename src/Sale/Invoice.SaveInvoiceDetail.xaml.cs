@@ -54,7 +54,7 @@ namespace seltalor.Sale
                     intTypeID = 3;
                 }
 
-                if (mintOPType == 1 || mintOPType == 5)
+                if (mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO)
                 {
                     strSBID = MysqlClass.GetOneFieldValue("select sbid from sb where owner_id= " + gVar.gstrOwnerID + " and customer_id=" + strCustomerID + " and voucher_no=" + gFun.SngQuote(strVoucherNo), false);
                     if (strSBID.Length <= 0)
@@ -64,7 +64,7 @@ namespace seltalor.Sale
                     }
                 }
                 // 修改操作
-                else if (mintOPType == 2)
+                else if (mintOPType == OPTYPE_EDIT)
                 {
                     // 删除明细表中的记录
                     strSBID = mstrSBID;
@@ -101,11 +101,11 @@ namespace seltalor.Sale
 
                     if (mcolGoodsChose[i].GoodsID != null)
                     {
-                        if (mintOPType == 1 || mintOPType == 5)
+                        if (mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO)
                         {
                             blnIsAddNew = true;
                         }
-                        else if (mintOPType == 2)
+                        else if (mintOPType == OPTYPE_EDIT)
                         {
                             if (mcolGoodsChose[i].IsNewAdded == true)
                             {
@@ -627,12 +627,12 @@ namespace seltalor.Sale
                 }
                 decimal decSOTotalNotPaied;
                 decimal decTotal = decimal.Parse(txtTotalAmountAfterDiscount.Text);
-                if (mintOPType == 1)
+                if (mintOPType == OPTYPE_ADD)
                 {
                     // 新增
                     decSOTotalNotPaied = decTotal;
                 }
-                else if (mintOPType == 5)
+                else if (mintOPType == OPTYPE_ADD_FROM_VO)
                 {
                     // 新增
                     if (txtDepositDeduction.Text.Trim().Length <= 0)
@@ -641,7 +641,7 @@ namespace seltalor.Sale
                     }
                     decSOTotalNotPaied = decTotal - decimal.Parse(txtDepositDeduction.Text);
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == OPTYPE_EDIT)
                 {
                     // 编辑
                     if (IsValidSOID())
@@ -976,7 +976,7 @@ namespace seltalor.Sale
                 mw.TabIsOpened(intTabIndex).Header = strTitle;
 
                 // 接收新的数据
-                ReceiveData(2, mstrSBID, mblnIsReturn);
+                ReceiveData(OPTYPE_EDIT, mstrSBID, mblnIsReturn);
             }
             catch (Exception ex)
             {

@@ -279,7 +279,7 @@ namespace seltalor.Sale
                 // New bills (modes 1 and 5) store the date without a time and go through the
                 // voucher quota check. Edits keep the time chosen in the hour, minute and second
                 // boxes.
-                if (mintOPType == 1 || mintOPType == 5)
+                if (mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO)
                 {
                     strDate = gFun.FormatDateTime(dtmSelectedDate, false, false);
                     if (sysFun.IsOverRestrictedQtyOfVoucher("sb", dateVoucher.SelectedDate.Value, true))
@@ -506,7 +506,7 @@ namespace seltalor.Sale
                 // Only modes 1 and 5 create a new bill, so only they draw a new voucher number and
                 // derive the invoice number from it. Other modes keep the numbers already on
                 // screen.
-                if (mintOPType == 1 || mintOPType == 5)
+                if (mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO)
                 {
                     strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, intInvoiceType, mblnIsReturn);
                     if (strVoucherNo == null || strVoucherNo.Length <= 0)
@@ -541,7 +541,7 @@ namespace seltalor.Sale
                     }
                 }
 
-                if (mintOPType == 1 || mintOPType == 5)
+                if (mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO)
                 {
                     // A new bill's ID is not known until SaveBill inserts it. It is read back
                     // inside the same transaction by voucher number, customer and owner. "order by
@@ -574,7 +574,7 @@ namespace seltalor.Sale
                 // Modes 1 and 5, and reserved customers, write the payment records again. An
                 // edited bill only moves its existing receipts to the current customer and
                 // refreshes the bill status.
-                if (mintOPType == 1 || mintOPType == 5 || mblnIsReservedCustomer)
+                if (mintOPType == OPTYPE_ADD || mintOPType == OPTYPE_ADD_FROM_VO || mblnIsReservedCustomer)
                 {
                     if (sysFun.SaveSalesPayment(intMsgID, mintOPType, trans, strSBID, strCustomerID,
                         dateVoucher.SelectedDate.Value, strDate, strTmpPara, decReceived, strPaymentModeID,
@@ -647,7 +647,7 @@ namespace seltalor.Sale
                 // is then recalculated.
                 if (IsValidSOID())
                 {
-                    if (mintOPType == 2)
+                    if (mintOPType == OPTYPE_EDIT)
                     {
                         if (MysqlClass.ExecuteSQL("update receive_payement_vs_invoice set payment=" + strUpdateSign +
                             " where owner_id=" + gVar.gstrOwnerID + " and from_doc_type_id=" +
@@ -702,7 +702,7 @@ namespace seltalor.Sale
 
                 if (gVar.SysPara.EnabledDeliveryStatus)
                 {
-                    if (mintOPType == 1)
+                    if (mintOPType == OPTYPE_ADD)
                     {
                         sysFun.WriteIniByMsgIDAndUser(mintMsgID, "DELIVERY_STATUS", intDeliveryStatusID.ToString());
                     }
@@ -758,7 +758,7 @@ namespace seltalor.Sale
 
                         // After "save and new" the form is cleared for the next bill. After "save"
                         // the new bill's ID is fetched and the form switches to edit mode.
-                        if (mintOPType == 1)
+                        if (mintOPType == OPTYPE_ADD)
                         {
                             if (blnIsClickedSaveAndNewButton == true)
                             {
@@ -771,7 +771,7 @@ namespace seltalor.Sale
                                 ChangeFromAddToEdit();
                             }
                         }
-                        else if (mintOPType == 2)
+                        else if (mintOPType == OPTYPE_EDIT)
                         {
                             // After an edit, removed lines are already persisted. Detail rows that
                             // still lack a DB row ID are reloaded so later saves update them
@@ -804,7 +804,7 @@ namespace seltalor.Sale
                             gVar.NeedRefreshSOList = true;
                         }
 
-                        if (mintOPType == 5)
+                        if (mintOPType == OPTYPE_ADD_FROM_VO)
                         {
                             if (blnIsClickedSaveButton)
                             {

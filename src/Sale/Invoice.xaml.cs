@@ -46,7 +46,7 @@ namespace seltalor.Sale
 		private ObservableCollection<GoodsChoseClass> mcolGoodsSO = new ObservableCollection<GoodsChoseClass>();
 		private ObservableCollection<CSClass> mcolCustomers = new ObservableCollection<CSClass>();
 		private bool mblnFirstTimeLoad = true;
-		private int mintOPType = 1;
+		private int mintOPType = OPTYPE_ADD;
 		private bool mblnNeedToRefreshTotalQTY;
 		private bool mblnIsReturn;
 		private bool mblnFocuscboWarehouse;
