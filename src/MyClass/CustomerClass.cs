@@ -426,7 +426,7 @@ namespace seltalor.MyClass
                 {
                     switch (intPriceLevelForNotSet)
                     {
-                        case 1:
+                        case gConst.PRICE_LEVEL_RETAIL:
                             if (blnIsSmallUnit)
                             {
                                 strValue = myReader["retail_price"].ToString();
@@ -436,7 +436,7 @@ namespace seltalor.MyClass
                                 strValue = myReader["retail_price_big_unit"].ToString();
                             }
                             break;
-                        case 2:
+                        case gConst.PRICE_LEVEL_WHOLESALE:
                             if (blnIsSmallUnit)
                             {
                                 strValue = myReader["wholesale_price"].ToString();
@@ -447,7 +447,7 @@ namespace seltalor.MyClass
                             }
                             break;
 
-                        case 4:
+                        case gConst.PRICE_LEVEL_CUSTOM1:
                             if (blnIsSmallUnit)
                             {
                                 strValue = myReader["udf_price1"].ToString();
@@ -457,7 +457,7 @@ namespace seltalor.MyClass
                                 strValue = myReader["udf_price1_big_unit"].ToString();
                             }
                             break;
-                        case 5:
+                        case gConst.PRICE_LEVEL_CUSTOM2:
                             if (blnIsSmallUnit)
                             {
                                 strValue = myReader["udf_price2"].ToString();
@@ -467,7 +467,7 @@ namespace seltalor.MyClass
                                 strValue = myReader["udf_price2_big_unit"].ToString();
                             }
                             break;
-                        case 6:
+                        case gConst.PRICE_LEVEL_CUSTOM3:
                             if (blnIsSmallUnit)
                             {
                                 strValue = myReader["udf_price3"].ToString();
@@ -477,7 +477,7 @@ namespace seltalor.MyClass
                                 strValue = myReader["udf_price3_big_unit"].ToString();
                             }
                             break;
-                        case 7:
+                        case gConst.PRICE_LEVEL_CUSTOM4:
                             if (blnIsSmallUnit)
                             {
                                 strValue = myReader["udf_price4"].ToString();
@@ -487,7 +487,7 @@ namespace seltalor.MyClass
                                 strValue = myReader["udf_price4_big_unit"].ToString();
                             }
                             break;
-                        case 8:
+                        case gConst.PRICE_LEVEL_CUSTOM5:
                             if (blnIsSmallUnit)
                             {
                                 strValue = myReader["udf_price5"].ToString();
@@ -882,7 +882,7 @@ namespace seltalor.MyClass
                 {
                     switch (intPriceLevelID)
                     {
-                        case 1:
+                        case gConst.PRICE_LEVEL_RETAIL:
                             if (blnIsSmallUnit)
                             {
                                 strPrice = myReader["retail_price"].ToString();
@@ -892,7 +892,7 @@ namespace seltalor.MyClass
                                 strPrice = myReader["retail_price_big_unit"].ToString();
                             }
                             break;
-                        case 2:
+                        case gConst.PRICE_LEVEL_WHOLESALE:
                             if (blnIsSmallUnit)
                             {
                                 strPrice = myReader["wholesale_price"].ToString();
@@ -903,7 +903,7 @@ namespace seltalor.MyClass
                             }
                             break;
 
-                        case 4:
+                        case gConst.PRICE_LEVEL_CUSTOM1:
                             if (blnIsSmallUnit)
                             {
                                 strPrice = myReader["udf_price1"].ToString();
@@ -913,7 +913,7 @@ namespace seltalor.MyClass
                                 strPrice = myReader["udf_price1_big_unit"].ToString();
                             }
                             break;
-                        case 5:
+                        case gConst.PRICE_LEVEL_CUSTOM2:
                             if (blnIsSmallUnit)
                             {
                                 strPrice = myReader["udf_price2"].ToString();
@@ -923,7 +923,7 @@ namespace seltalor.MyClass
                                 strPrice = myReader["udf_price2_big_unit"].ToString();
                             }
                             break;
-                        case 6:
+                        case gConst.PRICE_LEVEL_CUSTOM3:
                             if (blnIsSmallUnit)
                             {
                                 strPrice = myReader["udf_price3"].ToString();
@@ -933,7 +933,7 @@ namespace seltalor.MyClass
                                 strPrice = myReader["udf_price3_big_unit"].ToString();
                             }
                             break;
-                        case 7:
+                        case gConst.PRICE_LEVEL_CUSTOM4:
                             if (blnIsSmallUnit)
                             {
                                 strPrice = myReader["udf_price4"].ToString();
@@ -943,7 +943,7 @@ namespace seltalor.MyClass
                                 strPrice = myReader["udf_price4_big_unit"].ToString();
                             }
                             break;
-                        case 8:
+                        case gConst.PRICE_LEVEL_CUSTOM5:
                             if (blnIsSmallUnit)
                             {
                                 strPrice = myReader["udf_price5"].ToString();

@@ -548,7 +548,7 @@ namespace seltalor.MyClass
             {
                 // Price level 3 means a customer-specific price. Every other level is a column of
                 // the goods table and is scaled by the discount rate.
-                if (intPriceLevelID == 3)
+                if (intPriceLevelID == gConst.PRICE_LEVEL_PERSONALISED)
                 {
                     //1-基础价
                     //3-个性化价
@@ -658,7 +658,7 @@ namespace seltalor.MyClass
             {
                 switch (intPriceLevelID)
                 {
-                    case 1:
+                    case gConst.PRICE_LEVEL_RETAIL:
                         if (blnIsSmallUnit)
                         {
                             strPrice = "retail_price";
@@ -669,7 +669,7 @@ namespace seltalor.MyClass
                         }
 
                         break;
-                    case 2:
+                    case gConst.PRICE_LEVEL_WHOLESALE:
                         if (blnIsSmallUnit)
                         {
                             strPrice = "wholesale_price";
@@ -679,7 +679,7 @@ namespace seltalor.MyClass
                             strPrice = "wholesale_price_big_unit";
                         }
                         break;
-                    case 4:
+                    case gConst.PRICE_LEVEL_CUSTOM1:
                         if (blnIsSmallUnit)
                         {
                             strPrice = "udf_price1";
@@ -689,7 +689,7 @@ namespace seltalor.MyClass
                             strPrice = "udf_price1_big_unit";
                         }
                         break;
-                    case 5:
+                    case gConst.PRICE_LEVEL_CUSTOM2:
                         if (blnIsSmallUnit)
                         {
                             strPrice = "udf_price2";
@@ -699,7 +699,7 @@ namespace seltalor.MyClass
                             strPrice = "udf_price2_big_unit";
                         }
                         break;
-                    case 6:
+                    case gConst.PRICE_LEVEL_CUSTOM3:
                         if (blnIsSmallUnit)
                         {
                             strPrice = "udf_price3";
@@ -709,7 +709,7 @@ namespace seltalor.MyClass
                             strPrice = "udf_price3_big_unit";
                         }
                         break;
-                    case 7:
+                    case gConst.PRICE_LEVEL_CUSTOM4:
                         if (blnIsSmallUnit)
                         {
                             strPrice = "udf_price4";
@@ -719,7 +719,7 @@ namespace seltalor.MyClass
                             strPrice = "udf_price4_big_unit";
                         }
                         break;
-                    case 8:
+                    case gConst.PRICE_LEVEL_CUSTOM5:
                         if (blnIsSmallUnit)
                         {
                             strPrice = "udf_price5";
@@ -753,25 +753,25 @@ namespace seltalor.MyClass
             {
                 switch (intPriceLevelID)
                 {
-                    case 1:
+                    case gConst.PRICE_LEVEL_RETAIL:
                         strFieldNamesOfPriceSULU = "retail_price as price_su,retail_price_big_unit as price_lu";
                         break;
-                    case 2:
+                    case gConst.PRICE_LEVEL_WHOLESALE:
                         strFieldNamesOfPriceSULU = "wholesale_price as price_su,wholesale_price_big_unit as price_lu";
                         break;
-                    case 4:
+                    case gConst.PRICE_LEVEL_CUSTOM1:
                         strFieldNamesOfPriceSULU = "udf_price1 as price_su,udf_price1_big_unit as price_lu";
                         break;
-                    case 5:
+                    case gConst.PRICE_LEVEL_CUSTOM2:
                         strFieldNamesOfPriceSULU = "udf_price2 as price_su,udf_price2_big_unit as price_lu";
                         break;
-                    case 6:
+                    case gConst.PRICE_LEVEL_CUSTOM3:
                         strFieldNamesOfPriceSULU = "udf_price3 as price_su,udf_price3_big_unit as price_lu";
                         break;
-                    case 7:
+                    case gConst.PRICE_LEVEL_CUSTOM4:
                         strFieldNamesOfPriceSULU = "udf_price4 as price_su,udf_price4_big_unit as price_lu";
                         break;
-                    case 8:
+                    case gConst.PRICE_LEVEL_CUSTOM5:
                         strFieldNamesOfPriceSULU = "udf_price5 as price_su,udf_price5_big_unit as price_lu";
                         break;
                     default:
