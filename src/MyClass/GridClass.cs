@@ -44,17 +44,17 @@ namespace seltalor.MyClass
                 // and "previous" from page 1 stays on 1.
                 switch (intPageDirection)
                 {
-                    case 1:
+                    case gConst.FIRST_PAGE:
                         intCurPage = 1;
                         break;
-                    case 4:
+                    case gConst.LAST_PAGE:
                         intCurPage = intTotalPage;
                         break;
-                    case 2:
+                    case gConst.PREV_PAGE:
                         intCurPage--;
                         if (intCurPage <= 0) { intCurPage = 1; }
                         break;
-                    case 3:
+                    case gConst.NEXT_PAGE:
                         intCurPage++;
                         if (intCurPage > intTotalPage) { intCurPage = intTotalPage; }
                         break;
@@ -283,8 +283,8 @@ namespace seltalor.MyClass
                     DependencyObject gg = (gsp as StackPanel).Parent;
                     if (gg != null)
                     {
-                        DependencyObject masspopBorder = FindVisualChild<Popup>(gg, 1, "popSearchGoods", true).Child;
-                        lsv = FindVisualChild<ListView>((masspopBorder as Border).Child, 3, "lsvSearchGoods");
+                        DependencyObject masspopBorder = FindVisualChild<Popup>(gg, gConst.CTRL_POPUP, "popSearchGoods", true).Child;
+                        lsv = FindVisualChild<ListView>((masspopBorder as Border).Child, gConst.CTRL_LISTVIEW, "lsvSearchGoods");
                     }
                 }
             }
@@ -302,7 +302,7 @@ namespace seltalor.MyClass
             ListView lsv = null;
             try
             {
-                lsv = FindVisualChild<ListView>((oPop.Child as Border).Child, 3, "lsvSearchGoods");
+                lsv = FindVisualChild<ListView>((oPop.Child as Border).Child, gConst.CTRL_LISTVIEW, "lsvSearchGoods");
             }
             catch (Exception ex)
             {
@@ -323,7 +323,7 @@ namespace seltalor.MyClass
                     DependencyObject gg = (gsp as StackPanel).Parent;
                     if (gg != null)
                     {
-                        pop = FindVisualChild<Popup>(gg, 1, "popSearchGoods");
+                        pop = FindVisualChild<Popup>(gg, gConst.CTRL_POPUP, "popSearchGoods");
                     }
                 }
             }
@@ -358,10 +358,10 @@ namespace seltalor.MyClass
                         if (gg1 != null)
                         {
                             //此gg1是Popup的父控件
-                            StackPanel grdSp = FindVisualChild<StackPanel>(gg1, 4, "spGoodsNameAndBtn");
+                            StackPanel grdSp = FindVisualChild<StackPanel>(gg1, gConst.CTRL_STACKPANEL, "spGoodsNameAndBtn");
                             if (grdSp != null)
                             {
-                                txt = FindVisualChild<TextBox>(grdSp, 0, "txtGoodsName");
+                                txt = FindVisualChild<TextBox>(grdSp, gConst.CTRL_TEXTBOX, "txtGoodsName");
                             }
                         }
                     }
@@ -780,7 +780,7 @@ namespace seltalor.MyClass
 
                     if (dr != null)
                     {
-                        TextBox curTb = FindVisualChild<TextBox>(dr, 0, strTxtName);
+                        TextBox curTb = FindVisualChild<TextBox>(dr, gConst.CTRL_TEXTBOX, strTxtName);
                         if (curTb != null)
                         {
                             curTb.Focus();
@@ -815,7 +815,7 @@ namespace seltalor.MyClass
                 if (dr != null)
                 {
                     dr.IsSelected = true;
-                    TextBox curTextBox = FindVisualChild<TextBox>(dr, 0, strCurTextBoxName);
+                    TextBox curTextBox = FindVisualChild<TextBox>(dr, gConst.CTRL_TEXTBOX, strCurTextBoxName);
                     if (curTextBox != null)
                     {
                         curTextBox.Focus();
@@ -974,22 +974,22 @@ namespace seltalor.MyClass
                     {
                         switch(intCtrlType)
                         {
-                            case 0://textbox
+                            case gConst.CTRL_TEXTBOX:
                                 strCurObjName = (child as TextBox).Name;
                                 break;
-                            case 5://TextBlock
+                            case gConst.CTRL_TEXTBLOCK:
                                 strCurObjName = (child as TextBlock).Name;
                                 break;
-                            case 1://Popup
+                            case gConst.CTRL_POPUP:
                                 strCurObjName = (child as Popup).Name;
                                 break;
-                            case 2://DataGrid
+                            case gConst.CTRL_DATAGRID:
                                 strCurObjName = (child as DataGrid).Name;
                                 break;
-                            case 3://ListView
+                            case gConst.CTRL_LISTVIEW:
                                 strCurObjName = (child as ListView).Name;
                                 break;
-                            case 4://StackPanel
+                            case gConst.CTRL_STACKPANEL:
                                 strCurObjName = (child as StackPanel).Name;
                                 break;                         
                             default:
@@ -1008,7 +1008,7 @@ namespace seltalor.MyClass
                         else//如果未指定特定txt的name，则一般仅出现在textblock的VisualTree中
                         {
                             //如果未指定textname，则仅返回非货币符号的textblock
-                            if (intCtrlType == 5)
+                            if (intCtrlType == gConst.CTRL_TEXTBLOCK)
                             {
                                 if (child is TextBlock ATextBlock && !sysFun.IsCurrencySymbol(ATextBlock.Text))
                                 {
@@ -1028,7 +1028,7 @@ namespace seltalor.MyClass
                             if (!blnSpecifyCtrlName)
                             {
                                 //如果未指定txtname，则仅返回非货币符号的textblock
-                                if (intCtrlType == 5)
+                                if (intCtrlType == gConst.CTRL_TEXTBLOCK)
                                 {
                                     if (childOfChild is TextBlock ATextBlock && !sysFun.IsCurrencySymbol(ATextBlock.Text))
                                     {
