@@ -535,12 +535,12 @@ namespace seltalor.MyClass
                     if (blnIsCustomer)
                     {
                         intTmpValue = int.Parse(mrdRead["is_reserved"].ToString());
-                        if (intTmpValue == 2)
+                        if (intTmpValue == gConst.RESERVED_CUSTOMER_RETAIL)
                         {
                             cls.code = null;
                             cls.name = strReservedCustomer1;
                         }
-                        else if (intTmpValue == 1)
+                        else if (intTmpValue == gConst.RESERVED_CUSTOMER_WHOLESALE)
                         {
                             cls.code = null;
                             cls.name = strReservedCustomer2;

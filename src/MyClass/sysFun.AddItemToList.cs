@@ -433,7 +433,7 @@ namespace seltalor.MyClass
                     dr.Close();
                 }
                 decimal decPriceForSalesSU;
-                if (moCS.price_level_id==3)
+                if (moCS.price_level_id==gConst.PRICE_LEVEL_PERSONALISED)
                 {
                     decPriceForSalesSU = SalesClass.ReadPeronalizedPriceFromDB(oGoods.GoodsID, moCS.id, oGoods.UsingSmallUnit,moCS.price_level_for_not_set,moCS.discount_rate);
                 }

@@ -24,7 +24,7 @@ namespace seltalor.MyClass
                     // Range type 20 is the only one that stores explicit start and end dates. A
                     // non-numeric strDateRangeID throws here after the type is already written,
                     // and the method returns false.
-                    if (int.Parse(strDateRangeID) == 20)
+                    if (int.Parse(strDateRangeID) == gConst.DATE_RANGE_TYPE_CUSTOM)
                     {
                         if (strDateFrom != null)
                         {
@@ -661,11 +661,11 @@ namespace seltalor.MyClass
                     " and is_reserved>0", MysqlClass.Connection) { CommandTimeout = 100 }).ExecuteReader();
                     while (mdr.Read() )
                     {
-                        if (int.Parse((mdr["is_reserved"].ToString()))==2)
+                        if (int.Parse((mdr["is_reserved"].ToString()))==gConst.RESERVED_CUSTOMER_RETAIL)
                         {
                             gVar.CustomerIDReservedRetail = int.Parse(mdr["row_id"].ToString());
                         }
-                        else if (int.Parse((mdr["is_reserved"].ToString())) == 1)
+                        else if (int.Parse((mdr["is_reserved"].ToString())) == gConst.RESERVED_CUSTOMER_WHOLESALE)
                         {
                             gVar.CustomerIDReservedWholesale= int.Parse(mdr["row_id"].ToString());
                         }
@@ -747,7 +747,7 @@ namespace seltalor.MyClass
                 {
                     for (int intLoop = 0; intLoop < gVar.gcolCustomers.Count; intLoop++)
                     {
-                        if (gVar.gcolCustomers[intLoop].price_level_id == 3)
+                        if (gVar.gcolCustomers[intLoop].price_level_id == gConst.PRICE_LEVEL_PERSONALISED)
                         {
                             col.Add(gVar.gcolCustomers[intLoop]);
                             
