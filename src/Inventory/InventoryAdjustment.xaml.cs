@@ -370,7 +370,7 @@ namespace seltalor.Inventory
 					spTotal.Visibility = Visibility.Collapsed;
 				}
 
-				if (intOPType == 1)
+				if (intOPType == gConst.OP_TYPE_ADD)
 					spWarehouseAndDeadline.Visibility = Visibility.Collapsed;
 				else
 					spWarehouseAndDeadline.Visibility = Visibility.Visible;
@@ -413,7 +413,7 @@ namespace seltalor.Inventory
 			if (gVar.gUser.StockCountAdd == 1 || gVar.gUser.StockCountEdit == 1 || gVar.gUser.IsAdmin == 1)
 			{
 				// Op type 3 is view-only even for users with add or edit rights.
-				if (intOPType != 3)
+				if (intOPType != gConst.OP_TYPE_VIEW)
 					return true;
 			}
 			return false;
@@ -440,11 +440,11 @@ namespace seltalor.Inventory
 
 				sysFun.SetVisibleGridForItemBase(grd, INDEX_BARCODE, -1, INDEX_MODEL, INDEX_SPEC);
 
-				grd.Columns[7].Visibility = Visibility.Collapsed;
+				grd.Columns[INDEX_WAREHOUSE].Visibility = Visibility.Collapsed;
 
 				grd.ItemsSource = null;
 
-				sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(352, "PAGE_SIZE", "50"), 100);
+				sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_ADJUSTMENT, "PAGE_SIZE", "50"), 100);
 				mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
 
 				// The progress bar is set through the dispatcher at Background priority, so the UI
@@ -652,7 +652,7 @@ namespace seltalor.Inventory
 
 					// Rows of a view-only voucher are disabled, and the unit switch icon shows
 					// only for editable double-unit rows.
-					goodsChose.IsEnabled = !(mintOPType == 3);
+					goodsChose.IsEnabled = !(mintOPType == gConst.OP_TYPE_VIEW);
 					goodsChose.IsNewAdded = false;
 					if (goodsChose.EnabledDoubleUnits && goodsChose.IsEnabled)
 						goodsChose.IsVisibleForSwitchUnitIcon = true;
@@ -682,7 +682,7 @@ namespace seltalor.Inventory
 
 				// In edit mode, variances are recomputed from the loaded counted and book
 				// quantities.
-				if (mintOPType == 2)
+				if (mintOPType == gConst.OP_TYPE_EDIT)
 					UpdateQty(false);
 
 				UpdateTotal();
@@ -789,7 +789,7 @@ namespace seltalor.Inventory
 			return sysFun.GetTotalRows(mcolGoodsChose);
 		}
 
-		public bool AddInBatch(DataSet oDS, int intMsgID = 352)
+		public bool AddInBatch(DataSet oDS, int intMsgID = gConst.MSG_ID_INVENTORY_ADJUSTMENT)
 		{
 			bool blnHasException = false;
 
@@ -882,11 +882,11 @@ namespace seltalor.Inventory
 
 					// In edit mode a saved row replaced from the popup is recorded for deletion
 					// on save, like a removed row.
-					if (intIndex >= 0 && mintOPType == 2 && !string.IsNullOrEmpty(mcolGoodsChose[intIndex].DetailID))
+					if (intIndex >= 0 && mintOPType == gConst.OP_TYPE_EDIT && !string.IsNullOrEmpty(mcolGoodsChose[intIndex].DetailID))
 						mcolGoodsRemove.Add(mcolGoodsChose[intIndex]);
 				}
 
-				blnAdded = sysFun.AddItemToListFromDB(352, mcolGoodsChose, strGoodsID, ref mintSN, null, gVar.PrimaryCurrency, grd, "0", true, false, blnIsFromPopup, intIndex, 1, false, 1, oGS1, 0);
+				blnAdded = sysFun.AddItemToListFromDB(gConst.MSG_ID_INVENTORY_ADJUSTMENT, mcolGoodsChose, strGoodsID, ref mintSN, null, gVar.PrimaryCurrency, grd, "0", true, false, blnIsFromPopup, intIndex, 1, false, 1, oGS1, 0);
 
 				if (blnAdded)
 				{
@@ -978,9 +978,9 @@ namespace seltalor.Inventory
 
 				strHeader = gFun.ReadTextFromLanguage("10513");
 
-				oMain.TabIsOpened(352).Header = strHeader;
+				oMain.TabIsOpened(gConst.MSG_ID_INVENTORY_ADJUSTMENT).Header = strHeader;
 
-				ReceiveData(2, mstrID, false);
+				ReceiveData(gConst.OP_TYPE_EDIT, mstrID, false);
 			}
 			catch (Exception ex)
 			{
@@ -999,7 +999,7 @@ namespace seltalor.Inventory
 			{
 				mcolGoodsChose.Clear();
 
-				sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows, 1, false);
+				sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows, 1, false);
 
 				txtTotalRows.Text = "0";
 				txtTotalActualQty.Text = "0";
@@ -1123,7 +1123,7 @@ namespace seltalor.Inventory
 				SelectGoodsWindow oWin = new SelectGoodsWindow();
 				oWin.Owner = (MainWindow)Window.GetWindow(this);
 
-				oWin.ReceiveData(this, 352, intCurRows, strKeywords, strWarehouseID, null, null, 0);
+				oWin.ReceiveData(this, gConst.MSG_ID_INVENTORY_ADJUSTMENT, intCurRows, strKeywords, strWarehouseID, null, null, 0);
 
 				oWin.ShowDialog();
 
@@ -1160,7 +1160,7 @@ namespace seltalor.Inventory
 			try
 			{
 
-				if (mintOPType == 3) return;
+				if (mintOPType == gConst.OP_TYPE_VIEW) return;
 
 				for (int i = 0; i < mcolGoodsChose.Count; i++)
 				{
@@ -1465,7 +1465,7 @@ namespace seltalor.Inventory
 				strConditionGoodsID = "(" + strConditionGoodsID + ")";
 
 				// 均价计算
-				blnResult = CostClass.CaculateAllCost(352, this, true, strConditionGoodsID, null);
+				blnResult = CostClass.CaculateAllCost(gConst.MSG_ID_INVENTORY_ADJUSTMENT, this, true, strConditionGoodsID, null);
 				if (!blnResult)
 					return false;
 
@@ -1743,7 +1743,7 @@ namespace seltalor.Inventory
 			{
 				// Op type 3 opens a voucher read-only, so no recalculation is done. Without a
 				// warehouse or any rows there is nothing to query.
-				if (mintOPType == 3) return false;
+				if (mintOPType == gConst.OP_TYPE_VIEW) return false;
 
 				if (mstrWarehouseID == null || mstrWarehouseID.Length <= 0)
 					return false;
@@ -1908,7 +1908,7 @@ namespace seltalor.Inventory
 
 						// Only edit mode records removed rows that have a DetailID, for deletion
 						// on save.
-						if (mintOPType == 2) // 編輯
+						if (mintOPType == gConst.OP_TYPE_EDIT) // 編輯
 						{
 							if (mcolGoodsChose[i].GoodsID != null)
 							{
@@ -1924,7 +1924,7 @@ namespace seltalor.Inventory
 						// The grid always keeps one empty placeholder row, so the user can type a
 						// new item.
 						if (mcolGoodsChose.Count == 0)
-							sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows, 1, false);
+							sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows, 1, false);
 
 						txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
 						sysFun.UpdateAllRowNo(mcolGoodsChose);
@@ -1967,11 +1967,11 @@ namespace seltalor.Inventory
 			{
 				switch (intOPType)
 				{
-					case 1:
+					case gConst.OP_TYPE_ADD:
 						spSaleVoucherNo.Visibility = Visibility.Collapsed; // 銷售單號
 						break;
-					case 2:
-					case 3:
+					case gConst.OP_TYPE_EDIT:
+					case gConst.OP_TYPE_VIEW:
 						spSaleVoucherNo.Visibility = Visibility.Visible; // 銷售單號
 						break;
 
@@ -1993,21 +1993,21 @@ namespace seltalor.Inventory
 
 				switch (intOPType)
 				{
-					case 1:
-						sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows, 1, false);
+					case gConst.OP_TYPE_ADD:
+						sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows, 1, false);
 						ShowPage(1);
 
 						break;
 
-					case 2:
-					case 3:
+					case gConst.OP_TYPE_EDIT:
+					case gConst.OP_TYPE_VIEW:
 						mstrID = strID;
 						LoadBaseInfo(mstrID, false);
 						LoadDetail(mstrID, false);
 
 						// The baseline fingerprint is taken right after loading, so NeedSave
 						// compares against the stored state.
-						if (mintOPType == 2)
+						if (mintOPType == gConst.OP_TYPE_EDIT)
 							mstrOldFlagSave = GetFlagForNeedSave();
 
 						break;
@@ -2055,7 +2055,7 @@ namespace seltalor.Inventory
 				lstParams.Add(new MySql.Data.MySqlClient.MySqlParameter("@description", strDesc ?? ""));
 
 
-				if (mintOPType == 1) // 添加
+				if (mintOPType == gConst.OP_TYPE_ADD) // 添加
 				{
 					strSQL = "insert into stock_count(owner_id,warehouse_id,voucher_no,voucher_date,description,total_amount,created_by," +
 						"total_inventory,total_count,total_qty) " +
@@ -2151,7 +2151,7 @@ namespace seltalor.Inventory
 			{
 				intVoucherTypeID = 31;
 
-				if (mintOPType == 2) // 編輯
+				if (mintOPType == gConst.OP_TYPE_EDIT) // 編輯
 				{
 					for (i = 0; i < mcolGoodsRemove.Count; i++)
 					{
@@ -2180,11 +2180,11 @@ namespace seltalor.Inventory
 				{
 					if (mcolGoodsChose[i].GoodsID == null) continue;
 
-					if (mintOPType == 1)
+					if (mintOPType == gConst.OP_TYPE_ADD)
 					{
 						blnAddNew = true;
 					}
-					else if (mintOPType == 2)
+					else if (mintOPType == gConst.OP_TYPE_EDIT)
 					{
 						if (mcolGoodsChose[i].IsNewAdded)
 							blnAddNew = true;
@@ -2620,7 +2620,7 @@ namespace seltalor.Inventory
 
 				switch (mintOPType)
 				{
-					case 1: //添加
+					case gConst.OP_TYPE_ADD: //添加
 						if (gVar.gUser.StockCountAdd == 1 || gVar.gUser.IsAdmin == 1)
 						{
 							if (!Save(false, false))
@@ -2643,7 +2643,7 @@ namespace seltalor.Inventory
 
 						break;
 
-					case 2: //修改
+					case gConst.OP_TYPE_EDIT: //修改
 
 						if (gVar.gUser.StockCountEdit == 1 || gVar.gUser.IsAdmin == 1)
 						{
@@ -2680,7 +2680,7 @@ namespace seltalor.Inventory
 				else
 					curcolGoodsChose = mcolGoodsChose;
 
-				ExcelHelper.ExportInventoryCount(352,
+				ExcelHelper.ExportInventoryCount(gConst.MSG_ID_INVENTORY_ADJUSTMENT,
 					this,
 					curcolGoodsChose,
 					strVoucherNo,
@@ -2751,14 +2751,14 @@ namespace seltalor.Inventory
 		private void btnQuery_Click(object sender, RoutedEventArgs e)
 		{
 			var box = (MainWindow)Window.GetWindow(this);
-			box.OpenTab(sender, e, 353, -1, null, null, null, null, null, null);
+			box.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST, -1, null, null, null, null, null, null);
 		}
 
 		private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
 		{
 			var setupWin = new PrinterSetupWindow();
 			setupWin.Owner = (MainWindow)Window.GetWindow(this);
-			setupWin.ReceiverData(352);
+			setupWin.ReceiverData(gConst.MSG_ID_INVENTORY_ADJUSTMENT);
 			setupWin.ShowDialog();
 		}
 
@@ -2794,7 +2794,7 @@ namespace seltalor.Inventory
 
 				mcolGoodsChose.Clear();
 				UpdateTotal();
-				sysFun.InsertRow(grd, mcolGoodsChose, mintSN.ToString(), ref mintSN, 3, "txtGoodsName", null, "1");
+				sysFun.InsertRow(grd, mcolGoodsChose, mintSN.ToString(), ref mintSN, gConst.DOC_CATEGORY_INVENTORY, "txtGoodsName", null, "1");
 				ShowPage(1);
 			}
 			catch (Exception ex)
@@ -2835,7 +2835,7 @@ namespace seltalor.Inventory
 				{
 					SelectBatchNoWindow oSelectBatchNoWindow = new SelectBatchNoWindow();
 					oSelectBatchNoWindow.Owner = (MainWindow)Window.GetWindow(this);
-					oSelectBatchNoWindow.ReceiveData(this, 352, intIndex, mcolGoodsChose[intIndex], null);
+					oSelectBatchNoWindow.ReceiveData(this, gConst.MSG_ID_INVENTORY_ADJUSTMENT, intIndex, mcolGoodsChose[intIndex], null);
 					oSelectBatchNoWindow.ShowDialog();
 				}
 
@@ -2882,7 +2882,7 @@ namespace seltalor.Inventory
 
 		private void btnSelectBatchNo_Click(object sender, RoutedEventArgs e)
 		{
-			sysFun.HandelOnSelectBatchNo(352, this, sender, mcolGoodsChose, mstrWarehouseID);
+			sysFun.HandelOnSelectBatchNo(gConst.MSG_ID_INVENTORY_ADJUSTMENT, this, sender, mcolGoodsChose, mstrWarehouseID);
 		}
 
 		private void txtCountedQty_TextChanged(object sender, TextChangedEventArgs e)
@@ -3241,7 +3241,7 @@ namespace seltalor.Inventory
 
 				//添加新单号到表
 
-				if (mintOPType == 1) // 添加
+				if (mintOPType == gConst.OP_TYPE_ADD) // 添加
 				{
 					strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, mdtDeadline, 31, false);
 
@@ -3254,7 +3254,7 @@ namespace seltalor.Inventory
 					return false;
 
 				//获取该单据号
-				if (mintOPType == 1) // 添加
+				if (mintOPType == gConst.OP_TYPE_ADD) // 添加
 				{
 					// The new header's ID is found by voucher number and creator, newest first, so
 					// the detail rows can reference it.
@@ -3310,7 +3310,7 @@ namespace seltalor.Inventory
 						gVar.NeedRefresh_InventoryDetail = true;
 						gVar.NeedRefresh_BatchNoList = true;
 
-						if (mintOPType == 1) // 添加
+						if (mintOPType == gConst.OP_TYPE_ADD) // 添加
 						{
 							ChangeFromAddToEdit();
 						}
@@ -3338,7 +3338,7 @@ namespace seltalor.Inventory
 		{
 			var strSN = (sender as Image).Tag.ToString();
 
-			sysFun.InsertRow(grd, mcolGoodsChose, strSN, ref mintSN, 3, "txtGoodsName", txtTotalRows, null);
+			sysFun.InsertRow(grd, mcolGoodsChose, strSN, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, "txtGoodsName", txtTotalRows, null);
 			ShowPage(5); //手動添加新行後需要更新當前頁數
 		}
 
@@ -3445,7 +3445,7 @@ namespace seltalor.Inventory
 							// appended if the last row now holds goods.
 							if (mcolGoodsChose[mcolGoodsChose.Count - 1].GoodsID != null)
 							{
-								sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows, 1, false);
+								sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows, 1, false);
 								sysFun.UpdateAllRowNo(mcolGoodsChose);
 								ShowPage(5);
 								sysFun.FocusTextBoxOnGrid(grd, i, "txtCountedQty");
@@ -3653,7 +3653,7 @@ namespace seltalor.Inventory
 					else
 					{
 						mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
-						sysFun.WriteIniByMsgIDAndUser(352, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+						sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_ADJUSTMENT, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
 					}
 
 					ShowPage(1);
@@ -3667,12 +3667,12 @@ namespace seltalor.Inventory
 
 		private void imgPrevPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			GridClass.ListViewPaging(2, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecordsPop, mtxtCurGoodsName.Text);
+			GridClass.ListViewPaging(gConst.PREV_PAGE, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecordsPop, mtxtCurGoodsName.Text);
 		}
 
 		private void imgNextPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			GridClass.ListViewPaging(3, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecordsPop, mtxtCurGoodsName.Text);
+			GridClass.ListViewPaging(gConst.NEXT_PAGE, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecordsPop, mtxtCurGoodsName.Text);
 		}
 
 		private void btnHidePopup_Click(object sender, RoutedEventArgs e)
