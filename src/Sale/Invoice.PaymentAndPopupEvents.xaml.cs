@@ -50,20 +50,20 @@ namespace seltalor.Sale
 
         private string GetRelateRPID(string strSBID)
         {
-            string result = null;
+            string strRPID = null;
             try
             {
-                int intDocType = 3;
+                int intDocType = gConst.DOC_TYPE_SB;
                 // Document type 4 is used for returns and 3 for sales, matching the from_doc_type
                 // values queried in btnReceivePayment_Click.
-                if (mblnIsReturn) intDocType = 4;
-                result = MysqlClass.GetOneFieldValue("select rpid from receive_payement_vs_invoice where owner_id=" + gVar.gstrOwnerID + " and from_doc_type_id=" + intDocType.ToString() + " and sbid=" + strSBID, false);
+                if (mblnIsReturn) intDocType = gConst.DOC_TYPE_SR;
+                strRPID = MysqlClass.GetOneFieldValue("select rpid from receive_payement_vs_invoice where owner_id=" + gVar.gstrOwnerID + " and from_doc_type_id=" + intDocType.ToString() + " and sbid=" + strSBID, false);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
             }
-            return result;
+            return strRPID;
         }
 
         private void btnEditReceivePayment_Click(object sender, RoutedEventArgs e)
@@ -465,7 +465,7 @@ namespace seltalor.Sale
         /// </summary>
         private bool IsDropDownOpen()
         {
-            bool result = false;
+            bool blnResult = false;
             try
             {
                 if (cboCustomer.IsDropDownOpen) return true;
@@ -486,7 +486,7 @@ namespace seltalor.Sale
             {
                 MessageBox.Show(ex.Message);
             }
-            return result;
+            return blnResult;
         }
 
         private void imgPic_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -594,7 +594,7 @@ namespace seltalor.Sale
                 if (mResultRP == null)
                 {
                     mResultRP = new ResultClass();
-                    strSql = "select receipt_id from receipt where owner_id=" + gVar.gstrOwnerID + " and from_doc_type in (" + 3 + "," + 4 + ") and from_doc_id=" + mstrSBID;
+                    strSql = "select receipt_id from receipt where owner_id=" + gVar.gstrOwnerID + " and from_doc_type in (" + gConst.DOC_TYPE_SB + "," + gConst.DOC_TYPE_SR + ") and from_doc_id=" + mstrSBID;
                     mResultRP = MysqlClass.GetOneValue(strSql);
                 }
                 if (cboCustomer.SelectedValue != null) strCustSp = cboCustomer.SelectedValue.ToString();
