@@ -104,7 +104,7 @@ namespace seltalor.MyClass
             MySqlDataReader rst = null;
             try
             {
-                MySqlCommand cmd = new MySql.Data.MySqlClient.MySqlCommand("select * from customer_supplier_addr where customer_supplier_id=@customer_id order by address_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySql.Data.MySqlClient.MySqlCommand("select * from customer_supplier_addr where customer_supplier_id=@customer_id order by address_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@customer_id", strCustomerID);
                 rst = cmd.ExecuteReader();
                 while (rst.Read())
@@ -403,7 +403,7 @@ namespace seltalor.MyClass
             string strEP = null; MySqlDataReader myda=null;
             try
             {
-                MySqlCommand cmd = new MySql.Data.MySqlClient.MySqlCommand("select * from goods where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySql.Data.MySqlClient.MySqlCommand("select * from goods where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 myda = cmd.ExecuteReader();
                 if (myda.Read())

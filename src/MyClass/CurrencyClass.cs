@@ -762,7 +762,7 @@ namespace seltalor.MyClass
                         " from customer_supplier " +
                         " left join currency on customer_supplier.currency_id=currency.row_id " +
                          " where customer_supplier.owner_id=" + gVar.gstrOwnerID + " and customer_supplier.row_id=@cs_id", MysqlClass.Connection)
-                { CommandTimeout = 100 };
+                { CommandTimeout = gConst.TIMEOUT_CMD };
                 // The customer id is passed as a parameter, while owner_id is built into the SQL
                 // text.
                 cmd.Parameters.AddWithValue("@cs_id", strCSID);
@@ -909,7 +909,7 @@ namespace seltalor.MyClass
                     dr = new MySqlCommand("select * ,DATE_FORMAT(updated_date_ex_rate, '%Y-%m-%d') as date_new from currency " +
                                 " where owner_id = " + gVar.gstrOwnerID +
                                 " order by is_primary desc,currency_code asc", MysqlClass.Connection)
-                    { CommandTimeout = 100 }.ExecuteReader();
+                    { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
 
                     while (dr.Read())
                     {
@@ -1171,7 +1171,7 @@ namespace seltalor.MyClass
                 dr = new MySqlCommand("select *  from currency " +
                             " where owner_id = " + gVar.gstrOwnerID +
                             " and is_primary=" + gConst.YES.ToString() + " ", MysqlClass.Connection)
-                { CommandTimeout = 100 }.ExecuteReader();
+                { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
 
                 // Only the first primary row is used.
                 if (dr.Read())

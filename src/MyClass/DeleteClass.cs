@@ -22,7 +22,7 @@ namespace seltalor.MyClass
         /// </summary>
         private static int Exec(MySqlTransaction trans, string strSQL, params object[] arrNameValue)
         {
-            MySqlCommand cmd = new MySqlCommand(strSQL, trans != null ? trans.Connection : MysqlClass.Connection, trans) { CommandTimeout = 100 };
+            MySqlCommand cmd = new MySqlCommand(strSQL, trans != null ? trans.Connection : MysqlClass.Connection, trans) { CommandTimeout = gConst.TIMEOUT_CMD };
             cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
             for (int i = 0; i + 1 < arrNameValue.Length; i += 2)
             {
@@ -36,7 +36,7 @@ namespace seltalor.MyClass
         /// </summary>
         private static string GetIDList(MySqlTransaction trans, string strSQL, params object[] arrNameValue)
         {
-            MySqlCommand cmd = new MySqlCommand(strSQL, trans != null ? trans.Connection : MysqlClass.Connection, trans) { CommandTimeout = 100 };
+            MySqlCommand cmd = new MySqlCommand(strSQL, trans != null ? trans.Connection : MysqlClass.Connection, trans) { CommandTimeout = gConst.TIMEOUT_CMD };
             cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
             for (int i = 0; i + 1 < arrNameValue.Length; i += 2)
             {

@@ -179,7 +179,7 @@ public class RouteClass
             col.Clear();
             string sql = "select * from route where owner_id=" + gVar.gstrOwnerID + " order by note ";
             var cmdTmp = new MySqlCommand(sql, MysqlClass.Connection);
-            cmdTmp.CommandTimeout = 100;
+            cmdTmp.CommandTimeout = gConst.TIMEOUT_CMD;
             rsTemp = null;
             rsTemp = cmdTmp.ExecuteReader();
             while (rsTemp.Read())

@@ -20,7 +20,7 @@ namespace seltalor.MyClass
 
         private static MySqlCommand NewCommand(string strSQL, MySqlTransaction trans = null)
         {
-            MySqlCommand cmd = new MySqlCommand(strSQL, trans != null ? trans.Connection : MysqlClass.Connection, trans) { CommandTimeout = 100 };
+            MySqlCommand cmd = new MySqlCommand(strSQL, trans != null ? trans.Connection : MysqlClass.Connection, trans) { CommandTimeout = gConst.TIMEOUT_CMD };
             cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
             return cmd;
         }

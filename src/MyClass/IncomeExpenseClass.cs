@@ -142,7 +142,7 @@ namespace seltalor.MyClass
                 strFieldName = GetFieldNameOfDocID(blnIsIncome);
                 strSQL = "select " + strFieldName + " from " + strTableName + " where owner_id= " + gVar.gstrOwnerID +
                     " and voucher_no=@voucher_no";
-                using (MySqlCommand myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 })
+                using (MySqlCommand myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD })
                 {
                     myCmd.Parameters.AddWithValue("@voucher_no", strDocNo);
                     object objID = myCmd.ExecuteScalar();
@@ -290,7 +290,7 @@ namespace seltalor.MyClass
                 strTableName = GetTableNameOfDoc(blnIsIncome);
                 strIDFieldName = GetFieldNameOfDocID(blnIsIncome);
                 strSQL = "select * from " + strTableName + " where " + strIDFieldName + "=@doc_id";
-                myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 myCmd.Parameters.AddWithValue("@doc_id", strDocID);
                 myReader = myCmd.ExecuteReader();
                 if (myReader.Read())
@@ -346,7 +346,7 @@ namespace seltalor.MyClass
                         + " and owner_id = " + gVar.gstrOwnerID
                         + " and voucher_type_id=" + intVoucherType.ToString()
                         + " order by row_id asc";
-                myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 myCmd.Parameters.AddWithValue("@voucher_id", strVoucherID);
                 myReader = myCmd.ExecuteReader();
                 // The list is cleared only after the query has succeeded, so a failed query leaves
@@ -438,7 +438,7 @@ namespace seltalor.MyClass
                 List.Clear();
                 strSQL = "select * from income_category where owner_id="
                     + gVar.gstrOwnerID + " order by category_name ";
-                myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 myReader = myCmd.ExecuteReader();
                 while (myReader.Read())
                 {
@@ -520,7 +520,7 @@ namespace seltalor.MyClass
                 List.Clear();
                 strSQL = "select * from " + strTableName + " where owner_id ="
                     + gVar.gstrOwnerID + " order by category_name ";
-                myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 myReader = myCmd.ExecuteReader();
                 while (myReader.Read())
                 {
@@ -792,7 +792,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                using (MySqlCommand myCmd = new MySqlCommand(strSQL, MysqlClass.Connection, trans) { CommandTimeout = 100 })
+                using (MySqlCommand myCmd = new MySqlCommand(strSQL, MysqlClass.Connection, trans) { CommandTimeout = gConst.TIMEOUT_CMD })
                 {
                     myCmd.Parameters.AddRange(lstParameters.ToArray());
                     return myCmd.ExecuteNonQuery();

@@ -306,7 +306,7 @@ LIMIT 1),goods.initial_unit_cost)," + gVar.SysPara.UnitCostDP.ToString() + ") as
                 }
                 strSQL = strSQL + " where goods.owner_id=" + gVar.gstrOwnerID + " and goods.is_valid =1  and goods_id =@goods_id" +
                 " group by goods.goods_id ";
-                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 if (strWarehouseID != null)
                 {

@@ -92,7 +92,7 @@ namespace seltalor.MyClass
             {
                 using (MySqlCommand cmd = new MySqlCommand(strSQL, trans != null ? trans.Connection : Connection, trans))
                 {
-                    cmd.CommandTimeout = 100;
+                    cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                     return cmd.ExecuteNonQuery();
                 }
             }
@@ -112,7 +112,7 @@ namespace seltalor.MyClass
             {
                 using (MySqlCommand cmd = new MySqlCommand(strSQL, Connection))
                 {
-                    cmd.CommandTimeout = 100;
+                    cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                     object obj = cmd.ExecuteScalar();
                     return obj == null ? null : obj.ToString();
                 }
@@ -133,7 +133,7 @@ namespace seltalor.MyClass
             {
                 using (MySqlCommand cmd = new MySqlCommand(strSQL, Connection))
                 {
-                    cmd.CommandTimeout = 100;
+                    cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                     using (MySqlDataReader reader = cmd.ExecuteReader())
                     {
                         return reader.Read();
@@ -158,7 +158,7 @@ namespace seltalor.MyClass
                 using (MySqlCommand cmd = new MySqlCommand(strSQL, Connection))
                 using (MySqlDataAdapter adapter = new MySqlDataAdapter(cmd))
                 {
-                    cmd.CommandTimeout = 100;
+                    cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                     adapter.Fill(dt);
                 }
             }
@@ -191,7 +191,7 @@ namespace seltalor.MyClass
             {
                 using (MySqlCommand cmd = new MySqlCommand(strSQL, Connection))
                 {
-                    cmd.CommandTimeout = 100;
+                    cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                     object obj = cmd.ExecuteScalar();
                     if (obj != null)
                     {

@@ -865,7 +865,7 @@ namespace seltalor.MyClass
                 object objMissing = Missing.Value;
 
                 // 获取仓库名称集合
-                MySqlCommand cmd = new MySqlCommand("select warehouse_name from warehouse where is_valid=1 and owner_id=@owner_id order by warehouse_id asc", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand("select warehouse_name from warehouse where is_valid=1 and owner_id=@owner_id order by warehouse_id asc", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 dr = cmd.ExecuteReader();
 

@@ -196,7 +196,7 @@ namespace seltalor.MyClass
                 colPayment.Clear();
                 MySql.Data.MySqlClient.MySqlCommand cmd = new MySql.Data.MySqlClient.MySqlCommand("select * from settlement_account where is_valid=1 and owner_id=@owner_id"
                     + " order by is_reserved desc, account_name asc ",
-                    MysqlClass.Connection) { CommandTimeout = 100 };
+                    MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 // Unlike cboLoadPaymentMode, this query passes the owner ID as a parameter.
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 reader = cmd.ExecuteReader();

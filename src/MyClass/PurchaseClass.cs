@@ -31,7 +31,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                MySqlCommand cmd = new MySqlCommand("select poid from pi where piid=@piid and owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand("select poid from pi where piid=@piid and owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@piid", strPIID);
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 object obj = cmd.ExecuteScalar();
@@ -58,7 +58,7 @@ namespace seltalor.MyClass
                 };
                 foreach (string strSql in arrSql)
                 {
-                    MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = 100 };
+                    MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                     cmd.Parameters.AddWithValue("@id", strSupplierID);
                     cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     using (MySqlDataReader reader = cmd.ExecuteReader())
@@ -169,7 +169,7 @@ namespace seltalor.MyClass
                 if (oGoods.GoodsID == null) return false;
                 MySqlCommand cmd = new MySqlCommand("select purchase_price,purchase_price_big_unit,currency_id_purchase from goods where goods_id=@goods_id and owner_id=@owner_id",
                     MysqlClass.Connection)
-                { CommandTimeout = 100 };
+                { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@goods_id", oGoods.GoodsID);
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 string strPrice = null;
@@ -237,7 +237,7 @@ namespace seltalor.MyClass
 
                     MySqlCommand cmd = new MySqlCommand("select row_id from stock_io where goods_id=@goods_id and owner_id=@owner_id and voucher_type_id=@voucher_type_id"
                         + " and is_valid=1 and voucher_date>@voucher_date limit 0,1", trans.Connection, trans)
-                    { CommandTimeout = 100 };
+                    { CommandTimeout = gConst.TIMEOUT_CMD };
                     cmd.Parameters.AddWithValue("@goods_id", oGoods.GoodsID);
                     cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     cmd.Parameters.AddWithValue("@voucher_type_id", gConst.DOC_TYPE_PURCHASE_RECEIPT);
@@ -251,7 +251,7 @@ namespace seltalor.MyClass
                         strSql += ",currency_id_purchase=@currency_id,ex_rate_purchase=@ex_rate";
                     }
                     strSql += " where goods_id=@goods_id and owner_id=@owner_id";
-                    cmd = new MySqlCommand(strSql, trans.Connection, trans) { CommandTimeout = 100 };
+                    cmd = new MySqlCommand(strSql, trans.Connection, trans) { CommandTimeout = gConst.TIMEOUT_CMD };
                     cmd.Parameters.AddWithValue("@price", decimal.Parse(strPrice.Replace(",", "")));
                     if (moCSCurreny != null)
                     {
@@ -289,7 +289,7 @@ namespace seltalor.MyClass
                     + ",status_id=(select case when ifnull(sum(rec_qty_small_unit),0)<=0 then @status_not_started"
                     + " when sum(rec_qty_small_unit)>=sum(qty_small_unit) then @status_done else @status_partly end from po_detail where po_detail.poid=po.poid)"
                     + " where poid=@poid and owner_id=@owner_id";
-                MySqlCommand cmd = new MySqlCommand(strSql, trans.Connection, trans) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand(strSql, trans.Connection, trans) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@type_pi", gConst.DOC_TYPE_PURCHASE_RECEIPT);
                 cmd.Parameters.AddWithValue("@type_pr", gConst.DOC_TYPE_PR);
                 cmd.Parameters.AddWithValue("@status_not_started", gConst.STATUS_NOT_STARTED_YET);

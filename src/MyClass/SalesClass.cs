@@ -70,7 +70,7 @@ namespace seltalor.MyClass
                 // so that the grouping loop below sees each order's lines together.
                 mySQLDr = new MySqlCommand("SELECT soid,goods_id,unit_id,row_id_of_so_detail,sum(-qty) as total_shipped  FROM stock_io  where soid in (" + strAllSOID + ") and " +
                        "voucher_type_id in  (" + gConst.DOC_TYPE_SB.ToString() + "," + gConst.DOC_TYPE_SR.ToString() + ") group by soid,goods_id,unit_id,row_id_of_so_detail  " +
-                       " order by soid,goods_id,row_id_of_so_detail ", MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                       " order by soid,goods_id,row_id_of_so_detail ", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
 
 
                 while (mySQLDr.Read())
@@ -218,7 +218,7 @@ namespace seltalor.MyClass
                         {
                             // This reads shipped_qty after the per-row updates above have run in
                             // the same transaction, so the comparison uses the fresh values.
-                            mySQLDr = new MySqlCommand("SELECT row_id,order_qty,shipped_qty FROM so_detail  where soid = " + mColUpdateTotalShipQty[intI].SOID  + " and owner_id=" + gVar.gstrOwnerID + " order by row_id ", MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                            mySQLDr = new MySqlCommand("SELECT row_id,order_qty,shipped_qty FROM so_detail  where soid = " + mColUpdateTotalShipQty[intI].SOID  + " and owner_id=" + gVar.gstrOwnerID + " order by row_id ", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
   
                             intTotalRow=0;
                            intTotalComplete=0;
@@ -584,7 +584,7 @@ namespace seltalor.MyClass
             try
             {
                 MySqlCommand mySQLCmd = new MySqlCommand("select exclusive_price_small_unit,exclusive_price_big_unit from customer_exclusive_price " +
-              " where customer_id=@customer_id and goods_id=@goods_id", MysqlClass.Connection) { CommandTimeout = 100 };
+              " where customer_id=@customer_id and goods_id=@goods_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 mySQLCmd.Parameters.AddWithValue("@customer_id", strCustomerID);
                 mySQLCmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 mySQLDr = mySQLCmd.ExecuteReader();
@@ -814,7 +814,7 @@ namespace seltalor.MyClass
                 
                 strSQL = strSQL + " from goods where goods_id=@goods_id";
 
-                MySqlCommand mySQLCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand mySQLCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 mySQLCmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 object objPrice = mySQLCmd.ExecuteScalar();
                 strPrice = (objPrice == null || objPrice == DBNull.Value) ? null : objPrice.ToString();

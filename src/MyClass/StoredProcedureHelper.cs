@@ -22,7 +22,7 @@ namespace seltalor.MyClass
                 using (var cmd = new MySqlCommand("calc_inventory_qty_su", MysqlClass.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
-                    cmd.CommandTimeout = 100;
+                    cmd.CommandTimeout = gConst.TIMEOUT_CMD;
 
                     // Throws if gVar.gstrOwnerID is not an integer; the catch below turns that
                     // into a message box and an empty result.
@@ -67,7 +67,7 @@ namespace seltalor.MyClass
                 using (var cmd = new MySqlCommand("calc_purchase_in_transit_qty", MysqlClass.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
-                    cmd.CommandTimeout = 100;
+                    cmd.CommandTimeout = gConst.TIMEOUT_CMD;
 
                     cmd.Parameters.AddWithValue("@p_owner_id", int.Parse(gVar.gstrOwnerID));
                     cmd.Parameters.AddWithValue("@p_warehouse_id",

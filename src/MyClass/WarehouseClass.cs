@@ -46,7 +46,7 @@ namespace seltalor.MyClass
             DataTable dt = new DataTable();
             MySqlCommand cmd = new MySqlCommand("select warehouse_id,warehouse_name from warehouse where owner_id=@owner_id and is_valid=1 order by warehouse_name ",
                 MysqlClass.Connection)
-            { CommandTimeout = 100 };
+            { CommandTimeout = gConst.TIMEOUT_CMD };
             cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
             using (MySqlDataAdapter adapter = new MySqlDataAdapter(cmd))
             {
@@ -110,7 +110,7 @@ namespace seltalor.MyClass
                 col.Clear();
                 MySqlCommand cmd = new MySqlCommand("select warehouse_id,warehouse_name from warehouse where owner_id=@owner_id and is_valid=1 order by warehouse_name ",
                     MysqlClass.Connection)
-                { CommandTimeout = 100 };
+                { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 reader = cmd.ExecuteReader();
                 while (reader.Read())
@@ -148,7 +148,7 @@ namespace seltalor.MyClass
             {
                 MySqlCommand cmd = new MySqlCommand("select warehouse_id from warehouse where owner_id=@owner_id and is_reserved=1 order by warehouse_id limit 0,1",
                     MysqlClass.Connection)
-                { CommandTimeout = 100 };
+                { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 object obj = cmd.ExecuteScalar();
                 if (obj != null && obj != DBNull.Value) strID = obj.ToString();
@@ -177,7 +177,7 @@ namespace seltalor.MyClass
                 };
                 foreach (string strSql in arrSql)
                 {
-                    MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = 100 };
+                    MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                     cmd.Parameters.AddWithValue("@id", strWarehouseID);
                     cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     using (MySqlDataReader reader = cmd.ExecuteReader())
