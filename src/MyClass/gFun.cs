@@ -1607,7 +1607,7 @@ internal partial class gFun
         try
         {
             // This parses with the current culture, so group separators are accepted.
-            decimal dec = Decimal.Parse(str);
+            Decimal.Parse(str);
             blnRe = true;
         }
         catch

@@ -324,7 +324,7 @@ namespace seltalor.MyClass
             string strMaxNumber;
             string strBarcode = null;
             string strTemp = null;
-            string strTemp2;
+            string strTrailingDigits;
             string strMaxBeforeAlpha = "";
             string strChar;
             bool blnIsEdit = true;
@@ -370,7 +370,7 @@ namespace seltalor.MyClass
 
                 if (blnIsLetterGoodsCode)
                 {
-                    strTemp2 = "";
+                    strTrailingDigits = "";
                     // If the code ends in a letter, no prefix and no digits are taken from it. The
                     // result is then the stored counter plus one, with no prefix.
                     if (!gFun.IsInt(strTemp.Substring(strTemp.Length - 1, 1)))
@@ -388,7 +388,7 @@ namespace seltalor.MyClass
                             strChar = strTemp.Substring(intTemp, 1);
                             if (gFun.IsInt(strChar))
                             {
-                                strTemp2 = strChar + strTemp2;
+                                strTrailingDigits = strChar + strTrailingDigits;
                             }
                             else
                             {
@@ -398,9 +398,9 @@ namespace seltalor.MyClass
                             intTemp--;
                         }
                     }
-                    if (strTemp2.Length > 0)
+                    if (strTrailingDigits.Length > 0)
                     {
-                        intMaxNumber = Int64.Parse(strTemp2) + 1;
+                        intMaxNumber = Int64.Parse(strTrailingDigits) + 1;
                     }
                     else
                     {
@@ -518,7 +518,7 @@ namespace seltalor.MyClass
             string strMaxNumber;
             string strBarcode = null;
             string strTemp = null;
-            string strTemp2;
+            string strTrailingDigits;
             string strMaxBeforeAlpha = "";
             string strChar;
             bool blnIsEdit = true;
@@ -580,7 +580,7 @@ namespace seltalor.MyClass
 
                 if (blnIsLetterCSCode)
                 {
-                    strTemp2 = "";
+                    strTrailingDigits = "";
                     if (!gFun.IsInt(strTemp.Substring(strTemp.Length - 1, 1)))
                     {
                         strMaxBeforeAlpha = "";
@@ -593,7 +593,7 @@ namespace seltalor.MyClass
                             strChar = strTemp.Substring(intTemp, 1);
                             if (gFun.IsInt(strChar))
                             {
-                                strTemp2 = strChar + strTemp2;
+                                strTrailingDigits = strChar + strTrailingDigits;
                             }
                             else
                             {
@@ -603,9 +603,9 @@ namespace seltalor.MyClass
                             intTemp--;
                         }
                     }
-                    if (strTemp2.Length > 0)
+                    if (strTrailingDigits.Length > 0)
                     {
-                        intMaxNumber = Int64.Parse(strTemp2) + 1;
+                        intMaxNumber = Int64.Parse(strTrailingDigits) + 1;
                     }
                     else
                     {
