@@ -105,7 +105,7 @@ namespace seltalor.Inventory
                 // example, on 17 May the date steps back to 17 February, then adds 1 minus 17
                 // days, giving 1 February.
                 dateVoucherFrom.SelectedDate = System.DateTime.Now.AddMonths(-3).AddDays(1 - System.DateTime.Now.Day);
-                MyClass.sysFun.cboLoadPaging(cboPageSize, MyClass.sysFun.ReadIniByMsgIDAndUser(357, "PAGE_SIZE", "20"), 500);
+                MyClass.sysFun.cboLoadPaging(cboPageSize, MyClass.sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_GOODS_ISSUE_LIST, "PAGE_SIZE", "20"), 500);
                 MyClass.WarehouseClass.cboLoadWarehouse(cboWarehouse, true);
 
                 this.txtCurrencyCodeTotal.Text = gVar.PrimaryCurrency.CurrencyCode;
@@ -248,7 +248,7 @@ namespace seltalor.Inventory
 
                         // If the cost calculation reports failure, the load stops here. The
                         // dataset was already cleared, so the grid keeps no stale rows.
-                        if (!CostClass.CaculateAllCost(357, this, true, strOwnerIDList))
+                        if (!CostClass.CaculateAllCost(gConst.MSG_ID_INVENTORY_GOODS_ISSUE_LIST, this, true, strOwnerIDList))
                         {
                             return;
                         }
@@ -435,7 +435,7 @@ namespace seltalor.Inventory
                 String listTag = (sender as Image).Tag.ToString();
                 MainWindow mainWindow = (MainWindow)System.Windows.Window.GetWindow(this);
 
-                mainWindow.OpenTab(sender, e, 356, 3, listTag);
+                mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_GOODS_ISSUE, gConst.OP_TYPE_VIEW, listTag);
             }
             catch (Exception ex)
             {
@@ -456,7 +456,7 @@ namespace seltalor.Inventory
                 String listTag = (sender as Image).Tag.ToString();
                 MainWindow mainWindow = (MainWindow)System.Windows.Window.GetWindow(this);
 
-                mainWindow.OpenTab(sender, e, 356, 2, listTag);
+                mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_GOODS_ISSUE, gConst.OP_TYPE_EDIT, listTag);
             }
             catch (Exception ex)
             {
@@ -631,7 +631,7 @@ namespace seltalor.Inventory
             {
                 MainWindow mainWindow = (MainWindow)System.Windows.Window.GetWindow(this);
 
-                mainWindow.OpenTab(sender, e, 356, 1);
+                mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_GOODS_ISSUE, gConst.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -715,11 +715,11 @@ namespace seltalor.Inventory
                 // an error message, because blnShowMsg is false.
                 if (HasRightModifyVoucher(mstrRowID, false))
                 {
-                    mainWindow.OpenTab(sender, e, 356, 2, mstrRowID);
+                    mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_GOODS_ISSUE, gConst.OP_TYPE_EDIT, mstrRowID);
                 }
                 else
                 {
-                    mainWindow.OpenTab(sender, e, 356, 3, mstrRowID);
+                    mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_GOODS_ISSUE, gConst.OP_TYPE_VIEW, mstrRowID);
                 }
 
             }
@@ -833,7 +833,7 @@ namespace seltalor.Inventory
             mintCurPage = 1;
             if (cboPageSize.SelectedValue != null)
             {
-                sysFun.WriteIniByMsgIDAndUser(357, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_GOODS_ISSUE_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
             ShowCurPage(mintCurPage);
         }

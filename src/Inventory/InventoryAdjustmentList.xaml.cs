@@ -139,7 +139,7 @@ namespace seltalor.Inventory
 
                 // The page size is read from the per-user settings under the same key that
                 // cboPageSize_SelectionChanged writes, with 10 as the default.
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(353, "PAGE_SIZE", 10.ToString()), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST, "PAGE_SIZE", 10.ToString()), 500);
 
                 WarehouseClass.cboLoadWarehouse(this.cboWarehouse, true);
                 this.txtSymbol.Text = gVar.PrimaryCurrency.CurrencySymbol;
@@ -247,7 +247,7 @@ namespace seltalor.Inventory
                         strGoodsID = "(" + strGoodsID + ")";
                         // If the recalculation reports failure, loading stops here before the main
                         // query is run.
-                        if (!CostClass.CaculateAllCost(353, this, true, strGoodsID))
+                        if (!CostClass.CaculateAllCost(gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST, this, true, strGoodsID))
                         {
                             return;
                         }
@@ -433,7 +433,7 @@ namespace seltalor.Inventory
                 strID = img.Tag.ToString();
 
                 MainWindow mainwindow = (MainWindow)Window.GetWindow(this);
-                mainwindow.OpenTab(sender, e, 352, gConst.OP_TYPE_VIEW, strID);
+                mainwindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_ADJUSTMENT, gConst.OP_TYPE_VIEW, strID);
             }
             catch (Exception ex)
             {
@@ -457,7 +457,7 @@ namespace seltalor.Inventory
                 strID = img.Tag.ToString();
 
                 MainWindow mainwindow = (MainWindow)Window.GetWindow(this);
-                mainwindow.OpenTab(sender, e, 352, gConst.OP_TYPE_EDIT, strID);
+                mainwindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_ADJUSTMENT, gConst.OP_TYPE_EDIT, strID);
             }
             catch (Exception ex)
             {
@@ -648,7 +648,7 @@ namespace seltalor.Inventory
             try
             {
                 MainWindow mainwindow = (MainWindow)Window.GetWindow(this);
-                mainwindow.OpenTab(sender, e, 352, gConst.OP_TYPE_ADD);
+                mainwindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_ADJUSTMENT, gConst.OP_TYPE_ADD);
 
             }
             catch (Exception ex)
@@ -733,11 +733,11 @@ namespace seltalor.Inventory
                 //有修改权限
                 if (HasRightModifyVoucher(strID, false))
                 {
-                    mainwindow.OpenTab(sender, e, 352, gConst.OP_TYPE_EDIT, strID);
+                    mainwindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_ADJUSTMENT, gConst.OP_TYPE_EDIT, strID);
                 }
                 else
                 {
-                    mainwindow.OpenTab(sender, e, 352, gConst.OP_TYPE_VIEW, strID);
+                    mainwindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_ADJUSTMENT, gConst.OP_TYPE_VIEW, strID);
                 }
             }
             catch (Exception ex)
@@ -849,7 +849,7 @@ namespace seltalor.Inventory
             mintCurPage = 1;
             if (cboPageSize.SelectedValue != null)
             {
-                sysFun.WriteIniByMsgIDAndUser(353, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
             ShowCurPage(mintCurPage);
         }

@@ -64,7 +64,7 @@ namespace seltalor.Inventory
                 // This is the first day of the month three months back. For example, on day 17 of
                 // a month, AddDays(1 - 17) moves back 16 days to day 1.
                 dateVoucherFrom.SelectedDate = System.DateTime.Now.AddMonths(-3).AddDays(1 - System.DateTime.Now.Day);
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(351, "PAGE_SIZE", 10.ToString()));
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_TRANSFER_LIST, "PAGE_SIZE", 10.ToString()));
                 WarehouseClass.cboLoadWarehouse(cboWarehouseFrom, true);
                 WarehouseClass.cboLoadWarehouse(cboWarehouseTo, true);
                 EmployeeClass.cboLoadEmployee(cboHandleBy);
@@ -237,7 +237,7 @@ namespace seltalor.Inventory
                 string strID = (sender as Image).Tag.ToString();
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
 
-                mainWindow.OpenTab(sender, e, 350, 3, strID
+                mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_TRANSFER, gConst.OP_TYPE_VIEW, strID
                     , null, null, null, null, null);
             }
             catch (Exception ex)
@@ -253,7 +253,7 @@ namespace seltalor.Inventory
                 string strID = (sender as Image).Tag.ToString();
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
 
-                mainWindow.OpenTab(sender, e, 350, 2, strID
+                mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_TRANSFER, gConst.OP_TYPE_EDIT, strID
                     , null, null, null, null, null);
             }
             catch (Exception ex)
@@ -418,7 +418,7 @@ namespace seltalor.Inventory
             try
             {
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-                mainWindow.OpenTab(sender, e, 350, 1, null, null, null, null, null, null);
+                mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_TRANSFER, gConst.OP_TYPE_ADD, null, null, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -496,11 +496,11 @@ namespace seltalor.Inventory
                 // because false is passed.
                 if (HasRightModifyVoucher(mstrRowID, false))
                 {
-                    mainWindow.OpenTab(sender, e, 350, 2, mstrRowID, null, null, null, null, null);
+                    mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_TRANSFER, gConst.OP_TYPE_EDIT, mstrRowID, null, null, null, null, null);
                 }
                 else
                 {
-                    mainWindow.OpenTab(sender, e, 350, 3, mstrRowID, null,null,null, null, null);
+                    mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_TRANSFER, gConst.OP_TYPE_VIEW, mstrRowID, null,null,null, null, null);
                 }
             }
             catch (Exception ex)
@@ -569,7 +569,7 @@ namespace seltalor.Inventory
 	        {
                 // The chosen size is saved per user under the same key that InitCtrls reads on
                 // startup.
-                sysFun.WriteIniByMsgIDAndUser(351, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_TRANSFER_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
 
             ShowCurPage(mintCurPage);
