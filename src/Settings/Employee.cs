@@ -149,7 +149,7 @@ namespace seltalor.Settings
             try
             {
                 // Restores the page size saved for this screen, defaulting to 10.
-                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser(210, "PAGE_SIZE", 10.ToString()), 500);
+                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_EMPLOYEE, "PAGE_SIZE", gConst.DEFAULT_PAGE_SIZE.ToString()), 500);
                 mintPageSize = int.Parse(this.cboPageSize.SelectedValue.ToString());
             }
             catch (Exception ex)
@@ -208,8 +208,8 @@ namespace seltalor.Settings
                 string strWhere = "";
                 // The keyword is lowercased and matched against lowercased columns, so the search
                 // ignores case. It is passed as a parameter wrapped in %: "ab" becomes "%ab%".
-                string str2 = this.txtKeywords.Text.Trim().ToLower();
-                if (str2.Length > 0)
+                string strKeywords = this.txtKeywords.Text.Trim().ToLower();
+                if (strKeywords.Length > 0)
                 { 
                     strWhere +=  " and (lower(code) like @keywords or lower(fullname) like @keywords or lower(mobile) like @keywords or lower(remark) like @keywords or lower(dept_name) like @keywords or lower(email) like @keywords)";
                 }
@@ -231,10 +231,10 @@ namespace seltalor.Settings
                 commandText = commandText + " order by code asc,fullname asc ";
  
                     MySqlDataAdapter adapter ;
-                    MySqlCommand command = new MySqlCommand(commandText, MysqlClass.Connection) {CommandTimeout = 100};
-                    if (str2.Length > 0)
+                    MySqlCommand command = new MySqlCommand(commandText, MysqlClass.Connection) {CommandTimeout = gConst.TIMEOUT_CMD};
+                    if (strKeywords.Length > 0)
                     {
-                        command.Parameters.AddWithValue("@keywords", "%" + str2 + "%");
+                        command.Parameters.AddWithValue("@keywords", "%" + strKeywords + "%");
                     }
                     adapter = new MySqlDataAdapter(command);
 
@@ -310,7 +310,7 @@ namespace seltalor.Settings
                 mintCurPage = 1;
                 if (cboPageSize.SelectedValue != null)
                 {
-                    sysFun.WriteIniByMsgIDAndUser(210, "PAGE_SIZE",cboPageSize.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_EMPLOYEE, "PAGE_SIZE",cboPageSize.SelectedValue.ToString());
                 }
                 this.ShowCurPage(mintCurPage);
             }
@@ -334,11 +334,11 @@ namespace seltalor.Settings
                 }
 
 
-                string obj = EmployeeClass.GetName(rowid);
+                string strName = EmployeeClass.GetName(rowid);
 
                 // Short-circuit evaluation means the delete runs only after Yes. The grid reloads
                 // only if the delete also succeeds.
-                if (MessageBox.Show(gFun.ReadTextFromLanguage("30020") + "(" + obj + ")", gFun.ReadTextFromLanguage("30021"), System.Windows.MessageBoxButton.YesNo) == MessageBoxResult.Yes && MyClass.DeleteClass.DeleteEmployee(rowid) )
+                if (MessageBox.Show(gFun.ReadTextFromLanguage("30020") + "(" + strName + ")", gFun.ReadTextFromLanguage("30021"), System.Windows.MessageBoxButton.YesNo) == MessageBoxResult.Yes && MyClass.DeleteClass.DeleteEmployee(rowid) )
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30018"));
                     this.RefreshGrid(false);
@@ -366,7 +366,7 @@ namespace seltalor.Settings
                 if (window != null)
                 {
                     window.Owner = Window.GetWindow(this);
-                    (window as  EmployeeEditWindow).ReceiveData(1, null);
+                    (window as  EmployeeEditWindow).ReceiveData(gConst.OP_TYPE_ADD, null);
                     window.ShowDialog();
                 }
                 if (mblnNeedRefreshData)
@@ -390,7 +390,7 @@ namespace seltalor.Settings
                 if (window != null)
                 {
                     window.Owner = Window.GetWindow(this);
-                    (window as EmployeeEditWindow).ReceiveData(2,strUserID);
+                    (window as EmployeeEditWindow).ReceiveData(gConst.OP_TYPE_EDIT, strUserID);
                     window.ShowDialog();
                 }
                 if (mblnNeedRefreshData)
@@ -409,10 +409,10 @@ namespace seltalor.Settings
         {
             try
             {
-                string mID = (sender as Image).Tag.ToString();
-                if (!(mID == null || mID.Length <= 0))
+                string strID = (sender as Image).Tag.ToString();
+                if (!(strID == null || strID.Length <= 0))
                 {
-                    this.ShowEdit(mID);
+                    this.ShowEdit(strID);
                 }
             }
             catch (Exception ex)
@@ -425,9 +425,9 @@ namespace seltalor.Settings
         {           
             try
             {
-                string mID = (sender as Image).Tag.ToString();
+                string strID = (sender as Image).Tag.ToString();
 
-                if (mID.Length <= 0)
+                if (strID.Length <= 0)
                     return;
 
                 Window window = new EmployeeEditWindow();
@@ -435,7 +435,7 @@ namespace seltalor.Settings
                 if (window != null)
                 {
                     window.Owner = Window.GetWindow(this);
-                    (window as EmployeeEditWindow).ReceiveData(3, mID);
+                    (window as EmployeeEditWindow).ReceiveData(gConst.OP_TYPE_VIEW, strID);
                     window.ShowDialog();
                 }
 
@@ -454,9 +454,9 @@ namespace seltalor.Settings
        
         private void imgPerssion_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {       
-                string mID = (sender as Image).Tag.ToString();                 
+                string strID = (sender as Image).Tag.ToString();                 
                 var mainWin = ((MainWindow)Window.GetWindow(this));               
-                mainWin.OpenTab(sender, e, 301, -1, mID, null, null, null, null, null);             
+                mainWin.OpenTab(sender, e, gConst.MSG_ID_ROLE_EDIT, -1, strID, null, null, null, null, null);             
         }
 
         private void imgForbid_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -535,7 +535,7 @@ namespace seltalor.Settings
                 int intStartPos;
                 if (this.cboPageSize.SelectedValue == null)
                 {
-                    intPageSize = 10;
+                    intPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {
