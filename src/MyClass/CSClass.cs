@@ -542,7 +542,7 @@ namespace seltalor.MyClass
                 // The insert always sets status_id to 1 and the type to Customer, and records the
                 // current user as creator. The update leaves status, type and currency_id alone,
                 // and limits itself to the current owner_id.
-                if (intOPType == 1)
+                if (intOPType == gConst.OP_TYPE_ADD)
                 {
                     //add record
                     strSQL = "insert into customer_supplier(owner_id,cs_name,status_id,type,category_id,price_level_id,price_level_for_not_set,discount_rate_percentage,description,initial_due,invoice_tax_no,created_by,cs_code,payment_terms_id,delivery_way_id,currency_id,initial_ex_rate)" +

@@ -196,7 +196,7 @@ namespace seltalor.MyClass
                         // In edit mode, lines that came from the database are queued so that the
                         // save can delete their rows. Lines added in this session are simply
                         // dropped.
-                        if (intOPType == 2)
+                        if (intOPType == gConst.OP_TYPE_EDIT)
                         {
                             if (mcol[intIndex].IsNewAdded == false)
                             {
@@ -238,7 +238,7 @@ namespace seltalor.MyClass
                 string strFieldName = GetFieldNameOfDocID(blnIsIncome);
                 List<MySqlParameter> lstParameters = new List<MySqlParameter>();
 
-                if (intOPType == 1)
+                if (intOPType == gConst.OP_TYPE_ADD)
                 {
                     strSQL = "insert into " + strTableName + "(owner_id,voucher_no" +
                     ",voucher_date,total_amount" +
@@ -333,11 +333,11 @@ namespace seltalor.MyClass
 
                 if (blnIncome)
                 {
-                    intVoucherType = 25;
+                    intVoucherType = gConst.DOC_TYPE_INCOME;
                 }
                 else
                 {
-                    intVoucherType = 24;
+                    intVoucherType = gConst.DOC_TYPE_EXPENSE;
                 }
 
                 strSQL = "select row_id, income_expense_category_id,settlement_account_id,paid,remark"
@@ -367,7 +367,7 @@ namespace seltalor.MyClass
                     m.Remark = myReader["remark"].ToString();
                     m.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
                     // Op type 3 shows the lines read-only.
-                    m.IsEnabled = intOPType == 3 ? false : true;
+                    m.IsEnabled = intOPType == gConst.OP_TYPE_VIEW ? false : true;
                     // Loaded lines are marked as existing so that a later save updates them and
                     // Remove queues them for deletion.
                     m.IsNewAdded = false;
@@ -584,7 +584,7 @@ namespace seltalor.MyClass
             try
             {
                 //删除行
-                if (intOPType == 2)
+                if (intOPType == gConst.OP_TYPE_EDIT)
                 {
                     // In edit mode, rows removed from the grid are deleted first, by row_id. Names
                     // use the index in mcolRemove, and entries with a null SN are skipped, so gaps
@@ -620,11 +620,11 @@ namespace seltalor.MyClass
                 // LoadDetail filters on.
                 if (blnIsIncome)
                 {
-                    intVoucherType = 25;
+                    intVoucherType = gConst.DOC_TYPE_INCOME;
                 }
                 else
                 {
-                    intVoucherType = 24;
+                    intVoucherType = gConst.DOC_TYPE_EXPENSE;
                 }
 
                 for (intIndex = 0; intIndex < mcol.Count; intIndex++)
@@ -632,11 +632,11 @@ namespace seltalor.MyClass
                     // Op type 1 inserts every line. Op type 2 inserts only lines added in this
                     // session and updates the rest. Any other op type updates every line by its
                     // row_id.
-                    if (intOPType == 1)
+                    if (intOPType == gConst.OP_TYPE_ADD)
                     {
                         blnIsNewDetail = true;
                     }
-                    else if (intOPType == 2)
+                    else if (intOPType == gConst.OP_TYPE_EDIT)
                     {
                         //判断是否为新增行
                         if (mcol[intIndex].IsNewAdded)
