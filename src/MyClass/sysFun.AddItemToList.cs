@@ -130,7 +130,7 @@ namespace seltalor.MyClass
                 
                 // The reader is taken from the shared connection and must be closed before any
                 // further command runs on it. This is why it is closed in several places below.
-                var cmd = new MySqlCommand(strSQL,MysqlClass.Connection) {CommandTimeout =100};
+                var cmd = new MySqlCommand(strSQL,MysqlClass.Connection) {CommandTimeout =gConst.TIMEOUT_CMD};
                 cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 dr= cmd.ExecuteReader();
 

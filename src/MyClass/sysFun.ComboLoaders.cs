@@ -28,7 +28,7 @@ namespace seltalor.MyClass
             try
             {
                 strSQL = "select purchase_price,purchase_price_big_unit,unit_conversion_rate from goods where goods_id=@goods_id";
-                MySqlCommand cmdGoods = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmdGoods = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmdGoods.Parameters.AddWithValue("@goods_id", strGoodsID);
                 msdr = cmdGoods.ExecuteReader();
                 if (msdr.Read())
@@ -86,7 +86,7 @@ namespace seltalor.MyClass
                     // back to the newest stock-in row for this goods and unit, taking its
                     // price_after_discount as the price.
                     strSQL = "select price_after_discount from stock_io where goods_id=@goods_id and unit_id=@unit_id and voucher_type_id=" + gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + " order by voucher_date desc  limit 0,1 ";
-                    MySqlCommand cmdStock = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                    MySqlCommand cmdStock = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                     cmdStock.Parameters.AddWithValue("@goods_id", strGoodsID);
                     cmdStock.Parameters.AddWithValue("@unit_id", strUnitID);
                     object objPP = cmdStock.ExecuteScalar();
@@ -574,7 +574,7 @@ namespace seltalor.MyClass
 
                 strSQL = strSQL + " order by sort_id asc,row_id asc ";
 
-                msdr = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                msdr = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
                 while (msdr.Read())
                 {
                     // SN is a 1-based display sequence in sort_id, row_id order, independent of
@@ -826,7 +826,7 @@ namespace seltalor.MyClass
                 {
                     gVar.BarcodePara = new BarcodeClass();
                 }
-                msdr = new MySqlCommand("select *  from max_barcode where owner_id=" + gVar.gstrOwnerID, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                msdr = new MySqlCommand("select *  from max_barcode where owner_id=" + gVar.gstrOwnerID, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
                 if (msdr.Read())
                 {
                     gVar.BarcodePara.prefix_type =  int.Parse(msdr["prefix_type"].ToString());

@@ -658,7 +658,7 @@ namespace seltalor.MyClass
                 {
                     mdr = (new MySql.Data.MySqlClient.MySqlCommand("select row_id,is_reserved from " +
                     "customer_supplier  where owner_id = " + gVar.gstrOwnerID + " and type=" + gConst.TYPE_CUSTOMER.ToString() +
-                    " and is_reserved>0", MysqlClass.Connection) { CommandTimeout = 100 }).ExecuteReader();
+                    " and is_reserved>0", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }).ExecuteReader();
                     while (mdr.Read() )
                     {
                         if (int.Parse((mdr["is_reserved"].ToString()))==gConst.RESERVED_CUSTOMER_RETAIL)

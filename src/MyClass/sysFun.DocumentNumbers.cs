@@ -158,7 +158,7 @@ namespace seltalor.MyClass
                     //clear list
                     gVar.glstWarehouse.Clear();
                 }
-                MySqlCommand cmd = new MySqlCommand("select * from warehouse where owner_id=@owner_id order by warehouse_id asc ", MysqlClass.Connection) {CommandTimeout=100};
+                MySqlCommand cmd = new MySqlCommand("select * from warehouse where owner_id=@owner_id order by warehouse_id asc ", MysqlClass.Connection) {CommandTimeout=gConst.TIMEOUT_CMD};
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 Reader = cmd.ExecuteReader();
                 while (Reader.Read())                       //读取结果集
@@ -847,7 +847,7 @@ namespace seltalor.MyClass
 
         private static Boolean ExistedDataByID(string strSql, string strID)
         {
-            MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = 100 };
+            MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
             cmd.Parameters.AddWithValue("@id", strID);
             cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
             using (MySqlDataReader Reader = cmd.ExecuteReader())
@@ -997,7 +997,7 @@ namespace seltalor.MyClass
                 {
                     gVar.gMyCompany = new CompanyClass();
                 }
-                MySqlCommand cmd = new MySqlCommand("select * from owner where owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand("select * from owner where owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 Reader = cmd.ExecuteReader();
                 if (Reader.Read())                       //读取结果集

@@ -648,7 +648,7 @@ namespace seltalor.MyClass
                     " order by customer_supplier.cs_name asc";
                     // The reader holds the shared connection until it is closed in finally.
                     // Another reader cannot run on that connection before then.
-                    oDataReader = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                    oDataReader = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
                     while (oDataReader.Read())
                     {
                         CSClass oCS = new CSClass();

@@ -261,7 +261,7 @@ namespace seltalor.MyClass
                 oCmd.Parameters.AddWithValue("@OwnerID", gVar.gstrOwnerID);
 
                 // The timeout is in seconds.
-                oCmd.CommandTimeout = 100;//Increasing the timemout time due to big item count
+                oCmd.CommandTimeout = gConst.TIMEOUT_CMD;//Increasing the timemout time due to big item count
 
                 dr = oCmd.ExecuteReader();
                 // These lengths are read once, outside the loop, and passed to

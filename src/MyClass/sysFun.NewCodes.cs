@@ -1090,7 +1090,7 @@ namespace seltalor.MyClass
 
 
                 MySqlCommand mCommand = new MySqlCommand(strSQL, MysqlClass.Connection);
-                mCommand.CommandTimeout = 100;
+                mCommand.CommandTimeout = gConst.TIMEOUT_CMD;
                 dataReader = mCommand.ExecuteReader();
                 while (dataReader.Read())
                 {

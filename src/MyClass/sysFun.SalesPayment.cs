@@ -668,7 +668,7 @@ namespace seltalor.MyClass
                     " select distinct goods_id FROM po_detail WHERE goods_id in ("+strAllGoodsIDs+") "+
                     "UNION ALL " +
                     " select distinct goods_id FROM stock_io WHERE goods_id in ("+strAllGoodsIDs+")) AS used ",
-                    MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                    MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
                 while (datReader.Read())
                 {
                     usedIds.Add(datReader.GetString(0));

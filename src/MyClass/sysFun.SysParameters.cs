@@ -39,7 +39,7 @@ namespace seltalor.MyClass
                 string sql = "select *  from sys_para where owner_id=@owner_id limit 0,1";
                 MySqlCommand command = new MySqlCommand(sql, MysqlClass.Connection);
                 command.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
-                command.CommandTimeout = 100;
+                command.CommandTimeout = gConst.TIMEOUT_CMD;
                 reader = command.ExecuteReader();
                 if (reader.Read())
                 {
@@ -661,7 +661,7 @@ namespace seltalor.MyClass
                 // types 1 to 5 map to levels 4 to 8 in order.
                 command = new MySqlCommand("select * from customer_price_level  where owner_id=@owner_id and is_enabled=1  and price_level_id>=" + gConst.PRICE_LEVEL_CUSTOM1 + " order by price_level_id asc ", MysqlClass.Connection);
                 command.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
-                command.CommandTimeout = 100;
+                command.CommandTimeout = gConst.TIMEOUT_CMD;
                 reader = command.ExecuteReader();
                 while (reader.Read())
                 {
