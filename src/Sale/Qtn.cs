@@ -18,8 +18,7 @@ namespace seltalor.Sale
         /// Grid column positions, counted from the XAML: 0 holds the add/remove images, 1 No., 2
         /// Code, 3 Name, 4 Model, 5 Spec, 6 Qty, 7 Unit Price, 8 Off, 9 Discount Rate, 10 Disc.
         /// Price, 11 Amount, 12 Tax Rate, 13 Tax, 14 Remark, 15 to 19 UDF1 to UDF5, 20 Barcode.
-        /// Inserting or reordering a column in the XAML shifts these, and the same numbers also
-        /// appear as bare literals in Permission and SetVisibleSubtotal.
+        /// Inserting or reordering a column in the XAML shifts these.
         /// </summary>
         private const int INDEX_MODEL = 4;
 
@@ -204,7 +203,7 @@ namespace seltalor.Sale
         /// </summary>
         private bool CanAddEdit(int intOPType)
         {
-            if (!(gVar.gUser.SqAdd == 1 | gVar.gUser.SqEdit == 1 | gVar.gUser.IsAdmin == 1) || intOPType == 3)
+            if (!(gVar.gUser.SqAdd == 1 | gVar.gUser.SqEdit == 1 | gVar.gUser.IsAdmin == 1) || intOPType == gConst.OP_TYPE_VIEW)
             {
                 return false;
             }
@@ -258,7 +257,7 @@ namespace seltalor.Sale
                     txtKeywords.Visibility = System.Windows.Visibility.Visible;
                     btnSelectGoods.Visibility = System.Windows.Visibility.Visible;
                     btnSave.Visibility = System.Windows.Visibility.Visible;
-                    if (intOPType == 1)
+                    if (intOPType == gConst.OP_TYPE_ADD)
                     {
                         btnSaveAndNew.Visibility = System.Windows.Visibility.Visible;
                     }
@@ -323,23 +322,23 @@ namespace seltalor.Sale
                 // Hides the Discount Rate (9), Off (8) and Disc. Price (10) columns first. The
                 // block below shows them again only when single-row discount is enabled and the
                 // user may edit prices, or the mode is 2 or 3.
-                grd.Columns[9].Visibility = System.Windows.Visibility.Collapsed;
-                grd.Columns[8].Visibility = System.Windows.Visibility.Collapsed;
-                grd.Columns[10].Visibility = System.Windows.Visibility.Collapsed;
+                grd.Columns[INDEX_DISCOUNT_RATE].Visibility = System.Windows.Visibility.Collapsed;
+                grd.Columns[INDEX_OFF].Visibility = System.Windows.Visibility.Collapsed;
+                grd.Columns[INDEX_DISC_PRICE].Visibility = System.Windows.Visibility.Collapsed;
                 chkSynDiscountRate.Visibility = System.Windows.Visibility.Collapsed;
-                if (gVar.SysPara.EnabledSingleRowDiscount && (gVar.gUser.EditSalesPrices != 0 || intOPType == 2 || intOPType == 3))
+                if (gVar.SysPara.EnabledSingleRowDiscount && (gVar.gUser.EditSalesPrices != 0 || intOPType == gConst.OP_TYPE_EDIT || intOPType == gConst.OP_TYPE_VIEW))
                 {
                     // Only one discount entry column is shown: Off (8) when
                     // gblnIsInstalledInternationalSW is set, Discount Rate (9) otherwise.
                     if (gVar.gblnIsInstalledInternationalSW)
                     {
-                        grd.Columns[8].Visibility = System.Windows.Visibility.Visible;
+                        grd.Columns[INDEX_OFF].Visibility = System.Windows.Visibility.Visible;
                     }
                     else
                     {
-                        grd.Columns[9].Visibility = System.Windows.Visibility.Visible;
+                        grd.Columns[INDEX_DISCOUNT_RATE].Visibility = System.Windows.Visibility.Visible;
                     }
-                    grd.Columns[10].Visibility = System.Windows.Visibility.Visible;
+                    grd.Columns[INDEX_DISC_PRICE].Visibility = System.Windows.Visibility.Visible;
                     if (blnCanAddEdit)
                     {
                         chkSynDiscountRate.Visibility = System.Windows.Visibility.Visible;
@@ -352,22 +351,22 @@ namespace seltalor.Sale
                 SetVisibleSubtotal();
                 // Tax Rate (12) and Tax (13) per row are shown only when both sales tax and taxed
                 // prices are enabled. Otherwise one header tax rate applies to all rows.
-                grd.Columns[12].Visibility = System.Windows.Visibility.Collapsed;
-                grd.Columns[13].Visibility = System.Windows.Visibility.Collapsed;
+                grd.Columns[INDEX_TAX_RATE].Visibility = System.Windows.Visibility.Collapsed;
+                grd.Columns[INDEX_TAX].Visibility = System.Windows.Visibility.Collapsed;
                 if (gVar.SysPara.EnabledSalesTax)
                 {
                     spTaxAndRate.Visibility = System.Windows.Visibility.Visible;
                     // The default sales tax rate is used only for a new quotation. In modes 2 and
                     // 3 the rate LoadQtn read from the stored quotation is kept.
-                    if (intOPType == 1)
+                    if (intOPType == gConst.OP_TYPE_ADD)
                     {
                         txtTaxRate.Text = sysFun.GetDefaultSalesTaxRate();
                     }
                     txtTaxRate.IsEnabled = gVar.SysPara.CanModifySalesTaxRate;
                     if (gVar.SysPara.EnabledSalesTaxedPrice)
                     {
-                        grd.Columns[12].Visibility = System.Windows.Visibility.Visible;
-                        grd.Columns[13].Visibility = System.Windows.Visibility.Visible;
+                        grd.Columns[INDEX_TAX_RATE].Visibility = System.Windows.Visibility.Visible;
+                        grd.Columns[INDEX_TAX].Visibility = System.Windows.Visibility.Visible;
                     }
                 }
                 else
@@ -385,7 +384,7 @@ namespace seltalor.Sale
                     cboDeliveryWay.Visibility = System.Windows.Visibility.Collapsed;
                 }
                 // New is offered only with add rights, or to an admin, and never in mode 3.
-                if ((gVar.gUser.SqAdd == 1 || gVar.gUser.IsAdmin == 1) && intOPType != 3)
+                if ((gVar.gUser.SqAdd == 1 || gVar.gUser.IsAdmin == 1) && intOPType != gConst.OP_TYPE_VIEW)
                 {
                     btnNew.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -430,7 +429,7 @@ namespace seltalor.Sale
                 }
                 // Renames the Unit Price (7), Disc. Price (10) and Amount (11) headers to match
                 // the current tax-inclusive choice.
-                DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(1, grd, 7, 10, 11, mintIsTaxInclusive);
+                DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(gConst.DOC_CATEGORY_SALES, grd, INDEX_UNIT_PRICE, INDEX_DISC_PRICE, INDEX_AMOUNT, mintIsTaxInclusive);
             }
             catch (Exception exception)
             {
@@ -485,7 +484,7 @@ namespace seltalor.Sale
         {
             try
             {
-                seltalor.MyClass.sysFun.InitCustomFiled(1, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
+                seltalor.MyClass.sysFun.InitCustomFiled(gConst.MSG_ID_QTN, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
                 dateVoucher.SelectedDate = System.DateTime.Now;
                 GridClass.SetListViewVisible(lsvSearchGoods);
                 txtDesc.MaxLength = 1000;
@@ -500,7 +499,7 @@ namespace seltalor.Sale
                 dateVoucher.SelectedDate = System.DateTime.Now;
                 if (gVar.SysPara.EnabledDeliveryWay)
                 {
-                    seltalor.MyClass.sysFun.LoadDeliveryWay(1, cboDeliveryWay, true, false);
+                    seltalor.MyClass.sysFun.LoadDeliveryWay(gConst.MSG_ID_QTN, cboDeliveryWay, true, false);
                 }
                 txtPrimary.Text = gVar.PrimaryCurrency.CurrencyCode;
                 CurrencyClass.SetVisibleCurrency(mintOPType, 1, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
@@ -607,7 +606,7 @@ namespace seltalor.Sale
                         txtCustomField4.Text = dr["custom_field4"].ToString();
                         txtCustomField5.Text = dr["custom_field5"].ToString();
                     }
-                    CurrencyClass.SetCurrencyOfDocByDr(1, dr, moCSCurreny);
+                    CurrencyClass.SetCurrencyOfDocByDr(gConst.MSG_ID_QTN, dr, moCSCurreny);
                 }
                 if (dr != null)
                 {
@@ -728,13 +727,13 @@ namespace seltalor.Sale
                         intIndexOnListForPopup = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
                         // In edit mode a saved row replaced from the popup is recorded for
                         // deletion on save, like a removed row.
-                        if (intIndexOnListForPopup >= 0 && mintOPType == 2 && mcolGoodsChose[intIndexOnListForPopup].GoodsID != null)
+                        if (intIndexOnListForPopup >= 0 && mintOPType == gConst.OP_TYPE_EDIT && mcolGoodsChose[intIndexOnListForPopup].GoodsID != null)
                         {
                             mcolGoodsRemove.Add(mcolGoodsChose[intIndexOnListForPopup]);
                         }
                     }
                 }
-                blnRet = sysFun.AddItemToListFromDB(1, mcolGoodsChose, strGoodsID, ref mintSN, moCS, moCSCurreny, grd, txtTaxRate.Text.Trim(), false, false, blnIsFromPopup, intIndexOnListForPopup, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1, mintIsTaxInclusive);
+                blnRet = sysFun.AddItemToListFromDB(gConst.MSG_ID_QTN, mcolGoodsChose, strGoodsID, ref mintSN, moCS, moCSCurreny, grd, txtTaxRate.Text.Trim(), false, false, blnIsFromPopup, intIndexOnListForPopup, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1, mintIsTaxInclusive);
                 UpdateTotal();
             }
             catch (Exception exception)
@@ -1008,7 +1007,7 @@ namespace seltalor.Sale
                 {
                     var win = new CurrencyChangeExRateFromDoc();
                     win.Owner = (MainWindow)System.Windows.Window.GetWindow(this);
-                    win.ReceiveData(1, moCSCurreny, moCS, mcolGoodsChose, mintIsTaxInclusive);
+                    win.ReceiveData(gConst.MSG_ID_QTN, moCSCurreny, moCS, mcolGoodsChose, mintIsTaxInclusive);
                     win.ShowDialog();
                     // The totals are recomputed when the rate differs from what the box showed. A
                     // rate of 0 is shown as blank so that IsValidExRate asks for it again.
@@ -1480,7 +1479,7 @@ namespace seltalor.Sale
                         // In edit mode, saved rows are queued in mcolGoodsRemove so that
                         // SaveDetail deletes their sq_detail records. Blank rows have nothing to
                         // delete.
-                        if (mintOPType == 2)
+                        if (mintOPType == gConst.OP_TYPE_EDIT)
                         {
                             if (mcolGoodsChose[i].GoodsID != null)
                             {
@@ -1516,14 +1515,14 @@ namespace seltalor.Sale
             try
             {
                 mintOPType = intOPType;
-                EmployeeClass.cboLoadEmployee(cboSales, 8, "SALESMAN", intOPType == 1, true, true, true, false, false, false);
+                EmployeeClass.cboLoadEmployee(cboSales, gConst.MSG_ID_SALE, "SALESMAN", intOPType == gConst.OP_TYPE_ADD, true, true, true, false, false, false);
                 if (gVar.NeedReloadCustomerComboBox == false)
                 {
                     gVar.NeedReloadCustomerComboBox = sysFun.NeedReloadCS(true);
                 }
                 cboStatus.Visibility = System.Windows.Visibility.Collapsed;
                 spStatus.Visibility = System.Windows.Visibility.Collapsed;
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     dateVoucher.SelectedDate = System.DateTime.Now;
                     // Two items mean one salesman plus one other entry, presumably a blank first
@@ -1539,7 +1538,7 @@ namespace seltalor.Sale
                     }
                     spVoucherNo.Visibility = System.Windows.Visibility.Collapsed;
                 }
-                else if (mintOPType == 2 || mintOPType == 3)
+                else if (mintOPType == gConst.OP_TYPE_EDIT || mintOPType == gConst.OP_TYPE_VIEW)
                 {
                     mstrCurQtnID = strID;
                     spVoucherNo.Visibility = System.Windows.Visibility.Visible;
@@ -1547,7 +1546,7 @@ namespace seltalor.Sale
                     LoadCustomers(false, gVar.NeedReloadCustomerComboBox);
                     // Details are loaded before the header. mcolGoodsOriginal keeps the stored
                     // rows for printing when the user declines to save edits.
-                    sysFun.LoadDocDetailsFromDB(1, mintOPType, ref mintSN, strID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
+                    sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_QTN, mintOPType, ref mintSN, strID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
                     LoadQtn(strID, false);
                     ShowCSOtherInfo(false);
                     // Assumes LoadQtn found the customer. A null SelectedValue throws here and is
@@ -1566,7 +1565,7 @@ namespace seltalor.Sale
                 txtTotalRows.Text = seltalor.MyClass.sysFun.GetTotalRows(mcolGoodsChose).ToString();
                 // The baseline snapshot is taken last, after every control has its loaded value.
                 // Otherwise NeedSave would report changes right after opening.
-                if (mintOPType == 2)
+                if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     mstrOldFlagSave = GetFlagForNeedSave();
                     mstrNewFlagSave = mstrOldFlagSave;
@@ -1732,7 +1731,7 @@ namespace seltalor.Sale
                     }
                 }
                 var cmd = new MySqlCommand();
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     // Column included_tax is always inserted as 1 and discount_rate_for_whole as
                     // 100. The insert column list and the value list must grow in the same order
@@ -1840,7 +1839,7 @@ namespace seltalor.Sale
             {
                 string strRemoveDetailIDList;
                 int i;
-                if (mintOPType == 2)
+                if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     strRemoveDetailIDList = "";
                     for (i = 0; i < mcolGoodsRemove.Count; i++)
@@ -1871,11 +1870,11 @@ namespace seltalor.Sale
                     {
                         // Mode 1 inserts every row. In mode 2 only rows flagged IsNewAdded are
                         // inserted, and the rest are updated by DetailID.
-                        if (mintOPType == 1)
+                        if (mintOPType == gConst.OP_TYPE_ADD)
                         {
                             blnAddNew = true;
                         }
-                        else if (mintOPType == 2)
+                        else if (mintOPType == gConst.OP_TYPE_EDIT)
                         {
                             if (mcolGoodsChose[i].IsNewAdded)
                             {
@@ -2192,7 +2191,7 @@ namespace seltalor.Sale
                         intDeliveryWayID = int.Parse(strDeliveryWayID);
                     }
                 }
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     intStatusID = 0;
                     strStatusID = intStatusID.ToString();
@@ -2224,7 +2223,7 @@ namespace seltalor.Sale
                 if (SaveQtn(transaction, strCustomerID, strSalesID, strVoucherDate, strDesc, strVoucherNo, intDeliveryWayID, strStatusID, intCurrencyID, strExRate) > 0)
                 {
                     string strID;
-                    if (mintOPType == 1)
+                    if (mintOPType == gConst.OP_TYPE_ADD)
                     {
                         // The new sqid is looked up by owner, customer and voucher number, because
                         // the insert does not return it.
@@ -2255,7 +2254,7 @@ namespace seltalor.Sale
                         {
                             strTaxRate = txtTaxRate.Text.Trim();
                         }
-                        sysFun.WriteIniByMsgIDAndUser(8, "TAX_RATE_SALES", strTaxRate);
+                        sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SALE, "TAX_RATE_SALES", strTaxRate);
                     }
                     blnRet = true;
                 }
@@ -2289,7 +2288,7 @@ namespace seltalor.Sale
                         {
                             sysFun.WriteIniByIDAndUser("CUSTOMER_ADDR", cboCustomer.SelectedValue.ToString(), cboCustomerAddr.SelectedValue.ToString());
                         }
-                        if (mintOPType == 1)
+                        if (mintOPType == gConst.OP_TYPE_ADD)
                         {
                             // Save and New clears the form for another quotation. Save switches
                             // this tab to edit mode on the saved record.
@@ -2304,7 +2303,7 @@ namespace seltalor.Sale
                                 ChangeFromAddToEdit();
                             }
                         }
-                        else if (mintOPType == 2)
+                        else if (mintOPType == gConst.OP_TYPE_EDIT)
                         {
                             // After an edit, rows inserted without a DetailID are reloaded from
                             // the database so that a later save updates them instead of inserting
@@ -2313,7 +2312,7 @@ namespace seltalor.Sale
                             mcolGoodsRemove.Clear();
                             if (seltalor.MyClass.SalesClass.ExistNullRowIDOfDocDetail(mcolGoodsChose))
                             {
-                                sysFun.LoadDocDetailsFromDB(1, mintOPType, ref mintSN, mstrCurQtnID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
+                                sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_QTN, mintOPType, ref mintSN, mstrCurQtnID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false, false);
                             }
                             mstrOldFlagSave = GetFlagForNeedSave();
                             mstrNewFlagSave = mstrOldFlagSave;
@@ -2589,8 +2588,8 @@ namespace seltalor.Sale
             {
                 var mw = (MainWindow)System.Windows.Window.GetWindow(this);
                 var header = gFun.ReadTextFromLanguage("10468");
-                mw.TabIsOpened(1).Header = header;
-                ReceiveData(2, mstrCurQtnID);
+                mw.TabIsOpened(gConst.MSG_ID_QTN).Header = header;
+                ReceiveData(gConst.OP_TYPE_EDIT, mstrCurQtnID);
             }
             catch (Exception exception)
             {
@@ -2694,11 +2693,11 @@ namespace seltalor.Sale
                 }
                 if ((blnNeedOrignalList))
                 {
-                    ExcelHelper.PrintDoc(1, mcolGoodsOriginal, mstrCurQtnID, intPrintType, moCSCurreny, strVoucherNo, false, "[qty]", null, null, null);
+                    ExcelHelper.PrintDoc(gConst.MSG_ID_QTN, mcolGoodsOriginal, mstrCurQtnID, intPrintType, moCSCurreny, strVoucherNo, false, "[qty]", null, null, null);
                 }
                 else
                 {
-                    ExcelHelper.PrintDoc(1, mcolGoodsChose, mstrCurQtnID, intPrintType, moCSCurreny, strVoucherNo, false, "[qty]", null, null, null);
+                    ExcelHelper.PrintDoc(gConst.MSG_ID_QTN, mcolGoodsChose, mstrCurQtnID, intPrintType, moCSCurreny, strVoucherNo, false, "[qty]", null, null, null);
                 }
             }
             catch (Exception exception)
@@ -2740,14 +2739,14 @@ namespace seltalor.Sale
         {
             var win = new PrinterSetupWindow();
             win.Owner = (MainWindow)System.Windows.Window.GetWindow(this);
-            win.ReceiverData(1);
+            win.ReceiverData(gConst.MSG_ID_QTN);
             win.ShowDialog();
         }
 
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             var mw = (MainWindow)System.Windows.Window.GetWindow(this);
-            mw.OpenTab(sender, e, 2, -1, null, null, null, null, null, null);
+            mw.OpenTab(sender, e, gConst.MSG_ID_QTN_LIST, -1, null, null, null, null, null, null);
         }
 
         private void txtTaxRate_KeyDown(object sender, KeyEventArgs e)
@@ -2989,7 +2988,7 @@ namespace seltalor.Sale
                 gVar.gstrCustomerIDLastAdded = null;
                 var win = new Sales.CustomerSetupWindow();
                 win.Owner = System.Windows.Window.GetWindow(this);
-                win.ReceiveData(1, null);
+                win.ReceiveData(gConst.OP_TYPE_ADD, null);
                 win.ShowDialog();
                 if (gVar.NeedReloadCustomerComboBox)
                 {
@@ -3080,7 +3079,7 @@ namespace seltalor.Sale
             }
             if (gVar.NeedRefreshDeliveryMethods_Qtn)
             {
-                sysFun.LoadDeliveryWay(1, cboDeliveryWay, true, true);
+                sysFun.LoadDeliveryWay(gConst.MSG_ID_QTN, cboDeliveryWay, true, true);
                 gVar.NeedRefreshDeliveryMethods_Qtn = false;
             }
         }
@@ -3151,7 +3150,7 @@ namespace seltalor.Sale
                 }
                 if (cboDeliveryWay.SelectedValue != null)
                 {
-                    sysFun.WriteIniByMsgIDAndUser(1, "DELIVERY_WAY", cboDeliveryWay.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_QTN, "DELIVERY_WAY", cboDeliveryWay.SelectedValue.ToString());
                 }
             }
             catch (Exception exception)
@@ -3170,9 +3169,9 @@ namespace seltalor.Sale
                 ClearData();
                 dateVoucher.SelectedDate = System.DateTime.Now;
                 gFun.PlaceAbove(txtDesc, srcBottom, 0d);
-                var intTabForSQ = 1;
+                var intTabForSQ = gConst.MSG_ID_QTN;
                 var mw = (MainWindow)System.Windows.Window.GetWindow(this);
-                mw.OpenTab(sender, e, intTabForSQ, 1, null, null, null, null, null, null);
+                mw.OpenTab(sender, e, intTabForSQ, gConst.OP_TYPE_ADD, null, null, null, null, null, null);
             }
             catch (Exception exception)
             {
@@ -3188,7 +3187,7 @@ namespace seltalor.Sale
         {
             if ((sender as ComboBox).SelectedValue != null)
             {
-                sysFun.WriteIniByMsgIDAndUser(8, "SALESMAN", (sender as ComboBox).SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SALE, "SALESMAN", (sender as ComboBox).SelectedValue.ToString());
             }
         }
 
@@ -3516,7 +3515,7 @@ namespace seltalor.Sale
                 else
                 {
                     var mw = (MainWindow)System.Windows.Window.GetWindow(this);
-                    mw.OpenTab(sender, e, 53, -1, cboCustomer.SelectedValue.ToString(), strGoodsID, null, null, null, null);
+                    mw.OpenTab(sender, e, gConst.MSG_ID_SALES_DETAIL, -1, cboCustomer.SelectedValue.ToString(), strGoodsID, null, null, null, null);
                 }
             }
             catch (Exception exception)
