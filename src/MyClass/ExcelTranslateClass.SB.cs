@@ -7,22 +7,22 @@ using Microsoft.Office.Interop.Excel; namespace seltalor.MyClass {
         /// </summary>
         public static void TranslateSB(Worksheet oSheet, int intMsgID) {
             try {
-                string str = gFun.ReadTextFromLanguage("20414").ToUpper();
-                oSheet.Cells[4, "A"].value = str;
+                string strTitle = gFun.ReadTextFromLanguage("20414").ToUpper();
+                oSheet.Cells[4, "A"].value = strTitle;
                 string strColumns = "A";
 
                 // Replace leaves the cell unchanged if the English label is absent, so a template
                 // already translated or edited passes through silently. A null cell value throws
                 // here and ends the whole pass.
                 oSheet.Cells[5, strColumns].value = oSheet.Cells[5, strColumns].value.ToString().Replace("Customer:", gFun.ReadTextFromLanguage("10549"));
-                string re8 = oSheet.Cells[8, strColumns].value.ToString();
+                string strTelFax = oSheet.Cells[8, strColumns].value.ToString();
 
                 // Row 8 holds both the phone and fax labels in one cell, so both replacements are
                 // applied to the same string before writing it back once.
-                re8 = re8.Replace("Tel:", gFun.ReadTextFromLanguage("11549"));
-                re8 = re8.Replace("Fax:", gFun.ReadTextFromLanguage("11551"));
+                strTelFax = strTelFax.Replace("Tel:", gFun.ReadTextFromLanguage("11549"));
+                strTelFax = strTelFax.Replace("Fax:", gFun.ReadTextFromLanguage("11551"));
 
-                oSheet.Cells[8, strColumns].value = re8;
+                oSheet.Cells[8, strColumns].value = strTelFax;
                 strColumns = "F";
 
                 oSheet.Cells[5, strColumns].value = oSheet.Cells[5, strColumns].value.ToString().Replace("Date:", gFun.ReadTextFromLanguage("11101"));
@@ -31,20 +31,20 @@ using Microsoft.Office.Interop.Excel; namespace seltalor.MyClass {
                 oSheet.Cells[8, strColumns].value = oSheet.Cells[8, strColumns].value.ToString().Replace("Prepared by:", gFun.ReadTextFromLanguage("50013"));
 
                 
-                int index = 9;
-                oSheet.Cells[index, "A"].value = gFun.ReadTextFromLanguage("10077");
-                oSheet.Cells[index, "B"].value = gFun.ReadTextFromLanguage("10008");
-                oSheet.Cells[index, "C"].value = gFun.ReadTextFromLanguage("10010");
-                oSheet.Cells[index, "D"].value = gFun.ReadTextFromLanguage("10115");
-                oSheet.Cells[index, "E"].value = gFun.ReadTextFromLanguage("10016");
-                oSheet.Cells[index, "F"].value = gFun.ReadTextFromLanguage("10104");
-                oSheet.Cells[index, "G"].value = gFun.ReadTextFromLanguage("10195");
-                oSheet.Cells[index, "H"].value = gFun.ReadTextFromLanguage("10103");
-                oSheet.Cells[index, "I"].value = gFun.ReadTextFromLanguage("10027");
-                oSheet.Cells[index, "J"].value = gFun.ReadTextFromLanguage("10281");
-                oSheet.Cells[index, "K"].value = gFun.ReadTextFromLanguage("11487");
-                oSheet.Cells[index, "L"].value = gFun.ReadTextFromLanguage("50011");
-                oSheet.Cells[index, "M"].value = gFun.ReadTextFromLanguage("10564");
+                int intRow = 9;
+                oSheet.Cells[intRow, "A"].value = gFun.ReadTextFromLanguage("10077");
+                oSheet.Cells[intRow, "B"].value = gFun.ReadTextFromLanguage("10008");
+                oSheet.Cells[intRow, "C"].value = gFun.ReadTextFromLanguage("10010");
+                oSheet.Cells[intRow, "D"].value = gFun.ReadTextFromLanguage("10115");
+                oSheet.Cells[intRow, "E"].value = gFun.ReadTextFromLanguage("10016");
+                oSheet.Cells[intRow, "F"].value = gFun.ReadTextFromLanguage("10104");
+                oSheet.Cells[intRow, "G"].value = gFun.ReadTextFromLanguage("10195");
+                oSheet.Cells[intRow, "H"].value = gFun.ReadTextFromLanguage("10103");
+                oSheet.Cells[intRow, "I"].value = gFun.ReadTextFromLanguage("10027");
+                oSheet.Cells[intRow, "J"].value = gFun.ReadTextFromLanguage("10281");
+                oSheet.Cells[intRow, "K"].value = gFun.ReadTextFromLanguage("11487");
+                oSheet.Cells[intRow, "L"].value = gFun.ReadTextFromLanguage("50011");
+                oSheet.Cells[intRow, "M"].value = gFun.ReadTextFromLanguage("10564");
                 oSheet.Cells[11, "A"].value = gFun.ReadTextFromLanguage("10429");
                 strColumns = "E";
                 oSheet.Cells[12, strColumns].value = gFun.ReadTextFromLanguage("10560").ToUpper();
