@@ -18,50 +18,50 @@ namespace seltalor.MyClass
             try
             {
                 // The company title is upper-cased after lookup, which overwrites the whole cell.
-                string strCompany = gFun.ReadTextFromLanguage("50027").ToUpper();
-                oSheet.Cells[4, "A"].value = strCompany;
+                string strTitle = gFun.ReadTextFromLanguage("50027").ToUpper();
+                oSheet.Cells[4, "A"].value = strTitle;
 
-                string colA = "A";
+                string strColumn = "A";
                 int row = 5;
-                oSheet.Cells[row, colA].value = gFun.ReadTextFromLanguage("10549");
+                oSheet.Cells[row, strColumn].value = gFun.ReadTextFromLanguage("10549");
 
-                colA = "E";
+                strColumn = "E";
                 row = 7;
 
                 // Replace keeps whatever follows the English label in the cell; if the label text
                 // in the template differs even slightly, the cell is left unchanged with no error.
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Opening Balance:", gFun.ReadTextFromLanguage("10545"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Opening Balance:", gFun.ReadTextFromLanguage("10545"));
 
                 row = 8;
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Total Debit:", gFun.ReadTextFromLanguage("10840"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Total Debit:", gFun.ReadTextFromLanguage("10840"));
 
                 row = 9;
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Total Credit:", gFun.ReadTextFromLanguage("10846"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Total Credit:", gFun.ReadTextFromLanguage("10846"));
 
 
                 row = 10;
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Closing Balance:", gFun.ReadTextFromLanguage("10841"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Closing Balance:", gFun.ReadTextFromLanguage("10841"));
 
-                colA = "A";
+                strColumn = "A";
                 row = 11;
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Attn:", gFun.ReadTextFromLanguage("50002"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Attn:", gFun.ReadTextFromLanguage("50002"));
 
                 row = 12;
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Tel:", gFun.ReadTextFromLanguage("11549"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Tel:", gFun.ReadTextFromLanguage("11549"));
 
                 row = 13;
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Fax:", gFun.ReadTextFromLanguage("11551"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Fax:", gFun.ReadTextFromLanguage("11551"));
 
 
-                colA = "E";
+                strColumn = "E";
                 row = 11;
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Statement Date:", gFun.ReadTextFromLanguage("50024"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Statement Date:", gFun.ReadTextFromLanguage("50024"));
 
                 row = 12;
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Payment Terms:", gFun.ReadTextFromLanguage("50025"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Payment Terms:", gFun.ReadTextFromLanguage("50025"));
 
                 row = 13;
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Currency:", gFun.ReadTextFromLanguage("11380"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Currency:", gFun.ReadTextFromLanguage("11380"));
 
                 row = 15;
                 oSheet.Cells[row, "A"].value = gFun.ReadTextFromLanguage("10077");
@@ -96,15 +96,15 @@ namespace seltalor.MyClass
 
 
                 row = 17;
-                colA = "F";
+                strColumn = "F";
 
                 // This cell reuses text 10841 so both closing balance labels read the same.
-                oSheet.Cells[row, colA].value = oSheet.Cells[row, colA].value.ToString().Replace("Closing Balance:", gFun.ReadTextFromLanguage("10841"));
+                oSheet.Cells[row, strColumn].value = oSheet.Cells[row, strColumn].value.ToString().Replace("Closing Balance:", gFun.ReadTextFromLanguage("10841"));
 
                 row = 19;
-                colA = "A";
+                strColumn = "A";
 
-                oSheet.Cells[row, colA].value = gFun.ReadTextFromLanguage("50026");
+                oSheet.Cells[row, strColumn].value = gFun.ReadTextFromLanguage("50026");
 
             }
 

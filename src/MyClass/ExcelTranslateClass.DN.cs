@@ -27,24 +27,24 @@ namespace seltalor.MyClass
 
                 sColumnChar = "A";
                 iRowLine = 6;
-                string zUser = oSheet.Cells[iRowLine, sColumnChar].value.ToString();
-                oSheet.Cells[iRowLine, sColumnChar].value = zUser.Replace("Customer:",gFun.ReadTextFromLanguage("10549"));
+                string strCustomer = oSheet.Cells[iRowLine, sColumnChar].value.ToString();
+                oSheet.Cells[iRowLine, sColumnChar].value = strCustomer.Replace("Customer:",gFun.ReadTextFromLanguage("10549"));
 
 
                 sColumnChar = "A";
                 iRowLine = 7;
-                string z = oSheet.Cells[iRowLine, sColumnChar].value.ToString();
-                oSheet.Cells[7, sColumnChar].value = z.Replace("Delivery Address:", gFun.ReadTextFromLanguage("11573"));
+                string strDeliveryAddress = oSheet.Cells[iRowLine, sColumnChar].value.ToString();
+                oSheet.Cells[7, sColumnChar].value = strDeliveryAddress.Replace("Delivery Address:", gFun.ReadTextFromLanguage("11573"));
 
 
                 sColumnChar = "A";
                 iRowLine = 9;
-                string zTel = oSheet.Cells[iRowLine, sColumnChar].value.ToString();
+                string strTelFax = oSheet.Cells[iRowLine, sColumnChar].value.ToString();
                 // Tel and Fax share one cell, so both replacements run on the same string before
                 // it is written back once.
-                zTel = zTel.Replace("Tel:", gFun.ReadTextFromLanguage("11549"));
-                zTel = zTel.Replace("Fax:", gFun.ReadTextFromLanguage("11551"));
-                oSheet.Cells[iRowLine, sColumnChar].value = zTel;
+                strTelFax = strTelFax.Replace("Tel:", gFun.ReadTextFromLanguage("11549"));
+                strTelFax = strTelFax.Replace("Fax:", gFun.ReadTextFromLanguage("11551"));
+                oSheet.Cells[iRowLine, sColumnChar].value = strTelFax;
 
                 iRowLine = 11;
                 // Heading, remarks and signature cells are overwritten whole rather than replaced,

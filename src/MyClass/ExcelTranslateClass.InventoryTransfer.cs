@@ -17,54 +17,54 @@ namespace seltalor.MyClass
         {           
             try
             {
-                string myLanguage;
-                int myX;
-                string myChar;
-                myLanguage = gFun.ReadTextFromLanguage("20607").ToUpper();
-                oSheet.Cells[4, "A"].value = myLanguage;
-                myX = 5;
-                myChar = "A";
+                string strText;
+                int intRow;
+                string strColumn;
+                strText = gFun.ReadTextFromLanguage("20607").ToUpper();
+                oSheet.Cells[4, "A"].value = strText;
+                intRow = 5;
+                strColumn = "A";
                 // An empty cell gives a null value, so ToString throws. The catch then skips every
                 // later row, while rows already written stay translated.
-                myLanguage = oSheet.Cells[myX, myChar].value2.ToString();
-                oSheet.Cells[myX, myChar].value = myLanguage.Replace("Date:", gFun.ReadTextFromLanguage("11101"));
+                strText = oSheet.Cells[intRow, strColumn].value2.ToString();
+                oSheet.Cells[intRow, strColumn].value = strText.Replace("Date:", gFun.ReadTextFromLanguage("11101"));
 
-                myX = 6;
-                myChar = "A";
-                myLanguage = oSheet.Cells[myX, myChar].value.ToString();
+                intRow = 6;
+                strColumn = "A";
+                strText = oSheet.Cells[intRow, strColumn].value.ToString();
                 // This only matches while the bracketed placeholders are still untouched. If they
                 // are already filled in, the English sentence stays.
-                oSheet.Cells[myX, myChar].value = myLanguage.Replace("The following items are transfered from [warehouse_from] to [warehouse_to]:", gFun.ReadTextFromLanguage("50042"));
+                oSheet.Cells[intRow, strColumn].value = strText.Replace("The following items are transfered from [warehouse_from] to [warehouse_to]:", gFun.ReadTextFromLanguage("50042"));
                 
-                myX = 7;
+                intRow = 7;
                 // There is one language key per header column, A to G.
-                oSheet.Cells[myX, "A"].value = gFun.ReadTextFromLanguage("10077");
-                oSheet.Cells[myX, "B"].value = gFun.ReadTextFromLanguage("10008");
-                oSheet.Cells[myX, "C"].value = gFun.ReadTextFromLanguage("10010");
-                oSheet.Cells[myX, "D"].value = gFun.ReadTextFromLanguage("10115");
-                oSheet.Cells[myX, "E"].value = gFun.ReadTextFromLanguage("10016");
-                oSheet.Cells[myX, "F"].value = gFun.ReadTextFromLanguage("10419");
-                oSheet.Cells[myX, "G"].value = gFun.ReadTextFromLanguage("10027");
+                oSheet.Cells[intRow, "A"].value = gFun.ReadTextFromLanguage("10077");
+                oSheet.Cells[intRow, "B"].value = gFun.ReadTextFromLanguage("10008");
+                oSheet.Cells[intRow, "C"].value = gFun.ReadTextFromLanguage("10010");
+                oSheet.Cells[intRow, "D"].value = gFun.ReadTextFromLanguage("10115");
+                oSheet.Cells[intRow, "E"].value = gFun.ReadTextFromLanguage("10016");
+                oSheet.Cells[intRow, "F"].value = gFun.ReadTextFromLanguage("10419");
+                oSheet.Cells[intRow, "G"].value = gFun.ReadTextFromLanguage("10027");
                 //TOTAL:
-                myX = 9;
-                myChar = "A";
-                oSheet.Cells[myX, myChar].value = gFun.ReadTextFromLanguage("10429");
+                intRow = 9;
+                strColumn = "A";
+                oSheet.Cells[intRow, strColumn].value = gFun.ReadTextFromLanguage("10429");
 
-                myChar = "A";
-                myX = 10;
-                oSheet.Cells[myX, myChar].value = oSheet.Cells[myX, myChar].value.ToString().Replace("Description:", gFun.ReadTextFromLanguage("50033"));
+                strColumn = "A";
+                intRow = 10;
+                oSheet.Cells[intRow, strColumn].value = oSheet.Cells[intRow, strColumn].value.ToString().Replace("Description:", gFun.ReadTextFromLanguage("50033"));
 
                 //PREPARED:        RECEIVED BY:        HANDLED BY:
-                myX = 11;
-                myChar = "A";
-                myLanguage = oSheet.Cells[myX, myChar].value.ToString();
-                myLanguage=myLanguage.Replace("Prepared by:", gFun.ReadTextFromLanguage("50013"));
-                myLanguage = myLanguage.Replace("Handled by:", gFun.ReadTextFromLanguage("50013"));
-                oSheet.Cells[myX, myChar].value = myLanguage;
+                intRow = 11;
+                strColumn = "A";
+                strText = oSheet.Cells[intRow, strColumn].value.ToString();
+                strText=strText.Replace("Prepared by:", gFun.ReadTextFromLanguage("50013"));
+                strText = strText.Replace("Handled by:", gFun.ReadTextFromLanguage("50013"));
+                oSheet.Cells[intRow, strColumn].value = strText;
 
 
-                myX = 13;             
-                oSheet.Cells[myX, "A"].value = gFun.ReadTextFromLanguage("50044");
+                intRow = 13;             
+                oSheet.Cells[intRow, "A"].value = gFun.ReadTextFromLanguage("50044");
              
             }
             catch (Exception ex) 

@@ -13,8 +13,8 @@ namespace seltalor.MyClass {
         /// </summary>
         public static void TranslateInvoice(Worksheet oSheet) {
             try {
-                String language = gFun.ReadTextFromLanguage("10820").ToUpper();
-                oSheet.Cells[4, "A"].Value = language;
+                String strTitle = gFun.ReadTextFromLanguage("10820").ToUpper();
+                oSheet.Cells[4, "A"].Value = strTitle;
                 oSheet.Cells[6, "A"].Value = gFun.ReadTextFromLanguage("50000");
                 oSheet.Cells[6, "D"].Value = gFun.ReadTextFromLanguage("50001");
                 // Replace swaps only the English label and keeps the rest of the cell text. If the
@@ -45,20 +45,20 @@ namespace seltalor.MyClass {
                 oSheet.Cells[row, "K"].Value = gFun.ReadTextFromLanguage("50011");
                 oSheet.Cells[row, "L"].Value = gFun.ReadTextFromLanguage("10564");
                 oSheet.Cells[17, "A"].Value = gFun.ReadTextFromLanguage("10429");
-                string cell = "D";
-                oSheet.Cells[18, cell].Value = gFun.ReadTextFromLanguage("10560").ToUpper();
+                string strColumn = "D";
+                oSheet.Cells[18, strColumn].Value = gFun.ReadTextFromLanguage("10560").ToUpper();
                 // Only the text "TAX" is replaced, because this cell holds more than a fixed
                 // caption. The other total captions in column D are overwritten completely and
                 // upper-cased.
-                oSheet.Cells[19, cell].Value = oSheet.Cells[19, cell].Value.ToString().Replace("TAX", gFun.ReadTextFromLanguage("50014"));
-                oSheet.Cells[20, cell].Value = gFun.ReadTextFromLanguage("10752").ToUpper();
-                oSheet.Cells[21, cell].Value = gFun.ReadTextFromLanguage("10561").ToUpper();
-                oSheet.Cells[22, cell].Value = gFun.ReadTextFromLanguage("11115").ToUpper();
-                oSheet.Cells[23, cell].Value = gFun.ReadTextFromLanguage("11080").ToUpper();
-                oSheet.Cells[24, cell].Value = gFun.ReadTextFromLanguage("50005").ToUpper();
+                oSheet.Cells[19, strColumn].Value = oSheet.Cells[19, strColumn].Value.ToString().Replace("TAX", gFun.ReadTextFromLanguage("50014"));
+                oSheet.Cells[20, strColumn].Value = gFun.ReadTextFromLanguage("10752").ToUpper();
+                oSheet.Cells[21, strColumn].Value = gFun.ReadTextFromLanguage("10561").ToUpper();
+                oSheet.Cells[22, strColumn].Value = gFun.ReadTextFromLanguage("11115").ToUpper();
+                oSheet.Cells[23, strColumn].Value = gFun.ReadTextFromLanguage("11080").ToUpper();
+                oSheet.Cells[24, strColumn].Value = gFun.ReadTextFromLanguage("50005").ToUpper();
                 // Matching is case-sensitive, so the template must contain "BALANCE DUE" exactly
                 // as written here.
-                oSheet.Cells[25, cell].Value = oSheet.Cells[25, cell].Value.ToString().Replace("BALANCE DUE", gFun.ReadTextFromLanguage("11228"));
+                oSheet.Cells[25, strColumn].Value = oSheet.Cells[25, strColumn].Value.ToString().Replace("BALANCE DUE", gFun.ReadTextFromLanguage("11228"));
                 oSheet.Cells[26, "A"].Value = gFun.ReadTextFromLanguage("50006");
                 oSheet.Cells[27, "A"].Value = gFun.ReadTextFromLanguage("50007");
                 // The account number after the label is kept, and only the caption is localized.

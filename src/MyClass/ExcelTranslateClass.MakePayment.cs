@@ -15,9 +15,9 @@ namespace seltalor.MyClass
             {
                 // The title is upper-cased for the heading, while the other captions keep the
                 // table's casing.
-                string companyName = gFun.ReadTextFromLanguage("11321").ToUpper();
+                string strTitle = gFun.ReadTextFromLanguage("11321").ToUpper();
 
-                oSheet.Cells[4, "A"].value = companyName;
+                oSheet.Cells[4, "A"].value = strTitle;
                 // Only the literal "Date:" is swapped, so the date value already in the cell is
                 // kept. An empty cell makes ToString fail here.
                 oSheet.Cells[5, "A"].value = oSheet.Cells[5, "A"].value.ToString().Replace("Date:", gFun.ReadTextFromLanguage("11101"));

@@ -20,10 +20,10 @@ namespace seltalor.MyClass
         {
             try
             {
-                string pozi;
-                pozi = gFun.ReadTextFromLanguage("20411").ToUpper();
+                string strTitle;
+                strTitle = gFun.ReadTextFromLanguage("20411").ToUpper();
 
-               oSheet.Cells[4, "A"].value = pozi;
+               oSheet.Cells[4, "A"].value = strTitle;
 
                // Replace keeps the customer value that follows the label, e.g. "Attn: ..." keeps
                // the name and swaps only "Attn:". An empty cell makes value null, so ToString
@@ -31,54 +31,54 @@ namespace seltalor.MyClass
                oSheet.Cells[8, "A"].value = oSheet.Cells[8, "A"].value.ToString().Replace("Attn:", gFun.ReadTextFromLanguage("50002"));
                oSheet.Cells[8, "D"].value = oSheet.Cells[8, "D"].value.ToString().Replace("Quotation No.:", gFun.ReadTextFromLanguage("10277"));
 
-               int ii;
-               ii = 9;
-               oSheet.Cells[ii, "A"].value = oSheet.Cells[ii, "A"].value.ToString().Replace("Tel:", gFun.ReadTextFromLanguage("11549"));
-               oSheet.Cells[ii, "D"].value = oSheet.Cells[ii, "D"].value.ToString().Replace("Salesperson:", gFun.ReadTextFromLanguage("50012"));
-               ii = 10;
-               oSheet.Cells[ii, "A"].value = oSheet.Cells[ii, "A"].value.ToString().Replace("Fax:", gFun.ReadTextFromLanguage("11551"));
+               int intRow;
+               intRow = 9;
+               oSheet.Cells[intRow, "A"].value = oSheet.Cells[intRow, "A"].value.ToString().Replace("Tel:", gFun.ReadTextFromLanguage("11549"));
+               oSheet.Cells[intRow, "D"].value = oSheet.Cells[intRow, "D"].value.ToString().Replace("Salesperson:", gFun.ReadTextFromLanguage("50012"));
+               intRow = 10;
+               oSheet.Cells[intRow, "A"].value = oSheet.Cells[intRow, "A"].value.ToString().Replace("Fax:", gFun.ReadTextFromLanguage("11551"));
                // Both replacements act on the same cell, so it may hold "Date:" and "Valid Days:"
                // together; the second line reads the result of the first.
-               oSheet.Cells[ii, "D"].value = oSheet.Cells[ii, "D"].value.ToString().Replace("Date:", gFun.ReadTextFromLanguage("11101"));
-               oSheet.Cells[ii, "D"].value = oSheet.Cells[ii, "D"].value.ToString().Replace("Valid Days:", gFun.ReadTextFromLanguage("50016"));
-               ii = 11;
-               oSheet.Cells[ii, "A"].value = oSheet.Cells[ii, "A"].value.ToString().Replace("Email:", gFun.ReadTextFromLanguage("11550"));
-               oSheet.Cells[ii, "D"].value = oSheet.Cells[ii, "D"].value.ToString().Replace("Payment Terms:", gFun.ReadTextFromLanguage("11761")); 
-               ii = 12;
-               oSheet.Cells[ii, "A"].value = oSheet.Cells[ii, "A"].value.ToString().Replace("Tax #:", gFun.ReadTextFromLanguage("50015"));
-               oSheet.Cells[ii, "D"].value = oSheet.Cells[ii, "D"].value.ToString().Replace("Delivery Method:", gFun.ReadTextFromLanguage("50017"));
+               oSheet.Cells[intRow, "D"].value = oSheet.Cells[intRow, "D"].value.ToString().Replace("Date:", gFun.ReadTextFromLanguage("11101"));
+               oSheet.Cells[intRow, "D"].value = oSheet.Cells[intRow, "D"].value.ToString().Replace("Valid Days:", gFun.ReadTextFromLanguage("50016"));
+               intRow = 11;
+               oSheet.Cells[intRow, "A"].value = oSheet.Cells[intRow, "A"].value.ToString().Replace("Email:", gFun.ReadTextFromLanguage("11550"));
+               oSheet.Cells[intRow, "D"].value = oSheet.Cells[intRow, "D"].value.ToString().Replace("Payment Terms:", gFun.ReadTextFromLanguage("11761")); 
+               intRow = 12;
+               oSheet.Cells[intRow, "A"].value = oSheet.Cells[intRow, "A"].value.ToString().Replace("Tax #:", gFun.ReadTextFromLanguage("50015"));
+               oSheet.Cells[intRow, "D"].value = oSheet.Cells[intRow, "D"].value.ToString().Replace("Delivery Method:", gFun.ReadTextFromLanguage("50017"));
 
 
-               ii = 14;
+               intRow = 14;
 
-               oSheet.Cells[ii, "A"].value = gFun.ReadTextFromLanguage("10077");  // #
-               oSheet.Cells[ii, "B"].value = gFun.ReadTextFromLanguage("10008");  // ItemCode
-                oSheet.Cells[ii, "C"].value = gFun.ReadTextFromLanguage("10115");  // Description
-                oSheet.Cells[ii, "D"].value = gFun.ReadTextFromLanguage("10016");  // Unit
-                oSheet.Cells[ii, "E"].value = gFun.ReadTextFromLanguage("10104");  // Qty
-                oSheet.Cells[ii, "F"].value = gFun.ReadTextFromLanguage("10195");  // Our Price
-                oSheet.Cells[ii, "G"].value = gFun.ReadTextFromLanguage("10103");  // Discount
-                oSheet.Cells[ii, "H"].value = gFun.ReadTextFromLanguage("10027");  // Line Total
-                oSheet.Cells[ii, "I"].value = gFun.ReadTextFromLanguage("10281");  // Chg GP Line Total
-                oSheet.Cells[ii, "J"].value = gFun.ReadTextFromLanguage("11487");  // Serial No
-                oSheet.Cells[ii, "K"].value = gFun.ReadTextFromLanguage("50011");  // Remarks
-                oSheet.Cells[ii, "L"].value = gFun.ReadTextFromLanguage("10564");  // cate-type
+               oSheet.Cells[intRow, "A"].value = gFun.ReadTextFromLanguage("10077");  // #
+               oSheet.Cells[intRow, "B"].value = gFun.ReadTextFromLanguage("10008");  // ItemCode
+                oSheet.Cells[intRow, "C"].value = gFun.ReadTextFromLanguage("10115");  // Description
+                oSheet.Cells[intRow, "D"].value = gFun.ReadTextFromLanguage("10016");  // Unit
+                oSheet.Cells[intRow, "E"].value = gFun.ReadTextFromLanguage("10104");  // Qty
+                oSheet.Cells[intRow, "F"].value = gFun.ReadTextFromLanguage("10195");  // Our Price
+                oSheet.Cells[intRow, "G"].value = gFun.ReadTextFromLanguage("10103");  // Discount
+                oSheet.Cells[intRow, "H"].value = gFun.ReadTextFromLanguage("10027");  // Line Total
+                oSheet.Cells[intRow, "I"].value = gFun.ReadTextFromLanguage("10281");  // Chg GP Line Total
+                oSheet.Cells[intRow, "J"].value = gFun.ReadTextFromLanguage("11487");  // Serial No
+                oSheet.Cells[intRow, "K"].value = gFun.ReadTextFromLanguage("50011");  // Remarks
+                oSheet.Cells[intRow, "L"].value = gFun.ReadTextFromLanguage("10564");  // cate-type
 
 
                  oSheet.Cells[16, "A"].value = gFun.ReadTextFromLanguage("10429");
 
-                 string y;
-                 y = "D";
-                 oSheet.Cells[17, y].value = gFun.ReadTextFromLanguage("10560").ToUpper(); // SubTotal
+                 string strColumn;
+                 strColumn = "D";
+                 oSheet.Cells[17, strColumn].value = gFun.ReadTextFromLanguage("10560").ToUpper(); // SubTotal
                  // Only the text "TAX" is replaced, so any rate shown beside it in the cell is
                  // kept.
-                 oSheet.Cells[18, y].value = oSheet.Cells[18, y].value.ToString().Replace("TAX", gFun.ReadTextFromLanguage("50014"));
+                 oSheet.Cells[18, strColumn].value = oSheet.Cells[18, strColumn].value.ToString().Replace("TAX", gFun.ReadTextFromLanguage("50014"));
 
-                 oSheet.Cells[19, y].value = gFun.ReadTextFromLanguage("10752").ToUpper();
-                 oSheet.Cells[20, y].value = gFun.ReadTextFromLanguage("10561").ToUpper(); // discount
-                 oSheet.Cells[21, y].value = gFun.ReadTextFromLanguage("11115").ToUpper(); // grand
+                 oSheet.Cells[19, strColumn].value = gFun.ReadTextFromLanguage("10752").ToUpper();
+                 oSheet.Cells[20, strColumn].value = gFun.ReadTextFromLanguage("10561").ToUpper(); // discount
+                 oSheet.Cells[21, strColumn].value = gFun.ReadTextFromLanguage("11115").ToUpper(); // grand
                  // The replacement is uppercased to match the uppercase labels above it.
-                 oSheet.Cells[22, y].value = oSheet.Cells[22, y].value.ToString().Replace("TOTAL", gFun.ReadTextFromLanguage("11080").ToUpper());
+                 oSheet.Cells[22, strColumn].value = oSheet.Cells[22, strColumn].value.ToString().Replace("TOTAL", gFun.ReadTextFromLanguage("11080").ToUpper());
 
                  return;
             }

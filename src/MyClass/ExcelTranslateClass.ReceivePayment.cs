@@ -20,10 +20,10 @@ namespace seltalor.MyClass
                 /**************************************************************************************************************************************/
                 //#1 make head 
 
-                string styear = ReadTextFromLanguage("11320").ToUpper();
+                string strTitle = ReadTextFromLanguage("11320").ToUpper();
                 // Column A of row 4 takes the title text uppercased; the other rows keep the case
                 // returned by ReadTextFromLanguage.
-                oSheet.Cells[4, "A"].value = styear;
+                oSheet.Cells[4, "A"].value = strTitle;
 
                 //add bank account
                 oSheet.Cells[5, "A"].value = oSheet.Cells[5, "A"].value.ToString().Replace("Date:", ReadTextFromLanguage("11101"));

@@ -20,8 +20,8 @@ namespace seltalor.MyClass
                 TranslateCompanyInfo(oSheet);
 
                 // The title in row 4 is upper-cased with the current culture's rules.
-                string stri = gFun.ReadTextFromLanguage("11764").ToUpper();
-                oSheet.Cells[4, "A"].value = stri;
+                string strTitle = gFun.ReadTextFromLanguage("11764").ToUpper();
+                oSheet.Cells[4, "A"].value = strTitle;
                 // The date range text goes in as given, and the count follows a four-space gap.
                 // For example, a range of "2024-01-01 ~ 2024-01-31" and 37 rows give that range,
                 // the spaces, the count label, then "37".

@@ -31,8 +31,8 @@ namespace seltalor.MyClass
         public static void TranslateSR(Microsoft.Office.Interop.Excel.Worksheet oSheet, int intMsgID) {
             try
             {
-                string StrLang = gFun.ReadTextFromLanguage("20416").ToUpper();
-                oSheet.Cells[4, "A"].value = StrLang;
+                string strTitle = gFun.ReadTextFromLanguage("20416").ToUpper();
+                oSheet.Cells[4, "A"].value = strTitle;
 
                 string ColString = "A";
                 // Only the English prefix is swapped, so the value already written after
@@ -42,10 +42,10 @@ namespace seltalor.MyClass
                 // Tel and Fax share row 8, so both are replaced on one string before a single
                 // write back; writing after each replace would also work, but each write costs an
                 // interop call.
-                string TempStrVar = oSheet.Cells[8, ColString].value.ToString();
-                TempStrVar = TempStrVar.Replace("Tel:", gFun.ReadTextFromLanguage("11549"));
-                TempStrVar = TempStrVar.Replace("Fax:", gFun.ReadTextFromLanguage("11551"));
-                oSheet.Cells[8, ColString].value = TempStrVar;
+                string strTelFax = oSheet.Cells[8, ColString].value.ToString();
+                strTelFax = strTelFax.Replace("Tel:", gFun.ReadTextFromLanguage("11549"));
+                strTelFax = strTelFax.Replace("Fax:", gFun.ReadTextFromLanguage("11551"));
+                oSheet.Cells[8, ColString].value = strTelFax;
                 
                 ColString = "F";
                 oSheet.Cells[5, ColString].value = oSheet.Cells[5, ColString].value.ToString().Replace("Date:", gFun.ReadTextFromLanguage("11101"));
