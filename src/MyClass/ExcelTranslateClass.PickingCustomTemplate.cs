@@ -144,61 +144,61 @@ namespace seltalor.MyClass
                 // The finally block still closes Excel.
                 switch (intMsgID)
                 {
-                    case 1:  //quatation
+                    case gConst.MSG_ID_QTN:  //quatation
                         TranslateQTN(xlWorksheet);
                         break;
-                    case 3:  //sales order
+                    case gConst.MSG_ID_SO:  //sales order
                         TranslateSO(xlWorksheet);
                         break;
-                    case 10:  //sudden buy
+                    case gConst.MSG_ID_SB:  //sudden buy
                         TranslateSB(xlWorksheet, intMsgID);
                         break;
-                    case 11:  //sudden return
+                    case gConst.MSG_ID_SR:  //sudden return
                         TranslateSR(xlWorksheet, intMsgID);
                         break;
-                    case 20:  //sales invoice
+                    case gConst.MSG_ID_INVOICE:  //sales invoice
                         TranslateInvoice(xlWorksheet);
                         break;
-                    case 9:  //pos sales
+                    case gConst.MSG_ID_POS:  //pos sales
                         TranslatePOS(xlWorksheet);
                         break;
-                    case 16:  //sales delivery
+                    case gConst.MSG_ID_DN:  //sales delivery
                         TranslateDN(xlWorksheet);
                         break;
-                    case 264:  //sales statement
+                    case gConst.MSG_ID_CUSTOMER_STATEMENT:  //sales statement
                         TranslateCustomerStatement(xlWorksheet);
                         break;
-                    case 120:  // purchase statement
+                    case gConst.MSG_ID_SUPPLIER_STATEMENT:  // purchase statement
                         TranslateSupplierStatement(xlWorksheet);
                         break;
-                    case 101:  //purchase order
+                    case gConst.MSG_ID_PO:  //purchase order
                         TranslatePO(xlWorksheet);
 
                         break;
-                    case 105:  //purchase receive
+                    case gConst.MSG_ID_PURCHASE_RECEIPT:  //purchase receive
                         TranslatePurchaseReceive(xlWorksheet, intMsgID);
 
                         break;
-                    case 106:  //purchase return
+                    case gConst.MSG_ID_PURCHASE_RETURN:  //purchase return
                         TranslatePurchaseReturn(xlWorksheet, intMsgID);
 
                         break;
-                    case 250:  //receviePayment
+                    case gConst.MSG_ID_PAYMENT_RECEIPT:  //receviePayment
                         TranslateReceivePayment(xlWorksheet);
                         break;
-                    case 252:  //make Payment
+                    case gConst.MSG_ID_PAYMENT_VOUCHER:  //make Payment
                         TranslateMakePayment(xlWorksheet);
                         break;
-                    case 354:  //local buy
+                    case gConst.MSG_ID_INTERNAL_GOODS_RECEIPT:  //local buy
                         TranslateInternalStockIn(xlWorksheet);
                         break;
-                    case 356:  //internal transfer
+                    case gConst.MSG_ID_INVENTORY_GOODS_ISSUE:  //internal transfer
                         TranslateInternalStockOut(xlWorksheet);
                         break;
-                    case 350:  //inventory transfer
+                    case gConst.MSG_ID_INVENTORY_TRANSFER:  //inventory transfer
                         TranslateInventoryTransfer(xlWorksheet);
                         break;
-                    case 13:  //pick list
+                    case gConst.MSG_ID_PICKING:  //pick list
                         TranslatePicking(xlWorksheet);
                         break;
 
