@@ -355,23 +355,23 @@ namespace seltalor.MyClass
 
                 while (myReader.Read())
                 {
-                    IncomeExpenseClass m = new IncomeExpenseClass();
-                    m.MaxLengthAmount = sysFun.GetMaxLengthQty();
-                    m.SN = myReader["row_id"].ToString();
-                    m.CategoryID = myReader["income_expense_category_id"].ToString();
-                    m.SettlementAccountID = myReader["settlement_account_id"].ToString();
-                    m.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
+                    IncomeExpenseClass oItem = new IncomeExpenseClass();
+                    oItem.MaxLengthAmount = sysFun.GetMaxLengthQty();
+                    oItem.SN = myReader["row_id"].ToString();
+                    oItem.CategoryID = myReader["income_expense_category_id"].ToString();
+                    oItem.SettlementAccountID = myReader["settlement_account_id"].ToString();
+                    oItem.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
                     // Amounts are shown with thousands separators at the configured decimal
                     // places.
-                    m.Amount = gFun.Thousands(decimal.Parse(myReader["paid"].ToString()), gVar.SysPara.AmountDP);
-                    m.Remark = myReader["remark"].ToString();
-                    m.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
+                    oItem.Amount = gFun.Thousands(decimal.Parse(myReader["paid"].ToString()), gVar.SysPara.AmountDP);
+                    oItem.Remark = myReader["remark"].ToString();
+                    oItem.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
                     // Op type 3 shows the lines read-only.
-                    m.IsEnabled = intOPType == gConst.OP_TYPE_VIEW ? false : true;
+                    oItem.IsEnabled = intOPType == gConst.OP_TYPE_VIEW ? false : true;
                     // Loaded lines are marked as existing so that a later save updates them and
                     // Remove queues them for deletion.
-                    m.IsNewAdded = false;
-                    mcol.Add(m);
+                    oItem.IsNewAdded = false;
+                    mcol.Add(oItem);
                 }
             }
             catch (Exception ex)
@@ -395,28 +395,28 @@ namespace seltalor.MyClass
         /// </summary>
         public static void AddNewRow(ObservableCollection<IncomeExpenseClass> mcol)
         {
-            IncomeExpenseClass m = new IncomeExpenseClass();
+            IncomeExpenseClass oItem = new IncomeExpenseClass();
             try
             {
-                m.MaxLengthAmount = sysFun.GetMaxLengthAmount();
+                oItem.MaxLengthAmount = sysFun.GetMaxLengthAmount();
                 if (mcol.Count == 0)
                 {
-                    m.SN = "1";
+                    oItem.SN = "1";
                 }
                 else
                 {
-                    m.SN = (int.Parse(mcol[mcol.Count - 1].SN) + 1).ToString();
+                    oItem.SN = (int.Parse(mcol[mcol.Count - 1].SN) + 1).ToString();
                 }
-                m.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
-                m.IsNewAdded = true;
-                m.IsEnabled = true;
+                oItem.CurrencySymbol = gVar.PrimaryCurrency.CurrencySymbol;
+                oItem.IsNewAdded = true;
+                oItem.IsEnabled = true;
                 // The category of the previous line is carried over to speed up entering similar
                 // lines. Settlement account and amount start empty.
                 if (mcol.Count > 0)
                 {
-                    m.CategoryID = mcol[mcol.Count - 1].CategoryID;
+                    oItem.CategoryID = mcol[mcol.Count - 1].CategoryID;
                 }
-                mcol.Add(m);
+                mcol.Add(oItem);
             }
             catch (Exception ex)
             {

@@ -409,7 +409,7 @@ LIMIT 1),goods.initial_unit_cost)," + gVar.SysPara.UnitCostDP.ToString() + ") as
 
         private static bool ExistWarehouseID(ObservableCollection<WarehouseClass> colWarehouse, string strWarehouseID)
         {
-            bool fun = false;
+            bool blnExist = false;
             try
             {
                 int intTmp = int.Parse(strWarehouseID);
@@ -417,7 +417,7 @@ LIMIT 1),goods.initial_unit_cost)," + gVar.SysPara.UnitCostDP.ToString() + ") as
                 {
                     if (int.Parse(colWarehouse[i].WarehouseID) == intTmp)
                     {
-                        fun = true;
+                        blnExist = true;
                         break;
                     }
                 }
@@ -426,7 +426,7 @@ LIMIT 1),goods.initial_unit_cost)," + gVar.SysPara.UnitCostDP.ToString() + ") as
             {
                 System.Windows.MessageBox.Show(ex.Message);
             }
-            return fun;
+            return blnExist;
         }
 
         public static void ReadAllInventoryForChoseGoods(ObservableCollection<GoodsChoseClass> mcolGoodsChose, bool blnNeedRefreshInventory
