@@ -44,7 +44,7 @@ namespace seltalor.MyClass
                 }
 
                 // 获取模板
-                File.Copy(AppDomain.CurrentDomain.BaseDirectory + @"Resources\Template\" + ExcelHelper.GetPrintTemplateFolderName(false, 205) + @"\import_items.xlsx", strFilePath, true);
+                File.Copy(AppDomain.CurrentDomain.BaseDirectory + @"Resources\Template\" + ExcelHelper.GetPrintTemplateFolderName(false, gConst.MSG_ID_GOODS_EXPORT) + @"\import_items.xlsx", strFilePath, true);
 
                 using (var fs = new FileStream(strFilePath, FileMode.Open, FileAccess.Read))
                 {
