@@ -1276,7 +1276,7 @@ namespace seltalor.Finance
                 switch (intPrintType)
                 {
                     case (int)MyClass.gConst.PRINT_TYPE_PRINT:
-                        string strActivePrinter = gVar.giniLocal.ReadString("active_printer", 264.ToString(), "");
+                        string strActivePrinter = gVar.giniLocal.ReadString("active_printer", MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT.ToString(), "");
                         if (strActivePrinter.Length <= 0)
                         {
                             // blnRet marks a missing or unknown printer. The finally block then

@@ -71,7 +71,7 @@ namespace seltalor.Finance
                 // Page size is read from the per-user setting stored under message ID 261,
                 // defaulting to 10; cboPageSize_SelectionChanged writes it back under the same ID
                 // and key.
-                MyClass.sysFun.cboLoadPaging(cboPageSize, MyClass.sysFun.ReadIniByMsgIDAndUser(261, "PAGE_SIZE", 10.ToString()), 500);
+                MyClass.sysFun.cboLoadPaging(cboPageSize, MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_INCOME_QUERY, "PAGE_SIZE", MyClass.gConst.DEFAULT_PAGE_SIZE.ToString()), 500);
 
                 txtCurrencyCodeTotal.Text = MyClass.gVar.PrimaryCurrency.CurrencyCode;
                 txtSymbol.Text = MyClass.gVar.PrimaryCurrency.CurrencySymbol;

@@ -103,7 +103,7 @@ namespace seltalor.Finance
             {
                 MyClass.sysFun.cboLoadDateRangeForStatement(cboDateRangeType, 1);
                 // The stored range type falls back to 8 when nothing is saved for screen 273.
-                int intDateRangeType = (int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(273, "DATE_RANGE_TYPE", 8.ToString())));
+                int intDateRangeType = (int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_JOURNALS, "DATE_RANGE_TYPE", MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH.ToString())));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 // A saved value that is not in the loaded list leaves SelectedValue null; 8 is
                 // then used both in the combo and for computing the dates.

@@ -128,7 +128,7 @@ namespace seltalor.Finance
                 // Subtracts today's day-of-month minus one from the date six months back. For
                 // example, run on 15 May this gives 1 November.
                 dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(251, "PAGE_SIZE", 10.ToString()), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT_LIST, "PAGE_SIZE", MyClass.gConst.DEFAULT_PAGE_SIZE.ToString()), 500);
             }
             catch (Exception ex)
             {

@@ -1469,7 +1469,7 @@ namespace seltalor.Finance
 
                 if (intPrintType == MyClass.gConst.PRINT_TYPE_PRINT)
                 {
-                    string strSelectedPrinter = MyClass.gVar.giniLocal.ReadString("active_printer", 252.ToString(), "");
+                    string strSelectedPrinter = MyClass.gVar.giniLocal.ReadString("active_printer", MyClass.gConst.MSG_ID_PAYMENT_VOUCHER.ToString(), "");
                     if (strSelectedPrinter.Length <= 0)
                     {
                         blnNeedSwitchToPrinterSetting = true;

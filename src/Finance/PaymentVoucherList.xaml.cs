@@ -240,7 +240,7 @@ namespace seltalor.Finance
                 // The page size is restored from the per-user setting, defaulting to 10, with 500
                 // as the combo limit.
                 sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_PAYMENT_VOUCHER_LIST,
-                    "PAGE_SIZE", 10.ToString()),
+                    "PAGE_SIZE", MyClass.gConst.DEFAULT_PAGE_SIZE.ToString()),
                     500);
             }
             catch (System.Exception ex)

@@ -346,7 +346,7 @@ namespace seltalor.Finance
                 sysFun.cboLoadDateRangeForStatement(cboDateRangeType, 1);
                 // The saved range type is applied as a string. If no item matches, SelectedValue
                 // stays null and range type 8 is used instead.
-                int intDateRangeType = Int32.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "DATE_RANGE_TYPE", 9.ToString()));
+                int intDateRangeType = Int32.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "DATE_RANGE_TYPE", MyClass.gConst.DATE_RANGE_TYPE_LAST_MONTH.ToString()));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
                 {

@@ -139,7 +139,7 @@ namespace seltalor.Inventory
 
                 // The page size is read from the per-user settings under the same key that
                 // cboPageSize_SelectionChanged writes, with 10 as the default.
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST, "PAGE_SIZE", 10.ToString()), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST, "PAGE_SIZE", gConst.DEFAULT_PAGE_SIZE.ToString()), 500);
 
                 WarehouseClass.cboLoadWarehouse(this.cboWarehouse, true);
                 this.txtSymbol.Text = gVar.PrimaryCurrency.CurrencySymbol;
@@ -232,7 +232,7 @@ namespace seltalor.Inventory
                 {
                     strSQL = "select distinct goods_id from stock_io "
                         + " where " + "owner_id=" + gVar.gstrOwnerID
-                        + " and voucher_type_id=" + 31.ToString();
+                        + " and voucher_type_id=" + gConst.DOC_TYPE_INVENTORY_ADJUSTMENT.ToString();
                     if (strVoucherDateFrom != null)
                     {
                         strSQL += " and voucher_date>=" + gFun.SngQuote(strVoucherDateFrom);
@@ -275,7 +275,7 @@ namespace seltalor.Inventory
                         // recalculated.
                         strSQL += ",(select format(sum(avg_unit_cost_su*qty_small_unit)," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") from stock_io "
                             + " where " + "owner_id=" + gVar.gstrOwnerID
-                            + " and voucher_type_id=" + 31.ToString() + " and voucher_id=stock_count.row_id";
+                            + " and voucher_type_id=" + gConst.DOC_TYPE_INVENTORY_ADJUSTMENT.ToString() + " and voucher_id=stock_count.row_id";
                         if (strVoucherDateFrom != null)
                         {
                             strSQL += " and voucher_date>=" + gFun.SngQuote(strVoucherDateFrom);
@@ -298,7 +298,7 @@ namespace seltalor.Inventory
                 // This condition on a left-joined table keeps only counts that have at least one
                 // type-31 stock line.
                 strSQL += " where " + "stock_count.owner_id=" + gVar.gstrOwnerID + " "
-                    + " and stock_io.voucher_type_id=" + 31.ToString();
+                    + " and stock_io.voucher_type_id=" + gConst.DOC_TYPE_INVENTORY_ADJUSTMENT.ToString();
 
                 //查询条件
                 strSql1 = "";

@@ -260,7 +260,7 @@ namespace seltalor.Inventory
                 {
                     // Reuses the "0" that LoadGoodsFromDB treats as no warehouse filter when
                     // nothing is selected.
-                    strWarehouseID = 0.ToString();
+                    strWarehouseID = MyClass.gConst.ID_FOR_ALL_WAREHOUSE.ToString();
 
                 }
                 else
@@ -910,7 +910,7 @@ namespace seltalor.Inventory
             {
                 if (this.cboWarehouse.SelectedValue == null)
                 {
-                    strWarehouseIDForcfa = 0.ToString();
+                    strWarehouseIDForcfa = MyClass.gConst.ID_FOR_ALL_WAREHOUSE.ToString();
                 }
                 else
                 {

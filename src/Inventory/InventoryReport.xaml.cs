@@ -1166,7 +1166,7 @@ namespace seltalor.Inventory
             {
                 if (cboWarehouse.SelectedValue == null)
                 {
-                    strWarehouseID = 0.ToString();
+                    strWarehouseID = gConst.ID_FOR_ALL_WAREHOUSE.ToString();
                 }
                 else
                 {

@@ -64,7 +64,7 @@ namespace seltalor.Inventory
                 // This is the first day of the month three months back. For example, on day 17 of
                 // a month, AddDays(1 - 17) moves back 16 days to day 1.
                 dateVoucherFrom.SelectedDate = System.DateTime.Now.AddMonths(-3).AddDays(1 - System.DateTime.Now.Day);
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_TRANSFER_LIST, "PAGE_SIZE", 10.ToString()));
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_TRANSFER_LIST, "PAGE_SIZE", gConst.DEFAULT_PAGE_SIZE.ToString()));
                 WarehouseClass.cboLoadWarehouse(cboWarehouseFrom, true);
                 WarehouseClass.cboLoadWarehouse(cboWarehouseTo, true);
                 EmployeeClass.cboLoadEmployee(cboHandleBy);
@@ -131,7 +131,7 @@ namespace seltalor.Inventory
                     " left join warehouse as warehouse_from on warehouse_from.warehouse_id=goods_transfer.warehouse_id_from " +
                     " left join warehouse as warehouse_to on warehouse_to.warehouse_id=goods_transfer.warehouse_id_to " +
                     " where goods_transfer.owner_id=" + gVar.gstrOwnerID +
-                    "  and stock_io.voucher_type_id=" + 30.ToString();
+                    "  and stock_io.voucher_type_id=" + gConst.DOC_TYPE_INVENTORY_TRANSFER.ToString();
 
                 // The keyword is trimmed and lower-cased before use. An empty result adds no
                 // keyword filter at all.
