@@ -268,7 +268,7 @@ namespace seltalor.Sale
 
                 // The first argument is the message id that the other per-screen settings on this
                 // screen also use. The custom field columns start at INDEX_CUSTOM_FIELD1.
-                sysFun.SetCustomFiledVisibleOnGrid(10, grd, INDEX_CUSTOM_FIELD1);
+                sysFun.SetCustomFiledVisibleOnGrid(gConst.MSG_ID_SB, grd, INDEX_CUSTOM_FIELD1);
             }
             catch (Exception ex)
             {
@@ -299,7 +299,7 @@ namespace seltalor.Sale
                 dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
                 // The page size is restored per user from setting 12 and defaults to 20. The 500
                 // is passed on to sysFun.cboLoadPaging.
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(12, "PAGE_SIZE", "20"), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVOICE_LIST, "PAGE_SIZE", "20"), 500);
                 // Throws if cboLoadPaging left nothing selected. The outer catch then leaves
                 // mintPageSize at 10.
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
@@ -1086,7 +1086,7 @@ namespace seltalor.Sale
                 {
                     intSBType = DOC_TYPE_SALES_RETURN;
                     // OpenTab treats a key of "-1" as the marker for a sales return.
-                    strKey = ((int)-1).ToString(); //硬编码，用于标记传SalesReturn 的值 
+                    strKey = gConst.RETURN_FLAG.ToString(); //硬编码，用于标记传SalesReturn 的值 
                 }
                 else
                 {
@@ -1506,7 +1506,7 @@ namespace seltalor.Sale
             {
                 // The delivery status list is reloaded when another screen has changed it. After
                 // that the flag is cleared.
-                sysFun.cboLoadDeliveryStatus(12, cboDeliveryStatus, true);
+                sysFun.cboLoadDeliveryStatus(gConst.MSG_ID_INVOICE_LIST, cboDeliveryStatus, true);
                 gVar.NeedRefreshDeliveryStatus_InvoiceList = false;
             }
             if (mblnFirstTimeLoad == true)
@@ -1768,7 +1768,7 @@ namespace seltalor.Sale
             //只有当没有选项时，初始化
             if (cboDeliveryStatus.Items.Count <= 0)
             {
-                sysFun.cboLoadDeliveryStatus(12, cboDeliveryStatus, false);
+                sysFun.cboLoadDeliveryStatus(gConst.MSG_ID_INVOICE_LIST, cboDeliveryStatus, false);
             }
         }
 
@@ -1786,7 +1786,7 @@ namespace seltalor.Sale
                 else
                 {
                     mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
-                    sysFun.WriteIniByMsgIDAndUser(12, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVOICE_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                 }
                 ShowCurPage(mintCurPage);
             }

@@ -226,7 +226,7 @@ namespace seltalor.Sale
                 grd.Columns[INDEX_EX_RATE].Visibility = Visibility.Collapsed;
             }
 
-            sysFun.SetCustomFiledVisibleOnGrid(1, this.grd, INDEX_CUSTOM_FIELD1);
+            sysFun.SetCustomFiledVisibleOnGrid(gConst.MSG_ID_QTN, this.grd, INDEX_CUSTOM_FIELD1);
 
 
             if (gVar.SysPara.EnabledDeliveryWay)
@@ -317,7 +317,7 @@ namespace seltalor.Sale
                 // gives the 1st of that earlier month.
                 dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
           
-                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser(2, "PAGE_SIZE", "20"), 500);
+                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_QTN_LIST, "PAGE_SIZE", "20"), 500);
                 cboStatus.ItemsSource = gVar.lstQtnStatus;
 
                 if (gVar.NeedReloadCustomerComboBox == false)
@@ -1228,7 +1228,7 @@ namespace seltalor.Sale
             {
                 // The chosen page size is saved for this user and screen, and InitCtrls reads it
                 // back with a default of 20.
-                sysFun.WriteIniByMsgIDAndUser(2, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_QTN_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
 
             ShowCurPage(mintCurPage);

@@ -1236,7 +1236,7 @@ namespace seltalor.Sale
             {
                 string strSOID = gFun.SeparateStr(strTag, 0, '-');
                 MainWindow mw = ((MainWindow)Window.GetWindow(this));
-                mw.OpenTab(sender, e, 3, intOPType, strSOID, null, null, null, null,null);
+                mw.OpenTab(sender, e, gConst.MSG_ID_SO, intOPType, strSOID, null, null, null, null,null);
             }
             catch (Exception exp)
             {

@@ -322,7 +322,7 @@ namespace seltalor.Sale
                 MainWindow mainWindow = (MainWindow)System.Windows.Window.GetWindow(this);
                 // Opens the detail tab with the same date range as this report; a cleared date is
                 // passed as null.
-                mainWindow.OpenTab(sender, e, 12, -1, strEmployeeID, dteFrom, dteTo, null, null,null);
+                mainWindow.OpenTab(sender, e, gConst.MSG_ID_INVOICE_LIST, -1, strEmployeeID, dteFrom, dteTo, null, null,null);
             }
             catch (Exception ex)
             {

@@ -121,7 +121,7 @@ namespace seltalor.Sale
                     this.mintPageSize = int.Parse(this.cboPageSize.SelectedValue.ToString());
                     if (this.cboPageSize.SelectedValue != null)
                     {
-                        sysFun.WriteIniByMsgIDAndUser(53, "PAGE_SIZE", this.cboPageSize.SelectedValue.ToString());
+                        sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SALES_DETAIL, "PAGE_SIZE", this.cboPageSize.SelectedValue.ToString());
                     }
                 }
                 this.ShowCurPage(this.mintCurPage);
@@ -291,7 +291,7 @@ namespace seltalor.Sale
                 }
 
                 //Common
-                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser(53, "PAGE_SIZE", "20"), 500);
+                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_SALES_DETAIL, "PAGE_SIZE", "20"), 500);
                 // cboLoadPaging is expected to select a value. A null SelectedValue here would
                 // throw and be caught below.
                 this.mintPageSize = int.Parse(this.cboPageSize.SelectedValue.ToString());
@@ -1443,14 +1443,14 @@ namespace seltalor.Sale
         private void chkExportCurrencySymbol_Checked(object sender, RoutedEventArgs e)
         {
             if (this.mblnFirstTimeLoad) return;
-            sysFun.WriteIniByMsgIDAndUser(53, "SHOW_CURRENCY_SYMBOL", "1");
+            sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SALES_DETAIL, "SHOW_CURRENCY_SYMBOL", "1");
         }
 
         private void chkExportCurrencySymbol_Unchecked(object sender, RoutedEventArgs e)
         {
             if (this.mblnFirstTimeLoad) return;
 
-            sysFun.WriteIniByMsgIDAndUser(53, "SHOW_CURRENCY_SYMBOL", "0");
+            sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SALES_DETAIL, "SHOW_CURRENCY_SYMBOL", "0");
         }
 
         private void mnuitemCopyCell_Click(object sender, RoutedEventArgs e)

@@ -116,7 +116,7 @@ namespace seltalor.Sale
                     mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
                     if (cboPageSize.SelectedValue != null)
                     {
-                        sysFun.WriteIniByMsgIDAndUser(50, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                        sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SALES_QTY, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                     }
                 }
                 this.ShowCurPage(mintCurPage);
@@ -287,7 +287,7 @@ namespace seltalor.Sale
                 }
 
                 //每页记录数下拉列表初始化
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(50, "PAGE_SIZE", "20"));
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_SALES_QTY, "PAGE_SIZE", "20"));
                 // Throws if cboLoadPaging left nothing selected. The catch below then shows the
                 // message, and the remaining initialisation is skipped.
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
@@ -370,7 +370,7 @@ namespace seltalor.Sale
             //仓库列表初始化
             WarehouseClass.cboLoadWarehouseWithTextAll(cboWarehouse);
 
-            string strWarehouseID = sysFun.ReadIniByMsgIDAndUser(50, "DEF_WAREHOUSE_ID_CBO", "-1");
+            string strWarehouseID = sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_SALES_QTY, "DEF_WAREHOUSE_ID_CBO", "-1");
 
             // If the saved warehouse ID is not in the list, SelectedValue stays null and the first
             // entry is selected.
@@ -751,7 +751,7 @@ namespace seltalor.Sale
 
                 // Only voucher types 3 and 4 are counted, and always within the current owner. The
                 // owner is bound as a parameter, not concatenated into the SQL.
-                strCondition = " where stock_io.owner_id=@owner_id and  (stock_io.voucher_type_id=" + 3 + " or stock_io.voucher_type_id=" + 4 + ")";
+                strCondition = " where stock_io.owner_id=@owner_id and  (stock_io.voucher_type_id=" + gConst.DOC_TYPE_SB + " or stock_io.voucher_type_id=" + gConst.DOC_TYPE_SR + ")";
 
                 if (dateFrom.SelectedDate.HasValue)
                 {
@@ -887,7 +887,7 @@ namespace seltalor.Sale
                 // opens with the same warehouse.
                 if (cboWarehouse.SelectedValue != null)
                 {
-                    sysFun.WriteIniByMsgIDAndUser(50, "DEF_WAREHOUSE_ID_CBO", cboWarehouse.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SALES_QTY, "DEF_WAREHOUSE_ID_CBO", cboWarehouse.SelectedValue.ToString());
                 }
 
             }
@@ -906,7 +906,7 @@ namespace seltalor.Sale
 
             try
             {
-                string id = (sender as Image).Tag.ToString();
+                string strGoodsID = (sender as Image).Tag.ToString();
                 if (dateFrom.SelectedDate.HasValue)
                 {
                     strFromDate = gFun.FormatDate(dateFrom.SelectedDate.Value);
@@ -918,7 +918,7 @@ namespace seltalor.Sale
 
                 MainWindow win = (MainWindow)Window.GetWindow(this);
 
-                win.OpenTab(sender, e, 12, -1, id, strFromDate, strToDate);
+                win.OpenTab(sender, e, gConst.MSG_ID_INVOICE_LIST, -1, strGoodsID, strFromDate, strToDate);
             }
             catch (Exception er)
             {

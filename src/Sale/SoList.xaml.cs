@@ -323,7 +323,7 @@ namespace seltalor.Sale
                 #endregion
 
                 // custom fields
-                sysFun.SetCustomFiledVisibleOnGrid(3, grd, INDEX_CUSTOM_FIELD1);
+                sysFun.SetCustomFiledVisibleOnGrid(gConst.MSG_ID_SO, grd, INDEX_CUSTOM_FIELD1);
             }
             catch (Exception ex)
             {
@@ -410,7 +410,7 @@ namespace seltalor.Sale
                 // The saved page size is read per user, defaulting to "20", with 500 as the
                 // largest option. Selecting a value here fires cboPageSize_SelectionChanged before
                 // any data exists, and that handler returns early when mDataSet is null.
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(4, "PAGE_SIZE", "20"), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_SO_LIST, "PAGE_SIZE", "20"), 500);
                 this.cboOrderStatus.ItemsSource = gVar.lstSalesOrderStatus;
             }
             catch (Exception ex)
@@ -1151,7 +1151,7 @@ namespace seltalor.Sale
             mintCurPage = 1;
             // The chosen size is saved per user and becomes the default on the next start.
             if (cboPageSize.SelectedValue != null)
-                sysFun.WriteIniByMsgIDAndUser(4, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SO_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             ShowCurPage(mintCurPage);
         }
 
