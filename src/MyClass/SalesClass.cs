@@ -524,7 +524,7 @@ namespace seltalor.MyClass
                 }
 
                 UpdateCurGoodsPricesByExRate(oGoods, moCS, moCSCurreny.ExRate, intIsTaxInclusive);
-                SetCurrencyToGoodsObject(1, oGoods, moCSCurreny);
+                SetCurrencyToGoodsObject(gConst.DOC_CATEGORY_SALES, oGoods, moCSCurreny);
                 blnResult = true;
             }
             catch (System.Exception err)
