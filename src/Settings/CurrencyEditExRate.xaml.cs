@@ -67,7 +67,7 @@ namespace seltalor.Settings
 
                 strSQL = "select currency_code,ex_rate from currency where owner_id=@owner_id and row_id=@row_id";
                 MySqlCommand oMysqlCommand = new MySqlCommand(strSQL, MysqlClass.Connection);
-                oMysqlCommand.CommandTimeout = 100;
+                oMysqlCommand.CommandTimeout = gConst.TIMEOUT_CMD;
                 oMysqlCommand.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 oMysqlCommand.Parameters.AddWithValue("@row_id", strCurrencyID);
 

@@ -36,12 +36,12 @@ namespace seltalor.Settings
             {
                 mintOPType = intOPType;
                 SetVisible(intOPType);
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     this.Title = gFun.ReadTextFromLanguage("11354");
                     cboLoadCommonCurrency();
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     this.Title = gFun.ReadTextFromLanguage("11355");
                     mstrID = strID;
@@ -58,7 +58,7 @@ namespace seltalor.Settings
         {
             try
             {
-                if (intOPType == 1)
+                if (intOPType == gConst.OP_TYPE_ADD)
                 {
                     this.cboCode.Visibility = Visibility.Visible;
                 }
@@ -103,7 +103,7 @@ namespace seltalor.Settings
             {
                 if (strID == null || strID.Length <= 0) return;
                 string str = "select * from currency where row_id=" + gFun.SngQuote(strID)+" and owner_id=" + gVar.gstrOwnerID;
-                dr = new MySqlCommand(str, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                dr = new MySqlCommand(str, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
                 if (dr.Read())
                 {
                     this.txtCode.Text = dr["currency_code"].ToString();
@@ -134,7 +134,7 @@ namespace seltalor.Settings
             {
                 if (strID == null || strID.Length <= 0) return;
                 string str = "select * from common_currency where row_id=" + gFun.SngQuote(strID);
-                dr = new MySqlCommand(str, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                dr = new MySqlCommand(str, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
                 if (dr.Read())
                 {
                     this.txtCode.Text = dr["currency_code"].ToString();
@@ -211,7 +211,7 @@ namespace seltalor.Settings
                 }
 
                 string strSQL;
-                if (this.mintOPType == 1)
+                if (this.mintOPType == gConst.OP_TYPE_ADD)
                 {
                     strSQL = "select row_id from currency where owner_id=" + gVar.gstrOwnerID + " and currency_code=" + gFun.SngQuote(strCode);
                     if (MysqlClass.ExistedData(strSQL))
@@ -245,7 +245,7 @@ namespace seltalor.Settings
                 }
                 if (MysqlClass.ExecuteSQL(strSQL) >= 0)
                 {
-                    if (mintOPType == 1)
+                    if (mintOPType == gConst.OP_TYPE_ADD)
                     {
                         cboCode.SelectedValue = null;
                         txtCode.Text = "";

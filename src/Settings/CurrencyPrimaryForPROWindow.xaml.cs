@@ -60,7 +60,7 @@ namespace seltalor.Settings
             try
             {
                 string str = "select * from currency where is_primary=1  and owner_id=" + gVar.gstrOwnerID;
-                dr = new MySqlCommand(str, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                dr = new MySqlCommand(str, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
                 if (dr.Read())
                 {
                     blnFound = true;
@@ -102,7 +102,7 @@ namespace seltalor.Settings
             {
                 if (strID == null || strID.Length <= 0) return;
                 string str = "select * from common_currency where row_id=" + gFun.SngQuote(strID);
-                dr = new MySqlCommand(str, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                dr = new MySqlCommand(str, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
                 if (dr.Read())
                 {
                     this.txtCode.Text = dr["currency_code"].ToString();

@@ -140,7 +140,7 @@ namespace seltalor.Settings
 
                 strSQL+=" order by is_primary desc,currency_code asc";
                 MySql.Data.MySqlClient.MySqlDataAdapter ad = new MySql.Data.MySqlClient.MySqlDataAdapter(new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection));
-                ad.SelectCommand.CommandTimeout = 100;
+                ad.SelectCommand.CommandTimeout = gConst.TIMEOUT_CMD;
                 ad.SelectCommand.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 ad.Fill(mDS, "ds");
 
@@ -205,7 +205,7 @@ namespace seltalor.Settings
 
                 CurrencyEditWindow win = new CurrencyEditWindow();
                 win.Owner = (CurrencyWindow)Window.GetWindow(this);
-                win.ReceiveData(2, strID);
+                win.ReceiveData(gConst.OP_TYPE_EDIT, strID);
                 win.ShowDialog();
 
                 if(gVar.NeedRefreshCurrency_Currency==true){
@@ -358,7 +358,7 @@ namespace seltalor.Settings
                 gVar.NeedRefreshCurrency_Currency = false;
 				CurrencyEditWindow win = new CurrencyEditWindow();
 				win.Owner = (CurrencyWindow)Window.GetWindow(this);
-                win.ReceiveData(1,null);
+                win.ReceiveData(gConst.OP_TYPE_ADD,null);
 				win.ShowDialog();
                 if(gVar.NeedRefreshCurrency_Currency==true){
                     gVar.dtCurrencies = null;

@@ -257,7 +257,7 @@ namespace seltalor.Settings
 
                 // The default page size passed here is INDEX_RETAIL_PRICE_LU as text, which is
                 // "10". The saved page size is written under message ID 33 and read back here.
-                sysFun.cboLoadPaging(cboPageSize,sysFun.ReadIniByMsgIDAndUser(33,"PAGE_SIZE",INDEX_RETAIL_PRICE_LU.ToString()),500);
+                sysFun.cboLoadPaging(cboPageSize,sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_EP,"PAGE_SIZE",INDEX_RETAIL_PRICE_LU.ToString()),500);
                 // The page size is read right after the combo box is filled; int.Parse throws if
                 // nothing was selected.
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
@@ -484,7 +484,7 @@ namespace seltalor.Settings
             //调用通用显示记录的函数
             if(cboPageSize.SelectedValue !=null)
             {
-                sysFun.WriteIniByMsgIDAndUser(33,"PAGE_SIZE",cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_EP,"PAGE_SIZE",cboPageSize.SelectedValue.ToString());
             }
 
             ShowPaging(mintCurPage);
@@ -524,7 +524,7 @@ namespace seltalor.Settings
         //-------------------------------------------------------------
         private void btnAddNewGoods_Click(object sender, RoutedEventArgs e)
         {
-            OpenTab(sender, e,201);
+            OpenTab(sender, e,gConst.MSG_ID_GOODS_ADD);
         }
         //-------------------------------------------------------------
         private void imgPic_MouseDown(object sender, MouseButtonEventArgs e)
@@ -1106,7 +1106,7 @@ namespace seltalor.Settings
                            " left join unit as unit_s on unit_s.unit_id=goods.small_unit_id " +
                            " left join unit as unit_b on unit_b.unit_id=goods.big_unit_id " +
                            " where goods_id in (" + strAllGoodsIDs + ") and " + 
-                           " goods.owner_id=" + gVar.gstrOwnerID + " order by goods.goods_code asc", MysqlClass.Connection){CommandTimeout=100}.ExecuteReader();
+                           " goods.owner_id=" + gVar.gstrOwnerID + " order by goods.goods_code asc", MysqlClass.Connection){CommandTimeout=gConst.TIMEOUT_CMD}.ExecuteReader();
 
                 while(MyData.Read())
                 {
@@ -1465,7 +1465,7 @@ namespace seltalor.Settings
 
                 strSQL = strSQL + " order by goods.goods_code asc ";
 
-                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection){CommandTimeout=100};
+                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection){CommandTimeout=gConst.TIMEOUT_CMD};
                 cmd.Parameters.AddWithValue("@customer_id", strCustomerID);
                 MyData = cmd.ExecuteReader();
 

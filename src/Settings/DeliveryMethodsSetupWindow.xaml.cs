@@ -29,11 +29,11 @@ namespace seltalor.Settings
         public void PassParameters(int intOPType, string strID = null)
         {
             mintOPType = intOPType;
-            if (mintOPType == 1)
+            if (mintOPType == gConst.OP_TYPE_ADD)
             {
                 this.Title = gFun.ReadTextFromLanguage("11607");// "New";
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == gConst.OP_TYPE_EDIT)
             {
                 this.Title = gFun.ReadTextFromLanguage("11608");// "Modify ";
                 mstrID = strID;
@@ -67,7 +67,7 @@ namespace seltalor.Settings
                     return;
                 }
 
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     if (MysqlClass.ExistedData("select * from delivery_way where owner_id=" + gVar.gstrOwnerID + " and note=" + gFun.SngQuote(strDM)))
                     {
@@ -82,7 +82,7 @@ namespace seltalor.Settings
                         txtName.Text = "";
                     }
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     if (!strDM.Equals(mstrName))
                     {

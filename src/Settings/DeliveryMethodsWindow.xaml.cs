@@ -62,7 +62,7 @@ namespace seltalor.Settings
                 // 0.
                 MySqlCommand cmd = new MySqlCommand("select *,  0 as has_right_edit, 0 as has_right_delete  from delivery_way  where owner_id=" + gVar.gstrOwnerID + " order by row_id asc", MysqlClass.Connection);
                 // A 100-second timeout, in place of the provider default, for loading this list.
-                cmd.CommandTimeout = 100;
+                cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                 MySqlDataAdapter adapter = new MySqlDataAdapter(cmd);
                 adapter.Fill(ds, "ds");
                 for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
@@ -110,7 +110,7 @@ namespace seltalor.Settings
             {
                 var win1 = new DeliveryMethodsSetupWindow();
                 win1.Owner = Window.GetWindow(this);
-                win1.PassParameters(2, strID);
+                win1.PassParameters(gConst.OP_TYPE_EDIT, strID);
                 win1.ShowDialog();
                 if (gVar.NeedRefreshDeliveryMethods_DeliveryMethodsWindow)
                 {
@@ -169,7 +169,7 @@ namespace seltalor.Settings
 
             var win1 = new DeliveryMethodsSetupWindow();
             win1.Owner = Window.GetWindow(this);
-            win1.PassParameters(1);
+            win1.PassParameters(gConst.OP_TYPE_ADD);
             win1.ShowDialog();
             if (gVar.NeedRefreshDeliveryMethods_DeliveryMethodsWindow)
             {
@@ -238,7 +238,7 @@ namespace seltalor.Settings
 
             var win1 = new DeliveryMethodsSetupWindow();
             win1.Owner = Window.GetWindow(this);
-            win1.PassParameters(1);
+            win1.PassParameters(gConst.OP_TYPE_ADD);
             win1.ShowDialog();
             if (gVar.NeedRefreshDeliveryMethods_DeliveryMethodsWindow)
             {

@@ -45,11 +45,11 @@ namespace seltalor.Settings
         {
             mintOPType = intOPType;
 
-            if (mintOPType == 1)
+            if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
             {
                 this.Title = MyClass.gFun.ReadTextFromLanguage("10962");
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
             {
                 this.Title = MyClass.gFun.ReadTextFromLanguage("10963");
                 mstrCurID = strCurID;
@@ -68,7 +68,7 @@ namespace seltalor.Settings
             try
             {
                 MySqlCommand sqlCmd = new MySqlCommand("select * from route where row_id = @row_id", MyClass.MysqlClass.Connection);
-                sqlCmd.CommandTimeout = 100;
+                sqlCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 sqlCmd.Parameters.AddWithValue("@row_id", strID);
                 drd = sqlCmd.ExecuteReader();
                 // With no matching row the text box stays empty, and a later save fails the
@@ -104,7 +104,7 @@ namespace seltalor.Settings
             // different owners.
             using (MySqlCommand sqlCmd = new MySqlCommand("select count(*) from route where owner_id=@owner_id and note=@note", MyClass.MysqlClass.Connection))
             {
-                sqlCmd.CommandTimeout = 100;
+                sqlCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 sqlCmd.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                 sqlCmd.Parameters.AddWithValue("@note", strName);
                 // count(*) comes back as a 64-bit value, hence the conversion before comparing.
@@ -136,7 +136,7 @@ namespace seltalor.Settings
                 string strValue = null;
 
                 //新增
-                if (mintOPType == 1)
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     // Trimmed first, so a name of only spaces counts as empty and the stored value
                     // has no outer spaces.
@@ -159,7 +159,7 @@ namespace seltalor.Settings
                     int intInserted;
                     using (MySqlCommand sqlCmd = new MySqlCommand("insert into route(owner_id,note) values(@owner_id,@note)", MyClass.MysqlClass.Connection))
                     {
-                        sqlCmd.CommandTimeout = 100;
+                        sqlCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                         sqlCmd.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                         sqlCmd.Parameters.AddWithValue("@note", strValue);
                         intInserted = sqlCmd.ExecuteNonQuery();
@@ -177,7 +177,7 @@ namespace seltalor.Settings
                     }
                 }
                 //编辑
-                else if (mintOPType == 2)
+                else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                 {
                     strValue = txtName.Text.Trim().ToString();
 
@@ -201,7 +201,7 @@ namespace seltalor.Settings
                     int intUpdated;
                     using (MySqlCommand sqlCmd = new MySqlCommand("update route set note=@note where row_id=@row_id", MyClass.MysqlClass.Connection))
                     {
-                        sqlCmd.CommandTimeout = 100;
+                        sqlCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                         sqlCmd.Parameters.AddWithValue("@note", strValue);
                         sqlCmd.Parameters.AddWithValue("@row_id", mstrCurID);
                         intUpdated = sqlCmd.ExecuteNonQuery();

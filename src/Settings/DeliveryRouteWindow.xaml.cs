@@ -79,7 +79,7 @@ namespace seltalor.Settings
                        + " order by note ";
 
                 MySqlCommand comm = new MySqlCommand(strSQL, MysqlClass.Connection);
-                comm.CommandTimeout = 100;
+                comm.CommandTimeout = gConst.TIMEOUT_CMD;
                 MySqlDataAdapter adapter = new MySqlDataAdapter(comm);
 
                 DataSet ds = new DataSet();
@@ -131,7 +131,7 @@ namespace seltalor.Settings
                 mblnNeedRefersh = false;
                 DeliveryRouteEditWindow frm = new DeliveryRouteEditWindow();
                 frm.Owner = Window.GetWindow(this);
-                frm.PassParameters(2, strID);
+                frm.PassParameters(gConst.OP_TYPE_EDIT, strID);
                 frm.ShowDialog();
                 if (mblnNeedRefersh)
                 {
@@ -281,7 +281,7 @@ namespace seltalor.Settings
             mblnNeedRefersh = false;
             DeliveryRouteEditWindow frm = new DeliveryRouteEditWindow();
             frm.Owner = Window.GetWindow(this);
-            frm.PassParameters(1);
+            frm.PassParameters(gConst.OP_TYPE_ADD);
             frm.ShowDialog();
             if (mblnNeedRefersh)
             {

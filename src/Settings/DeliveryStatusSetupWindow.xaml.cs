@@ -46,11 +46,11 @@ namespace seltalor.Settings
         public void PassParameters(int intOPType, string strID = null)
         {
             mintOPType = intOPType;
-            if (mintOPType == 1)//新增
+            if (mintOPType == gConst.OP_TYPE_ADD)//新增
             {
                 this.Title = gFun.ReadTextFromLanguage("11600");
             }
-            else if (mintOPType == 2)//编辑
+            else if (mintOPType == gConst.OP_TYPE_EDIT)//编辑
             {
                 this.Title = gFun.ReadTextFromLanguage("11601");
                 mstrID = strID;
@@ -114,7 +114,7 @@ namespace seltalor.Settings
                     MessageBox.Show(gFun.ReadTextFromLanguage("11602"));//提示 物流状态名称不能为空
                     return;
                 }
-                if (mintOPType == 1)//新增
+                if (mintOPType == gConst.OP_TYPE_ADD)//新增
                 {
                     // The name check and the insert are two separate statements, so the check
                     // alone does not stop two entries with the same name being saved at the same
@@ -142,7 +142,7 @@ namespace seltalor.Settings
                         this.txtName.Text = "";
                     }
                 }
-                else if (mintOPType == 2)//编辑
+                else if (mintOPType == gConst.OP_TYPE_EDIT)//编辑
                 {
                     // The comparison is case-sensitive, so changing only the case of a name still
                     // runs the duplicate check.

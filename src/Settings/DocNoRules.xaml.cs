@@ -245,7 +245,7 @@ namespace seltalor.Settings
                     scmd.Parameters.AddWithValue("@separator_sign", strSeparatorSign);
                     scmd.Parameters.AddWithValue("@min_num_of_digits_for_sn", strMinNumOfDigitsForSN);
                     scmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
-                    scmd.CommandTimeout = 100;
+                    scmd.CommandTimeout = gConst.TIMEOUT_CMD;
                     intAffected = scmd.ExecuteNonQuery();
                 }
 
@@ -272,7 +272,7 @@ namespace seltalor.Settings
             {
                 MySqlCommand scmd = new MySqlCommand("select * from voucher_no_start_letter where owner_id=@owner_id", MysqlClass.Connection);
                 scmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
-                scmd.CommandTimeout = 100;
+                scmd.CommandTimeout = gConst.TIMEOUT_CMD;
                 rst = scmd.ExecuteReader();
                 // With no row for this owner, every control keeps its default: 4-digit year, no
                 // month/day, no separator.

@@ -30,7 +30,7 @@ namespace seltalor.Settings
         public void ReceiveData(int intOPType, string strID = null)
         {
             mintOPType = intOPType;
-            if (mintOPType == 1) //新增
+            if (mintOPType == MyClass.gConst.OP_TYPE_ADD) //新增
             {
                 this.txtCode.Text = MyClass.sysFun.GetNewEmployeeCode();
                 chkIsSalesperson.IsChecked = true;
@@ -40,7 +40,7 @@ namespace seltalor.Settings
                 this.Title = MyClass.gFun.ReadTextFromLanguage("10724");
                 spStatus.Visibility = Visibility.Collapsed;
             }
-            else if (mintOPType == 2) //編輯
+            else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT) //編輯
             {
                 this.Title = MyClass.gFun.ReadTextFromLanguage("10725"); ;
                 spStatus.Visibility = Visibility.Visible;
@@ -57,7 +57,7 @@ namespace seltalor.Settings
                 string strSql = "select * from employee where  owner_id=@owner_id and row_id=@row_id";
 
                 MySqlCommand mSQLCmd = new MySqlCommand(strSql, MyClass.MysqlClass.Connection);
-                mSQLCmd.CommandTimeout = 100;
+                mSQLCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 mSQLCmd.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                 mSQLCmd.Parameters.AddWithValue("@row_id", strID);
                 oRead = mSQLCmd.ExecuteReader();
@@ -159,7 +159,7 @@ namespace seltalor.Settings
                 }
 
                 MySqlCommand mSQLCmd = new MySqlCommand("select dept_id from dept where dept_name=@dept_name and owner_id=@owner_id", MyClass.MysqlClass.Connection);
-                mSQLCmd.CommandTimeout = 100;
+                mSQLCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 mSQLCmd.Parameters.AddWithValue("@dept_name", strDeptName);
                 mSQLCmd.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                 object oDeptID = mSQLCmd.ExecuteScalar();
@@ -168,7 +168,7 @@ namespace seltalor.Settings
                 if (strID==null || strID.Length<=0) //不存在，則自動新增
                 {
                     mSQLCmd = new MySqlCommand("insert into dept(owner_id,dept_name) values(@owner_id,@dept_name)", MyClass.MysqlClass.Connection);
-                    mSQLCmd.CommandTimeout = 100;
+                    mSQLCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                     mSQLCmd.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                     mSQLCmd.Parameters.AddWithValue("@dept_name", strDeptName);
                     if (mSQLCmd.ExecuteNonQuery() > 0  )
@@ -247,15 +247,15 @@ namespace seltalor.Settings
                
                 MyClass.MysqlClass.CloseCnn();
                 strSql = "select code from employee where owner_id=@owner_id and lower(code)=@code";
-                if (this.mintOPType == 2)
+                if (this.mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                 {
                     strSql = strSql + " and row_id!=@row_id";
                 }
                 MySqlCommand mSQLCmd = new MySqlCommand(strSql, MyClass.MysqlClass.Connection);
-                mSQLCmd.CommandTimeout = 100;
+                mSQLCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 mSQLCmd.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                 mSQLCmd.Parameters.AddWithValue("@code", strCode.ToLower());
-                if (this.mintOPType == 2)
+                if (this.mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                 {
                     mSQLCmd.Parameters.AddWithValue("@row_id", this.mstrID);
                 }
@@ -302,7 +302,7 @@ namespace seltalor.Settings
                 strRemark = txtRemark.Text.Trim();
 
                 
-                if (this.mintOPType == 1) //新增時
+                if (this.mintOPType == MyClass.gConst.OP_TYPE_ADD) //新增時
                 {
                     //插入記錄
                     strSql = "insert into employee(owner_id,code,fullname,dept_id,mobile,email,remark,is_salesperson,is_buyer,is_payer,is_payee) values(@owner_id";//1.owner_id
@@ -319,7 +319,7 @@ namespace seltalor.Settings
                     strSql = strSql + ")";
 
                     mSQLCmd = new MySqlCommand(strSql, MyClass.MysqlClass.Connection);
-                    mSQLCmd.CommandTimeout = 100;
+                    mSQLCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                     mSQLCmd.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                     mSQLCmd.Parameters.AddWithValue("@code", strCode);
                     mSQLCmd.Parameters.AddWithValue("@fullname", strFullname);
@@ -346,7 +346,7 @@ namespace seltalor.Settings
                     }
                     
                 }
-                else if (this.mintOPType == 2) //編輯
+                else if (this.mintOPType == MyClass.gConst.OP_TYPE_EDIT) //編輯
                 {
                     if (rdoOnJob.IsChecked == true)
                     {
@@ -360,7 +360,7 @@ namespace seltalor.Settings
                     strSql = "update employee set code=@code, fullname=@fullname, dept_id=@dept_id, mobile=@mobile, email=@email, remark=@remark, is_salesperson=@is_salesperson, is_buyer=@is_buyer, is_payer=@is_payer, is_payee=@is_payee, on_job=@on_job where owner_id=@owner_id and row_id =@row_id";
 
                     mSQLCmd = new MySqlCommand(strSql, MyClass.MysqlClass.Connection);
-                    mSQLCmd.CommandTimeout = 100;
+                    mSQLCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                     mSQLCmd.Parameters.AddWithValue("@code", strCode);
                     mSQLCmd.Parameters.AddWithValue("@fullname", strFullname);
                     mSQLCmd.Parameters.AddWithValue("@dept_id", strDeptID);
@@ -399,7 +399,7 @@ namespace seltalor.Settings
                 if (MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30278"), MyClass.gFun.ReadTextFromLanguage("30279"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     MySqlCommand mSQLCmd = new MySqlCommand("update user set psw=@psw where user_id=@user_id", MyClass.MysqlClass.Connection);
-                    mSQLCmd.CommandTimeout = 100;
+                    mSQLCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                     mSQLCmd.Parameters.AddWithValue("@psw", "123456");
                     mSQLCmd.Parameters.AddWithValue("@user_id", mstrID);
                     if (mSQLCmd.ExecuteNonQuery() >= 0)

@@ -48,11 +48,11 @@ namespace seltalor.Settings
         {
             mintOPType = intOPType;
 
-            if (mintOPType == 1)
+            if (mintOPType == gConst.OP_TYPE_ADD)
             {
                 this.Title = gFun.ReadTextFromLanguage("30002");
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == gConst.OP_TYPE_EDIT)
             {
                 this.Title = gFun.ReadTextFromLanguage("30003");
                 mstrCurID = strCurID;
@@ -73,7 +73,7 @@ namespace seltalor.Settings
                 string strSQL = "select * from income_category where category_id=@category_id";
 
                 MySql.Data.MySqlClient.MySqlCommand comm = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection);
-                comm.CommandTimeout = 100;
+                comm.CommandTimeout = gConst.TIMEOUT_CMD;
                 comm.Parameters.AddWithValue("@category_id", strID);
                 rd = comm.ExecuteReader();
 
@@ -106,7 +106,7 @@ namespace seltalor.Settings
         {
             string strSQL = "select * from income_category where owner_id=@owner_id and category_name=@category_name";
             MySql.Data.MySqlClient.MySqlCommand comm = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection);
-            comm.CommandTimeout = 100;
+            comm.CommandTimeout = gConst.TIMEOUT_CMD;
             comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
             comm.Parameters.AddWithValue("@category_name", strName);
             using (MySql.Data.MySqlClient.MySqlDataReader rd = comm.ExecuteReader())
@@ -141,7 +141,7 @@ namespace seltalor.Settings
 
                 MysqlClass.CloseCnn();
 
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     string strName = txtName.Text.Trim().ToString();
                     if (strName.Length <= 0)
@@ -158,7 +158,7 @@ namespace seltalor.Settings
 
                     strSQL = "insert into income_category(owner_id,category_name) values(@owner_id,@category_name)";
                     MySql.Data.MySqlClient.MySqlCommand comm = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection);
-                    comm.CommandTimeout = 100;
+                    comm.CommandTimeout = gConst.TIMEOUT_CMD;
                     comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     comm.Parameters.AddWithValue("@category_name", strName);
                     if (comm.ExecuteNonQuery() > 0)
@@ -172,7 +172,7 @@ namespace seltalor.Settings
                         txtName.Text = "";
                     }
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     string strName = txtName.Text.Trim().ToString();
                     if (strName.Length <= 0)
@@ -196,7 +196,7 @@ namespace seltalor.Settings
                            + " category_name=@category_name"
                            + " where category_id=@category_id";
                     MySql.Data.MySqlClient.MySqlCommand comm = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection);
-                    comm.CommandTimeout = 100;
+                    comm.CommandTimeout = gConst.TIMEOUT_CMD;
                     comm.Parameters.AddWithValue("@category_name", strName);
                     comm.Parameters.AddWithValue("@category_id", mstrCurID);
                     if (comm.ExecuteNonQuery() > 0)

@@ -79,7 +79,7 @@ namespace seltalor.Settings
                        + " order by category_name ";
 
                 MySqlCommand comm = new MySqlCommand(strSQL, MysqlClass.Connection);
-                comm.CommandTimeout = 100;
+                comm.CommandTimeout = gConst.TIMEOUT_CMD;
                 MySqlDataAdapter adapter = new MySqlDataAdapter(comm);
 
                 DataSet ds = new DataSet();
@@ -131,7 +131,7 @@ namespace seltalor.Settings
                 mblnNeedRefersh = false;
                 IncomeCategoryEditWindow frm = new IncomeCategoryEditWindow();
                 frm.Owner = Window.GetWindow(this);
-                frm.PassParameters(2, strID);
+                frm.PassParameters(gConst.OP_TYPE_EDIT, strID);
                 frm.ShowDialog();
                 if (mblnNeedRefersh)
                 {
@@ -293,7 +293,7 @@ namespace seltalor.Settings
             mblnNeedRefersh = false;
             IncomeCategoryEditWindow frm = new IncomeCategoryEditWindow();
             frm.Owner = Window.GetWindow(this);
-            frm.PassParameters(1);
+            frm.PassParameters(gConst.OP_TYPE_ADD);
             frm.ShowDialog();
             if (mblnNeedRefersh)
             {

@@ -36,11 +36,11 @@ namespace seltalor.Settings
         public void PassParameters(int intOPType,string strID=null)
         {
             mintOPType = intOPType;
-            if (mintOPType == 1)
+            if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
             {
                 this.Title =MyClass.gFun.ReadTextFromLanguage( "30331");
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
             {
                 this.Title = MyClass.gFun.ReadTextFromLanguage("30332"); 
 
@@ -77,7 +77,7 @@ namespace seltalor.Settings
                     MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30334"));                  
                     return;
                 }
-                if (mintOPType == 1)
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
 
                     if (MyClass.MysqlClass.ExistedData("select * from settlement_account where owner_id=" + MyClass.gVar.gstrOwnerID + " and account_name=" + MyClass.gFun.SngQuote(mName), false))
@@ -98,7 +98,7 @@ namespace seltalor.Settings
                     }
 
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                 {                  
 
                     // When the name is unchanged, the duplicate check is skipped, because it would

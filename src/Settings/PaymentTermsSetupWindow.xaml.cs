@@ -33,9 +33,9 @@ namespace seltalor.Settings
             try{
                 mintOPType = intOPType;
 
-                if(mintOPType==1){
+                if(mintOPType==gConst.OP_TYPE_ADD){
                     this.Title = gFun.ReadTextFromLanguage("11282");
-                }else if(mintOPType==2){
+                }else if(mintOPType==gConst.OP_TYPE_EDIT){
                     this.Title = gFun.ReadTextFromLanguage("11284");
                     // Kept so Save can bind it as @id; in add mode it stays null and @id is never
                     // bound.
@@ -81,7 +81,7 @@ namespace seltalor.Settings
                     return;
                 }
 
-                if(mintOPType==1){
+                if(mintOPType==gConst.OP_TYPE_ADD){
                     strSQL = "select row_id from payment_terms where owner_id=@owner_id and note=@name";
                     if(NameExists(strSQL,strName)==true){
                         MessageBox.Show(gFun.ReadTextFromLanguage("11286"));
@@ -106,7 +106,7 @@ namespace seltalor.Settings
                 // Any non-negative affected-row count counts as success, so an update that matches
                 // no row still shows the saved message.
                 if(ExecuteWithName(strSQL,strName)>=0){
-                    if(mintOPType==1){
+                    if(mintOPType==gConst.OP_TYPE_ADD){
                         // The box is cleared only after an add, so several terms can be entered in
                         // a row.
                         txtName.Text = "";

@@ -120,7 +120,7 @@ namespace seltalor.Settings
                 strSQL = strSQL + " from payment_terms " + " where " + "owner_id=@owner_id";
                 strSQL += " order by " + "note asc";
                 MySqlDataAdapter mda = new MySqlDataAdapter(new MySqlCommand(strSQL, MyClass.MysqlClass.Connection));
-                mda.SelectCommand.CommandTimeout = 100;
+                mda.SelectCommand.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 mda.SelectCommand.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                 mda.Fill(ds, "ds");
 
@@ -148,7 +148,7 @@ namespace seltalor.Settings
             {
                 PaymentTermsSetupWindow pw = new PaymentTermsSetupWindow() { Owner = Window.GetWindow(this) };
                 // Mode 2 loads the term with this id into the setup dialog for editing.
-                pw.ReceiveData(2, strID);
+                pw.ReceiveData(MyClass.gConst.OP_TYPE_EDIT, strID);
                 pw.ShowDialog();
 
                 if (MyClass.gVar.NeedRefreshPaymentTerms_PaymentTerms)
@@ -209,7 +209,7 @@ namespace seltalor.Settings
             MyClass.gVar.NeedRefreshPaymentTerms_PaymentTerms = false;
 
             PaymentMethodSetupWindow sw = new PaymentMethodSetupWindow() { Owner = Window.GetWindow(this) };
-            sw.PassParameters(1, null);
+            sw.PassParameters(MyClass.gConst.OP_TYPE_ADD, null);
             sw.ShowDialog();
 
             if (MyClass.gVar.NeedRefreshPaymentTerms_PaymentTerms)
@@ -311,7 +311,7 @@ namespace seltalor.Settings
             MyClass.gVar.NeedRefreshPaymentTerms_PaymentTerms = false;
 
             PaymentTermsSetupWindow pw = new PaymentTermsSetupWindow() { Owner = Window.GetWindow(this) };
-            pw.ReceiveData(1, null);
+            pw.ReceiveData(MyClass.gConst.OP_TYPE_ADD, null);
             pw.ShowDialog();
 
             if (MyClass.gVar.NeedRefreshPaymentTerms_PaymentTerms)

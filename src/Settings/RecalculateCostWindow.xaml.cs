@@ -104,7 +104,7 @@ namespace seltalor.Settings
                 if (intCount <= 0) return;
 
                 //3.recalculate
-                if (!MyClass.CostClass.CaculateAllCost(401, null, false, null, this)) return;
+                if (!MyClass.CostClass.CaculateAllCost(MyClass.gConst.MSG_ID_RECALCULATE_COST, null, false, null, this)) return;
 
                 ShowProgressBar(100);
                 MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("11497"));
@@ -180,7 +180,7 @@ namespace seltalor.Settings
                 // The picker is owned by this window, so it stays modal to it and opens centred
                 // over it.
                 mCategoryWindow.Owner = (RecalculateCostWindow)Window.GetWindow(this);
-                mCategoryWindow.ReceiveData(401);
+                mCategoryWindow.ReceiveData(MyClass.gConst.MSG_ID_RECALCULATE_COST);
                 mCategoryWindow.ShowDialog();
 
                 // The picker returns its choice through shared global variables, which are read

@@ -125,7 +125,7 @@ namespace seltalor.Settings
                 strSQL = strSQL + " from unit " + " where " + "owner_id=@owner_id";
                 strSQL += " order by " + "unit_name asc";
                 MySqlDataAdapter mda = new MySqlDataAdapter(new MySqlCommand(strSQL, MyClass.MysqlClass.Connection));
-                mda.SelectCommand.CommandTimeout = 100;
+                mda.SelectCommand.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 mda.SelectCommand.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                 mda.Fill(ds, "ds");
 
@@ -155,7 +155,7 @@ namespace seltalor.Settings
                 UnitSetupWindow uw = new UnitSetupWindow() { Owner = Window.GetWindow(this) };
                 // Mode 2 opens the setup dialog to edit the row with this id; mode 1 is used for
                 // adding.
-                uw.ReceiveData(2, strID);
+                uw.ReceiveData(MyClass.gConst.OP_TYPE_EDIT, strID);
                 uw.ShowDialog();
 
                 if (MyClass.gVar.NeedRefreshUnit_Unit)
@@ -306,7 +306,7 @@ namespace seltalor.Settings
             MyClass.gVar.NeedRefreshUnit_Unit = false;
             UnitSetupWindow uw = new UnitSetupWindow() { Owner = Window.GetWindow(this) };
             // Mode 1 with no id opens the setup dialog empty, for a new unit.
-            uw.ReceiveData(1, null);
+            uw.ReceiveData(MyClass.gConst.OP_TYPE_ADD, null);
             uw.ShowDialog();
 
             if (MyClass.gVar.NeedRefreshUnit_Unit)

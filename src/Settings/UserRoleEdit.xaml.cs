@@ -168,7 +168,7 @@ namespace seltalor.Settings
 
                 // In view mode the save and bulk-tick buttons are hidden and the whole panel is
                 // made read-only, so a viewed role cannot be changed from this screen.
-                if (mintOPType == 3)
+                if (mintOPType == gConst.OP_TYPE_VIEW)
                 {
                     this.spSave.Visibility = Visibility.Collapsed;
                     ReadOnlyHelper.SetReadOnlyMode(this.dockMain, true);
@@ -195,7 +195,7 @@ namespace seltalor.Settings
             }
 
             // When adding, any row with this name for the owner is a clash.
-            if (mintOPType == 1)//添加
+            if (mintOPType == gConst.OP_TYPE_ADD)//添加
             {
                 strSql = "select owner_id from role where owner_id=" + gVar.gstrOwnerID + " and role_name=" + gFun.SngQuote(strRoleName);
             }
@@ -789,7 +789,7 @@ namespace seltalor.Settings
                 // In the INSERT, the column list and the value list are matched by position. A
                 // column added to or moved in one list must be added or moved at the same place in
                 // the other. The UPDATE below must also get the same column.
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     strSql = "INSERT INTO role (owner_id,role_name,description,view_cost, view_profit, edit_other_voucher, enabled_sales_m,ep_view, ep_edit, ep_delete,"+
                         "sq_view, sq_add, sq_edit, sq_delete, sq_print, sq_summary_view, sq_list_export,"+
@@ -972,7 +972,7 @@ namespace seltalor.Settings
                     // The same permission set can then be saved again under a new name, and saving
                     // again straight away stops at the empty-name check instead of the duplicate
                     // check.
-                    if (mintOPType==1)
+                    if (mintOPType==gConst.OP_TYPE_ADD)
                     {
                         this.txtRoleName.Text = null;
                         this.txtDescription.Text = null;
@@ -999,7 +999,7 @@ namespace seltalor.Settings
             {
                 MySqlCommand cmd = new MySqlCommand("select * from role where role_id=@role_id", MysqlClass.Connection);
                 cmd.Parameters.AddWithValue("@role_id", strRoleID);
-                cmd.CommandTimeout = 100;
+                cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                 MyReader = cmd.ExecuteReader();
                 if (MyReader.Read())
                 {
@@ -1585,7 +1585,7 @@ namespace seltalor.Settings
                 Permission();
                                 
 
-                if (intOPType == 2 || intOPType == 3)
+                if (intOPType == gConst.OP_TYPE_EDIT || intOPType == gConst.OP_TYPE_VIEW)
                 {
                     LoadRole(strRoleID);
                 }

@@ -77,7 +77,7 @@ namespace seltalor.Settings
 
 
                 //加载分页下拉框的数据
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(305, "PAGE_SIZE", 10.ToString()), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_ROLES, "PAGE_SIZE", gConst.DEFAULT_PAGE_SIZE.ToString()), 500);
 
 
 
@@ -198,7 +198,7 @@ namespace seltalor.Settings
               
                     CommandText += " order by role_name asc ";
 
-                MySql.Data.MySqlClient.MySqlCommand cmd = new MySql.Data.MySqlClient.MySqlCommand(CommandText, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySql.Data.MySqlClient.MySqlCommand cmd = new MySql.Data.MySqlClient.MySqlCommand(CommandText, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 // Rows are limited to the current owner, so roles from other owners never appear.
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 // The keyword is wrapped in % so it matches anywhere in the text. The parameter is
@@ -302,7 +302,7 @@ namespace seltalor.Settings
             {
                 // This saves the choice under the same id (305) and key (PAGE_SIZE) that InitCtrls
                 // reads, so the page size is kept for the next time.
-                sysFun.WriteIniByMsgIDAndUser(305, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_ROLES, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
 
             ShowCurPage(mintCurPage);

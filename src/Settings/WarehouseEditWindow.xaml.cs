@@ -39,14 +39,14 @@ namespace seltalor.Settings
         {
             mintOPType = intOPType;
 
-            if (mintOPType == 1)// add
+            if (mintOPType == gConst.OP_TYPE_ADD)// add
             {
                 this.Title = gFun.ReadTextFromLanguage("30010");
                 // A new warehouse is always inserted without is_valid, so the disable option is
                 // hidden when adding.
                 chkInvalid.Visibility = Visibility.Collapsed;//“启用”选项对于新增，要隐藏掉。
             }
-            else if (mintOPType == 2)// modify
+            else if (mintOPType == gConst.OP_TYPE_EDIT)// modify
             {
                 this.Title = gFun.ReadTextFromLanguage("30011");
                 mstrCurWarehouseID = strCurWarehouseID;
@@ -68,7 +68,7 @@ namespace seltalor.Settings
             try
             {
                 salecmd = new MySqlCommand("select * from warehouse where warehouse_id=@warehouse_id", MysqlClass.Connection);
-                salecmd.CommandTimeout = 100;
+                salecmd.CommandTimeout = gConst.TIMEOUT_CMD;
                 salecmd.Parameters.AddWithValue("@warehouse_id", strWarehouseID);
 
                 DataReader = salecmd.ExecuteReader();
@@ -128,7 +128,7 @@ namespace seltalor.Settings
         {
             using (MySqlCommand cmd = new MySqlCommand("select * from warehouse where owner_id=@owner_id and warehouse_name=@warehouse_name", MysqlClass.Connection))
             {
-                cmd.CommandTimeout = 100;
+                cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 cmd.Parameters.AddWithValue("@warehouse_name", strName);
                 using (MySqlDataReader reader = cmd.ExecuteReader())
@@ -151,7 +151,7 @@ namespace seltalor.Settings
                 string strAddr = txtAddr.Text.Trim().ToString();
                 string strRemark = txtRemark.Text.Trim().ToString();
 
-                if (mintOPType == 1)//add
+                if (mintOPType == gConst.OP_TYPE_ADD)//add
                 {
                     strName = txtName.Text.Trim().ToString();
                     // The name is trimmed first, so an entry of only spaces counts as empty.
@@ -169,7 +169,7 @@ namespace seltalor.Settings
                     int intInserted;
                     using (MySqlCommand cmd = new MySqlCommand("insert into warehouse(owner_id,warehouse_name,contact,tel,address,remark) values(@owner_id,@warehouse_name,@contact,@tel,@address,@remark)", MysqlClass.Connection))
                     {
-                        cmd.CommandTimeout = 100;
+                        cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                         cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                         cmd.Parameters.AddWithValue("@warehouse_name", strName);
                         cmd.Parameters.AddWithValue("@contact", strContact);
@@ -193,7 +193,7 @@ namespace seltalor.Settings
                         txtRemark.Text = "";
                     }
                 }
-                else if (mintOPType == 2)//modify
+                else if (mintOPType == gConst.OP_TYPE_EDIT)//modify
                 {
                     strName = txtName.Text.Trim().ToString();
                     if (strName.Length <= 0)
@@ -226,7 +226,7 @@ namespace seltalor.Settings
                     // alone.
                     using (MySqlCommand cmd = new MySqlCommand("update warehouse set warehouse_name=@warehouse_name,contact=@contact,tel=@tel,address=@address,remark=@remark,is_valid=" + strValid + " where warehouse_id=@warehouse_id", MysqlClass.Connection))
                     {
-                        cmd.CommandTimeout = 100;
+                        cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                         cmd.Parameters.AddWithValue("@warehouse_name", strName);
                         cmd.Parameters.AddWithValue("@contact", strContact);
                         cmd.Parameters.AddWithValue("@tel", strTel);

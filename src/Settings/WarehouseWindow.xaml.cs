@@ -56,7 +56,7 @@ namespace seltalor.Settings
                     this.chkShowInValidWarehouses.Visibility = Visibility.Visible;
                     // Restores the user's last choice, saved by the Checked and Unchecked
                     // handlers. Any value other than 1 means unchecked.
-                    if (int.Parse(sysFun.ReadIniByMsgIDAndUser(349, "show_disabled_warehouse", "0")) == 1)
+                    if (int.Parse(sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_WAREHOUSE, "show_disabled_warehouse", "0")) == 1)
                     {
                         this.chkShowInValidWarehouses.IsChecked = true;
                     }
@@ -107,7 +107,7 @@ namespace seltalor.Settings
                 // Reserved warehouses are listed first, then the rest by name.
                 strSQL += " order by is_reserved desc,warehouse_name asc";
 
-                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@valid_name", gFun.ReadTextFromLanguage("10059"));
                 cmd.Parameters.AddWithValue("@invalid_name", gFun.ReadTextFromLanguage("10060"));
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
@@ -162,7 +162,7 @@ namespace seltalor.Settings
             try
             {
                 WarehouseEditWindow w = new WarehouseEditWindow() { Owner = Window.GetWindow(this) };
-                w.PassParameters(2, strID);
+                w.PassParameters(gConst.OP_TYPE_EDIT, strID);
                 w.ShowDialog();
 
                 if (gVar.NeedRefreshWarehouse)
@@ -194,7 +194,7 @@ namespace seltalor.Settings
                 // hidden icon.
                 using (MySqlCommand cmd = new MySqlCommand("select * from warehouse where warehouse_id=@warehouse_id and is_reserved=1 ", MysqlClass.Connection))
                 {
-                    cmd.CommandTimeout = 100;
+                    cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                     cmd.Parameters.AddWithValue("@warehouse_id", strID);
                     using (MySqlDataReader reader = cmd.ExecuteReader())
                     {
@@ -236,7 +236,7 @@ namespace seltalor.Settings
             if (this.grd != null)
             {
                 LoadDataFromDB(true);
-                sysFun.WriteIniByMsgIDAndUser(349, "show_disabled_warehouse", "1");
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_WAREHOUSE, "show_disabled_warehouse", "1");
             }
         }
 
@@ -245,7 +245,7 @@ namespace seltalor.Settings
             if (this.grd != null)
             {
                 LoadDataFromDB(true);
-                sysFun.WriteIniByMsgIDAndUser(349, "show_disabled_warehouse", "0");
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_WAREHOUSE, "show_disabled_warehouse", "0");
             }
         }
 
@@ -331,7 +331,7 @@ namespace seltalor.Settings
             gVar.NeedRefreshWarehouse = false;
 
             WarehouseEditWindow w = new WarehouseEditWindow() { Owner = Window.GetWindow(this) };
-            w.PassParameters(1);
+            w.PassParameters(gConst.OP_TYPE_ADD);
             w.ShowDialog();
 
             if (gVar.NeedRefreshWarehouse)

@@ -32,11 +32,11 @@ namespace seltalor.Settings
         public void PassParameters(int intOPType, string strCurID = null)
         {
             mintOPType = intOPType;
-            if (mintOPType == 1)
+            if (mintOPType == gConst.OP_TYPE_ADD)
             {
                 Title = gFun.ReadTextFromLanguage("30000");
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == gConst.OP_TYPE_EDIT)
             {
                 Title = gFun.ReadTextFromLanguage("30001");
                 // Kept for the update's where clause, which filters on category_id alone and not
@@ -51,7 +51,7 @@ namespace seltalor.Settings
             MySqlDataReader mysqlread = null;
             try
             {
-                var mysqlcom = new MySqlCommand("select *  from expense_category " + " where category_id=@category_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                var mysqlcom = new MySqlCommand("select *  from expense_category " + " where category_id=@category_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 mysqlcom.Parameters.AddWithValue("@category_id", strID);
                 mysqlread = mysqlcom.ExecuteReader();
                 if (mysqlread.Read())
@@ -92,7 +92,7 @@ namespace seltalor.Settings
         /// </summary>
         private static bool NameExists(string strName)
         {
-            using (var cmd = new MySqlCommand("select 1 from expense_category where owner_id=@owner_id and category_name=@category_name limit 1", MysqlClass.Connection) { CommandTimeout = 100 })
+            using (var cmd = new MySqlCommand("select 1 from expense_category where owner_id=@owner_id and category_name=@category_name limit 1", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD })
             {
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 cmd.Parameters.AddWithValue("@category_name", strName);
@@ -109,7 +109,7 @@ namespace seltalor.Settings
                 MysqlClass.CloseCnn(false);
                 string strName = null;
 
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     // Trimmed, so input made only of spaces counts as empty and is rejected.
                     strName = this.txtName.Text.Trim().ToString();
@@ -127,7 +127,7 @@ namespace seltalor.Settings
                     string strInsert = "insert into expense_category(owner_id,category_name) values(@owner_id,@category_name)";
 
                     int intInserted;
-                    using (var cmdInsert = new MySqlCommand(strInsert, MysqlClass.Connection) { CommandTimeout = 100 })
+                    using (var cmdInsert = new MySqlCommand(strInsert, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD })
                     {
                         cmdInsert.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                         cmdInsert.Parameters.AddWithValue("@category_name", strName);
@@ -145,7 +145,7 @@ namespace seltalor.Settings
                         this.txtName.Text = "";
                     }
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     strName = this.txtName.Text.Trim().ToString();
                     if (strName.Length <= 0)
@@ -168,7 +168,7 @@ namespace seltalor.Settings
                         + " where category_id=@category_id";
 
                     int intUpdated;
-                    using (var cmdUpdate = new MySqlCommand(strUpdate, MysqlClass.Connection) { CommandTimeout = 100 })
+                    using (var cmdUpdate = new MySqlCommand(strUpdate, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD })
                     {
                         cmdUpdate.Parameters.AddWithValue("@category_name", strName);
                         cmdUpdate.Parameters.AddWithValue("@category_id", mstrCurID);

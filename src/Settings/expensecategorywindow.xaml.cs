@@ -59,7 +59,7 @@ namespace seltalor.Settings
                 // columns; the loop below fills them and the grid hides the edit and delete icons
                 // where they stay 0.
                 var mysqlCom = new MySqlCommand("select *,  0 as has_right_edit, 0 as has_right_delete " + " from expense_category " + " where owner_id=@owner_id"
-                    + " order by category_name ", MysqlClass.Connection) { CommandTimeout = 100 };
+                    + " order by category_name ", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 mysqlCom.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 var adapter = new MySqlDataAdapter(mysqlCom);
                 adapter.Fill(ds, "ds");
@@ -114,7 +114,7 @@ namespace seltalor.Settings
                 // reload.
                 mblnNeedRefersh = false;
                 var checkwindow = new ExpenseCategoryEditWindow() { Owner = Window.GetWindow(this) };
-                checkwindow.PassParameters(2, strID);
+                checkwindow.PassParameters(gConst.OP_TYPE_EDIT, strID);
                 checkwindow.ShowDialog();
                 // The edit window calls Feedback(true) only after a row was actually written, so a
                 // cancelled or failed edit skips the reload.
@@ -164,7 +164,7 @@ namespace seltalor.Settings
                 using (var cmd = new MySqlCommand("select row_id from money_io where income_expense_category_id=@category_id"
                     + " and voucher_type_id=@voucher_type_id"
                     + " and owner_id=@owner_id"
-                    + "  limit 0,1", MysqlClass.Connection) { CommandTimeout = 100 })
+                    + "  limit 0,1", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD })
                 {
                     cmd.Parameters.AddWithValue("@category_id", strID);
                     cmd.Parameters.AddWithValue("@voucher_type_id", gConst.DOC_TYPE_EXPENSE);
@@ -288,7 +288,7 @@ namespace seltalor.Settings
             // after each insert; one reload at close picks them all up.
             mblnNeedRefersh = false;
             var checkwindow = new ExpenseCategoryEditWindow() { Owner = Window.GetWindow(this) };
-            checkwindow.PassParameters(1);
+            checkwindow.PassParameters(gConst.OP_TYPE_ADD);
             checkwindow.ShowDialog();
             if (mblnNeedRefersh == true)
             {

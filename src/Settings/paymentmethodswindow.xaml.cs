@@ -52,7 +52,7 @@ namespace seltalor.Settings
                 var mysqlCom = new MySqlCommand("select *,  0 as has_right_edit, 0 as has_right_delete "
                     + " from settlement_account "
                     + " where owner_id=@owner_id"
-                        + " order by is_reserved desc,account_name asc",MysqlClass.Connection ) { CommandTimeout = 100 };
+                        + " order by is_reserved desc,account_name asc",MysqlClass.Connection ) { CommandTimeout = gConst.TIMEOUT_CMD };
                 mysqlCom.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 var adapter = new MySqlDataAdapter(mysqlCom); 
 
@@ -119,7 +119,7 @@ namespace seltalor.Settings
                 // The cast throws InvalidCastException if the hosting window is not a
                 // PaymentMethodsWindow; the catch shows it as a message.
                 var checkwindow = new PaymentMethodSetupWindow() { Owner = (PaymentMethodsWindow)Window.GetWindow(this) };
-                checkwindow.PassParameters(2, strID);
+                checkwindow.PassParameters(gConst.OP_TYPE_EDIT, strID);
                 checkwindow.ShowDialog();
                 if (gVar.NeedRefreshPaymentMode == true)
                 {
@@ -177,7 +177,7 @@ namespace seltalor.Settings
             gVar.NeedRefreshPaymentMode = false;
             // This cast is outside any try, so an exception here is not caught in this handler.
             var checkwindow = new PaymentMethodSetupWindow() { Owner = (PaymentMethodsWindow)Window.GetWindow(this) };
-            checkwindow.PassParameters(1);
+            checkwindow.PassParameters(gConst.OP_TYPE_ADD);
             checkwindow.ShowDialog();
             if (gVar.NeedRefreshPaymentMode == true)
             {
@@ -262,7 +262,7 @@ namespace seltalor.Settings
         {
             gVar.NeedRefreshPaymentMode = false;
             var checkwindow = new PaymentMethodSetupWindow() { Owner = (PaymentMethodsWindow)Window.GetWindow(this) };
-            checkwindow.PassParameters(1);
+            checkwindow.PassParameters(gConst.OP_TYPE_ADD);
             checkwindow.ShowDialog();
             if (gVar.NeedRefreshPaymentMode == true)
             {
