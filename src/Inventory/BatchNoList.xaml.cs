@@ -289,7 +289,7 @@ namespace seltalor.Inventory
                 // The page size saved per user under 363 is restored here, defaulting to 10.
                 // Because the first-load flag is still set, the SelectionChanged this raises does
                 // not refresh.
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(363, "PAGE_SIZE", "10"), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_BATCH_NO_LIST, "PAGE_SIZE", "10"), 500);
 
                 // The page size is read straight from the combo, so the combo must hold a value
                 // once loading finishes.
@@ -918,7 +918,7 @@ namespace seltalor.Inventory
                 }
 
                 MainWindow window = (MainWindow)Window.GetWindow(this);
-                window.OpenTab(sender, e, 361, -1, strGoodsID, null, strVoucherDate, strWarehouseID, strBatchNo, null);
+                window.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_DETAIL_REPORT, -1, strGoodsID, null, strVoucherDate, strWarehouseID, strBatchNo, null);
             }
             catch (Exception ex)
             {
@@ -1000,7 +1000,7 @@ namespace seltalor.Inventory
             {
                 GoodsFolder.CategoryWindow win = new GoodsFolder.CategoryWindow();
                 win.Owner = (MainWindow)Window.GetWindow(this);
-                win.ReceiveData(362);
+                win.ReceiveData(gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY);
                 win.ShowDialog();
 
                 this.mstrCurCategoryID = gVar.CategoryID;
@@ -1075,7 +1075,7 @@ namespace seltalor.Inventory
                 else
                 {
                     this.mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
-                    sysFun.WriteIniByMsgIDAndUser(363, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_BATCH_NO_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                 }
 
                 // Changing the page size reruns the query from page 1.

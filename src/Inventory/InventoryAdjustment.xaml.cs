@@ -815,7 +815,7 @@ namespace seltalor.Inventory
 							mblnNeedUpdateInventoryAndCost = true;
 
 					}
-					else if (intMsgID == 365)
+					else if (intMsgID == gConst.MSG_ID_INVENTORY_ADJUSTMENT_IMPORT)
 					{
 						var goodsItem = mcolGoodsChose.FirstOrDefault(x => int.Parse(x.GoodsID) == intGoodsID);
 						if (goodsItem != null)

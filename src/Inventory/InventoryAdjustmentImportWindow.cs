@@ -498,7 +498,7 @@ namespace seltalor.Inventory
             try
             {
                 var objCategoryWin = new seltalor.GoodsFolder.CategoryWindow { Owner = System.Windows.Window.GetWindow(this) };
-                objCategoryWin.ReceiveData(352);
+                objCategoryWin.ReceiveData(gConst.MSG_ID_INVENTORY_ADJUSTMENT);
                 objCategoryWin.ShowDialog();
 
                 // The category dialog returns its selection through gVar, which is read once the

@@ -224,7 +224,7 @@ namespace seltalor.Inventory
 
                     // The saved show-cost setting applies only for users who may view cost; the
                     // value must parse as an integer.
-                    if (int.Parse(sysFun.ReadIniByMsgIDAndUser(361, "SHOW_COST", "0")) == 1)
+                    if (int.Parse(sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_DETAIL_REPORT, "SHOW_COST", "0")) == 1)
                         chkShowCost.IsChecked = true;
                 }
                 else
@@ -818,7 +818,7 @@ namespace seltalor.Inventory
                 //cal all cost(avg_unit_cost , init_cost)
                 string strGoodsIDs = "(" + mstrGoodsID + ")";
                 // Recalculation reads the reset flags set above, so the update must run first.
-                if (CostClass.CaculateAllCost(361, this, true, strGoodsIDs, null) == false)
+                if (CostClass.CaculateAllCost(gConst.MSG_ID_INVENTORY_DETAIL_REPORT, this, true, strGoodsIDs, null) == false)
                     return;
 
                 RefreshData(false);
@@ -1089,7 +1089,7 @@ namespace seltalor.Inventory
                     // Average costs for this product are recalculated before reading stock_io so
                     // the avg_unit_cost_su values shown are current; a false result aborts the
                     // refresh with the list unchanged.
-                    if (CostClass.CaculateAllCost(361, this, true, strGoodID, null) == false) return;
+                    if (CostClass.CaculateAllCost(gConst.MSG_ID_INVENTORY_DETAIL_REPORT, this, true, strGoodID, null) == false) return;
                 }
 
                 // The list is cleared only after the cost step succeeds, so a failed recalculation
@@ -1525,7 +1525,7 @@ namespace seltalor.Inventory
                 {
                     int intShowCost = 0;
                     if (chkShowCost.IsChecked == true) intShowCost = 1;
-                    sysFun.WriteIniByMsgIDAndUser(361, "SHOW_COST", intShowCost.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_DETAIL_REPORT, "SHOW_COST", intShowCost.ToString());
                 }
                 
                 gVar.giniLocal.WriteInt(

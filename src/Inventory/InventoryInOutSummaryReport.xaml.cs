@@ -929,7 +929,7 @@ namespace seltalor.Inventory
                 string strDateCFA = MyClass.gFun.FormatDate(this.dateFrom.SelectedDate.Value);
 
                 MainWindow winMain = (MainWindow)Window.GetWindow(this);
-                winMain.OpenTab(sender, e, 361, -1, strGoodsID, strDateCFA, strWarehouseIDForcfa);
+                winMain.OpenTab(sender, e, MyClass.gConst.MSG_ID_INVENTORY_DETAIL_REPORT, -1, strGoodsID, strDateCFA, strWarehouseIDForcfa);
             }
             catch (Exception ex) { MessageBox.Show(ex.Message); }
         }

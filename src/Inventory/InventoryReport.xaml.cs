@@ -145,7 +145,7 @@ namespace seltalor.Inventory
                     SetVisible(true);
                     if (cboWarehouse.SelectedValue != null)
                     {
-                        sysFun.WriteIniByMsgIDAndUser(360, "DEF_WAREHOUSE_ID_CBO", cboWarehouse.SelectedValue.ToString());
+                        sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_REPORT, "DEF_WAREHOUSE_ID_CBO", cboWarehouse.SelectedValue.ToString());
                     }
                 }
             }
@@ -306,7 +306,7 @@ namespace seltalor.Inventory
 
                 // The page size is restored from per-user settings, defaulting to 20. The last
                 // argument is passed unchanged.
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(360, "PAGE_SIZE", "20"), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_REPORT, "PAGE_SIZE", "20"), 500);
 
 
 
@@ -315,7 +315,7 @@ namespace seltalor.Inventory
                 // The warehouse saved by RefreshGrid is restored here. If the stored id is no
                 // longer in the list, SelectedValue stays null and the first entry is used
                 // instead.
-                cboWarehouse.SelectedValue = sysFun.ReadIniByMsgIDAndUser(360, "DEF_WAREHOUSE_ID_CBO", "-1");
+                cboWarehouse.SelectedValue = sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_REPORT, "DEF_WAREHOUSE_ID_CBO", "-1");
                 if (cboWarehouse.SelectedValue==null)
                 {
                     cboWarehouse.SelectedIndex = 0;
@@ -324,7 +324,7 @@ namespace seltalor.Inventory
 
                 // The stored flag must be an integer string. A non-numeric value throws, and the
                 // catch below reports it.
-                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(360, "HIDE_ZERO_INVENTORY", "0"))==1)
+                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_REPORT, "HIDE_ZERO_INVENTORY", "0"))==1)
                 {
                     chkHideZeroInventory.IsChecked = true;
                 }
@@ -468,7 +468,7 @@ namespace seltalor.Inventory
                 if (mblnNeedShowCost)
                 {
                     SetProgressBarVisible(true);
-                    if (CostClass.CaculateAllCost(360, this))
+                    if (CostClass.CaculateAllCost(gConst.MSG_ID_INVENTORY_REPORT, this))
                     {
 
                     }
@@ -1181,7 +1181,7 @@ namespace seltalor.Inventory
 
                 Window win = Window.GetWindow(this);
                 MainWindow mainWin = (MainWindow)win;
-                mainWin.OpenTab(sender, e, 361, -1, strGoodsID,null, strQueryDate, strWarehouseID);
+                mainWin.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_DETAIL_REPORT, -1, strGoodsID,null, strQueryDate, strWarehouseID);
             }
             catch (Exception ex)
             {
@@ -1277,7 +1277,7 @@ namespace seltalor.Inventory
                 return;
             }
 
-            sysFun.WriteIniByMsgIDAndUser(360, "HIDE_ZERO_INVENTORY", "1");
+            sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_REPORT, "HIDE_ZERO_INVENTORY", "1");
         }
 
         private void chkHideZeroInventory_Unchecked(object sender, RoutedEventArgs e)
@@ -1287,7 +1287,7 @@ namespace seltalor.Inventory
                 return;
             }
 
-            sysFun.WriteIniByMsgIDAndUser(360, "HIDE_ZERO_INVENTORY", "0");
+            sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_REPORT, "HIDE_ZERO_INVENTORY", "0");
         }
 
 
@@ -1304,7 +1304,7 @@ namespace seltalor.Inventory
             {
                 var CategoryWin = new GoodsFolder.CategoryWindow();
                 CategoryWin.Owner = Window.GetWindow(this) as MainWindow;
-                CategoryWin.ReceiveData(360);
+                CategoryWin.ReceiveData(gConst.MSG_ID_INVENTORY_REPORT);
                 CategoryWin.ShowDialog();
 
                 mstrCurCategoryID = gVar.CategoryID;
@@ -1376,7 +1376,7 @@ namespace seltalor.Inventory
                 {
                     mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
 
-                    sysFun.WriteIniByMsgIDAndUser(360, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_REPORT, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                 }
 
                 ShowPaging(mintCurPage);

@@ -715,7 +715,7 @@ namespace seltalor.Inventory
                 strDate = MyClass.gFun.FormatDate(dateInventory.SelectedDate.Value);
 
 
-                wnd.OpenTab(sender, e, 361, -1, strGoodsID, strDate, lstrWarehouseId);
+                wnd.OpenTab(sender, e, MyClass.gConst.MSG_ID_INVENTORY_DETAIL_REPORT, -1, strGoodsID, strDate, lstrWarehouseId);
             }
             catch (Exception ex)
             {

@@ -57,7 +57,7 @@ namespace seltalor.Inventory
                 {
                     // Falls back to the warehouse stored under message ID 352 for the current
                     // user, with "-1" when nothing is stored.
-                    string strTemp = sysFun.ReadIniByMsgIDAndUser(352, "DEFAULT_WAREHOUSE_ID", "-1");
+                    string strTemp = sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_ADJUSTMENT, "DEFAULT_WAREHOUSE_ID", "-1");
 
                     cboWarehouse.SelectedValue = strTemp;
 
@@ -151,7 +151,7 @@ namespace seltalor.Inventory
 
                 // The warehouse is stored before the date is read, so it is kept even when
                 // building the date below fails.
-                sysFun.WriteIniByMsgIDAndUser(352, "DEFAULT_WAREHOUSE_ID", strWarehouseID);
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_ADJUSTMENT, "DEFAULT_WAREHOUSE_ID", strWarehouseID);
 
                 int intYear = dateVoucher.SelectedDate.Value.Year;
                 int intMonth = dateVoucher.SelectedDate.Value.Month;

@@ -115,7 +115,7 @@ namespace seltalor.Inventory
                 ShowProgressBar(0);
 
                 //Recalculate inventory
-                if (!CostClass.CaculateAllCost(362, this, false)) { return; }
+                if (!CostClass.CaculateAllCost(gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY, this, false)) { return; }
 
                 //Load goods
                 this.mintCurPage = 1;
@@ -128,7 +128,7 @@ namespace seltalor.Inventory
                     //Save default warehouse
                     if (cboWarehouse.SelectedValue != null)
                     {
-                        sysFun.WriteIniByMsgIDAndUser(362, "DEF_WAREHOUSE_ID_CBO", cboWarehouse.SelectedValue.ToString());
+                        sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY, "DEF_WAREHOUSE_ID_CBO", cboWarehouse.SelectedValue.ToString());
                     }
                     this.SetVisible(true);
 
@@ -324,14 +324,14 @@ namespace seltalor.Inventory
                 // The default range runs from the first day of the current month to today.
                 this.dateFrom.SelectedDate = DateTime.Now.AddDays(1 - DateTime.Now.Day);
                 this.dateTo.SelectedDate = DateTime.Now;
-                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser(362, "PAGE_SIZE", "20"), 500);
+                sysFun.cboLoadPaging(this.cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY, "PAGE_SIZE", "20"), 500);
                 this.mintPageSize = int.Parse(this.cboPageSize.SelectedValue!.ToString()!);
 
                 //Warehouse 
                 WarehouseClass.cboLoadWarehouseWithTextAll(this.cboWarehouse, 0);
                 // The saved warehouse is restored. If the id no longer exists, the selection is
                 // null and the first entry is used.
-                this.cboWarehouse.SelectedValue = sysFun.ReadIniByMsgIDAndUser(362, "DEF_WAREHOUSE_ID_CBO", "-1");
+                this.cboWarehouse.SelectedValue = sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY, "DEF_WAREHOUSE_ID_CBO", "-1");
                 if (this.cboWarehouse.SelectedValue == null) { this.cboWarehouse.SelectedIndex = 0; }
 
                 this.SetVisible(false);
@@ -1379,7 +1379,7 @@ namespace seltalor.Inventory
                     strDateTo = gFun.FormatDate((DateTime)dateTo.SelectedDate!);
                 }
 
-                ((MainWindow)Window.GetWindow(this))!.OpenTab(sender, e, 361, -1, strGoodsID, "1", strDateTo, strWarehouseID, null, strDateFrom);
+                ((MainWindow)Window.GetWindow(this))!.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_DETAIL_REPORT, -1, strGoodsID, "1", strDateTo, strWarehouseID, null, strDateFrom);
             }
             catch (Exception ex)
             {
@@ -1416,7 +1416,7 @@ namespace seltalor.Inventory
                 CategoryWindow CategoryWindow = new CategoryWindow();
                 CategoryWindow.Owner = (MainWindow)Window.GetWindow(this);
 
-                CategoryWindow.ReceiveData(362);
+                CategoryWindow.ReceiveData(gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY);
                 CategoryWindow.ShowDialog();
 
                 //CategoryWindow transfer data back
@@ -1492,7 +1492,7 @@ namespace seltalor.Inventory
                     this.mintPageSize = int.Parse(this.cboPageSize.SelectedValue!.ToString()!);
                     // The chosen size is remembered per user for this report (message id 362) and
                     // read back in InitCtrls.
-                    sysFun.WriteIniByMsgIDAndUser(362, "PAGE_SIZE", this.cboPageSize.SelectedValue!.ToString()!);
+                    sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_IN_OUT_SUMARRY, "PAGE_SIZE", this.cboPageSize.SelectedValue!.ToString()!);
                 }
                 ShowGoodsForPaging(this.mintCurPage);
             }

@@ -70,7 +70,7 @@ namespace seltalor.Inventory
 
                 // The saved page size is read per user under id 355 with "20" as the default. It
                 // is written back under the same id and key when the page size changes.
-                seltalor.MyClass.sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(355, "PAGE_SIZE", "20"), 500);
+                seltalor.MyClass.sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_INTERNAL_STOCK_IN_LIST, "PAGE_SIZE", "20"), 500);
 
                 WarehouseClass.cboLoadWarehouse(cboWarehouse, true);
 
@@ -624,7 +624,7 @@ namespace seltalor.Inventory
 
             if (cboPageSize.SelectedValue != null)
             {
-                sysFun.WriteIniByMsgIDAndUser(355, "PAGE_SIZE", (cboPageSize.SelectedValue.ToString()));
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INTERNAL_STOCK_IN_LIST, "PAGE_SIZE", (cboPageSize.SelectedValue.ToString()));
             }
 
             ShowCurPage(mintCurPage);
