@@ -255,7 +255,7 @@ namespace seltalor.Sales
             {
                 // Fills the page-size combo with the value saved for this user, defaulting to 20
                 // and offered up to 500. mintPageSize must match it before any page is fetched.
-                MyClass.sysFun.cboLoadPaging(cboPageSize, MyClass.sysFun.ReadIniByMsgIDAndUser(30, "PAGE_SIZE", "20"), 500);
+                MyClass.sysFun.cboLoadPaging(cboPageSize, MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER, "PAGE_SIZE", "20"), 500);
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
 
                 cboPriceType.Items.Clear();
@@ -645,7 +645,7 @@ namespace seltalor.Sales
                     else
                     {
                         mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
-                        MyClass.sysFun.WriteIniByMsgIDAndUser(30, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                        MyClass.sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                     }
                     BuildDataForPaging(mintCurPage);
                 }
@@ -765,7 +765,7 @@ namespace seltalor.Sales
                 MyClass.gVar.NeedReloadCustomerGrid = false;
                 CustomerSetupWindow sw = new CustomerSetupWindow();
                 sw.Owner = Window.GetWindow(this);
-                sw.ReceiveData(1, null);
+                sw.ReceiveData(MyClass.gConst.OP_TYPE_ADD, null);
 
                 sw.ShowDialog();
                 if (MyClass.gVar.NeedReloadCustomerGrid)
@@ -807,7 +807,7 @@ namespace seltalor.Sales
                 {
                     return;
                 }
-                ShowCustomer(2, strID);
+                ShowCustomer(MyClass.gConst.OP_TYPE_EDIT, strID);
             }
             catch (Exception ex)
             {
@@ -847,7 +847,7 @@ namespace seltalor.Sales
                 {
                     return;
                 }
-                ShowCustomer(3, strID);
+                ShowCustomer(MyClass.gConst.OP_TYPE_VIEW, strID);
             }
             catch (Exception ex)
             {
@@ -861,7 +861,7 @@ namespace seltalor.Sales
             try
             {
                 string strCustomerID = (sender as System.Windows.Controls.Image).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 33, -1, strCustomerID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, MyClass.gConst.MSG_ID_EP, -1, strCustomerID);
             }
             catch (Exception ex)
             {
@@ -884,11 +884,11 @@ namespace seltalor.Sales
                 int intOPType;
                 if (MyClass.gVar.gUser.IsAdmin == 1 || MyClass.gVar.gUser.CustomerEdit == 1)
                 {
-                    intOPType = 2;
+                    intOPType = MyClass.gConst.OP_TYPE_EDIT;
                 }
                 else
                 {
-                    intOPType = 3;
+                    intOPType = MyClass.gConst.OP_TYPE_VIEW;
                 }
 
                 ShowCustomer(intOPType, mstrCustomerID);

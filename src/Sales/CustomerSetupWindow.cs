@@ -21,7 +21,7 @@ namespace seltalor.Sales {
                 this.btnSave.Visibility = System.Windows.Visibility.Collapsed;
                 this.imgAddContact.Visibility = System.Windows.Visibility.Collapsed;
                 this.imgAddAddr.Visibility = System.Windows.Visibility.Collapsed;
-                if (intOPType == 3) {
+                if (intOPType == seltalor.MyClass.gConst.OP_TYPE_VIEW) {
                     blnTextBoxEnabled = false;
                     this.spBaseInfo.IsEnabled = false;
                     this.btnSave.Visibility = System.Windows.Visibility.Hidden;
@@ -38,7 +38,7 @@ namespace seltalor.Sales {
                 this.spCurrencyEdit.Visibility = System.Windows.Visibility.Collapsed;
                 this.spExRate.Visibility = System.Windows.Visibility.Collapsed;
                 switch (this.mintOPType) {
-                    case 1: {
+                    case seltalor.MyClass.gConst.OP_TYPE_ADD: {
                             if (seltalor.MyClass.gVar.SysPara.EnableMCurrencySales) {
                                 this.cboCurrency.Visibility = System.Windows.Visibility.Visible;
                                 this.spExRate.Visibility = System.Windows.Visibility.Visible;
@@ -46,7 +46,7 @@ namespace seltalor.Sales {
                             break;
                         }
 
-                    case 2: {
+                    case seltalor.MyClass.gConst.OP_TYPE_EDIT: {
                             this.spCurrencyEdit.Visibility = System.Windows.Visibility.Visible;
                             this.imgModifyCurrency.Visibility = System.Windows.Visibility.Collapsed;
                             if (seltalor.MyClass.gVar.SysPara.EnableMCurrencySales) {
@@ -103,16 +103,16 @@ namespace seltalor.Sales {
         }
         private void AddAddr(bool blnIsFromAdd = false) {
             try {
-                seltalor.MyClass.AddressClasss a = new seltalor.MyClass.AddressClasss();
-                a.SN = (mcolAddr.Count + 1);
-                a.IsNewAdded = true;
-                a.IsVisibleDeleteBtn = true;
+                seltalor.MyClass.AddressClasss oAddr = new seltalor.MyClass.AddressClasss();
+                oAddr.SN = (mcolAddr.Count + 1);
+                oAddr.IsNewAdded = true;
+                oAddr.IsVisibleDeleteBtn = true;
                 if (mcolAddr.Count == 0) {
-                    a.IsDefault = true;
+                    oAddr.IsDefault = true;
                 } else {
-                    a.IsDefault = false;
+                    oAddr.IsDefault = false;
                 }
-                mcolAddr.Add(a);
+                mcolAddr.Add(oAddr);
                 this.txtTotalAddr.Text = mcolAddr.Count.ToString();
                 if (blnIsFromAdd) {
                     seltalor.MyClass.sysFun.DatagridScrollIntoRow(this.grdAddr, (mcolAddr.Count - 1));
@@ -123,16 +123,16 @@ namespace seltalor.Sales {
         }
         private void AddContact(bool blnIsFromAdd = false) {
             try {
-                seltalor.MyClass.AddressClasss a = new seltalor.MyClass.AddressClasss();
-                a.SN = (mcolContact.Count + 1);
-                a.IsNewAdded = true;
-                a.IsVisibleDeleteBtn = true;
+                seltalor.MyClass.AddressClasss oContact = new seltalor.MyClass.AddressClasss();
+                oContact.SN = (mcolContact.Count + 1);
+                oContact.IsNewAdded = true;
+                oContact.IsVisibleDeleteBtn = true;
                 if (mcolContact.Count == 0) {
-                    a.IsDefault = true;
+                    oContact.IsDefault = true;
                 } else {
-                    a.IsDefault = false;
+                    oContact.IsDefault = false;
                 }
-                mcolContact.Add(a);
+                mcolContact.Add(oContact);
                 this.txtTotalContact.Text = mcolContact.Count.ToString();
                 if (blnIsFromAdd) {
                     seltalor.MyClass.sysFun.DatagridScrollIntoRow(this.grdContact, (mcolContact.Count - 1));
@@ -149,13 +149,13 @@ namespace seltalor.Sales {
                 mcolContact.Clear();
                 mcolAddr.Clear();
                 string strWindowTitle;
-                if (intOPType == 1) {
+                if (intOPType == seltalor.MyClass.gConst.OP_TYPE_ADD) {
                     this.AddAddr(false);
                     this.AddContact(false);
                     strWindowTitle = seltalor.MyClass.gFun.ReadTextFromLanguage("30318");
                     this.txtCustomerCode.Text = seltalor.MyClass.sysFun.GetNewCSCode(true);
-                } else if (intOPType == 2 || intOPType == 3) {
-                    if (intOPType == 2) {
+                } else if (intOPType == seltalor.MyClass.gConst.OP_TYPE_EDIT || intOPType == seltalor.MyClass.gConst.OP_TYPE_VIEW) {
+                    if (intOPType == seltalor.MyClass.gConst.OP_TYPE_EDIT) {
                         strWindowTitle = seltalor.MyClass.gFun.ReadTextFromLanguage("30319");
                     } else {
                         strWindowTitle = seltalor.MyClass.gFun.ReadTextFromLanguage("30320");
@@ -190,7 +190,7 @@ namespace seltalor.Sales {
                 } else {
                     this.cboPaymentTerms.Visibility = System.Windows.Visibility.Collapsed;
                 }
-                if (intOPType == 3) {
+                if (intOPType == seltalor.MyClass.gConst.OP_TYPE_VIEW) {
                     this.imgAddAddr.Visibility = System.Windows.Visibility.Hidden;
                     this.imgAddContact.Visibility = System.Windows.Visibility.Hidden;
                     this.btnSave.Visibility = System.Windows.Visibility.Hidden;
@@ -279,7 +279,7 @@ namespace seltalor.Sales {
                     intCount = intCount + 1;
                     newItem.SN = intCount;
                     newItem.IsNewAdded = false;
-                    newItem.IsVisibleDeleteBtn = (mintOPType != 3);
+                    newItem.IsVisibleDeleteBtn = (mintOPType != seltalor.MyClass.gConst.OP_TYPE_VIEW);
                     newItem.AddrID = int.Parse(mySqlDataReader["row_id"].ToString());
                     newItem.Contact = mySqlDataReader["contact"].ToString();
                     newItem.Mobile = mySqlDataReader["mobile"].ToString();
@@ -325,7 +325,7 @@ namespace seltalor.Sales {
                     intCount = intCount + 1;
                     newItem.SN = intCount;
                     newItem.IsNewAdded = false;
-                    newItem.IsVisibleDeleteBtn = (mintOPType != 3);
+                    newItem.IsVisibleDeleteBtn = (mintOPType != seltalor.MyClass.gConst.OP_TYPE_VIEW);
                     newItem.AddrID = int.Parse(mySqlDataReader["address_id"].ToString());
                     newItem.Address = mySqlDataReader["address"].ToString();
                     newItem.RouteID = mySqlDataReader["route_id"].ToString();
@@ -380,7 +380,7 @@ namespace seltalor.Sales {
                 }
                 if (seltalor.MyClass.gVar.SysPara.EnabledDeliveryWay) {
                     this.cboDeliveryWay.Visibility = System.Windows.Visibility.Visible;
-                    seltalor.MyClass.sysFun.LoadDeliveryWay(31, cboDeliveryWay, true);
+                    seltalor.MyClass.sysFun.LoadDeliveryWay(seltalor.MyClass.gConst.MSG_ID_CUSTOMER_EDIT, cboDeliveryWay, true);
                 } else {
                     this.cboDeliveryWay.Visibility = System.Windows.Visibility.Collapsed;
                 }
@@ -447,13 +447,13 @@ namespace seltalor.Sales {
             try {
                 string strSQL = "select row_id from customer_supplier " +
                         " where cs_name=@cs_name and type=" + "1" + " and owner_id=@owner_id";
-                if (intOPType == 2) {
+                if (intOPType == seltalor.MyClass.gConst.OP_TYPE_EDIT) {
                     strSQL = strSQL + " and row_id<>@row_id";
                 }
                 MySql.Data.MySqlClient.MySqlCommand sqlComm = new MySql.Data.MySqlClient.MySqlCommand(strSQL, seltalor.MyClass.MysqlClass.Connection);
                 sqlComm.Parameters.AddWithValue("@cs_name", strCustomerName);
                 sqlComm.Parameters.AddWithValue("@owner_id", seltalor.MyClass.gVar.gstrOwnerID);
-                if (intOPType == 2) {
+                if (intOPType == seltalor.MyClass.gConst.OP_TYPE_EDIT) {
                     sqlComm.Parameters.AddWithValue("@row_id", strCustomerID);
                 }
                 sqlComm.CommandTimeout = 100;
@@ -556,7 +556,7 @@ namespace seltalor.Sales {
                     System.Windows.MessageBox.Show(seltalor.MyClass.gFun.ReadTextFromLanguage("10630"));
                     return;
                 }
-                if (seltalor.MyClass.sysFun.ExistCSCode(true, strCSCode, this.mintOPType == 2, this.mstrCustomerID)) {
+                if (seltalor.MyClass.sysFun.ExistCSCode(true, strCSCode, this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_EDIT, this.mstrCustomerID)) {
                     System.Windows.MessageBox.Show(seltalor.MyClass.gFun.ReadTextFromLanguage("10631"));
                     return;
                 }
@@ -606,7 +606,7 @@ namespace seltalor.Sales {
                     strPriceLevelForNotSetID = this.cboPriceTypeForNotSet.SelectedValue.ToString();
                 }
                 if (seltalor.MyClass.gVar.SysPara.EnableMCurrencySales) {
-                    if (this.mintOPType == 1) {
+                    if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_ADD) {
                         if (this.cboCurrency.SelectedValue == null) {
                             System.Windows.MessageBox.Show(seltalor.MyClass.gFun.ReadTextFromLanguage("11379"));
                             this.cboCurrency.Focus();
@@ -672,7 +672,7 @@ namespace seltalor.Sales {
                 if (seltalor.MyClass.CSClass.SaveCustomer(transaction, this.mintOPType, strCSCode, strCustomerName, strCategoryID, strPriceLevelID, strPriceLevelForNotSetID, strDiscountID, strDesc, strInitialDue, strTexNo, strPaymentTermsID, this.mstrCustomerID, intDeliveryWayID, intCurrencyID, decExRate) < 0) {
                     return;
                 }
-                if (this.mintOPType == 1) {
+                if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_ADD) {
                     strID = seltalor.MyClass.MysqlClass.GetOneFieldValue("select row_id from customer_supplier where owner_id= " + seltalor.MyClass.gVar.gstrOwnerID + " and type=" + "1" + " and cs_name=" + seltalor.MyClass.gFun.SngQuote(strCustomerName));
                     if (strID.Length <= 0) {
                         System.Windows.MessageBox.Show(seltalor.MyClass.gFun.ReadTextFromLanguage("30243"));
@@ -703,7 +703,7 @@ namespace seltalor.Sales {
                     }
                 }
                 if (seltalor.MyClass.gVar.SysPara.EnableMCurrencySales) {
-                    if (this.mintOPType == 1) {
+                    if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_ADD) {
                         if (seltalor.MyClass.CurrencyClass.UpdateExRateIfIsZero(transaction, intCurrencyID, decExRate) < 0) {
                             return;
                         }
@@ -720,7 +720,7 @@ namespace seltalor.Sales {
                         transaction.Commit();
                         seltalor.MyClass.sysFun.SetFlagOfCustomer(true);
                         System.Windows.MessageBox.Show(seltalor.MyClass.gFun.ReadTextFromLanguage("30014"));
-                        if (this.mintOPType == 1) {
+                        if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_ADD) {
                             this.txtCustomerCode.Text = seltalor.MyClass.sysFun.GetNewCSCode(true);
                         }
                     } else {
@@ -728,9 +728,9 @@ namespace seltalor.Sales {
                     }
                 }
                 if (blnTransFlag) {
-                    if (this.mintOPType == 1) {
+                    if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_ADD) {
                         ClearCtrlsAfterSave();
-                    } else if (this.mintOPType == 2) {
+                    } else if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_EDIT) {
                         mcolContact.Clear();
                         this.LoadContact(this.mstrCustomerID);
                         if (mcolContact.Count <= 0) {
@@ -779,9 +779,9 @@ namespace seltalor.Sales {
                         } else {
                             intIsDefault = 0;
                         }
-                        if (this.mintOPType == 1) {
+                        if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_ADD) {
                             blnSQLFlag = true;
-                        } else if (this.mintOPType == 2) {
+                        } else if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_EDIT) {
                             blnSQLFlag = mcolContact[intCount].IsNewAdded;
                         }
                         if (blnSQLFlag) {
@@ -843,9 +843,9 @@ namespace seltalor.Sales {
                         } else {
                             intIsDefault = 0;
                         }
-                        if (this.mintOPType == 1) {
+                        if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_ADD) {
                             blnSQLFlag = true;
-                        } else if (this.mintOPType == 2) {
+                        } else if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_EDIT) {
                             blnSQLFlag = mcolAddr[intCount].IsNewAdded;
                         }
                         string strRouteID;
@@ -1090,7 +1090,7 @@ namespace seltalor.Sales {
                     System.Data.DataRowView drv = (System.Data.DataRowView)(sender as System.Windows.Controls.ComboBox).SelectedItem;
                     this.txtCurrencySymbol.Text = drv.Row["currency_symbol"].ToString();
                     this.txtCSCurrencyCodeExRate.Text = drv.Row["currency_code"].ToString();
-                    if (this.mintOPType == 1) {
+                    if (this.mintOPType == seltalor.MyClass.gConst.OP_TYPE_ADD) {
                         System.Decimal decDefaultExRate;
                         string strDefaultExRate;
                         decDefaultExRate = decimal.Parse(drv.Row["ex_rate"].ToString());
