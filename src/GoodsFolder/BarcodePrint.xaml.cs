@@ -155,7 +155,7 @@ namespace seltalor.GoodsFolder
                 mDelegateProgressBar = new UpdateProgressBarDelegate(progressBar.SetValue);
                 ShowProgressBar(0, 0);
                 this.SetVisibleProgrossBar(true);
-                if (ExcelHelper.PrintBarcode(212, 1, mdt, ref mblnIsPrinting, intInputCopies))
+                if (ExcelHelper.PrintBarcode(gConst.MSG_ID_PRINT_BARCODE, gConst.PRINT_TYPE_PRINT, mdt, ref mblnIsPrinting, intInputCopies))
                 {
                     // Skipped for a single row; the existing note says a zero count in the
                     // progress bar crashes.

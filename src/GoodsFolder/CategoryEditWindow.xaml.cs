@@ -42,11 +42,11 @@ namespace seltalor.GoodsFolder
             mstrParentLevelID = strParentLevelID;
             mstrCurID = strID;
 
-            if (mintOPType == 1)
+            if (mintOPType == gConst.OP_TYPE_ADD)
             {
                 this.Title = gFun.ReadTextFromLanguage("30002") + (strParentName == null ? "" : " - " + strParentName);
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == gConst.OP_TYPE_EDIT)
             {
                 this.Title = gFun.ReadTextFromLanguage("30003");
                 txtName.Text = strName;
@@ -80,7 +80,7 @@ namespace seltalor.GoodsFolder
                 MysqlClass.CloseCnn();
 
                 MySqlCommand comm;
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     comm = new MySqlCommand("insert into goods_category(owner_id,category_name,level,parent_category_id) values(@owner_id,@category_name,@level,@parent_category_id)", MysqlClass.Connection);
                     comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
@@ -88,7 +88,7 @@ namespace seltalor.GoodsFolder
                     comm.Parameters.AddWithValue("@level", int.Parse(mstrParentLevelID) + 1);
                     comm.Parameters.AddWithValue("@parent_category_id", mstrParentID);
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     comm = new MySqlCommand("update goods_category set category_name=@category_name where category_id=@category_id", MysqlClass.Connection);
                     comm.Parameters.AddWithValue("@category_name", strName);
@@ -99,7 +99,7 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                comm.CommandTimeout = 100;
+                comm.CommandTimeout = gConst.TIMEOUT_CMD;
                 if (comm.ExecuteNonQuery() > 0)
                 {
                     gVar.NeedRefreshCategory_Goods = true;

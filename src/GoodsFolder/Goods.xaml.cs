@@ -967,8 +967,8 @@ namespace seltalor.GoodsFolder
             try
             {
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-                // 202 opens the edit tab for this goods id.
-                mainWindow.OpenTab(sender, e, 202, -1, (sender as Image).Tag.ToString());
+                // Opens the edit tab for this goods id.
+                mainWindow.OpenTab(sender, e, gConst.MSG_ID_GOODS_EDIT, -1, (sender as Image).Tag.ToString());
             }
             catch (Exception ex)
             {
@@ -1193,7 +1193,7 @@ namespace seltalor.GoodsFolder
 
         private void btnAddNewGoods_Click(object sender, RoutedEventArgs e)
         {
-            OpenTab(sender, e, 201);
+            OpenTab(sender, e, gConst.MSG_ID_GOODS_ADD);
         }
 
         private void txtKeywords_KeyDown(object sender, KeyEventArgs e)
@@ -1321,8 +1321,8 @@ namespace seltalor.GoodsFolder
             try
             {
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-                // 203 opens the view-only tab for this goods id.
-                mainWindow.OpenTab(sender, e, 203, -1, (sender as Image).Tag.ToString());
+                // Opens the view-only tab for this goods id.
+                mainWindow.OpenTab(sender, e, gConst.MSG_ID_GOODS_VIEW, -1, (sender as Image).Tag.ToString());
             }
             catch (Exception ex)
             {
@@ -1460,11 +1460,11 @@ namespace seltalor.GoodsFolder
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
                 if (HasRightModify(mstrGoodsID, false))
                 {
-                    mainWindow.OpenTab(sender, e, 202, 2, mstrGoodsID);
+                    mainWindow.OpenTab(sender, e, gConst.MSG_ID_GOODS_EDIT, gConst.OP_TYPE_EDIT, mstrGoodsID);
                 }
                 else
                 {
-                    mainWindow.OpenTab(sender, e, 203, 3, mstrGoodsID);
+                    mainWindow.OpenTab(sender, e, gConst.MSG_ID_GOODS_VIEW, gConst.OP_TYPE_VIEW, mstrGoodsID);
                 }
             }
             catch (Exception ex)
@@ -1681,7 +1681,7 @@ namespace seltalor.GoodsFolder
                 }
 
                 CategoryEditWindow oWin = new CategoryEditWindow();
-                oWin.PassParameters(1, parentID, mstrSelectedCategoryName, strLevelID, null, null);
+                oWin.PassParameters(gConst.OP_TYPE_ADD, parentID, mstrSelectedCategoryName, strLevelID, null, null);
                 oWin.Owner = (MainWindow)Window.GetWindow(this);
                 oWin.ShowDialog();
 
@@ -1731,7 +1731,7 @@ namespace seltalor.GoodsFolder
                 string strParentLevelID = gFun.SeparateStr(mstrParentIDLevelSysFlag, 1, '-');
 
                 CategoryEditWindow oWin = new CategoryEditWindow();
-                oWin.PassParameters(2, strParentID, null, strParentLevelID, strID, mstrSelectedCategoryName);
+                oWin.PassParameters(gConst.OP_TYPE_EDIT, strParentID, null, strParentLevelID, strID, mstrSelectedCategoryName);
                 oWin.Owner = (MainWindow)Window.GetWindow(this);
                 oWin.ShowDialog();
 

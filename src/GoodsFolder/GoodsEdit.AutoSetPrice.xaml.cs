@@ -520,7 +520,7 @@ namespace seltalor.GoodsFolder
             try
             {
                 // Op type 3 is read-only for pictures, so clicks do nothing.
-                if (mintOPType == 3)
+                if (mintOPType == MyClass.gConst.OP_TYPE_VIEW)
                 {
                     return;
                 }
@@ -602,7 +602,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (mintOPType == 3)
+                if (mintOPType == MyClass.gConst.OP_TYPE_VIEW)
                 {
                     return;
                 }
@@ -641,7 +641,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (mintOPType == 3)
+                if (mintOPType == MyClass.gConst.OP_TYPE_VIEW)
                 {
                     return;
                 }
@@ -723,7 +723,7 @@ namespace seltalor.GoodsFolder
 
                 SpecEditWindow SEW = new SpecEditWindow();
                 SEW.Owner = (MainWindow)Window.GetWindow(this);
-                SEW.PassParameters(1, strCategoryID, strCategoryName, null, null);
+                SEW.PassParameters(MyClass.gConst.OP_TYPE_ADD, strCategoryID, strCategoryName, null, null);
                 SEW.ShowDialog();
 
                 if (MyClass.gVar.NeedRefreshSpec_GoodsEdit)
@@ -775,7 +775,7 @@ namespace seltalor.GoodsFolder
 
                 SpecTypeEditWindow STEW = new SpecTypeEditWindow();
                 STEW.Owner = (MainWindow)Window.GetWindow(this);
-                STEW.PassParameters(1, null, null);
+                STEW.PassParameters(MyClass.gConst.OP_TYPE_ADD, null, null);
                 STEW.ShowDialog();
 
                 if (MyClass.gVar.NeedRefreshSpecType_GoodsEdit)
@@ -798,7 +798,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (intOPType == 3)
+                if (intOPType == MyClass.gConst.OP_TYPE_VIEW)
                 {
                     this.imgRemovePic.Visibility = Visibility.Collapsed;
                     this.txtSameUnitCost.Visibility = Visibility.Collapsed;
@@ -835,7 +835,7 @@ namespace seltalor.GoodsFolder
                 // work on the warehouse rows.
                 LoadWarehouse(intOPType, false);
 
-                if (mintOPType == 1)
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     txtGoodsCode.Text = MyClass.GoodsClass.GetNewGoodsCode();
                     SetVisibleForSpecAndUnit();

@@ -47,13 +47,13 @@ namespace seltalor.GoodsFolder
                     return cbo.SelectedValue.ToString();
                 }
 
-                MySqlCommand comm = new MySqlCommand("select unit_id from unit where unit_name=@unit_name and owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand comm = new MySqlCommand("select unit_id from unit where unit_name=@unit_name and owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 comm.Parameters.AddWithValue("@unit_name", strName);
                 comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
-                object obj = comm.ExecuteScalar();
-                if (obj == null || obj is DBNull)
+                object objUnitID = comm.ExecuteScalar();
+                if (objUnitID == null || objUnitID is DBNull)
                 {
-                    comm = new MySqlCommand("insert into unit(owner_id,unit_name) values(@owner_id,@unit_name)", MysqlClass.Connection) { CommandTimeout = 100 };
+                    comm = new MySqlCommand("insert into unit(owner_id,unit_name) values(@owner_id,@unit_name)", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                     comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     comm.Parameters.AddWithValue("@unit_name", strName);
                     if (comm.ExecuteNonQuery() > 0)
@@ -63,7 +63,7 @@ namespace seltalor.GoodsFolder
                 }
                 else
                 {
-                    strRet = obj.ToString();
+                    strRet = objUnitID.ToString();
                 }
             }
             catch (Exception ex)
@@ -97,7 +97,7 @@ namespace seltalor.GoodsFolder
 
                 MySqlCommand comm = new MySqlCommand("select goods.*,goods_pic.big_pic,goods_category.category_name from goods left join goods_pic on goods_pic.goods_id=goods.goods_id"
                     + " left join goods_category on goods_category.category_id=goods.category_id"
-                    + " where goods.goods_id=@goods_id and goods.owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                    + " where goods.goods_id=@goods_id and goods.owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 comm.Parameters.AddWithValue("@goods_id", strGoodsID);
                 comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 rd = comm.ExecuteReader();
@@ -151,7 +151,7 @@ namespace seltalor.GoodsFolder
                 if (!(rd["big_pic"] is DBNull))
                 {
                     gFun.ShowPicFromByteArray(imgPic, (byte[])rd["big_pic"]);
-                    if (mintOPType != 3)
+                    if (mintOPType != gConst.OP_TYPE_VIEW)
                     {
                         imgRemovePic.Visibility = Visibility.Visible;
                     }
@@ -197,7 +197,7 @@ namespace seltalor.GoodsFolder
                     + " left join goods_spec s2 on s2.spec_id=goods.spec_id_2"
                     + " left join goods_spec s3 on s3.spec_id=goods.spec_id_3"
                     + " left join goods_pic on goods_pic.goods_id=goods.goods_id"
-                    + " where goods.group_id=@group_id and goods.owner_id=@owner_id order by goods.goods_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                    + " where goods.group_id=@group_id and goods.owner_id=@owner_id order by goods.goods_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 comm.Parameters.AddWithValue("@group_id", strGroupID);
                 comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 rd = comm.ExecuteReader();
@@ -334,7 +334,7 @@ namespace seltalor.GoodsFolder
                 }
 
                 mlstSpecType.Clear();
-                MySqlCommand comm = new MySqlCommand("select spec_type_id,spec_type_name from goods_spec_type where owner_id=@owner_id order by spec_type_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand comm = new MySqlCommand("select spec_type_id,spec_type_name from goods_spec_type where owner_id=@owner_id order by spec_type_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 rd = comm.ExecuteReader();
                 while (rd.Read())
@@ -378,7 +378,7 @@ namespace seltalor.GoodsFolder
                 List<string> lstChecked = wp.Children.OfType<CheckBox>().Where(o => o.IsChecked == true).Select(o => ((string[])o.Tag)[1]).ToList();
                 wp.Children.Clear();
 
-                MySqlCommand comm = new MySqlCommand("select spec_id,spec_name from goods_spec where spec_type_id=@spec_type_id and owner_id=@owner_id order by spec_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand comm = new MySqlCommand("select spec_id,spec_name from goods_spec where spec_type_id=@spec_type_id and owner_id=@owner_id order by spec_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 comm.Parameters.AddWithValue("@spec_type_id", strSpecTypeID);
                 comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 rd = comm.ExecuteReader();
@@ -394,7 +394,7 @@ namespace seltalor.GoodsFolder
                     chk.IsChecked = lstChecked.Contains(strSpecID);
                     chk.Checked += chkSpec_CheckedChanged;
                     chk.Unchecked += chkSpec_CheckedChanged;
-                    chk.IsEnabled = mintOPType != 3;
+                    chk.IsEnabled = mintOPType != gConst.OP_TYPE_VIEW;
                     wp.Children.Add(chk);
                 }
                 mblnLoadingSpecs = blnLoading;
@@ -505,7 +505,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (mintOPType == 3)
+                if (mintOPType == gConst.OP_TYPE_VIEW)
                 {
                     return;
                 }
@@ -621,12 +621,12 @@ namespace seltalor.GoodsFolder
             try
             {
                 bool blnCanSave = gVar.gUser.IsAdmin == 1
-                    || (mintOPType == 1 && gVar.gUser.GoodsAdd == 1)
-                    || (mintOPType == 2 && gVar.gUser.GoodsEdit == 1);
-                btnSave.Visibility = (mintOPType != 3 && blnCanSave) ? Visibility.Visible : Visibility.Collapsed;
-                btnSelectCategory.IsEnabled = mintOPType != 3;
-                grdSpecs.IsReadOnly = mintOPType == 3;
-                grdInitialDataSingleSpec.IsReadOnly = mintOPType == 3;
+                    || (mintOPType == gConst.OP_TYPE_ADD && gVar.gUser.GoodsAdd == 1)
+                    || (mintOPType == gConst.OP_TYPE_EDIT && gVar.gUser.GoodsEdit == 1);
+                btnSave.Visibility = (mintOPType != gConst.OP_TYPE_VIEW && blnCanSave) ? Visibility.Visible : Visibility.Collapsed;
+                btnSelectCategory.IsEnabled = mintOPType != gConst.OP_TYPE_VIEW;
+                grdSpecs.IsReadOnly = mintOPType == gConst.OP_TYPE_VIEW;
+                grdInitialDataSingleSpec.IsReadOnly = mintOPType == gConst.OP_TYPE_VIEW;
             }
             catch (Exception ex)
             {
@@ -649,7 +649,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                if (mintOPType != 2)
+                if (mintOPType != gConst.OP_TYPE_EDIT)
                 {
                     return true;
                 }
@@ -668,7 +668,7 @@ namespace seltalor.GoodsFolder
                 {
                     foreach (string strTable in new string[] { "goods_initial", "goods_pic", "goods_detail", "goods_batch_no", "goods_inventory_alert", "customer_exclusive_price", "goods" })
                     {
-                        MySqlCommand comm = new MySqlCommand("delete from " + strTable + " where goods_id=@goods_id and owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                        MySqlCommand comm = new MySqlCommand("delete from " + strTable + " where goods_id=@goods_id and owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                         comm.Parameters.AddWithValue("@goods_id", strID);
                         comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                         comm.ExecuteNonQuery();

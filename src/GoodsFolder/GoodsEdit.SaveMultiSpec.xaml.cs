@@ -44,12 +44,12 @@ namespace seltalor.GoodsFolder
                 }
 
                 //生成群組ID
-                if (mintOPType == 1)
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     //新增
                     mstrCurGroupID = CreateGroupID(strGoodsName, strModel);
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                 {
                     //修改
                     if (mstrCurGroupID == null)
@@ -108,7 +108,7 @@ namespace seltalor.GoodsFolder
                         return false;
                     }
 
-                    if (mintOPType == 1)
+                    if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                     {
                         //新增
                         blnExistedGoodsDataBefore = false;
@@ -119,7 +119,7 @@ namespace seltalor.GoodsFolder
                             return false;
                         }
                     }
-                    else if (mintOPType == 2)
+                    else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         //修改
                         blnExistedGoodsDataBefore = ExistGoodsDataBefore(i);
@@ -623,7 +623,7 @@ namespace seltalor.GoodsFolder
                         return;
                     }
 
-                    if (mintOPType == 1)
+                    if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                     {
                         //檢查貨號是否已存在
                         if (MyClass.GoodsClass.ExistGoodsCode(strGoodsCode, false))
@@ -634,7 +634,7 @@ namespace seltalor.GoodsFolder
 
 
                     }
-                    else if (mintOPType == 2)
+                    else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         //檢查貨號是否已存在
                         if (MyClass.GoodsClass.ExistGoodsCode(strGoodsCode, true, mstrCurGoodsID))
@@ -892,11 +892,11 @@ namespace seltalor.GoodsFolder
                     }
 
 
-                    if (mintOPType == 1)
+                    if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                     {
                         strGoodsID = MyClass.GoodsClass.GetGoodsID(strGoodsCode, MyClass.gVar.gstrOwnerID);
                     }
-                    else if (mintOPType == 2)
+                    else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         strGoodsID = mstrCurGoodsID;
                     }
@@ -967,12 +967,12 @@ namespace seltalor.GoodsFolder
                         mblnNeedToSavePicSingleSpec = false;
                         MyClass.gVar.NeedRefreshGoods_Goods = true;
                         ResetAfterSave();
-                        if (mintOPType == 1)
+                        if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                         {
                             ClearCtrlsAfterSave();
                             MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30014"));
                         }
-                        else if (mintOPType == 2)
+                        else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                         {
                             MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30014"));
                         }

@@ -171,12 +171,12 @@ namespace seltalor.GoodsFolder
                 string strInsertSQL = "insert goods_pic(goods_id,owner_id,small_pic,big_pic) values(@goods_id,@owner_id,@small_pic,@big_pic)";
                 string strUpdateSQL = "update goods_pic set  small_pic = @small_pic,  big_pic=@big_pic  where goods_id=@goods_id";
 
-                if (intOPType == 1)
+                if (intOPType == gConst.OP_TYPE_ADD)
                 {
                     strSQL = strInsertSQL;
                     blnInsert = true;
                 }
-                else if (intOPType == 2)
+                else if (intOPType == gConst.OP_TYPE_EDIT)
                 {
                     strSQL = "select goods_id from goods_pic where goods_id=" + strGoodsID;
                     if (MysqlClass.ExistedData(strSQL))
@@ -388,7 +388,7 @@ namespace seltalor.GoodsFolder
                     mstrCurCategoryID = GoodsClass.GetOtherCategoryID(gVar.gstrOwnerID);
                 }
 
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     strSQL = "insert goods(goods_name,goods_code,barcode,model,category_id,production_place_id,grade_id,purchase_price,retail_price,wholesale_price"
                     + ",small_unit_id,big_unit_id,unit_conversion_rate,min_stock,max_stock,remark,supplier_id,other,udf1,udf2,udf3,udf4,udf5,is_multi_spec,spec"

@@ -123,7 +123,7 @@ namespace seltalor.GoodsFolder
                 // Type 1 is the add mode, so only warehouses marked valid are offered; other modes
                 // list every warehouse of the owner so that existing records can still show
                 // disabled ones.
-                if (intOPType == 1)
+                if (intOPType == gConst.OP_TYPE_ADD)
                 {
                     //新增模式下，只读取 可用的库
                     strSQL = strSQL + " and is_valid = 1 ";
@@ -214,7 +214,7 @@ namespace seltalor.GoodsFolder
 
                 //**********先加载一个库
                 strSQL = "select * from warehouse where owner_id=@owner_id";
-                if (intOPType == 1)
+                if (intOPType == gConst.OP_TYPE_ADD)
                 {
                     //新增模式下，只读取 可用的库
                     strSQL = strSQL + " and is_valid=1 ";
@@ -246,7 +246,7 @@ namespace seltalor.GoodsFolder
                     drTemp = null;
                 }
                 //**********有商品ID传进来说明不是新增，才读取现在的库
-                if (intOPType != 1)
+                if (intOPType != gConst.OP_TYPE_ADD)
                 {
                     if (strGoodsID != null)
                     {

@@ -37,7 +37,7 @@ namespace seltalor.GoodsFolder
                 MysqlClass.CloseCnn();
                 MySqlCommand comm = new MySqlCommand("select goods_initial.row_id,warehouse.warehouse_name,goods_initial.location from goods_initial"
                     + " inner join warehouse on goods_initial.warehouse_id=warehouse.warehouse_id"
-                    + " where goods_initial.goods_id=@goods_id and goods_initial.owner_id=@owner_id order by warehouse.warehouse_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                    + " where goods_initial.goods_id=@goods_id and goods_initial.owner_id=@owner_id order by warehouse.warehouse_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 comm.Parameters.AddWithValue("@goods_id", strGoodsID);
                 comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 mdt = new DataTable();
@@ -67,7 +67,7 @@ namespace seltalor.GoodsFolder
                 MysqlClass.CloseCnn();
                 foreach (DataRow dr in mdt.Rows)
                 {
-                    MySqlCommand comm = new MySqlCommand("update goods_initial set location=@location where row_id=@row_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                    MySqlCommand comm = new MySqlCommand("update goods_initial set location=@location where row_id=@row_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                     comm.Parameters.AddWithValue("@location", dr["location"].ToString().Trim());
                     comm.Parameters.AddWithValue("@row_id", dr["row_id"]);
                     comm.ExecuteNonQuery();

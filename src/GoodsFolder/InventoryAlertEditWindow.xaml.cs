@@ -361,7 +361,7 @@ namespace seltalor.GoodsFolder
                     + " left join brand on brand.brand_id=goods.brand_id "
                     + " where goods_id=@goods_id", MyClass.MysqlClass.Connection);
                 com.Parameters.AddWithValue("@goods_id", strGoodsID);
-                com.CommandTimeout = 100;
+                com.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 _reader = com.ExecuteReader();
                 if (_reader.Read())
                 {
@@ -444,7 +444,7 @@ namespace seltalor.GoodsFolder
                     + " order by goods_inventory_alert.row_id asc", MyClass.MysqlClass.Connection);
                 com.Parameters.AddWithValue("@goods_id", strGoodsID);
                 com.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
-                com.CommandTimeout = 100;
+                com.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 _reader = com.ExecuteReader();
                 i = 0;
                 while (_reader.Read())

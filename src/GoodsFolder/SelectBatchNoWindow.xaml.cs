@@ -89,7 +89,7 @@ namespace seltalor.GoodsFolder
                 WarehouseClass.cboLoadWarehouseWithTextAll(cboWarehouse, 0);
 
                 sysFun.cboLoadPaging(cboPageSize
-                    , sysFun.ReadIniByMsgIDAndUser(364, "PAGE_SIZE", 10.ToString()), 500);
+                    , sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_SELECT_BATCH_NO, "PAGE_SIZE", gConst.DEFAULT_PAGE_SIZE.ToString()), 500);
                 // The saved page size is restored before the first load. cboLoadPaging must have
                 // selected a value, or the parse throws.
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
@@ -182,7 +182,7 @@ namespace seltalor.GoodsFolder
                 }
 
                 MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection);
-                cmd.CommandTimeout = 100;
+                cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                 cmd.Parameters.AddWithValue("@goods_id", mstrGoodsID);
                 if (strWarehouseID != null)
                 {
@@ -354,7 +354,7 @@ namespace seltalor.GoodsFolder
             else
             {
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
-                sysFun.WriteIniByMsgIDAndUser(364, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_SELECT_BATCH_NO, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
 
             RefreshData(true);
@@ -474,29 +474,29 @@ namespace seltalor.GoodsFolder
                 // 把选择的批号带回来源单据
                 switch (mintFromPage)
                 {
-                    case 10:
+                    case gConst.MSG_ID_SB:
                         blnRsg = ((Sale.Invoice)moFromUC).AddBatchNo(mintIndexOfGoodsChose, n, mDataSet);
                         break;
-                    case 105:
+                    case gConst.MSG_ID_PURCHASE_RECEIPT:
                         blnRsg = ((Purchase.PurchaseReceipt)moFromUC).AddBatchNo(mintIndexOfGoodsChose, n, mDataSet);
                         break;
-                    case 354:
+                    case gConst.MSG_ID_INTERNAL_GOODS_RECEIPT:
                         blnRsg = ((Inventory.InternalGoodsReceipt)moFromUC).AddBatchNo(mintIndexOfGoodsChose, n, mDataSet);
                         break;
-                    case 356:
+                    case gConst.MSG_ID_INVENTORY_GOODS_ISSUE:
                         blnRsg = ((Inventory.InternalGoodsIssue)moFromUC).AddBatchNo(mintIndexOfGoodsChose, n, mDataSet);
                         break;
-                    case 350:
+                    case gConst.MSG_ID_INVENTORY_TRANSFER:
                         blnRsg = ((Inventory.InventoryTransfer)moFromUC).AddBatchNo(mintIndexOfGoodsChose, n, mDataSet);
                         break;
-                    case 352:
+                    case gConst.MSG_ID_INVENTORY_ADJUSTMENT:
                         blnRsg = ((Inventory.InventoryAdjustment)moFromUC).AddBatchNo(mintIndexOfGoodsChose, n, mDataSet);
                         break;
-                    case 351:
+                    case gConst.MSG_ID_INVENTORY_TRANSFER_LIST:
                         break;
-                    case 353:
+                    case gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST:
                         break;
-                    case 355:
+                    case gConst.MSG_ID_INTERNAL_STOCK_IN_LIST:
                         break;
                 }
             }

@@ -36,7 +36,7 @@ namespace seltalor.GoodsFolder
                 this.Title = GoodsClass.GetProductBaseInfo(strGoodsID, false);
 
                 MysqlClass.CloseCnn();
-                MySqlCommand comm = new MySqlCommand("select big_pic from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand comm = new MySqlCommand("select big_pic from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 comm.Parameters.AddWithValue("@goods_id", strGoodsID);
                 rd = comm.ExecuteReader();
                 if (rd.Read() && !(rd["big_pic"] is DBNull))

@@ -357,7 +357,7 @@ small_pic7,small_pic8,
 small_pic9,small_pic10,
 small_pic11,small_pic12,small_pic13,
 small_pic14,small_pic15,small_pic16,big_pic
-from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeout = 100 };
+from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 objCommand.Parameters.AddWithValue("@goods_id", strGoodsID);
                 objMySqlDataReader = objCommand.ExecuteReader();
                 if (objMySqlDataReader.Read())
@@ -795,7 +795,7 @@ from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeou
                     // parameters, so the column comes from strDBFieldName, which was checked
                     // above.
                     MySqlCommand objCommand = new MySqlCommand(@"select " + strDBFieldName + @" 
-from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeout = 100 };
+from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                     objCommand.Parameters.AddWithValue("@goods_id", this.mstrGoodsID);
                     objMySqlDataReader = objCommand.ExecuteReader();
                     if (objMySqlDataReader.Read())

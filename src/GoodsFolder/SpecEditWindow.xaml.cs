@@ -41,11 +41,11 @@ namespace seltalor.GoodsFolder
             mstrCurID = strID;
             txtParent.Text = strSpecTypeName;
 
-            if (mintOPType == 1)
+            if (mintOPType == gConst.OP_TYPE_ADD)
             {
                 this.Title = gFun.ReadTextFromLanguage("30002");
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == gConst.OP_TYPE_EDIT)
             {
                 this.Title = gFun.ReadTextFromLanguage("30003");
                 txtName.Text = strName;
@@ -79,14 +79,14 @@ namespace seltalor.GoodsFolder
                 MysqlClass.CloseCnn();
 
                 MySqlCommand comm;
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     comm = new MySqlCommand("insert into goods_spec(owner_id,spec_type_id,spec_name) values(@owner_id,@spec_type_id,@spec_name)", MysqlClass.Connection);
                     comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     comm.Parameters.AddWithValue("@spec_type_id", mstrSpecTypeID);
                     comm.Parameters.AddWithValue("@spec_name", strName);
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     comm = new MySqlCommand("update goods_spec set spec_name=@spec_name where spec_id=@spec_id", MysqlClass.Connection);
                     comm.Parameters.AddWithValue("@spec_name", strName);
@@ -97,7 +97,7 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                comm.CommandTimeout = 100;
+                comm.CommandTimeout = gConst.TIMEOUT_CMD;
                 if (comm.ExecuteNonQuery() > 0)
                 {
                     gVar.NeedRefreshSpec_GoodsEdit = true;

@@ -34,11 +34,11 @@ namespace seltalor.GoodsFolder
             mintOPType = intOPType;
             mstrCurID = strID;
 
-            if (mintOPType == 1)
+            if (mintOPType == gConst.OP_TYPE_ADD)
             {
                 this.Title = gFun.ReadTextFromLanguage("30002");
             }
-            else if (mintOPType == 2)
+            else if (mintOPType == gConst.OP_TYPE_EDIT)
             {
                 this.Title = gFun.ReadTextFromLanguage("30003");
                 txtName.Text = strName;
@@ -72,13 +72,13 @@ namespace seltalor.GoodsFolder
                 MysqlClass.CloseCnn();
 
                 MySqlCommand comm;
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     comm = new MySqlCommand("insert into goods_spec_type(owner_id,spec_type_name) values(@owner_id,@spec_type_name)", MysqlClass.Connection);
                     comm.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                     comm.Parameters.AddWithValue("@spec_type_name", strName);
                 }
-                else if (mintOPType == 2)
+                else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
                     comm = new MySqlCommand("update goods_spec_type set spec_type_name=@spec_type_name where spec_type_id=@spec_type_id", MysqlClass.Connection);
                     comm.Parameters.AddWithValue("@spec_type_name", strName);
@@ -89,7 +89,7 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                comm.CommandTimeout = 100;
+                comm.CommandTimeout = gConst.TIMEOUT_CMD;
                 if (comm.ExecuteNonQuery() > 0)
                 {
                     gVar.NeedRefreshSpecType_GoodsEdit = true;

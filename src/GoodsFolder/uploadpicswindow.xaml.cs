@@ -79,7 +79,7 @@ namespace seltalor.GoodsFolder
             {
                 mcolImage.Clear();
 
-                MySqlCommand cmd = new MySqlCommand("select small_pic,small_pic2,small_pic3,small_pic4,small_pic5,small_pic6,small_pic7,small_pic8, small_pic9,small_pic10,small_pic11,small_pic12,small_pic13,small_pic14,small_pic15,small_pic16 from goods_pic  where goods_id=@goods_id", MyClass.MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand("select small_pic,small_pic2,small_pic3,small_pic4,small_pic5,small_pic6,small_pic7,small_pic8, small_pic9,small_pic10,small_pic11,small_pic12,small_pic13,small_pic14,small_pic15,small_pic16 from goods_pic  where goods_id=@goods_id", MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 dr = cmd.ExecuteReader();
                 // The product has at most one goods_pic row. Without a row, every slot starts
@@ -272,7 +272,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         MySqlCommand cmd = new MySqlCommand();
-                        cmd.CommandTimeout = 100;
+                        cmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                         cmd.Connection = MyClass.MysqlClass.Connection;
                         cmd.Transaction = trans;
                         strSQL = "update goods_pic set ";
