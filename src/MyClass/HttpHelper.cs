@@ -109,7 +109,7 @@ namespace seltalor.MyClass
                     string _strTestUrl;
                     if (i==1)
                     {
-                        if (gVar.gintCurLanguageID == gConst.LANGUAGE_SIMPLIFIED_CHINESE || gVar.gintCurLanguageID == 777)
+                        if (gVar.gintCurLanguageID == 0 || gVar.gintCurLanguageID == 777)
                         {
                             _strTestUrl = gVar.giniConfig.ReadString("url_internet", "first_url", "http://www.163.com");
                         }
