@@ -739,7 +739,7 @@ namespace seltalor.Sale
                 SetVisibleSubtotal();
                 // Switching tax-inclusive mode recomputes each line's stored figures from its
                 // displayed prices before totals are redone.
-                DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal(false);
             }
         }
@@ -776,7 +776,7 @@ namespace seltalor.Sale
                 // Discount edits apply only while the user is typing in a discount box, so lines
                 // filled in from code are not rewritten.
                 if (!mblnFocusDiscRate) return;
-                DispalyedPriceClass.txtOff_TextChanged(sender, ref mcolGoodsChose, chkSynDiscountRate.IsChecked == true, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtOff_TextChanged(sender, ref mcolGoodsChose, chkSynDiscountRate.IsChecked == true, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal(false);
             }
             catch (Exception ex)
@@ -790,7 +790,7 @@ namespace seltalor.Sale
             try
             {
                 if (!mblnFocusDiscRate) return;
-                DispalyedPriceClass.txtDiscountRate_TextChanged(sender, ref mcolGoodsChose, chkSynDiscountRate.IsChecked == true, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtDiscountRate_TextChanged(sender, ref mcolGoodsChose, chkSynDiscountRate.IsChecked == true, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal(false);
             }
             catch (Exception ex)

@@ -605,7 +605,7 @@ namespace seltalor.Sale
 
                 #region  单据是否含税
                 //是否含税
-                sysFun.InitcboIsTaxInclusive(cboIsTaxInclusive, 1);
+                sysFun.InitcboIsTaxInclusive(cboIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 // mintIsTaxInclusive is updated only when the choice box is visible and has a
                 // value. Otherwise it keeps its current value.
                 if (cboIsTaxInclusive.Visibility == Visibility.Visible && cboIsTaxInclusive.SelectedValue != null)

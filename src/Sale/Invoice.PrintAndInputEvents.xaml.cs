@@ -275,7 +275,7 @@ namespace seltalor.Sale
                         (sender as TextBox).Text = strText;
                         // The minus sign is added by code, so the row calculation is rerun here,
                         // with the same options the TextChanged handler would use.
-                        DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true, mblnIsReturn, mintIsTaxInclusive, 1);
+                        DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true, mblnIsReturn, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                     }
                 }
                 // The group separator is added back for display at the quantity precision. The
@@ -321,7 +321,7 @@ namespace seltalor.Sale
                     {
                         strText = "-" + strText;
                         (sender as TextBox).Text = strText;
-                        DispalyedPriceClass.txtDisplayedAmount_TextChanged(sender, ref mcolGoodsChose, mblnIsReturn, mintIsTaxInclusive, 1);
+                        DispalyedPriceClass.txtDisplayedAmount_TextChanged(sender, ref mcolGoodsChose, mblnIsReturn, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                     }
                 }
                 gFun.ShowNumberGroupSeparatorOnTextBox(sender, gVar.SysPara.AmountDP);//get 2 number group separator.
@@ -884,7 +884,7 @@ namespace seltalor.Sale
                 if (!mblnFocusUnitPrice)
                     return;
 
-                DispalyedPriceClass.txtDiplayedPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtDiplayedPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
 
                 // Here the total is updated with false, while the LostFocus handlers pass true.
                 UpdateTotal(false);

@@ -280,7 +280,7 @@ namespace seltalor.Sale
 				{
 					return;
 				}
-				seltalor.MyClass.DispalyedPriceClass.txtItemTaxRate_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, 1);
+				seltalor.MyClass.DispalyedPriceClass.txtItemTaxRate_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
 				UpdateTotal(false);
 			}
 			catch (Exception ex)

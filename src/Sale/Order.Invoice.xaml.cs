@@ -853,7 +853,7 @@ namespace seltalor.Sale
                     return;
                 }
 
-                DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true, mblnIsReturn, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true, mblnIsReturn, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal();
             }
             catch (Exception exp)
@@ -871,7 +871,7 @@ namespace seltalor.Sale
                     return;
                 }
 
-                DispalyedPriceClass.txtDisplayedDiscPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtDisplayedDiscPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal();
             }
             catch (Exception exp)
@@ -892,7 +892,7 @@ namespace seltalor.Sale
                 }
 
 
-                DispalyedPriceClass.txtDisplayedAmount_TextChanged(sender, ref mcolGoodsChose, mblnIsReturn, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtDisplayedAmount_TextChanged(sender, ref mcolGoodsChose, mblnIsReturn, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
 
                 UpdateTotal();
 

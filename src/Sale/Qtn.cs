@@ -188,7 +188,7 @@ namespace seltalor.Sale
                 {
                     return;
                 }
-                DispalyedPriceClass.txtOff_TextChanged(sender, ref mcolGoodsChose, chkSynDiscountRate.IsChecked==true, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtOff_TextChanged(sender, ref mcolGoodsChose, chkSynDiscountRate.IsChecked==true, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal();
             }
             catch (Exception exception)
@@ -512,7 +512,7 @@ namespace seltalor.Sale
                     chkSynDiscountRate.Content = gFun.ReadTextFromLanguage("10943");
                 }
                 sysFun.UpdateUDFTitle(grd, INDEX_UDF1);
-                sysFun.InitcboIsTaxInclusive(cboIsTaxInclusive, 1);
+                sysFun.InitcboIsTaxInclusive(cboIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 // The tax-inclusive choice is taken from the combo box only when it is visible and
                 // has a value. Otherwise mintIsTaxInclusive keeps 0, meaning prices exclude tax.
                 if (cboIsTaxInclusive.Visibility == System.Windows.Visibility.Visible && cboIsTaxInclusive.SelectedValue != null)
@@ -1344,7 +1344,7 @@ namespace seltalor.Sale
                 {
                     return;
                 }
-                DispalyedPriceClass.txtDiplayedPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtDiplayedPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal();
             }
             catch (Exception exception)
@@ -1364,7 +1364,7 @@ namespace seltalor.Sale
                 // The fourth argument false and the 1 are passed as the helper expects for this
                 // document type. With sync checked, the new quantity is applied to the other rows
                 // as well.
-                DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true, false, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true, false, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal();
             }
             catch (Exception exception)
@@ -1400,7 +1400,7 @@ namespace seltalor.Sale
                 {
                     return;
                 }
-                DispalyedPriceClass.txtDiscountRate_TextChanged(sender, ref mcolGoodsChose, chkSynDiscountRate.IsChecked == true, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtDiscountRate_TextChanged(sender, ref mcolGoodsChose, chkSynDiscountRate.IsChecked == true, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal();
             }
             catch (Exception exception)
@@ -1417,7 +1417,7 @@ namespace seltalor.Sale
                 {
                     return;
                 }
-                DispalyedPriceClass.txtDisplayedDiscPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtDisplayedDiscPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal();
             }
             catch (Exception exception)
@@ -1434,7 +1434,7 @@ namespace seltalor.Sale
                 {
                     return;
                 }
-                DispalyedPriceClass.txtDisplayedAmount_TextChanged(sender, ref mcolGoodsChose, false, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.txtDisplayedAmount_TextChanged(sender, ref mcolGoodsChose, false, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal();
             }
             catch (Exception exception)
@@ -3116,7 +3116,7 @@ namespace seltalor.Sale
                 {
                     return;
                 }
-                DispalyedPriceClass.txtItemTaxRate_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive,1);
+                DispalyedPriceClass.txtItemTaxRate_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive,gConst.DOC_CATEGORY_SALES);
                 UpdateTotal();
             }
             catch (Exception exception)
@@ -3493,7 +3493,7 @@ namespace seltalor.Sale
             {
                 mintIsTaxInclusive = int.Parse(cboIsTaxInclusive.SelectedValue.ToString());
                 SetVisibleSubtotal();
-                DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, 1);
+                DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
                 UpdateTotal();
             }
         }

@@ -62,7 +62,7 @@ namespace seltalor.Sale
                 PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, gConst.MSG_ID_SO, "PAYMENT_MODE", false, false);
                 // Sets mintIsTaxInclusive through cboIsTaxInclusive_SelectionChanged when the
                 // choice is shown; otherwise prices exclude tax.
-                sysFun.InitcboIsTaxInclusive(cboIsTaxInclusive, 1);
+                sysFun.InitcboIsTaxInclusive(cboIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
             }
             catch (Exception ex)
             {
@@ -382,21 +382,21 @@ namespace seltalor.Sale
         private void txtQty_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (!(sender as TextBox).IsKeyboardFocused) return;
-            DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, false, false, mintIsTaxInclusive, 1);
+            DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, false, false, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
             UpdateTotal();
         }
 
         private void txtDisplayedPrice_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (!(sender as TextBox).IsKeyboardFocused) return;
-            DispalyedPriceClass.txtDiplayedPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, 1);
+            DispalyedPriceClass.txtDiplayedPrice_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
             UpdateTotal();
         }
 
         private void txtDiscountRate_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (!(sender as TextBox).IsKeyboardFocused) return;
-            DispalyedPriceClass.txtDiscountRate_TextChanged(sender, ref mcolGoodsChose, false, mintIsTaxInclusive, 1);
+            DispalyedPriceClass.txtDiscountRate_TextChanged(sender, ref mcolGoodsChose, false, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
             UpdateTotal();
         }
 
@@ -416,7 +416,7 @@ namespace seltalor.Sale
         {
             if (mblnLoading || cboIsTaxInclusive.SelectedValue == null) return;
             mintIsTaxInclusive = int.Parse(cboIsTaxInclusive.SelectedValue.ToString());
-            DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, 1);
+            DispalyedPriceClass.UpdateAllRealDataFromDisplayedData(mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_SALES);
             UpdateTotal();
         }
 
