@@ -208,7 +208,7 @@ namespace seltalor.Finance
                 {
                     gVar.NeedReloadCustomerComboBox = sysFun.NeedReloadCS(true);
                 }
-                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(264, "SHOW_ITEM_DETAIL", "0"))==1)
+                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, "SHOW_ITEM_DETAIL", "0"))==1)
                 {
                     chkShowGoodsDetail.IsChecked = true;
                 }
@@ -226,7 +226,7 @@ namespace seltalor.Finance
                 else
                 {
                     chkShowInitialData.Visibility = Visibility.Visible;                    
-                    intShowInitialData = int.Parse(sysFun.ReadIniByMsgIDAndUser(264, "SHOW_OPENNING_BALANCE", "1"));
+                    intShowInitialData = int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, "SHOW_OPENNING_BALANCE", "1"));
                 }
                 
                 if (intShowInitialData == 1)
@@ -240,14 +240,14 @@ namespace seltalor.Finance
                 sysFun.cboLoadDateRangeForStatement(cboDateRangeType, 1);
                 // The stored range type defaults to 9. If the stored value is not in the list, it
                 // falls back to 9 so the date lookup below still gets a known type.
-                int intDateRangeType = int.Parse(sysFun.ReadIniByMsgIDAndUser(264, "DATE_RANGE_TYPE", "9"));
+                int intDateRangeType = int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, "DATE_RANGE_TYPE", "9"));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
                 {
                     cboDateRangeType.SelectedValue = 9;
                     intDateRangeType = 9;
                 }
-                sysFun.GetDateRangeByTypeForStatement(264, intDateRangeType, dateFrom, dateTo);
+                sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, intDateRangeType, dateFrom, dateTo);
                 mcolStatementItems.Clear();
                 grd.ItemsSource = null;
                 grd.ItemsSource = mcolStatementItems;
@@ -738,7 +738,7 @@ namespace seltalor.Finance
                 }
                 // The chosen range is stored before the checks below. An aborted search still
                 // remembers it.
-                sysFun.WriteIniDateRange(264, cboDateRangeType.SelectedValue.ToString(), strLongDateFrom, strLongDateTo);
+                sysFun.WriteIniDateRange(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, cboDateRangeType.SelectedValue.ToString(), strLongDateFrom, strLongDateTo);
 
                 ChangeGridPriceAmountTitle();
                 ShowGoodsDetail();
@@ -1102,7 +1102,7 @@ namespace seltalor.Finance
                 {
                     return;
                 }
-                sysFun.WriteIniByMsgIDAndUser(264, "SHOW_ITEM_DETAIL", "1");
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, "SHOW_ITEM_DETAIL", "1");
             }
             catch (Exception ex)
             {
@@ -1118,7 +1118,7 @@ namespace seltalor.Finance
                 {
                     return;
                 }
-                sysFun.WriteIniByMsgIDAndUser(264, "SHOW_ITEM_DETAIL", "0");
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, "SHOW_ITEM_DETAIL", "0");
             }
             catch (Exception ex)
             {
@@ -1242,7 +1242,7 @@ namespace seltalor.Finance
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
         {
             PrinterSetupWindow oSetup = new PrinterSetupWindow() { Owner = (MainWindow)System.Windows.Window.GetWindow(this) };
-            oSetup.ReceiverData(264);
+            oSetup.ReceiverData(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT);
             oSetup.ShowDialog();
         }
 
@@ -1319,7 +1319,7 @@ namespace seltalor.Finance
                 oStatement.TotalCredit= txtTotalCredit.Text;
                 oStatement.ClosingBalance= txtTotalClosingBalance.Text;
 
-                ExcelHelper.PrintDoc(264, null, null, intPrintType, moCSCurreny, strFileName, false, "[debit]", mcolStatementItems, oStatement, null);
+                ExcelHelper.PrintDoc(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, null, null, intPrintType, moCSCurreny, strFileName, false, "[debit]", mcolStatementItems, oStatement, null);
             }
             catch (Exception ex)
             {
@@ -1361,7 +1361,7 @@ namespace seltalor.Finance
                 {
                     return;
                 }
-                sysFun.WriteIniByMsgIDAndUser(264, "SHOW_OPENNING_BALANCE", "1");
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, "SHOW_OPENNING_BALANCE", "1");
             }
             catch (Exception ex)
             {
@@ -1377,7 +1377,7 @@ namespace seltalor.Finance
                 {
                     return;
                 }
-                sysFun.WriteIniByMsgIDAndUser(264, "SHOW_OPENNING_BALANCE", "0");
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, "SHOW_OPENNING_BALANCE", "0");
             }
             catch (Exception ex)
             {
@@ -1425,7 +1425,7 @@ namespace seltalor.Finance
                 // Type 20 is the manual range, which keeps the dates the user picked.
                 if (intSelectedValue != 20)
                 {
-                    sysFun.GetDateRangeByTypeForStatement(264, intSelectedValue, dateFrom, dateTo);
+                    sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, intSelectedValue, dateFrom, dateTo);
                 }
             }
             catch (Exception ex)

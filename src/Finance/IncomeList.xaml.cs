@@ -482,7 +482,7 @@ namespace seltalor.Finance
             if (cboPageSize.SelectedValue != null)
             {
                 // The chosen size is saved for the user so the next list opens with it.
-                MyClass.sysFun.WriteIniByMsgIDAndUser(261, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                MyClass.sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_INCOME_QUERY, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
             ShowCurPage(mintCurPage);
         }

@@ -112,7 +112,7 @@ namespace seltalor.Finance
                     cboDateRangeType.SelectedValue = 8;
                     intDateRangeType = 8;
                 }
-                MyClass.sysFun.GetDateRangeByTypeForStatement(273, intDateRangeType,this.dateFrom,this.dateTo);
+                MyClass.sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_JOURNALS, intDateRangeType,this.dateFrom,this.dateTo);
        
                
                 MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, -1,null, true,false);
@@ -340,7 +340,7 @@ namespace seltalor.Finance
                 }
                 // The chosen range is saved before querying, so it is kept even when the query
                 // fails.
-                MyClass.sysFun.WriteIniDateRange(273, cboDateRangeType.SelectedValue.ToString(), strDateFrom, strDateTo);
+                MyClass.sysFun.WriteIniDateRange(MyClass.gConst.MSG_ID_JOURNALS, cboDateRangeType.SelectedValue.ToString(), strDateFrom, strDateTo);
                 // Must run before the reader loop, which reads mcol[0] as the starting balance.
                 LoadBeginningBalance();
                 // Only rows with a non-zero paid amount are listed, and voucher types 12, 13, 3
@@ -746,7 +746,7 @@ namespace seltalor.Finance
                 {
                     // The combo is reloaded only when flagged, and the flag is cleared afterwards
                     // so each change reloads once.
-                    MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, 273, "PAYMENT_MODE", true, true);
+                    MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, MyClass.gConst.MSG_ID_JOURNALS, "PAYMENT_MODE", true, true);
                     MyClass.gVar.NeedRefreshPaymentMode_RunningAccount = false;
                 }
             }
@@ -770,7 +770,7 @@ namespace seltalor.Finance
                 // recalculates both pickers.
                 if (intDateRangeType != 20)
                 {
-                    MyClass.sysFun.GetDateRangeByTypeForStatement(273, intDateRangeType, this.dateFrom, this.dateTo);
+                    MyClass.sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_JOURNALS, intDateRangeType, this.dateFrom, this.dateTo);
                 }            
             }
             catch (Exception exp)

@@ -886,7 +886,7 @@ namespace seltalor.Finance
             {
                 // The chosen page size is stored for this user and read back by InitCtrls next
                 // time.
-                sysFun.WriteIniByMsgIDAndUser(251, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
             ShowCurPage(mintCurPage);
         }

@@ -90,7 +90,7 @@ namespace seltalor.Finance
                 grd.ItemsSource = mcolChose;
 
                 MyClass.sysFun.cboLoadDateRangeForStatement(cboDateRangeType, TAG_SEARCH);
-                int intDateRangeType = int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(252, "DATE_RANGE_TYPE", ((int)MyClass.gConst.DATE_RANGE_TYPE_7DAYS).ToString()));
+                int intDateRangeType = int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "DATE_RANGE_TYPE", ((int)MyClass.gConst.DATE_RANGE_TYPE_7DAYS).ToString()));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
                 {
@@ -101,10 +101,10 @@ namespace seltalor.Finance
                 {
                     intDateRangeType = (int)MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
                 }
-                MyClass.sysFun.GetDateRangeByTypeForStatement(252, intDateRangeType, dateFrom, dateTo);
-                MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, 252, "PAYMENT_MODE", false, false);
+                MyClass.sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, intDateRangeType, dateFrom, dateTo);
+                MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "PAYMENT_MODE", false, false);
                 txtAccountsPayable.Text = null;
-                if (int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(252, "DEF_PAY_FULL_PAYMENT", "1")) == 1)
+                if (int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "DEF_PAY_FULL_PAYMENT", "1")) == 1)
                 {
                     this.chkPayInFull.IsChecked = true;
                 }
@@ -382,7 +382,7 @@ namespace seltalor.Finance
                         {
                             txtDesc.Text = dr["desc_new"].ToString();
                         }
-                        MyClass.CurrencyClass.SetCurrencyOfDocByDr(252, dr, moCSCurreny);
+                        MyClass.CurrencyClass.SetCurrencyOfDocByDr(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, dr, moCSCurreny);
                     }
                     if (dr != null)
                     {
@@ -737,7 +737,7 @@ namespace seltalor.Finance
             {
                 mintOPType = intOPType;
                 MyClass.sysFun.SetSaveButtonContent(btnSave, intOPType);
-                MyClass.EmployeeClass.cboLoadEmployee(cboPayer, 252, "EMPLOYEE", intOPType ==MyClass.gConst.OP_TYPE_ADD, true, true, false, false, false, true);
+                MyClass.EmployeeClass.cboLoadEmployee(cboPayer, MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "EMPLOYEE", intOPType ==MyClass.gConst.OP_TYPE_ADD, true, true, false, false, false, true);
                 if (!MyClass.gVar.NeedReloadSupplier)
                 {
                     MyClass.gVar.NeedReloadSupplier = MyClass.sysFun.NeedReloadCS(false);
@@ -1155,7 +1155,7 @@ namespace seltalor.Finance
             {
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
                 string strShortTabName = MyClass.gFun.ReadTextFromLanguage("10500"); //付款
-                mainWindow.TabIsOpened(252).Header = strShortTabName;
+                mainWindow.TabIsOpened(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER).Header = strShortTabName;
                 ReceiveData(MyClass.gConst.OP_TYPE_EDIT, mstrPaymentID);
                 return;
             }
@@ -1298,7 +1298,7 @@ namespace seltalor.Finance
                 strPiids = this.GetAllPIID(mintFromDocType, mintFromDocID);
                 if (strPiids != null && strPiids.Length > 0)
                 {
-                    if (MyClass.sysFun.UpdatePurchaseAmountPaid(252, strPiids, transaction) < 0)
+                    if (MyClass.sysFun.UpdatePurchaseAmountPaid(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, strPiids, transaction) < 0)
                     {
                         return false;
                     }
@@ -1532,7 +1532,7 @@ namespace seltalor.Finance
                 {
                     return;
                 }
-                MyClass.ExcelHelper.PrintPayment(252, intPrintType, oClass, moCSCurreny);
+                MyClass.ExcelHelper.PrintPayment(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, intPrintType, oClass, moCSCurreny);
                 return;
             }
             catch (Exception ex)
@@ -1698,14 +1698,14 @@ namespace seltalor.Finance
             MainWindow mainWindow = (MainWindow)Window.GetWindow(this); 
             Settings.PrinterSetupWindow printerSetupWindows = new Settings.PrinterSetupWindow();
             printerSetupWindows.Owner = mainWindow;
-            printerSetupWindows.ReceiverData(252);
+            printerSetupWindows.ReceiverData(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER);
             printerSetupWindows.ShowDialog();
         }
 
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-            mainWindow.OpenTab(sender, e, 253);
+            mainWindow.OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_VOUCHER_LIST);
         }
 
         private void txtAmount_KeyDown(object sender, KeyEventArgs e)
@@ -2056,9 +2056,9 @@ namespace seltalor.Finance
                 int intDateRangeType = int.Parse(cboDateRangeType.SelectedValue.ToString());
                 if (intDateRangeType != (int)MyClass.gConst.DATE_RANGE_TYPE_CUSTOM)//selfdefined time
                 {
-                    MyClass.sysFun.GetDateRangeByTypeForStatement(252, intDateRangeType, dateFrom, dateTo);
+                    MyClass.sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, intDateRangeType, dateFrom, dateTo);
                 }
-                MyClass.sysFun.WriteIniByMsgIDAndUser(252, "DATE_RANGE_TYPE", (sender as ComboBox).SelectedValue.ToString());
+                MyClass.sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "DATE_RANGE_TYPE", (sender as ComboBox).SelectedValue.ToString());
             }
             catch (Exception ex)
             {
@@ -2229,7 +2229,7 @@ namespace seltalor.Finance
         {
             if ((sender as ComboBox).SelectedValue != null)
             {
-                MyClass.sysFun.WriteIniByMsgIDAndUser(252, "PAYMENT_MODE", (sender as ComboBox).SelectedValue.ToString());
+                MyClass.sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "PAYMENT_MODE", (sender as ComboBox).SelectedValue.ToString());
             }
         }
 
@@ -2237,7 +2237,7 @@ namespace seltalor.Finance
         {
             if ((sender as ComboBox).SelectedValue != null)
             {
-                MyClass.sysFun.WriteIniByMsgIDAndUser(252, "EMPLOYEE", (sender as ComboBox).SelectedValue.ToString());
+                MyClass.sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "EMPLOYEE", (sender as ComboBox).SelectedValue.ToString());
             }
         }
 
@@ -2256,7 +2256,7 @@ namespace seltalor.Finance
                 }
                 this.UpdateTotal();
                 this.txtActualPay.Text = this.txtTotalPayment.Text;
-                MyClass.sysFun.WriteIniByMsgIDAndUser(252, "DEF_RECEIVE_FULL_PAYMENT", "1");
+                MyClass.sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "DEF_RECEIVE_FULL_PAYMENT", "1");
             }
             catch(Exception ex)
             {
@@ -2266,7 +2266,7 @@ namespace seltalor.Finance
 
         private void chkDefaultReceiveFullPayment_Unchecked(object sender, RoutedEventArgs e)
         {           
-             MyClass.sysFun.WriteIniByMsgIDAndUser(252, "DEF_RECEIVE_FULL_PAYMENT", "0");
+             MyClass.sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "DEF_RECEIVE_FULL_PAYMENT", "0");
         }
 
         private void dateFrom_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
@@ -2311,7 +2311,7 @@ namespace seltalor.Finance
                     Settings.CurrencyChangeExRateFromDoc win = new Settings.CurrencyChangeExRateFromDoc();
                     
                     win.Owner = (MainWindow)Window.GetWindow(this);
-                    win.ReceiveData(252, moCSCurreny, moCS, null, 0);
+                    win.ReceiveData(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, moCSCurreny, moCS, null, 0);
                     win.ShowDialog();
                     if (moCSCurreny.ExRate == 0)
                     {
@@ -2387,7 +2387,7 @@ namespace seltalor.Finance
                 ClearData();
                 this.dateVoucher.SelectedDate = DateTime.Now;
                 MyClass.gFun.PlaceAbove(txtDesc, srcBottom);
-                int intModuleID = 252;
+                int intModuleID = MyClass.gConst.MSG_ID_PAYMENT_VOUCHER;
                 MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
                 mainWindow.OpenTab(sender, e, intModuleID, MyClass.gConst.OP_TYPE_ADD);
             }

@@ -74,7 +74,7 @@ namespace seltalor.Finance
 
                // The page size is read from the same per-user setting that
                // cboPageSize_SelectionChanged writes, with "20" used when nothing is stored.
-               sysFun.cboLoadPaging(  cboPageSize, sysFun.ReadIniByMsgIDAndUser( 259, "PAGE_SIZE", "20"),500);
+               sysFun.cboLoadPaging(  cboPageSize, sysFun.ReadIniByMsgIDAndUser( MyClass.gConst.MSG_ID_EXPENSE_QUERY, "PAGE_SIZE", "20"),500);
 
                 txtCurrencyCodeTotal.Text = gVar.PrimaryCurrency.CurrencyCode;
                 txtSymbol.Text = gVar.PrimaryCurrency.CurrencySymbol;
@@ -516,7 +516,7 @@ namespace seltalor.Finance
             if (cboPageSize.SelectedValue != null)
             {
                 // The chosen size is saved, so the next InitCtrls starts with it.
-                sysFun.WriteIniByMsgIDAndUser(259, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_EXPENSE_QUERY, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
 
             }
 
