@@ -38,7 +38,7 @@ namespace seltalor.Sales
 
         private void InitCtrls()
         {
-            txtVersionNo.Text = "V2.2";
+            txtVersionNo.Text = gConst.VERSION_NO_PRINT_TEMPLATE_IMPORT_CUSTOMER;
             mblnIsImportingData = false;
             // Cleared at each window open so a cancel requested during an earlier import doesn't
             // stop the next one.
