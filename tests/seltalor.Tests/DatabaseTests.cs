@@ -86,7 +86,7 @@ namespace seltalor.Tests
         public void GoodsMadeWithoutAPurchaseRateAreCostedAtTheirPurchasePrice()
         {
             // The goods screen and the import insert no ex_rate_purchase; a never-bought good's
-            // rows are costed at purchase_price*ex_rate_purchase (CostClass_5).
+            // rows are costed at purchase_price*ex_rate_purchase (CostClass.OldQtyAndOutCost.cs).
             new MySqlCommand("insert goods(goods_name, goods_code, purchase_price, owner_id) values('C', 'T-RATE', 4, -98)", MysqlClass.Connection).ExecuteNonQuery();
             try
             {
