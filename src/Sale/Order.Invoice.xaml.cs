@@ -1185,17 +1185,17 @@ namespace seltalor.Sale
             {
                 if (blnIsVisible)
                 {
-                    grd.Columns[7].Visibility = Visibility.Visible;
-                    grd.Columns[8].Visibility = Visibility.Visible;
-                    grd.Columns[9].Visibility = Visibility.Visible;
-                    grd.Columns[6].Header = gFun.ReadTextFromLanguage("10531");
+                    grd.Columns[INDEX_ORDER_QTY].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_SHIP_QTY].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_NOT_SHIPPED_QTY].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_QTY].Header = gFun.ReadTextFromLanguage("10531");
                 }
                 else
                 {
-                    grd.Columns[7].Visibility = Visibility.Hidden;
-                    grd.Columns[8].Visibility = Visibility.Hidden;
-                    grd.Columns[9].Visibility = Visibility.Hidden;
-                    grd.Columns[6].Header = gFun.ReadTextFromLanguage("10100");
+                    grd.Columns[INDEX_ORDER_QTY].Visibility = Visibility.Hidden;
+                    grd.Columns[INDEX_SHIP_QTY].Visibility = Visibility.Hidden;
+                    grd.Columns[INDEX_NOT_SHIPPED_QTY].Visibility = Visibility.Hidden;
+                    grd.Columns[INDEX_QTY].Header = gFun.ReadTextFromLanguage("10100");
                 }
 
 

@@ -374,9 +374,9 @@ namespace seltalor.Sales {
                 }
                 if (seltalor.MyClass.gVar.SysPara.EnabledPicking) {
                     seltalor.MyClass.RouteClass.LoadToAppRes(true, true);
-                    this.grdAddr.Columns[3].Visibility = System.Windows.Visibility.Visible;
+                    this.grdAddr.Columns[INDEX_ROUTE].Visibility = System.Windows.Visibility.Visible;
                 } else {
-                    this.grdAddr.Columns[3].Visibility = System.Windows.Visibility.Collapsed;
+                    this.grdAddr.Columns[INDEX_ROUTE].Visibility = System.Windows.Visibility.Collapsed;
                 }
                 if (seltalor.MyClass.gVar.SysPara.EnabledDeliveryWay) {
                     this.cboDeliveryWay.Visibility = System.Windows.Visibility.Visible;
