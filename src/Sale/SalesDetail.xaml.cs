@@ -303,7 +303,7 @@ namespace seltalor.Sale
                 WarehouseClass.cboLoadWarehouse(cboWarehouse, true);
 
                 //Visible
-                sysFun.SetVisibleGridForItemBase(this.grd, 6 + 1, 7 + 1
+                sysFun.SetVisibleGridForItemBase(this.grd, INDEX_BARCODE, INDEX_BRAND
                     , INDEX_MODEL, INDEX_SPEC);
 
                 // The five UDF columns must be consecutive in the XAML, starting at INDEX_UDF1.
