@@ -73,7 +73,7 @@ namespace seltalor.Purchase
 
                     btnSelectGoods.Visibility = Visibility.Visible;
                     btnSave.Visibility = Visibility.Visible;
-                    if (intOPType == 1)
+                    if (intOPType == gConst.OP_TYPE_ADD)
                     {
                         btnSaveAndNew.Visibility = Visibility.Visible;
                     }
@@ -126,7 +126,7 @@ namespace seltalor.Purchase
                 SetVisibleInventory();
 
                 // New is also blocked for operation type 3, whatever the user's rights.
-                if ((gVar.gUser.PiAdd == 1 | gVar.gUser.IsAdmin == 1) & intOPType != 3)
+                if ((gVar.gUser.PiAdd == 1 | gVar.gUser.IsAdmin == 1) & intOPType != gConst.OP_TYPE_VIEW)
                 {
                     btnNew.Visibility = Visibility.Visible;
                 }
@@ -232,9 +232,9 @@ namespace seltalor.Purchase
             {
                 sysFun.LoadPaymentTerms(cboPaymentTerms);
 
-                // 105 is the document type code passed to the shared helpers. The custom-field,
+                // The shared helpers get the purchase receipt message id. The custom-field,
                 // payment-mode and currency calls in this file all use it.
-                sysFun.InitCustomFiled(105, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
+                sysFun.InitCustomFiled(gConst.MSG_ID_PURCHASE_RECEIPT, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
                 dateVoucher.SelectedDate = DateTime.Now;
                 GridClass.SetListViewVisible(lsvSearchGoods);
 
@@ -260,11 +260,11 @@ namespace seltalor.Purchase
                 grd.Columns[INDEX_PO_NO].Visibility = Visibility.Collapsed;
                 dateVoucher.SelectedDate = DateTime.Now;
 
-                PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, 105, "PAYMENT_MODE", false, false);
+                PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, gConst.MSG_ID_PURCHASE_RECEIPT, "PAYMENT_MODE", false, false);
                 cboPaymentMode.Visibility = Visibility.Collapsed;
                 if (gVar.SysPara.EnabledShippingInPurchasing)
                 {
-                    PaymentModeClass.cboLoadPaymentMode(cboPaymentModeShipping, 105, "PAYMENT_MODE", false, false);
+                    PaymentModeClass.cboLoadPaymentMode(cboPaymentModeShipping, gConst.MSG_ID_PURCHASE_RECEIPT, "PAYMENT_MODE", false, false);
                 }
 
                 cboPaymentModeShipping.Visibility = Visibility.Collapsed;
@@ -371,7 +371,7 @@ namespace seltalor.Purchase
                 }
 
                 mySQL = mySQL + " where pi.piid=@piid";
-                var cmd = new MySqlCommand(mySQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                var cmd = new MySqlCommand(mySQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@piid", strPIID);
                 dr = cmd.ExecuteReader();
                 if (dr.Read())
@@ -427,7 +427,7 @@ namespace seltalor.Purchase
                     txtDepositDeduction.Text = gFun.Thousands(decimal.Parse(dr["deposit_deduction"].ToString()), gVar.SysPara.AmountDP);
                     mdecTotalPaid = decimal.Parse(dr["amount_paid"].ToString());
                     txtTotalPaid.Text = gFun.Thousands(mdecTotalPaid, gVar.SysPara.AmountDP);
-                    CurrencyClass.SetCurrencyOfDocByDr(105, dr, moCSCurreny);
+                    CurrencyClass.SetCurrencyOfDocByDr(gConst.MSG_ID_PURCHASE_RECEIPT, dr, moCSCurreny);
                 }
 
                 // The reader is closed before the combos are set. A MySQL connection allows only
@@ -482,12 +482,12 @@ namespace seltalor.Purchase
                     // SetCurrencyOfDocByDr can read them with the same names as the main document
                     // currency.
                     mySQL = "select pi.currency_id_shipping as currency_id,pi.ex_rate_shipping as ex_rate_new,currency.*,DATE_FORMAT(updated_date_ex_rate, '%Y-%m-%d %H:%i:%s') as date_new  from pi  left join currency on currency.row_id=pi.currency_id_shipping " + " where pi.piid=@piid";
-                    var cmd = new MySqlCommand(mySQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                    var cmd = new MySqlCommand(mySQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                     cmd.Parameters.AddWithValue("@piid", strPIID);
                     dr = cmd.ExecuteReader();
                     if (dr.Read())
                     {
-                        CurrencyClass.SetCurrencyOfDocByDr(105, dr, moCurrencyFreight);
+                        CurrencyClass.SetCurrencyOfDocByDr(gConst.MSG_ID_PURCHASE_RECEIPT, dr, moCurrencyFreight);
                     }
                 }
                 else
@@ -550,7 +550,7 @@ namespace seltalor.Purchase
                 }
 
                 mySQL = mySQL + " where po.poid=@poid and po.owner_id=@ownerid";
-                var cmd = new MySqlCommand(mySQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                var cmd = new MySqlCommand(mySQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@poid", strPOID);
                 cmd.Parameters.AddWithValue("@ownerid", gVar.gstrOwnerID);
                 dr = cmd.ExecuteReader();
@@ -626,7 +626,7 @@ namespace seltalor.Purchase
                             // matching name, is skipped silently.
                             if (blnShow)
                             {
-                                TextBox txtFound = sysFun.FoundMatchTextBoxCustomFiled(customsName, 105, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
+                                TextBox txtFound = sysFun.FoundMatchTextBoxCustomFiled(customsName, gConst.MSG_ID_PURCHASE_RECEIPT, txtCustomField1, txtCustomField2, txtCustomField3, txtCustomField4, txtCustomField5);
                                 if (txtFound is object)
                                 {
                                     txtFound.Text = customsValue;
@@ -635,7 +635,7 @@ namespace seltalor.Purchase
                         }
                     }
 
-                    CurrencyClass.SetCurrencyOfDocByDr(105, dr, moCSCurreny);
+                    CurrencyClass.SetCurrencyOfDocByDr(gConst.MSG_ID_PURCHASE_RECEIPT, dr, moCSCurreny);
                 }
 
                 if (dr is object)
@@ -687,7 +687,7 @@ namespace seltalor.Purchase
                 }
 
                 mySQL = "select * from pi  where piid=@piid";
-                var cmd = new MySqlCommand(mySQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                var cmd = new MySqlCommand(mySQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@piid", strPIID);
                 dr = cmd.ExecuteReader();
                 if (dr.Read())

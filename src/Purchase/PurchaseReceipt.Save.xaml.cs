@@ -158,7 +158,7 @@ namespace seltalor.Purchase
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             MainWindow w = System.Windows.Window.GetWindow(this) as MainWindow;
-            w.OpenTab(sender, e, 107, -1, null, null, null, null, null, null);
+            w.OpenTab(sender, e, gConst.MSG_ID_PURCHASE_RECEIPT_LIST, -1, null, null, null, null, null, null);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)

@@ -41,7 +41,7 @@ namespace seltalor.Purchase
                     default:
                         break;
                 }
-                if (mintOPType == 5)  //订单转采购单
+                if (mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER)  //订单转采购单
                 {
                     grd.Columns[7].Visibility = Visibility.Visible;
                     grd.Columns[8].Visibility = Visibility.Visible;
@@ -56,7 +56,7 @@ namespace seltalor.Purchase
                     grd.Columns[6].Header = gFun.ReadTextFromLanguage("10100");
                 }
 
-                if (intOPType == 1 || intOPType == 5)
+                if (intOPType == gConst.OP_TYPE_ADD || intOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                 {
                     spTime.Visibility = Visibility.Collapsed;
                 }
@@ -105,7 +105,7 @@ namespace seltalor.Purchase
                     imgEditPayment.Visibility = Visibility.Collapsed;
                 }
 
-                if (intOPType == 1 || intOPType == 5)
+                if (intOPType == gConst.OP_TYPE_ADD || intOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                 {
                     //新建|订单转销售 的情况
                     //有全付操作 -- 不需判断是否第一次付款
@@ -180,7 +180,7 @@ namespace seltalor.Purchase
                 SetVisibleForShipping(blnIsReturn);
                 SetVisibleCurrency(true);
                 ClearData();
-                EmployeeClass.cboLoadEmployee(cboPurchaser, gConst.MSG_ID_PURCHASE, "PURCHASER", (intOPType == 1 || intOPType == 5), true, true, false, true);
+                EmployeeClass.cboLoadEmployee(cboPurchaser, gConst.MSG_ID_PURCHASE, "PURCHASER", (intOPType == gConst.OP_TYPE_ADD || intOPType == gConst.OP_TYPE_ADD_FROM_ORDER), true, true, false, true);
                 if (cboPurchaser.Items.Count == 2)
                     cboPurchaser.SelectedIndex = 1;
                 else
@@ -189,12 +189,12 @@ namespace seltalor.Purchase
                 if (!gVar.NeedReloadSupplier)
                     gVar.NeedReloadSupplier = sysFun.NeedReloadCS(false);
 
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
                     chkSameTaxRate.IsChecked = true;
 
-                    if (int.Parse(sysFun.ReadIniByMsgIDAndUser(105, "SAME_TAX_RATE_PURCHASE", "1")) == 1)
+                    if (int.Parse(sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_RECEIPT, "SAME_TAX_RATE_PURCHASE", "1")) == 1)
                         chkSameTaxRate.IsChecked = true;
                     else
                         chkSameTaxRate.IsChecked = false;
@@ -202,7 +202,7 @@ namespace seltalor.Purchase
                     chkShowInventory.IsChecked = true;
                     cboPaymentMode.Visibility = Visibility.Collapsed;
                 }
-                else if (mintOPType == 2 || mintOPType == 3)
+                else if (mintOPType == gConst.OP_TYPE_EDIT || mintOPType == gConst.OP_TYPE_VIEW)
                 {
                     chkShowInventory.IsChecked = false;
 
@@ -226,7 +226,7 @@ namespace seltalor.Purchase
                     HandleCurrency(mstrSupplierID, false);
                     LoadCurrencyShippingFromDB(mstrPIID);
 
-                    sysFun.LoadDocDetailsFromDB(105, mintOPType, ref mintSN, mstrPIID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, blnIsReturn);
+                    sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_PURCHASE_RECEIPT, mintOPType, ref mintSN, mstrPIID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, blnIsReturn);
 
                     LoadAmount(mstrPIID);
                     GetTotalPaidExceptDepositDeduction(mstrPIID);
@@ -242,10 +242,10 @@ namespace seltalor.Purchase
                     HandleCurrencyShippingCompany(false);
                     txtExRateShipping.Text = mcolGoodsChose[0].ExRateShipping;
 
-                    if (mintOPType == 2)
+                    if (mintOPType == gConst.OP_TYPE_EDIT)
                         mstrOldFlagSave = GetFlagForNeedSave();
                 }
-                else if (mintOPType == 5)   //订单转采购单
+                else if (mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER)   //订单转采购单
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
                     chkShowInventory.IsChecked = false;
@@ -257,7 +257,7 @@ namespace seltalor.Purchase
 
                     LoadDocInfoFromPO(mstrPOID);
                     HandleCurrency(mstrSupplierID, false);
-                    sysFun.LoadDocDetailsFromDB(108, mintOPType, ref mintSN, mstrPOID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false);
+                    sysFun.LoadDocDetailsFromDB(gConst.MSG_ID_CREATE_PURCHASE_RECEIPT_FROM_PO, mintOPType, ref mintSN, mstrPOID, moCSCurreny, mcolGoodsChose, mcolGoodsRemove, ref mcolGoodsOriginal, false);
                     grd.Columns[INDEX_PO_NO].Visibility = Visibility.Visible;
                 }
 
@@ -345,7 +345,7 @@ namespace seltalor.Purchase
                 strExRateShipping = gFun.StandardSQLNumber(strExRateShipping);
                 strDepositDeduction = gFun.StandardSQLNumber(strDepositDeduction);
 
-                if (mintOPType == 1 || mintOPType == 5)
+                if (mintOPType == gConst.OP_TYPE_ADD || mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                 {
                     strSql = "insert into pi(owner_id,is_tax_inclusive,supplier_id,is_valid,voucher_no,voucher_date,description,this_payment,settlement_account_id,total_qty,total_amount,total_amount_after_discount," +
                     "discount_rate_for_whole,created_by,poid,is_return,buyer_id,total_freight,paid_freight,subtotal,tax,currency_id,ex_rate,currency_id_shipping,ex_rate_shipping,deposit_deduction";
@@ -522,7 +522,7 @@ namespace seltalor.Purchase
                 }
 
 
-                if (mintOPType == 1 || mintOPType == 5)
+                if (mintOPType == gConst.OP_TYPE_ADD || mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                 {
                     strSql = "insert into money_io(owner_id,customer_supplier_id,voucher_type_id,voucher_id,voucher_date,amount,paid,settlement_account_id,due_added,created_by,currency_id,ex_rate) values (" + gVar.gstrOwnerID + "," + strCSID + "," + intIOType + "," + strPIID + "," +
                     gFun.SngQuote(strVoucherDate) + "," + gFun.StandardSQLNumber(strAmount) + "," + gFun.StandardSQLNumber(strPaid) + "," + strAccountID + "," + gFun.StandardSQLNumber(strDueAdded) + "," + gVar.gUser.UserID +

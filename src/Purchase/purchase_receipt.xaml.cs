@@ -78,13 +78,13 @@ namespace seltalor.Purchase
                     intIndexOfmcolGoodsWhenPopup = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSNPopup.ToString());
                     // In edit mode a saved row replaced from the popup is recorded for deletion
                     // on save, like a removed row.
-                    if (intIndexOfmcolGoodsWhenPopup >= 0 && mintOPType == 2 && mcolGoodsChose[intIndexOfmcolGoodsWhenPopup].GoodsID != null)
+                    if (intIndexOfmcolGoodsWhenPopup >= 0 && mintOPType == gConst.OP_TYPE_EDIT && mcolGoodsChose[intIndexOfmcolGoodsWhenPopup].GoodsID != null)
                     {
                         mcolGoodsRemove.Add(mcolGoodsChose[intIndexOfmcolGoodsWhenPopup]);
                     }
                 }
 
-                blnRes = sysFun.AddItemToListFromDB(105, mcolGoodsChose, strGoodsID, ref mintSN, moCS, moCSCurreny, grd, null, chkShowInventory.IsChecked == true, mblnIsReturn, blnIsFromPopup, intIndexOfmcolGoodsWhenPopup, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1
+                blnRes = sysFun.AddItemToListFromDB(gConst.MSG_ID_PURCHASE_RECEIPT, mcolGoodsChose, strGoodsID, ref mintSN, moCS, moCSCurreny, grd, null, chkShowInventory.IsChecked == true, mblnIsReturn, blnIsFromPopup, intIndexOfmcolGoodsWhenPopup, decQtyToAdd, blnSpecifyUnit, intIsUsingSU, oGS1
                     , mintIsTaxInclusive);
                 if (!blnRes)
                 {
@@ -262,7 +262,7 @@ namespace seltalor.Purchase
                 // balance or this receipt's total. Example: balance 300, total 250, deduction 250;
                 // with total 400 the deduction is 300. It only applies when mintOPType is 5 and
                 // the order carried a deposit.
-                if (mintOPType == 5 && mdecOrderDeposit > 0)
+                if (mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER && mdecOrderDeposit > 0)
                 {
                     if (decTotalAmount >= mdecDepositBalance)
                     {
@@ -470,7 +470,7 @@ namespace seltalor.Purchase
                 {
                     Owner = (MainWindow)Window.GetWindow(this)
                 };
-                oGoodsSelectWindow.ReceiveData(this, 105, intSNPopup, strKeywords, strWarehouseID);
+                oGoodsSelectWindow.ReceiveData(this, gConst.MSG_ID_PURCHASE_RECEIPT, intSNPopup, strKeywords, strWarehouseID);
 
                 oGoodsSelectWindow.ShowDialog();
 
@@ -736,7 +736,7 @@ namespace seltalor.Purchase
                     {
                         // When editing (type 2), removed rows that hold real goods are kept so
                         // they can be deleted from storage later.
-                        if (mintOPType == 2 && mcolGoodsChose[i].GoodsID != null)
+                        if (mintOPType == gConst.OP_TYPE_EDIT && mcolGoodsChose[i].GoodsID != null)
                         {
                             mcolGoodsRemove.Add(mcolGoodsChose[i]);
                         }
@@ -792,7 +792,7 @@ namespace seltalor.Purchase
                 }
                 decTotalAmount = decimal.Parse(strTotalAmount);
 
-                if (mintOPType == 1)
+                if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     strThisPayment = txtThisPayment.Text;
                     if (strThisPayment.Length <= 0)
@@ -801,7 +801,7 @@ namespace seltalor.Purchase
                     }
                     decThisPayment = decimal.Parse(strThisPayment);
                 }
-                else if (mintOPType == 5)
+                else if (mintOPType == gConst.OP_TYPE_ADD_FROM_ORDER)
                 {
                     strThisPayment = txtThisPayment.Text;
                     if (strThisPayment.Length <= 0)
@@ -876,7 +876,7 @@ namespace seltalor.Purchase
                 // Paid is reset first, so it stays 0 if the row is missing or the read fails.
                 mdecTotalPaid = 0;
 
-                MySqlCommand oCmd = new MySqlCommand("select amount_paid from pi where piid=@piid and owner_id=@owner_id", seltalor.MyClass.MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand oCmd = new MySqlCommand("select amount_paid from pi where piid=@piid and owner_id=@owner_id", seltalor.MyClass.MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 oCmd.Parameters.AddWithValue("@piid", strPIID);
                 oCmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 oReader = oCmd.ExecuteReader();
@@ -913,7 +913,7 @@ namespace seltalor.Purchase
                         // When editing (types 2 and 3), this receipt's own earlier deduction is
                         // left out of the sum, so it is not subtracted from the deposit it is
                         // about to claim again.
-                        if (intOPType == 2 || intOPType == 3)
+                        if (intOPType == gConst.OP_TYPE_EDIT || intOPType == gConst.OP_TYPE_VIEW)
                         {
                             strSQL = strSQL + " and piid!=" + strPIID;
                         }
@@ -949,7 +949,7 @@ namespace seltalor.Purchase
             MySqlDataReader oReader = null;
             try
             {
-                MySqlCommand oCmd = new MySqlCommand("select deposit from po where poid=@poid and owner_id=@owner_id", seltalor.MyClass.MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand oCmd = new MySqlCommand("select deposit from po where poid=@poid and owner_id=@owner_id", seltalor.MyClass.MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 oCmd.Parameters.AddWithValue("@poid", strPOID);
                 oCmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 oReader = oCmd.ExecuteReader();

@@ -108,7 +108,7 @@ namespace seltalor.Purchase
 
                     if (gVar.NeedRefreshPaymentMode_ri)
                     {
-                        PaymentModeClass.cboLoadPaymentMode(this.cboPaymentMode, 105, "PAYMENT_MODE", true, true);
+                        PaymentModeClass.cboLoadPaymentMode(this.cboPaymentMode, gConst.MSG_ID_PURCHASE_RECEIPT, "PAYMENT_MODE", true, true);
                         gVar.NeedRefreshPaymentMode_ri = false;
                     }
 
@@ -186,7 +186,7 @@ namespace seltalor.Purchase
 
         private void imgSelectBatchNo_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            sysFun.HandelOnSelectBatchNo(105, this, sender, mcolGoodsChose,null);
+            sysFun.HandelOnSelectBatchNo(gConst.MSG_ID_PURCHASE_RECEIPT, this, sender, mcolGoodsChose,null);
         }
 
         private void txtBatchNo_LostFocus(object sender, RoutedEventArgs e)
@@ -253,7 +253,7 @@ namespace seltalor.Purchase
 
         private void btnSelectBatchNo_Click(object sender, RoutedEventArgs e)
         {
-            sysFun.HandelOnSelectBatchNo(105, this,sender, mcolGoodsChose,null);
+            sysFun.HandelOnSelectBatchNo(gConst.MSG_ID_PURCHASE_RECEIPT, this,sender, mcolGoodsChose,null);
         }
 
         private void txtItemTaxRate_TextChanged(object sender, TextChangedEventArgs e)
@@ -821,7 +821,7 @@ namespace seltalor.Purchase
         {
             // The tax-rate choice is saved per user under screen id 105 and restored on the next
             // open.
-            sysFun.WriteIniByMsgIDAndUser(105, "SAME_TAX_RATE_PURCHASE", "1");
+            sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_RECEIPT, "SAME_TAX_RATE_PURCHASE", "1");
         }
 
         private void cboPurchaser_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -829,13 +829,13 @@ namespace seltalor.Purchase
             // The purchaser is saved under screen id 99, not 105, so the choice is shared with the
             // screen that uses id 99.
             if ((sender as ComboBox).SelectedValue != null)
-                sysFun.WriteIniByMsgIDAndUser(99, "PURCHASER",
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE, "PURCHASER",
              (sender as ComboBox).SelectedValue.ToString());
         }
 
         private void chkSameTaxRate_Unchecked(object sender, RoutedEventArgs e)
         {
-            sysFun.WriteIniByMsgIDAndUser(105, "SAME_TAX_RATE_PURCHASE", "0");
+            sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_RECEIPT, "SAME_TAX_RATE_PURCHASE", "0");
         }
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
@@ -1057,7 +1057,7 @@ namespace seltalor.Purchase
  
 
                 // The timeout is in seconds and applies only to this reader query.
-                objCmd.CommandTimeout = 100;
+                objCmd.CommandTimeout = gConst.TIMEOUT_CMD;
 
                 objRsTracking = objCmd.ExecuteReader();
        
@@ -1195,7 +1195,7 @@ namespace seltalor.Purchase
         private void cboPaymentMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (cboPaymentMode.SelectedValue != null)
-                sysFun.WriteIniByMsgIDAndUser(105, "PAYMENT_MODE", cboPaymentMode.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_RECEIPT, "PAYMENT_MODE", cboPaymentMode.SelectedValue.ToString());
         }
 
         private void uc_Unloaded(object sender, RoutedEventArgs e)
