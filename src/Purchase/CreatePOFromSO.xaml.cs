@@ -415,7 +415,7 @@ namespace seltalor.Purchase
                 // SelectedValue holds the supplier id. It is passed as a string together with the
                 // validated lines in mcolChose.
                 string supplier_id = cboSupplier.SelectedValue.ToString();
-                ((MainWindow)System.Windows.Window.GetWindow(this)).CreatePOFromSO(mcolChose, 6, supplier_id);
+                ((MainWindow)System.Windows.Window.GetWindow(this)).CreatePOFromSO(mcolChose, gConst.OP_TYPE_ADD_FROM_SO, supplier_id);
             }
             catch (System.Exception ex)
             {
@@ -544,7 +544,7 @@ namespace seltalor.Purchase
                 // earliest first. SN follows this order.
                 strSql += " order by goods.goods_code asc,so_detail.ship_date asc ";
 
-                rsMySQL = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                rsMySQL = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
 
                 int i = 1;
 
@@ -898,7 +898,7 @@ namespace seltalor.Purchase
                     strDateTo = gFun.FormatDate((DateTime)dateShipTo.SelectedDate);
                 }
 
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 12, -1, strSNNo, strDateFrom, strDateTo);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_INVOICE_LIST, -1, strSNNo, strDateFrom, strDateTo);
             }
             catch (Exception ex)
             {

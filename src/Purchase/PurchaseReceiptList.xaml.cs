@@ -198,7 +198,7 @@ namespace seltalor.Purchase
         {
             try
             {
-                sysFun.SetCustomFiledVisibleOnGrid(105, grd, INDEX_CUSTOM_FIELD1);
+                sysFun.SetCustomFiledVisibleOnGrid(gConst.MSG_ID_PURCHASE_RECEIPT, grd, INDEX_CUSTOM_FIELD1);
 
                 if (gVar.gUser.PiAdd == 1 || gVar.gUser.IsAdmin == 1)
                 {
@@ -277,7 +277,7 @@ namespace seltalor.Purchase
                 // The first day of the month six months back; e.g. on the 15th of a month it gives
                 // the 1st of the month six months before.
                 dateVoucherFrom.SelectedDate = DateTime.Now.AddMonths(-6).AddDays(1 - DateTime.Now.Day);
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(107, "PAGE_SIZE", "20"), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_RECEIPT_LIST, "PAGE_SIZE", "20"), 500);
 
                 EmployeeClass.cboLoadEmployee(this.cboPurchaser, -1, null, true, true, true, false, true, false, false);
 
@@ -285,8 +285,8 @@ namespace seltalor.Purchase
                 lstIDText.Clear();
                 // A blank first item, so the type filter can be cleared.
                 lstIDText.Add(new IDTextClass() { id = null, text = null });
-                lstIDText.Add(new IDTextClass() { id = 105.ToString(), text = gFun.ReadTextFromLanguage("20506") });
-                lstIDText.Add(new IDTextClass() { id = 106.ToString(), text = gFun.ReadTextFromLanguage("20508") });
+                lstIDText.Add(new IDTextClass() { id = gConst.MSG_ID_PURCHASE_RECEIPT.ToString(), text = gFun.ReadTextFromLanguage("20506") });
+                lstIDText.Add(new IDTextClass() { id = gConst.MSG_ID_PURCHASE_RETURN.ToString(), text = gFun.ReadTextFromLanguage("20508") });
                 this.cboDocType.ItemsSource = lstIDText;
 
                 sysFun.cboLoadPurchasePaymentStatus(this.cboPaymentStatus);
@@ -355,7 +355,7 @@ namespace seltalor.Purchase
                     strSQLSuppCondition = sysFun.GetAllSupplierIDByContactInfo(strKeywords);
                 }
 
-                MySqlCommand cmd = new MySqlCommand() { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand() { CommandTimeout = gConst.TIMEOUT_CMD };
 
                 strSQL = "select distinct pi.*, buyer_table.fullname as buyer_name ";
                 strSQL += ",DATE_FORMAT(pi.voucher_date,'%Y-%m-%d %H:%i:%s') as voucher_date_new ";
@@ -555,11 +555,11 @@ namespace seltalor.Purchase
                     String strID = cboDocType.SelectedValue.ToString();
                     // 105 and 106 are the ids given to the document-type items in InitCtrls; the
                     // empty item adds no filter.
-                    if (int.Parse(strID) == 105)
+                    if (int.Parse(strID) == gConst.MSG_ID_PURCHASE_RECEIPT)
                     {
                         strSQLCondition += " and pi.is_return=0";
                     }
-                    else if (int.Parse(strID) == 106)
+                    else if (int.Parse(strID) == gConst.MSG_ID_PURCHASE_RETURN)
                     {
                         strSQLCondition += " and pi.is_return=1";
                     }
@@ -827,14 +827,14 @@ namespace seltalor.Purchase
                 // purchase. Mode 3 opens it for viewing.
                 if (MysqlClass.ExistedData("select * from pi where piid=" + strJVID + " and is_return=1 ", false))
                 {
-                    intFunType = 106;
+                    intFunType = gConst.MSG_ID_PURCHASE_RETURN;
                 }
                 else
                 {
-                    intFunType = 105;
+                    intFunType = gConst.MSG_ID_PURCHASE_RECEIPT;
                 }
                 MainWindow win = (MainWindow)Window.GetWindow(this);
-                win.OpenTab(sender, e, intFunType, 3, strJVID);
+                win.OpenTab(sender, e, intFunType, gConst.OP_TYPE_VIEW, strJVID);
             }
             catch (Exception f)
             {
@@ -858,11 +858,11 @@ namespace seltalor.Purchase
 
                 if (MysqlClass.ExistedData("select * from pi where piid=" + strPIID + " and is_return=1 ", false))
                 {
-                    intFunType = 106;
+                    intFunType = gConst.MSG_ID_PURCHASE_RETURN;
                 }
                 else
                 {
-                    intFunType = 105;
+                    intFunType = gConst.MSG_ID_PURCHASE_RECEIPT;
                 }
 
                 MainWindow win = (MainWindow)Window.GetWindow(this);
@@ -870,11 +870,11 @@ namespace seltalor.Purchase
                 if (blnIsEdit)
                 {
                     // Mode 2 opens for editing and mode 3 for viewing.
-                    win.OpenTab(sender, e, intFunType, 2, strPIID);
+                    win.OpenTab(sender, e, intFunType, gConst.OP_TYPE_EDIT, strPIID);
                 }
                 else
                 {
-                    win.OpenTab(sender, e, intFunType, 3, strPIID);
+                    win.OpenTab(sender, e, intFunType, gConst.OP_TYPE_VIEW, strPIID);
                 }
             }
             catch (Exception f)
@@ -944,7 +944,7 @@ namespace seltalor.Purchase
 
                 String strPIID = (sender as Image).Tag.ToString();
 
-                MySqlCommand cmd = new MySqlCommand("select voucher_no,poid,is_return,DATE_FORMAT(voucher_date, '%Y-%m-%d %H:%i:%s') as voucher_date_new  from pi where piid=@piid", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand("select voucher_no,poid,is_return,DATE_FORMAT(voucher_date, '%Y-%m-%d %H:%i:%s') as voucher_date_new  from pi where piid=@piid", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@piid", strPIID);
                 mySqlDataReader = cmd.ExecuteReader();
                 if (mySqlDataReader.Read())
@@ -1082,7 +1082,7 @@ namespace seltalor.Purchase
             {
                 MainWindow mWin;
                 mWin = (MainWindow)Window.GetWindow(this);
-                mWin.OpenTab(sender, e, 105, 1);
+                mWin.OpenTab(sender, e, gConst.MSG_ID_PURCHASE_RECEIPT, gConst.OP_TYPE_ADD);
             }
             catch (Exception f)
             {
@@ -1290,11 +1290,11 @@ namespace seltalor.Purchase
                 if (cboDocType.SelectedValue != null)
                 {
                     String strID = cboDocType.SelectedValue.ToString();
-                    if (int.Parse(strID) == 105)
+                    if (int.Parse(strID) == gConst.MSG_ID_PURCHASE_RECEIPT)
                     {
                         strSQL += " and pi.is_return=0";
                     }
-                    else if (int.Parse(strID) == 106)
+                    else if (int.Parse(strID) == gConst.MSG_ID_PURCHASE_RETURN)
                     {
                         strSQL += " and pi.is_return=1";
                     }
@@ -1353,7 +1353,7 @@ namespace seltalor.Purchase
             mintCurPage = 1;
             if (cboPageSize.SelectedValue != null)
             {
-                sysFun.WriteIniByMsgIDAndUser(107, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_RECEIPT_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
             ShowCurPage(mintCurPage);
         }

@@ -196,7 +196,7 @@ namespace seltalor.Purchase
         {
             // The custom field columns are the five columns that start at INDEX_CUSTOM_FIELD1. 101
             // is the same form ID that OpenTab uses for the order form.
-            MyClass.sysFun.SetCustomFiledVisibleOnGrid(101, grd, INDEX_CUSTOM_FIELD1);
+            MyClass.sysFun.SetCustomFiledVisibleOnGrid(MyClass.gConst.MSG_ID_PO, grd, INDEX_CUSTOM_FIELD1);
 
             if (MyClass.gVar.gUser.PoAdd == 1 || MyClass.gVar.gUser.IsAdmin == 1)
             {
@@ -262,7 +262,7 @@ namespace seltalor.Purchase
 
                 // The page size saved by this user is loaded, with 20 as the default when nothing
                 // is stored.
-                MyClass.sysFun.cboLoadPaging(cboPageSize, MyClass.sysFun.ReadIniByMsgIDAndUser(102, "PAGE_SIZE", "20"));
+                MyClass.sysFun.cboLoadPaging(cboPageSize, MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PO_LIST, "PAGE_SIZE", "20"));
             }
             catch (System.Exception ex)
             {
@@ -556,7 +556,7 @@ namespace seltalor.Purchase
                 strSQL += " order by po.voucher_date desc,po.poid desc ";
 
                 MySqlCommand mycmd = new MySqlCommand(strSQL, MyClass.MysqlClass.Connection);
-                mycmd.CommandTimeout = 100;
+                mycmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 MySqlDataAdapter myData = new MySqlDataAdapter(mycmd);
 
                 myData.Fill(mDataSet, "query");
@@ -789,7 +789,7 @@ namespace seltalor.Purchase
 
                  var theMainWindow = (MainWindow)Window.GetWindow(this);
                
-                 theMainWindow.OpenTab(sender, e, 101, MyClass.gConst.OP_TYPE_VIEW,
+                 theMainWindow.OpenTab(sender, e, MyClass.gConst.MSG_ID_PO, MyClass.gConst.OP_TYPE_VIEW,
                      strPOID
                      );
             }
@@ -812,7 +812,7 @@ namespace seltalor.Purchase
                 string strPOID = (sender as System.Windows.Controls.Image).Tag.ToString();
 
                 var theMainWindow = (MainWindow)Window.GetWindow(this);                
-                theMainWindow.OpenTab(sender, e, 101, MyClass.gConst.OP_TYPE_EDIT, strPOID);               
+                theMainWindow.OpenTab(sender, e, MyClass.gConst.MSG_ID_PO, MyClass.gConst.OP_TYPE_EDIT, strPOID);               
             }
             catch (Exception ex)
             {
@@ -846,7 +846,7 @@ namespace seltalor.Purchase
                 MySqlCommand cmdDetail = new MySqlCommand("select po_detail.*, goods.goods_code,goods.model,goods.spec,goods.goods_name, goods.udf1 as goods_udf1,goods.udf2 as goods_udf2,goods.udf3 as goods_udf3,goods.udf4 as goods_udf4,goods.udf5 as goods_udf5,      unit_s.unit_id as small_unit_id, unit_s.unit_name as small_unit_name,      unit_b.unit_id as big_unit_id,unit_b.unit_name as big_unit_name,      brand.brand_name,goods.enabled_double_units,goods.unit_conversion_rate,      po_detail.warehouse_id," +
                     "abs(qty) as abs_qty " +    //数量为负 表示 退货
                     " from  goods  left join unit as unit_s on unit_s.unit_id=goods.small_unit_id  left join unit as unit_b on unit_b.unit_id=goods.big_unit_id  left join brand on brand.brand_id=goods.brand_id  inner join po_detail on po_detail.goods_id=goods.goods_id  where po_detail.poid=@poid and goods.owner_id = " + MyClass.gVar.gstrOwnerID + " order by po_detail.row_id"
-                     , MyClass.MysqlClass.Connection) { CommandTimeout = 100 };
+                     , MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD };
                 cmdDetail.Parameters.AddWithValue("@poid", strPOID);
                 myReader = cmdDetail.ExecuteReader();
 
@@ -938,7 +938,7 @@ namespace seltalor.Purchase
                     return;
                 }
 
-                MySqlCommand cmdPO = new MySqlCommand("select voucher_no,is_from_so from po where poid=@poid", MyClass.MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmdPO = new MySqlCommand("select voucher_no,is_from_so from po where poid=@poid", MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD };
                 cmdPO.Parameters.AddWithValue("@poid", strPOID);
                 myReader = cmdPO.ExecuteReader();
                 if (myReader.Read())
@@ -1091,7 +1091,7 @@ namespace seltalor.Purchase
 
                 var theMainWindow = (MainWindow)Window.GetWindow(this);
 
-                theMainWindow.OpenTab(sender, e, 105, MyClass.gConst.OP_TYPE_ADD_FROM_ORDER, strPOID);
+                theMainWindow.OpenTab(sender, e, MyClass.gConst.MSG_ID_PURCHASE_RECEIPT, MyClass.gConst.OP_TYPE_ADD_FROM_ORDER, strPOID);
             }
             catch (Exception ex)
             {
@@ -1118,7 +1118,7 @@ namespace seltalor.Purchase
             {
                 var theMainWindow = (MainWindow)Window.GetWindow(this);
 
-                theMainWindow.OpenTab(sender, e, 101, MyClass.gConst.OP_TYPE_ADD);
+                theMainWindow.OpenTab(sender, e, MyClass.gConst.MSG_ID_PO, MyClass.gConst.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -1188,11 +1188,11 @@ namespace seltalor.Purchase
 
                 if (HasRightModifyVoucher(mstrPOID, false))
                 {                
-                    theMainWindow.OpenTab(sender, e, 101, MyClass.gConst.OP_TYPE_EDIT, mstrPOID);
+                    theMainWindow.OpenTab(sender, e, MyClass.gConst.MSG_ID_PO, MyClass.gConst.OP_TYPE_EDIT, mstrPOID);
                 }
                 else
                 {
-                    theMainWindow.OpenTab(sender, e, 101, MyClass.gConst.OP_TYPE_VIEW, mstrPOID);
+                    theMainWindow.OpenTab(sender, e, MyClass.gConst.MSG_ID_PO, MyClass.gConst.OP_TYPE_VIEW, mstrPOID);
                 }
             }
             catch (Exception ex)
@@ -1325,7 +1325,7 @@ namespace seltalor.Purchase
             {
                 // The chosen page size is saved for this user under the same key that InitCtrls
                 // reads.
-                MyClass.sysFun.WriteIniByMsgIDAndUser(102, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                MyClass.sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PO_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
 
             ShowCurPage(mintCurPage);

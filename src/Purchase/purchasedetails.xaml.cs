@@ -142,7 +142,7 @@ namespace seltalor.Purchase
                     mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
                     if (cboPageSize.SelectedValue != null)
                     {
-                        sysFun.WriteIniByMsgIDAndUser(122, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                        sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_DETAILS, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                     }
                 }
                 ShowCurPage(mintCurPage);
@@ -344,7 +344,7 @@ namespace seltalor.Purchase
 
                 // This restores the saved page size (default 20, at most 500) before the first
                 // search. mintPageSize is then read from the combo so both agree.
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(122, "PAGE_SIZE", "20"), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_DETAILS, "PAGE_SIZE", "20"), 500);
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
 
                 // The default start date is the first day of the month six months back. For
@@ -779,12 +779,12 @@ namespace seltalor.Purchase
                 if (HasRightModifyVoucher(mstrSBID) == true)
                 {
                     // edit
-                    intOPType = 2;
+                    intOPType = gConst.OP_TYPE_EDIT;
                 }
                 else
                 {
                     // view
-                    intOPType = 3;
+                    intOPType = gConst.OP_TYPE_VIEW;
                 }
                 ViewEdit(sender, e, mstrSBID, intOPType);
             }
@@ -1108,11 +1108,11 @@ namespace seltalor.Purchase
                     // Document type 105 restricts to purchases and 106 to returns. Any other value
                     // applies no type filter. The same numbers are the screen IDs that ViewEdit
                     // opens.
-                    if (int.Parse(strType) == 105)
+                    if (int.Parse(strType) == gConst.MSG_ID_PURCHASE_RECEIPT)
                     {
                         strCon += " and pi.is_return=0";
                     }
-                    else if (int.Parse(strType) == 106)
+                    else if (int.Parse(strType) == gConst.MSG_ID_PURCHASE_RETURN)
                     {
                         strCon += " and pi.is_return=1";
                     }
@@ -1215,7 +1215,7 @@ namespace seltalor.Purchase
                 // The rows from the previous search are cleared, and Fill reuses the "data" table.
                 // Everything else reads this as Tables[0].
                 mDataSet.Clear();
-                MySqlCommand objCmd = new MySqlCommand(strCon, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand objCmd = new MySqlCommand(strCon, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 if (blnFilterWarehouse)
                 {
                     objCmd.Parameters.AddWithValue("@warehouse_id", cboWarehouse.SelectedValue.ToString());
@@ -1406,12 +1406,12 @@ namespace seltalor.Purchase
                 // 105 for purchases. A return also passes "-1" as the receive-detail argument.
                 if (MysqlClass.ExistedData("select piid from pi where piid=" + strPIID + " and is_return=1 ", false))
                 {
-                    intMsgID = 106;
+                    intMsgID = gConst.MSG_ID_PURCHASE_RETURN;
                     strReceiveDetail = (-1).ToString();
                 }
                 else
                 {
-                    intMsgID = 105;
+                    intMsgID = gConst.MSG_ID_PURCHASE_RECEIPT;
                     strReceiveDetail = null;
                 }
 
@@ -1440,7 +1440,7 @@ namespace seltalor.Purchase
             {
                 return;
             }
-            sysFun.WriteIniByMsgIDAndUser(122, "SHOW_CURRENCY_SYMBOL", "1");
+            sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_DETAILS, "SHOW_CURRENCY_SYMBOL", "1");
         }
 
         private void chkExportCurrencySymbol_Unchecked(object sender, RoutedEventArgs e)
@@ -1449,7 +1449,7 @@ namespace seltalor.Purchase
             {
                 return;
             }
-            sysFun.WriteIniByMsgIDAndUser(122, "SHOW_CURRENCY_SYMBOL", "0");
+            sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_PURCHASE_DETAILS, "SHOW_CURRENCY_SYMBOL", "0");
         }
 
         private void mnuitemCopyCell_Click(object sender, RoutedEventArgs e)
