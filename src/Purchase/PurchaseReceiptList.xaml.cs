@@ -642,16 +642,16 @@ namespace seltalor.Purchase
                     String strCurrencyCode = group.First()["currency_code_new"].ToString();
                     String strCurrencySymbol = group.First()["currency_symbol_new"].ToString();
                     // 明细汇总
-                    decimal total_amount_new_sum1 = group.Where(r => Convert.ToInt32(r["is_return"]) == 0).Sum(r => Convert.ToDecimal(r["total_amount_new"]));
-                    decimal total_amount_new_sum2 = group.Where(r => Convert.ToInt32(r["is_return"]) == 1).Sum(r => Convert.ToDecimal(r["total_amount_new"]));
-                    decimal total_amount_new_sum3 = total_amount_new_sum1 + total_amount_new_sum2;
+                    decimal decPurchaseAmount = group.Where(r => Convert.ToInt32(r["is_return"]) == 0).Sum(r => Convert.ToDecimal(r["total_amount_new"]));
+                    decimal decReturnAmount = group.Where(r => Convert.ToInt32(r["is_return"]) == 1).Sum(r => Convert.ToDecimal(r["total_amount_new"]));
+                    decimal decTotalAmount = decPurchaseAmount + decReturnAmount;
                     mlstSummaryByCurrency.Add(new PurchaseSummaryModel()
                     {
                         CurrencySymbol = strCurrencySymbol,
                         CurrencyCode = strCurrencyCode,
-                        TotalPurchaseAmount = gFun.Thousands(total_amount_new_sum1, gVar.SysPara.AmountDP),
-                        TotalReturnAmount = gFun.Thousands(total_amount_new_sum2, gVar.SysPara.AmountDP),
-                        TotalAmount = gFun.Thousands(total_amount_new_sum3, gVar.SysPara.AmountDP)
+                        TotalPurchaseAmount = gFun.Thousands(decPurchaseAmount, gVar.SysPara.AmountDP),
+                        TotalReturnAmount = gFun.Thousands(decReturnAmount, gVar.SysPara.AmountDP),
+                        TotalAmount = gFun.Thousands(decTotalAmount, gVar.SysPara.AmountDP)
                     });
                 }
 
@@ -1465,8 +1465,8 @@ namespace seltalor.Purchase
                 intRow = 0;
                 for (intRow = 0; intRow < dtTemp.Rows.Count; intRow++)
                 {
-                    int intRight1 = 0;
-                    int intRight2 = 0;
+                    int intRightEdit = 0;
+                    int intRightDelete = 0;
 
                     // An admin may edit and delete every row. The creator may edit or delete with
                     // PiEdit or PiDelete. Anyone else also needs EditOtherVoucher. The grid's icon
@@ -1475,18 +1475,18 @@ namespace seltalor.Purchase
 
                     if (gVar.gUser.IsAdmin == 1)
                     {
-                        intRight1 = 1;
-                        intRight2 = 1;
+                        intRightEdit = 1;
+                        intRightDelete = 1;
                     }
                     else if (intCreatedBy == gVar.gUser.UserID)
                     {
                         if (gVar.gUser.PiEdit == 1)
                         {
-                            intRight1 = 1;
+                            intRightEdit = 1;
                         }
                         if (gVar.gUser.PiDelete == 1)
                         {
-                            intRight2 = 1;
+                            intRightDelete = 1;
                         }
                     }
                     else
@@ -1495,16 +1495,16 @@ namespace seltalor.Purchase
                         {
                             if (gVar.gUser.PiEdit == 1)
                             {
-                                intRight1 = 1;
+                                intRightEdit = 1;
                             }
                             if (gVar.gUser.PiDelete == 1)
                             {
-                                intRight2 = 1;
+                                intRightDelete = 1;
                             }
                         }
                     }
-                    dtTemp.Rows[intRow]["has_right_edit"] = intRight1;
-                    dtTemp.Rows[intRow]["has_right_delete"] = intRight2;
+                    dtTemp.Rows[intRow]["has_right_edit"] = intRightEdit;
+                    dtTemp.Rows[intRow]["has_right_delete"] = intRightDelete;
                     // Reformatting happens per page rather than in SQL, so the cached values keep
                     // the fixed '%Y-%m-%d %H:%i:%s' text that the formatters read.
                     dtTemp.Rows[intRow]["voucher_date_new"] = gFun.FoarmatDateWithSysFormat(dtTemp.Rows[intRow]["voucher_date_new"].ToString());

@@ -71,8 +71,8 @@ namespace seltalor.Settings
         {
             try
             {
-                string mName = txtName.Text.Trim().ToString();
-                if (mName.Length <= 0)
+                string strName = txtName.Text.Trim().ToString();
+                if (strName.Length <= 0)
                 {
                     MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30334"));                  
                     return;
@@ -80,14 +80,14 @@ namespace seltalor.Settings
                 if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
 
-                    if (MyClass.MysqlClass.ExistedData("select * from settlement_account where owner_id=" + MyClass.gVar.gstrOwnerID + " and account_name=" + MyClass.gFun.SngQuote(mName), false))
+                    if (MyClass.MysqlClass.ExistedData("select * from settlement_account where owner_id=" + MyClass.gVar.gstrOwnerID + " and account_name=" + MyClass.gFun.SngQuote(strName), false))
                     {
        
                         MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30335")); ;
                         return;
                     }
 
-                    if (MyClass.MysqlClass.ExecuteSQL("insert into settlement_account(owner_id,account_name) values(" + MyClass.gVar.gstrOwnerID + "," + MyClass.gFun.SngQuote(mName) + ")", null, false) > 0)
+                    if (MyClass.MysqlClass.ExecuteSQL("insert into settlement_account(owner_id,account_name) values(" + MyClass.gVar.gstrOwnerID + "," + MyClass.gFun.SngQuote(strName) + ")", null, false) > 0)
                     {
                         // After a successful insert the box is cleared and the window stays open,
                         // so several accounts can be added in a row.
@@ -104,9 +104,9 @@ namespace seltalor.Settings
                     // When the name is unchanged, the duplicate check is skipped, because it would
                     // match this row itself. The comparison is ordinal and case-sensitive, so a
                     // case-only rename is still checked.
-                    if (!mName.Equals(mstrName))
+                    if (!strName.Equals(mstrName))
                     {
-                        if (MyClass.MysqlClass.ExistedData("select * from settlement_account where owner_id=" + MyClass.gVar.gstrOwnerID + " and account_name=" + MyClass.gFun.SngQuote(mName), false))
+                        if (MyClass.MysqlClass.ExistedData("select * from settlement_account where owner_id=" + MyClass.gVar.gstrOwnerID + " and account_name=" + MyClass.gFun.SngQuote(strName), false))
                         {
 
                             MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30335"));
@@ -115,7 +115,7 @@ namespace seltalor.Settings
                     }
                     
 
-                    if (MyClass.MysqlClass.ExecuteSQL("update settlement_account set account_name=" + MyClass.gFun.SngQuote(mName) + " where account_id=" + mstrID , null, false) > 0)
+                    if (MyClass.MysqlClass.ExecuteSQL("update settlement_account set account_name=" + MyClass.gFun.SngQuote(strName) + " where account_id=" + mstrID , null, false) > 0)
                     {
                         MyClass.sysFun.SetFlagOfPaymentMode(true);
                         MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30014"));
