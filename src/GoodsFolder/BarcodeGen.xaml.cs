@@ -67,8 +67,7 @@ namespace seltalor.GoodsFolder
             // Barcode is the 4-digit prefix plus the next number padded to 9 digits, 13 characters
             // in all to match the fixed "13" digit choice. Example: prefix 2024 and max_number 41
             // give 2024000000042.
-            string strResult=txtPrefix.Text+(gVar.BarcodePara.max_number+1).ToString("000000000");
-            return strResult;
+            return txtPrefix.Text+(gVar.BarcodePara.max_number+1).ToString("000000000");
         }
         private void HandlePrefixType()
         {

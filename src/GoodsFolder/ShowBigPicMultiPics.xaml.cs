@@ -53,12 +53,12 @@ namespace seltalor.GoodsFolder
             try
             {
                 mcolBigPic.Clear();
-                for (int i = 1; i <= 16; i++)
+                for (int i = 1; i <= gConst.MAX_ITEM_PICS; i++)
                 {
-                    BigPicClass b = new BigPicClass();
-                    b.id = i;
-                    b.IsLoaded = false;
-                    mcolBigPic.Add(b);
+                    BigPicClass oBigPic = new BigPicClass();
+                    oBigPic.id = i;
+                    oBigPic.IsLoaded = false;
+                    mcolBigPic.Add(oBigPic);
                 }
             }
             catch (Exception ex)
@@ -380,7 +380,7 @@ from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeou
                         this.UpdateColBigPic((byte[])objMySqlDataReader["big_pic"], 0);
                         ChangeBorderBrush(mintCurTag);
                     }
-                    for (i = 1; i <= 16; i++)
+                    for (i = 1; i <= gConst.MAX_ITEM_PICS; i++)
                     {
                         switch (i)
                         {
@@ -587,7 +587,7 @@ from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeou
                 System.Windows.Media.Brush brushSelected = new SolidColorBrush(System.Windows.Media.Color.FromArgb(co.A, co.R, co.G, co.B));
                 // All 16 borders are repainted on every call, so exactly one border is blue with
                 // thickness 2 and the rest are gray. A tag outside 1 to 16 leaves them all gray.
-                for (int i = 1; i <= 16; i++)
+                for (int i = 1; i <= gConst.MAX_ITEM_PICS; i++)
                 {
                     if (i == intTag)
                     {
@@ -774,7 +774,7 @@ from goods_pic where goods_id=@goods_id", MysqlClass.Connection) { CommandTimeou
                         // Only tags 2 to 16 reach this point, so column names run from big_pic2 to
                         // big_pic16. The field name is concatenated into the SQL, which is why it
                         // has to stay within this fixed set.
-                        if (intTag < 2 || intTag > 16)
+                        if (intTag < 2 || intTag > gConst.MAX_ITEM_PICS)
                         {
                             return;
                         }

@@ -162,7 +162,7 @@ namespace seltalor.GoodsFolder
                 int intWidth, intHeight;
                 if (MyClass.gVar.SysPara.EnabledMultiProductPic)
                 {
-                    mintMaxPics = 16;
+                    mintMaxPics = MyClass.gConst.MAX_ITEM_PICS;
                     intWidth = 1070;
                     intHeight = 450;
                     
