@@ -411,44 +411,44 @@ namespace seltalor.MyClass
 
                 // These ids must stay equal to the case labels in GetDateRangeByTypeForStatement,
                 // because the selected id is what gets passed there.
-                if (1 >= intStartFrom)        // 今天
-                    ds.Add(new IDTextClass() { id = 1.ToString(), text = gFun.ReadTextFromLanguage("20021") });
+                if (gConst.DATE_RANGE_TYPE_TODAY >= intStartFrom)        // 今天
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_TODAY.ToString(), text = gFun.ReadTextFromLanguage("20021") });
 
-                if (2 >= intStartFrom)         // 最近 7 天
-                    ds.Add(new IDTextClass() { id = 2.ToString(), text = gFun.ReadTextFromLanguage("20022") });
+                if (gConst.DATE_RANGE_TYPE_7DAYS >= intStartFrom)         // 最近 7 天
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_7DAYS.ToString(), text = gFun.ReadTextFromLanguage("20022") });
 
-                if (3 >= intStartFrom)        // 最近 10 天
-                    ds.Add(new IDTextClass() { id = 3.ToString(), text = gFun.ReadTextFromLanguage("20023") });
+                if (gConst.DATE_RANGE_TYPE_10DAYS >= intStartFrom)        // 最近 10 天
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_10DAYS.ToString(), text = gFun.ReadTextFromLanguage("20023") });
 
-                if (4 >= intStartFrom)        // 最近 15 天
-                    ds.Add(new IDTextClass() { id = 4.ToString(), text = gFun.ReadTextFromLanguage("20024") });
+                if (gConst.DATE_RANGE_TYPE_15DAYS >= intStartFrom)        // 最近 15 天
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_15DAYS.ToString(), text = gFun.ReadTextFromLanguage("20024") });
 
-                if (5 >= intStartFrom)        // 最近 30 天
-                    ds.Add(new IDTextClass() { id = 5.ToString(), text = gFun.ReadTextFromLanguage("20025") });
+                if (gConst.DATE_RANGE_TYPE_30DAYS >= intStartFrom)        // 最近 30 天
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_30DAYS.ToString(), text = gFun.ReadTextFromLanguage("20025") });
 
-                if (6 >= intStartFrom)        // 最近 60 天
-                    ds.Add(new IDTextClass() { id = 6.ToString(), text = gFun.ReadTextFromLanguage("20026") });
+                if (gConst.DATE_RANGE_TYPE_60DAYS >= intStartFrom)        // 最近 60 天
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_60DAYS.ToString(), text = gFun.ReadTextFromLanguage("20026") });
 
-                if (7 >= intStartFrom)        // 最近 90 天
-                    ds.Add(new IDTextClass() { id = 7.ToString(), text = gFun.ReadTextFromLanguage("20027") });
+                if (gConst.DATE_RANGE_TYPE_90DAYS >= intStartFrom)        // 最近 90 天
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_90DAYS.ToString(), text = gFun.ReadTextFromLanguage("20027") });
 
-                if (8 >= intStartFrom)         // 本月(至今天)
-                    ds.Add(new IDTextClass() { id = 8.ToString(), text = gFun.ReadTextFromLanguage("20028") });
+                if (gConst.DATE_RANGE_TYPE_THIS_MONTH >= intStartFrom)         // 本月(至今天)
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_THIS_MONTH.ToString(), text = gFun.ReadTextFromLanguage("20028") });
 
-                if (9 >= intStartFrom)        // 上个月(整月)
-                    ds.Add(new IDTextClass() { id = 9.ToString(), text = gFun.ReadTextFromLanguage("20029") });
+                if (gConst.DATE_RANGE_TYPE_LAST_MONTH >= intStartFrom)        // 上个月(整月)
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_LAST_MONTH.ToString(), text = gFun.ReadTextFromLanguage("20029") });
 
-                if (10 >= intStartFrom)        // 前两个月(整月)
-                    ds.Add(new IDTextClass() { id = 10.ToString(), text = gFun.ReadTextFromLanguage("20030") });
+                if (gConst.DATE_RANGE_TYPE_LAST_2MONTH >= intStartFrom)        // 前两个月(整月)
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_LAST_2MONTH.ToString(), text = gFun.ReadTextFromLanguage("20030") });
 
-                if (11 >= intStartFrom)        // 前三个月(整月)
-                    ds.Add(new IDTextClass() { id = 11.ToString(), text = gFun.ReadTextFromLanguage("20031") });
+                if (gConst.DATE_RANGE_TYPE_LAST_3MONTH >= intStartFrom)        // 前三个月(整月)
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_LAST_3MONTH.ToString(), text = gFun.ReadTextFromLanguage("20031") });
 
-                if (12 >= intStartFrom)         // 今年(至今天)
-                    ds.Add(new IDTextClass() { id = 12.ToString(), text = gFun.ReadTextFromLanguage("20032") });
+                if (gConst.DATE_RANGE_TYPE_THIS_YEAR >= intStartFrom)         // 今年(至今天)
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_THIS_YEAR.ToString(), text = gFun.ReadTextFromLanguage("20032") });
 
-                if (20 >= intStartFrom)     // 自定义
-                    ds.Add(new IDTextClass() { id = 20.ToString(), text = gFun.ReadTextFromLanguage("20033") });
+                if (gConst.DATE_RANGE_TYPE_CUSTOM >= intStartFrom)     // 自定义
+                    ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_CUSTOM.ToString(), text = gFun.ReadTextFromLanguage("20033") });
 
                 cbo.ItemsSource = ds;
             }
@@ -471,15 +471,15 @@ namespace seltalor.MyClass
             {
                 ds.Clear();
 
-                ds.Add(new IDTextClass() { id = 1.ToString(), text = gFun.ReadTextFromLanguage("20021") });  // 当天
-                ds.Add(new IDTextClass() { id = 2.ToString(), text = gFun.ReadTextFromLanguage("20022") });   // 最近7天
+                ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_TODAY.ToString(), text = gFun.ReadTextFromLanguage("20021") });  // 当天
+                ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_7DAYS.ToString(), text = gFun.ReadTextFromLanguage("20022") });   // 最近7天
 
                 ds.Add(new IDTextClass() { id = 21.ToString(), text = gFun.ReadTextFromLanguage("11638") });  // 下周
                 ds.Add(new IDTextClass() { id = 22.ToString(), text = gFun.ReadTextFromLanguage("11639") });  // 下月
                 ds.Add(new IDTextClass() { id = 23.ToString(), text = gFun.ReadTextFromLanguage("11640") });  // 下季
                 ds.Add(new IDTextClass() { id = 24.ToString(), text = gFun.ReadTextFromLanguage("11641") });   // 明年
 
-                ds.Add(new IDTextClass() { id = 20.ToString(), text = gFun.ReadTextFromLanguage("20033") });   // 自定义
+                ds.Add(new IDTextClass() { id = gConst.DATE_RANGE_TYPE_CUSTOM.ToString(), text = gFun.ReadTextFromLanguage("20033") });   // 自定义
 
                 cbo.ItemsSource = ds;
             }
