@@ -1248,7 +1248,7 @@ namespace seltalor.Sale
                         mrd = new MySqlCommand("select deposit from so "
                             + " where soid=" + strSOID + " and owner_id=" + gVar.gstrOwnerID, MysqlClass.Connection)
                         {
-                            CommandTimeout = 100
+                            CommandTimeout = gConst.TIMEOUT_CMD
                         }.ExecuteReader();
                         if (mrd.Read())
                         {

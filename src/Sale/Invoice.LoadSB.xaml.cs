@@ -66,7 +66,7 @@ namespace seltalor.Sale
                 }
                 strSQL += " where sb.sbid=@sbid";
                 MySqlCommand cmd = new MySqlCommand(strSQL, MyClass.MysqlClass.Connection)
-                { CommandTimeout = 100 };
+                { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@sbid", strSBID);
                 MyData = cmd.ExecuteReader();
                 // If no row matches the id, every field is left as it was and the locals stay
@@ -296,7 +296,7 @@ namespace seltalor.Sale
                 }
                 strSQL += " where soid=@soid";
                 MySqlCommand cmd = new MySqlCommand(strSQL, MyClass.MysqlClass.Connection)
-                { CommandTimeout = 100 };
+                { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@soid", strSOID);
                 MyData = cmd.ExecuteReader();
                 if (MyData.Read())
@@ -464,7 +464,7 @@ namespace seltalor.Sale
                 // the current owner. When no invoice exists yet, SUM returns NULL, so both totals
                 // stay 0 and the order's full amounts pass through unchanged.
                 MySqlCommand cmd = new MySqlCommand("select sum(shipping) as total_shipping,sum(other_fees) as total_other_fees from sb where owner_id=@owner_id and soid=@soid", MyClass.MysqlClass.Connection)
-                { CommandTimeout = 100 };
+                { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 cmd.Parameters.AddWithValue("@soid", strSOID);
                 MyData = cmd.ExecuteReader();

@@ -210,7 +210,7 @@ namespace seltalor.Sale
                 else strAp = txtVoucherNo.Text;
 
                 string strSql = "select distinct receive_payement_vs_invoice.rpid,receipt.voucher_date,DATE_FORMAT(receipt.voucher_date, '%Y-%m-%d')  as voucher_date_new  from receive_payement_vs_invoice inner join receipt on receipt.receipt_id=receive_payement_vs_invoice.rpid   where receive_payement_vs_invoice.owner_id=@owner_id and receive_payement_vs_invoice.sbid=@sbid and receive_payement_vs_invoice.rpid>0 and receive_payement_vs_invoice.from_doc_type_id not in (" + gConst.DOC_TYPE_DEPOSIT_DEDUCTION.ToString() + "," + gConst.DOC_TYPE_SO_DEPOSITE.ToString() + ") order by receipt.voucher_date asc ";
-                MySql.Data.MySqlClient.MySqlCommand cmd = new MySql.Data.MySqlClient.MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySql.Data.MySqlClient.MySqlCommand cmd = new MySql.Data.MySqlClient.MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 cmd.Parameters.AddWithValue("@sbid", mstrSBID);
                 dr = cmd.ExecuteReader();

@@ -396,7 +396,7 @@ namespace seltalor.Sale
                     if (mcolGoodsChose[i].GoodsID != null)
                     {
                         strSQL = "select * from customer_exclusive_price  where owner_id = " + gVar.gstrOwnerID + " and customer_id=" + strCustomerID + " and goods_id=" + mcolGoodsChose[i].GoodsID;
-                        objDataReader = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                        objDataReader = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
                         bool needUpdate = false;
                         if (objDataReader.Read())
                         {

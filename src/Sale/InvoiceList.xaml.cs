@@ -811,7 +811,7 @@ namespace seltalor.Sale
                 strSqlContinue = strSql + strQueryCondition + strLimit;
 
                 MySqlCommand oCommand = new MySqlCommand(strSqlContinue, MysqlClass.Connection);
-                oCommand.CommandTimeout = 100;
+                oCommand.CommandTimeout = gConst.TIMEOUT_CMD;
 
                 MySqlDataAdapter myAdapter = new MySqlDataAdapter(oCommand);
                 myAdapter.Fill(mDataSet, "data");
@@ -1273,7 +1273,7 @@ namespace seltalor.Sale
                     strSql += "voucher_no";
                 }
                 strSql = strSql + " as doc_no,soid,is_return,DATE_FORMAT(voucher_date, '%Y-%m-%d %H:%i:%s') as voucher_date_new,is_from_multiple_so from sb where sbid=" + strSBID;
-                oDataReader = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                oDataReader = new MySqlCommand(strSql, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD }.ExecuteReader();
                 if (oDataReader.Read())
                 {
                     if (int.Parse(oDataReader["is_return"].ToString()) == 1)

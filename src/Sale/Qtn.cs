@@ -553,7 +553,7 @@ namespace seltalor.Sale
                     strSQL += " left join currency on currency.row_id=sq.currency_id ";
                 }
                 strSQL += " where sq.sqid=@sqid";
-                var cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                var cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@sqid", strID);
                 dr = cmd.ExecuteReader();
                 if (dr.Read())

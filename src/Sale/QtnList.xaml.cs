@@ -738,7 +738,7 @@ namespace seltalor.Sale
 
                 // The full result is loaded at once and then paged on the client. The summary and
                 // export cover every matching row, not just the visible page.
-                MySqlDataAdapter adapter = new MySqlDataAdapter(new MySqlCommand(strCol, MysqlClass.Connection) { CommandTimeout = 100 });
+                MySqlDataAdapter adapter = new MySqlDataAdapter(new MySqlCommand(strCol, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD });
                 adapter.Fill(mDataSet, "query");
 
                 // ShowSummary has to run before SummaryByCurrency because it sets
@@ -909,7 +909,7 @@ namespace seltalor.Sale
                 MysqlClass.CloseCnn(false);
 
                 strCol = "select voucher_no,status_id from sq where sqid=@sqid";
-                MySqlCommand cmd = new MySqlCommand(strCol, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand(strCol, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@sqid", strID);
                 Reader = cmd.ExecuteReader();
                 if (Reader.Read())

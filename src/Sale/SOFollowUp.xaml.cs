@@ -1147,7 +1147,7 @@ namespace seltalor.Sale
                 // Clearing before Fill keeps the results of earlier searches from piling up in the
                 // same "data" table.
                 mDataSet.Clear();
-                MySqlDataAdapter mda = new MySqlDataAdapter(new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 });
+                MySqlDataAdapter mda = new MySqlDataAdapter(new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD });
                 mda.Fill(mDataSet, "data");
 
                 mintTotal = mDataSet.Tables[0].Rows.Count;

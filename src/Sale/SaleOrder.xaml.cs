@@ -171,7 +171,7 @@ namespace seltalor.Sale
             string strCustomerContactID = null;
             try
             {
-                MySqlCommand cmd = new MySqlCommand("select * from " + strTable + " where " + strIDName + "=@id and owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand("select * from " + strTable + " where " + strIDName + "=@id and owner_id=@owner_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@id", strID);
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 dr = cmd.ExecuteReader();

@@ -253,7 +253,7 @@ namespace seltalor.Sale
                     // range can cover the whole of the last day rather than stop at its start.
                     Cmd.Parameters.AddWithValue("@date_to", gFun.FormatDateTime(dateTo.SelectedDate.Value, true, false));
                 }
-                Cmd.CommandTimeout = 100;//100s.
+                Cmd.CommandTimeout = gConst.TIMEOUT_CMD;//100s.
                 Reader = Cmd.ExecuteReader();
                 intSN = 1;
 

@@ -1270,7 +1270,7 @@ namespace seltalor.Sale
                 this.mDataSet.Clear();
                 MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection);
                 // Allows up to 100 seconds for wide date ranges.
-                cmd.CommandTimeout = 100; //100 seconds
+                cmd.CommandTimeout = gConst.TIMEOUT_CMD; //100 seconds
                 if (objWarehouseID != null)
                 {
                     cmd.Parameters.AddWithValue("@warehouse_id", objWarehouseID.ToString());

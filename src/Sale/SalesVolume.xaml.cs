@@ -839,7 +839,7 @@ namespace seltalor.Sale
                     cmd.Parameters.AddWithValue("@customer_id", strCustomerID);
                 }
 
-                cmd.CommandTimeout = 100;
+                cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                 MySqlDataAdapter da = new MySqlDataAdapter(cmd);
                 // The cache always holds the full result. Paging is done in memory on the client,
                 // not with LIMIT in SQL.

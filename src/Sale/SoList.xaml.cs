@@ -685,7 +685,7 @@ namespace seltalor.Sale
                 // stable between reloads.
                 strSQLText = strSQLText + " order by so.voucher_date desc,so.soid desc ";
 
-                MySqlCommand oCmd = new MySqlCommand(strSQLText, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand oCmd = new MySqlCommand(strSQLText, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 oCmd.Parameters.AddRange(lstParams.ToArray());
                 MySqlDataAdapter oda = new MySqlDataAdapter(oCmd);
                 oda.Fill(mDataSet, "Orders");
@@ -852,7 +852,7 @@ namespace seltalor.Sale
                             // The voucher number is read only for the confirmation text. sqid
                             // links the order to its quotation so that DeleteSO can update that
                             // quotation as well.
-                            MySqlCommand oCmd = new MySqlCommand("select voucher_no,sqid from so where soid =@soid", MysqlClass.Connection) { CommandTimeout = 100 };
+                            MySqlCommand oCmd = new MySqlCommand("select voucher_no,sqid from so where soid =@soid", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                             oCmd.Parameters.AddWithValue("@soid", strSOID);
                             objMySQLReader = oCmd.ExecuteReader();
                             if (objMySQLReader.Read())

@@ -560,7 +560,7 @@ namespace seltalor.Sales
             {
                 mDataSet.Clear();
 
-                MySqlDataAdapter adapter = new MySqlDataAdapter(new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 });
+                MySqlDataAdapter adapter = new MySqlDataAdapter(new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD });
                 adapter.Fill(mDataSet, "data");
                 blnRetVal = true;
             }
@@ -970,7 +970,7 @@ namespace seltalor.Sales
                 {
                     mDataSetAll = new DataSet();
                     mDataSetAll.Clear();
-                    MySqlDataAdapter adapter = new MySqlDataAdapter(new MySqlCommand(mstrSqlWithoutLimit, MyClass.MysqlClass.Connection) { CommandTimeout = 100 });
+                    MySqlDataAdapter adapter = new MySqlDataAdapter(new MySqlCommand(mstrSqlWithoutLimit, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD });
                     adapter.Fill(mDataSetAll, "data");
                 }
                 ShowProgressBar(10);

@@ -212,7 +212,7 @@ namespace seltalor.Sales {
                         " left join currency on customer_supplier.currency_id=currency.row_id " +
                         " where customer_supplier.row_id=@row_id", seltalor.MyClass.MysqlClass.Connection);
                 sqlComm.Parameters.AddWithValue("@row_id", strCustomerID);
-                sqlComm.CommandTimeout = 100;
+                sqlComm.CommandTimeout = seltalor.MyClass.gConst.TIMEOUT_CMD;
                 mySqlDataReader = sqlComm.ExecuteReader();
                 if (mySqlDataReader.Read()) {
                     this.txtCustomerCode.Text = mySqlDataReader["cs_code"].ToString();
@@ -271,7 +271,7 @@ namespace seltalor.Sales {
             try {
                 MySql.Data.MySqlClient.MySqlCommand sqlComm = new MySql.Data.MySqlClient.MySqlCommand("select * from customer_supplier_contact where customer_supplier_id=@customer_supplier_id order by is_default desc,row_id asc", seltalor.MyClass.MysqlClass.Connection);
                 sqlComm.Parameters.AddWithValue("@customer_supplier_id", strCustomerID);
-                sqlComm.CommandTimeout = 100;
+                sqlComm.CommandTimeout = seltalor.MyClass.gConst.TIMEOUT_CMD;
                 mySqlDataReader = sqlComm.ExecuteReader();
                 mcolAddr.Clear();
                 while (mySqlDataReader.Read()) {
@@ -317,7 +317,7 @@ namespace seltalor.Sales {
                 MySql.Data.MySqlClient.MySqlCommand sqlComm = new MySql.Data.MySqlClient.MySqlCommand("select address_id,address,route_id,is_default from customer_supplier_addr " +
                         " where customer_supplier_id=@customer_supplier_id order by is_default desc,address_id asc ", seltalor.MyClass.MysqlClass.Connection);
                 sqlComm.Parameters.AddWithValue("@customer_supplier_id", strCustomerID);
-                sqlComm.CommandTimeout = 100;
+                sqlComm.CommandTimeout = seltalor.MyClass.gConst.TIMEOUT_CMD;
                 mySqlDataReader = sqlComm.ExecuteReader();
                 mcolAddr.Clear();
                 while (mySqlDataReader.Read()) {
@@ -456,7 +456,7 @@ namespace seltalor.Sales {
                 if (intOPType == seltalor.MyClass.gConst.OP_TYPE_EDIT) {
                     sqlComm.Parameters.AddWithValue("@row_id", strCustomerID);
                 }
-                sqlComm.CommandTimeout = 100;
+                sqlComm.CommandTimeout = seltalor.MyClass.gConst.TIMEOUT_CMD;
                 object objResult = sqlComm.ExecuteScalar();
                 blnResult = objResult != null && !(objResult is System.DBNull);
             } catch (System.Exception ex) {
@@ -501,7 +501,7 @@ namespace seltalor.Sales {
                         " left join currency on customer_supplier.currency_id=currency.row_id " +
                         " where customer_supplier.row_id=@row_id", seltalor.MyClass.MysqlClass.Connection);
                 sqlComm.Parameters.AddWithValue("@row_id", strCSID);
-                sqlComm.CommandTimeout = 100;
+                sqlComm.CommandTimeout = seltalor.MyClass.gConst.TIMEOUT_CMD;
                 mySqlDataReader = sqlComm.ExecuteReader();
                 if (mySqlDataReader.Read()) {
                     this.mintCurrencyID = int.Parse(mySqlDataReader["currency_id"].ToString());
