@@ -54,7 +54,7 @@ namespace seltalor.Inventory
         {
             try
             {
-                txtVersionNo.Text = "V2.5";
+                txtVersionNo.Text = gConst.VERSION_NO_PRINT_TEMPLATE_IMPORT_INVENTORY_ADJUSTMENT;
                 mblnIsImportingData = false;
 
                 // The shared cancel flag is cleared when the window opens, so a cancel left from
@@ -101,15 +101,15 @@ namespace seltalor.Inventory
                     return;
                 }
 
-                string strTplFileName = ExcelHelper.GetImportTemplateName(5);
+                string strTplFileName = ExcelHelper.GetImportTemplateName(gConst.TEMPLATE_IMPORT_INVENTORY_ADJUSTMENT);
                 if (strTplFileName == null)
                 {
                     return;
                 }
 
-                string strTplFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + ExcelHelper.GetPrintTemplateFolderName(false, 365) + "\\" + strTplFileName;
+                string strTplFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + ExcelHelper.GetPrintTemplateFolderName(false, gConst.MSG_ID_INVENTORY_ADJUSTMENT_IMPORT) + "\\" + strTplFileName;
 
-                strSaveFileName = ExcelHelper.GetSaveNameForImportTemplate(5);
+                strSaveFileName = ExcelHelper.GetSaveNameForImportTemplate(gConst.TEMPLATE_IMPORT_INVENTORY_ADJUSTMENT);
                 // The timestamp suffix keeps repeated downloads from proposing the same file name.
                 strSaveFileName = strSaveFileName + gFun.GetCurTimeStr(true, false) + ".xlsx";
 
@@ -413,7 +413,7 @@ namespace seltalor.Inventory
                 ShowProgressBar(40);
                 // moFromUC comes from ReceiveData and is expected to be an InventoryAdjustment.
                 var objInventoryAdjustment = moFromUC as InventoryAdjustment;
-                if (objInventoryAdjustment.AddInBatch(oDS, 365))
+                if (objInventoryAdjustment.AddInBatch(oDS, gConst.MSG_ID_INVENTORY_ADJUSTMENT_IMPORT))
                 {
                     ShowProgressBar(100);
                     // The message shows the number of matched database rows, not the number of
