@@ -27,7 +27,7 @@ namespace seltalor.Sale
         private int mintCurPage = 1;
         private int mintTotalPage = 0;
         private int mintTotal = 0;
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         /// <summary>
         /// Static so Feedback can set it from a child window without holding this instance; every
         /// open Customer control shares it.
@@ -303,7 +303,7 @@ namespace seltalor.Sale
                     mintCurPage = 1;
 
                     //刷新网格和数据集
-                    if (this.cboRowsOfEachPage.SelectedValue == null) mintPageSize = 10;
+                    if (this.cboRowsOfEachPage.SelectedValue == null) mintPageSize = gConst.DEFAULT_PAGE_SIZE;
                     else
                     {
                         // The page-size list is filled from a table, so each item is a DataRowView

@@ -59,7 +59,7 @@ namespace seltalor.Sale
         /// Rows per page. It is replaced from the saved PAGE_SIZE setting in InitCtrls, and it is
         /// also used by grd_LoadingRow to number rows across pages.
         /// </summary>
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         /// <summary>
         /// Stays true until the first Loaded event. While true, cboPageSize_SelectionChanged does
         /// nothing, because no query has filled mDataSet yet and ShowCurPage would have no
@@ -1781,7 +1781,7 @@ namespace seltalor.Sale
                 // per-user setting.
                 if (cboPageSize.SelectedValue == null)
                 {
-                    mintPageSize = 10;
+                    mintPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

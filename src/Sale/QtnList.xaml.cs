@@ -39,7 +39,7 @@ namespace seltalor.Sale
         DataSet mDataSet;
         int mintCurPage = 1;
         int mintTotalPage;
-        int mintPageSize = 10;
+        int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         string mstrSQID;
         ObservableCollection<CSClass> mcolCustomers = new ObservableCollection<CSClass>();
         bool mblnFirstTimeLoad = true;
@@ -1245,7 +1245,7 @@ namespace seltalor.Sale
             {
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intPageSize = 10;
+                    intPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

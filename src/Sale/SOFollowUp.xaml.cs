@@ -64,7 +64,7 @@ namespace seltalor.Sale
         /// Until InitCtrls reads the saved page size, this value is the page size. It must never be
         /// 0, because ShowCurPage divides by it.
         /// </summary>
-        int mintPageSize = 10;
+        int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         /// <summary>
         /// Remains true until the first Loaded event. Page-size changes made during construction
         /// are ignored while it is true, so the grid is not paged before any data is loaded.

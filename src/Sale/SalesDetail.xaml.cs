@@ -44,7 +44,7 @@ namespace seltalor.Sale
         private KeyEventArgs mLastKeyEventSearchCustomer;
         private DataSet mDataSet = new DataSet();
         private int mintCurPage = 1;
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         private int mintTotalPage = 0;
         private int mintTotal = 0;
         private string mstrSBID;

@@ -22,7 +22,7 @@ namespace seltalor.Sale
         private int mintCurPage = 1;
         private int mintTotalPage;
         private int mintTotal;
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         private KeyEventArgs mLastKeyEventSearchCustomer = null;//记录上一次按键输入
 
         private const int INDEX_OP = 0;
@@ -109,7 +109,7 @@ namespace seltalor.Sale
 
                 if (cboPageSize.SelectedValue == null)
                 {
-                    mintPageSize = 10;
+                    mintPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

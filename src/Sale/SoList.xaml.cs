@@ -61,7 +61,7 @@ namespace seltalor.Sale
         /// Kept in step with the page size combo by ShowCurPage. grd_LoadingRow uses it to number
         /// rows across pages.
         /// </summary>
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         private int mintTotalPage = 0;
         private string mstrSOID;
         private ObservableCollection<CSClass> mcolCustomers = new ObservableCollection<CSClass>();
@@ -1168,7 +1168,7 @@ namespace seltalor.Sale
                 int intEndRow;
                 int intTotalPageSize; // every page data size
                 if (cboPageSize.SelectedValue == null)
-                    intTotalPageSize = 10;
+                    intTotalPageSize = gConst.DEFAULT_PAGE_SIZE;
                 else
                     intTotalPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
                 mintPageSize = intTotalPageSize;

@@ -25,7 +25,7 @@ namespace seltalor.Sales
         private DataSet mDataSet = new DataSet();
         private int mintCurPage = 1;
         private int mintTotalPage = 0;
-        private int mintPageSize = 10;
+        private int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
         private int mintTotal = 0;
         Boolean mblnFirstTimeLoad = true;
         private bool mblnAlreadyLoadCategory = false;
@@ -640,7 +640,7 @@ namespace seltalor.Sales
                     mintCurPage = 1;
                     if (cboPageSize.SelectedValue == null)
                     {
-                        mintPageSize = 10;
+                        mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                     }
                     else
                     {
