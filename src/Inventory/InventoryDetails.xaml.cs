@@ -467,7 +467,7 @@ namespace seltalor.Inventory
                 oVoucher.SN = mintSN.ToString();
                 oVoucher.VoucherDate = gFun.ReadTextFromLanguage("10616");
 
-                oVoucher.VoucherTypeID = ((int)gConst.DOC_TYPE_INITIAL_DATA).ToString();
+                oVoucher.VoucherTypeID = gConst.DOC_TYPE_INITIAL_DATA.ToString();
                 oVoucher.VoucherTypeName = null;
 
                 oVoucher.VoucherNo = null;
@@ -921,35 +921,35 @@ namespace seltalor.Inventory
                     // returns.
                     switch (voucher_type_id)
                     {
-                        case (int)gConst.DOC_TYPE_SB:
-                        case (int)gConst.DOC_TYPE_SR:
+                        case gConst.DOC_TYPE_SB:
+                        case gConst.DOC_TYPE_SR:
                             if (strSB_IDs.Length > 0) strSB_IDs += ",";
                             strSB_IDs += voucher_id;
                             break;
 
 
-                        case (int)gConst.DOC_TYPE_PURCHASE_RECEIPT:
-                        case (int)gConst.DOC_TYPE_PR:
+                        case gConst.DOC_TYPE_PURCHASE_RECEIPT:
+                        case gConst.DOC_TYPE_PR:
                             if (strPI_IDs.Length > 0) strPI_IDs += ",";
                             strPI_IDs += voucher_id;
                             break;
 
-                        case (int)gConst.DOC_TYPE_INVENTORY_TRANSFER:
+                        case gConst.DOC_TYPE_INVENTORY_TRANSFER:
                             if (strTransfer_IDs.Length > 0) strTransfer_IDs += ",";
                             strTransfer_IDs += voucher_id;
                             break;
 
-                        case (int)gConst.DOC_TYPE_INVENTORY_ADJUSTMENT:
+                        case gConst.DOC_TYPE_INVENTORY_ADJUSTMENT:
                             if (strCount_IDs.Length > 0) strCount_IDs += ",";
                             strCount_IDs += voucher_id;
                             break;
 
-                        case (int)gConst.DOC_TYPE_IGR:
+                        case gConst.DOC_TYPE_IGR:
                             if (strOtherInbound_IDs.Length > 0) strOtherInbound_IDs += ",";
                             strOtherInbound_IDs += voucher_id;
                             break;
 
-                        case (int)gConst.DOC_TYPE_IGI:
+                        case gConst.DOC_TYPE_IGI:
                             if (strOtherOutbound_IDs.Length > 0) strOtherOutbound_IDs += ",";
                             strOtherOutbound_IDs += voucher_id;
                             break;
@@ -962,9 +962,9 @@ namespace seltalor.Inventory
                     // Cash customers with a reserved flag are shown under a fixed label instead of
                     // their record name.
                     strSql = "select distinct sb.sbid,sb.is_return,sb.invoice_no,sb.voucher_no, " +
-                            "(case when customer_supplier.is_reserved=" + ((int)gConst.RESERVED_CUSTOMER_RETAIL).ToString() +
+                            "(case when customer_supplier.is_reserved=" + gConst.RESERVED_CUSTOMER_RETAIL.ToString() +
                              " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) +
-                             " when customer_supplier.is_reserved=" + ((int)gConst.RESERVED_CUSTOMER_WHOLESALE).ToString() +
+                             " when customer_supplier.is_reserved=" + gConst.RESERVED_CUSTOMER_WHOLESALE.ToString() +
                              " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) +
                              " else customer_supplier.cs_name end)" +
                              " as customer_name " +
@@ -1235,12 +1235,12 @@ namespace seltalor.Inventory
 
                     switch (intVoucherTypeID) 
                     {
-                        case (int)(gConst.DOC_TYPE_SB):
-                        case (int)(gConst.DOC_TYPE_SR):
+                        case gConst.DOC_TYPE_SB:
+                        case gConst.DOC_TYPE_SR:
                                 // A normal sale with a positive quantity is shown as stock in, and
                                 // zero or negative as stock out; a sales return is always shown as
                                 // stock in.
-                                if (intVoucherTypeID == (int)gConst.DOC_TYPE_SB)
+                                if (intVoucherTypeID == gConst.DOC_TYPE_SB)
                                 {
                                     if (gVar.gblnIsInstalledInternationalSW)
                                         strVoucherName = gFun.ReadTextFromLanguage("10820");
@@ -1301,8 +1301,8 @@ namespace seltalor.Inventory
                                 if (!AddSB(dtSB, oVoucher, strPaySql)) return;
                             break;
 
-                        case (int)(gConst.DOC_TYPE_PURCHASE_RECEIPT):
-                        case (int)(gConst.DOC_TYPE_PR):
+                        case gConst.DOC_TYPE_PURCHASE_RECEIPT:
+                        case gConst.DOC_TYPE_PR:
                                 //cost
                                 strSN = null;
                                 if (NeedShowCost())
@@ -1352,7 +1352,7 @@ namespace seltalor.Inventory
                                     }
                                 }
 
-                                if (voucher_type_id == ((int)gConst.DOC_TYPE_PURCHASE_RECEIPT).ToString())
+                                if (voucher_type_id == gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString())
                                 {
                                     //purchase
                                     strVoucherName = gFun.ReadTextFromLanguage("20506");
@@ -1388,7 +1388,7 @@ namespace seltalor.Inventory
                                 if (!AddPI(dtPI, oVoucher, strPaySql)) return;
                             break;
 
-                        case (int)(gConst.DOC_TYPE_INVENTORY_TRANSFER):
+                        case gConst.DOC_TYPE_INVENTORY_TRANSFER:
                                 strVoucherName = gFun.ReadTextFromLanguage("20607");
                                 oVoucher.VoucherTypeName = strVoucherName;
 
@@ -1424,7 +1424,7 @@ namespace seltalor.Inventory
                                 if (!AddGoodsTransfer(dtTransfer, oVoucher, strPaySql)) return;
                             break;
 
-                        case (int)(gConst.DOC_TYPE_INVENTORY_ADJUSTMENT):
+                        case gConst.DOC_TYPE_INVENTORY_ADJUSTMENT:
                                 strVoucherName = gFun.ReadTextFromLanguage("20605");
                                 oVoucher.VoucherTypeName = strVoucherName;
 
@@ -1458,7 +1458,7 @@ namespace seltalor.Inventory
                                 if (!AddStockCount(dtCount, oVoucher, strPaySql)) return;
                             break;
 
-                        case (int)(gConst.DOC_TYPE_IGR):
+                        case gConst.DOC_TYPE_IGR:
                                 oVoucher.InQtySmallUnit = strQtyStr;
                                 oVoucher.InQtyBigUnit = strQty;
 
@@ -1474,7 +1474,7 @@ namespace seltalor.Inventory
                                 if (!AddOtherInboundOutbound(dtOtherInbound, oVoucher, strPaySql)) return;
                             break;
 
-                        case (int)(gConst.DOC_TYPE_IGI):
+                        case gConst.DOC_TYPE_IGI:
                                 oVoucher.OutQtySmallUnit = strQtyStr;
                                 oVoucher.OutQtyBigUnit = strQty;
 
