@@ -63,7 +63,7 @@ namespace seltalor.Purchase
                                     decCurQty = decCurQty + decQtyToAdd;
                                 }
                                 mcolGoodsChose[i].QTY = decCurQty.ToString();
-                                DispalyedPriceClass.HandleQtyChange(decCurQty, mcolGoodsChose[i].SN, ref mcolGoodsChose, false, mintIsTaxInclusive, 2);
+                                DispalyedPriceClass.HandleQtyChange(decCurQty, mcolGoodsChose[i].SN, ref mcolGoodsChose, false, mintIsTaxInclusive, gConst.DOC_CATEGORY_PURCHASE);
                             }
                             UpdateTotal();
                             return true;
@@ -196,9 +196,9 @@ namespace seltalor.Purchase
                         {
                             if (blnNeedUpdateAmount)
                             {
-                                DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, i, 2, mintIsTaxInclusive);
-                                DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, i, 2, mintIsTaxInclusive);
-                                DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, i, 2, mintIsTaxInclusive);
+                                DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, i, gConst.DOC_CATEGORY_PURCHASE, mintIsTaxInclusive);
+                                DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, i, gConst.DOC_CATEGORY_PURCHASE, mintIsTaxInclusive);
+                                DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, i, gConst.DOC_CATEGORY_PURCHASE, mintIsTaxInclusive);
                             }
                         }
 
@@ -509,7 +509,7 @@ namespace seltalor.Purchase
                 // A blank row is added so the grid always has one editable line.
                 if (mcolGoodsChose.Count == 0)
                 {
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 2, txtTotalRows
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_PURCHASE, txtTotalRows
                             , 1, mblnIsReturn);
                 }
 
@@ -613,7 +613,7 @@ namespace seltalor.Purchase
                 string strSN = txt.Tag.ToString();
 
                 decimal decQty = gFun.MyRound(decimal.Parse(strDecTemp), gVar.SysPara.QtyDP);
-                DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true, false, mintIsTaxInclusive, 2);
+                DispalyedPriceClass.txtQty_TextChanged(sender, ref mcolGoodsChose, chkSynQTY.IsChecked == true, false, mintIsTaxInclusive, gConst.DOC_CATEGORY_PURCHASE);
             }
             catch (Exception ex)
             {
@@ -745,7 +745,7 @@ namespace seltalor.Purchase
                         // Removing the last row puts back an empty row, to keep the one-row rule.
                         if (mcolGoodsChose.Count == 0)
                         {
-                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 2, txtTotalRows
+                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_PURCHASE, txtTotalRows
                                 , 1, mblnIsReturn);
                         }
                         sysFun.UpdateAllRowNo(mcolGoodsChose);

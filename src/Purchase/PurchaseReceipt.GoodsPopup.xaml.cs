@@ -61,7 +61,7 @@ namespace seltalor.Purchase
                             //获取“最后非空行”的序列号，对应mintSN
                             intIndexOfList = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSN.ToString());
                             //添加一个空行
-                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 2, txtTotalRows, 1, mblnIsReturn);
+                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_PURCHASE, txtTotalRows, 1, mblnIsReturn);
                             //定位行
                             sysFun.FocusTextBoxOnGrid(grd, intIndexOfList, "txtQty");
                         }

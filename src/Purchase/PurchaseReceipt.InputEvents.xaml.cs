@@ -310,7 +310,7 @@ namespace seltalor.Purchase
 
                             // This call is made once for each affected line, always with the same
                             // sender and the whole collection.
-                            DispalyedPriceClass.txtItemTaxRate_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, 2);
+                            DispalyedPriceClass.txtItemTaxRate_TextChanged(sender, ref mcolGoodsChose, mintIsTaxInclusive, gConst.DOC_CATEGORY_PURCHASE);
 
                             if (chkSameTaxRate.IsChecked == false)
                             {

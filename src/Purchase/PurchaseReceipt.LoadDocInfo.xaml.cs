@@ -274,13 +274,13 @@ namespace seltalor.Purchase
                 grd.ItemsSource = mcolGoodsChose;
                 txtPrimary.Text = gVar.PrimaryCurrency.CurrencyCode;
                 txtPrimaryShipping.Text = gVar.PrimaryCurrency.CurrencyCode;
-                CurrencyClass.SetVisibleCurrency(mintOPType, 2, imgModifyExRate, spExRateAndEdit, spCurrency, cboSupplier, moCSCurreny);
+                CurrencyClass.SetVisibleCurrency(mintOPType, gConst.DOC_CATEGORY_PURCHASE, imgModifyExRate, spExRateAndEdit, spCurrency, cboSupplier, moCSCurreny);
                 if (!gVar.gUser.CanViewCost())
                 {
                     spCSCurrencyCode.Visibility = Visibility.Collapsed;
                 }
 
-                sysFun.InitcboIsTaxInclusive(cboIsTaxInclusive, 2);
+                sysFun.InitcboIsTaxInclusive(cboIsTaxInclusive, gConst.DOC_CATEGORY_PURCHASE);
                 // The tax-inclusive mode is read from the combo only when it is shown and has a
                 // selection. Otherwise mintIsTaxInclusive keeps its current value.
                 if (cboIsTaxInclusive.Visibility == Visibility.Visible & cboIsTaxInclusive.SelectedValue is object)

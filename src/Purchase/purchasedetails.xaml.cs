@@ -478,7 +478,7 @@ namespace seltalor.Purchase
                     intIsTaxlusive = 0;
                 }
                 DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(
-                    2, grd, INDEX_UNIT_PRICE, -1, INDEX_AMOUNT, intIsTaxlusive);
+                    gConst.DOC_CATEGORY_PURCHASE, grd, INDEX_UNIT_PRICE, -1, INDEX_AMOUNT, intIsTaxlusive);
             }
             catch (Exception ex)
             {
