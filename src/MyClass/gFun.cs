@@ -127,7 +127,6 @@ internal partial class gFun
                 // M22 is the vertical device scale: 1.0 at 96 DPI and 1.25 at 120 DPI. Before the
                 // window has a presentation source, the result stays 1.0.
                 Matrix m = source.CompositionTarget.TransformToDevice;
-                double dpiX = m.M11;
                 dblScreenScale = m.M22;
             }
         }
@@ -368,7 +367,6 @@ internal partial class gFun
         try
         {
             TimeZoneInfo zone = TimeZoneInfo.Local;
-            string strTimeZoneName = zone.DisplayName;
             // GetUtcOffset accounts for daylight saving, so the value is the offset in effect now.
             dblOffsetHour = zone.GetUtcOffset(DateTime.Now).TotalHours;
         }
@@ -723,12 +721,12 @@ internal partial class gFun
             // The year is four digits and the rest two digits each, with milliseconds as three.
             // Example: yyyyMMddHHmmss at 5 s past 9:03 gives …090305. DateTime.Now is read per
             // field, so the fields can straddle a tick at a second boundary.
-            string strMonth = String.Format("{0:D2}", int.Parse(DateTime.Now.Month.ToString()));
-            string strDay = String.Format("{0:D2}", int.Parse(DateTime.Now.Day.ToString()));
-            string strHour = String.Format("{0:D2}", int.Parse(DateTime.Now.Hour.ToString()));
-            string strMinute = String.Format("{0:D2}", int.Parse(DateTime.Now.Minute.ToString()));
-            string strSecond = String.Format("{0:D2}", int.Parse(DateTime.Now.Second.ToString()));
-            string strMS = String.Format("{0:D3}", int.Parse(DateTime.Now.Millisecond.ToString()));
+            string strMonth = String.Format("{0:D2}", DateTime.Now.Month);
+            string strDay = String.Format("{0:D2}", DateTime.Now.Day);
+            string strHour = String.Format("{0:D2}", DateTime.Now.Hour);
+            string strMinute = String.Format("{0:D2}", DateTime.Now.Minute);
+            string strSecond = String.Format("{0:D2}", DateTime.Now.Second);
+            string strMS = String.Format("{0:D3}", DateTime.Now.Millisecond);
             strResult = strYear + strMonth + strDay;
             if (blnIncludeTime)
             {
@@ -764,7 +762,7 @@ internal partial class gFun
         }
         else
         {
-            strResult = strSplit[intIndexOfStr].ToString();
+            strResult = strSplit[intIndexOfStr];
         }
         return strResult;
     }
@@ -1507,9 +1505,9 @@ internal partial class gFun
             {
                 // The value is formatted the same way as the items so that SelectedValue finds a
                 // match.
-                cboHour.SelectedValue = String.Format("{0:D2}", int.Parse(DateTime.Now.Hour.ToString()));
-                cboMinute.SelectedValue = String.Format("{0:D2}", int.Parse(DateTime.Now.Minute.ToString()));
-                cboSecond.SelectedValue = String.Format("{0:D2}", int.Parse(DateTime.Now.Second.ToString()));
+                cboHour.SelectedValue = String.Format("{0:D2}", DateTime.Now.Hour);
+                cboMinute.SelectedValue = String.Format("{0:D2}", DateTime.Now.Minute);
+                cboSecond.SelectedValue = String.Format("{0:D2}", DateTime.Now.Second);
             }
 
 
@@ -1548,7 +1546,7 @@ internal partial class gFun
 
             if (blnShowCurHour)
             {
-                cbo.SelectedValue = String.Format("{0:D2}", int.Parse(DateTime.Now.Hour.ToString()));
+                cbo.SelectedValue = String.Format("{0:D2}", DateTime.Now.Hour);
             }
 
         }
@@ -1570,7 +1568,7 @@ internal partial class gFun
 
             if (blnShowCurMinute)
             {
-                cbo.SelectedValue = String.Format("{0:D2}", int.Parse(DateTime.Now.Minute.ToString()));
+                cbo.SelectedValue = String.Format("{0:D2}", DateTime.Now.Minute);
             }
         }
         catch (Exception ex)
@@ -1591,7 +1589,7 @@ internal partial class gFun
 
             if (blnShowCurSecond)
             {
-                cbo.SelectedValue = String.Format("{0:D2}", int.Parse(DateTime.Now.Second.ToString()));
+                cbo.SelectedValue = String.Format("{0:D2}", DateTime.Now.Second);
             }
         }
         catch (Exception ex)
