@@ -571,8 +571,8 @@ namespace seltalor.MyClass
                     // The stored value is also written to the INI file when it differs. This keeps
                     // the local copy in step with the database setting. The same is done for the
                     // upgrade button below.
-                    int iTemp = int.Parse(reader["auto_check_new_version_when_startup"].ToString());
-                    if (iTemp == 1)
+                    int intAutoCheckNewVersion = int.Parse(reader["auto_check_new_version_when_startup"].ToString());
+                    if (intAutoCheckNewVersion == 1)
                     {
                         gVar.SysPara.AutoCheckNewVersionWhenStartup = true;
                     }
@@ -580,13 +580,13 @@ namespace seltalor.MyClass
                     {
                         gVar.SysPara.AutoCheckNewVersionWhenStartup = false;
                     }
-                    if (iTemp!= GetAutoCheckNewVersionFromINI())
+                    if (intAutoCheckNewVersion!= GetAutoCheckNewVersionFromINI())
                     {
-                        WriteAutoCheckNewVersionFromINI(iTemp);
+                        WriteAutoCheckNewVersionFromINI(intAutoCheckNewVersion);
                     }
                     
-                    int iTemp1 = int.Parse(reader["show_upgrade_btn_on_about"].ToString());
-                    if (iTemp1 == 1)
+                    int intShowUpgradeBtn = int.Parse(reader["show_upgrade_btn_on_about"].ToString());
+                    if (intShowUpgradeBtn == 1)
                     {
                         gVar.SysPara.ShowUpgradeBtnOnAbout = true;
                     }
@@ -594,9 +594,9 @@ namespace seltalor.MyClass
                     {
                         gVar.SysPara.ShowUpgradeBtnOnAbout = false;
                     }
-                    if (iTemp1 != GetShowUpgradeBtnFromINI())
+                    if (intShowUpgradeBtn != GetShowUpgradeBtnFromINI())
                     {
-                        WriteShowUpgradeBtnFromINI(iTemp1);
+                        WriteShowUpgradeBtnFromINI(intShowUpgradeBtn);
                     }
 
 
@@ -653,9 +653,9 @@ namespace seltalor.MyClass
                 // PriceLevel4 upward are appended after these, in id order.
                 gVar.lstPriceType.Clear();
                 gVar.lstPriceType.Add(new IDTextClass() { id = null, text = "" });
-                gVar.lstPriceType.Add(new IDTextClass() { id = "1", text = gFun.ReadTextFromLanguage("10017") });
-                gVar.lstPriceType.Add(new IDTextClass() { id = "2", text = gFun.ReadTextFromLanguage("10018") });
-                gVar.lstPriceType.Add(new IDTextClass() { id = "3", text = gFun.ReadTextFromLanguage("20418") });
+                gVar.lstPriceType.Add(new IDTextClass() { id = gConst.PRICE_LEVEL_RETAIL.ToString(), text = gFun.ReadTextFromLanguage("10017") });
+                gVar.lstPriceType.Add(new IDTextClass() { id = gConst.PRICE_LEVEL_WHOLESALE.ToString(), text = gFun.ReadTextFromLanguage("10018") });
+                gVar.lstPriceType.Add(new IDTextClass() { id = gConst.PRICE_LEVEL_PERSONALISED.ToString(), text = gFun.ReadTextFromLanguage("20418") });
                 // The owner id is passed as a parameter, while the level threshold is a constant
                 // that is concatenated into the SQL. Rows are ordered by price_level_id, so custom
                 // types 1 to 5 map to levels 4 to 8 in order.
