@@ -78,7 +78,7 @@ namespace seltalor.Sale
                     // blank row or the stored addresses are added.
                     mcolAddr.Clear();
                     string strTitle;
-                    if (intOPType == 1)
+                    if (intOPType == MyClass.gConst.OP_TYPE_ADD)
                     {
                         AddNewRow();
                         strTitle = MyClass.gFun.ReadTextFromLanguage("30318");//新增
@@ -86,14 +86,14 @@ namespace seltalor.Sale
                         // still change before saving.
                         txtCustomerCode.Text = MyClass.sysFun.GetNewCSCode(true);
                     }
-                    else if (intOPType == 2)
+                    else if (intOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         strTitle = MyClass.gFun.ReadTextFromLanguage("30319");//修改
                         mstrCustomerID = strCustomerID;
                         LoadCustomerInfo(strCustomerID);
                         LoadAddr(strCustomerID);
                     }
-                    else if (intOPType == 3)
+                    else if (intOPType == MyClass.gConst.OP_TYPE_VIEW)
                     {
                         strTitle = MyClass.gFun.ReadTextFromLanguage("30320");              //查询
                         mstrCustomerID = strCustomerID;
@@ -121,7 +121,7 @@ namespace seltalor.Sale
             {
                 try
                 {
-                    if (intOPType == 3)
+                    if (intOPType == MyClass.gConst.OP_TYPE_VIEW)
                     {
                         this.btnAdd.Visibility = Visibility.Hidden;
                         this.btnSave.Visibility = this.btnAdd.Visibility;
@@ -219,7 +219,7 @@ namespace seltalor.Sale
                         clsRow.IsNewAdded = false;
                         // In view mode (type 3) loaded rows hide their delete icon, so nothing can
                         // be deleted from that screen.
-                        clsRow.IsVisibleDeleteBtn = (mintOPType != 3);
+                        clsRow.IsVisibleDeleteBtn = (mintOPType != MyClass.gConst.OP_TYPE_VIEW);
                         clsRow.AddrID = int.Parse(myDataReader["address_id"].ToString());
                         clsRow.Contact = myDataReader["contact"].ToString();
                         clsRow.Mobile = myDataReader["mobile"].ToString();
@@ -400,7 +400,7 @@ namespace seltalor.Sale
                 try
                 {
                     string strSQL = "select * from customer_supplier where cs_name=" + MyClass.gFun.SngQuote(strCustomerName) + " and owner_id=" + MyClass.gVar.gstrOwnerID;
-                    if (intOPType == 2)
+                    if (intOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         // When editing, the customer's own row is excluded, so keeping the same
                         // name is not reported as a duplicate.
@@ -477,7 +477,7 @@ namespace seltalor.Sale
                     }
                     // In edit mode the current customer is excluded from the duplicate-code check,
                     // so saving an unchanged code passes.
-                    if (MyClass.sysFun.ExistCSCode(true, strCode, (mintOPType == 2), mstrCustomerID))
+                    if (MyClass.sysFun.ExistCSCode(true, strCode, (mintOPType == MyClass.gConst.OP_TYPE_EDIT), mstrCustomerID))
                     {
                         MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("10631"));
                         return;
@@ -614,13 +614,13 @@ namespace seltalor.Sale
 
                             // Listeners are notified only after a successful commit.
                             Sale.Customer.Feedback(true);
-                            if (mintOPType == 1)
+                            if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                             {
                                 // Only add mode clears the form for the next entry. The code box
                                 // is left as it is.
                                 ClearCtrlsAfterSave();
                             }
-                            else if (mintOPType == 2)
+                            else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                             {
                                 // Edit mode reloads the rows, so the saved ones get their ids and
                                 // the next save updates them instead of inserting them again.
@@ -644,7 +644,7 @@ namespace seltalor.Sale
                 try
                 {
                     string strCustomerID=null,strSQL;
-                    if (mintOPType == 1)
+                    if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                     {
                         // In add mode the new customer's id is found by owner, type 1 and name,
                         // which relies on the name check in Save having refused duplicates.
@@ -656,7 +656,7 @@ namespace seltalor.Sale
                             return false;
                         }
                     }
-                    else if (mintOPType == 2)
+                    else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         strCustomerID = mstrCustomerID;
                     }
@@ -679,11 +679,11 @@ namespace seltalor.Sale
                             // In add mode every row is inserted. In edit mode a row's IsNewAdded
                             // flag picks insert or update, and any other mode falls through to
                             // update.
-                            if (mintOPType == 1)
+                            if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                             {
                                 blnNew = true;
                             }
-                            else if (mintOPType == 2)
+                            else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                             {
                                 blnNew = mcolAddr[i].IsNewAdded;
                             }
