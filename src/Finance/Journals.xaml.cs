@@ -109,8 +109,8 @@ namespace seltalor.Finance
                 // then used both in the combo and for computing the dates.
                 if(cboDateRangeType.SelectedValue == null)
                 {
-                    cboDateRangeType.SelectedValue = 8;
-                    intDateRangeType = 8;
+                    cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
+                    intDateRangeType = MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
                 }
                 MyClass.sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_JOURNALS, intDateRangeType,this.dateFrom,this.dateTo);
        
@@ -264,14 +264,14 @@ namespace seltalor.Finance
                  }              
                  // Voucher types 3, 23, 20, 25 and 13 are summed as income here; every other type
                  // is summed as payment.
-                 string strIncome = MyClass.MysqlClass.GetOneFieldValue(strSql + " and voucher_type_id in (" + 3.ToString() + "," + 23.ToString() + "," + 20.ToString() + "," + 25.ToString() + "," + 13.ToString() + ")", false);
+                 string strIncome = MyClass.MysqlClass.GetOneFieldValue(strSql + " and voucher_type_id in (" + MyClass.gConst.DOC_TYPE_SB.ToString() + "," + MyClass.gConst.DOC_TYPE_SO_DEPOSITE.ToString() + "," + MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString() + "," + MyClass.gConst.DOC_TYPE_INCOME.ToString() + "," + MyClass.gConst.DOC_TYPE_PR.ToString() + ")", false);
                  // SUM over no rows gives NULL, which is treated as zero so decimal.Parse does not
                  // fail.
                  if (strIncome == null || strIncome.Length <= 0)
                  {
                      strIncome = "0";
                  }
-                 string strPayment = MyClass.MysqlClass.GetOneFieldValue(strSql + " and voucher_type_id not in (" + 3.ToString() + "," + 23.ToString() + "," + 20.ToString() + "," + 25.ToString() + "," + 13.ToString() + ")", false);
+                 string strPayment = MyClass.MysqlClass.GetOneFieldValue(strSql + " and voucher_type_id not in (" + MyClass.gConst.DOC_TYPE_SB.ToString() + "," + MyClass.gConst.DOC_TYPE_SO_DEPOSITE.ToString() + "," + MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString() + "," + MyClass.gConst.DOC_TYPE_INCOME.ToString() + "," + MyClass.gConst.DOC_TYPE_PR.ToString() + ")", false);
                  if (strPayment == null || strPayment.Length <= 0)
                  {
                      strPayment = "0";
@@ -353,7 +353,7 @@ namespace seltalor.Finance
                              " left join expense_category on expense_category.category_id=money_io.income_expense_category_id" + 
                              " left join income_category on income_category.category_id=money_io.income_expense_category_id" + 
                              " where money_io.owner_id=@owner_id and money_io.paid!=0 " +
-                             " and money_io.voucher_type_id not in (" + 12.ToString() + "," + 13.ToString() + "," + 3.ToString() + "," + 4.ToString() + ")";
+                             " and money_io.voucher_type_id not in (" + MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + "," + MyClass.gConst.DOC_TYPE_PR.ToString() + "," + MyClass.gConst.DOC_TYPE_SB.ToString() + "," + MyClass.gConst.DOC_TYPE_SR.ToString() + ")";
                 if (dateFrom.SelectedDate.HasValue)
                 {
                     strWhere += " and money_io.voucher_date>=@date_from";
@@ -375,7 +375,7 @@ namespace seltalor.Finance
                 // voucher type and then row id so repeated searches give the same balances.
                 strSql += " order by voucher_date asc,money_io.voucher_type_id asc,money_io.row_id asc";
                 MySqlCommand command = new MySqlCommand(strSql, MyClass.MysqlClass.Connection);
-                command.CommandTimeout = 100;
+                command.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 command.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                 if (dateFrom.SelectedDate.HasValue)
                 {
@@ -412,7 +412,7 @@ namespace seltalor.Finance
                     acc.CurrencySymbolBalance = MyClass.gVar.PrimaryCurrency.CurrencySymbol;
                     // Only types 20, 23 and 25 add to the balance here; every other listed type is
                     // subtracted as an expense.
-                    if (intVoucherType == 20 || intVoucherType == 23 || intVoucherType == 25)
+                    if (intVoucherType == MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT || intVoucherType == MyClass.gConst.DOC_TYPE_SO_DEPOSITE || intVoucherType == MyClass.gConst.DOC_TYPE_INCOME)
                     {
                         decIncome = MyClass.gFun.MyRound(decPaidPri, MyClass.gVar.SysPara.AmountDP);
                         decTotalIncome = decTotalIncome + decIncome;
@@ -435,39 +435,39 @@ namespace seltalor.Finance
                     // 23 and 22 also replace the stored remark with fixed text.
                     switch (intVoucherType)
                     {
-                        case 25:
+                        case MyClass.gConst.DOC_TYPE_INCOME:
                             brief = MyClass.gFun.ReadTextFromLanguage("20704") + "(" + data["income_category_name"].ToString() + ")";
                             break;
-                        case 24:
+                        case MyClass.gConst.DOC_TYPE_EXPENSE:
                             brief = MyClass.gFun.ReadTextFromLanguage("20706") + "(" + data["expense_category_name"].ToString() + ")";
                             break;
-                        case 23:
+                        case MyClass.gConst.DOC_TYPE_SO_DEPOSITE:
                             brief = MyClass.gFun.ReadTextFromLanguage("20412");
                             acc.Remark = MyClass.gFun.ReadTextFromLanguage("10152");
                             break;
-                        case 3:
+                        case MyClass.gConst.DOC_TYPE_SB:
                             brief = MyClass.gFun.ReadTextFromLanguage("20414");
                             break;
-                        case 4:
+                        case MyClass.gConst.DOC_TYPE_SR:
                             brief = MyClass.gFun.ReadTextFromLanguage("20416");
                             break;
-                        case 22:
+                        case MyClass.gConst.DOC_TYPE_PO_DEPOSITE:
                             brief = MyClass.gFun.ReadTextFromLanguage("20504");
                             acc.Remark = MyClass.gFun.ReadTextFromLanguage("10152");
                             break;
-                        case 12:
+                        case MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT:
                             brief = MyClass.gFun.ReadTextFromLanguage("20506");
                             break;
-                        case 13:
+                        case MyClass.gConst.DOC_TYPE_PR:
                             brief = MyClass.gFun.ReadTextFromLanguage("20508");
                             break;
-                        case 20:
+                        case MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT:
                             brief = MyClass.gFun.ReadTextFromLanguage("20700");
                             break;
-                        case 21:
+                        case MyClass.gConst.DOC_TYPE_MAKE_PAYMENT:
                             brief = MyClass.gFun.ReadTextFromLanguage("20702");
                             break;
-                        case 16:
+                        case MyClass.gConst.DOC_TYPE_RI_SHIPPING:
                             brief = MyClass.gFun.ReadTextFromLanguage("10776");
                             break;
                         default:
@@ -531,79 +531,79 @@ namespace seltalor.Finance
                     intVoucherID = mcol[a].VoucherID;
                     switch (intVoucherType)
                     {
-                        case 3:
-                        case 4:
+                        case MyClass.gConst.DOC_TYPE_SB:
+                        case MyClass.gConst.DOC_TYPE_SR:
                             strSql = "select sb.*,customer_supplier.cs_name from sb ";
                             strSql += " inner join customer_supplier on customer_supplier.row_id=sb.customer_id ";
                             // Counterparty names come from customer_supplier through an inner
                             // join, so a voucher without a matching party leaves both fields
                             // unchanged.
                             strSql += " where sb.sbid=" + intVoucherID.ToString() + " and sb.owner_id=" + MyClass.gVar.gstrOwnerID;
-                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                             if (data.Read())
                             {
                                 mcol[a].RelatedUnit = data["cs_name"].ToString();
                                 mcol[a].VoucherNo = data["voucher_no"].ToString();
                             }
                             break;
-                        case 23:
+                        case MyClass.gConst.DOC_TYPE_SO_DEPOSITE:
                             strSql = "select so.*,customer_supplier.cs_name from so ";
                             strSql += " inner join customer_supplier on customer_supplier.row_id=so.customer_id ";
                             strSql += " where so.soid=" + intVoucherID.ToString() + " and so.owner_id=" + MyClass.gVar.gstrOwnerID;
-                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                             if (data.Read())
                             {
                                 mcol[a].RelatedUnit = data["cs_name"].ToString();
                                 mcol[a].VoucherNo = data["voucher_no"].ToString();
                             }
                             break;
-                        case 20:
+                        case MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT:
                             strSql = "select receipt.*,customer_supplier.cs_name from receipt ";
                             strSql += " inner join customer_supplier on customer_supplier.row_id=receipt.customer_id ";
                             strSql += " where receipt.receipt_id=" + intVoucherID.ToString() + " and receipt.owner_id=" + MyClass.gVar.gstrOwnerID;
-                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                             if (data.Read())
                             {
                                 mcol[a].RelatedUnit = data["cs_name"].ToString();
                                 mcol[a].VoucherNo = data["voucher_no"].ToString();
                             }
                             break;
-                        case 25:
+                        case MyClass.gConst.DOC_TYPE_INCOME:
                             // Income and expense vouchers have no counterparty, so RelatedUnit is
                             // cleared and only the number is set.
                             strSql = "select income.* from income ";
                             strSql += " where income.income_id=" + intVoucherID.ToString() + " and income.owner_id=" + MyClass.gVar.gstrOwnerID;
-                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                             if (data.Read())
                             {
                                 mcol[a].RelatedUnit = null;
                                 mcol[a].VoucherNo = data["voucher_no"].ToString();
                             }
                             break;
-                        case 22:
+                        case MyClass.gConst.DOC_TYPE_PO_DEPOSITE:
                             strSql = "select po.*,customer_supplier.cs_name from po ";
                             strSql += " inner join customer_supplier on customer_supplier.row_id=po.supplier_id ";
                             strSql += " where po.poid=" + intVoucherID.ToString() + " and po.owner_id=" + MyClass.gVar.gstrOwnerID;
-                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                             if (data.Read())
                             {
                                 mcol[a].RelatedUnit = data["cs_name"].ToString();
                                 mcol[a].VoucherNo = data["voucher_no"].ToString();
                             }
                             break;
-                        case 12:
-                        case 13:
+                        case MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT:
+                        case MyClass.gConst.DOC_TYPE_PR:
                             strSql = "select pi.*,customer_supplier.cs_name from pi ";
                             strSql += " inner join customer_supplier on customer_supplier.row_id=pi.supplier_id ";
                             strSql += " where pi.piid=" + intVoucherID.ToString() + " and pi.owner_id=" + MyClass.gVar.gstrOwnerID;
-                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                             if (data.Read())
                             {
                                 mcol[a].RelatedUnit = data["cs_name"].ToString();
                                 mcol[a].VoucherNo = data["voucher_no"].ToString();
                             }
                             break;
-                        case 16:
+                        case MyClass.gConst.DOC_TYPE_RI_SHIPPING:
                             strSql = "select voucher_no from pi ";            
                             strSql += " where piid=" + intVoucherID.ToString() + " and owner_id=" + MyClass.gVar.gstrOwnerID;
                             // GetOneFieldValue is called while no reader is open, before the
@@ -615,28 +615,28 @@ namespace seltalor.Finance
                             strSql += " inner join customer_supplier on customer_supplier.row_id=money_io.customer_supplier_id ";
                             // Filtering by row_id as well ties the name to this exact money_io row
                             // rather than to any row of the voucher.
-                            strSql += " where money_io.owner_id=" + MyClass.gVar.gstrOwnerID + " and money_io.voucher_id=" + intVoucherID.ToString() + " and money_io.voucher_type_id=" + 16.ToString() + " and money_io.row_id=" + mcol[a].SN;
-                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                            strSql += " where money_io.owner_id=" + MyClass.gVar.gstrOwnerID + " and money_io.voucher_id=" + intVoucherID.ToString() + " and money_io.voucher_type_id=" + MyClass.gConst.DOC_TYPE_RI_SHIPPING.ToString() + " and money_io.row_id=" + mcol[a].SN;
+                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                             if (data.Read())
                             {
                                 mcol[a].RelatedUnit = data["cs_name"].ToString();
                             }
                             break;
-                        case 24:
+                        case MyClass.gConst.DOC_TYPE_EXPENSE:
                             strSql = "select * from expense ";
                             strSql += " where expense_id=" + intVoucherID.ToString() + " and owner_id=" + MyClass.gVar.gstrOwnerID;
-                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                             if (data.Read())
                             {
                                 mcol[a].RelatedUnit = null;
                                 mcol[a].VoucherNo = data["voucher_no"].ToString();
                             }
                             break;
-                        case 21:
+                        case MyClass.gConst.DOC_TYPE_MAKE_PAYMENT:
                             strSql = "select payment_bill.*,customer_supplier.cs_name from payment_bill ";
                             strSql += " inner join customer_supplier on customer_supplier.row_id=payment_bill.supplier_id ";
                             strSql += " where payment_bill.payment_id=" + intVoucherID.ToString() + " and payment_bill.owner_id=" + MyClass.gVar.gstrOwnerID;
-                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                            data = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                             if (data.Read())
                             {
                                 mcol[a].RelatedUnit = data["cs_name"].ToString();
@@ -768,7 +768,7 @@ namespace seltalor.Finance
 
                 // For type 20 the dates already in the pickers are kept; every other type
                 // recalculates both pickers.
-                if (intDateRangeType != 20)
+                if (intDateRangeType != MyClass.gConst.DATE_RANGE_TYPE_CUSTOM)
                 {
                     MyClass.sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_JOURNALS, intDateRangeType, this.dateFrom, this.dateTo);
                 }            
