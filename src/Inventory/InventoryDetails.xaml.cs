@@ -1024,11 +1024,11 @@ namespace seltalor.Inventory
         private void RefreshData(Boolean blnCloseCnn)
         {
             int i;
-            string strSQL, strUnitCost = null, strBigUnitCost = null, strSN;
+            string strSQL, strUnitCost = null, strBigUnitCost = null, strPurchaseUnitCost;
 
             string strQtyStr;
 
-            string strPaySql;
+            string strVoucherID;
 
             string strQty = null;
             string strVoucherName;
@@ -1154,7 +1154,7 @@ namespace seltalor.Inventory
                 {
                     InventoryIOClass oVoucher = new InventoryIOClass();
 
-                    strPaySql = dtStockIO.Rows[i]["voucher_id"].ToString();
+                    strVoucherID = dtStockIO.Rows[i]["voucher_id"].ToString();
 
                     // The date is read from a column formatted by MySQL so parsing does not depend
                     // on the client locale.
@@ -1298,13 +1298,13 @@ namespace seltalor.Inventory
                                 // Any row whose voucher is not found in the loaded document table
                                 // ends the whole refresh early, so the balance, the refresh flag
                                 // and the saved dates are not updated.
-                                if (!AddSB(dtSB, oVoucher, strPaySql)) return;
+                                if (!AddSB(dtSB, oVoucher, strVoucherID)) return;
                             break;
 
                         case gConst.DOC_TYPE_PURCHASE_RECEIPT:
                         case gConst.DOC_TYPE_PR:
                                 //cost
-                                strSN = null;
+                                strPurchaseUnitCost = null;
                                 if (NeedShowCost())
                                 {
                                     decTaxedPrice = decimal.Parse(dtStockIO.Rows[i]["taxed_price"].ToString());//purchase price
@@ -1322,15 +1322,15 @@ namespace seltalor.Inventory
                                         // adding. Example: 10 at rate 7 plus 1 of freight at rate
                                         // 7 gives 77.
                                         if (gVar.SysPara.EnabledShippingInPurchasing)
-                                            strSN = gFun.Thousands(decTaxedPrice * decExchangeRateSB + decFreightShippingSB * decExRateShippingSB, gVar.SysPara.UnitCostDP);
-                                        else strSN = gFun.Thousands(decTaxedPrice * decExchangeRateSB, gVar.SysPara.UnitCostDP);
+                                            strPurchaseUnitCost = gFun.Thousands(decTaxedPrice * decExchangeRateSB + decFreightShippingSB * decExRateShippingSB, gVar.SysPara.UnitCostDP);
+                                        else strPurchaseUnitCost = gFun.Thousands(decTaxedPrice * decExchangeRateSB, gVar.SysPara.UnitCostDP);
 
                                     }
                                     else
                                     {
                                         if (gVar.SysPara.EnabledShippingInPurchasing)
-                                            strSN = gFun.Thousands(decTaxedPrice + decFreightShippingSB, gVar.SysPara.UnitCostDP);
-                                        else strSN = gFun.Thousands(decTaxedPrice, gVar.SysPara.UnitCostDP);
+                                            strPurchaseUnitCost = gFun.Thousands(decTaxedPrice + decFreightShippingSB, gVar.SysPara.UnitCostDP);
+                                        else strPurchaseUnitCost = gFun.Thousands(decTaxedPrice, gVar.SysPara.UnitCostDP);
                                     }
 
                                     // A line entered in big units carries a per-big-unit price, so
@@ -1339,15 +1339,15 @@ namespace seltalor.Inventory
                                     // small-unit lines both costs take the same value.
                                     if (intIsSmallUnit == 0)
                                     {
-                                        // strSN is the thousands-formatted string, so it is parsed
-                                        // back here; the result depends on that formatting staying
-                                        // parseable under the current culture.
-                                        decBigDistributorCost = decimal.Parse(strSN);
+                                        // strPurchaseUnitCost is the thousands-formatted string, so it is
+                                        // parsed back here; the result depends on that formatting
+                                        // staying parseable under the current culture.
+                                        decBigDistributorCost = decimal.Parse(strPurchaseUnitCost);
                                         decDistributorCost = gFun.MyRound(decBigDistributorCost / mdecConvertionRate, gVar.SysPara.PriceDP);
                                     }
                                     else
                                     {
-                                        decDistributorCost = decimal.Parse(strSN);
+                                        decDistributorCost = decimal.Parse(strPurchaseUnitCost);
                                         decBigDistributorCost = decDistributorCost;
                                     }
                                 }
@@ -1385,7 +1385,7 @@ namespace seltalor.Inventory
                                     }
                                 }
                                 oVoucher.VoucherTypeName = strVoucherName;
-                                if (!AddPI(dtPI, oVoucher, strPaySql)) return;
+                                if (!AddPI(dtPI, oVoucher, strVoucherID)) return;
                             break;
 
                         case gConst.DOC_TYPE_INVENTORY_TRANSFER:
@@ -1421,7 +1421,7 @@ namespace seltalor.Inventory
                                     }
 
                                 }
-                                if (!AddGoodsTransfer(dtTransfer, oVoucher, strPaySql)) return;
+                                if (!AddGoodsTransfer(dtTransfer, oVoucher, strVoucherID)) return;
                             break;
 
                         case gConst.DOC_TYPE_INVENTORY_ADJUSTMENT:
@@ -1455,7 +1455,7 @@ namespace seltalor.Inventory
                                     }
                                 }
 
-                                if (!AddStockCount(dtCount, oVoucher, strPaySql)) return;
+                                if (!AddStockCount(dtCount, oVoucher, strVoucherID)) return;
                             break;
 
                         case gConst.DOC_TYPE_IGR:
@@ -1471,7 +1471,7 @@ namespace seltalor.Inventory
 
                                 strVoucherName = gFun.ReadTextFromLanguage("20601");
                                 oVoucher.VoucherTypeName = strVoucherName;
-                                if (!AddOtherInboundOutbound(dtOtherInbound, oVoucher, strPaySql)) return;
+                                if (!AddOtherInboundOutbound(dtOtherInbound, oVoucher, strVoucherID)) return;
                             break;
 
                         case gConst.DOC_TYPE_IGI:
@@ -1488,7 +1488,7 @@ namespace seltalor.Inventory
 
                                 strVoucherName = gFun.ReadTextFromLanguage("20603");
                                 oVoucher.VoucherTypeName = strVoucherName;
-                                if (!AddOtherInboundOutbound(dtOtherOutbound, oVoucher, strPaySql)) return;
+                                if (!AddOtherInboundOutbound(dtOtherOutbound, oVoucher, strVoucherID)) return;
                             break;
                     }
                 }
