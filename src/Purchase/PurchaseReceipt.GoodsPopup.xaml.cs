@@ -120,14 +120,14 @@ namespace seltalor.Purchase
 
         private void imgPrevPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // The first argument selects the paging direction: 2 goes back a page and 3 goes
-            // forward. Both reuse the current name text as the search term.
-            GridClass.ListViewPaging(2, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
+            // The first argument selects the paging direction. Both reuse the current name
+            // text as the search term.
+            GridClass.ListViewPaging(gConst.PREV_PAGE, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
         }
 
         private void imgNextPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(3, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
+            GridClass.ListViewPaging(gConst.NEXT_PAGE, sender, lsvSearchGoods, txtCurPage, txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
         }
 
         private void grd_PreviewKeyDown(object sender, KeyEventArgs e)

@@ -253,7 +253,7 @@ namespace seltalor.Purchase
 
                 // Batch-number and PO-number columns start hidden. SetVisibleBatchNo reopens the
                 // batch columns once rows are known.
-                sysFun.SetVisibleGridForItemBase(grd, INDEX_BARCODE, -1, 4, 5);
+                sysFun.SetVisibleGridForItemBase(grd, INDEX_BARCODE, -1, INDEX_MODEL, INDEX_SPEC);
                 chkSynBatchNo.Visibility = Visibility.Collapsed;
                 grd.Columns[INDEX_BATCH_NO].Visibility = Visibility.Collapsed;
                 grd.Columns[INDEX_BATCH_NO_INVENTORY].Visibility = Visibility.Collapsed;
