@@ -1352,9 +1352,7 @@ namespace seltalor
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("10492");
                             seltalor.GoodsFolder.GoodsEdit oGoodsEdit = new GoodsFolder.GoodsEdit();
-                            // The first argument is 1 for a new item, 2 for modify and 3 for
-                            // display, the same codes the doc comment gives for the op type.
-                            oGoodsEdit.ReceiveData(1, null);
+                            oGoodsEdit.ReceiveData(gConst.OP_TYPE_ADD, null);
                             oTabItem.Content = oGoodsEdit;
                             addTab(oTabItem);
                         }
@@ -1374,7 +1372,7 @@ namespace seltalor
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("10493");
                             seltalor.GoodsFolder.GoodsEdit oGoodsEdit = new GoodsFolder.GoodsEdit();
-                            oGoodsEdit.ReceiveData(2, gstrPara1);
+                            oGoodsEdit.ReceiveData(gConst.OP_TYPE_EDIT, gstrPara1);
                             oTabItem.Content = oGoodsEdit;
                             addTab(oTabItem);
                         }
@@ -1383,7 +1381,7 @@ namespace seltalor
                             // Modify and display always build a new editor in the existing tab, so
                             // opening another item replaces any unsaved edit in that tab.
                             seltalor.GoodsFolder.GoodsEdit oGoodsEdit = new GoodsFolder.GoodsEdit();
-                            oGoodsEdit.ReceiveData(2, gstrPara1);
+                            oGoodsEdit.ReceiveData(gConst.OP_TYPE_EDIT, gstrPara1);
                             oTabItem.Content = oGoodsEdit;
                             tabControl.SelectedItem = oTabItem;
                         }
@@ -1399,14 +1397,14 @@ namespace seltalor
                             oTabItem.Tag = mintHandlerMsgID;
                             oTabItem.Header = gFun.ReadTextFromLanguage("10494");
                             seltalor.GoodsFolder.GoodsEdit oGoodsEdit = new GoodsFolder.GoodsEdit();
-                            oGoodsEdit.ReceiveData(3, gstrPara1);
+                            oGoodsEdit.ReceiveData(gConst.OP_TYPE_VIEW, gstrPara1);
                             oTabItem.Content = oGoodsEdit;
                             addTab(oTabItem);
                         }
                         else
                         {
                             seltalor.GoodsFolder.GoodsEdit oGoodsEdit = new GoodsFolder.GoodsEdit();
-                            oGoodsEdit.ReceiveData(3, gstrPara1);
+                            oGoodsEdit.ReceiveData(gConst.OP_TYPE_VIEW, gstrPara1);
                             oTabItem.Content = oGoodsEdit;
                             tabControl.SelectedItem = oTabItem;
                         }
