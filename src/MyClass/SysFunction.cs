@@ -36,25 +36,25 @@ namespace seltalor.MyClass
                 //销售订单的状态
                 gVar.lstSalesOrderStatus.Clear();//先清空状态
                 gVar.lstSalesOrderStatus.Add(new IDTextClass { id = null, text = null });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10552") });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10553") });//已出库部分货品
-                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = "2", text = gFun.ReadTextFromLanguage("10554") });
-                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = "3", text = gFun.ReadTextFromLanguage("10555") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = gConst.STATUS_NOT_STARTED_YET.ToString(), text = gFun.ReadTextFromLanguage("10552") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = gConst.STATUS_PARTLY_DONE.ToString(), text = gFun.ReadTextFromLanguage("10553") });//已出库部分货品
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = gConst.STATUS_NOT_DONE.ToString(), text = gFun.ReadTextFromLanguage("10554") });
+                gVar.lstSalesOrderStatus.Add(new IDTextClass { id = gConst.STATUS_DONE.ToString(), text = gFun.ReadTextFromLanguage("10555") });
 
                 //报价单的状态
                 gVar.lstQtnStatus.Clear();//先清空状态
                 gVar.lstQtnStatus.Add(new IDTextClass { id = null, text = null });
-                gVar.lstQtnStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10568") });
-                gVar.lstQtnStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10569") });
-                gVar.lstQtnStatus.Add(new IDTextClass { id = "10", text = gFun.ReadTextFromLanguage("10570") });
+                gVar.lstQtnStatus.Add(new IDTextClass { id = gConst.QTN_STATUS_QUOTED.ToString(), text = gFun.ReadTextFromLanguage("10568") });
+                gVar.lstQtnStatus.Add(new IDTextClass { id = gConst.QTN_STATUS_PLACE_ORDER.ToString(), text = gFun.ReadTextFromLanguage("10569") });
+                gVar.lstQtnStatus.Add(new IDTextClass { id = gConst.QTN_STATUS_CANCEL.ToString(), text = gFun.ReadTextFromLanguage("10570") });
 
                 //采购单的状态
                 gVar.lstPOStatus.Clear();//先清空状态
                 gVar.lstPOStatus.Add(new IDTextClass { id = null, text = null });
-                gVar.lstPOStatus.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10573") });
-                gVar.lstPOStatus.Add(new IDTextClass { id = "1", text = gFun.ReadTextFromLanguage("10574") });
-                gVar.lstPOStatus.Add(new IDTextClass { id = "2", text = gFun.ReadTextFromLanguage("10575") });//已入库部分货品
-                gVar.lstPOStatus.Add(new IDTextClass { id = "3", text = gFun.ReadTextFromLanguage("10576") });
+                gVar.lstPOStatus.Add(new IDTextClass { id = gConst.STATUS_NOT_STARTED_YET.ToString(), text = gFun.ReadTextFromLanguage("10573") });
+                gVar.lstPOStatus.Add(new IDTextClass { id = gConst.STATUS_PARTLY_DONE.ToString(), text = gFun.ReadTextFromLanguage("10574") });
+                gVar.lstPOStatus.Add(new IDTextClass { id = gConst.STATUS_NOT_DONE.ToString(), text = gFun.ReadTextFromLanguage("10575") });//已入库部分货品
+                gVar.lstPOStatus.Add(new IDTextClass { id = gConst.STATUS_DONE.ToString(), text = gFun.ReadTextFromLanguage("10576") });
 
             }
             catch (Exception ex)
@@ -307,7 +307,7 @@ namespace seltalor.MyClass
             string strUrl = null;
             try
             {
-                if (gVar.gintCurLanguageID == 0 || gVar.gintCurLanguageID == 777)
+                if (gVar.gintCurLanguageID == gConst.LANGUAGE_SIMPLIFIED_CHINESE || gVar.gintCurLanguageID == Const.LANGUAGE_TRADITIONAL_CHINESE)
                 {
                     strUrl = "http://www.vendor.example/agreement/license.html";
                 }
@@ -373,7 +373,7 @@ namespace seltalor.MyClass
                     case gConst.LANGUAGE_SIMPLIFIED_CHINESE:
                         strUrl = "http://www.vendor.example/download/upgrade/seltalor/upgrade.xml";
                         break;
-                    case 777:
+                    case Const.LANGUAGE_TRADITIONAL_CHINESE:
                         strUrl = "http://www.vendor.example/download/upgrade/seltalor/upgrade_traditional.xml";//繁体
                         break;
                     default:
