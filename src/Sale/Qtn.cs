@@ -1050,7 +1050,7 @@ namespace seltalor.Sale
                 }
                 var win = new SelectGoodsWindow();
                 win.Owner = (MainWindow)System.Windows.Window.GetWindow(this);
-                win.ReceiveData(this, 1, intTotalRows, strKeywords, null, null, null, 0);
+                win.ReceiveData(this, gConst.MSG_ID_QTN, intTotalRows, strKeywords, null, null, null, 0);
                 win.ShowDialog();
                 if (mblnNeedToRefreshTotalQTY)
                 {
