@@ -496,8 +496,6 @@ namespace seltalor.MyClass
 
             try
             {
-                object objMissing = Missing.Value;
-
                 // Warehouse blocks start at zero-based column 43 ("AR") and take three columns
                 // each: quantity, unit cost, min stock. This start must match the "AR" start used
                 // by CreateInitialDataCollumn, or values land under the wrong warehouse captions.
@@ -532,14 +530,14 @@ namespace seltalor.MyClass
                                 if (strQty != null)
                                 {
                                     //库存不显示小数位数会导致精度溢出错误
-                                    strQty = gFun.Thousands(decimal.Parse(strQty), gVar.SysPara.QtyDP).ToString();
+                                    strQty = gFun.Thousands(decimal.Parse(strQty), gVar.SysPara.QtyDP);
                                 }
 
                                 strUnitCost = gFun.SeparateStr(strSingleWarehouse, 2, ',');
 
                                 if (strUnitCost != null)
                                 {
-                                    strUnitCost = gFun.Thousands(decimal.Parse(strUnitCost), gVar.SysPara.UnitCostDP).ToString();
+                                    strUnitCost = gFun.Thousands(decimal.Parse(strUnitCost), gVar.SysPara.UnitCostDP);
                                 }
                                 // Only the first entry matching this warehouse id is used; later
                                 // duplicates are ignored.
@@ -862,8 +860,6 @@ namespace seltalor.MyClass
 
             try
             {
-                object objMissing = Missing.Value;
-
                 // 获取仓库名称集合
                 MySqlCommand cmd = new MySqlCommand("select warehouse_name from warehouse where is_valid=1 and owner_id=@owner_id order by warehouse_id asc", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
