@@ -591,7 +591,7 @@ namespace seltalor.Inventory
 
                 MySqlCommand objCommand = new MySqlCommand(strSQL, MysqlClass.Connection)
                 {
-                    CommandTimeout = 100
+                    CommandTimeout = gConst.TIMEOUT_CMD
                 };
 
                 MySqlDataAdapter mda;

@@ -370,7 +370,7 @@ namespace seltalor.Inventory
                 strSqlQuery += " order by internal_stockout.voucher_date desc, internal_stockout.row_id desc ";
 
                 MySqlCommand cmdMySQL = new MySqlCommand(strSqlQuery, MysqlClass.Connection);
-                cmdMySQL.CommandTimeout = 100;
+                cmdMySQL.CommandTimeout = gConst.TIMEOUT_CMD;
                 if (objHandledBy != null)
                 {
                     cmdMySQL.Parameters.AddWithValue("@handled_by", objHandledBy.ToString());
@@ -511,7 +511,7 @@ namespace seltalor.Inventory
                 ",DATE_FORMAT(voucher_date, '%Y-%m-%d %H:%i:%s') as voucher_date_new " +
                 " from internal_stockout where row_id=@row_id", MysqlClass.Connection);
                 cmdMySQLOne.Parameters.AddWithValue("@row_id", listTag);
-                cmdMySQLOne.CommandTimeout = 100;
+                cmdMySQLOne.CommandTimeout = gConst.TIMEOUT_CMD;
                 rd = cmdMySQLOne.ExecuteReader();
                 if (rd.Read())
                 {

@@ -420,7 +420,7 @@ namespace seltalor.Inventory
 
                 string strSQL = "select *,date(voucher_date) as voucher_date_short from internal_stockin where row_id=@row_id";
                 MySqlCommand oCmd = new MySqlCommand(strSQL, MysqlClass.Connection);
-                oCmd.CommandTimeout = 100;
+                oCmd.CommandTimeout = gConst.TIMEOUT_CMD;
                 oCmd.Parameters.AddWithValue("@row_id", strID);
                 oRead = oCmd.ExecuteReader();
 

@@ -534,7 +534,7 @@ namespace seltalor.Inventory
 				// saved sort order.
 				strSQL += " where stock_io.voucher_id=@voucher_id and stock_io.voucher_type_id=" + 31 + " and goods.owner_id = @owner_id order by stock_io.sort_id asc,stock_io.row_id asc ";
 
-				var cmd = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+				var cmd = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
 				cmd.Parameters.AddWithValue("@voucher_id", strID);
 				cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
 				oMyDataReader = cmd.ExecuteReader();
@@ -726,7 +726,7 @@ namespace seltalor.Inventory
 						" left join warehouse on warehouse.warehouse_id=stock_count.warehouse_id " +
 						" where row_id=@row_id";
 
-				var cmd = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+				var cmd = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
 				cmd.Parameters.AddWithValue("@row_id", strID);
 
 				oMyDataReader = cmd.ExecuteReader();
@@ -1827,7 +1827,7 @@ namespace seltalor.Inventory
 									" from goods " +
 									" left join goods_initial on goods_initial.goods_id=goods.goods_id" +
 									" where goods.owner_id= @owner_id and goods.goods_id=@goods_id", MysqlClass.Connection)
-				{ CommandTimeout = 100 };
+				{ CommandTimeout = gConst.TIMEOUT_CMD };
 				cmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
 				cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
 
@@ -2100,7 +2100,7 @@ namespace seltalor.Inventory
 
 		private int ExecuteNonQuery(string strSQL, MySql.Data.MySqlClient.MySqlTransaction transaction, List<MySql.Data.MySqlClient.MySqlParameter> lstParams)
 		{
-			using (var cmd = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection, transaction) { CommandTimeout = 100 })
+			using (var cmd = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection, transaction) { CommandTimeout = gConst.TIMEOUT_CMD })
 			{
 				foreach (var p in lstParams)
 					cmd.Parameters.Add(p);

@@ -370,7 +370,7 @@ namespace seltalor.Inventory
                 ShowProgressBar(20);
                 var objCmd = new MySqlCommand(strSQL, MysqlClass.Connection)
                 {
-                    CommandTimeout = 100
+                    CommandTimeout = gConst.TIMEOUT_CMD
                 };
                 if (strWarehouseID != null)
                 {
@@ -514,7 +514,7 @@ namespace seltalor.Inventory
                 var objCmd1 = new MySqlCommand(" select voucher_no,DATE_FORMAT(voucher_date, '%Y-%m-%d %H:%i:%s') as voucher_date_new "
                     + " from stock_count where row_id=@row_id", MysqlClass.Connection)
                 {
-                    CommandTimeout = 100
+                    CommandTimeout = gConst.TIMEOUT_CMD
                 };
                 objCmd1.Parameters.AddWithValue("@row_id", strID);
                 objRsLocal = objCmd1.ExecuteReader();

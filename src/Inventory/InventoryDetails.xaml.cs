@@ -324,7 +324,7 @@ namespace seltalor.Inventory
                     " left join brand on brand.brand_id=goods.brand_id"+
                     " left join unit as tblSmallUnit on tblSmallUnit.unit_id=goods.small_unit_id "+
                     " left join unit as tblBigUnit on tblBigUnit.unit_id=goods.big_unit_id" +
-                    " where goods_id=@goods_id", MysqlClass.Connection) {CommandTimeout=100 };
+                    " where goods_id=@goods_id", MysqlClass.Connection) {CommandTimeout=gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@goods_id", strGoodsID);
                 dr = cmd.ExecuteReader();
                 if (dr.Read())

@@ -788,7 +788,7 @@ namespace seltalor.Inventory
             {
                 mDataSetGoods.Clear();
                 MySqlCommand cmd = new MySqlCommand(strSql, MysqlClass.Connection);
-                cmd.CommandTimeout = 100;
+                cmd.CommandTimeout = gConst.TIMEOUT_CMD;
                 MySqlDataAdapter da = new MySqlDataAdapter(cmd);
 
                 da.Fill(mDataSetGoods, "inventory");

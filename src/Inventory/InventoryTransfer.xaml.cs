@@ -385,7 +385,7 @@ namespace seltalor.Inventory
                 strSQL = strSQL + " where stock_io.voucher_id=" + strID + " and stock_io.voucher_type_id=" + gConst.DOC_TYPE_INVENTORY_TRANSFER + " and stock_io.qty<0 and goods.owner_id = " + gVar.gstrOwnerID + " order by stock_io.sort_id asc,stock_io.row_id asc ";
 
                 MySqlCommand myCommand = new MySqlCommand(strSQL, MysqlClass.Connection);
-                myCommand.CommandTimeout = 100;
+                myCommand.CommandTimeout = gConst.TIMEOUT_CMD;
                 dbRead = myCommand.ExecuteReader();
 
                 mintSN = 0;
@@ -575,7 +575,7 @@ namespace seltalor.Inventory
                 this.mcolGoodsAll.Clear();
 
                 MySqlCommand myCommand = new MySqlCommand("select distinct *  from  stock_io  where voucher_id=" + strID + " and voucher_type_id=" + gConst.DOC_TYPE_INVENTORY_TRANSFER + " and owner_id = " + gVar.gstrOwnerID + " order by row_id asc", MysqlClass.Connection);
-                myCommand.CommandTimeout = 100;
+                myCommand.CommandTimeout = gConst.TIMEOUT_CMD;
                 dbRead = myCommand.ExecuteReader();
 
                 while (dbRead.Read())
@@ -652,7 +652,7 @@ namespace seltalor.Inventory
                     MysqlClass.CloseCnn(false);
                 }
                 MySqlCommand myCommand = new MySqlCommand("select *,date(voucher_date) as voucher_date_short  from goods_transfer  where row_id=" + strID, MysqlClass.Connection);
-                myCommand.CommandTimeout = 100;
+                myCommand.CommandTimeout = gConst.TIMEOUT_CMD;
                 dbRead = myCommand.ExecuteReader();
 
                 if (dbRead.Read())
@@ -778,7 +778,7 @@ namespace seltalor.Inventory
                 }
 
                 MySqlCommand myCommand = new MySqlCommand("select goods.*, goods.udf1 as goods_udf1,goods.udf2 as goods_udf2,goods.udf3 as goods_udf3,goods.udf4 as goods_udf4,goods.udf5 as goods_udf5, unit_s.unit_id as small_unit_id, unit_s.unit_name as small_unit_name, unit_b.unit_id as big_unit_id,unit_b.unit_name as big_unit_name, brand.brand_name, goods_category.category_name,goods.track_inventory from  goods  left join unit as unit_s on unit_s.unit_id=goods.small_unit_id  left join unit as unit_b on unit_b.unit_id=goods.big_unit_id  left join brand on brand.brand_id=goods.brand_id  left join goods_category on goods_category.category_id=goods.category_id  where goods_id=" + strGoodsID, MysqlClass.Connection);
-                myCommand.CommandTimeout = 100;
+                myCommand.CommandTimeout = gConst.TIMEOUT_CMD;
                 dbRead = myCommand.ExecuteReader();
 
                 if (dbRead.Read())
@@ -1743,7 +1743,7 @@ namespace seltalor.Inventory
             try
             {
                 myCommand = new MySqlCommand();
-                myCommand.CommandTimeout = 100;
+                myCommand.CommandTimeout = gConst.TIMEOUT_CMD;
                 myCommand.Connection = MysqlClass.Connection;
 
                 if (mintOPType == gConst.OP_TYPE_ADD)
@@ -2093,7 +2093,7 @@ namespace seltalor.Inventory
         private int ExecuteDetailSQL(string strSQL, List<MySqlParameter> lstParams, string strVoucherDate, MySqlTransaction transaction)
         {
             MySqlCommand myCommand = new MySqlCommand(strSQL, MysqlClass.Connection);
-            myCommand.CommandTimeout = 100;
+            myCommand.CommandTimeout = gConst.TIMEOUT_CMD;
             myCommand.Transaction = transaction;
             myCommand.Parameters.Add("@voucher_date", MySqlDbType.VarString).Value = strVoucherDate;
             foreach (MySqlParameter oParam in lstParams)

@@ -200,7 +200,7 @@ namespace seltalor.Inventory
 
                 // Rows are loaded once into mDataSet. Paging afterwards works on this copy without
                 // going back to the database.
-                MySqlDataAdapter adapter = new MySqlDataAdapter(new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 });
+                MySqlDataAdapter adapter = new MySqlDataAdapter(new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD });
                 adapter.Fill(mDataSet, "query");
             }
             catch (Exception ex)
@@ -300,7 +300,7 @@ namespace seltalor.Inventory
                 string strSQL = " select voucher_no,DATE_FORMAT(voucher_date, '%Y-%m-%d %H:%i:%s') as voucher_date_new " +
                     " from goods_transfer where row_id=" + strID;
                 MySqlCommand dcmd = new MySqlCommand(strSQL, MysqlClass.Connection);
-                dcmd.CommandTimeout = 100;
+                dcmd.CommandTimeout = gConst.TIMEOUT_CMD;
                 dr = dcmd.ExecuteReader();
                 if (dr.Read())
                 {

@@ -673,7 +673,7 @@ namespace seltalor.Inventory
                 strSQL += strWhereJoinSource + strWhereReference;
                 MySqlDataAdapter dataAdapter = new MySqlDataAdapter();
                 dataAdapter.SelectCommand = new MySqlCommand(strSQL, MysqlClass.Connection);
-                dataAdapter.SelectCommand.CommandTimeout = 100;
+                dataAdapter.SelectCommand.CommandTimeout = gConst.TIMEOUT_CMD;
                 dataAdapter.Fill(mDataSet, "data");
 
                 ShowProgressBar(70);

@@ -220,7 +220,7 @@ namespace seltalor.Inventory
                 // date, so the order is stable across pages.
                 strSQL += " order by internal_stockin.voucher_date desc, internal_stockin.row_id desc ";
 
-                MySqlCommand myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand myCmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 if (cboHandledBy.SelectedValue != null)
                 {
                     myCmd.Parameters.AddWithValue("@handled_by", cboHandledBy.SelectedValue.ToString());
@@ -350,7 +350,7 @@ namespace seltalor.Inventory
 
                 strID = (((System.Windows.Controls.Image)sender).Tag).ToString();
                 MySqlCommand myCmd = new MySqlCommand(" select voucher_no,DATE_FORMAT(voucher_date, '%Y-%m-%d %H:%i:%s') as voucher_date_new "
-                        + " from internal_stockin where row_id=@row_id", MysqlClass.Connection) { CommandTimeout = 100 };
+                        + " from internal_stockin where row_id=@row_id", MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
                 myCmd.Parameters.AddWithValue("@row_id", strID);
                 dReader = myCmd.ExecuteReader();
                 // If no row matches, the voucher number and date stay null. The confirmation then
