@@ -112,7 +112,7 @@ namespace seltalor.Finance
                     return;
                 }
 
-                CurrencyClass.GetCSCurrencyFromComboBox(2, cboSupplier, ref moCSCurreny);
+                CurrencyClass.GetCSCurrencyFromComboBox(MyClass.gConst.DOC_CATEGORY_PURCHASE, cboSupplier, ref moCSCurreny);
 
             }
             catch (System.Exception Ex)
@@ -140,7 +140,7 @@ namespace seltalor.Finance
             }
 
             //20 means user customize periodic.
-            cboDateRangeType.SelectedValue = 20;
+            cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
         }
 
         private void dateFrom_GotFocus(object sender, System.Windows.RoutedEventArgs e)
@@ -350,8 +350,8 @@ namespace seltalor.Finance
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
                 {
-                    cboDateRangeType.SelectedValue = 8;
-                    intDateRangeType = 8;
+                    cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
+                    intDateRangeType = MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
                 }
 
                 //Refresh date.
@@ -393,7 +393,7 @@ namespace seltalor.Finance
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, 3);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_EXPORT);
         }
 
         private void OpenTab(object sender, RoutedEventArgs e, int intMsgID)
@@ -416,7 +416,7 @@ namespace seltalor.Finance
                          " where piid=@piid";
 
                 MySqlCommand MyCommand0 = new MySqlCommand(strSql, MyClass.MysqlClass.Connection);
-                MyCommand0.CommandTimeout = 100;
+                MyCommand0.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 MyCommand0.Parameters.AddWithValue("@piid", strPIID);
                 MyDataReader0 = MyCommand0.ExecuteReader();
                 if (MyDataReader0.Read())
@@ -461,7 +461,7 @@ namespace seltalor.Finance
                          " where piid=@piid";
 
                 MySqlCommand MyCommand0 = new MySqlCommand(strSql, MyClass.MysqlClass.Connection);
-                MyCommand0.CommandTimeout = 100;
+                MyCommand0.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 MyCommand0.Parameters.AddWithValue("@piid", strPIID);
                 MyDataReader0 = MyCommand0.ExecuteReader();
                 if (MyDataReader0.Read())
@@ -519,7 +519,7 @@ namespace seltalor.Finance
 
                 MySqlCommand MyCommand0 = new MySqlCommand();
                 MyCommand0.Connection = MyClass.MysqlClass.Connection;
-                MyCommand0.CommandTimeout = 100;
+                MyCommand0.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 MyCommand0.Parameters.AddWithValue("@voucher_id", strPIID);
 
                 if (blnIsFreight == false)
@@ -583,7 +583,7 @@ namespace seltalor.Finance
                     oSub.Qty = MyClass.gFun.Thousands(decimal.Parse(MyDataReader0["qty_abs"].ToString()), MyClass.gVar.SysPara.QtyDP);
                     // qty is read as an absolute value, and only type 13 gets a minus sign added
                     // here.
-                    if (Int32.Parse(strVoucherTypeID) == 13)
+                    if (Int32.Parse(strVoucherTypeID) == MyClass.gConst.DOC_TYPE_PR)
                     {
                         oSub.Qty = "-" + oSub.Qty;
                     }
@@ -657,7 +657,7 @@ namespace seltalor.Finance
                          " where payment_id=@payment_id";
 
                 MySqlCommand MyCommand0 = new MySqlCommand(strSql, MyClass.MysqlClass.Connection);
-                MyCommand0.CommandTimeout = 100;
+                MyCommand0.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 MyCommand0.Parameters.AddWithValue("@payment_id", strPaymentID);
                 MyDataReader0 = MyCommand0.ExecuteReader();
                 if (MyDataReader0.Read())
@@ -946,7 +946,7 @@ namespace seltalor.Finance
                 intFlag = 1;
             }
 
-            MyClass.DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(2,
+            MyClass.DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(MyClass.gConst.DOC_CATEGORY_PURCHASE,
                     grd, INDEX_UNIT_PRICE, -1, INDEX_AMOUNT, intFlag);
             return;
         }
@@ -1031,7 +1031,7 @@ namespace seltalor.Finance
                     oVoucher.Balance = strInitialBalance;
 
                     CurrencyClass oCurrency = new CurrencyClass();
-                    CurrencyClass.GetCSCurrencyFromComboBox(2, cboSupplier, ref oCurrency);
+                    CurrencyClass.GetCSCurrencyFromComboBox(MyClass.gConst.DOC_CATEGORY_PURCHASE, cboSupplier, ref oCurrency);
                     oVoucher.CurrencySymbol = oCurrency.CurrencySymbol;
                     oVoucher.CurrencyCode = oCurrency.CurrencyCode;
                     oVoucher.CurrencyCodeAndSymbol = CurrencyClass.GetCSCurrencyCodeAndSymbol(oCurrency, false);
@@ -1110,9 +1110,9 @@ namespace seltalor.Finance
                     switch (intVoucherTypeID)
                     {
                         //goods received
-                        case 12:
-                        case 13:
-                            if (intVoucherTypeID == 12)
+                        case MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT:
+                        case MyClass.gConst.DOC_TYPE_PR:
+                            if (intVoucherTypeID == MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT)
                             {
                                 strSubtitle = gFun.ReadTextFromLanguage("20506");
                             }
@@ -1148,7 +1148,7 @@ namespace seltalor.Finance
 
                             break;
                         //freight
-                        case 16:
+                        case MyClass.gConst.DOC_TYPE_RI_SHIPPING:
                             strSubtitle = gFun.ReadTextFromLanguage("10776");
                             oVoucher.VoucherTypeName = strSubtitle;
                             oVoucher.Debit = gFun.Thousands(decimal.Parse(MyDataTable.Rows[intSN]["due_added"].ToString()), gVar.SysPara.AmountDP);
@@ -1161,14 +1161,14 @@ namespace seltalor.Finance
                             }
                             if (chkShowGoodsDetail.IsChecked == true)
                             {
-                                if (LoadPIDetail(ref oVoucher, "12", strVoucherID, true) == false)
+                                if (LoadPIDetail(ref oVoucher, MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString(), strVoucherID, true) == false)
                                 {
                                     return;
                                 }
                             }
                             break;
                         //Payment
-                        case 21:
+                        case MyClass.gConst.DOC_TYPE_MAKE_PAYMENT:
                             strSubtitle = gFun.ReadTextFromLanguage("20702");
                             oVoucher.VoucherTypeName = strSubtitle;
                             decPaid = decimal.Parse(MyDataTable.Rows[intSN]["paid"].ToString());
@@ -1187,7 +1187,7 @@ namespace seltalor.Finance
 
                             break;
                         //Prepayment
-                        case 22:
+                        case MyClass.gConst.DOC_TYPE_PO_DEPOSITE:
                             // A prepayment with paid equal to 0 adds no row and leaves the SN
                             // unchanged.
                             if (decimal.Parse(MyDataTable.Rows[intSN]["paid"].ToString()) != 0)
@@ -1377,7 +1377,7 @@ namespace seltalor.Finance
 
                 switch (intPrintType)
                 {
-                    case 1:
+                    case MyClass.gConst.PRINT_TYPE_PRINT:
                         string strPrinterName = gVar.giniLocal.ReadString("active_printer", ((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT).ToString(), "");
                         if (strPrinterName.Length <= 0)
                         {
@@ -1393,7 +1393,7 @@ namespace seltalor.Finance
                             return;
                         }
                         break;
-                    case 3:
+                    case MyClass.gConst.PRINT_TYPE_EXPORT:
                         // Slashes are replaced in the export title, for example "A/B" becomes "A
                         // B" and 1/2/2024 becomes 1-2-2024.
                         strTitle = gFun.ReadTextFromLanguage("20514") + "(" + strCSName.Replace("/", " ");
@@ -1438,7 +1438,7 @@ namespace seltalor.Finance
 
                 // Printer settings open after the finally block restores the buttons and cursor,
                 // and only for print with no usable printer.
-                if (intPrintType == 1)
+                if (intPrintType == MyClass.gConst.PRINT_TYPE_PRINT)
                 {
                     if (blnNeedCallPrinterSetting == true)
                     {
@@ -1450,12 +1450,12 @@ namespace seltalor.Finance
         }
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, 1);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_PRINT);
         }
 
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, 2);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_PREVIEW);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
@@ -1572,7 +1572,7 @@ namespace seltalor.Finance
                     HandlecboSupplierSelectionChange(); //also set grid visibe to false.                   
 
                     //20 means user customize periodic.
-                    cboDateRangeType.SelectedValue = 20;
+                    cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
 
                     dateFrom.SelectedDate = Convert.ToDateTime(strDateFrom);
                     dateTo.SelectedDate = Convert.ToDateTime(strDateTo);
@@ -1626,7 +1626,7 @@ namespace seltalor.Finance
                 int intOption = Int32.Parse(cboDateRangeType.SelectedValue.ToString());
 
                 //20 means customize periodic.
-                if (intOption != 20)
+                if (intOption != MyClass.gConst.DATE_RANGE_TYPE_CUSTOM)
                 {
                     sysFun.GetDateRangeByTypeForStatement((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, intOption, dateFrom, dateTo);
                 }
