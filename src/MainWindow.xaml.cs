@@ -84,7 +84,7 @@ namespace seltalor
             {
                 // Under any other language the method returns at once without reading or writing
                 // the flag, so a later start under language 0 still runs the renames.
-                if (gVar.gintCurLanguageID == 0)  // 简体中文下将旧模板改名，只执行一次
+                if (gVar.gintCurLanguageID == gConst.LANGUAGE_SIMPLIFIED_CHINESE)  // 简体中文下将旧模板改名，只执行一次
                 {
                     // A missing key reads as 0, so a fresh install runs the renames once. A stored
                     // 1 skips every rename.
@@ -2788,13 +2788,13 @@ namespace seltalor
             try
             {
                 int intLastLanguageID = gVar.giniLocal.ReadInt(gConst.INI_LANGUAGE, gConst.INI_DEFAULT, -1);
-                if (intLastLanguageID == 0)  // 上次选择的是简体中文
+                if (intLastLanguageID == Const.LANGUAGE_SIMPLIFIED_CHINESE)  // 上次选择的是简体中文
                 {
-                    intLastLanguageID = 888;     // 强制切换为英文
+                    intLastLanguageID = Const.LANGUAGE_ENGLISH;     // 强制切换为英文
                 }
                 else
                 {
-                    intLastLanguageID = 0;       // 强制切换为简体中文
+                    intLastLanguageID = Const.LANGUAGE_SIMPLIFIED_CHINESE;       // 强制切换为简体中文
                 }
                 gFun.LanguageChange(intLastLanguageID);
             }
