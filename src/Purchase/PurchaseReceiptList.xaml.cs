@@ -363,8 +363,8 @@ namespace seltalor.Purchase
                 strSQL += ",DATE_FORMAT(pi.modified_datetime,'%Y-%m-%d %H:%i:%s') as modified_datetime_new";
                 strSQL += ",customer_supplier.cs_name as supplier_name,customer_supplier.cs_code,po.voucher_no as po_no";
                 strSQL += ", 0 as has_right_edit,0 as has_right_delete, prepare_person.fullname as prepared_by_name,modify_person.fullname as modified_by_name ";
-                strSQL += ",(case when pi.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(13));
-                strSQL += " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(12)) + " end ) as doc_type ";
+                strSQL += ",(case when pi.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(gConst.DOC_TYPE_PR));
+                strSQL += " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(gConst.DOC_TYPE_PURCHASE_RECEIPT)) + " end ) as doc_type ";
                 // FORMAT returns text with group separators, so the *_new amount and quantity
                 // columns are strings. Any arithmetic on them must strip separators first, as
                 // ShowSummary does.
@@ -576,7 +576,7 @@ namespace seltalor.Purchase
                 {
                     // Payment status 2 also includes status 4; the status text above renders both
                     // in green.
-                    if (int.Parse(cboPaymentStatus.SelectedValue.ToString()) == 2)
+                    if (int.Parse(cboPaymentStatus.SelectedValue.ToString()) == gConst.STATUS_PAID)
                     {
                         strSQLCondition += " and pi.status_id in (2,4)";
                     }
@@ -931,7 +931,7 @@ namespace seltalor.Purchase
 
         private void imgDelete_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            int intVoucherType = 12;
+            int intVoucherType = gConst.DOC_TYPE_PURCHASE_RECEIPT;
             String strVoucherNo = null;
             String strPOID = null;
             String strCreatedDatetimeNew = null;
@@ -951,11 +951,11 @@ namespace seltalor.Purchase
                 {
                     if (int.Parse(mySqlDataReader["is_return"].ToString()) == 1)
                     {
-                        intVoucherType = 13;
+                        intVoucherType = gConst.DOC_TYPE_PR;
                     }
                     else
                     {
-                        intVoucherType = 12;
+                        intVoucherType = gConst.DOC_TYPE_PURCHASE_RECEIPT;
                     }
                     strCreatedDatetimeNew = mySqlDataReader["voucher_date_new"].ToString();
                     strVoucherNo = mySqlDataReader["voucher_no"].ToString();

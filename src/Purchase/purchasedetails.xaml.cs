@@ -1028,7 +1028,7 @@ namespace seltalor.Purchase
 
                 // doc_type labels each row by is_return. Returns use the name of voucher type 13,
                 // purchases use type 12.
-                strCon += ",pi.piid,pi.voucher_date,pi.is_return  ,DATE_FORMAT(pi.voucher_date,'%Y-%m-%d %H:%i:%s') as voucher_date_new,(case when pi.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(13)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(12)) + " end ) as doc_type ,customer_supplier.cs_name ,customer_supplier.cs_code";
+                strCon += ",pi.piid,pi.voucher_date,pi.is_return  ,DATE_FORMAT(pi.voucher_date,'%Y-%m-%d %H:%i:%s') as voucher_date_new,(case when pi.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(gConst.DOC_TYPE_PR)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(gConst.DOC_TYPE_PURCHASE_RECEIPT)) + " end ) as doc_type ,customer_supplier.cs_name ,customer_supplier.cs_code";
 
                 // multi currency section
                 strCon += ",stock_io.currency_id,stock_io.ex_rate ";
@@ -1300,7 +1300,7 @@ namespace seltalor.Purchase
             try
             {
                 string strPIID = ((Image)sender).Tag.ToString();
-                ViewEdit(sender, e, strPIID, 3);
+                ViewEdit(sender, e, strPIID, gConst.OP_TYPE_VIEW);
             }
             catch (Exception ex)
             {
@@ -1384,8 +1384,8 @@ namespace seltalor.Purchase
         {
             try
             {
-                string strPO_ID = ((Image)sender).Tag.ToString();
-                ViewEdit(sender, e, strPO_ID, 2);
+                string strPIID = ((Image)sender).Tag.ToString();
+                ViewEdit(sender, e, strPIID, gConst.OP_TYPE_EDIT);
             }
             catch (Exception ex)
             {
@@ -1407,7 +1407,7 @@ namespace seltalor.Purchase
                 if (MysqlClass.ExistedData("select piid from pi where piid=" + strPIID + " and is_return=1 ", false))
                 {
                     intMsgID = gConst.MSG_ID_PURCHASE_RETURN;
-                    strReceiveDetail = (-1).ToString();
+                    strReceiveDetail = gConst.RETURN_FLAG.ToString();
                 }
                 else
                 {
