@@ -1074,8 +1074,8 @@ namespace seltalor.MyClass
         public static void LoadSysParameters()
         {
             MySqlDataReader mrdTemp = null;
-            int intToken;
-            int intCalCount;
+            int intEnabledUDFCount;
+            int intPriceLevelID;
             string strPriceName = null;
             try
             {
@@ -1164,7 +1164,7 @@ namespace seltalor.MyClass
                         gVar.SysPara.SeparateShipDateSO = true;
                     }
 
-                    intToken = 0;
+                    intEnabledUDFCount = 0;
                     if (int.Parse(mrdTemp["enabled_goods_udf1"].ToString()) == 0)
                     {
                         gVar.SysPara.EnabledGoodsUDF1 = false;
@@ -1173,7 +1173,7 @@ namespace seltalor.MyClass
                     {
                         gVar.SysPara.EnabledGoodsUDF1 = true;
                         gVar.SysPara.GoodsUDFName1 = mrdTemp["goods_udf_name1"].ToString();
-                        intToken++;
+                        intEnabledUDFCount++;
                     }
 
                     if (int.Parse(mrdTemp["enabled_goods_udf2"].ToString()) == 0)
@@ -1184,7 +1184,7 @@ namespace seltalor.MyClass
                     {
                         gVar.SysPara.EnabledGoodsUDF2 = true;
                         gVar.SysPara.GoodsUDFName2 = mrdTemp["goods_udf_name2"].ToString();
-                        intToken++;
+                        intEnabledUDFCount++;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_udf3"].ToString()) == 0)
                     {
@@ -1194,7 +1194,7 @@ namespace seltalor.MyClass
                     {
                         gVar.SysPara.EnabledGoodsUDF3 = true;
                         gVar.SysPara.GoodsUDFName3 = mrdTemp["goods_udf_name3"].ToString();
-                        intToken++;
+                        intEnabledUDFCount++;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_udf4"].ToString()) == 0)
                     {
@@ -1204,7 +1204,7 @@ namespace seltalor.MyClass
                     {
                         gVar.SysPara.EnabledGoodsUDF4 = true;
                         gVar.SysPara.GoodsUDFName4 = mrdTemp["goods_udf_name4"].ToString();
-                        intToken++;
+                        intEnabledUDFCount++;
                     }
                     if (int.Parse(mrdTemp["enabled_goods_udf5"].ToString()) == 0)
                     {
@@ -1214,9 +1214,9 @@ namespace seltalor.MyClass
                     {
                         gVar.SysPara.EnabledGoodsUDF5 = true;
                         gVar.SysPara.GoodsUDFName5 = mrdTemp["goods_udf_name5"].ToString();
-                        intToken++;
+                        intEnabledUDFCount++;
                     }
-                    if (intToken > 0)
+                    if (intEnabledUDFCount > 0)
                     {
                         gVar.SysPara.EnabledGoodsUDF = true;
                     }
@@ -1244,9 +1244,9 @@ namespace seltalor.MyClass
                 mrdTemp = new MySqlCommand("select * from customer_price_level where owner_id=" + gVar.gstrOwnerID + " and is_enabled=1  and price_level_id>=" + gConst.PRICE_LEVEL_CUSTOM1 + " order by price_level_id asc ", MysqlClass.Connection).ExecuteReader();
                 while (mrdTemp.Read())
                 {
-                    intCalCount = int.Parse(mrdTemp["price_level_id"].ToString());
+                    intPriceLevelID = int.Parse(mrdTemp["price_level_id"].ToString());
                     strPriceName = mrdTemp["price_level_name"].ToString();
-                    switch (intCalCount)
+                    switch (intPriceLevelID)
                     {
                         case gConst.PRICE_LEVEL_CUSTOM1:
                             gVar.SysPara.EnabledCustomPriceType1 = true;
