@@ -919,7 +919,7 @@ namespace seltalor.Sale
                 txtForUnitPrice = (System.Windows.Controls.TextBox)sender;
                 // A lone "-" or an empty box is an unfinished entry. Recalculating then would fail
                 // to parse it or reset the adjustment.
-                if (txtForUnitPrice.Text.Trim().ToString().Equals("-"))
+                if (txtForUnitPrice.Text.Trim().Equals("-"))
                 {
                     return;
                 }

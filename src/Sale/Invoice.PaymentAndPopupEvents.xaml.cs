@@ -116,7 +116,7 @@ namespace seltalor.Sale
             {
                 if (mblnFirstTimeLoad) return;
                 if (txtSmallChange == null) return;
-                strPayment = (sender as TextBox).Text.Trim().ToString();
+                strPayment = (sender as TextBox).Text.Trim();
                 // A lone minus sign is a partly typed negative number; returning here keeps the
                 // previous figures instead of treating it as zero.
                 if (strPayment.Equals("-")) return;

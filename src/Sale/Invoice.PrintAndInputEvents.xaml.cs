@@ -595,7 +595,7 @@ namespace seltalor.Sale
                 if (strSN == null)
                     return;
 
-                strOriginalValue = (sender as TextBox).Text.Trim().ToString();
+                strOriginalValue = (sender as TextBox).Text.Trim();
 
                 //for repeating
                 iIndex = 0;

@@ -580,7 +580,7 @@ namespace seltalor.Sale
             // 因为loaded的时候也弹出应收账户行
             if (cboPaymentMode != null)
             {
-                strInput = (sender as TextBox).Text.Trim().ToString();
+                strInput = (sender as TextBox).Text.Trim();
                 //如果是"-"号，因为是没操作输入就出发的，所以不用处理
                 if (strInput.Equals("-")) { return; }
                 if (strInput.Length > 0 && gFun.IsDecimal(strInput) && decimal.Parse(strInput) != 0)
@@ -748,36 +748,36 @@ namespace seltalor.Sale
                 // 收货信息
                 strReadyForMD5 += cboCustomerAddr.Text.ToString();
                 strReadyForMD5 += cboCustomerContact.Text.ToString();
-                strReadyForMD5 += txtCustomerTel.Text.Trim().ToString();
-                strReadyForMD5 += txtCustomerFax.Text.Trim().ToString();
+                strReadyForMD5 += txtCustomerTel.Text.Trim();
+                strReadyForMD5 += txtCustomerFax.Text.Trim();
                 // 客户PO单号
                 if (gVar.SysPara.EnabledCustomerPONo)
                 {
-                    strReadyForMD5 += txtCustomerPONo.Text.ToString().Trim();
+                    strReadyForMD5 += txtCustomerPONo.Text.Trim();
                 }
                 // 付款条件
                 if (gVar.SysPara.EnabledPaymentTerms)
                 {
-                    strReadyForMD5 += cboPaymentTerms.Text.ToString().Trim();
+                    strReadyForMD5 += cboPaymentTerms.Text.Trim();
                 }
                 // 送货方式
                 if (gVar.SysPara.EnabledDeliveryWay)
                 {
-                    strReadyForMD5 += cboDeliveryWay.Text.ToString().Trim();
+                    strReadyForMD5 += cboDeliveryWay.Text.Trim();
                 }
                 // 路由和送货日期
                 if (gVar.SysPara.EnabledPicking)
                 {
-                    strReadyForMD5 += cboRoute.Text.ToString().Trim();
+                    strReadyForMD5 += cboRoute.Text.Trim();
                     if (dateDelivery.SelectedDate.HasValue)
                     {
                         strReadyForMD5 += gFun.FormatDate(dateDelivery.SelectedDate.Value);
                     }
                 }
                 // 合计数量
-                strReadyForMD5 += txtTotalQty.Text.ToString().Trim();
+                strReadyForMD5 += txtTotalQty.Text.Trim();
                 // 商品金额
-                strReadyForMD5 += txtSubtotal.Text.ToString().Trim();
+                strReadyForMD5 += txtSubtotal.Text.Trim();
                 if (!sysFun.CanUseTaxedPrice())
                 {
                     strReadyForMD5 += txtTaxRate.Text.Trim();
@@ -785,11 +785,11 @@ namespace seltalor.Sale
                 // 税额
                 strReadyForMD5 += txtTotalTax.Text.Trim();
                 // 含税金额
-                strReadyForMD5 += txtTaxedSubtotal.Text.ToString().Trim();
+                strReadyForMD5 += txtTaxedSubtotal.Text.Trim();
                 // 运费
-                strReadyForMD5 += txtShipping.Text.ToString().Trim();
+                strReadyForMD5 += txtShipping.Text.Trim();
                 // 其他费用
-                strReadyForMD5 += txtOtherFees.Text.ToString().Trim();
+                strReadyForMD5 += txtOtherFees.Text.Trim();
                 // 含运合计
                 strReadyForMD5 += txtTotalAmount.Text.Trim();
                 // 舍数
@@ -798,7 +798,7 @@ namespace seltalor.Sale
                     strReadyForMD5 += txtAdjustment.Text.Trim();
                 }
                 // 实付合计
-                strReadyForMD5 += txtTotalAmountAfterDiscount.Text.ToString().Trim();
+                strReadyForMD5 += txtTotalAmountAfterDiscount.Text.Trim();
 
                 // 仓库 折扣率  在商品信息中都进行过了处理
                 // 实际支付
@@ -810,7 +810,7 @@ namespace seltalor.Sale
                 }
 
                 // 备注
-                strReadyForMD5 += txtDesc.Text.ToString().Trim();
+                strReadyForMD5 += txtDesc.Text.Trim();
 
                 // 商品信息
                 for (i = 0; i < mcolGoodsChose.Count; i++)

@@ -921,7 +921,7 @@ namespace seltalor.Sale
                 {
                     return;
                 }
-                if ((sender as TextBox).Text.Trim().ToString().Equals("-"))
+                if ((sender as TextBox).Text.Trim().Equals("-"))
                 {
                     return;
                 }
@@ -1378,7 +1378,7 @@ namespace seltalor.Sale
             try
             {
                 // A quantity left blank falls back to 1 before totals are recalculated.
-                if ((sender as TextBox).Text.Trim().ToString().Length <= 0)
+                if ((sender as TextBox).Text.Trim().Length <= 0)
                 {
                     (sender as TextBox).Text = "1";
                 }
@@ -2434,17 +2434,17 @@ namespace seltalor.Sale
                 {
                     strContent += "1";
                 }
-                strContent += cboCustomerAddr.Text.Trim().ToString();
-                strContent += cboCustomerContact.Text.Trim().ToString();
-                strContent += txtCustomerTel.Text.Trim().ToString();
-                strContent += txtCustomerFax.Text.Trim().ToString();
+                strContent += cboCustomerAddr.Text.Trim();
+                strContent += cboCustomerContact.Text.Trim();
+                strContent += txtCustomerTel.Text.Trim();
+                strContent += txtCustomerFax.Text.Trim();
                 if (gVar.SysPara.EnabledPaymentTerms)
                 {
-                    strContent += cboPaymentTerms.Text.ToString().Trim();
+                    strContent += cboPaymentTerms.Text.Trim();
                 }
                 if (gVar.SysPara.EnabledDeliveryWay)
                 {
-                    strContent += cboDeliveryWay.Text.ToString().Trim();
+                    strContent += cboDeliveryWay.Text.Trim();
                 }
                 if (cboStatus.SelectedValue != null)
                 {
@@ -2458,7 +2458,7 @@ namespace seltalor.Sale
                 {
                     strContent += gFun.FormatDate(dateVoucher.SelectedDate.Value);
                 }
-                strContent += txtSubtotal.Text.ToString().Trim();
+                strContent += txtSubtotal.Text.Trim();
                 // The header tax rate is included only when taxed prices are not in use. Otherwise
                 // each row's rate is included below.
                 if (!sysFun.CanUseTaxedPrice())
@@ -2466,15 +2466,15 @@ namespace seltalor.Sale
                     strContent += txtTaxRate.Text.Trim();
                 }
                 strContent += txtTotalTax.Text.Trim();
-                strContent += txtTaxedSubtotal.Text.ToString().Trim();
+                strContent += txtTaxedSubtotal.Text.Trim();
                 strContent += txtShipping.Text.Trim();
                 strContent += txtOtherFees.Text.Trim();
                 if (gVar.SysPara.EnabledAdjustment)
                 {
                     strContent += txtAdjustment.Text.Trim();
                 }
-                strContent += txtTotalAmountAfterDiscount.Text.ToString().Trim();
-                strContent += txtDesc.Text.ToString().Trim();
+                strContent += txtTotalAmountAfterDiscount.Text.Trim();
+                strContent += txtDesc.Text.Trim();
                 strContent += mintIsTaxInclusive.ToString();
                 for (var i = 0; i < mcolGoodsChose.Count; i++)
                 {
@@ -3043,7 +3043,7 @@ namespace seltalor.Sale
 
         private void txtOtherFees_LostFocus(object sender, RoutedEventArgs e)
         {
-            if ((sender as TextBox).Text.Trim().ToString().Length <= 0)
+            if ((sender as TextBox).Text.Trim().Length <= 0)
             {
                 (sender as TextBox).Text = "0";
             }
