@@ -18,7 +18,7 @@ namespace seltalor.MyClass
 
             IWorkbook workbook = null;
             ISheet sheet = null;
-            bool blnImport = false;
+            bool blnExported = false;
             bool enable = false;
             bool blnDoubleUnits;
             double progress;
@@ -211,8 +211,8 @@ namespace seltalor.MyClass
                 #endregion
 
                 #region 为商品期初库存初始化仓库集合
-                ObservableCollection<WarehouseClass> oWarehouse = new ObservableCollection<WarehouseClass>();
-                ExcelHelper.LoadWarehouseToCol(ref oWarehouse);
+                ObservableCollection<WarehouseClass> colWarehouse = new ObservableCollection<WarehouseClass>();
+                ExcelHelper.LoadWarehouseToCol(ref colWarehouse);
                 oUC.ShowProgressBar(10);
                 #endregion
 
@@ -412,7 +412,7 @@ namespace seltalor.MyClass
                         if (strInitialCombination != null && strInitialCombination.Length > 0)
                         {
                             #region 填充库存期初数据（NPOI实现最优速度）
-                            SetInitialDataForGoodsExport(row, oWarehouse, strInitialCombination, intTrackInventory);
+                            SetInitialDataForGoodsExport(row, colWarehouse, strInitialCombination, intTrackInventory);
                             #endregion
                         }
                     }
@@ -456,15 +456,15 @@ namespace seltalor.MyClass
                     workbook.Write(fs);
                 }
 
-                blnImport = true;
+                blnExported = true;
 
                 oUC.ShowProgressBar(100);
                 #endregion
             }
             catch (Exception ex)
             {
-                // Any failure, including a failed save, only shows a message. blnImport then stays
-                // false, so the file is not opened and false is returned.
+                // Any failure, including a failed save, only shows a message. blnExported then
+                // stays false, so the file is not opened and false is returned.
                 MessageBox.Show(ex.Message);
             }
             finally
@@ -477,12 +477,12 @@ namespace seltalor.MyClass
 
             // The file is opened only after a successful write, and after the workbook has been
             // closed in finally.
-            if (blnImport && strFilePath != null && strFilePath.Length > 0)
+            if (blnExported && strFilePath != null && strFilePath.Length > 0)
             {
                 gFun.OpenFile(strFilePath);
             }
 
-            return blnImport;
+            return blnExported;
         }
 
         private static void SetInitialDataForGoodsExport(IRow row, ObservableCollection<WarehouseClass> colWarehouse, string strInitialCombanation, int intTrackInventory)
@@ -854,7 +854,7 @@ namespace seltalor.MyClass
         // 做导出的时候填充数据，导入模板的时候说明的期初数替换掉了
         private static void CreateInitialDataCollumn(ISheet sheet, int intRowIndexOfTitle, bool blnDoubleUnits)
         {
-            string strWarehouseIDTemp;
+            string strWarehouseName;
             string strTitle;
             MySqlDataReader dr = null;
 
@@ -878,8 +878,8 @@ namespace seltalor.MyClass
                 while (dr.Read())
                 {
                     // 设置仓库名称
-                    strWarehouseIDTemp = dr["warehouse_name"].ToString();
-                    SetCellValueByRowColIndex(sheet.GetRow(intInitialRowNo), intColIndex, strWarehouseIDTemp);
+                    strWarehouseName = dr["warehouse_name"].ToString();
+                    SetCellValueByRowColIndex(sheet.GetRow(intInitialRowNo), intColIndex, strWarehouseName);
 
                     // 设置期初数-数量行
                     strTitle = gFun.ReadTextFromLanguage("10544");
