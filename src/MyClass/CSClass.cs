@@ -166,7 +166,7 @@ namespace seltalor.MyClass
                 // sum() over no matching rows gives no value, which is treated as zero here.
                 if (strApplied == null || strApplied.Length <= 0) { strApplied = "0"; }
 
-                strBalance = gFun.Thousands(gFun.MyRound(decimal.Parse(strDen), gVar.SysPara.AmountDP) + gFun.MyRound(decimal.Parse(strApplied), gVar.SysPara.AmountDP), gVar.SysPara.AmountDP).ToString();
+                strBalance = gFun.Thousands(gFun.MyRound(decimal.Parse(strDen), gVar.SysPara.AmountDP) + gFun.MyRound(decimal.Parse(strApplied), gVar.SysPara.AmountDP), gVar.SysPara.AmountDP);
             }
             catch (System.Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
             return strBalance;

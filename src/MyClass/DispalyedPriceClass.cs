@@ -129,7 +129,7 @@ namespace seltalor.MyClass
                 decimal decNewQTY;
 
                 txt = sender as TextBox;
-                strQTY = txt.Text.Trim().ToString();
+                strQTY = txt.Text.Trim();
                 if (strQTY.Length <= 0)
                 {
                     return;
@@ -225,7 +225,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                if ((sender as System.Windows.Controls.TextBox).Text.Trim().ToString().Length <= 0)
+                if ((sender as System.Windows.Controls.TextBox).Text.Trim().Length <= 0)
                 {//没有录入任何数据
                     return;
                 }
@@ -265,7 +265,7 @@ namespace seltalor.MyClass
             try
             {
                 TextBox txt = sender as System.Windows.Controls.TextBox;
-                strDiscountRate = txt.Text.Trim().ToString();
+                strDiscountRate = txt.Text.Trim();
                 // When syncing, an empty rate is allowed through so that the blank is copied to
                 // every enabled row. Recalculation, however, only runs for a non-empty rate,
                 // because decimal.Parse needs a number.
@@ -340,7 +340,7 @@ namespace seltalor.MyClass
             try
             {
                 TextBox txt = sender as System.Windows.Controls.TextBox;
-                string strOff = txt.Text.Trim().ToString();
+                string strOff = txt.Text.Trim();
                 if (strOff.Length <= 0)
                 {//没有录入任何数据
                     return;
@@ -403,7 +403,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                if ((sender as System.Windows.Controls.TextBox).Text.Trim().ToString().Length <= 0)
+                if ((sender as System.Windows.Controls.TextBox).Text.Trim().Length <= 0)
                 {//没有录入任何数据
                     return;
                 }
@@ -436,7 +436,7 @@ namespace seltalor.MyClass
             try
             {
                 TextBox txt = sender as TextBox;
-                string strAmount = txt.Text.Trim().ToString();
+                string strAmount = txt.Text.Trim();
                 if (strAmount.Length <= 0)
                 {//没有录入任何数据
                     return;
@@ -494,7 +494,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                if ((sender as System.Windows.Controls.TextBox).Text.Trim().ToString().Length <= 0)
+                if ((sender as System.Windows.Controls.TextBox).Text.Trim().Length <= 0)
                 {//没有录入任何数据
                     return;
                 }

@@ -410,19 +410,19 @@ namespace seltalor.MyClass
                 // tax, multiplied by the quantity.
                 if (gVar.SysPara.IsSalesPriceTaxInclusive && gVar.SysPara.EnabledSalesTaxedPrice)
                 {
-                    oGoods.TaxedPrice = gFun.Thousands(decTempSalesPriceForeignCurrency, gVar.SysPara.PriceDP).ToString();
+                    oGoods.TaxedPrice = gFun.Thousands(decTempSalesPriceForeignCurrency, gVar.SysPara.PriceDP);
                     oGoods.TaxedDiscPrice = oGoods.TaxedPrice;
-                    oGoods.TaxedAmount = gFun.Thousands(decimal.Parse(oGoods.TaxedDiscPrice) * decimal.Parse(oGoods.QTY), gVar.SysPara.AmountDP).ToString();
+                    oGoods.TaxedAmount = gFun.Thousands(decimal.Parse(oGoods.TaxedDiscPrice) * decimal.Parse(oGoods.QTY), gVar.SysPara.AmountDP);
                     oGoods.UnitPrice = gFun.Thousands(decTempSalesPriceForeignCurrency / (1m + decTaxRate), gVar.SysPara.PriceDP);
                     oGoods.DiscPrice = oGoods.UnitPrice;
-                    oGoods.Amount = gFun.Thousands(decimal.Parse(oGoods.DiscPrice) * decimal.Parse(oGoods.QTY), gVar.SysPara.AmountDP).ToString();
+                    oGoods.Amount = gFun.Thousands(decimal.Parse(oGoods.DiscPrice) * decimal.Parse(oGoods.QTY), gVar.SysPara.AmountDP);
                     decTax = decimal.Parse(oGoods.TaxedPrice) * decimal.Parse(oGoods.QTY) / (1m + decTaxRate) * decTaxRate;
                 }
                 else
                 {
-                    oGoods.UnitPrice = gFun.Thousands(decTempSalesPriceForeignCurrency, gVar.SysPara.PriceDP).ToString();
+                    oGoods.UnitPrice = gFun.Thousands(decTempSalesPriceForeignCurrency, gVar.SysPara.PriceDP);
                     oGoods.DiscPrice = oGoods.UnitPrice;
-                    oGoods.Amount = gFun.Thousands(decimal.Parse(oGoods.DiscPrice) * decimal.Parse(oGoods.QTY), gVar.SysPara.AmountDP).ToString();
+                    oGoods.Amount = gFun.Thousands(decimal.Parse(oGoods.DiscPrice) * decimal.Parse(oGoods.QTY), gVar.SysPara.AmountDP);
                     // The stored price is net, so the taxed values are built up from it. The tax
                     // here is the line tax, price × qty × rate. When taxed prices are disabled,
                     // the tax stays 0.
