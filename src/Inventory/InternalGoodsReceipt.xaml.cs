@@ -613,7 +613,7 @@ namespace seltalor.Inventory
                 mcolGoodsChose.Clear();
                 if (blnAddEmptyRow)
                 {
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows);
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows);
                 }                
                 txtTotalRows.Text = "0";
                 txtTotalQty.Text = "0";
@@ -1087,7 +1087,7 @@ namespace seltalor.Inventory
                         mcolGoodsChose.RemoveAt(i);
                         if (mcolGoodsChose.Count == 0)
                         {
-                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows);
+                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows);
                         }
 
                         sysFun.UpdateAllRowNo(mcolGoodsChose);
@@ -1183,7 +1183,7 @@ namespace seltalor.Inventory
                     dateVoucher.SelectedDate = System.DateTime.Now;
                     chkShowInventory.IsChecked = true;
 
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows);
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows);
                 }
                 else if (mintOPType == gConst.OP_TYPE_EDIT || mintOPType == gConst.OP_TYPE_VIEW)
                 {
@@ -2488,7 +2488,7 @@ namespace seltalor.Inventory
         private void imgAdd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), 
-                ref mintSN, 3, "txtQty", txtTotalRows);
+                ref mintSN, gConst.DOC_CATEGORY_INVENTORY, "txtQty", txtTotalRows);
         }
 
 
@@ -2647,7 +2647,7 @@ namespace seltalor.Inventory
                         j = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSN.ToString());
 
                         // append an empty row and focus the qty
-                        sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 3, txtTotalRows);
+                        sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows);
                         sysFun.FocusTextBoxOnGrid(grd, j, "txtQty");
                     }
                     else
@@ -2701,13 +2701,13 @@ namespace seltalor.Inventory
         // paging popup
         private void imgPrevPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(2, sender, lsvSearchGoods, txtCurPage,
+            GridClass.ListViewPaging(gConst.PREV_PAGE, sender, lsvSearchGoods, txtCurPage,
                 txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
         }
 
         private void imgNextPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(3, sender, lsvSearchGoods, txtCurPage,
+            GridClass.ListViewPaging(gConst.NEXT_PAGE, sender, lsvSearchGoods, txtCurPage,
                 txtTotalPage, txtTotalRecords, mtxtCurGoodsName.Text);
         }
 
