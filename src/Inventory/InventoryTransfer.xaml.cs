@@ -1047,7 +1047,7 @@ namespace seltalor.Inventory
                 this.mcolGoodsChose.Clear();
                 if (blnAddEmptyRow)
                 {
-                    sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.OP_TYPE_VIEW, this.txtTotalRows);
+                    sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, this.txtTotalRows);
                 }
                 this.txtTotalQty.Text = "0";
                 this.txtDesc.Text = "";
@@ -1620,7 +1620,7 @@ namespace seltalor.Inventory
                         {
                             // Removing the last row leaves an empty placeholder, so the user still
                             // has a row to type into.
-                            sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.OP_TYPE_VIEW, this.txtTotalRows);
+                            sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, this.txtTotalRows);
                         }
                         sysFun.UpdateAllRowNo(this.mcolGoodsChose);          
                         UpdateTotalQty();
@@ -1702,7 +1702,7 @@ namespace seltalor.Inventory
                 {
                     this.dateVoucher.SelectedDate = DateTime.Now;
                     EmployeeClass.SelectEmployeeByUser(this.cboHandleBy);
-                    sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.OP_TYPE_VIEW, this.txtTotalRows);
+                    sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, this.txtTotalRows);
                 }
                 else if ((mintOPType == gConst.OP_TYPE_EDIT) || (mintOPType == gConst.OP_TYPE_VIEW))
                 {
@@ -2959,7 +2959,7 @@ namespace seltalor.Inventory
         /// </summary>
         private void imgAdd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            sysFun.InsertRow(this.grd, this.mcolGoodsChose, (sender as Image).Tag.ToString(), ref this.mintSN, gConst.OP_TYPE_VIEW, "txtQty", this.txtTotalRows, "1");
+            sysFun.InsertRow(this.grd, this.mcolGoodsChose, (sender as Image).Tag.ToString(), ref this.mintSN, gConst.DOC_CATEGORY_INVENTORY, "txtQty", this.txtTotalRows, "1");
         }
 
         /// <summary>
@@ -3119,7 +3119,7 @@ namespace seltalor.Inventory
                         // The index is looked up before the new blank row is added, while mintSN
                         // is still the SN of the row just filled.
                         intRowIndex = sysFun.GetIndexOfmcolGoods(this.mcolGoodsChose, mintSN.ToString());
-                        sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.OP_TYPE_VIEW, this.txtTotalRows);
+                        sysFun.AddEmptyGoodsItem(this.mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, this.txtTotalRows);
                         sysFun.FocusTextBoxOnGrid(this.grd, intRowIndex, "txtQty");
                     }
                     else
@@ -3167,12 +3167,12 @@ namespace seltalor.Inventory
 
         private void imgPrevPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(2, sender, this.lsvSearchGoods, this.txtCurPage, this.txtTotalPage, this.txtTotalRecords, this.mtxtCurGoodsName.Text);
+            GridClass.ListViewPaging(gConst.PREV_PAGE, sender, this.lsvSearchGoods, this.txtCurPage, this.txtTotalPage, this.txtTotalRecords, this.mtxtCurGoodsName.Text);
         }
 
         private void imgNextPage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            GridClass.ListViewPaging(3, sender, this.lsvSearchGoods, this.txtCurPage, this.txtTotalPage, this.txtTotalRecords, this.mtxtCurGoodsName.Text);
+            GridClass.ListViewPaging(gConst.NEXT_PAGE, sender, this.lsvSearchGoods, this.txtCurPage, this.txtTotalPage, this.txtTotalRecords, this.mtxtCurGoodsName.Text);
         }
 
         private void grd_PreviewKeyDown(object sender, KeyEventArgs e)
