@@ -240,12 +240,12 @@ namespace seltalor.Finance
                 sysFun.cboLoadDateRangeForStatement(cboDateRangeType, 1);
                 // The stored range type defaults to 9. If the stored value is not in the list, it
                 // falls back to 9 so the date lookup below still gets a known type.
-                int intDateRangeType = int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, "DATE_RANGE_TYPE", "9"));
+                int intDateRangeType = int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, "DATE_RANGE_TYPE", MyClass.gConst.DATE_RANGE_TYPE_LAST_MONTH.ToString()));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
                 {
-                    cboDateRangeType.SelectedValue = 9;
-                    intDateRangeType = 9;
+                    cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_LAST_MONTH;
+                    intDateRangeType = MyClass.gConst.DATE_RANGE_TYPE_LAST_MONTH;
                 }
                 sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, intDateRangeType, dateFrom, dateTo);
                 mcolStatementItems.Clear();
@@ -271,7 +271,7 @@ namespace seltalor.Finance
             }
             // The price and amount headers follow the tax-inclusive setting. Passing -1 skips the
             // third column argument.
-            DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(1, grd, INDEX_UNIT_PRICE, (int)(-1), INDEX_AMOUNT, iIsTaxInclusive);
+            DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(MyClass.gConst.DOC_CATEGORY_SALES, grd, INDEX_UNIT_PRICE, (int)(-1), INDEX_AMOUNT, iIsTaxInclusive);
         }
         private void btnSearch_Click(object sender, RoutedEventArgs e)
         {
@@ -370,7 +370,7 @@ namespace seltalor.Finance
                 strSql = "select voucher_no,invoice_no,customer_po_no,is_return,description from sb where sbid=@sbid";
                 MySqlCommand oCmd = new MySqlCommand(strSql, MysqlClass.Connection);
                 oCmd.Parameters.AddWithValue("@sbid", strSalesBillID);
-                oCmd.CommandTimeout = 100;
+                oCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 oReader = oCmd.ExecuteReader();
                 if (oReader.Read())
                 {
@@ -475,7 +475,7 @@ namespace seltalor.Finance
                 oCmd.Parameters.AddWithValue("@voucher_id", strSalesBillID);
                 oCmd.Parameters.AddWithValue("@owner_id", gVar.gstrOwnerID);
                 oCmd.Parameters.AddWithValue("@voucher_type_id", strVoucherTypeID);
-                oCmd.CommandTimeout = 100;
+                oCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 oReader = oCmd.ExecuteReader();
 
                 while (oReader.Read())
@@ -583,7 +583,7 @@ namespace seltalor.Finance
                 strSql = "select voucher_no,description from receipt where receipt_id=@receipt_id";
                 MySqlCommand oCmd = new MySqlCommand(strSql, MysqlClass.Connection);
                 oCmd.Parameters.AddWithValue("@receipt_id", strReceiptID);
-                oCmd.CommandTimeout = 100;
+                oCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 oReader = oCmd.ExecuteReader();
                 if (oReader.Read())
                 {
@@ -1227,7 +1227,7 @@ namespace seltalor.Finance
                     HandlecboCustomerSelectionChange();
                     // A range passed in from outside is marked as manual, type 20. The dates set
                     // next then reach the query unchanged.
-                    cboDateRangeType.SelectedValue = 20;
+                    cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
                     dateFrom.SelectedDate = Convert.ToDateTime(strDateFrom);
                     dateTo.SelectedDate = Convert.ToDateTime(strDateTo);
                     LoadDataFromDB(true);
@@ -1423,7 +1423,7 @@ namespace seltalor.Finance
                 }
                 int intSelectedValue = int.Parse(cboDateRangeType.SelectedValue.ToString());
                 // Type 20 is the manual range, which keeps the dates the user picked.
-                if (intSelectedValue != 20)
+                if (intSelectedValue != MyClass.gConst.DATE_RANGE_TYPE_CUSTOM)
                 {
                     sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, intSelectedValue, dateFrom, dateTo);
                 }
@@ -1464,7 +1464,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            cboDateRangeType.SelectedValue = 20;
+            cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
         }
 
         private void cboCustomer_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
