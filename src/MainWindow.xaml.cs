@@ -94,7 +94,7 @@ namespace seltalor
                    
                     // The folder is Local\<template folder>\ under the program folder. The name
                     // returned by GetPrintTemplateFolderName is used as it is.
-                    string strBasePath = System.AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Local\" + strPrintTemplateFolderName + @"\";
+                    string strBasePath = System.AppDomain.CurrentDomain.BaseDirectory + @"Local\" + strPrintTemplateFolderName + @"\";
 
                     // 销售单
                     string strFullPath1 = strBasePath + @"sales_bill.xlsx";
@@ -245,7 +245,7 @@ namespace seltalor
             {
                 // The Temp folder sits under Resources\Template, not under the Local folder that
                 // holds the renamed templates.
-                string strFolderPath = System.AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\Template\Temp\";
+                string strFolderPath = System.AppDomain.CurrentDomain.BaseDirectory + @"Resources\Template\Temp\";
                 // A missing folder means nothing to delete, and no error is shown.
                 if (System.IO.Directory.Exists(strFolderPath))
                 {
@@ -253,9 +253,9 @@ namespace seltalor
                     // 获取年
                     string varY = curdatetime.Year.ToString();
                     // 获取月
-                    string varM = string.Format("{0:D2}", int.Parse(curdatetime.Month.ToString()));
+                    string varM = string.Format("{0:D2}", curdatetime.Month);
                     // 获取日
-                    string varD = string.Format("{0:D2}", int.Parse(curdatetime.Day.ToString()));
+                    string varD = string.Format("{0:D2}", curdatetime.Day);
                     // The stamp comes from local time, so a file written just before midnight
                     // counts as old once the date has changed.
                     string strDate = varY + varM + varD;
