@@ -1518,11 +1518,11 @@ namespace seltalor.MyClass
             {
                 if (gVar.giniConfig == null)
                 {
-                    gVar.giniConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Config\\config.ini");
+                    gVar.giniConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory + "Resources\\Config\\config.ini");
                 }
                 if (gVar.giniLocal == null)
                 {
-                    gVar.giniLocal = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\local_config.ini");
+                    gVar.giniLocal = new IniFile(AppDomain.CurrentDomain.BaseDirectory + "Local\\local_config.ini");
                 }
             }
             catch (Exception ex)
@@ -1615,10 +1615,10 @@ namespace seltalor.MyClass
 
                 strNoInfo = MysqlClass.GetOneFieldValue("select "+strFiledName+" from voucher_no_start_letter where owner_id=" + gVar.gstrOwnerID + "  limit 0,1");
 
-                strCurDateTime = DateTime.Now.Year.ToString() + string.Format("{0:D2}", int.Parse(DateTime.Now.Month.ToString())) + string.Format("{0:D2}", int.Parse(DateTime.Now.Day.ToString()));
+                strCurDateTime = DateTime.Now.Year.ToString() + string.Format("{0:D2}", DateTime.Now.Month) + string.Format("{0:D2}", DateTime.Now.Day);
                 if (gVar.SysPara.VoucherNoIncludeTime)
                 {
-                    strCurDateTime += string.Format("{0:D2}", int.Parse(DateTime.Now.Hour.ToString())) + string.Format("{0:D2}", int.Parse(DateTime.Now.Minute.ToString()));
+                    strCurDateTime += string.Format("{0:D2}", DateTime.Now.Hour) + string.Format("{0:D2}", DateTime.Now.Minute);
                 }
                 strMaxValue = MysqlClass.GetOneFieldValue("select max(max_no) as max_value from voucher_no where voucher_type_id="+intVoucherType.ToString() +" and owner_id=" + gVar.gstrOwnerID + " and year_of_voucher=" + DateTime.Now.Year.ToString());
                 if (strMaxValue == null || strMaxValue.Length <= 0)
@@ -1752,7 +1752,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                if ((DataGridRow)grd.ItemContainerGenerator.ContainerFromIndex(intIndex) == null)
+                if (grd.ItemContainerGenerator.ContainerFromIndex(intIndex) == null)
                 {
                     grd.UpdateLayout();
                     grd.ScrollIntoView(grd.Items[intIndex]);
