@@ -26,15 +26,15 @@ namespace seltalor.Purchase
             {
                 switch (intOPType)
                 {
-                    case 1:
+                    case gConst.OP_TYPE_ADD:
                         spSaleVoucherNo.Visibility = Visibility.Collapsed;
                         spPONo.Visibility = Visibility.Collapsed;
                         break;
-                    case 2:
-                    case 3:
+                    case gConst.OP_TYPE_EDIT:
+                    case gConst.OP_TYPE_VIEW:
                         spSaleVoucherNo.Visibility = Visibility.Visible;
                         break;
-                    case 5:   //订单转采购单
+                    case gConst.OP_TYPE_ADD_FROM_ORDER:   //订单转采购单
                         spSaleVoucherNo.Visibility = Visibility.Collapsed;
                         spPONo.Visibility = Visibility.Visible;
                         break;
