@@ -134,13 +134,13 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                if (int.Parse(strLevelID) >= 4)
+                if (int.Parse(strLevelID) >= gConst.MAX_CATEGORY_LEVEL)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30047"));
                     return;
                 }
 
-                ShowEdit(1, parentID, mstrSelectedCategoryName, strLevelID, null, null);
+                ShowEdit(gConst.OP_TYPE_ADD, parentID, mstrSelectedCategoryName, strLevelID, null, null);
             }
             catch (Exception ex)
             {
@@ -171,7 +171,7 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                ShowEdit(2, gFun.SeparateStr(mstrParentIDLevelSysFlag, 0, '-'), null, gFun.SeparateStr(mstrParentIDLevelSysFlag, 1, '-'), strID, mstrSelectedCategoryName);
+                ShowEdit(gConst.OP_TYPE_EDIT, gFun.SeparateStr(mstrParentIDLevelSysFlag, 0, '-'), null, gFun.SeparateStr(mstrParentIDLevelSysFlag, 1, '-'), strID, mstrSelectedCategoryName);
             }
             catch (Exception ex)
             {

@@ -99,7 +99,7 @@ namespace seltalor.GoodsFolder
                 MysqlClass.CloseCnn();
 
                 sysFun.cboLoadPaging(cboRowsOfEachPage, "10", 100);
-                sysFun.cboLoadGoodsStatus(cboStatus, 1);
+                sysFun.cboLoadGoodsStatus(cboStatus, gConst.GOODS_STATUS_NORMAL_INDEX);
 
                 LoadCategory(false);
                 RefreshDatagrid(false);
@@ -687,11 +687,11 @@ namespace seltalor.GoodsFolder
 
                 // Status combo index 0 lists all goods, 1 only enabled (is_valid=1), 2 only
                 // disabled (is_valid=0). EnableGoods relies on the same mapping.
-                if (cboStatus.SelectedIndex == 1)
+                if (cboStatus.SelectedIndex == gConst.GOODS_STATUS_NORMAL_INDEX)
                 {
                     strWhere += " and goods.is_valid =1 ";
                 }
-                else if (cboStatus.SelectedIndex == 2)
+                else if (cboStatus.SelectedIndex == gConst.GOODS_STATUS_DISABLED_INDEX)
                 {
                     strWhere += " and goods.is_valid =0 ";
                 }
@@ -1572,7 +1572,7 @@ namespace seltalor.GoodsFolder
                         {
                             // The status and colour strings here must stay in step with the
                             // is_valid mapping in the SQL of LoadGoodsFromDB.
-                            if (cboStatus.SelectedIndex == 0)
+                            if (cboStatus.SelectedIndex == gConst.GOODS_STATUS_ALL_INDEX)
                             {
                                 mDataSetGoods.Tables[0].Rows[intRow]["is_valid"] = intIsEnable.ToString();
 
@@ -1593,7 +1593,7 @@ namespace seltalor.GoodsFolder
                                 mDataSetGoods.Tables[0].Rows[intRow]["goods_status_note"] = strGoodsStatus;
                                 mDataSetGoods.Tables[0].Rows[intRow]["status_color"] = strStatusColor;
                             }
-                            else if (cboStatus.SelectedIndex == 1)
+                            else if (cboStatus.SelectedIndex == gConst.GOODS_STATUS_NORMAL_INDEX)
                             {
                                 if (intIsEnable == 0)
                                 {
@@ -1674,7 +1674,7 @@ namespace seltalor.GoodsFolder
                     return;
                 }
 
-                if (int.Parse(strLevelID) >= 4)
+                if (int.Parse(strLevelID) >= gConst.MAX_CATEGORY_LEVEL)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30047"));
                     return;
