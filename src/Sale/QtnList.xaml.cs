@@ -353,8 +353,8 @@ namespace seltalor.Sale
             string strCurrencySymbol;
             string strCurrencyCode;
             int intLoop;
-            decimal decTotalQty;
-            decimal decTotalQty2 = 0;
+            decimal decCurTotalQty;
+            decimal decTotalQty = 0;
             decimal decExRate;
             decimal decTotalAmountAfterDiscount;
             decimal decTotalAmount = 0;
@@ -397,8 +397,8 @@ namespace seltalor.Sale
                 {
                     // decimal.Parse throws on a null or empty column, and the catch then stops the
                     // summary for every row.
-                    decTotalQty = decimal.Parse(mDataSet.Tables[0].Rows[intLoop]["total_qty"].ToString());
-                    decTotalQty2 += decTotalQty;
+                    decCurTotalQty = decimal.Parse(mDataSet.Tables[0].Rows[intLoop]["total_qty"].ToString());
+                    decTotalQty += decCurTotalQty;
 
                     decExRate = decimal.Parse(mDataSet.Tables[0].Rows[intLoop]["ex_rate"].ToString());
                    
@@ -413,7 +413,7 @@ namespace seltalor.Sale
                     decTotalAmount += decTotalAmountAfterDiscount;                 
                 }
 
-                txtTotalQty.Text = gFun.Thousands(decTotalQty2, gVar.SysPara.QtyDP );
+                txtTotalQty.Text = gFun.Thousands(decTotalQty, gVar.SysPara.QtyDP );
                 txtCurrencyCodeSummary.Text = strCurrencyCode;
                 txtSymbolTotalAmount.Text = strCurrencySymbol;
                 txtTotalAmount.Text = gFun.Thousands(decTotalAmount, gVar.SysPara.AmountDP);
@@ -496,7 +496,7 @@ namespace seltalor.Sale
 
             string strCol;
 
-            string tmpOwherID = "";
+            string strCustomerIDList = "";
             string strKeyWords = "";
             try
             {
@@ -527,7 +527,7 @@ namespace seltalor.Sale
                 strKeyWords = txtKeywords.Text.Trim().ToLower();
                 if (strKeyWords.Length > 0)
                 {
-                    tmpOwherID = sysFun.GetAllCustomerIDByContactInfo(strKeyWords);
+                    strCustomerIDList = sysFun.GetAllCustomerIDByContactInfo(strKeyWords);
                 }
 
                 // Selecting distinct is needed because the joins to sq_detail and goods give one
@@ -689,9 +689,9 @@ namespace seltalor.Sale
                         }
                     }
 
-                    if (tmpOwherID.Length > 0)
+                    if (strCustomerIDList.Length > 0)
                     {
-                        strSql1 = strSql1 + " or sq.customer_id in (" + tmpOwherID + ")";
+                        strSql1 = strSql1 + " or sq.customer_id in (" + strCustomerIDList + ")";
                     }
 
                     strSql1 = strSql1 + ")";
