@@ -272,7 +272,7 @@ namespace seltalor.MyClass
                 object oMissing = System.Reflection.Missing.Value;
 
                 //声明源模板地址
-                strPathSrc = System.AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName() + "\\" + strTemplateName;
+                strPathSrc = System.AppDomain.CurrentDomain.BaseDirectory + "Resources\\Template\\" + GetPrintTemplateFolderName() + "\\" + strTemplateName;
                 
                 //将原模板文件拷贝至目标模板地址中
                 strPathDest  =  gFun.SeparateStr(strTemplateName, 0, '.') + gFun.GetCurTimeStr(false) + ".xlsx";
@@ -286,7 +286,7 @@ namespace seltalor.MyClass
                 if (sfd.ShowDialog() == true)
                 {
                     //如果是通过另存，那么就用另存的保存路径
-                    strPathDest = sfd.FileName.ToString();
+                    strPathDest = sfd.FileName;
                 }
                 else
                 {

@@ -36,11 +36,11 @@ namespace seltalor.MyClass
                     return false;
                 // A per-template copy under Local is seeded from Resources only when it is
                 // missing. After that the local copy is the one that gets exported.
-                string filePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\" + GetPrintTemplateFolderName() + "\\inventory_report2.xlsx";
+                string filePath = AppDomain.CurrentDomain.BaseDirectory + "Local\\" + GetPrintTemplateFolderName() + "\\inventory_report2.xlsx";
                 if (!System.IO.File.Exists(filePath))
                 {
                     //本地没有该文件
-                    System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName() + "\\inventory_report2.xlsx", filePath);
+                    System.IO.File.Copy(AppDomain.CurrentDomain.BaseDirectory + "Resources\\Template\\" + GetPrintTemplateFolderName() + "\\inventory_report2.xlsx", filePath);
                 }
                 //将Template目录下的模板文件复制到指定目录
                 System.IO.File.Copy(filePath, strSaveAs, true);

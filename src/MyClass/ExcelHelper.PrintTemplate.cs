@@ -108,7 +108,7 @@ namespace seltalor.MyClass
             string strLocalFolder = null;
             try
             {
-                strLocalFolder = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\";
+                strLocalFolder = AppDomain.CurrentDomain.BaseDirectory + "Local\\";
                 if (!Directory.Exists(strLocalFolder))//如果不存在就创建file文件夹＊/             　　                　　
                 {
                     Directory.CreateDirectory(strLocalFolder);
@@ -134,7 +134,7 @@ namespace seltalor.MyClass
                 CheckAndCreateLocalFolder();
                 string strLocalFolder = null;
                 string strLocalTemplateFolder = null;
-                strLocalFolder = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\";
+                strLocalFolder = AppDomain.CurrentDomain.BaseDirectory + "Local\\";
                 string strLocalTemplateType;
                 // This repeats the language mapping in GetPrintTemplateFolderName, so the Backup
                 // folder and the copy target match the folder CheckAndCreateLocalFolder created.
@@ -157,12 +157,12 @@ namespace seltalor.MyClass
                     Directory.CreateDirectory(strLocalFolder);
 
                 }
-                strLocalTemplateFolder = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\" + strLocalTemplateType + "\\" + strTemplateFileName;
+                strLocalTemplateFolder = AppDomain.CurrentDomain.BaseDirectory + "Local\\" + strLocalTemplateType + "\\" + strTemplateFileName;
                 // An existing local copy is never overwritten from Resources, so the user's edits
                 // to the template survive later opens.
                 if (!File.Exists(strLocalTemplateFolder))
                 {
-                    string strTemplateFileFolder = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + strLocalTemplateType + "\\" + strTemplateFileName;
+                    string strTemplateFileFolder = AppDomain.CurrentDomain.BaseDirectory + "Resources\\Template\\" + strLocalTemplateType + "\\" + strTemplateFileName;
                     // If the shipped default is also missing, the user sees the message plus the
                     // file name and nothing is opened.
                     if (!File.Exists(strTemplateFileFolder))
@@ -181,7 +181,7 @@ namespace seltalor.MyClass
                 // "sales_order.xlsx" becomes "sales_order" + time string + ".xlsx". A name with no
                 // dot makes LastIndexOf return -1 and Substring throw.
                 string strLocalFileName = strTemplateFileName.Substring(0, strTemplateFileName.LastIndexOf(".")) + strTimeStr + ".xlsx";
-                string strBackupFolder = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\" + strLocalTemplateType + "\\Backup\\" + strLocalFileName;
+                string strBackupFolder = AppDomain.CurrentDomain.BaseDirectory + "Local\\" + strLocalTemplateType + "\\Backup\\" + strLocalFileName;
                 // The working copy is backed up every time it is opened, before the user can
                 // change it, so each edit session keeps the prior state. Overwrite is on, so two
                 // opens with the same time string keep only the later copy.
@@ -194,7 +194,6 @@ namespace seltalor.MyClass
                 // workbook.
                 xlApp.Application.DisplayAlerts = false;
 
-                object missing = System.Reflection.Missing.Value;
                 xlApp.Workbooks.Open(strLocalTemplateFolder, Type.Missing, Type.Missing,
                    Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                    Type.Missing, Type.Missing, Type.Missing, Type.Missing,

@@ -65,10 +65,10 @@ namespace seltalor.MyClass
         private static string GetLocalTemplateFile(string strTemplateName)
         {
             CheckAndCreateLocalFolder();
-            string strLocal = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\" + GetPrintTemplateFolderName() + "\\" + strTemplateName;
+            string strLocal = AppDomain.CurrentDomain.BaseDirectory + "Local\\" + GetPrintTemplateFolderName() + "\\" + strTemplateName;
             if (!File.Exists(strLocal))
             {
-                string strSource = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + GetPrintTemplateFolderName() + "\\" + strTemplateName;
+                string strSource = AppDomain.CurrentDomain.BaseDirectory + "Resources\\Template\\" + GetPrintTemplateFolderName() + "\\" + strTemplateName;
                 if (!File.Exists(strSource))
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30104") + "\n" + strTemplateName);
@@ -88,7 +88,7 @@ namespace seltalor.MyClass
             string strLocal = GetLocalTemplateFile(strTemplateName);
             if (strLocal == null)
                 return null;
-            string strTempFolder = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Local\\" + GetPrintTemplateFolderName() + "\\Temp\\";
+            string strTempFolder = AppDomain.CurrentDomain.BaseDirectory + "Local\\" + GetPrintTemplateFolderName() + "\\Temp\\";
             if (!Directory.Exists(strTempFolder))
                 Directory.CreateDirectory(strTempFolder);
             string strNewFile = strTempFolder + Path.GetFileNameWithoutExtension(strTemplateName) + gFun.GetCurTimeStr(true, true) + ".xlsx";
