@@ -73,14 +73,14 @@ namespace seltalor.MyClass
                     // nor -1 count as foreign-currency use. Only the first match is needed, hence
                     // limit 0,1.
                     blnValue = MysqlClass.ExistedData("select row_id from customer_supplier where owner_id=" + gVar.gstrOwnerID + " and " +
-                            "type=" + gConst.TYPE_SUPPLIER.ToString() + " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + "-1) " +
+                            "type=" + gConst.TYPE_SUPPLIER.ToString() + " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + gConst.CURRENCY_ID_UNSPECIFIED.ToString() + ") " +
                             "limit 0,1", false);
 
 
                     if (blnValue == false)
                     {
                         blnValue = MysqlClass.ExistedData("select goods_id from goods " +
-                                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id_purchase not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + "-1) limit 0,1", false);
+                                    " where owner_id=" + gVar.gstrOwnerID + " and currency_id_purchase not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + gConst.CURRENCY_ID_UNSPECIFIED.ToString() + ") limit 0,1", false);
                     }
 
                 }
@@ -111,19 +111,19 @@ namespace seltalor.MyClass
                     // currency. Then sb, sq and so are checked in turn, and the first hit returns
                     // early.
                     blnValue = MysqlClass.ExistedData("select row_id from customer_supplier where owner_id=" + gVar.gstrOwnerID + " and " +
-                            "type=" + gConst.TYPE_CUSTOMER.ToString() + " and is_reserved=0 and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + "-1) limit 0,1", false);
+                            "type=" + gConst.TYPE_CUSTOMER.ToString() + " and is_reserved=0 and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + gConst.CURRENCY_ID_UNSPECIFIED.ToString() + ") limit 0,1", false);
 
                     if (blnValue == true) { return blnValue; }
                     blnValue = MysqlClass.ExistedData("select owner_id from sb where owner_id=" + gVar.gstrOwnerID +
-                                            " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + "-1) limit 0,1", false);
+                                            " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + gConst.CURRENCY_ID_UNSPECIFIED.ToString() + ") limit 0,1", false);
 
                     if (blnValue == true) { return blnValue; }
                     blnValue = MysqlClass.ExistedData("select owner_id from sq where owner_id=" + gVar.gstrOwnerID +
-                                            " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + "-1) limit 0,1", false);
+                                            " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + gConst.CURRENCY_ID_UNSPECIFIED.ToString() + ") limit 0,1", false);
 
                     if (blnValue == true) { return blnValue; }
                     blnValue = MysqlClass.ExistedData("select owner_id from so where owner_id=" + gVar.gstrOwnerID +
-                                            " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + "-1) limit 0,1", false);
+                                            " and currency_id not in (" + gVar.PrimaryCurrency.CurrencyID.ToString() + "," + gConst.CURRENCY_ID_UNSPECIFIED.ToString() + ") limit 0,1", false);
 
 
 
@@ -245,7 +245,7 @@ namespace seltalor.MyClass
                     spWholeExRate.Visibility = Visibility.Visible;
                     // -1 (retail) and the primary currency both need no rate, so the rate panel is
                     // hidden for them.
-                    if ((moCSCurreny.CurrencyID == -1) || (moCSCurreny.CurrencyID == gVar.PrimaryCurrency.CurrencyID))
+                    if ((moCSCurreny.CurrencyID == gConst.CURRENCY_ID_UNSPECIFIED) || (moCSCurreny.CurrencyID == gVar.PrimaryCurrency.CurrencyID))
                     {
                         spExRateAndEdit.Visibility = Visibility.Hidden;
                     }
@@ -547,7 +547,7 @@ namespace seltalor.MyClass
                 {
                     // A single currency of -1 means every row is retail, so the primary currency
                     // is shown, but HasMultiCurrenciesInQuery stays false.
-                    if (colTemp[0].CurrencyID == -1)
+                    if (colTemp[0].CurrencyID == gConst.CURRENCY_ID_UNSPECIFIED)
                     {
                         /* if not exist in customer_supplier  then the currency_id is -1 which is for retail */
                         oCurrency.CurrencyID = gVar.PrimaryCurrency.CurrencyID;
