@@ -532,7 +532,7 @@ namespace seltalor.Inventory
 
 				// Voucher type 31 identifies stock-count rows in stock_io. Rows are loaded in
 				// saved sort order.
-				strSQL += " where stock_io.voucher_id=@voucher_id and stock_io.voucher_type_id=" + 31 + " and goods.owner_id = @owner_id order by stock_io.sort_id asc,stock_io.row_id asc ";
+				strSQL += " where stock_io.voucher_id=@voucher_id and stock_io.voucher_type_id=" + gConst.DOC_TYPE_INVENTORY_ADJUSTMENT + " and goods.owner_id = @owner_id order by stock_io.sort_id asc,stock_io.row_id asc ";
 
 				var cmd = new MySql.Data.MySqlClient.MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = gConst.TIMEOUT_CMD };
 				cmd.Parameters.AddWithValue("@voucher_id", strID);
@@ -659,7 +659,7 @@ namespace seltalor.Inventory
 					else
 						goodsChose.IsVisibleForSwitchUnitIcon = false;
 
-					CurrencyClass.SetCurrencyToGoodsObject(3, goodsChose, gVar.PrimaryCurrency);
+					CurrencyClass.SetCurrencyToGoodsObject(gConst.DOC_CATEGORY_INVENTORY, goodsChose, gVar.PrimaryCurrency);
 					mcolGoodsChose.Add(goodsChose);
 
 				}
@@ -2149,7 +2149,7 @@ namespace seltalor.Inventory
 
 			try
 			{
-				intVoucherTypeID = 31;
+				intVoucherTypeID = gConst.DOC_TYPE_INVENTORY_ADJUSTMENT;
 
 				if (mintOPType == gConst.OP_TYPE_EDIT) // 編輯
 				{
@@ -3243,7 +3243,7 @@ namespace seltalor.Inventory
 
 				if (mintOPType == gConst.OP_TYPE_ADD) // 添加
 				{
-					strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, mdtDeadline, 31, false);
+					strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, mdtDeadline, gConst.DOC_TYPE_INVENTORY_ADJUSTMENT, false);
 
 					if (strVoucherNo == null || strVoucherNo.Length <= 0)
 						return false;
@@ -3273,7 +3273,7 @@ namespace seltalor.Inventory
 
 				// Cost flags are updated with both the new and the old voucher date, and with the
 				// added, removed and original row sets. A failure here rolls back the whole save.
-				if (!CostClass.UpdateFlagWhenSave(transaction, 31, strID, strVoucherDate, strOldVoucherDate, mintOPType, mcolGoodsChose, mcolGoodsRemove, mcolGoodsOriginal, -1, -1))
+				if (!CostClass.UpdateFlagWhenSave(transaction, gConst.DOC_TYPE_INVENTORY_ADJUSTMENT, strID, strVoucherDate, strOldVoucherDate, mintOPType, mcolGoodsChose, mcolGoodsRemove, mcolGoodsOriginal, -1, -1))
 					return false;
 
 				blnSavedOk = true;
