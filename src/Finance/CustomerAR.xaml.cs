@@ -180,7 +180,7 @@ namespace seltalor.Finance
 
                 // Page size
                 sysFun.cboLoadPaging(this.cboPageSize,
-                        sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_CUSTOMER_AR,
+                        sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_AR,
                         "PAGE_SIZE", "10"), 500);
 
                 // This relies on sysFun.cboLoadPaging leaving an item selected. A null
@@ -193,7 +193,7 @@ namespace seltalor.Finance
                 this.dateTo.SelectedDate = DateTime.Now;
 
                 // Show/Hide zero balance
-                if (int.Parse(sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_CUSTOMER_AR, "HIDE_NO_ARREARS", "1")) == 1)
+                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_AR, "HIDE_NO_ARREARS", "1")) == 1)
                 {
                     this.chkHideNoArrears.IsChecked = true;
                 }
@@ -377,14 +377,14 @@ namespace seltalor.Finance
                               gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as " +
                               " beginning " +
                               " , FORMAT((select ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and " +
-                              " money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_SB).ToString() + "," +
-                              ((int)MyClass.gConst.DOC_TYPE_INITIAL_DATA).ToString() + ")" +
+                              " money_io.voucher_type_id in (" + MyClass.gConst.DOC_TYPE_SB.ToString() + "," +
+                              MyClass.gConst.DOC_TYPE_INITIAL_DATA.ToString() + ")" +
                               " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=@dateFrom and " +
                               " DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=@dateTo)," +
                               gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as " +
                               " debit " +
                               " , FORMAT((select ifnull(sum(-money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and " +
-                              " money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_SR).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_SO_DEPOSITE).ToString() + ")" +
+                              " money_io.voucher_type_id in (" + MyClass.gConst.DOC_TYPE_SR.ToString() + "," + MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString() + "," + MyClass.gConst.DOC_TYPE_SO_DEPOSITE.ToString() + ")" +
                               " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=@dateFrom and " +
                               " DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=@dateTo)," +
                               gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as " +
@@ -410,14 +410,14 @@ namespace seltalor.Finance
                                     "                   where money_io.is_valid = 1 and money_io.customer_supplier_id = customer_supplier.row_id and  " +
                                     "                   DATE_FORMAT(money_io.voucher_date, '%Y-%m-%d') < @dateFrom)," + gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as beginning_pri," +
                                     "FORMAT((select ifnull(sum(money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and " +
-                                    "               money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_SB).ToString() + "," +
-                                    ((int)MyClass.gConst.DOC_TYPE_INITIAL_DATA).ToString() + ")" +
+                                    "               money_io.voucher_type_id in (" + MyClass.gConst.DOC_TYPE_SB.ToString() + "," +
+                                    MyClass.gConst.DOC_TYPE_INITIAL_DATA.ToString() + ")" +
                                     "               and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=@dateFrom and " +
                                     "               DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=@dateTo)," +
                                     gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ") as " +
                                     "               debit_pri " +
                                     "               , FORMAT((select ifnull(sum(-money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and " +
-                                    "               money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_SR).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_SO_DEPOSITE).ToString() + ")" +
+                                    "               money_io.voucher_type_id in (" + MyClass.gConst.DOC_TYPE_SR.ToString() + "," + MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString() + "," + MyClass.gConst.DOC_TYPE_SO_DEPOSITE.ToString() + ")" +
                                     "               and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=@dateFrom and " +
                                     "               DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=@dateTo)," +
                                     gVar.SysPara.AmountDP.ToString() + "," + gFun.GetMySQLLocale() + ")  as credit_pri" +
@@ -448,7 +448,7 @@ namespace seltalor.Finance
                     // customers and records that are both customer and supplier are listed.
                     strCondition = "  where customer_supplier.owner_id=@ownerId  and customer_supplier.is_reserved=0  ";
 
-                    strCondition += " and (type=" + ((int)MyClass.gConst.TYPE_CUSTOMER).ToString() + " or type=" + ((int)MyClass.gConst.TYPE_CUSTOMER_AND_SUPPLIER).ToString() + ")";
+                    strCondition += " and (type=" + MyClass.gConst.TYPE_CUSTOMER.ToString() + " or type=" + MyClass.gConst.TYPE_CUSTOMER_AND_SUPPLIER.ToString() + ")";
 
                     // 客户选择
                     if (this.cboCustomer.SelectedValue != null && this.cboCustomer.Text.Trim().Length > 0)
@@ -563,7 +563,7 @@ namespace seltalor.Finance
                     string strToDate = gFun.FormatDate(this.dateTo.SelectedDate.Value);
 
                     ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e,
-                      (int)MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, -1, strCustomerSupplierID,
+                      MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT, -1, strCustomerSupplierID,
                        strFromDate, strToDate);
                 }
                 else
@@ -835,7 +835,7 @@ namespace seltalor.Finance
                 return;
             }
 
-            sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_CUSTOMER_AR, "HIDE_NO_ARREARS", "1");
+            sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_AR, "HIDE_NO_ARREARS", "1");
         }
 
         private void chkHideNoArrears_Unchecked(object sender, RoutedEventArgs e)
@@ -845,7 +845,7 @@ namespace seltalor.Finance
                 return;
             }
 
-            sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_CUSTOMER_AR, "HIDE_NO_ARREARS", "0");
+            sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_AR, "HIDE_NO_ARREARS", "0");
         }
 
         private void txtKeywords_KeyDown(object sender, KeyEventArgs e)
@@ -884,7 +884,7 @@ namespace seltalor.Finance
             else
             {
                 this.mintPageSize = int.Parse(this.cboPageSize.SelectedValue.ToString());
-                sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_CUSTOMER_AR, "PAGE_SIZE", this.cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_AR, "PAGE_SIZE", this.cboPageSize.SelectedValue.ToString());
             }
 
             this.ShowCurPage(this.mintCurPage);
@@ -943,7 +943,7 @@ namespace seltalor.Finance
                 this.txtTotalRecords.Text = Convert.ToString(this.mintTotal);
 
                 // Total page
-                this.mintTotalPage = (int)mintTotal / this.mintPageSize;
+                this.mintTotalPage = mintTotal / this.mintPageSize;
                 if (this.mintTotal % this.mintPageSize > 0)
                 {
                     this.mintTotalPage = this.mintTotalPage + 1;

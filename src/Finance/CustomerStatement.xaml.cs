@@ -271,7 +271,7 @@ namespace seltalor.Finance
             }
             // The price and amount headers follow the tax-inclusive setting. Passing -1 skips the
             // third column argument.
-            DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(MyClass.gConst.DOC_CATEGORY_SALES, grd, INDEX_UNIT_PRICE, (int)(-1), INDEX_AMOUNT, iIsTaxInclusive);
+            DispalyedPriceClass.ChangeGridTitleForIsTaxInclusive(MyClass.gConst.DOC_CATEGORY_SALES, grd, INDEX_UNIT_PRICE, -1, INDEX_AMOUNT, iIsTaxInclusive);
         }
         private void btnSearch_Click(object sender, RoutedEventArgs e)
         {
@@ -350,7 +350,7 @@ namespace seltalor.Finance
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, (int)MyClass.gConst.PRINT_TYPE_EXPORT);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_EXPORT);
         }
         private void OpenTab(object sender, RoutedEventArgs e, int intMsgID)
         {
@@ -521,7 +521,7 @@ namespace seltalor.Finance
                     // abs(qty) is read from the database and a minus sign is put back only for
                     // sales returns. Item lines are shown as positive on bills and negative on
                     // returns, whatever sign is stored.
-                    if (int.Parse(strVoucherTypeID) == (int)MyClass.gConst.DOC_TYPE_SR)
+                    if (int.Parse(strVoucherTypeID) == MyClass.gConst.DOC_TYPE_SR)
                     {
                         oRecord.Qty = "-" + oRecord.Qty;
                     }
@@ -769,7 +769,7 @@ namespace seltalor.Finance
                     oRecord.VoucherTypeName = "";
                     oRecord.Balance = strCustomerOpeningBalance;
                     CurrencyClass oCurrency = new CurrencyClass();
-                    CurrencyClass.GetCSCurrencyFromComboBox((int)MyClass.gConst.DOC_CATEGORY_SALES, cboCustomer, ref oCurrency);
+                    CurrencyClass.GetCSCurrencyFromComboBox(MyClass.gConst.DOC_CATEGORY_SALES, cboCustomer, ref oCurrency);
                     oRecord.CurrencySymbol = oCurrency.CurrencySymbol;
                     oRecord.CurrencyCode = oCurrency.CurrencyCode;
                     oRecord.CurrencyCodeAndSymbol= CurrencyClass.GetCSCurrencyCodeAndSymbol(oCurrency,false);
@@ -827,9 +827,9 @@ namespace seltalor.Finance
 
                     switch (intVoucherTypeID)
                     {
-                        case (int)MyClass.gConst.DOC_TYPE_SB:
-                        case (int)MyClass.gConst.DOC_TYPE_SR:
-                            if (intVoucherTypeID == (int)MyClass.gConst.DOC_TYPE_SR)
+                        case MyClass.gConst.DOC_TYPE_SB:
+                        case MyClass.gConst.DOC_TYPE_SR:
+                            if (intVoucherTypeID == MyClass.gConst.DOC_TYPE_SR)
                             {
                                 strVoucherType = ReadTextFromLanguage("20416");
                             }
@@ -867,7 +867,7 @@ namespace seltalor.Finance
                                 }
                             }
                             break;
-                        case (int)MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT:
+                        case MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT:
                             oRecord.Amount = null;
                             strVoucherType = ReadTextFromLanguage("20700");
 
@@ -886,7 +886,7 @@ namespace seltalor.Finance
                             oRecord.Desc = oTable.Rows[i]["remark"].ToString();
                             AddReceipt(oRecord, strVoucherID);
                             break;
-                        case (int)MyClass.gConst.DOC_TYPE_SO_DEPOSITE:
+                        case MyClass.gConst.DOC_TYPE_SO_DEPOSITE:
                             // An order deposit only makes a row when the rounded paid amount is
                             // not zero. It credits the balance like a receipt but does not look up
                             // a receipt record.
@@ -1145,7 +1145,7 @@ namespace seltalor.Finance
                     moCSCurreny.CurrencySymbol = "";
                     return;
                 }
-                CurrencyClass.GetCSCurrencyFromComboBox((int)MyClass.gConst.DOC_CATEGORY_SALES, cboCustomer, ref moCSCurreny);
+                CurrencyClass.GetCSCurrencyFromComboBox(MyClass.gConst.DOC_CATEGORY_SALES, cboCustomer, ref moCSCurreny);
             }
             catch (Exception ex)
             {
@@ -1248,7 +1248,7 @@ namespace seltalor.Finance
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, (int)MyClass.gConst.PRINT_TYPE_PRINT);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_PRINT);
         }
         private void HandlePrint(object sender, RoutedEventArgs e, int intPrintType)
         {
@@ -1275,7 +1275,7 @@ namespace seltalor.Finance
 
                 switch (intPrintType)
                 {
-                    case (int)MyClass.gConst.PRINT_TYPE_PRINT:
+                    case MyClass.gConst.PRINT_TYPE_PRINT:
                         string strActivePrinter = gVar.giniLocal.ReadString("active_printer", MyClass.gConst.MSG_ID_CUSTOMER_STATEMENT.ToString(), "");
                         if (strActivePrinter.Length <= 0)
                         {
@@ -1292,7 +1292,7 @@ namespace seltalor.Finance
                             return;
                         }
                         break;
-                    case (int)MyClass.gConst.PRINT_TYPE_EXPORT:
+                    case MyClass.gConst.PRINT_TYPE_EXPORT:
                         // Slashes in the customer name and dates are replaced so the export file
                         // name has no path separators.
                         strFileName = ReadTextFromLanguage("20428") + "(" + strCurCSName.Replace("/", " ");
@@ -1331,7 +1331,7 @@ namespace seltalor.Finance
                 btnPreview.IsEnabled = true;
                 btnExport.IsEnabled = true;
                 Mouse.OverrideCursor = null;
-                if (intPrintType == (int)MyClass.gConst.PRINT_TYPE_PRINT)
+                if (intPrintType == MyClass.gConst.PRINT_TYPE_PRINT)
                 {
                     if (blnRet)
                     {
@@ -1350,7 +1350,7 @@ namespace seltalor.Finance
 
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, (int)MyClass.gConst.PRINT_TYPE_PREVIEW);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_PREVIEW);
         }
 
         private void chkShowInitialData_Checked(object sender, RoutedEventArgs e)

@@ -314,7 +314,7 @@ namespace seltalor.Finance
 
                 //Refresh Grid
                 grd.ItemsSource = null;
-                sysFun.LoadSort(cboSort, int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_GROSS_PROFIT, "SORT", ((int)MyClass.gConst.SORT_DESC).ToString())));
+                sysFun.LoadSort(cboSort, int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_GROSS_PROFIT, "SORT", MyClass.gConst.SORT_DESC.ToString())));
 
                 //doc no search textbox watermark
                 string strWatermarkVoucher;
@@ -664,9 +664,9 @@ namespace seltalor.Finance
                 //Prepare Sql
                 strSQL = @"select distinct '' as sn,1 as is_visible_view_icon,sb.sbid,sb.voucher_date ,DATE_FORMAT(sb.voucher_date,'%Y-%m-%d') as voucher_date_new,customer_supplier.cs_code ";
 
-                strSQL = strSQL + " ,(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName((int)MyClass.gConst.DOC_TYPE_SR)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName((int)MyClass.gConst.DOC_TYPE_SB)) + " end ) as doc_type ";
+                strSQL = strSQL + " ,(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(MyClass.gConst.DOC_TYPE_SR)) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(MyClass.gConst.DOC_TYPE_SB)) + " end ) as doc_type ";
 
-                strSQL = strSQL + ",(case when customer_supplier.is_reserved=" + (int)MyClass.gConst.RESERVED_CUSTOMER_RETAIL + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved=" + (int)MyClass.gConst.RESERVED_CUSTOMER_WHOLESALE + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " else customer_supplier.cs_name end) as customer_name";
+                strSQL = strSQL + ",(case when customer_supplier.is_reserved=" + MyClass.gConst.RESERVED_CUSTOMER_RETAIL + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10518")) + " when customer_supplier.is_reserved=" + MyClass.gConst.RESERVED_CUSTOMER_WHOLESALE + " then " + gFun.SngQuote(gFun.ReadTextFromLanguage("10519")) + " else customer_supplier.cs_name end) as customer_name";
 
                 //total qty
                 strSQL = strSQL + ",format(sb.total_qty," + gVar.SysPara.QtyDP + "," + gFun.GetMySQLLocale() + ") as total_qty_new ";
@@ -743,7 +743,7 @@ namespace seltalor.Finance
                 strSQL = strSQL + @"," + gFun.SngQuote(CurrencyClass.GetPrimaryCurrencyCodeAndSymbol()) + @" as currency_code_and_symbol_pri ";
 
                 //cost
-                strSQL = strSQL + @",format((select sum(round(avg_unit_cost_su*(-qty_small_unit)," + gVar.SysPara.AmountDP + @")) from stock_io  where stock_io.owner_id =" + gVar.gstrOwnerID + @" and stock_io.voucher_type_id in (" + (int)MyClass.gConst.DOC_TYPE_SB + @"," + (int)MyClass.gConst.DOC_TYPE_SR + @") and  stock_io.voucher_id=sb.sbid group by stock_io.voucher_id)," + gVar.SysPara.AmountDP + @"," + gFun.GetMySQLLocale() + @")  as  sales_cost_pri ";
+                strSQL = strSQL + @",format((select sum(round(avg_unit_cost_su*(-qty_small_unit)," + gVar.SysPara.AmountDP + @")) from stock_io  where stock_io.owner_id =" + gVar.gstrOwnerID + @" and stock_io.voucher_type_id in (" + MyClass.gConst.DOC_TYPE_SB + @"," + MyClass.gConst.DOC_TYPE_SR + @") and  stock_io.voucher_id=sb.sbid group by stock_io.voucher_id)," + gVar.SysPara.AmountDP + @"," + gFun.GetMySQLLocale() + @")  as  sales_cost_pri ";
 
                 //gross profit
                 strSQL = strSQL + ",'0' as sales_cost_cc,'' as gross_profit_cc,'' as gross_profit_pri,'' as gross_profit_rate";
@@ -798,7 +798,7 @@ namespace seltalor.Finance
                 {
                     // This restricts the joined stock rows to sales and returns, so other
                     // movements linked to the same id are not listed.
-                    strSQL = strSQL + " and (stock_io.voucher_type_id =" + (int)MyClass.gConst.DOC_TYPE_SB + " or stock_io.voucher_type_id =" + (int)MyClass.gConst.DOC_TYPE_SR + ")";
+                    strSQL = strSQL + " and (stock_io.voucher_type_id =" + MyClass.gConst.DOC_TYPE_SB + " or stock_io.voucher_type_id =" + MyClass.gConst.DOC_TYPE_SR + ")";
                 }
 
                 #region init search condition
@@ -848,8 +848,8 @@ namespace seltalor.Finance
                         // the subquery to keep it within the same range.
                         strCondition = strCondition + " and sb.sbid in (select distinct stock_io.voucher_id as sbid from stock_io "
                             + " inner join goods on stock_io.goods_id=goods.goods_id "
-                            + " where stock_io.owner_id=" + gVar.gstrOwnerID + @" and (stock_io.voucher_type_id =" + (int)MyClass.gConst.DOC_TYPE_SB
-                            + " or stock_io.voucher_type_id =" + (int)MyClass.gConst.DOC_TYPE_SR + ") "
+                            + " where stock_io.owner_id=" + gVar.gstrOwnerID + @" and (stock_io.voucher_type_id =" + MyClass.gConst.DOC_TYPE_SB
+                            + " or stock_io.voucher_type_id =" + MyClass.gConst.DOC_TYPE_SR + ") "
                             + " and goods.goods_code like " + gFun.SqlLike(strParam);
 
                         if (dateFrom.SelectedDate != null)
@@ -878,7 +878,7 @@ namespace seltalor.Finance
                 // sbid is the tie-break after date, so rows of one document stay together.
                 // CalTotal depends on that grouping.
                 strSQL = strSQL + " order by sb.voucher_date ";
-                if (int.Parse(cboSort.SelectedValue.ToString()) == (int)MyClass.gConst.SORT_DESC)
+                if (int.Parse(cboSort.SelectedValue.ToString()) == MyClass.gConst.SORT_DESC)
                 {
                     strSQL = strSQL + " desc,sb.sbid desc ";
                 }

@@ -134,7 +134,7 @@ namespace seltalor.Finance
                              " left join money_io on money_io.voucher_id=income.income_id " +
 
                              "where income.owner_id=" + MyClass.gVar.gstrOwnerID +
-                              " and money_io.voucher_type_id=" + (int)MyClass.gConst.DOC_TYPE_INCOME;
+                              " and money_io.voucher_type_id=" + MyClass.gConst.DOC_TYPE_INCOME;
                 if (strKeywords.Length > 0)
                 {
                     strSearch = " and (income.voucher_no like " + MyClass.gFun.SqlLike(strKeywords) + ")";
@@ -207,8 +207,8 @@ namespace seltalor.Finance
             {
                 string strID = (sender as Image).Tag.ToString();
                 MainWindow mw = (MainWindow)Window.GetWindow(this);
-                mw.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_INCOME,
-                    (int)MyClass.gConst.OP_TYPE_VIEW,
+                mw.OpenTab(sender, e, MyClass.gConst.MSG_ID_INCOME,
+                    MyClass.gConst.OP_TYPE_VIEW,
                    strID);
             }
             catch (Exception ex)
@@ -222,8 +222,8 @@ namespace seltalor.Finance
             {
                 string strID = (sender as Image).Tag.ToString();
                 MainWindow mw = (MainWindow)Window.GetWindow(this);
-                mw.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_INCOME,
-                    (int)MyClass.gConst.OP_TYPE_EDIT,
+                mw.OpenTab(sender, e, MyClass.gConst.MSG_ID_INCOME,
+                    MyClass.gConst.OP_TYPE_EDIT,
                    strID);
             }
             catch (Exception ex)
@@ -319,8 +319,8 @@ namespace seltalor.Finance
             try
             {
                 MainWindow mw = (MainWindow)Window.GetWindow(this);
-                mw.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_INCOME,
-                   (int)MyClass.gConst.OP_TYPE_ADD);
+                mw.OpenTab(sender, e, MyClass.gConst.MSG_ID_INCOME,
+                   MyClass.gConst.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -401,14 +401,14 @@ namespace seltalor.Finance
                 // expected.
                 if (HasRightModifyVoucher(mstrRowID,false))
                 {
-                    mw.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_INCOME,
-                    (int)MyClass.gConst.OP_TYPE_EDIT,
+                    mw.OpenTab(sender, e, MyClass.gConst.MSG_ID_INCOME,
+                    MyClass.gConst.OP_TYPE_EDIT,
                    mstrRowID);
                 }
                 else
                 {
-                    mw.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_INCOME,
-                        (int)MyClass.gConst.OP_TYPE_VIEW,
+                    mw.OpenTab(sender, e, MyClass.gConst.MSG_ID_INCOME,
+                        MyClass.gConst.OP_TYPE_VIEW,
                        mstrRowID);
                 }
             }

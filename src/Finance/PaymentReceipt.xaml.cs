@@ -131,7 +131,7 @@ namespace seltalor.Finance
                 {
                     frm = new Settings.CurrencyChangeExRateFromDoc();
                     frm.Owner = Window.GetWindow(this) as MainWindow;
-                    frm.ReceiveData(Convert.ToInt32(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT), moCSCurreny, moCS, null);
+                    frm.ReceiveData(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, moCSCurreny, moCS, null);
                     frm.ShowDialog();
                     if (moCSCurreny.ExRate == 0)
                     {
@@ -240,19 +240,19 @@ namespace seltalor.Finance
                 sysFun.cboLoadDateRangeForStatement(cboDateRangeType);
                 // The range type is read from per-user settings for this screen, with this month
                 // as the default.
-                int intRangeType = int.Parse(sysFun.ReadIniByMsgIDAndUser((int)(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT), "DATE_RANGE_TYPE", Convert.ToInt32(MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH).ToString()));
+                int intRangeType = int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, "DATE_RANGE_TYPE", MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH.ToString()));
                 cboDateRangeType.SelectedValue = intRangeType.ToString();
                 if (cboDateRangeType.SelectedValue ==null)
                 {
-                    cboDateRangeType.SelectedValue = Convert.ToInt32(MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH);
-                    intRangeType = Convert.ToInt32(MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH);
+                    cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
+                    intRangeType = MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
                 }                
-                if(intRangeType==Convert.ToInt32(MyClass.gConst.DATE_RANGE_TYPE_CUSTOM))
+                if(intRangeType==MyClass.gConst.DATE_RANGE_TYPE_CUSTOM)
                 {
-                    intRangeType=Convert.ToInt32(MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH);
+                    intRangeType=MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
                 }
-                sysFun.GetDateRangeByTypeForStatement(Convert.ToInt32(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT), intRangeType, dateFrom, dateTo);
-                MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, (int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT,"PAYMENT_MODE",false,false);
+                sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, intRangeType, dateFrom, dateTo);
+                MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, MyClass.gConst.MSG_ID_PAYMENT_RECEIPT,"PAYMENT_MODE",false,false);
                 string strPaymentTypeText;
                 string strHintText;
                 if(gVar.gblnIsInstalledInternationalSW)
@@ -268,7 +268,7 @@ namespace seltalor.Finance
                 txtUnpaidInvoice.Text = strPaymentTypeText;
                 MaterialDesignThemes.Wpf.HintAssist.SetHint(txtKeywords, strHintText);
                 txtAccountsReceivable.Text = null;
-                if (int.Parse(sysFun.ReadIniByMsgIDAndUser((int)(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT), "DEF_RECEIVE_FULL_PAYMENT", "1")) == 1)
+                if (int.Parse(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, "DEF_RECEIVE_FULL_PAYMENT", "1")) == 1)
                 {
                     chkDefaultReceiveFullPayment.IsChecked = true;
                 }
@@ -405,7 +405,7 @@ namespace seltalor.Finance
                     }
                     else
                     {
-                        strSQL+=Convert.ToInt32(MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString();
+                        strSQL+=MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString();
                     }
                     
 
@@ -450,7 +450,7 @@ namespace seltalor.Finance
                 // New receipts list only invoices that still have an absolute balance above zero,
                 // so fully paid invoices and fully refunded returns are left out. Edit and view
                 // list every linked invoice.
-                if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD))
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     strSQL += " and  (abs(sb.total_amount_after_discount)-abs(sb.amount_received))>0 ";
                 }
@@ -521,7 +521,7 @@ namespace seltalor.Finance
                             }
                             
                         }
-                        oDP.IsEnabled = !(mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_VIEW));
+                        oDP.IsEnabled = !(mintOPType == MyClass.gConst.OP_TYPE_VIEW);
                        
                         if(intTag==TAG_EDIT)
                         {
@@ -604,7 +604,7 @@ namespace seltalor.Finance
                     {
                         strSQL += ",currency.*,DATE_FORMAT(updated_date_ex_rate, '%Y-%m-%d %H:%i:%s') as date_new ";
                     }
-                    strSQL = strSQL + " from receipt  inner join money_io on money_io.voucher_id=receipt.receipt_id and money_io.voucher_type_id=" + Convert.ToInt32(MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString();
+                    strSQL = strSQL + " from receipt  inner join money_io on money_io.voucher_id=receipt.receipt_id and money_io.voucher_type_id=" + MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString();
                     if (gVar.SysPara.EnableMCurrencySales == true)
                     {
                         strSQL += " left join currency on currency.row_id=receipt.currency_id ";
@@ -635,7 +635,7 @@ namespace seltalor.Finance
                         // The receipt's own currency and rate are applied here, which is why
                         // ReceiveData later calls HandleCurrency without reloading the customer's
                         // default currency.
-                        CurrencyClass.SetCurrencyOfDocByDr((int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, dr, moCSCurreny);
+                        CurrencyClass.SetCurrencyOfDocByDr(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, dr, moCSCurreny);
 
                     }
                     if (!(dr == null))
@@ -651,7 +651,7 @@ namespace seltalor.Finance
                     mstrRowIDMoneyIO = null;
                     strSQL = "select row_id,remark,voucher_date  from money_io ";
                     strSQL = strSQL + " where owner_id = " + gVar.gstrOwnerID;
-                    strSQL = strSQL + " and voucher_type_id="+Convert.ToInt32(MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString();
+                    strSQL = strSQL + " and voucher_type_id="+MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString();
                     strSQL = strSQL + " and voucher_id=" + strRPID;
                     dr = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
                     if (dr.Read() == true)
@@ -875,7 +875,7 @@ namespace seltalor.Finance
                 {
                     if(mcolChose[i].SN==intSN)
                     {
-                        if(mintOPType== Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT) && mcolChose[i].RowIDOfVSDoc!=null && mcolChose[i].RowIDOfVSDoc.Length>0 && ExistInvoiceInRemoveList(mcolChose[i].RowIDOfVSDoc)==false)
+                        if(mintOPType== MyClass.gConst.OP_TYPE_EDIT && mcolChose[i].RowIDOfVSDoc!=null && mcolChose[i].RowIDOfVSDoc.Length>0 && ExistInvoiceInRemoveList(mcolChose[i].RowIDOfVSDoc)==false)
                         {
                             mcolRemoved.Add(mcolChose[i]);
                         }
@@ -916,11 +916,11 @@ namespace seltalor.Finance
         {
             try
             {
-                if(intOPType== Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD))
+                if(intOPType== MyClass.gConst.OP_TYPE_ADD)
                 {
                     cboCustomer.IsEnabled = true;
                 }
-                else if (intFromDocType < 0 && intOPType != Convert.ToInt32(MyClass.gConst.OP_TYPE_VIEW))
+                else if (intFromDocType < 0 && intOPType != MyClass.gConst.OP_TYPE_VIEW)
                 {
                     cboCustomer.IsEnabled = true;
                 }
@@ -930,7 +930,7 @@ namespace seltalor.Finance
                 }
 
                 bool blnOperationIsNotView;
-                if(intOPType== Convert.ToInt32(MyClass.gConst.OP_TYPE_VIEW))
+                if(intOPType== MyClass.gConst.OP_TYPE_VIEW)
                 {
                     blnOperationIsNotView= false;
                 }
@@ -942,7 +942,7 @@ namespace seltalor.Finance
 
                 txtAmountReceived.IsEnabled = blnOperationIsNotView;
                 cboPaymentMode.IsEnabled = blnOperationIsNotView;
-                cboPayee.IsEnabled = blnOperationIsNotView && intFromDocType != Convert.ToInt32(MyClass.gConst.DOC_TYPE_SO_DEPOSITE);
+                cboPayee.IsEnabled = blnOperationIsNotView && intFromDocType != MyClass.gConst.DOC_TYPE_SO_DEPOSITE;
                 cboYear.IsEnabled = cboPayee.IsEnabled;
                 cboMonth.IsEnabled = cboPayee.IsEnabled;
                 dateVoucher.IsEnabled = cboPayee.IsEnabled;
@@ -965,7 +965,7 @@ namespace seltalor.Finance
         {
             try
             {
-                if(intOPType== Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD))
+                if(intOPType== MyClass.gConst.OP_TYPE_ADD)
                 {
                     spDocumentNo.Visibility = Visibility.Collapsed;
                     chkDefaultReceiveFullPayment.Visibility = Visibility.Visible;
@@ -978,11 +978,11 @@ namespace seltalor.Finance
 
                
 
-                if(intFromDocType== Convert.ToInt32(MyClass.gConst.DOC_TYPE_SB) || intFromDocType== Convert.ToInt32(MyClass.gConst.DOC_TYPE_SR))
+                if(intFromDocType== MyClass.gConst.DOC_TYPE_SB || intFromDocType== MyClass.gConst.DOC_TYPE_SR)
                 {
                     spEditButtons.Visibility = Visibility.Collapsed;
                 }
-                else if(intFromDocType== Convert.ToInt32(MyClass.gConst.DOC_TYPE_SO_DEPOSITE))
+                else if(intFromDocType== MyClass.gConst.DOC_TYPE_SO_DEPOSITE)
                 {
                     spOperationBar.Visibility = Visibility.Collapsed;
                     grd.Visibility = Visibility.Hidden;
@@ -991,7 +991,7 @@ namespace seltalor.Finance
                 }
                 else
                 {
-                    if (intOPType== Convert.ToInt32(MyClass.gConst.OP_TYPE_VIEW))
+                    if (intOPType== MyClass.gConst.OP_TYPE_VIEW)
                     {
                         spEditButtons.Visibility = Visibility.Collapsed;
 
@@ -1001,7 +1001,7 @@ namespace seltalor.Finance
                         spEditButtons.Visibility = Visibility.Visible;
                     }
                 }
-                if (intOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD))
+                if (intOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     spTime.Visibility = Visibility.Collapsed;
                 }
@@ -1028,12 +1028,12 @@ namespace seltalor.Finance
             {
                 mintOPType = intOPType;
                 sysFun.SetSaveButtonContent(btnSave, intOPType);
-                EmployeeClass.cboLoadEmployee(cboPayee, Convert.ToInt32(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT), "EMPLOYEE", mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD),true,true,false,false,false,true);
+                EmployeeClass.cboLoadEmployee(cboPayee, MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, "EMPLOYEE", mintOPType == MyClass.gConst.OP_TYPE_ADD,true,true,false,false,false,true);
                 if (gVar.NeedReloadCustomerComboBox == false)
                 {
                     gVar.NeedReloadCustomerComboBox = sysFun.NeedReloadCS(true);
                 }
-                if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD))
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     dateVoucher.SelectedDate = DateTime.Now;
                     if (strCustomerID != null)
@@ -1052,7 +1052,7 @@ namespace seltalor.Finance
                         txtAmountReceived.Text = txtTotalPayment.Text;
                     }
                 }
-                else if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT) || mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_VIEW))
+                else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT || mintOPType == MyClass.gConst.OP_TYPE_VIEW)
                 {
                     mstrRPID = strRPID;
                     LoadRP(strRPID, false);
@@ -1064,7 +1064,7 @@ namespace seltalor.Finance
                     }
                    
 
-                    if (mintFromDocType != (int)MyClass.gConst.DOC_TYPE_SO_DEPOSITE)
+                    if (mintFromDocType != MyClass.gConst.DOC_TYPE_SO_DEPOSITE)
                     {
                         LoadSB(TAG_EDIT, strRPID);
                     }
@@ -1109,7 +1109,7 @@ namespace seltalor.Finance
             try
             {
                 string strSQL;
-                if (intFromDocTypeID == (int)MyClass.gConst.DOC_TYPE_SB)
+                if (intFromDocTypeID == MyClass.gConst.DOC_TYPE_SB)
                 {
                     spSONo.Visibility = Visibility.Collapsed;
                     spSBNo.Visibility = Visibility.Visible;
@@ -1128,7 +1128,7 @@ namespace seltalor.Finance
                     strSQL = strSQL + " from sb  where owner_id=" + gVar.gstrOwnerID + " and sbid=" + mintFromDocID.ToString();
                     txtSBNo.Text = MysqlClass.GetOneFieldValue(strSQL, false);
                 }
-                else if (intFromDocTypeID == (int)MyClass.gConst.DOC_TYPE_SO_DEPOSITE)
+                else if (intFromDocTypeID == MyClass.gConst.DOC_TYPE_SO_DEPOSITE)
                 {
                     spSONo.Visibility = Visibility.Visible;
                     spSBNo.Visibility = Visibility.Collapsed;
@@ -1151,7 +1151,7 @@ namespace seltalor.Finance
         {
             try
             {
-                if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_VIEW))
+                if (mintOPType == MyClass.gConst.OP_TYPE_VIEW)
                 {
                     btnSave.Visibility = Visibility.Hidden;
                 }
@@ -1232,7 +1232,7 @@ namespace seltalor.Finance
                 // SQL number without group separators. If the received amount is itself negative,
                 // this produces a double minus, such as "--50.00".
                 strAmount = "-" + strAmountReceived;
-                if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD))
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
 
                     strSQL = "insert into receipt(owner_id,customer_id,payee_id,voucher_no,voucher_date,description,total_amount,";
@@ -1262,7 +1262,7 @@ namespace seltalor.Finance
                     strRPID = MysqlClass.GetOneFieldValue(strSQL, false);
                     strSQL = "insert into money_io(owner_id,customer_supplier_id,voucher_type_id,voucher_id,";
                     strSQL = strSQL + "voucher_date,amount,paid,due_added,settlement_account_id,created_by,remark,currency_id,ex_rate)";
-                    strSQL = strSQL + "values(" + gVar.gstrOwnerID + "," + strCustomerID + "," + Convert.ToInt32(MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString() + "," + strRPID + ",";
+                    strSQL = strSQL + "values(" + gVar.gstrOwnerID + "," + strCustomerID + "," + MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString() + "," + strRPID + ",";
                     strSQL = strSQL + gFun.SngQuote(strVoucherDate) + ",0," + strAmountReceived + "," + strAmount + "," + strPaymentModeID + "," + gVar.gUser.UserID.ToString() + ",@description," + intCurrencyID.ToString() + "," + strExRate + ")";
                     intResult = ExecuteWithDescription(strSQL, strDesc, transaction);
                     if (intResult <= 0)
@@ -1334,7 +1334,7 @@ namespace seltalor.Finance
                 {
                     return -1;
                 }
-                intResult = MysqlClass.ExecuteSQL("update receive_payement_vs_invoice set payment=" + strAmountReceived + " where owner_id=" + gVar.gstrOwnerID + " and from_doc_type_id=" + Convert.ToInt32(MyClass.gConst.DOC_TYPE_SO_DEPOSITE).ToString() + " and soid=" + intSOID.ToString());
+                intResult = MysqlClass.ExecuteSQL("update receive_payement_vs_invoice set payment=" + strAmountReceived + " where owner_id=" + gVar.gstrOwnerID + " and from_doc_type_id=" + MyClass.gConst.DOC_TYPE_SO_DEPOSITE.ToString() + " and soid=" + intSOID.ToString());
 
             }
             catch (Exception ex)
@@ -1365,7 +1365,7 @@ namespace seltalor.Finance
             bool blnIsForInsert = false;
             try
             {
-                if(mintOPType==Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT))
+                if(mintOPType==MyClass.gConst.OP_TYPE_EDIT)
                 {
                     // Only rows loaded from the database carry a RowIDOfVSDoc, so newly added rows
                     // that were later removed never reach this delete list.
@@ -1406,11 +1406,11 @@ namespace seltalor.Finance
                     // Payments in the grid may show group separators. They are normalised here
                     // before being placed into SQL text.
                     strPayment = gFun.StandardSQLNumber(mcolChose[intCount].Payment);
-                    if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD))
+                    if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                     {
                         blnIsForInsert = true;
                     }
-                    else if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT))
+                    else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         // In edit mode, a row without a link id was added during this session and
                         // gets an insert. A row with a link id already has an allocation row and
@@ -1441,7 +1441,7 @@ namespace seltalor.Finance
                         // receive-payment operation code. LoadSB joins on this same value when no
                         // source document type is set, so the two must stay in step.
                         strSQLInsert = strSQLInsert + "(" + gVar.gstrOwnerID + "," + strRPID + ","
-                                                          + Convert.ToInt32(MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT).ToString() + ","
+                                                          + MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString() + ","
                                                           + mcolChose[intCount].SBID + ","
                                                           + strPayment + ","
                                                           + gVar.gUser.UserID.ToString()
@@ -1529,8 +1529,8 @@ namespace seltalor.Finance
             {
                 MainWindow mainWindow = Window.GetWindow(this) as MainWindow;
                 string strTabText = gFun.ReadTextFromLanguage("10497");
-                mainWindow.TabIsOpened((int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT).Header = strTabText;
-                ReceiveData((int)MyClass.gConst.OP_TYPE_EDIT, mstrRPID);
+                mainWindow.TabIsOpened(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT).Header = strTabText;
+                ReceiveData(MyClass.gConst.OP_TYPE_EDIT, mstrRPID);
             }
             catch(Exception ex)
             {
@@ -1612,7 +1612,7 @@ namespace seltalor.Finance
                 // checks the voucher quantity limit for that date. An edited receipt rebuilds the
                 // full date and time from the hour, minute and second boxes, which are visible
                 // only outside add mode.
-                if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD))
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     strVoucherDate = gFun.FormatDateTime((DateTime)dateVoucher.SelectedDate, false, false);
                     if (sysFun.IsOverRestrictedQtyOfVoucher("receipt", (DateTime)dateVoucher.SelectedDate, true) == true)
@@ -1672,12 +1672,12 @@ namespace seltalor.Finance
                 // From here on, finally must decide between commit and rollback.
                 blnHandledTrans = true;
                 
-                if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD))
+                if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
                     // The voucher number is generated inside the transaction, after validation, so
                     // a rejected form does not consume a number. A null or empty result aborts and
                     // rolls back.
-                    strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, (DateTime)dateVoucher.SelectedDate, Convert.ToInt32(MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT));
+                    strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, (DateTime)dateVoucher.SelectedDate, MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT);
                     if (strVoucherNo == null || strVoucherNo.Length <= 0)
                     {
                         return false;
@@ -1697,14 +1697,14 @@ namespace seltalor.Finance
 
                 // An order deposit has no invoice rows. It updates the order's deposit instead of
                 // writing invoice links.
-                if (mintFromDocType!=Convert.ToInt32(MyClass.gConst.DOC_TYPE_SO_DEPOSITE))
+                if (mintFromDocType!=MyClass.gConst.DOC_TYPE_SO_DEPOSITE)
                 {
                     if (SaveInvoicePayment(oraTrans, strRPID,intCurrencyID,strExRate) < 0)
                     {
                         return false;
                     }
                 }
-                if (mintFromDocType == Convert.ToInt32(MyClass.gConst.DOC_TYPE_SO_DEPOSITE))
+                if (mintFromDocType == MyClass.gConst.DOC_TYPE_SO_DEPOSITE)
                 {
                     if (UpdateSO(oraTrans, mintFromDocID, strAmountReceived, strPaymentModeID) < 0)
                     {
@@ -1716,7 +1716,7 @@ namespace seltalor.Finance
                 strSBID = GetAllSBID(mintFromDocType, mintFromDocID);
                 if (strSBID != null && strSBID.Length > 0)
                 {
-                    if (sysFun.UpdateSalesAmountReceived(Convert.ToInt32(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT),strSBID, oraTrans) < 0)
+                    if (sysFun.UpdateSalesAmountReceived(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT,strSBID, oraTrans) < 0)
                     {
                         return false;
                     }
@@ -1747,14 +1747,14 @@ namespace seltalor.Finance
                         // The post-commit work below reloads data and raises refresh flags for
                         // other screens. All of it depends on the commit having succeeded.
                         oraTrans.Commit();
-                        if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD))
+                        if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                         {
                             if(blnIsClickedSaveAndNewButton)
                             {
                                 ClearData();
                             }
                         }
-                        else if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT))
+                        else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                         {
                             mcolRemoved.Clear();
                             // After an edit save, the grid is reloaded from the database so that
@@ -1867,7 +1867,7 @@ namespace seltalor.Finance
             string strSBID = "";
             try
             {
-                if (intFromDocTypeID == Convert.ToInt32(MyClass.gConst.DOC_TYPE_SO_DEPOSITE))
+                if (intFromDocTypeID == MyClass.gConst.DOC_TYPE_SO_DEPOSITE)
                 {
                     strSBID = GetAllSBIDOfSO(intFromDocID);
                 }
@@ -1881,7 +1881,7 @@ namespace seltalor.Finance
                         }
                         strSBID += mcolChose[i].SBID;
                     }
-                    if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT))
+                    if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                     {
                         for (i = 0; i < mcolRemoved.Count; i++)
                         {
@@ -1925,7 +1925,7 @@ namespace seltalor.Finance
                
                 if(intPrintType==1)
                 {
-                    strSQLZ = gVar.giniLocal.ReadString("active_printer", ((int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT).ToString(), "");
+                    strSQLZ = gVar.giniLocal.ReadString("active_printer", MyClass.gConst.MSG_ID_PAYMENT_RECEIPT.ToString(), "");
                     if (strSQLZ.Length <= 0)
                     {
                         blnShowConfigureWindow = true;
@@ -1944,7 +1944,7 @@ namespace seltalor.Finance
                 }
                 switch (mintOPType)
                 {
-                    case (int)MyClass.gConst.OP_TYPE_ADD:
+                    case MyClass.gConst.OP_TYPE_ADD:
                         if (gVar.gUser.ReceivePaymentAdd == 1 || gVar.gUser.IsAdmin == 1)
                         {
                             // The save is called with cursor clearing and the form reset turned
@@ -1984,7 +1984,7 @@ namespace seltalor.Finance
                             return;
                         }
                         break;
-                    case (int)MyClass.gConst.OP_TYPE_EDIT:
+                    case MyClass.gConst.OP_TYPE_EDIT:
                         if (gVar.gUser.ReceivePaymentEdit == 1 || gVar.gUser.IsAdmin == 1)
                         {
                             if (NeedSave() == true)
@@ -2006,7 +2006,7 @@ namespace seltalor.Finance
                 {
                     return;
                 }
-                ExcelHelper.PrintPayment((int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, intPrintType, oPay,moCSCurreny);
+                ExcelHelper.PrintPayment(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, intPrintType, oPay,moCSCurreny);
             }
             catch (Exception ex)
             {
@@ -2040,7 +2040,7 @@ namespace seltalor.Finance
                 strSQL = "select receipt.*,money_io.remark as desc_new  ,DATE_FORMAT(receipt.voucher_date,'%Y-%m-%d') as voucher_date_new,customer_supplier.cs_name ";
                 strSQL = strSQL + " ,settlement_account.account_name as payment_mode ,employee.fullname as payee  from receipt ";
                 strSQL = strSQL + " inner join money_io on money_io.voucher_id=receipt.receipt_id";
-                strSQL = strSQL + " and money_io.voucher_type_id=" + Convert.ToInt32(MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT);
+                strSQL = strSQL + " and money_io.voucher_type_id=" + MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT;
                 strSQL = strSQL + " inner join customer_supplier on customer_supplier.row_id=receipt.customer_id ";
                 strSQL = strSQL + " left join settlement_account on settlement_account.account_id=receipt.payment_mode_id ";
                 strSQL = strSQL + " left join employee on employee.row_id=receipt.payee_id ";
@@ -2180,14 +2180,14 @@ namespace seltalor.Finance
         {
             PrinterSetupWindow frm = new PrinterSetupWindow();
             frm.Owner = Window.GetWindow(this) as MainWindow;
-            frm.ReceiverData((int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT);
+            frm.ReceiverData(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT);
             frm.ShowDialog();
         }
 
         private void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             MainWindow mainWindow = Window.GetWindow(this) as MainWindow;
-            mainWindow.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT_LIST);
+            mainWindow.OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_RECEIPT_LIST);
         }
 
         private void txtAmount_KeyDown(object sender, KeyEventArgs e)
@@ -2370,7 +2370,7 @@ namespace seltalor.Finance
             bool blnAllow = true;
             try
             {
-                if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT))
+                if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                 {
                     if (mcolChose.Count > 0)
                     {
@@ -2557,11 +2557,11 @@ namespace seltalor.Finance
 
 
                 int intRangeType = int.Parse(cboDateRangeType.SelectedValue.ToString());
-                if(intRangeType!= Convert.ToInt32(MyClass.gConst.DATE_RANGE_TYPE_CUSTOM))
+                if(intRangeType!= MyClass.gConst.DATE_RANGE_TYPE_CUSTOM)
                 {
-                    sysFun.GetDateRangeByTypeForStatement((int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, intRangeType, dateFrom, dateTo);
+                    sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, intRangeType, dateFrom, dateTo);
                 }
-                sysFun.WriteIniByMsgIDAndUser((int)(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT), "DATE_RANGE_TYPE", (sender as System.Windows.Controls.ComboBox).SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, "DATE_RANGE_TYPE", (sender as System.Windows.Controls.ComboBox).SelectedValue.ToString());
             }
             catch(Exception ex)
             {
@@ -2592,7 +2592,7 @@ namespace seltalor.Finance
                    
                     if (mcolChose[i].Payment!=null && mcolChose[i].Payment.Length>0 && decimal.Parse(mcolChose[i].Payment) == 0)
                     {
-                        if(mintOPType== Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT) && mcolChose[i].RowIDOfVSDoc!=null && mcolChose[i].RowIDOfVSDoc.Length>0 && ExistInvoiceInRemoveList(mcolChose[i].RowIDOfVSDoc)==false)
+                        if(mintOPType== MyClass.gConst.OP_TYPE_EDIT && mcolChose[i].RowIDOfVSDoc!=null && mcolChose[i].RowIDOfVSDoc.Length>0 && ExistInvoiceInRemoveList(mcolChose[i].RowIDOfVSDoc)==false)
                         {
                             mcolRemoved.Add(mcolChose[i]);
                         }
@@ -2656,7 +2656,7 @@ namespace seltalor.Finance
 
                 foreach (DocPaymentClass oDP in mcolChose)
                 {
-                    if (mintOPType == Convert.ToInt32(MyClass.gConst.OP_TYPE_EDIT) && oDP.RowIDOfVSDoc != null && oDP.RowIDOfVSDoc.Length > 0 && ExistInvoiceInRemoveList(oDP.RowIDOfVSDoc) == false)
+                    if (mintOPType == MyClass.gConst.OP_TYPE_EDIT && oDP.RowIDOfVSDoc != null && oDP.RowIDOfVSDoc.Length > 0 && ExistInvoiceInRemoveList(oDP.RowIDOfVSDoc) == false)
                     {
                         mcolRemoved.Add(oDP);
                     }
@@ -2737,7 +2737,7 @@ namespace seltalor.Finance
         {
             if ((sender as System.Windows.Controls.ComboBox).SelectedValue != null)
             {
-                sysFun.WriteIniByMsgIDAndUser((int)(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT), "PAYMENT_MODE", (sender as System.Windows.Controls.ComboBox).SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, "PAYMENT_MODE", (sender as System.Windows.Controls.ComboBox).SelectedValue.ToString());
             }
         }
 
@@ -2745,7 +2745,7 @@ namespace seltalor.Finance
         {
             if ((sender as System.Windows.Controls.ComboBox).SelectedValue != null)
             {
-                sysFun.WriteIniByMsgIDAndUser((int)(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT), "EMPLOYEE", (sender as System.Windows.Controls.ComboBox).SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, "EMPLOYEE", (sender as System.Windows.Controls.ComboBox).SelectedValue.ToString());
             }
         }
 
@@ -2769,7 +2769,7 @@ namespace seltalor.Finance
                 }
                 UpdateTotal();
                 txtAmountReceived.Text = txtTotalPayment.Text;
-                sysFun.WriteIniByMsgIDAndUser((int)(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT), "DEF_RECEIVE_FULL_PAYMENT", "1");
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, "DEF_RECEIVE_FULL_PAYMENT", "1");
             }
             catch(Exception ex)
             {
@@ -2779,7 +2779,7 @@ namespace seltalor.Finance
 
         private void chkDefaultReceiveFullPayment_Unchecked(object sender, RoutedEventArgs e)
         {
-            sysFun.WriteIniByMsgIDAndUser((int)(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT), "DEF_RECEIVE_FULL_PAYMENT", "0");
+            sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, "DEF_RECEIVE_FULL_PAYMENT", "0");
 
         }
 
@@ -2797,7 +2797,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            cboDateRangeType.SelectedValue=Convert.ToInt32(MyClass.gConst.DATE_RANGE_TYPE_CUSTOM);
+            cboDateRangeType.SelectedValue=MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
         }
 
         private void dateFrom_GotFocus(object sender, RoutedEventArgs e)
@@ -2832,9 +2832,9 @@ namespace seltalor.Finance
                 ClearData();
                 dateVoucher.SelectedDate = DateTime.Now;
                 gFun.PlaceAbove(txtDesc, srcBottom, 0);
-                int intDocMsgID = Convert.ToInt32(MyClass.gConst.MSG_ID_PAYMENT_RECEIPT);
+                int intDocMsgID = MyClass.gConst.MSG_ID_PAYMENT_RECEIPT;
                 MainWindow mainWindow = Window.GetWindow(this) as MainWindow;
-                mainWindow.OpenTab(sender, e, intDocMsgID,Convert.ToInt32(MyClass.gConst.OP_TYPE_ADD));
+                mainWindow.OpenTab(sender, e, intDocMsgID,MyClass.gConst.OP_TYPE_ADD);
             }
             catch(Exception ex)
             {
@@ -2871,7 +2871,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            cboDateRangeType.SelectedValue = Convert.ToInt32(MyClass.gConst.DATE_RANGE_TYPE_CUSTOM);
+            cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
         }
 
         private void txtAmountReceived_TextChanged(object sender, TextChangedEventArgs e)

@@ -432,7 +432,7 @@ namespace seltalor.Finance
                 grd.IsEnabled = false;
                 string rid = (sender as Image).Tag.ToString();
                 MainWindow win = (MainWindow)Window.GetWindow(this);
-                win.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, (int)MyClass.gConst.OP_TYPE_VIEW, rid);
+                win.OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, MyClass.gConst.OP_TYPE_VIEW, rid);
             }
             catch (Exception ex)
             {
@@ -451,7 +451,7 @@ namespace seltalor.Finance
                 grd.IsEnabled = false;
                 string rid = (sender as Image).Tag.ToString();
                 MainWindow win = (MainWindow)Window.GetWindow(this);
-                win.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, (int)MyClass.gConst.OP_TYPE_EDIT, rid);
+                win.OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, MyClass.gConst.OP_TYPE_EDIT, rid);
             }
             catch (Exception ex)
             {
@@ -589,7 +589,7 @@ namespace seltalor.Finance
             try
             {
                 MainWindow win = (MainWindow)Window.GetWindow(this);
-                win.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, (int)MyClass.gConst.OP_TYPE_ADD);
+                win.OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, MyClass.gConst.OP_TYPE_ADD);
             }
             catch(Exception ex )
             {
@@ -653,11 +653,11 @@ namespace seltalor.Finance
                 MainWindow win = (MainWindow)Window.GetWindow(this);
                 if (CanEdit(mstrRPID, false))
                 {
-                    win.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, (int)MyClass.gConst.OP_TYPE_EDIT, mstrRPID);
+                    win.OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, MyClass.gConst.OP_TYPE_EDIT, mstrRPID);
                 }
                 else//没有权限编辑
                 {
-                    win.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, (int)MyClass.gConst.OP_TYPE_VIEW, mstrRPID);
+                    win.OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_RECEIPT, MyClass.gConst.OP_TYPE_VIEW, mstrRPID);
                 }
             }
             catch (Exception ex)

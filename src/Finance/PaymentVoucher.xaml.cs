@@ -90,16 +90,16 @@ namespace seltalor.Finance
                 grd.ItemsSource = mcolChose;
 
                 MyClass.sysFun.cboLoadDateRangeForStatement(cboDateRangeType, TAG_SEARCH);
-                int intDateRangeType = int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "DATE_RANGE_TYPE", ((int)MyClass.gConst.DATE_RANGE_TYPE_7DAYS).ToString()));
+                int intDateRangeType = int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "DATE_RANGE_TYPE", MyClass.gConst.DATE_RANGE_TYPE_7DAYS.ToString()));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
                 {
-                    cboDateRangeType.SelectedValue = ((int)MyClass.gConst.DATE_RANGE_TYPE_7DAYS);
-                    intDateRangeType = ((int)MyClass.gConst.DATE_RANGE_TYPE_7DAYS);
+                    cboDateRangeType.SelectedValue = (MyClass.gConst.DATE_RANGE_TYPE_7DAYS);
+                    intDateRangeType = (MyClass.gConst.DATE_RANGE_TYPE_7DAYS);
                 }
-                if (intDateRangeType == ((int)MyClass.gConst.DATE_RANGE_TYPE_CUSTOM))
+                if (intDateRangeType == (MyClass.gConst.DATE_RANGE_TYPE_CUSTOM))
                 {
-                    intDateRangeType = (int)MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
+                    intDateRangeType = MyClass.gConst.DATE_RANGE_TYPE_THIS_MONTH;
                 }
                 MyClass.sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, intDateRangeType, dateFrom, dateTo);
                 MyClass.PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "PAYMENT_MODE", false, false);
@@ -191,7 +191,7 @@ namespace seltalor.Finance
                     }
                     else
                     {
-                        strSql += ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString();
+                        strSql += MyClass.gConst.DOC_TYPE_MAKE_PAYMENT.ToString();
                     }
                 }
                 strSql += " where pi.supplier_id=" + strSupplierID + " and pi.owner_id=" + MyClass.gVar.gstrOwnerID;
@@ -355,7 +355,7 @@ namespace seltalor.Finance
                     {
                         strSql += ",currency.*,DATE_FORMAT(updated_date_ex_rate, '%Y-%m-%d %H:%i:%s') as date_new ";
                     }
-                    strSql += " from payment_bill  inner join money_io on money_io.voucher_id=payment_bill.payment_id and money_io.voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString();
+                    strSql += " from payment_bill  inner join money_io on money_io.voucher_id=payment_bill.payment_id and money_io.voucher_type_id=" + MyClass.gConst.DOC_TYPE_MAKE_PAYMENT.ToString();
                     if (MyClass.gVar.SysPara.EnableMCurrencyPurchase)
                     {
                         strSql += " left join currency on currency.row_id=payment_bill.currency_id ";
@@ -393,7 +393,7 @@ namespace seltalor.Finance
                         dr = null;
                     }
                     mstrRowIDMoneyIO = null;
-                    strSql = "select row_id,remark,voucher_date  from money_io  where owner_id = " + MyClass.gVar.gstrOwnerID + " and voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() + " and voucher_id=" + strPaymentID;
+                    strSql = "select row_id,remark,voucher_date  from money_io  where owner_id = " + MyClass.gVar.gstrOwnerID + " and voucher_type_id=" + MyClass.gConst.DOC_TYPE_MAKE_PAYMENT.ToString() + " and voucher_id=" + strPaymentID;
                     dr = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
                     if (dr.Read())
                     {
@@ -663,7 +663,7 @@ namespace seltalor.Finance
                 }
                 txtActualPay.IsEnabled = blnEnabled;
                 cboPaymentMode.IsEnabled = blnEnabled;
-                cboPayer.IsEnabled = blnEnabled && (intFromDocType != (int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE); //是由PO产生而来，不能够修改下列日期
+                cboPayer.IsEnabled = blnEnabled && (intFromDocType != MyClass.gConst.DOC_TYPE_PO_DEPOSITE); //是由PO产生而来，不能够修改下列日期
                 cboYear.IsEnabled = cboPayer.IsEnabled;
                 cboMonth.IsEnabled = cboPayer.IsEnabled;
                 dateVoucher.IsEnabled = cboPayer.IsEnabled;
@@ -694,7 +694,7 @@ namespace seltalor.Finance
                     this.chkPayInFull.Visibility = Visibility.Collapsed;
                 }
 
-                if(intFromDocType ==(int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
+                if(intFromDocType ==MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
                 {
                     this.spOperationBar.Visibility = Visibility.Collapsed;
                     this.grd.Visibility = Visibility.Hidden;
@@ -770,7 +770,7 @@ namespace seltalor.Finance
                         GetPaymentTerms(strCSID);
                         HandleCurrency(strCSID, false);
                     }
-                    if (mintFromDocType != (int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
+                    if (mintFromDocType != MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
                     {
                         LoadReceiveItems(TAG_EDIT, strPaymentID);
                     }        
@@ -813,14 +813,14 @@ namespace seltalor.Finance
                 string strSql;
                 switch (intFromDocTypeID)
                 {
-                    case (int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE:
+                    case MyClass.gConst.DOC_TYPE_PO_DEPOSITE:
                         this.spPONo.Visibility = Visibility.Visible;
                         this.spRINo.Visibility = Visibility.Collapsed;
                         this.txtDocFrom.Text = MyClass.gFun.ReadTextFromLanguage("20504"); //采购单
                         strSql = "select voucher_no from po  where owner_id=" + MyClass.gVar.gstrOwnerID + " and poid=" + mintFromDocID.ToString();
                         txtPONo.Text = MyClass.MysqlClass.GetOneFieldValue(strSql, false);
                         break;
-                    case (int)MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT:
+                    case MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT:
                         this.spPONo.Visibility = Visibility.Collapsed;
                         this.spRINo.Visibility = Visibility.Visible;
                         this.txtDocFrom.Text = MyClass.gFun.ReadTextFromLanguage("20506"); //欠款
@@ -931,7 +931,7 @@ namespace seltalor.Finance
                          "values(" +
                          MyClass.gVar.gstrOwnerID +
                          "," + strCSID +
-                         "," + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() +
+                         "," + MyClass.gConst.DOC_TYPE_MAKE_PAYMENT.ToString() +
                          "," + strPaymentID +
                          "," + MyClass.gFun.SngQuote(strVoucherDate) +
                          ",0," + strPayment + "," + strSegPayment + "," + strPaymentModeID +
@@ -999,7 +999,7 @@ namespace seltalor.Finance
                 {
                     return -1;
                 }
-                intRlt = MyClass.MysqlClass.ExecuteSQL("update make_payment_vs_receive_items set payment=" + strPaid + " where owner_id=" + MyClass.gVar.gstrOwnerID + " and from_doc_type_id=" + ((int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE).ToString() + " and poid=" + intPOID.ToString(), null, false);
+                intRlt = MyClass.MysqlClass.ExecuteSQL("update make_payment_vs_receive_items set payment=" + strPaid + " where owner_id=" + MyClass.gVar.gstrOwnerID + " and from_doc_type_id=" + MyClass.gConst.DOC_TYPE_PO_DEPOSITE.ToString() + " and poid=" + intPOID.ToString(), null, false);
             }
             catch (Exception ex)
             {
@@ -1084,7 +1084,7 @@ namespace seltalor.Finance
                             strSqlAdding += ",";
                         }
                         strSqlAdding += "(" + MyClass.gVar.gstrOwnerID + "," + strPaymentID +
-                            "," + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() + "," + mcolChose[i].PIID + "," + strAmount + "," +
+                            "," + MyClass.gConst.DOC_TYPE_MAKE_PAYMENT.ToString() + "," + mcolChose[i].PIID + "," + strAmount + "," +
                             MyClass.gVar.gUser.UserID.ToString() + "," + intCurrencyID.ToString() + "," + strExRate +
                             ")";
 
@@ -1265,7 +1265,7 @@ namespace seltalor.Finance
                 blnIsOpenedTransaction = true;
                 if (mintOPType == MyClass.gConst.OP_TYPE_ADD)
                 {
-                    strVoucherNo = MyClass.sysFun.GetNewDocNo(MyClass.gVar.gstrOwnerID, MyClass.gVar.gUser.UserID, (System.DateTime)dateVoucher.SelectedDate, (int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT, false);
+                    strVoucherNo = MyClass.sysFun.GetNewDocNo(MyClass.gVar.gstrOwnerID, MyClass.gVar.gUser.UserID, (System.DateTime)dateVoucher.SelectedDate, MyClass.gConst.DOC_TYPE_MAKE_PAYMENT, false);
                     if (strVoucherNo == null || strVoucherNo.Length <= 0)
                     {
                         return false;
@@ -1281,7 +1281,7 @@ namespace seltalor.Finance
                     //由this.SavePayment()负责弹出提示
                     return false;
                 }
-                if (mintFromDocType == (int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
+                if (mintFromDocType == MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
                 {
                     if (this.UpdatePO(transaction, mintFromDocID, strActualPay, strPaymentModeID) < 0)
                     {
@@ -1420,7 +1420,7 @@ namespace seltalor.Finance
             string strPiids = "";
             try
             {
-                if (intFromDocTypeID == (int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
+                if (intFromDocTypeID == MyClass.gConst.DOC_TYPE_PO_DEPOSITE)
                 {
                     strPiids = GetAllPIIDOfPO(intFromDocID);
                 }
@@ -1573,7 +1573,7 @@ namespace seltalor.Finance
                     ",settlement_account.account_name as payment_mode " +
                     ",employee.fullname as payer " +
                     " from payment_bill " +
-                    " inner join money_io on money_io.voucher_id=payment_bill.payment_id and money_io.voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() +
+                    " inner join money_io on money_io.voucher_id=payment_bill.payment_id and money_io.voucher_type_id=" + MyClass.gConst.DOC_TYPE_MAKE_PAYMENT.ToString() +
                     " inner join customer_supplier on customer_supplier.row_id=payment_bill.supplier_id " +
                     " left join settlement_account on settlement_account.account_id=payment_bill.payment_mode_id " + 
                     " left join employee on employee.row_id=payment_bill.payer_id " +
@@ -2054,7 +2054,7 @@ namespace seltalor.Finance
                     return;
                 }
                 int intDateRangeType = int.Parse(cboDateRangeType.SelectedValue.ToString());
-                if (intDateRangeType != (int)MyClass.gConst.DATE_RANGE_TYPE_CUSTOM)//selfdefined time
+                if (intDateRangeType != MyClass.gConst.DATE_RANGE_TYPE_CUSTOM)//selfdefined time
                 {
                     MyClass.sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, intDateRangeType, dateFrom, dateTo);
                 }
@@ -2279,7 +2279,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            cboDateRangeType.SelectedValue = (int)MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
+            cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
         }
 
         private void dateFrom_GotFocus(object sender, RoutedEventArgs e)
@@ -2442,7 +2442,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            cboDateRangeType.SelectedValue = (int)MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
+            cboDateRangeType.SelectedValue = MyClass.gConst.DATE_RANGE_TYPE_CUSTOM;
         }
 
         private void btnAdd_Click(object sender, RoutedEventArgs e)

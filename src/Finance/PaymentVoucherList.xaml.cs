@@ -229,7 +229,7 @@ namespace seltalor.Finance
                     gVar.NeedReloadSupplier = sysFun.NeedReloadCS(false);
                 }
 
-                EmployeeClass.cboLoadEmployee(cboPayer, (int)MyClass.gConst.MSG_ID_PAYMENT_VOUCHER_LIST, null);
+                EmployeeClass.cboLoadEmployee(cboPayer, MyClass.gConst.MSG_ID_PAYMENT_VOUCHER_LIST, null);
 
                 PaymentModeClass.cboLoadPaymentMode(cboPaymentMode, -1, null, true, false);
 
@@ -239,7 +239,7 @@ namespace seltalor.Finance
 
                 // The page size is restored from the per-user setting, defaulting to 10, with 500
                 // as the combo limit.
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_PAYMENT_VOUCHER_LIST,
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER_LIST,
                     "PAGE_SIZE", MyClass.gConst.DEFAULT_PAGE_SIZE.ToString()),
                     500);
             }
@@ -342,11 +342,11 @@ namespace seltalor.Finance
 
                 strSQL += " ,customer_supplier.cs_name,customer_supplier.cs_code "
                 + ",payment_bill.description as desc_new ,(case when payment_bill.from_doc_type="
-                + ((int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE).ToString() + " then "
+                + MyClass.gConst.DOC_TYPE_PO_DEPOSITE.ToString() + " then "
                 + gFun.SngQuote(gFun.ReadTextFromLanguage("20504"))
-                + " when payment_bill.from_doc_type=" + ((int)MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT).ToString() + " then "
+                + " when payment_bill.from_doc_type=" + MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + " then "
                 + gFun.SngQuote(gFun.ReadTextFromLanguage("20506"))
-                + " when payment_bill.from_doc_type=" + ((int)MyClass.gConst.DOC_TYPE_PR).ToString() + " then "
+                + " when payment_bill.from_doc_type=" + MyClass.gConst.DOC_TYPE_PR.ToString() + " then "
                 + gFun.SngQuote(gFun.ReadTextFromLanguage("20508"))
                 + " else " + gFun.SngQuote("")
                 + " end ) as source_from"
@@ -636,7 +636,7 @@ namespace seltalor.Finance
                 // re-enables it even on error.
                 grd.IsEnabled = false;
                 string strID = (sender as Image).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, (int)MyClass.gConst.OP_TYPE_VIEW, strID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, MyClass.gConst.OP_TYPE_VIEW, strID);
             }
             catch (System.Exception ex)
             {
@@ -654,7 +654,7 @@ namespace seltalor.Finance
             {
                 grd.IsEnabled = false;
                 string strID = (sender as Image).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, (int)MyClass.gConst.OP_TYPE_EDIT, strID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, MyClass.gConst.OP_TYPE_EDIT, strID);
             }
             catch (System.Exception ex)
             {
@@ -785,7 +785,7 @@ namespace seltalor.Finance
         {
             try
             {
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, (int)MyClass.gConst.OP_TYPE_ADD, null);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, MyClass.gConst.OP_TYPE_ADD, null);
             }
             catch (System.Exception ex)
             {
@@ -865,11 +865,11 @@ namespace seltalor.Finance
 
                 if (this.HasRightModifyVoucher(this.mstrRowID,false))
                 {
-                    mtWnd.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, (int)MyClass.gConst.OP_TYPE_EDIT, this.mstrRowID);
+                    mtWnd.OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, MyClass.gConst.OP_TYPE_EDIT, this.mstrRowID);
                 }
                 else
                 {
-                    mtWnd.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, (int)MyClass.gConst.OP_TYPE_VIEW, this.mstrRowID);
+                    mtWnd.OpenTab(sender, e, MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, MyClass.gConst.OP_TYPE_VIEW, this.mstrRowID);
                 }
             }
             catch (System.Exception ex)
@@ -946,7 +946,7 @@ namespace seltalor.Finance
             mintCurPage = 1;
             if (cboPageSize.SelectedValue != null)
             {
-                sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_PAYMENT_VOUCHER_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER_LIST, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
             }
             ShowCurPage(mintCurPage);
         }

@@ -191,7 +191,7 @@ namespace seltalor.Finance
                 {
                     return;
                 }
-                MyClass.sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "SHOW_ITEM_DETAIL", "1");
+                MyClass.sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "SHOW_ITEM_DETAIL", "1");
 
             }
             catch (System.Exception Ex)
@@ -333,7 +333,7 @@ namespace seltalor.Finance
                 }
                 // A missing setting reads as -1, which leaves the box unchecked. A value that is
                 // not a number throws, and the catch shows the message.
-                int intRet = Int32.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "SHOW_ITEM_DETAIL", "-1"));
+                int intRet = Int32.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "SHOW_ITEM_DETAIL", "-1"));
                 if (intRet == 1)
                 {
                     chkShowGoodsDetail.IsChecked = true;
@@ -346,7 +346,7 @@ namespace seltalor.Finance
                 sysFun.cboLoadDateRangeForStatement(cboDateRangeType, 1);
                 // The saved range type is applied as a string. If no item matches, SelectedValue
                 // stays null and range type 8 is used instead.
-                int intDateRangeType = Int32.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "DATE_RANGE_TYPE", MyClass.gConst.DATE_RANGE_TYPE_LAST_MONTH.ToString()));
+                int intDateRangeType = Int32.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "DATE_RANGE_TYPE", MyClass.gConst.DATE_RANGE_TYPE_LAST_MONTH.ToString()));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
                 {
@@ -355,7 +355,7 @@ namespace seltalor.Finance
                 }
 
                 //Refresh date.
-                sysFun.GetDateRangeByTypeForStatement((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, intDateRangeType, dateFrom, dateTo);
+                sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, intDateRangeType, dateFrom, dateTo);
 
                 mcolStatementItems.Clear();
                 grd.ItemsSource = null;
@@ -1001,7 +1001,7 @@ namespace seltalor.Finance
 
                 // The range is saved before validation is finished. An empty-result search still
                 // saves it.
-                sysFun.WriteIniDateRange((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, cboDateRangeType.SelectedValue.ToString(), strDateFrom, strDateTo);
+                sysFun.WriteIniDateRange(MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, cboDateRangeType.SelectedValue.ToString(), strDateFrom, strDateTo);
 
                 ChangeGridPriceAmountTitle();
                 ShowGoodsDetail();
@@ -1274,7 +1274,7 @@ namespace seltalor.Finance
                     return;
                 }
 
-                MyClass.sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "SHOW_ITEM_DETAIL", "0");
+                MyClass.sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, "SHOW_ITEM_DETAIL", "0");
             }
             catch (System.Exception Ex)
             {
@@ -1378,7 +1378,7 @@ namespace seltalor.Finance
                 switch (intPrintType)
                 {
                     case MyClass.gConst.PRINT_TYPE_PRINT:
-                        string strPrinterName = gVar.giniLocal.ReadString("active_printer", ((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT).ToString(), "");
+                        string strPrinterName = gVar.giniLocal.ReadString("active_printer", MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT.ToString(), "");
                         if (strPrinterName.Length <= 0)
                         {
                             blnNeedCallPrinterSetting = true;
@@ -1420,7 +1420,7 @@ namespace seltalor.Finance
                 oSub.ClosingBalance = txtClosingBalance.Text;
                 // The summary figures are taken from the totals text, so UpdateTotal must have
                 // run.
-                MyClass.ExcelHelper.PrintDoc((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, null, null, intPrintType, moCSCurreny, strTitle, false, "[debit]", mcolStatementItems, oSub, null);
+                MyClass.ExcelHelper.PrintDoc(MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, null, null, intPrintType, moCSCurreny, strTitle, false, "[debit]", mcolStatementItems, oSub, null);
 
 
             }
@@ -1462,7 +1462,7 @@ namespace seltalor.Finance
         {
             seltalor.Settings.PrinterSetupWindow oWnd = new seltalor.Settings.PrinterSetupWindow();
             oWnd.Owner = (MainWindow)System.Windows.Window.GetWindow(this);
-            oWnd.ReceiverData((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT);
+            oWnd.ReceiverData(MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT);
             oWnd.ShowDialog();
         }
 
@@ -1628,7 +1628,7 @@ namespace seltalor.Finance
                 //20 means customize periodic.
                 if (intOption != MyClass.gConst.DATE_RANGE_TYPE_CUSTOM)
                 {
-                    sysFun.GetDateRangeByTypeForStatement((int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, intOption, dateFrom, dateTo);
+                    sysFun.GetDateRangeByTypeForStatement(MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, intOption, dateFrom, dateTo);
                 }
 
             }

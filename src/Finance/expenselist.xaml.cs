@@ -148,7 +148,7 @@ namespace seltalor.Finance
                     " left join user as prepare_person on prepare_person.user_id=expense.created_by  " +
                     " left join user as modify_person on modify_person.user_id=expense.modified_by " +
                     " left join money_io on money_io.voucher_id=expense.expense_id " +
-                    " where expense.owner_id=" + gVar.gstrOwnerID + "  and money_io.voucher_type_id=" + ((int)MyClass.gConst.DOC_TYPE_EXPENSE).ToString() ;
+                    " where expense.owner_id=" + gVar.gstrOwnerID + "  and money_io.voucher_type_id=" + MyClass.gConst.DOC_TYPE_EXPENSE.ToString() ;
                    
 
                 if (strPara.Length > 0)
@@ -231,7 +231,7 @@ namespace seltalor.Finance
                 string strID;
                 strID = (sender as Image).Tag.ToString();
                 MainWindow mainWin = (MainWindow)Window.GetWindow(this);
-                mainWin.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_EXPENSE, MyClass.gConst.OP_TYPE_VIEW, strID, null, null, null, null, null);
+                mainWin.OpenTab(sender, e, MyClass.gConst.MSG_ID_EXPENSE, MyClass.gConst.OP_TYPE_VIEW, strID, null, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -246,7 +246,7 @@ namespace seltalor.Finance
                 string strID;
                 strID = (sender as Image).Tag.ToString();
                 MainWindow mainWin = (MainWindow)Window.GetWindow(this);
-                mainWin.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_EXPENSE, MyClass.gConst.OP_TYPE_EDIT, strID, null, null, null, null, null);
+                mainWin.OpenTab(sender, e, MyClass.gConst.MSG_ID_EXPENSE, MyClass.gConst.OP_TYPE_EDIT, strID, null, null, null, null, null);
             }
             catch (Exception ex)
             {
@@ -342,7 +342,7 @@ namespace seltalor.Finance
             {
 
                 MainWindow mainWin = (MainWindow)Window.GetWindow(this);
-                mainWin.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_EXPENSE, MyClass.gConst.OP_TYPE_ADD);
+                mainWin.OpenTab(sender, e, MyClass.gConst.MSG_ID_EXPENSE, MyClass.gConst.OP_TYPE_ADD);
 
 
             }
@@ -427,12 +427,12 @@ namespace seltalor.Finance
                 ///--only modify if he has edit right
                 if (HasRightModifyVoucher(mstrRowID,false) == true)
                 {
-                    mainWin.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_EXPENSE, MyClass.gConst.OP_TYPE_EDIT, mstrRowID);
+                    mainWin.OpenTab(sender, e, MyClass.gConst.MSG_ID_EXPENSE, MyClass.gConst.OP_TYPE_EDIT, mstrRowID);
                 }
                 else
                 {
                     //---view else
-                    mainWin.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_EXPENSE, MyClass.gConst.OP_TYPE_VIEW, mstrRowID);
+                    mainWin.OpenTab(sender, e, MyClass.gConst.MSG_ID_EXPENSE, MyClass.gConst.OP_TYPE_VIEW, mstrRowID);
                 }
 
             }

@@ -170,7 +170,7 @@ namespace seltalor.Finance
                     gVar.NeedReloadSupplier = sysFun.NeedReloadCS(false);
                 }
 
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_AP, "PAGE_SIZE", "10"), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_AP, "PAGE_SIZE", "10"), 500);
                 // The page size falls back to 10 when no valid size is selected.
                 if (cboPageSize.SelectedValue == null)
                 {
@@ -188,7 +188,7 @@ namespace seltalor.Finance
 
                 // The hide-no-arrears setting is read as text and defaults to "1", so the checkbox
                 // starts ticked when nothing is stored.
-                int intResult = Convert.ToInt32(sysFun.ReadIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_AP, "HIDE_NO_ARREARS", "1"));
+                int intResult = Convert.ToInt32(sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_AP, "HIDE_NO_ARREARS", "1"));
                 if (intResult == 1)
                 {
                     chkHideNoArrears.IsChecked = true;
@@ -359,7 +359,7 @@ namespace seltalor.Finance
                 // range, both ends inclusive. ifnull turns "no rows" into 0 so FORMAT never
                 // receives NULL.
                 SQLCmd += ",FORMAT((select ifnull(sum(money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and money_io.voucher_type_id in ("
-                        + ((int)MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_RI_SHIPPING).ToString() + ") and "
+                        + MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + "," + MyClass.gConst.DOC_TYPE_RI_SHIPPING.ToString() + ") and "
                         + "DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") as "
                         + " debit "
                         ;
@@ -367,7 +367,7 @@ namespace seltalor.Finance
                 // Return, payment and order-deposit rows are summed negated, so a payment stored
                 // with a negative due_added appears here as a positive credit.
                 SQLCmd += ",FORMAT((select ifnull(sum(-money_io.due_added),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and "
-                  + " money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_PR).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE).ToString() + ") and "
+                  + " money_io.voucher_type_id in (" + MyClass.gConst.DOC_TYPE_PR.ToString() + "," + MyClass.gConst.DOC_TYPE_MAKE_PAYMENT.ToString() + "," + MyClass.gConst.DOC_TYPE_PO_DEPOSITE.ToString() + ") and "
                   + "DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") as "
                   + " credit "
                   ;
@@ -392,13 +392,13 @@ namespace seltalor.Finance
                    + " beginning_pri ";
 
                     SQLCmd += ",FORMAT((select ifnull(sum(money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and "
-                            + " money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT).ToString() + ", " + ((int)MyClass.gConst.DOC_TYPE_RI_SHIPPING).ToString() + ") and "
+                            + " money_io.voucher_type_id in (" + MyClass.gConst.DOC_TYPE_PURCHASE_RECEIPT.ToString() + ", " + MyClass.gConst.DOC_TYPE_RI_SHIPPING.ToString() + ") and "
                             + " DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") as "
                             + " debit_pri "
                             ;
 
                     SQLCmd += ",FORMAT((select ifnull(sum(-money_io.due_added*money_io.ex_rate),0) from money_io where money_io.is_valid=1 and money_io.customer_supplier_id=customer_supplier.row_id and "
-                      + " money_io.voucher_type_id in (" + ((int)MyClass.gConst.DOC_TYPE_PR).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_MAKE_PAYMENT).ToString() + "," + ((int)MyClass.gConst.DOC_TYPE_PO_DEPOSITE).ToString() + ") and "
+                      + " money_io.voucher_type_id in (" + MyClass.gConst.DOC_TYPE_PR.ToString() + "," + MyClass.gConst.DOC_TYPE_MAKE_PAYMENT.ToString() + "," + MyClass.gConst.DOC_TYPE_PO_DEPOSITE.ToString() + ") and "
                       + " DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')>=" + gFun.SngQuote(strDateFrom) + " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + ")," + gVar.SysPara.AmountDP + "," + gFun.GetMySQLLocale() + ") "
                       + " as credit_pri "
                       ;
@@ -428,7 +428,7 @@ namespace seltalor.Finance
                 }
 
                 // Only the current owner's records of type Supplier or Both are listed.
-                strSQLWhere = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID + "  and (type=" + ((int)MyClass.gConst.TYPE_SUPPLIER).ToString() + " or type=" + ((int)MyClass.gConst.TYPE_CUSTOMER_AND_SUPPLIER).ToString() + ")";
+                strSQLWhere = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID + "  and (type=" + MyClass.gConst.TYPE_SUPPLIER.ToString() + " or type=" + MyClass.gConst.TYPE_CUSTOMER_AND_SUPPLIER.ToString() + ")";
                 // A chosen supplier filters by id; if nothing is chosen but text was typed, the
                 // typed text is matched against the name with LIKE instead.
                 if (cboSupplier.SelectedValue != null)
@@ -503,7 +503,7 @@ namespace seltalor.Finance
                     }
                     string strDate2 = gFun.FormatDate(dateTo.SelectedDate.Value);
                     MainWindow mWin = (MainWindow)Window.GetWindow(this);
-                    mWin.OpenTab(sender, e, (int)MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, -1, strSupplierID, strDate1, strDate2);
+                    mWin.OpenTab(sender, e, MyClass.gConst.MSG_ID_SUPPLIER_STATEMENT, -1, strSupplierID, strDate1, strDate2);
 
                 }
             }
@@ -718,7 +718,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_AP, "HIDE_NO_ARREARS", "1");
+            sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_AP, "HIDE_NO_ARREARS", "1");
             
         }
 
@@ -728,7 +728,7 @@ namespace seltalor.Finance
             {
                 return;
             }
-            sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_AP, "HIDE_NO_ARREARS", "0");
+            sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_AP, "HIDE_NO_ARREARS", "0");
         
         }
 
@@ -757,7 +757,7 @@ namespace seltalor.Finance
                     else
                     {
                         mintPageSize = Convert.ToInt32(cboPageSize.SelectedValue);
-                        sysFun.WriteIniByMsgIDAndUser((int)MyClass.gConst.MSG_ID_SUPPLIER_AP, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
+                        sysFun.WriteIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_AP, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
                     }
           
                 this.ShowCurPage(mintCurPage);
