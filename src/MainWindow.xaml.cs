@@ -261,15 +261,15 @@ namespace seltalor
                     string strDate = varY + varM + varD;
                     for (int i = 0; i < System.IO.Directory.GetFiles(strFolderPath).ToList().Count; i++)
                     {
-                        string aa = System.IO.Directory.GetFiles(strFolderPath)[i];
+                        string strFilePath = System.IO.Directory.GetFiles(strFolderPath)[i];
 
                         // The test is Contains, not StartsWith, so a file is kept when today's
                         // stamp appears anywhere in its name.
-                        if (!System.IO.Path.GetFileName(aa).Contains(strDate))
+                        if (!System.IO.Path.GetFileName(strFilePath).Contains(strDate))
                         {
                             // A file that is locked or cannot be deleted throws. The catch shows a
                             // message and the remaining files in the folder are not visited.
-                            System.IO.File.Delete(aa);
+                            System.IO.File.Delete(strFilePath);
                         }
                     }
                 }
