@@ -513,9 +513,9 @@ namespace seltalor.MyClass
                 }
                 // The ids are listed as 3, 2, 4 to set the display order. The order of the ids
                 // carries no meaning.
-                ds.Add(new IDTextClass() { id = 3.ToString(), text = gFun.ReadTextFromLanguage("11272") });
-                ds.Add(new IDTextClass() { id = 2.ToString(), text = gFun.ReadTextFromLanguage("11273") });
-                ds.Add(new IDTextClass() { id = 4.ToString(), text = gFun.ReadTextFromLanguage("11274") });
+                ds.Add(new IDTextClass() { id = gConst.STATUS_PARTIALLY_PAID.ToString(), text = gFun.ReadTextFromLanguage("11272") });
+                ds.Add(new IDTextClass() { id = gConst.STATUS_PAID.ToString(), text = gFun.ReadTextFromLanguage("11273") });
+                ds.Add(new IDTextClass() { id = gConst.STATUS_OVERPAYMENT.ToString(), text = gFun.ReadTextFromLanguage("11274") });
 
                 cbo.ItemsSource = ds;
                 cbo.SelectedIndex = 0;
@@ -535,10 +535,10 @@ namespace seltalor.MyClass
                 ds.Clear();
 
                 ds.Add(new IDTextClass() { id = null, text = "" });
-                ds.Add(new IDTextClass() { id = 0.ToString(), text = gFun.ReadTextFromLanguage("11308") });
-                ds.Add(new IDTextClass() { id = 3.ToString(), text = gFun.ReadTextFromLanguage("11309") });
-                ds.Add(new IDTextClass() { id = 2.ToString(), text = gFun.ReadTextFromLanguage("11310") });
-                ds.Add(new IDTextClass() { id = 4.ToString(), text = gFun.ReadTextFromLanguage("11311") });
+                ds.Add(new IDTextClass() { id = gConst.STATUS_UNPAID.ToString(), text = gFun.ReadTextFromLanguage("11308") });
+                ds.Add(new IDTextClass() { id = gConst.STATUS_PARTIALLY_PAID.ToString(), text = gFun.ReadTextFromLanguage("11309") });
+                ds.Add(new IDTextClass() { id = gConst.STATUS_PAID.ToString(), text = gFun.ReadTextFromLanguage("11310") });
+                ds.Add(new IDTextClass() { id = gConst.STATUS_OVERPAYMENT.ToString(), text = gFun.ReadTextFromLanguage("11311") });
 
                 cbo.ItemsSource = ds;
                 cbo.SelectedIndex = 0;
