@@ -160,7 +160,7 @@ namespace seltalor.GoodsFolder
             int i;
             CheckBox chkSpecType = sender as CheckBox;
             string strSpecTypeID = chkSpecType.Tag.ToString();
-            if (GetTotalCheckedSpecType() >= 3)
+            if (GetTotalCheckedSpecType() >= gConst.MAX_ALLOWED_QTY_SPEC_TYPE)
             {
                 MessageBox.Show(gFun.ReadTextFromLanguage("30075"));
                 chkSpecType.IsChecked = false;
@@ -322,7 +322,7 @@ namespace seltalor.GoodsFolder
                 {
                     blnMultiSpec = true;
                     intSpecTypeCount = GetTotalCheckedSpecType();
-                    if (intSpecTypeCount > 3)
+                    if (intSpecTypeCount > gConst.MAX_ALLOWED_QTY_SPEC_TYPE)
                     {
                         MessageBox.Show(gFun.ReadTextFromLanguage("30075"));
                         return;
@@ -352,7 +352,7 @@ namespace seltalor.GoodsFolder
                 oExcel = new Microsoft.Office.Interop.Excel.Application();
                 oExcel.Application.DisplayAlerts = false;
                 object missing = System.Reflection.Missing.Value;
-                string strTemplateFilePath = ExcelHelper.GetImportTemplateName(4);
+                string strTemplateFilePath = ExcelHelper.GetImportTemplateName(gConst.TEMPLATE_IMPORT_ITEMS);
                 if (strTemplateFilePath == null)
                 {
                     return;
