@@ -14,7 +14,6 @@ using System.Windows.Controls;
 using Point = System.Windows.Point;
 using System.Runtime.InteropServices;
 using Image = System.Drawing.Image;
-using Set = System.Collections.Generic.Stack<string>;
 
 
 
