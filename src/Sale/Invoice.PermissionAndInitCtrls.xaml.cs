@@ -370,11 +370,11 @@ namespace seltalor.Sale
                 // The show-inventory checkbox is offered only for operation types 1, 2 and 5.
                 switch (this.mintOPType)
                 {
-                    case 1:
-                    case 5:
+                    case OPTYPE_ADD:
+                    case OPTYPE_ADD_FROM_VO:
                         chkShowInventory.Visibility = Visibility.Visible;
                         break;
-                    case 2:
+                    case OPTYPE_EDIT:
                         chkShowInventory.Visibility = Visibility.Visible;
                         break;
                     default:

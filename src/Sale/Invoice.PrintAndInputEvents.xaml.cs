@@ -60,8 +60,8 @@ namespace seltalor.Sale
 
                 switch (mintOPType)
                 {
-                    case 1: //add
-                    case 5://add copy
+                    case OPTYPE_ADD:
+                    case OPTYPE_ADD_FROM_VO:
                         // A user without add rights (and not admin) leaves silently, and nothing
                         // is saved or printed.
                         if (gVar.gUser.SbAdd == 1 || gVar.gUser.IsAdmin == 1 )
@@ -103,7 +103,7 @@ namespace seltalor.Sale
 
                         break;
 
-                    case 2: //edit
+                    case OPTYPE_EDIT:
                         if (gVar.gUser.SbEdit == 1 || gVar.gUser.IsAdmin == 1)
                         {
                             //use original list to print

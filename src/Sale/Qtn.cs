@@ -2634,7 +2634,7 @@ namespace seltalor.Sale
                 sysFun.RemoveEmptyRows(mcolGoodsChose);
                 switch (mintOPType)
                 {
-                    case 1:
+                    case gConst.OP_TYPE_ADD:
                         if ((gVar.gUser.SqAdd == 1 | gVar.gUser.IsAdmin == 1))
                         {
                             if ((Save(false, false) == false))
@@ -2666,7 +2666,7 @@ namespace seltalor.Sale
                             return;
                         }
                         break;
-                    case 2:
+                    case gConst.OP_TYPE_EDIT:
                         if (gVar.gUser.SqEdit == 1 | gVar.gUser.IsAdmin == 1)
                         {
                             if ((NeedSave()))
