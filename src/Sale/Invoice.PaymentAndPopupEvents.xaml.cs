@@ -600,14 +600,14 @@ namespace seltalor.Sale
                 if (cboCustomer.SelectedValue != null) strCustSp = cboCustomer.SelectedValue.ToString();
                 switch (mResultRP.Code)
                 {
-                    case 1: //exist,show receivepayment list
+                    case gConst.RESULT_CODE_FOUND: //exist,show receivepayment list
                         intOpType = OPTYPE_EDIT;
                         strPayRec = mResultRP.Result;
                         break;
-                    case 0: //not exist,add a new receivepayment record
+                    case gConst.RESULT_CODE_NOT_FOUND: //not exist,add a new receivepayment record
                         intOpType = OPTYPE_ADD;
                         break;
-                    case -1: //some error
+                    case gConst.RESULT_CODE_ERROR: //some error
                         return;
                     default:
                         break;
