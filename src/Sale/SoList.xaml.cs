@@ -661,7 +661,7 @@ namespace seltalor.Sale
                     string strStatus = cboOrderStatus.SelectedValue.ToString();
                     // Status value 2 in the status list stands for "not finished" and matches both
                     // Draft and Liability. Any other value is compared to status_id directly.
-                    if (int.Parse(strStatus) == 2)
+                    if (int.Parse(strStatus) == gConst.STATUS_NOT_DONE)
                         strWhere = strWhere + " and (so.status_id=" + gConst.STATUS_NOT_STARTED_YET.ToString() + " or so.status_id=" + gConst.STATUS_PARTLY_DONE.ToString() + ")";
                     else
                     {
