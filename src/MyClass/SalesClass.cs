@@ -58,7 +58,7 @@ namespace seltalor.MyClass
                 // in the caller's transaction.
                 strSQL = "update so_detail set shipped_qty=0 where soid in (" + strAllSOID + ") and owner_id=" + gVar.gstrOwnerID;
                 strSQL += ";";
-                strSQL += "update so set total_shiped_qty=0,status_id=" + (0).ToString() + " where soid in (" + strAllSOID + ") and owner_id=" + gVar.gstrOwnerID;
+                strSQL += "update so set total_shiped_qty=0,status_id=" + gConst.STATUS_NOT_STARTED_YET.ToString() + " where soid in (" + strAllSOID + ") and owner_id=" + gVar.gstrOwnerID;
 
                 if ( MysqlClass.ExecuteSQL(  strSQL, trans, false) < 0)
                 {
@@ -212,7 +212,7 @@ namespace seltalor.MyClass
                         // detail rows.
                         if (mColUpdateTotalShipQty[intI].TotalShippedQty == 0)
                         {
-                            intStatus = 0;
+                            intStatus = gConst.STATUS_NOT_STARTED_YET;
                         }
                         else
                         {
@@ -252,11 +252,11 @@ namespace seltalor.MyClass
                             // also gets 3, because 0 >= 0.
                             if(intTotalComplete>=intTotalRow)
                             {
-                                intStatus=3;
+                                intStatus=gConst.STATUS_DONE;
                             }
                             else
                             {
-                                intStatus=1;
+                                intStatus=gConst.STATUS_PARTLY_DONE;
                             }
 
                         }
