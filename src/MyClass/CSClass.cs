@@ -548,7 +548,7 @@ namespace seltalor.MyClass
                     strSQL = "insert into customer_supplier(owner_id,cs_name,status_id,type,category_id,price_level_id,price_level_for_not_set,discount_rate_percentage,description,initial_due,invoice_tax_no,created_by,cs_code,payment_terms_id,delivery_way_id,currency_id,initial_ex_rate)" +
                                             "value(" + gVar.gstrOwnerID + "," +
                                                     gFun.SngQuote(strCustomerName) + "," +
-                                                    "1" + "," +
+                                                    gConst.CS_STATUS_ACTIVE.ToString() + "," +
                                                     gConst.TYPE_CUSTOMER.ToString() + "," +
                                                     strCategoryID + "," +
                                                     strPriceLevelID + "," +
