@@ -130,7 +130,7 @@ namespace seltalor.MyClass
 
                     // The counter is looked up for the current calendar year only, so a higher
                     // number stored under another year is not compared.
-                    strMaxNo = MysqlClass.GetOneFieldValue("select max(max_no) from voucher_no where owner_id=" + strOwnerID + " and voucher_type_id=" + "4" + " and year_of_voucher=" + DateTime.Now.Year.ToString(), false);
+                    strMaxNo = MysqlClass.GetOneFieldValue("select max(max_no) from voucher_no where owner_id=" + strOwnerID + " and voucher_type_id=" + gConst.DOC_TYPE_SR.ToString() + " and year_of_voucher=" + DateTime.Now.Year.ToString(), false);
                     if (strMaxNo != null && strMaxNo.Length > 0)
                     {
                         intMaxNoOfType = int.Parse(strMaxNo); //找出voucher_no表內目前退貨號的最大號
@@ -147,7 +147,7 @@ namespace seltalor.MyClass
                         strSQL = "INSERT INTO voucher_no(owner_id,voucher_type_id,year_of_voucher,max_no,user_id) ";
                         // The row is stamped with the logged-in user, so gVar.gUser must be set
                         // before this runs.
-                        strSQL += "values(" + strOwnerID + "," + "4" + "," + DateTime.Now.Year.ToString() + "," + intMaxNo.ToString() + "," + gVar.gUser.UserID.ToString() + ")";
+                        strSQL += "values(" + strOwnerID + "," + gConst.DOC_TYPE_SR.ToString() + "," + DateTime.Now.Year.ToString() + "," + intMaxNo.ToString() + "," + gVar.gUser.UserID.ToString() + ")";
 
                         if (MysqlClass.ExecuteSQL(strSQL, trans, false) < 0)
                         {
@@ -162,7 +162,7 @@ namespace seltalor.MyClass
                 {
                     intMaxNo = sysFun.ExtractNumberFromRight(strVoucherNo); //找出pi表內退貨號的最大號
 
-                    strMaxNo = MysqlClass.GetOneFieldValue("select max(max_no) from voucher_no where owner_id=" + strOwnerID + " and voucher_type_id=" + "13" + " and year_of_voucher=" + DateTime.Now.Year.ToString(), false);
+                    strMaxNo = MysqlClass.GetOneFieldValue("select max(max_no) from voucher_no where owner_id=" + strOwnerID + " and voucher_type_id=" + gConst.DOC_TYPE_PR.ToString() + " and year_of_voucher=" + DateTime.Now.Year.ToString(), false);
                     if (strMaxNo != null && strMaxNo.Length > 0)
                     {
                         intMaxNoOfType = int.Parse(strMaxNo); //找出voucher_no表內目前退貨號的最大號
@@ -175,7 +175,7 @@ namespace seltalor.MyClass
                     if (intMaxNo > intMaxNoOfType)
                     {
                         strSQL = "INSERT INTO voucher_no(owner_id,voucher_type_id,year_of_voucher,max_no,user_id) ";
-                        strSQL += "values(" + strOwnerID + "," + "13" + "," + DateTime.Now.Year.ToString() + "," + intMaxNo.ToString() + "," + gVar.gUser.UserID.ToString() + ")";
+                        strSQL += "values(" + strOwnerID + "," + gConst.DOC_TYPE_PR.ToString() + "," + DateTime.Now.Year.ToString() + "," + intMaxNo.ToString() + "," + gVar.gUser.UserID.ToString() + ")";
 
                         if (MysqlClass.ExecuteSQL(strSQL, trans, false) < 0)
                         {
