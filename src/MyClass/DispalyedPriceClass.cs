@@ -310,7 +310,7 @@ namespace seltalor.MyClass
                         {
                             // Off is the complement of the discount rate, rounded to 2 places.
                             // Example: DiscountRate 85 gives Off 15.
-                            mcolGoodsChose[intI].Off = gFun.MyRound(100 - decimal.Parse(mcolGoodsChose[intI].DiscountRate), 2).ToString();
+                            mcolGoodsChose[intI].Off = gFun.MyRound(100 - decimal.Parse(mcolGoodsChose[intI].DiscountRate), gConst.PERCENT_DP).ToString();
 
                             UpdateDisplayedPrice(ref mcolGoodsChose, intI, intIsTaxInclusive, intDocCategory, false, true);
                             UpdateDisplayedAmount(ref mcolGoodsChose, intI, intIsTaxInclusive, intDocCategory, true, true);
@@ -348,8 +348,8 @@ namespace seltalor.MyClass
 
                 // Off and the rate are rounded to 2 places before use. Example: Off 15 gives
                 // DiscountRate 85.
-                decOff =gFun.MyRound(decimal.Parse(strOff), 2);
-                decDisRate = gFun.MyRound((100 - decOff), 2);
+                decOff =gFun.MyRound(decimal.Parse(strOff), gConst.PERCENT_DP);
+                decDisRate = gFun.MyRound((100 - decOff), gConst.PERCENT_DP);
 
                 string strSN = txt.Tag.ToString();
                 for (intI = 0; intI < mcolGoodsChose.Count; intI++)
