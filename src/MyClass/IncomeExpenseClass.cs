@@ -738,7 +738,7 @@ namespace seltalor.MyClass
                         // Updates are joined with ';' and run as one command, and the affected-row
                         // count is summed over the statements. A row whose values did not change
                         // may report 0, so only a negative result counts as failure.
-                        if (intBatchUpdateRows >= 500)
+                        if (intBatchUpdateRows >= gConst.MAX_NUMBER_OF_SQL)
                         {
                             //批量更新行
                             intRes = ExecuteSQLWithParameters(strBatchUpdateSQL, trans, lstUpdateParameters);
