@@ -114,21 +114,21 @@ namespace seltalor.Inventory
 
 				switch (intPageDirection)
 				{
-					case 1: //to first page
+					case gConst.FIRST_PAGE: //to first page
 						mintCurPage = 1;
 						break;
-					case 3: // to next page
+					case gConst.NEXT_PAGE: // to next page
 						mintCurPage += 1;
 						if (mintCurPage > mintTotalPage) mintCurPage = mintTotalPage;
 						break;
-					case 2: // to previous page
+					case gConst.PREV_PAGE: // to previous page
 						mintCurPage -= 1;
 						if (mintCurPage < 1) mintCurPage = 1;
 						break;
-					case 4: // to last page
+					case gConst.LAST_PAGE: // to last page
 						mintCurPage = mintTotalPage;
 						break;
-					case 5: //  page stays unchanged, usually when deleting/inserting items or changing page size
+					case gConst.CURRENT_PAGE: //  page stays unchanged, usually when deleting/inserting items or changing page size
 						// Keeps the current page after a delete, an insert or a page-size change.
 						// It is clamped to the last page, which can be 0 when there are no rows.
 						if (mintCurPage > mintTotalPage) mintCurPage = mintTotalPage;
@@ -222,7 +222,7 @@ namespace seltalor.Inventory
 						mcolGoodsChose.Remove(item);
 
 					UpdateTotal();
-					ShowPage(5);
+					ShowPage(gConst.CURRENT_PAGE);
 				}
 			}
 			catch (Exception ex)
@@ -687,7 +687,7 @@ namespace seltalor.Inventory
 
 				UpdateTotal();
 
-				ShowPage(1);
+				ShowPage(gConst.FIRST_PAGE);
 
 			}
 			catch (Exception ex)
@@ -831,7 +831,7 @@ namespace seltalor.Inventory
 
 				txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
 
-				ShowPage(1);
+				ShowPage(gConst.FIRST_PAGE);
 
 			}
 			catch (Exception ex)
@@ -917,9 +917,9 @@ namespace seltalor.Inventory
 				// Popup additions stay on the current page, while other additions jump to the last
 				// page where the row was appended.
 				if (blnIsFromPopup)
-					ShowPage(5);
+					ShowPage(gConst.CURRENT_PAGE);
 				else
-					ShowPage(4);
+					ShowPage(gConst.LAST_PAGE);
 
 				blnAdded = true;
 			}
@@ -1793,7 +1793,7 @@ namespace seltalor.Inventory
 				}
 
 				if (!blnSpecifyGoods)
-					ShowPage(5);
+					ShowPage(gConst.CURRENT_PAGE);
 
 				UpdateTotal();
 
@@ -1929,7 +1929,7 @@ namespace seltalor.Inventory
 						txtTotalRows.Text = sysFun.GetTotalRows(mcolGoodsChose).ToString();
 						sysFun.UpdateAllRowNo(mcolGoodsChose);
 
-						ShowPage(5);
+						ShowPage(gConst.CURRENT_PAGE);
 
 						UpdateTotal();
 
@@ -1995,7 +1995,7 @@ namespace seltalor.Inventory
 				{
 					case gConst.OP_TYPE_ADD:
 						sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows, 1, false);
-						ShowPage(1);
+						ShowPage(gConst.FIRST_PAGE);
 
 						break;
 
@@ -2795,7 +2795,7 @@ namespace seltalor.Inventory
 				mcolGoodsChose.Clear();
 				UpdateTotal();
 				sysFun.InsertRow(grd, mcolGoodsChose, mintSN.ToString(), ref mintSN, gConst.DOC_CATEGORY_INVENTORY, "txtGoodsName", null, "1");
-				ShowPage(1);
+				ShowPage(gConst.FIRST_PAGE);
 			}
 			catch (Exception ex)
 			{
@@ -3008,7 +3008,7 @@ namespace seltalor.Inventory
 						if (mintCurPage != j)
 						{
 							mintCurPage = j;
-							ShowPage(5);
+							ShowPage(gConst.CURRENT_PAGE);
 						}
 
 						//獲取當前顯示行數
@@ -3339,7 +3339,7 @@ namespace seltalor.Inventory
 			var strSN = (sender as Image).Tag.ToString();
 
 			sysFun.InsertRow(grd, mcolGoodsChose, strSN, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, "txtGoodsName", txtTotalRows, null);
-			ShowPage(5); //手動添加新行後需要更新當前頁數
+			ShowPage(gConst.CURRENT_PAGE); //手動添加新行後需要更新當前頁數
 		}
 
 
@@ -3447,7 +3447,7 @@ namespace seltalor.Inventory
 							{
 								sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_INVENTORY, txtTotalRows, 1, false);
 								sysFun.UpdateAllRowNo(mcolGoodsChose);
-								ShowPage(5);
+								ShowPage(gConst.CURRENT_PAGE);
 								sysFun.FocusTextBoxOnGrid(grd, i, "txtCountedQty");
 							}
 							else
@@ -3512,7 +3512,7 @@ namespace seltalor.Inventory
 				(sender as Button).IsEnabled = false;
 				Mouse.OverrideCursor = Cursors.Wait;
 
-				ShowPage(1);
+				ShowPage(gConst.FIRST_PAGE);
 			}
 			catch (Exception ex)
 			{
@@ -3532,7 +3532,7 @@ namespace seltalor.Inventory
 				(sender as Button).IsEnabled = false;
 				Mouse.OverrideCursor = Cursors.Wait;
 
-				ShowPage(2);
+				ShowPage(gConst.PREV_PAGE);
 			}
 			catch (Exception ex)
 			{
@@ -3552,7 +3552,7 @@ namespace seltalor.Inventory
 				(sender as Button).IsEnabled = false;
 				Mouse.OverrideCursor = Cursors.Wait;
 
-				ShowPage(3);
+				ShowPage(gConst.NEXT_PAGE);
 			}
 			catch (Exception ex)
 			{
@@ -3627,7 +3627,7 @@ namespace seltalor.Inventory
 				(sender as Button).IsEnabled = false;
 				Mouse.OverrideCursor = Cursors.Wait;
 
-				ShowPage(4);
+				ShowPage(gConst.LAST_PAGE);
 			}
 			catch (Exception ex)
 			{
@@ -3656,7 +3656,7 @@ namespace seltalor.Inventory
 						sysFun.WriteIniByMsgIDAndUser(gConst.MSG_ID_INVENTORY_ADJUSTMENT, "PAGE_SIZE", cboPageSize.SelectedValue.ToString());
 					}
 
-					ShowPage(1);
+					ShowPage(gConst.FIRST_PAGE);
 				}
 			}
 			catch (Exception ex)
