@@ -457,7 +457,7 @@ namespace seltalor.Finance
                 strSQL = strSQL + " order by sb.voucher_date asc ";
                 cmd.CommandText = strSQL;
                 cmd.Connection = MysqlClass.Connection;
-                cmd.CommandTimeout = 100;
+                cmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 dr = cmd.ExecuteReader();
 
                 
@@ -610,7 +610,7 @@ namespace seltalor.Finance
                         strSQL += " left join currency on currency.row_id=receipt.currency_id ";
                     }
                     strSQL = strSQL + " where receipt.receipt_id=" + strRPID;
-                    dr = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                    dr = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                     if (dr.Read() == true)
                     {
                         mintFromDocType = int.Parse(dr["from_doc_type"].ToString());
@@ -653,7 +653,7 @@ namespace seltalor.Finance
                     strSQL = strSQL + " where owner_id = " + gVar.gstrOwnerID;
                     strSQL = strSQL + " and voucher_type_id="+MyClass.gConst.DOC_TYPE_RECEIVE_PAYMENT.ToString();
                     strSQL = strSQL + " and voucher_id=" + strRPID;
-                    dr = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                    dr = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                     if (dr.Read() == true)
                     {
                         mDateTimePayment = Convert.ToDateTime(dr["voucher_date"]);
@@ -1309,7 +1309,7 @@ namespace seltalor.Finance
             {
                 using (MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection, transaction))
                 {
-                    cmd.CommandTimeout = 100;
+                    cmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                     cmd.Parameters.AddWithValue("@description", strDesc);
                     return cmd.ExecuteNonQuery();
                 }
@@ -1451,7 +1451,7 @@ namespace seltalor.Finance
                         // Inserts are flushed in batches of 500 value tuples. A multi-row insert
                         // reports one affected row per tuple, so the batch size must equal the
                         // returned count.
-                        if (intCountInsert >= 500)
+                        if (intCountInsert >= MyClass.gConst.MAX_NUMBER_OF_SQL)
                         {
                             intResult = MysqlClass.ExecuteSQL(strSQLInsert, transaction);
                             if (intResult != intCountInsert)
@@ -1480,7 +1480,7 @@ namespace seltalor.Finance
                         // Updates are also flushed every 500 rows. Because they are
                         // semicolon-joined statements, the expected count is one affected row per
                         // statement.
-                        if (intCountUpdate >= 500)
+                        if (intCountUpdate >= MyClass.gConst.MAX_NUMBER_OF_SQL)
                         {
                             intResult = MysqlClass.ExecuteSQL(strSQLUpdate, transaction);
                             if (intResult != intCountUpdate)
@@ -1923,7 +1923,7 @@ namespace seltalor.Finance
                 // Only the print button is disabled during the run.
                 btnPreview.IsEnabled = true;
                
-                if(intPrintType==1)
+                if(intPrintType==MyClass.gConst.PRINT_TYPE_PRINT)
                 {
                     strSQLZ = gVar.giniLocal.ReadString("active_printer", MyClass.gConst.MSG_ID_PAYMENT_RECEIPT.ToString(), "");
                     if (strSQLZ.Length <= 0)
@@ -1968,7 +1968,7 @@ namespace seltalor.Finance
                             // Preview and export switch the tab into edit mode on the saved
                             // receipt. Printing keeps add mode and clears the form in finally,
                             // ready for the next receipt.
-                            if(intPrintType!=1)
+                            if(intPrintType!=MyClass.gConst.PRINT_TYPE_PRINT)
                             {
                                 ChangeFromAddToEdit(sender, e);
                             }
@@ -2045,7 +2045,7 @@ namespace seltalor.Finance
                 strSQL = strSQL + " left join settlement_account on settlement_account.account_id=receipt.payment_mode_id ";
                 strSQL = strSQL + " left join employee on employee.row_id=receipt.payee_id ";
                 strSQL = strSQL + " where receipt.receipt_id=" + strRPID;
-                dr = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                dr = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                 if(dr.Read())
                 {
                     oPay = new PaymentClass();
@@ -2168,12 +2168,12 @@ namespace seltalor.Finance
         }
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, 2);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_PREVIEW);
         }
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, 1);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_PRINT);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
@@ -2822,7 +2822,7 @@ namespace seltalor.Finance
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, 3);
+            HandlePrint(sender, e, MyClass.gConst.PRINT_TYPE_EXPORT);
         }
 
         private void btnNew_Click(object sender, RoutedEventArgs e)
