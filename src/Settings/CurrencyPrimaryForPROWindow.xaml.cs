@@ -169,14 +169,14 @@ namespace seltalor.Settings
             bool blnCommit = false;
             try
             {
-                string strCode = txtCode.Text.Trim().ToString().ToUpper();
+                string strCode = txtCode.Text.Trim().ToUpper();
                 if (strCode.Length <= 0)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("11360"));
                     return;
                 }
-                string strSymbol = txtSymbol.Text.Trim().ToString();
-                string strName = txtName.Text.Trim().ToString();
+                string strSymbol = txtSymbol.Text.Trim();
+                string strName = txtName.Text.Trim();
                 if (strName.Length <= 0)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("11390"));

@@ -60,7 +60,7 @@ namespace seltalor.Settings
         {
             try
             {
-                string strDM = txtName.Text.Trim().ToString();
+                string strDM = txtName.Text.Trim();
                 if (strDM.Length <= 0)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("11609"));

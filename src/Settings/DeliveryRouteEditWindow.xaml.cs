@@ -140,7 +140,7 @@ namespace seltalor.Settings
                 {
                     // Trimmed first, so a name of only spaces counts as empty and the stored value
                     // has no outer spaces.
-                    strValue = txtName.Text.Trim().ToString();
+                    strValue = txtName.Text.Trim();
 
                     //名称是否空
                     if (strValue.Length <= 0)
@@ -179,7 +179,7 @@ namespace seltalor.Settings
                 //编辑
                 else if (mintOPType == MyClass.gConst.OP_TYPE_EDIT)
                 {
-                    strValue = txtName.Text.Trim().ToString();
+                    strValue = txtName.Text.Trim();
 
                     //名称是否空
                     if (strValue.Length <= 0)

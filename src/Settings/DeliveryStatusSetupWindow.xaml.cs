@@ -107,7 +107,7 @@ namespace seltalor.Settings
             {
                 // The name is trimmed first, so a name of only spaces counts as blank and is
                 // rejected.
-                string strName = txtName.Text.Trim().ToString();
+                string strName = txtName.Text.Trim();
 
                 if (strName.Length <= 0)
                 {

@@ -143,7 +143,7 @@ namespace seltalor.Settings
 
                 if (mintOPType == gConst.OP_TYPE_ADD)
                 {
-                    string strName = txtName.Text.Trim().ToString();
+                    string strName = txtName.Text.Trim();
                     if (strName.Length <= 0)
                     {
                         MessageBox.Show(gFun.ReadTextFromLanguage("30012"));
@@ -174,7 +174,7 @@ namespace seltalor.Settings
                 }
                 else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
-                    string strName = txtName.Text.Trim().ToString();
+                    string strName = txtName.Text.Trim();
                     if (strName.Length <= 0)
                     {
                         MessageBox.Show(gFun.ReadTextFromLanguage("30012"));

@@ -71,7 +71,7 @@ namespace seltalor.Settings
         {
             try
             {
-                string strName = txtName.Text.Trim().ToString();
+                string strName = txtName.Text.Trim();
                 if (strName.Length <= 0)
                 {
                     MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30334"));                  

@@ -74,7 +74,7 @@ namespace seltalor.Settings
                 MysqlClass.CloseCnn(false);
 
                 string strSQL;
-                string strName = txtName.Text.Trim().ToString();
+                string strName = txtName.Text.Trim();
 
                 if(strName.Length<=0){
                     MessageBox.Show(gFun.ReadTextFromLanguage("11285"));

@@ -249,7 +249,7 @@ namespace seltalor.Settings
                     return;
                 }
 
-                string strDataGridValue=(sender as TextBox).Text.ToString();
+                string strDataGridValue=(sender as TextBox).Text;
                 if (strDataGridValue.Length <= 0)
                 {
                     return;

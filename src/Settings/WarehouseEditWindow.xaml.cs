@@ -146,14 +146,14 @@ namespace seltalor.Settings
                 MysqlClass.CloseCnn();
 
                 string strName = null;
-                string strContact = txtContact.Text.Trim().ToString();
-                string strTel = txtTel.Text.Trim().ToString();
-                string strAddr = txtAddr.Text.Trim().ToString();
-                string strRemark = txtRemark.Text.Trim().ToString();
+                string strContact = txtContact.Text.Trim();
+                string strTel = txtTel.Text.Trim();
+                string strAddr = txtAddr.Text.Trim();
+                string strRemark = txtRemark.Text.Trim();
 
                 if (mintOPType == gConst.OP_TYPE_ADD)//add
                 {
-                    strName = txtName.Text.Trim().ToString();
+                    strName = txtName.Text.Trim();
                     // The name is trimmed first, so an entry of only spaces counts as empty.
                     if (strName.Length <= 0)
                     {
@@ -195,7 +195,7 @@ namespace seltalor.Settings
                 }
                 else if (mintOPType == gConst.OP_TYPE_EDIT)//modify
                 {
-                    strName = txtName.Text.Trim().ToString();
+                    strName = txtName.Text.Trim();
                     if (strName.Length <= 0)
                     {
                         MessageBox.Show(gFun.ReadTextFromLanguage("30301"));

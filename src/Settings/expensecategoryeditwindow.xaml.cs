@@ -112,7 +112,7 @@ namespace seltalor.Settings
                 if (mintOPType == gConst.OP_TYPE_ADD)
                 {
                     // Trimmed, so input made only of spaces counts as empty and is rejected.
-                    strName = this.txtName.Text.Trim().ToString();
+                    strName = this.txtName.Text.Trim();
                     if (strName.Length <= 0)
                     {
                         MessageBox.Show(gFun.ReadTextFromLanguage("30012"));
@@ -147,7 +147,7 @@ namespace seltalor.Settings
                 }
                 else if (mintOPType == gConst.OP_TYPE_EDIT)
                 {
-                    strName = this.txtName.Text.Trim().ToString();
+                    strName = this.txtName.Text.Trim();
                     if (strName.Length <= 0)
                     {
                         MessageBox.Show(gFun.ReadTextFromLanguage("30012"));
