@@ -663,9 +663,7 @@ namespace seltalor.MyClass
                 default: return null;
             }
 
-            CustomFiledNameAndVisible oclass = new CustomFiledNameAndVisible() { name1 = strCustomFiledName1, name2 = strCustomFiledName2, name3 = strCustomFiledName3, name4 = strCustomFiledName4, name5 = strCustomFiledName5, is_visible1 = blnIsVisiable1, is_visible2 = blnIsVisiable2, is_visible3 = blnIsVisiable3, is_visible4 = blnIsVisiable4, is_visible5 = blnIsVisiable5 };
-
-            return oclass;
+            return new CustomFiledNameAndVisible() { name1 = strCustomFiledName1, name2 = strCustomFiledName2, name3 = strCustomFiledName3, name4 = strCustomFiledName4, name5 = strCustomFiledName5, is_visible1 = blnIsVisiable1, is_visible2 = blnIsVisiable2, is_visible3 = blnIsVisiable3, is_visible4 = blnIsVisiable4, is_visible5 = blnIsVisiable5 };
         }
 
         /// <summary>
