@@ -24,7 +24,7 @@ namespace seltalor.MyClass
             decimal decPP = 0;
             string strSQL;
             MySqlDataReader msdr = null;
-            bool blnIs = false;
+            bool blnNoGoodsPrice = false;
             try
             {
                 strSQL = "select purchase_price,purchase_price_big_unit,unit_conversion_rate from goods where goods_id=@goods_id";
@@ -70,17 +70,17 @@ namespace seltalor.MyClass
                 // trigger the stock_io lookup.
                 if (strPP == null || strPP.Length <= 0)
                 {
-                    blnIs = true;
+                    blnNoGoodsPrice = true;
                 }
                 else
                 {
                     decPP = gFun.MyRound(decimal.Parse(strPP), gVar.SysPara.PriceDP);
                     if (decPP == 0)
                     {
-                        blnIs = true;
+                        blnNoGoodsPrice = true;
                     }
                 }
-                if (blnIs)
+                if (blnNoGoodsPrice)
                 {
                     // Only reached when the goods row is missing or yields a zero price; falls
                     // back to the newest stock-in row for this goods and unit, taking its
@@ -396,59 +396,59 @@ namespace seltalor.MyClass
         {
             // Page sizes start at 10 and each larger size is added only if intMaxRowsNumber
             // reaches it, so 10 is always present even below 10.
-            List<IDTextClass> dtbl = new List<IDTextClass>();
+            List<IDTextClass> lstPageSizes = new List<IDTextClass>();
             try
             {
-                dtbl.Add(new IDTextClass { id = "10", text = "10" });
+                lstPageSizes.Add(new IDTextClass { id = "10", text = "10" });
                 if (intMaxRowsNumber >= 20)
                 {
-                    dtbl.Add(new IDTextClass { id = "20", text = "20" });
+                    lstPageSizes.Add(new IDTextClass { id = "20", text = "20" });
                 }
 
                 if (intMaxRowsNumber >= 50)
                 {
-                    dtbl.Add(new IDTextClass { id = "50", text = "50" });
+                    lstPageSizes.Add(new IDTextClass { id = "50", text = "50" });
                 }
 
                 if (intMaxRowsNumber >= 100)
                 {
-                    dtbl.Add(new IDTextClass { id = "100", text = "100" });
+                    lstPageSizes.Add(new IDTextClass { id = "100", text = "100" });
                 }
 
                 if (intMaxRowsNumber >= 200)
                 {
-                    dtbl.Add(new IDTextClass { id = "200", text = "200" });
+                    lstPageSizes.Add(new IDTextClass { id = "200", text = "200" });
                 }
 
                 if (intMaxRowsNumber >= 500)
                 {
-                    dtbl.Add(new IDTextClass { id = "500", text = "500" });
+                    lstPageSizes.Add(new IDTextClass { id = "500", text = "500" });
                 }
 
                 if (intMaxRowsNumber >= 1000)
                 {
-                    dtbl.Add(new IDTextClass { id = "1000", text = "1000" });
+                    lstPageSizes.Add(new IDTextClass { id = "1000", text = "1000" });
                 }
 
                 if (intMaxRowsNumber >= 1500)
                 {
-                    dtbl.Add(new IDTextClass { id = "1500", text = "1500" });
+                    lstPageSizes.Add(new IDTextClass { id = "1500", text = "1500" });
                 }
 
                 if (intMaxRowsNumber >= 2000)
                 {
-                    dtbl.Add(new IDTextClass { id = "2000", text = "2000" });
+                    lstPageSizes.Add(new IDTextClass { id = "2000", text = "2000" });
                 }
 
-                cbo.ItemsSource = dtbl;
+                cbo.ItemsSource = lstPageSizes;
                 if (strDefaultValue != null && strDefaultValue.Length > 0 && gFun.IsInt(strDefaultValue))
                 {
                     int intValue = int.Parse(strDefaultValue);
                     // A default above the largest offered size is clamped to it. Example: default
                     // 5000 with max 500 selects 500.
-                    if (intValue > int.Parse(dtbl[dtbl.Count - 1].id))
+                    if (intValue > int.Parse(lstPageSizes[lstPageSizes.Count - 1].id))
                     {
-                        intValue = int.Parse(dtbl[dtbl.Count - 1].id);
+                        intValue = int.Parse(lstPageSizes[lstPageSizes.Count - 1].id);
                     }
                     // SelectedValue is set as an int while ids are strings, so the match relies on
                     // the combo's SelectedValuePath and conversion set elsewhere.
@@ -470,7 +470,7 @@ namespace seltalor.MyClass
         {
             List<IDTextClass> lstTypes = new List<IDTextClass>();
             int intDefaultValue = 0;
-            bool blnIs = false;
+            bool blnShowTaxInclusive = false;
 
             try
             {
@@ -480,7 +480,7 @@ namespace seltalor.MyClass
                     //如果启用销售税，并且启用销售含税价
                     if (gVar.SysPara.EnabledSalesTax && gVar.SysPara.EnabledSalesTaxedPrice)
                     {
-                        blnIs = true;
+                        blnShowTaxInclusive = true;
                         if (gVar.SysPara.IsSalesPriceTaxInclusive)
                         {
                             intDefaultValue = 1;
@@ -492,14 +492,14 @@ namespace seltalor.MyClass
                     //如果启用采购税
                     if (gVar.SysPara.EnabledPurchaseTax)
                     {
-                        blnIs = true;
+                        blnShowTaxInclusive = true;
                         if (gVar.SysPara.IsPurchasePriceTaxInclusive)
                         {
                             intDefaultValue = 1;
                         }
                     }
                 }
-                if (blnIs)
+                if (blnShowTaxInclusive)
                 {
                     cbo.Visibility = Visibility.Visible;
                     lstTypes.Add(new IDTextClass { id = "0", text = gFun.ReadTextFromLanguage("10572") });
@@ -627,7 +627,7 @@ namespace seltalor.MyClass
         //插入打印参数到数据库
         private static bool InsertSysParaPrint()
         {
-            bool blnIs = false;
+            bool blnInserted = false;
             try
             {
 
@@ -718,9 +718,9 @@ namespace seltalor.MyClass
 
                 // All defaults go in as one multi-row insert, so either every document type gets a
                 // row or none does.
-                blnIs = MysqlClass.ExecuteSQL(strSQL, null, false) > 0;
+                blnInserted = MysqlClass.ExecuteSQL(strSQL, null, false) > 0;
 
-                if (blnIs)
+                if (blnInserted)
                 {
                     // Records per owner that the defaults were written.
                     gVar.giniLocal.WriteInt("ALREADY_INSERT_SYS_PARA_PRINT", gVar.gstrOwnerID, 1);
@@ -730,7 +730,7 @@ namespace seltalor.MyClass
             {
                 MessageBox.Show(ex.Message);
             }
-            return blnIs;
+            return blnInserted;
         }
 
         //加载单据参数中打印参数
