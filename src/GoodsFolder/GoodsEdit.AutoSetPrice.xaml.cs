@@ -91,7 +91,7 @@ namespace seltalor.GoodsFolder
         /// </summary>
         private void cboSmallUnit_LostFocus(object sender, RoutedEventArgs e)
         {
-            txtSmallUnit.Text = cboSmallUnit.Text.ToString();
+            txtSmallUnit.Text = cboSmallUnit.Text;
         }
 
         private void cboSmallUnit_PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -113,7 +113,7 @@ namespace seltalor.GoodsFolder
                 // An empty rate makes the whole method do nothing. Text that is not a number, or a
                 // rate of 0 when dividing, throws. The catch shows that error, and fields already
                 // filled stay as they are.
-                strConversionRate=txtConversionRate.Text.Trim().ToString();
+                strConversionRate=txtConversionRate.Text.Trim();
                 if (strConversionRate.Length > 0)
                 {
                     if (blnAutoSetBigPrice)
@@ -125,7 +125,7 @@ namespace seltalor.GoodsFolder
                         //零售价
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 1))
                         {
-                            strPrice = txtRetailPrice.Text.Trim().ToString();
+                            strPrice = txtRetailPrice.Text.Trim();
 
                             // An empty source price is skipped, so the matching target field keeps
                             // its old value.
@@ -142,7 +142,7 @@ namespace seltalor.GoodsFolder
                         //批发价
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 2))
                         {
-                            strPrice = txtWholesalePrice.Text.Trim().ToString();
+                            strPrice = txtWholesalePrice.Text.Trim();
 
                             if (strPrice.Length > 0)
                             {
@@ -154,7 +154,7 @@ namespace seltalor.GoodsFolder
                         // 成本/进价
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 0))
                         {
-                            strPrice = txtPurchasePriceSingleSpec.Text.Trim().ToString();
+                            strPrice = txtPurchasePriceSingleSpec.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
@@ -167,7 +167,7 @@ namespace seltalor.GoodsFolder
                         // UDFPrice1
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 4))
                         {
-                            strPrice = txtUDFPrice1.Text.Trim().ToString();
+                            strPrice = txtUDFPrice1.Text.Trim();
 
                             if (strPrice.Length > 0)
                             {
@@ -179,7 +179,7 @@ namespace seltalor.GoodsFolder
                         // UDFPrice2
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 5))
                         {
-                            strPrice = txtUDFPrice2.Text.Trim().ToString();
+                            strPrice = txtUDFPrice2.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
@@ -190,7 +190,7 @@ namespace seltalor.GoodsFolder
                         // UDFPrice3
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 6))
                         {
-                            strPrice = txtUDFPrice3.Text.Trim().ToString();
+                            strPrice = txtUDFPrice3.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
@@ -202,7 +202,7 @@ namespace seltalor.GoodsFolder
 
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 7))
                         {
-                            strPrice = txtUDFPrice4.Text.Trim().ToString();
+                            strPrice = txtUDFPrice4.Text.Trim();
 
                             if (strPrice.Length > 0)
                             {
@@ -214,7 +214,7 @@ namespace seltalor.GoodsFolder
                         // UDFPrice5
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 8))
                         {
-                            strPrice = txtUDFPrice5.Text.Trim().ToString();
+                            strPrice = txtUDFPrice5.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) * decimal.Parse(strConversionRate);
@@ -231,7 +231,7 @@ namespace seltalor.GoodsFolder
                         // 零售价
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 1))
                         {
-                            strPrice = txtRetailPriceBigUnit.Text.Trim().ToString();
+                            strPrice = txtRetailPriceBigUnit.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 // Example: big price 30 with rate 7 gives 4.285714..., which shows
@@ -245,7 +245,7 @@ namespace seltalor.GoodsFolder
                         // 批发价
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 2))
                         {
-                            strPrice = txtWholesalePriceBigUnit.Text.Trim().ToString();
+                            strPrice = txtWholesalePriceBigUnit.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
@@ -256,7 +256,7 @@ namespace seltalor.GoodsFolder
                         // 成本/进价
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 0))
                         {
-                            strPrice = txtPurchasePriceBigUnit.Text.Trim().ToString();
+                            strPrice = txtPurchasePriceBigUnit.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
@@ -267,7 +267,7 @@ namespace seltalor.GoodsFolder
                         // UDFPrice1
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 4))
                         {
-                            strPrice = txtUDFPrice1BigUnit.Text.Trim().ToString();
+                            strPrice = txtUDFPrice1BigUnit.Text.Trim();
 
                             if (strPrice.Length > 0)
                             {
@@ -279,7 +279,7 @@ namespace seltalor.GoodsFolder
                         // UDFPrice2
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 5))
                         {
-                            strPrice = txtUDFPrice2BigUnit.Text.Trim().ToString();
+                            strPrice = txtUDFPrice2BigUnit.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
@@ -290,7 +290,7 @@ namespace seltalor.GoodsFolder
                         // UDFPrice3
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 6))
                         {
-                            strPrice = txtUDFPrice3BigUnit.Text.Trim().ToString();
+                            strPrice = txtUDFPrice3BigUnit.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
@@ -301,7 +301,7 @@ namespace seltalor.GoodsFolder
                         // UDFPrice4
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 7))
                         {
-                            strPrice = txtUDFPrice4BigUnit.Text.Trim().ToString();
+                            strPrice = txtUDFPrice4BigUnit.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
@@ -313,7 +313,7 @@ namespace seltalor.GoodsFolder
                         // UDFPrice5
                         if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 8))
                         {
-                            strPrice = txtUDFPrice5BigUnit.Text.Trim().ToString();
+                            strPrice = txtUDFPrice5BigUnit.Text.Trim();
                             if (strPrice.Length > 0)
                             {
                                 deCalPrice = decimal.Parse(strPrice) / decimal.Parse(strConversionRate);
@@ -341,7 +341,7 @@ namespace seltalor.GoodsFolder
                 return;
             }
 
-            if (txtConversionRate.Text.Trim().ToString().Length <= 0)
+            if (txtConversionRate.Text.Trim().Length <= 0)
             {
                 MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30035"));
                 txtConversionRate.Focus();
@@ -360,7 +360,7 @@ namespace seltalor.GoodsFolder
                 return;
             }
 
-            if (txtConversionRate.Text.Trim().ToString().Length <= 0)
+            if (txtConversionRate.Text.Trim().Length <= 0)
             {
                 MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30035"));
                 txtConversionRate.Focus();
@@ -378,7 +378,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                string strConversionRate = txtConversionRate.Text.Trim().ToString();
+                string strConversionRate = txtConversionRate.Text.Trim();
 
                 if (strConversionRate.Length <= 0)
                 {
@@ -449,7 +449,7 @@ namespace seltalor.GoodsFolder
         {
             try
             {
-                string strConversionRate = txtConversionRate.Text.Trim().ToString();
+                string strConversionRate = txtConversionRate.Text.Trim();
 
                 if (strConversionRate.Length <= 0)
                 {

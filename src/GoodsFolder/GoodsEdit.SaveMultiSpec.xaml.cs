@@ -600,12 +600,12 @@ namespace seltalor.GoodsFolder
                 {
                     return;
                 }
-                if (cboBrand.Text.Trim().ToString().Length > 0)
+                if (cboBrand.Text.Trim().Length > 0)
                 {
                     strBrandID = GetBrandID(cboBrand);
                 }
 
-                string strGoodsName = txtGoodsName.Text.Trim().ToString();
+                string strGoodsName = txtGoodsName.Text.Trim();
                 if (strGoodsName.Length <= 0)
                 {
                     MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30066"));
@@ -616,7 +616,7 @@ namespace seltalor.GoodsFolder
                 string strGoodsCode = null;
                 if (rdobtnSingleSpec.IsChecked == true)
                 {
-                    strGoodsCode = txtGoodsCode.Text.Trim().ToString();
+                    strGoodsCode = txtGoodsCode.Text.Trim();
                     if (strGoodsCode.Length <= 0)
                     {
                         MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30065"));
@@ -644,7 +644,7 @@ namespace seltalor.GoodsFolder
                         }
                     }
                     strIsMultiSpec = "0";
-                    strSpec = txtSingleSpec.Text.Trim().ToString();
+                    strSpec = txtSingleSpec.Text.Trim();
 
                 }
                 else
@@ -654,62 +654,62 @@ namespace seltalor.GoodsFolder
                 }
 
 
-                string strBarcode = txtBarcode.Text.Trim().ToString();
-                string strModel = txtModel.Text.Trim().ToString();
+                string strBarcode = txtBarcode.Text.Trim();
+                string strModel = txtModel.Text.Trim();
 
                 string strProductionPalceID = "NULL";
-                if (cboProductionPlace.Text.Trim().ToString().Length > 0)
+                if (cboProductionPlace.Text.Trim().Length > 0)
                 {
                     strProductionPalceID = GetProductionPlaceID(cboProductionPlace);
                 }
 
                 string strGradeID = "NULL";
-                if (cboGrade.Text.Trim().ToString().Length > 0)
+                if (cboGrade.Text.Trim().Length > 0)
                 {
                     strGradeID = GetGradeID(cboGrade);
                 }
 
-                string strPurchasePrice = txtPurchasePriceSingleSpec.Text.Trim().ToString();
+                string strPurchasePrice = txtPurchasePriceSingleSpec.Text.Trim();
                 if (strPurchasePrice.Length <= 0)
                 {
                     strPurchasePrice = "0";
                 }
 
 
-                string strRetailPrice = txtRetailPrice.Text.Trim().ToString();
+                string strRetailPrice = txtRetailPrice.Text.Trim();
                 if (strRetailPrice.Length <= 0)
                 {
                     strRetailPrice = "0";
                 }
 
-                string strWholesalePrice = txtWholesalePrice.Text.Trim().ToString();
+                string strWholesalePrice = txtWholesalePrice.Text.Trim();
                 if (strWholesalePrice.Length <= 0)
                 {
                     strWholesalePrice = "0";
                 }
 
-                string strUDFPrice1 = txtUDFPrice1.Text.Trim().ToString();
+                string strUDFPrice1 = txtUDFPrice1.Text.Trim();
                 if (strUDFPrice1.Length <= 0)
                 {
                     strUDFPrice1 = "0";
                 }
 
-                string strUDFPrice2 = txtUDFPrice2.Text.Trim().ToString();
+                string strUDFPrice2 = txtUDFPrice2.Text.Trim();
                 if (strUDFPrice2.Length <= 0)
                 {
                     strUDFPrice2 = "0";
                 }
-                string strUDFPrice3 = txtUDFPrice3.Text.Trim().ToString();
+                string strUDFPrice3 = txtUDFPrice3.Text.Trim();
                 if (strUDFPrice3.Length <= 0)
                 {
                     strUDFPrice3 = "0";
                 }
-                string strUDFPrice4 = txtUDFPrice4.Text.Trim().ToString();
+                string strUDFPrice4 = txtUDFPrice4.Text.Trim();
                 if (strUDFPrice4.Length <= 0)
                 {
                     strUDFPrice4 = "0";
                 }
-                string strUDFPrice5 = txtUDFPrice5.Text.Trim().ToString();
+                string strUDFPrice5 = txtUDFPrice5.Text.Trim();
                 if (strUDFPrice5.Length <= 0)
                 {
                     strUDFPrice5 = "0";
@@ -718,7 +718,7 @@ namespace seltalor.GoodsFolder
 
                 //小單位
                 string strSmallUnitID = null;
-                if (cboSmallUnit.Text.Trim().ToString().Length <= 0)
+                if (cboSmallUnit.Text.Trim().Length <= 0)
                 {
                     MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30067"));
                     return;
@@ -747,13 +747,13 @@ namespace seltalor.GoodsFolder
                 if (chkEnabledTwoUnits.IsChecked == true)
                 {
                     //大單位
-                    if (cboBigUnit.Text.Trim().ToString().Length <= 0)
+                    if (cboBigUnit.Text.Trim().Length <= 0)
                     {
                         MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30068"));
                         return;
                     }
 
-                    if (txtConversionRate.Text.Trim().ToString().Length <= 0)
+                    if (txtConversionRate.Text.Trim().Length <= 0)
                     {
                         MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30069"));
                         return;
@@ -761,7 +761,7 @@ namespace seltalor.GoodsFolder
 
                     strBigUnitID = GetUnitID(cboBigUnit);
 
-                    strConversionRate = txtConversionRate.Text.Trim().ToString();
+                    strConversionRate = txtConversionRate.Text.Trim();
 
                     if (decimal.Parse(strConversionRate) == 0)
                     {
@@ -781,19 +781,19 @@ namespace seltalor.GoodsFolder
                     if (rdobtnMultiSpec.IsChecked == false)
                     {
 
-                        strPurchasePriceBigUnit = txtPurchasePriceBigUnit.Text.Trim().ToString();
+                        strPurchasePriceBigUnit = txtPurchasePriceBigUnit.Text.Trim();
                         if (strPurchasePriceBigUnit.Length <= 0)
                         {
                             strPurchasePriceBigUnit = "0";
                         }
 
-                        strRetailPriceBigUnit = txtRetailPriceBigUnit.Text.Trim().ToString();
+                        strRetailPriceBigUnit = txtRetailPriceBigUnit.Text.Trim();
                         if (strRetailPriceBigUnit.Length <= 0)
                         {
                             strRetailPriceBigUnit = "0";
                         }
 
-                        strWholesalePriceBigUnit = txtWholesalePriceBigUnit.Text.Trim().ToString();
+                        strWholesalePriceBigUnit = txtWholesalePriceBigUnit.Text.Trim();
                         if (strWholesalePriceBigUnit.Length <= 0)
                         {
                             strWholesalePriceBigUnit = "0";
@@ -804,14 +804,14 @@ namespace seltalor.GoodsFolder
 
 
 
-                        strUDFPrice1BigUnit = txtUDFPrice1BigUnit.Text.Trim().ToString();
+                        strUDFPrice1BigUnit = txtUDFPrice1BigUnit.Text.Trim();
                         if (strUDFPrice1BigUnit.Length <= 0)
                         {
                             strUDFPrice1BigUnit = "0";
                         }
 
 
-                        strUDFPrice2BigUnit = txtUDFPrice2BigUnit.Text.Trim().ToString();
+                        strUDFPrice2BigUnit = txtUDFPrice2BigUnit.Text.Trim();
                         if (strUDFPrice2BigUnit.Length <= 0)
                         {
                             strUDFPrice2BigUnit = "0";
@@ -820,18 +820,18 @@ namespace seltalor.GoodsFolder
 
 
 
-                        strUDFPrice3BigUnit = txtUDFPrice3BigUnit.Text.Trim().ToString();
+                        strUDFPrice3BigUnit = txtUDFPrice3BigUnit.Text.Trim();
                         if (strUDFPrice3BigUnit.Length <= 0)
                         {
                             strUDFPrice3BigUnit = "0";
                         }
 
-                        strUDFPrice4BigUnit = txtUDFPrice4BigUnit.Text.Trim().ToString();
+                        strUDFPrice4BigUnit = txtUDFPrice4BigUnit.Text.Trim();
                         if (strUDFPrice4BigUnit.Length <= 0)
                         {
                             strUDFPrice4BigUnit = "0";
                         }
-                        strUDFPrice5BigUnit = txtUDFPrice5BigUnit.Text.Trim().ToString();
+                        strUDFPrice5BigUnit = txtUDFPrice5BigUnit.Text.Trim();
                         if (strUDFPrice5BigUnit.Length <= 0)
                         {
                             strUDFPrice5BigUnit = "0";
@@ -846,18 +846,18 @@ namespace seltalor.GoodsFolder
                 }
 
 
-                string strMinStock = txtMinStock.Text.Trim().ToString();
+                string strMinStock = txtMinStock.Text.Trim();
                 if (strMinStock.Length <= 0)
                 {
                     strMinStock = "NULL";
                 }
 
-                string strMaxStock = txtMaxStock.Text.Trim().ToString();
+                string strMaxStock = txtMaxStock.Text.Trim();
                 if (strMaxStock.Length <= 0)
                 {
                     strMaxStock = "NULL";
                 }
-                string strRemark = txtRemark.Text.Trim().ToString();
+                string strRemark = txtRemark.Text.Trim();
 
                 string strSupplierID = "NULL";
                 byte[] bPicBig = null;
@@ -873,11 +873,11 @@ namespace seltalor.GoodsFolder
 
 
                 string strOther = "";
-                string strUDF1 = txtUDF1.Text.Trim().ToString();
-                string strUDF2 = txtUDF2.Text.Trim().ToString();
-                string strUDF3 = txtUDF3.Text.Trim().ToString();
-                string strUDF4 = txtUDF4.Text.Trim().ToString();
-                string strUDF5 = txtUDF5.Text.Trim().ToString();
+                string strUDF1 = txtUDF1.Text.Trim();
+                string strUDF2 = txtUDF2.Text.Trim();
+                string strUDF3 = txtUDF3.Text.Trim();
+                string strUDF4 = txtUDF4.Text.Trim();
+                string strUDF5 = txtUDF5.Text.Trim();
 
 
                 //打开事物

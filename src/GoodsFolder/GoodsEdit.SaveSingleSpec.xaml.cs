@@ -23,7 +23,7 @@ namespace seltalor.GoodsFolder
             string strRet = null;
             try
             {
-                string strName = cbo.Text.Trim().ToString();
+                string strName = cbo.Text.Trim();
                 if (strName.Length <= 0)
                 {
                     return null;
@@ -61,7 +61,7 @@ namespace seltalor.GoodsFolder
             string strRet = null;
             try
             {
-                string strName = cbo.Text.Trim().ToString();
+                string strName = cbo.Text.Trim();
                 if (strName.Length <= 0)
                 {
                     return null;
@@ -89,7 +89,7 @@ namespace seltalor.GoodsFolder
             string strRet = null;
             try
             {
-                string strName = cbo.Text.Trim().ToString();
+                string strName = cbo.Text.Trim();
                 if (strName.Length <= 0)
                 {
                     return null; 
