@@ -336,7 +336,7 @@ namespace seltalor.GoodsFolder
                 decimal decUnitCost, decAmount;
                 TextBox txtInput;
                 txtInput = sender as TextBox;
-                string strInput = (sender as TextBox).Text.Trim().ToString();
+                string strInput = (sender as TextBox).Text.Trim();
                 // An empty box is left as is until focus is lost, when it becomes 0, so no amount
                 // is recomputed for it here.
                 if (strInput.Length <= 0) return;
@@ -402,7 +402,7 @@ namespace seltalor.GoodsFolder
                 decimal decInputQty, decUnitCost, decAmount;
                 TextBox txtInput;
                 txtInput = sender as TextBox;
-                string strInput = txtInput.Text.Trim().ToString();
+                string strInput = txtInput.Text.Trim();
                 if (strInput.Length <= 0) return;
                 decInputQty = decimal.Parse(strInput);
                 string strWarehouseID = (sender as TextBox).Tag.ToString();
@@ -440,7 +440,7 @@ namespace seltalor.GoodsFolder
         /// </summary>
         private void txtQty_LostFocus(object sender, RoutedEventArgs e)
         {
-            if ((sender as TextBox).Text.Trim().ToString().Length <= 0)
+            if ((sender as TextBox).Text.Trim().Length <= 0)
             {
                 (sender as TextBox).Text = "0";
             }

@@ -441,7 +441,7 @@ namespace seltalor.GoodsFolder
             {
                 decimal decQty, decUnitCost, decAmount;
                 TextBox txtbox = sender as TextBox;
-                string strTxt = txtbox.Text.Trim().ToString();
+                string strTxt = txtbox.Text.Trim();
                 // Empty text leaves the amount as it was. The LostFocus handler later turns it
                 // into "0".
                 if (strTxt.Length <= 0)
@@ -502,7 +502,7 @@ namespace seltalor.GoodsFolder
             {
                 decimal decQty, decUnitCost, decAmount;
                 TextBox txtbox = sender as TextBox;
-                string strTxt = txtbox.Text.Trim().ToString();
+                string strTxt = txtbox.Text.Trim();
                 if (strTxt.Length <= 0)
                     return;
 
@@ -536,7 +536,7 @@ namespace seltalor.GoodsFolder
         private void txtQty_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox txtbox = sender as TextBox;
-            if (txtbox.Text.Trim().ToString().Length <= 0)
+            if (txtbox.Text.Trim().Length <= 0)
                 txtbox.Text = "0";
         }
     }
