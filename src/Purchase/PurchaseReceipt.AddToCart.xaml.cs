@@ -592,7 +592,7 @@ namespace seltalor.Purchase
                 }
 
                 TextBox txt = sender as TextBox;
-                string strDecTemp = txt.Text.Trim().ToString();
+                string strDecTemp = txt.Text.Trim();
 
                 if (strDecTemp.Length <= 0)
                 {

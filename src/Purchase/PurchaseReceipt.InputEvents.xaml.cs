@@ -204,7 +204,7 @@ namespace seltalor.Purchase
                 if (strSN == null)
                     return;
 
-                strVal = (sender as TextBox).Text.Trim().ToString();
+                strVal = (sender as TextBox).Text.Trim();
 
                 for (intI = 0; intI < mcolGoodsChose.Count; intI++)
                 {
@@ -268,7 +268,7 @@ namespace seltalor.Purchase
                 if (!this.mblnFocusItemTaxRate)
                     return;
 
-                strVal = (sender as TextBox).Text.Trim().ToString();
+                strVal = (sender as TextBox).Text.Trim();
                 if (strVal.Length <= 0)
                     return;
 
@@ -372,7 +372,7 @@ namespace seltalor.Purchase
                     return;
 
                 TextBox txt = (sender as TextBox);
-                 string strVal = txt.Text.Trim().ToString();
+                 string strVal = txt.Text.Trim();
                 if (strVal.Length <= 0)
                     return;
 
@@ -505,7 +505,7 @@ namespace seltalor.Purchase
                 TextBox txt = (sender as TextBox);
                 string strSN = txt.Tag.ToString();
 
-                string strVal = txt.Text.Trim().ToString();
+                string strVal = txt.Text.Trim();
 
                 if (strVal.Equals("-"))
                     return;
@@ -856,7 +856,7 @@ namespace seltalor.Purchase
                 if (!mblnGotFocusUnitPriceFreight)
                     return;
                 TextBox txt = (sender as TextBox);
-                string  strVal = txt.Text.Trim().ToString();
+                string  strVal = txt.Text.Trim();
                 if (strVal.Length <= 0)
                     return;
 

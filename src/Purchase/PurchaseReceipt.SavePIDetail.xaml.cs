@@ -560,7 +560,7 @@ namespace seltalor.Purchase
             {
                 if (cboPaymentMode != null)
                 {
-                    string strInput = (sender as TextBox).Text.Trim().ToString();
+                    string strInput = (sender as TextBox).Text.Trim();
 
 
                     if (strInput.Equals("-"))
@@ -708,21 +708,21 @@ namespace seltalor.Purchase
                 }
 
 
-                strData += txtTotalQty.Text.ToString().Trim();
-                strData += txtTotalAmount.Text.ToString().Trim();
-                strData += txtThisPayment.Text.ToString().Trim();
+                strData += txtTotalQty.Text.Trim();
+                strData += txtTotalAmount.Text.Trim();
+                strData += txtThisPayment.Text.Trim();
                 if (cboPaymentMode.Visibility == System.Windows.Visibility.Visible && cboPaymentMode.SelectedValue != null)
                 {
                     strData += cboPaymentMode.SelectedValue.ToString();
                 }
 
-                strData += txtDesc.Text.ToString().Trim();
+                strData += txtDesc.Text.Trim();
 
 
                 if (gVar.SysPara.EnabledShippingInPurchasing)
                 {
-                    strData += txtTotalShipping.Text.ToString();
-                    strData += txtTotalPaidShipping.Text.ToString();
+                    strData += txtTotalShipping.Text;
+                    strData += txtTotalPaidShipping.Text;
                 }
 
 

@@ -1316,7 +1316,7 @@ namespace seltalor.Purchase
                             {
                                 if (strDifferences.Length > 0)
                                     strDifferences += ",";
-                                strDifferences += tableMain.Rows[i]["voucher_no"].ToString().ToString();
+                                strDifferences += tableMain.Rows[i]["voucher_no"].ToString();
                             }
                             break;
                         }
