@@ -132,7 +132,7 @@ namespace seltalor.MyClass
             {
                 CheckAndCreateLocalFolder();
                 string strLocalFolder = null;
-                string strLocalTemplateFolder = null;
+                string strLocalTemplateFile = null;
                 strLocalFolder = AppDomain.CurrentDomain.BaseDirectory + "Local\\";
                 string strLocalTemplateType;
                 // This repeats the language mapping in GetPrintTemplateFolderName, so the Backup
@@ -156,22 +156,22 @@ namespace seltalor.MyClass
                     Directory.CreateDirectory(strLocalFolder);
 
                 }
-                strLocalTemplateFolder = AppDomain.CurrentDomain.BaseDirectory + "Local\\" + strLocalTemplateType + "\\" + strTemplateFileName;
+                strLocalTemplateFile = AppDomain.CurrentDomain.BaseDirectory + "Local\\" + strLocalTemplateType + "\\" + strTemplateFileName;
                 // An existing local copy is never overwritten from Resources, so the user's edits
                 // to the template survive later opens.
-                if (!File.Exists(strLocalTemplateFolder))
+                if (!File.Exists(strLocalTemplateFile))
                 {
-                    string strTemplateFileFolder = AppDomain.CurrentDomain.BaseDirectory + "Resources\\Template\\" + strLocalTemplateType + "\\" + strTemplateFileName;
+                    string strShippedTemplateFile = AppDomain.CurrentDomain.BaseDirectory + "Resources\\Template\\" + strLocalTemplateType + "\\" + strTemplateFileName;
                     // If the shipped default is also missing, the user sees the message plus the
                     // file name and nothing is opened.
-                    if (!File.Exists(strTemplateFileFolder))
+                    if (!File.Exists(strShippedTemplateFile))
                     {
                         MessageBox.Show(gFun.ReadTextFromLanguage("30104") + "\n" + strTemplateFileName);
                         return false;
                     }
                     else
                     {
-                        File.Copy(strTemplateFileFolder, strLocalTemplateFolder, true);
+                        File.Copy(strShippedTemplateFile, strLocalTemplateFile, true);
                     }
                 }
                 //backup
@@ -180,11 +180,11 @@ namespace seltalor.MyClass
                 // "sales_order.xlsx" becomes "sales_order" + time string + ".xlsx". A name with no
                 // dot makes LastIndexOf return -1 and Substring throw.
                 string strLocalFileName = strTemplateFileName.Substring(0, strTemplateFileName.LastIndexOf(".")) + strTimeStr + ".xlsx";
-                string strBackupFolder = AppDomain.CurrentDomain.BaseDirectory + "Local\\" + strLocalTemplateType + "\\Backup\\" + strLocalFileName;
+                string strBackupFile = AppDomain.CurrentDomain.BaseDirectory + "Local\\" + strLocalTemplateType + "\\Backup\\" + strLocalFileName;
                 // The working copy is backed up every time it is opened, before the user can
                 // change it, so each edit session keeps the prior state. Overwrite is on, so two
                 // opens with the same time string keep only the later copy.
-                File.Copy(strLocalTemplateFolder, strBackupFolder, true);
+                File.Copy(strLocalTemplateFile, strBackupFile, true);
 
                 //open excel
                 xlApp = new Microsoft.Office.Interop.Excel.Application();
@@ -193,7 +193,7 @@ namespace seltalor.MyClass
                 // workbook.
                 xlApp.Application.DisplayAlerts = false;
 
-                xlApp.Workbooks.Open(strLocalTemplateFolder, Type.Missing, Type.Missing,
+                xlApp.Workbooks.Open(strLocalTemplateFile, Type.Missing, Type.Missing,
                    Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                    Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                    Type.Missing, Type.Missing, Type.Missing, Type.Missing);
