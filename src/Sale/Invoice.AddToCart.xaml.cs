@@ -200,7 +200,7 @@ namespace seltalor.Sale
 
                 MyClass.sysFun.SetVisiblePriceHistoryIcon(oGoodsChose, 1);
                 MyClass.sysFun.SetEnabledPrice(oGoodsChose, 1);
-                MyClass.CurrencyClass.SetCurrencyToGoodsObject(1, oGoodsChose, moCSCurreny);
+                MyClass.CurrencyClass.SetCurrencyToGoodsObject(MyClass.gConst.DOC_CATEGORY_SALES, oGoodsChose, moCSCurreny);
 
                 // A trailing row with a null GoodsID is the blank entry row, so it is replaced
                 // rather than leaving an empty row between added lines.

@@ -595,7 +595,7 @@ namespace seltalor.Sale
                 {
                     if (blnLoadDefaultCSCurrency)
                     {
-                        CurrencyClass.GetCSCurrencyFromComboBox(1, cboCustomer, ref moCSCurreny);
+                        CurrencyClass.GetCSCurrencyFromComboBox(gConst.DOC_CATEGORY_SALES, cboCustomer, ref moCSCurreny);
                     }
 
                     if (moCSCurreny.CurrencyID == -1)

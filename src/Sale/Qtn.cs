@@ -1187,7 +1187,7 @@ namespace seltalor.Sale
                 {
                     if (blnLoadDefaultCSCurrency)
                     {
-                        CurrencyClass.GetCSCurrencyFromComboBox(1, cboCustomer, ref moCSCurreny);
+                        CurrencyClass.GetCSCurrencyFromComboBox(gConst.DOC_CATEGORY_SALES, cboCustomer, ref moCSCurreny);
                     }
                     // CurrencyID -1 means the combo item gave no currency. The customer's currency
                     // is then read from the database, and a null result stops here with the
