@@ -725,47 +725,47 @@ namespace seltalor.Inventory
                     switch (i)
                     {
                         case 1:
-                            intVoucherTypeID = 12;
+                            intVoucherTypeID = gConst.DOC_TYPE_PURCHASE_RECEIPT;
                             strFiledNameQty = "pi_qty";
                             strFiledNameCost = "pi_cost";
                             break;
                         case 2:
-                            intVoucherTypeID = 13;
+                            intVoucherTypeID = gConst.DOC_TYPE_PR;
                             strFiledNameQty = "pr_qty";
                             strFiledNameCost = "pr_cost";
                             break;
                         case 3:
-                            intVoucherTypeID = 3;
+                            intVoucherTypeID = gConst.DOC_TYPE_SB;
                             strFiledNameQty = "sb_qty";
                             strFiledNameCost = "sb_cost";
                             break;
                         case 4:
-                            intVoucherTypeID = 4;
+                            intVoucherTypeID = gConst.DOC_TYPE_SR;
                             strFiledNameQty = "sr_qty";
                             strFiledNameCost = "sr_cost";
                             break;
                         case 5:
-                            intVoucherTypeID = 14;
+                            intVoucherTypeID = gConst.DOC_TYPE_IGR;
                             strFiledNameQty = "igr_qty";
                             strFiledNameCost = "igr_cost";
                             break;
                         case 6:
-                            intVoucherTypeID = 15;
+                            intVoucherTypeID = gConst.DOC_TYPE_IGI;
                             strFiledNameQty = "igi_qty";
                             strFiledNameCost = "igi_cost";
                             break;
                         case 7:
-                            intVoucherTypeID = 30;
+                            intVoucherTypeID = gConst.DOC_TYPE_INVENTORY_TRANSFER;
                             strFiledNameQty = "trans_in_qty";
                             strFiledNameCost = "trans_in_cost";
                             break;
                         case 8:
-                            intVoucherTypeID = 30;
+                            intVoucherTypeID = gConst.DOC_TYPE_INVENTORY_TRANSFER;
                             strFiledNameQty = "trans_out_qty";
                             strFiledNameCost = "trans_out_cost";
                             break;
                         case 9:
-                            intVoucherTypeID = 31;
+                            intVoucherTypeID = gConst.DOC_TYPE_INVENTORY_ADJUSTMENT;
                             strFiledNameQty = "adjustment_qty";
                             strFiledNameCost = "adjustment_cost";
                             break;
