@@ -114,7 +114,7 @@ namespace seltalor.Finance
                 }
 
                 this.txtPrimary.Text = MyClass.gVar.PrimaryCurrency.CurrencyCode;
-                MyClass.CurrencyClass.SetVisibleCurrency(mintOPType, 2, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboSupplier, moCSCurreny );
+                MyClass.CurrencyClass.SetVisibleCurrency(mintOPType, MyClass.gConst.DOC_CATEGORY_PURCHASE, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboSupplier, moCSCurreny );
                 
             }
             catch (Exception ex)
@@ -223,7 +223,7 @@ namespace seltalor.Finance
                     strSql += " and (abs(pi.total_amount)-abs(pi.amount_paid))>0";
                 }
                 strSql += " order by pi.voucher_date asc ";
-                dr = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                dr = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                 int intNextSN = mcolChose.Count;
                 while (dr.Read())
                 {
@@ -361,7 +361,7 @@ namespace seltalor.Finance
                         strSql += " left join currency on currency.row_id=payment_bill.currency_id ";
                     }
                     strSql += " where payment_bill.payment_id=" + strPaymentID;
-                    dr = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                    dr = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                     DateTime datePayment;
                     if (dr.Read())
                     {
@@ -394,7 +394,7 @@ namespace seltalor.Finance
                     }
                     mstrRowIDMoneyIO = null;
                     strSql = "select row_id,remark,voucher_date  from money_io  where owner_id = " + MyClass.gVar.gstrOwnerID + " and voucher_type_id=" + MyClass.gConst.DOC_TYPE_MAKE_PAYMENT.ToString() + " and voucher_id=" + strPaymentID;
-                    dr = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                    dr = new MySqlCommand(strSql, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                     if (dr.Read())
                     {
                         mDateTimePayment = Convert.ToDateTime(dr["voucher_date"]);
@@ -497,7 +497,7 @@ namespace seltalor.Finance
                 {                    
                     if (blnLoadDefaultCSCurrency)
                     {
-                        MyClass.CurrencyClass.GetCSCurrencyFromComboBox(2, cboSupplier, ref moCSCurreny);
+                        MyClass.CurrencyClass.GetCSCurrencyFromComboBox(MyClass.gConst.DOC_CATEGORY_PURCHASE, cboSupplier, ref moCSCurreny);
                     }
                     if (moCSCurreny.CurrencyID == -1)
                     {
@@ -536,7 +536,7 @@ namespace seltalor.Finance
                 }
                 txtCSCurrencyCode1.Text = moCSCurreny.CurrencyCode;
                 txtCSCurrencyCode2.Text = txtCSCurrencyCode1.Text;
-                MyClass.CurrencyClass.SetVisibleCurrency(mintOPType, 2, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboSupplier, moCSCurreny);
+                MyClass.CurrencyClass.SetVisibleCurrency(mintOPType, MyClass.gConst.DOC_CATEGORY_PURCHASE, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboSupplier, moCSCurreny);
 
                 txtSymbolTotalPayment.Text = moCSCurreny.CurrencySymbol;             
                 txtCodeAndSymbolAP.Text = moCSCurreny.CurrencySymbol;
@@ -1088,7 +1088,7 @@ namespace seltalor.Finance
                             MyClass.gVar.gUser.UserID.ToString() + "," + intCurrencyID.ToString() + "," + strExRate +
                             ")";
 
-                        if (intAddingRows >= 500)
+                        if (intAddingRows >= MyClass.gConst.MAX_NUMBER_OF_SQL)
                         {                            
                             intRlt = MyClass.MysqlClass.ExecuteSQL(strSqlAdding, transaction);
                             if (intRlt != intAddingRows)
@@ -1112,7 +1112,7 @@ namespace seltalor.Finance
                             ",currency_id=" + intCurrencyID.ToString() +
                             ",ex_rate=" + strExRate +
                             " where owner_id=" + MyClass.gVar.gstrOwnerID + " and row_id=" + mcolChose[i].RowIDOfVSDoc;
-                        if (intUpdatingRows >= 500)
+                        if (intUpdatingRows >= MyClass.gConst.MAX_NUMBER_OF_SQL)
                         {
                             intRlt = MyClass.MysqlClass.ExecuteSQL(strSqlUpdating, transaction);
                             if (intRlt != intUpdatingRows)
@@ -1577,7 +1577,7 @@ namespace seltalor.Finance
                     " inner join customer_supplier on customer_supplier.row_id=payment_bill.supplier_id " +
                     " left join settlement_account on settlement_account.account_id=payment_bill.payment_mode_id " + 
                     " left join employee on employee.row_id=payment_bill.payer_id " +
-                    " where payment_bill.payment_id=" + strPaymentID, MyClass.MysqlClass.Connection) { CommandTimeout = 100 }.ExecuteReader();
+                    " where payment_bill.payment_id=" + strPaymentID, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD }.ExecuteReader();
                 if (dr.Read())
                 {
                     oClass = new MyClass.PaymentClass();
