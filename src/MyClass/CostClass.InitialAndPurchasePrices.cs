@@ -12,16 +12,16 @@ namespace seltalor.MyClass
         //供计算单价分摊用
         public static decimal GetInitUnitCost(string strGoodsID)
         {
-            string strSQL = null;
+            string strUnitCost = null;
             decimal decUnitCost = 0;
             try
             {
-                strSQL = MysqlClass.GetOneFieldValue("select initial_unit_cost from goods "
+                strUnitCost = MysqlClass.GetOneFieldValue("select initial_unit_cost from goods "
                     + " where owner_id= " + gVar.gstrOwnerID
                     + " and goods_id=" + NumericID(strGoodsID), false);
-                if (strSQL != null)
+                if (strUnitCost != null)
                 {
-                    decUnitCost = gFun.MyRound(decimal.Parse(strSQL), gVar.SysPara.UnitCostDP);
+                    decUnitCost = gFun.MyRound(decimal.Parse(strUnitCost), gVar.SysPara.UnitCostDP);
                 }
             }
             catch (Exception ex)
