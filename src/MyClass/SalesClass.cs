@@ -360,7 +360,7 @@ namespace seltalor.MyClass
                     return;
                 }
 
-                decimal decTempSalesPriceSUPriCurrency;
+                decimal decTempSalesPricePriCurrency;
                 decimal decTempSalesPriceForeignCurrency;
 
                 // A price that has already been read is reused, so changing the rate does not
@@ -371,22 +371,22 @@ namespace seltalor.MyClass
                 {
                     if (oGoods.IsReadySalesPriceSUPriCurrency)
                     {
-                        decTempSalesPriceSUPriCurrency = oGoods.SalesPriceSUPriCurrency;
+                        decTempSalesPricePriCurrency = oGoods.SalesPriceSUPriCurrency;
                     }
                     else
                     {
-                        decTempSalesPriceSUPriCurrency = ReadPricesInPriCurrencyFromDB(oCS.id, oGoods.GoodsID, oGoods.UnitID, oGoods.UsingSmallUnit, oCS.price_level_id, oCS.price_level_for_not_set,oCS.discount_rate);
+                        decTempSalesPricePriCurrency = ReadPricesInPriCurrencyFromDB(oCS.id, oGoods.GoodsID, oGoods.UnitID, oGoods.UsingSmallUnit, oCS.price_level_id, oCS.price_level_for_not_set,oCS.discount_rate);
                     }
                 }
                 else
                 {
                     if (oGoods.IsReadySalesPriceLUPriCurrency)
                     {
-                        decTempSalesPriceSUPriCurrency = oGoods.SalesPriceLUPriCurrency;
+                        decTempSalesPricePriCurrency = oGoods.SalesPriceLUPriCurrency;
                     }
                     else
                     {
-                        decTempSalesPriceSUPriCurrency = ReadPricesInPriCurrencyFromDB(oCS.id, oGoods.GoodsID, oGoods.UnitID, oGoods.UsingSmallUnit, oCS.price_level_id, oCS.price_level_for_not_set,oCS.discount_rate);
+                        decTempSalesPricePriCurrency = ReadPricesInPriCurrencyFromDB(oCS.id, oGoods.GoodsID, oGoods.UnitID, oGoods.UsingSmallUnit, oCS.price_level_id, oCS.price_level_for_not_set,oCS.discount_rate);
                     }
                 }
 
@@ -395,11 +395,11 @@ namespace seltalor.MyClass
                 // Example: 100.00 at rate 6.5 gives 15.38 with PriceDP 2.
                 if (gVar.SysPara.EnableMCurrencySales && decExRate != 0)
                 {
-                    decTempSalesPriceForeignCurrency = gFun.MyRound(decTempSalesPriceSUPriCurrency / decExRate, gVar.SysPara.PriceDP);
+                    decTempSalesPriceForeignCurrency = gFun.MyRound(decTempSalesPricePriCurrency / decExRate, gVar.SysPara.PriceDP);
                 }
                 else
                 {
-                    decTempSalesPriceForeignCurrency = decTempSalesPriceSUPriCurrency;
+                    decTempSalesPriceForeignCurrency = decTempSalesPricePriCurrency;
                 }
 
                 // TaxRate is stored as a percentage. For example, "13" becomes 0.13.
@@ -653,7 +653,7 @@ namespace seltalor.MyClass
         //获取价格但不考虑折扣率
         private static string GetFieldNameOfPrice(int intPriceLevelID, bool blnIsSmallUnit)
         {
-            string strPrice = "";
+            string strFieldName = "";
             try
             {
                 switch (intPriceLevelID)
@@ -661,72 +661,72 @@ namespace seltalor.MyClass
                     case gConst.PRICE_LEVEL_RETAIL:
                         if (blnIsSmallUnit)
                         {
-                            strPrice = "retail_price";
+                            strFieldName = "retail_price";
                         }
                         else
                         {
-                            strPrice = "retail_price_big_unit";
+                            strFieldName = "retail_price_big_unit";
                         }
 
                         break;
                     case gConst.PRICE_LEVEL_WHOLESALE:
                         if (blnIsSmallUnit)
                         {
-                            strPrice = "wholesale_price";
+                            strFieldName = "wholesale_price";
                         }
                         else
                         {
-                            strPrice = "wholesale_price_big_unit";
+                            strFieldName = "wholesale_price_big_unit";
                         }
                         break;
                     case gConst.PRICE_LEVEL_CUSTOM1:
                         if (blnIsSmallUnit)
                         {
-                            strPrice = "udf_price1";
+                            strFieldName = "udf_price1";
                         }
                         else
                         {
-                            strPrice = "udf_price1_big_unit";
+                            strFieldName = "udf_price1_big_unit";
                         }
                         break;
                     case gConst.PRICE_LEVEL_CUSTOM2:
                         if (blnIsSmallUnit)
                         {
-                            strPrice = "udf_price2";
+                            strFieldName = "udf_price2";
                         }
                         else
                         {
-                            strPrice = "udf_price2_big_unit";
+                            strFieldName = "udf_price2_big_unit";
                         }
                         break;
                     case gConst.PRICE_LEVEL_CUSTOM3:
                         if (blnIsSmallUnit)
                         {
-                            strPrice = "udf_price3";
+                            strFieldName = "udf_price3";
                         }
                         else
                         {
-                            strPrice = "udf_price3_big_unit";
+                            strFieldName = "udf_price3_big_unit";
                         }
                         break;
                     case gConst.PRICE_LEVEL_CUSTOM4:
                         if (blnIsSmallUnit)
                         {
-                            strPrice = "udf_price4";
+                            strFieldName = "udf_price4";
                         }
                         else
                         {
-                            strPrice = "udf_price4_big_unit";
+                            strFieldName = "udf_price4_big_unit";
                         }
                         break;
                     case gConst.PRICE_LEVEL_CUSTOM5:
                         if (blnIsSmallUnit)
                         {
-                            strPrice = "udf_price5";
+                            strFieldName = "udf_price5";
                         }
                         else
                         {
-                            strPrice = "udf_price5_big_unit";
+                            strFieldName = "udf_price5_big_unit";
                         }
                         break;
                     default:
@@ -738,7 +738,7 @@ namespace seltalor.MyClass
                 System.Windows.MessageBox.Show(err.Message);
             }
 
-            return strPrice;
+            return strFieldName;
 
         }
 
