@@ -1082,7 +1082,7 @@ namespace seltalor.MyClass
             try
             {
                 decimal decNewDisplayedAmount;
-                decimal decOldDisplayedAmount;
+                decimal decOldDisplayedDiscPrice;
 
                 decimal decNewDisplayedPrice;
                 decimal decOldDisplayedPrice;
@@ -1101,9 +1101,7 @@ namespace seltalor.MyClass
                         {
                             decQty = decimal.Parse(mcolGoodsChose[intIndex].QTY);
                             decOldDisplayedPrice = decimal.Parse(mcolGoodsChose[intIndex].DisplayedPrice);
-                            // Despite its name, this variable holds the current displayed
-                            // discounted price, not an amount.
-                            decOldDisplayedAmount = decimal.Parse(mcolGoodsChose[intIndex].DisplayedDiscPrice);
+                            decOldDisplayedDiscPrice = decimal.Parse(mcolGoodsChose[intIndex].DisplayedDiscPrice);
 
                             if (gVar.SysPara.EnabledSingleRowDiscount)
                             {
@@ -1115,30 +1113,30 @@ namespace seltalor.MyClass
                             }
                             else
                             {
-                                if (decOldDisplayedAmount != decOldDisplayedPrice)
+                                if (decOldDisplayedDiscPrice != decOldDisplayedPrice)
                                 {
                                     mcolGoodsChose[intIndex].DisplayedDiscPrice = mcolGoodsChose[intIndex].DisplayedPrice;
-                                    decOldDisplayedAmount = decOldDisplayedPrice;
+                                    decOldDisplayedDiscPrice = decOldDisplayedPrice;
                                 }
-                                decNewDisplayedPrice = decOldDisplayedAmount;
+                                decNewDisplayedPrice = decOldDisplayedDiscPrice;
                             }
 
                             // Only a difference of one whole unit or more counts as drift. Smaller
                             // gaps from rounding are left alone, so the user's own figure
                             // survives.
-                            if (Math.Abs(decOldDisplayedAmount - decNewDisplayedPrice) >= 1)
+                            if (Math.Abs(decOldDisplayedDiscPrice - decNewDisplayedPrice) >= 1)
                             {
                                 mcolGoodsChose[intIndex].DisplayedDiscPrice = gFun.Thousands(decNewDisplayedPrice, gVar.SysPara.PriceDP);
 
 
-                                decOldDisplayedAmount = decimal.Parse(mcolGoodsChose[intIndex].DisplayedDiscPrice);
+                                decOldDisplayedDiscPrice = decimal.Parse(mcolGoodsChose[intIndex].DisplayedDiscPrice);
 
                             }
 
                             // The amount is rebuilt as qty * discounted price. Example: 3 * 170 =
                             // 510. It is written back only if it differs from the shown amount by
                             // 1 or more.
-                            decNewDisplayedAmount = gFun.MyRound(decQty * decOldDisplayedAmount, gVar.SysPara.AmountDP);
+                            decNewDisplayedAmount = gFun.MyRound(decQty * decOldDisplayedDiscPrice, gVar.SysPara.AmountDP);
                             decimal decCurrentAmount = decimal.Parse(mcolGoodsChose[intIndex].DisplayedAmount);
                             if (Math.Abs(decNewDisplayedAmount - decCurrentAmount) >= 1)
                             {
