@@ -157,16 +157,16 @@ namespace seltalor.MyClass
             string strBalance = "";
             try
             {
-                string strDen = MysqlClass.GetOneFieldValue("select initial_due from customer_supplier where row_id=" + SqlInt(strCustomerID));
+                string strInitialDue = MysqlClass.GetOneFieldValue("select initial_due from customer_supplier where row_id=" + SqlInt(strCustomerID));
                 // No customer row or no value counts as zero. decimal.Parse then reads the value
                 // with the current culture.
-                if (strDen == null || strDen.Length <= 0) { strDen = "0"; }
+                if (strInitialDue == null || strInitialDue.Length <= 0) { strInitialDue = "0"; }
 
                 string strApplied = MysqlClass.GetOneFieldValue("select sum(due_added) as total from money_io where is_valid=1 and customer_supplier_id=" + SqlInt(strCustomerID) + " and voucher_date<" + gFun.SngQuote(strSatementDateFrom));
                 // sum() over no matching rows gives no value, which is treated as zero here.
                 if (strApplied == null || strApplied.Length <= 0) { strApplied = "0"; }
 
-                strBalance = gFun.Thousands(gFun.MyRound(decimal.Parse(strDen), gVar.SysPara.AmountDP) + gFun.MyRound(decimal.Parse(strApplied), gVar.SysPara.AmountDP), gVar.SysPara.AmountDP);
+                strBalance = gFun.Thousands(gFun.MyRound(decimal.Parse(strInitialDue), gVar.SysPara.AmountDP) + gFun.MyRound(decimal.Parse(strApplied), gVar.SysPara.AmountDP), gVar.SysPara.AmountDP);
             }
             catch (System.Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
             return strBalance;
@@ -184,8 +184,8 @@ namespace seltalor.MyClass
             {
                 //query initial_due;
                 strSQL = "select initial_due from customer_supplier where row_id=" + SqlInt(strCustomerID);
-                string strDen = MysqlClass.GetOneFieldValue(strSQL);
-                if (strDen == null || strDen.Length <= 0) { strDen = "0"; }
+                string strInitialDue = MysqlClass.GetOneFieldValue(strSQL);
+                if (strInitialDue == null || strInitialDue.Length <= 0) { strInitialDue = "0"; }
 
                 //query applied
                 strSQL = "select sum(due_added) as total from money_io where is_valid=1 and customer_supplier_id=" + SqlInt(strCustomerID);
@@ -194,7 +194,7 @@ namespace seltalor.MyClass
                 string strApplied = MysqlClass.GetOneFieldValue(strSQL);
                 if (strApplied == null || strApplied.Length <= 0) { strApplied = "0"; }
 
-                strBalance = gFun.Thousands(decimal.Parse(strDen) + decimal.Parse(strApplied), gVar.SysPara.AmountDP);
+                strBalance = gFun.Thousands(decimal.Parse(strInitialDue) + decimal.Parse(strApplied), gVar.SysPara.AmountDP);
             }
             catch (System.Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
             return strBalance;
