@@ -46,11 +46,11 @@ class EmployeeClass
                 // The saved INI value must parse as an int or the method falls into the catch. A
                 // negative value selects the first item, which is the blank row when one was
                 // added.
-                int intVar = int.Parse(sysFun.ReadIniByMsgIDAndUser(intMsgID, strINIFieldName));
-                if (intVar < 0)
+                int intEmployeeID = int.Parse(sysFun.ReadIniByMsgIDAndUser(intMsgID, strINIFieldName));
+                if (intEmployeeID < 0)
                 { cbo.SelectedIndex = 0; }
                 else
-                { cbo.SelectedValue = intVar.ToString(); }
+                { cbo.SelectedValue = intEmployeeID.ToString(); }
             }
 
         }
