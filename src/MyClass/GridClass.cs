@@ -195,22 +195,22 @@ namespace seltalor.MyClass
         public static bool IsEnoughSpaceBelow(Popup popup, StackPanel sp, DataGrid grd, int intRowIndex)
         {
             // 获取表格在屏幕上的全局坐标
-            Point mingoodsPoint = grd.PointToScreen(new Point(0, 0));
+            Point gridScreenPoint = grd.PointToScreen(new Point(0, 0));
 
             // PointToScreen returns device pixels while SystemParameters gives device-independent
             // units, so the screen scale factor is divided out first. Example: Y=600 at scale 1.5
             // gives 400.
-            double gdblMingoodsY = mingoodsPoint.Y/ gVar.gdblScreenScale;//表格实际Y位置
+            double dblGridScreenY = gridScreenPoint.Y/ gVar.gdblScreenScale;//表格实际Y位置
 
             //获取Popup的全局坐标
             double popupHeight = sp.ActualHeight;
             // Only the primary screen is checked, so on a second monitor the result can be wrong.
             double screenHeight = SystemParameters.PrimaryScreenHeight;//主屏幕实际的高度
 
-            double gdblPopupNewGlobalY = gdblMingoodsY + popup.VerticalOffset;
+            double dblPopupScreenY = dblGridScreenY + popup.VerticalOffset;
 
             // 检测下方是否有足够空间
-            if (screenHeight - gdblPopupNewGlobalY >= popupHeight)
+            if (screenHeight - dblPopupScreenY >= popupHeight)
             {
                 return true;
             }
