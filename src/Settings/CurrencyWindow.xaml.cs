@@ -416,7 +416,7 @@ namespace seltalor.Settings
                 gVar.NeedRefreshCurrency_Currency = false;
 
                 CurrencyEditExRate win = new CurrencyEditExRate();
-                win.Owner= (CurrencyWindow)this;
+                win.Owner= this;
                 win.ReceiveData(strCurrencyID);
                 win.ShowDialog();
 
