@@ -123,7 +123,7 @@ namespace seltalor.GoodsFolder
                         decimal deCalPrice;
 
                         //零售价
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 1))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_RETAIL))
                         {
                             strPrice = txtRetailPrice.Text.Trim();
 
@@ -140,7 +140,7 @@ namespace seltalor.GoodsFolder
                             }
                         }
                         //批发价
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 2))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_WHOLESALE))
                         {
                             strPrice = txtWholesalePrice.Text.Trim();
 
@@ -152,7 +152,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         // 成本/进价
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 0))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_PURCHASE))
                         {
                             strPrice = txtPurchasePriceSingleSpec.Text.Trim();
                             if (strPrice.Length > 0)
@@ -165,7 +165,7 @@ namespace seltalor.GoodsFolder
 
 
                         // UDFPrice1
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 4))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_CUSTOM1))
                         {
                             strPrice = txtUDFPrice1.Text.Trim();
 
@@ -177,7 +177,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         // UDFPrice2
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 5))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_CUSTOM2))
                         {
                             strPrice = txtUDFPrice2.Text.Trim();
                             if (strPrice.Length > 0)
@@ -188,7 +188,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         // UDFPrice3
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 6))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_CUSTOM3))
                         {
                             strPrice = txtUDFPrice3.Text.Trim();
                             if (strPrice.Length > 0)
@@ -200,7 +200,7 @@ namespace seltalor.GoodsFolder
 
                         // UDFPrice4
 
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 7))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_CUSTOM4))
                         {
                             strPrice = txtUDFPrice4.Text.Trim();
 
@@ -212,7 +212,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         // UDFPrice5
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 8))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_CUSTOM5))
                         {
                             strPrice = txtUDFPrice5.Text.Trim();
                             if (strPrice.Length > 0)
@@ -229,7 +229,7 @@ namespace seltalor.GoodsFolder
                         decimal deCalPrice;
 
                         // 零售价
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 1))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_RETAIL))
                         {
                             strPrice = txtRetailPriceBigUnit.Text.Trim();
                             if (strPrice.Length > 0)
@@ -243,7 +243,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         // 批发价
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 2))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_WHOLESALE))
                         {
                             strPrice = txtWholesalePriceBigUnit.Text.Trim();
                             if (strPrice.Length > 0)
@@ -254,7 +254,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         // 成本/进价
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 0))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_PURCHASE))
                         {
                             strPrice = txtPurchasePriceBigUnit.Text.Trim();
                             if (strPrice.Length > 0)
@@ -265,7 +265,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         // UDFPrice1
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 4))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_CUSTOM1))
                         {
                             strPrice = txtUDFPrice1BigUnit.Text.Trim();
 
@@ -277,7 +277,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         // UDFPrice2
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 5))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_CUSTOM2))
                         {
                             strPrice = txtUDFPrice2BigUnit.Text.Trim();
                             if (strPrice.Length > 0)
@@ -288,7 +288,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         // UDFPrice3
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 6))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_CUSTOM3))
                         {
                             strPrice = txtUDFPrice3BigUnit.Text.Trim();
                             if (strPrice.Length > 0)
@@ -299,7 +299,7 @@ namespace seltalor.GoodsFolder
                         }
 
                         // UDFPrice4
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 7))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_CUSTOM4))
                         {
                             strPrice = txtUDFPrice4BigUnit.Text.Trim();
                             if (strPrice.Length > 0)
@@ -311,7 +311,7 @@ namespace seltalor.GoodsFolder
 
 
                         // UDFPrice5
-                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == 8))
+                        if (!blnSpecifiyPriceLevel || (blnSpecifiyPriceLevel && intPriceLevelID == MyClass.gConst.PRICE_LEVEL_CUSTOM5))
                         {
                             strPrice = txtUDFPrice5BigUnit.Text.Trim();
                             if (strPrice.Length > 0)
