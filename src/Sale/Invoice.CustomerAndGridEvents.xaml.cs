@@ -454,7 +454,7 @@ namespace seltalor.Sale
                 // HandleCurrency later treats -1 as "load the customer's currency".
                 if (cboCustomer.SelectedValue == null)
                 {
-                    moCSCurreny.CurrencyID = -1;
+                    moCSCurreny.CurrencyID = gConst.CURRENCY_ID_UNSPECIFIED;
                     moCSCurreny.CurrencyCode = "";
                     moCSCurreny.CurrencySymbol = "";
 
@@ -598,7 +598,7 @@ namespace seltalor.Sale
                         CurrencyClass.GetCSCurrencyFromComboBox(gConst.DOC_CATEGORY_SALES, cboCustomer, ref moCSCurreny);
                     }
 
-                    if (moCSCurreny.CurrencyID == -1)
+                    if (moCSCurreny.CurrencyID == gConst.CURRENCY_ID_UNSPECIFIED)
                     {
                         var oLoadedCurrency = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
                         // If the customer's currency can't be loaded, a message is shown and the
@@ -783,7 +783,7 @@ namespace seltalor.Sale
 
                 if (cboCustomer.SelectedValue == null)
                 {
-                    moCSCurreny.CurrencyID = -1;
+                    moCSCurreny.CurrencyID = gConst.CURRENCY_ID_UNSPECIFIED;
                     moCSCurreny.CurrencyCode = "";
                     moCSCurreny.CurrencySymbol = "";
                     cboCustomerAddr.SelectedIndex = -1;

@@ -1192,7 +1192,7 @@ namespace seltalor.Sale
                     // CurrencyID -1 means the combo item gave no currency. The customer's currency
                     // is then read from the database, and a null result stops here with the
                     // symbols unchanged.
-                    if (moCSCurreny.CurrencyID == -1)
+                    if (moCSCurreny.CurrencyID == gConst.CURRENCY_ID_UNSPECIFIED)
                     {
                         var oLoadedCurrency = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
                         if (oLoadedCurrency == null)
@@ -1303,7 +1303,7 @@ namespace seltalor.Sale
                 // removed, so a cleared form has no rows.
                 if (cboCustomer.SelectedValue == null)
                 {
-                    moCSCurreny.CurrencyID = -1;
+                    moCSCurreny.CurrencyID = gConst.CURRENCY_ID_UNSPECIFIED;
                     moCSCurreny.CurrencyCode = "";
                     moCSCurreny.CurrencySymbol = "";
                     cboCustomerAddr.SelectedIndex = -1;

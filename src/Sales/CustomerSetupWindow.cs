@@ -4,7 +4,7 @@ namespace seltalor.Sales {
         private string mstrCustomerID;
         private bool mblnAlreadLoadCustomerCategory;
         private const int INDEX_ROUTE = 3;
-        private int mintCurrencyID = -1;
+        private int mintCurrencyID = seltalor.MyClass.gConst.CURRENCY_ID_UNSPECIFIED;
         private static System.Collections.ObjectModel.ObservableCollection<seltalor.MyClass.AddressClasss> mcolContact = new System.Collections.ObjectModel.ObservableCollection<seltalor.MyClass.AddressClasss>();
         private static System.Collections.ObjectModel.ObservableCollection<seltalor.MyClass.AddressClasss> mcolAddr = new System.Collections.ObjectModel.ObservableCollection<seltalor.MyClass.AddressClasss>();
         public CustomerSetupWindow() {
@@ -533,7 +533,7 @@ namespace seltalor.Sales {
         }
         private void Save() {
             int intDeliveryWayID = -1;
-            int intCurrencyID = -1;
+            int intCurrencyID = seltalor.MyClass.gConst.CURRENCY_ID_UNSPECIFIED;
             string strCSCode, strCustomerName;
             string strID = null;
             string strCategoryID = "-1";
