@@ -288,7 +288,7 @@ namespace seltalor.MyClass
                     cmd.Parameters.AddWithValue("@created_by", gVar.gUser.UserID);
                     // The customer's price level named in column I; retail (1), the setup window's
                     // default, when the cell is empty or names no level.
-                    cmd.Parameters.AddWithValue("@price_level_id", blnIsCustomer ? (CSClass.GetPriceLevelID(CellText(oSheet, intRow, "I")) ?? "1") : "0");
+                    cmd.Parameters.AddWithValue("@price_level_id", blnIsCustomer ? (CSClass.GetPriceLevelID(CellText(oSheet, intRow, "I")) ?? gConst.PRICE_LEVEL_RETAIL.ToString()) : "0");
                     // Goods without a customer price fall back to wholesale (2), the setup window's default.
                     cmd.Parameters.AddWithValue("@price_level_for_not_set", blnIsCustomer ? gConst.PRICE_LEVEL_WHOLESALE : 0);
                     cmd.ExecuteNonQuery();
