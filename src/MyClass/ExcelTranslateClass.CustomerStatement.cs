@@ -80,9 +80,9 @@ namespace seltalor.MyClass
                 oSheet.Cells[row, "N"].value = gFun.ReadTextFromLanguage("10094");
                 oSheet.Cells[row, "O"].value = gFun.ReadTextFromLanguage("10104");
 
-                // The argument 2 selects which price and amount titles are used for columns P and
-                // Q.
-                PriceAmountTitleClass pti = DispalyedPriceClass.GetTitleOfPriceAmount(2);
+                // The document category selects which price and amount titles are used for
+                // columns P and Q.
+                PriceAmountTitleClass pti = DispalyedPriceClass.GetTitleOfPriceAmount(gConst.DOC_CATEGORY_PURCHASE);
 
                 oSheet.Cells[row, "P"].value = pti.TitleOfUnitPrice;
                 oSheet.Cells[row, "Q"].value = pti.TitleOfAmount;

@@ -59,9 +59,9 @@ namespace seltalor.MyClass
                 oSheet.Cells[12, "E"].value = gFun.ReadTextFromLanguage("11080").ToUpper();
 
 
-                // Message ID 106 uses a different caption for row 13; every other ID falls to the
-                // else branch.
-                if (intMsgID == 106)
+                // A purchase return uses a different caption for row 13; every other ID falls to
+                // the else branch.
+                if (intMsgID == gConst.MSG_ID_PURCHASE_RETURN)
                 {
                     oSheet.Cells[13, "E"].value = gFun.ReadTextFromLanguage("50049").ToUpper();
                 }

@@ -62,9 +62,9 @@ namespace seltalor.MyClass
                 oSheet.Cells[intRow +1, strColumn].value = gFun.ReadTextFromLanguage("10562");
                 oSheet.Cells[intRow + 2, strColumn].value = gFun.ReadTextFromLanguage("11080").ToUpper();
 
-                // intMsgID 106 picks caption 50049 for the row 13 line; every other value gets
-                // 50030.
-                if (intMsgID == 106) //返品
+                // A purchase return picks caption 50049 for the row 13 line; every other value
+                // gets 50030.
+                if (intMsgID == gConst.MSG_ID_PURCHASE_RETURN) //返品
                 {
                     oSheet.Cells[intRow + 3, strColumn].value = gFun.ReadTextFromLanguage("50049").ToUpper();
                 }

@@ -58,9 +58,9 @@ using Microsoft.Office.Interop.Excel; namespace seltalor.MyClass {
                 oSheet.Cells[15, strColumns].value = gFun.ReadTextFromLanguage("10561").ToUpper();
                 oSheet.Cells[16, strColumns].value = gFun.ReadTextFromLanguage("11115").ToUpper();
                 oSheet.Cells[17, strColumns].value = gFun.ReadTextFromLanguage("11080").ToUpper();
-                // Row 18's caption depends on the message ID: 11 selects one text and every other
-                // value selects another.
-                if (intMsgID == 11) {
+                // Row 18's caption depends on the message ID: a sales return selects one text and
+                // every other value selects another.
+                if (intMsgID == gConst.MSG_ID_SR) {
                     oSheet.Cells[18, strColumns].value = gFun.ReadTextFromLanguage("50049").ToUpper();
                 } else {
                     oSheet.Cells[18, strColumns].value = gFun.ReadTextFromLanguage("50005").ToUpper();

@@ -83,9 +83,9 @@ namespace seltalor.MyClass
                 ColString = "E"; oSheet.Cells[StratR + 4, ColString].value = gFun.ReadTextFromLanguage("10561").ToUpper();
                 ColString = "E"; oSheet.Cells[StratR + 5, ColString].value = gFun.ReadTextFromLanguage("11115").ToUpper();
                 ColString = "E"; oSheet.Cells[StratR + 6, ColString].value = gFun.ReadTextFromLanguage("11080").ToUpper();
-                // Message ID 11 selects a different label for the seventh totals row; every other
+                // A sales return selects a different label for the seventh totals row; every other
                 // ID uses the same one.
-                if (intMsgID == 11)
+                if (intMsgID == gConst.MSG_ID_SR)
                 {
                     ColString = "E"; oSheet.Cells[StratR + 7, ColString].value = gFun.ReadTextFromLanguage("50049").ToUpper();
                 }

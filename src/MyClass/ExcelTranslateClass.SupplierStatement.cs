@@ -75,7 +75,7 @@ namespace seltalor.MyClass
                 oSheet.Cells[intRow, "O"].value = gFun.ReadTextFromLanguage("10104");
                 // The unit price and amount headers come from the shared price title rule rather
                 // than fixed keys, so P and Q follow the same wording used elsewhere.
-                PriceAmountTitleClass titleOfPriceAmount = DispalyedPriceClass.GetTitleOfPriceAmount(2);
+                PriceAmountTitleClass titleOfPriceAmount = DispalyedPriceClass.GetTitleOfPriceAmount(gConst.DOC_CATEGORY_PURCHASE);
                 oSheet.Cells[intRow, "P"].value = titleOfPriceAmount.TitleOfUnitPrice;
                 oSheet.Cells[intRow, "Q"].value = titleOfPriceAmount.TitleOfAmount;
                 oSheet.Cells[intRow, "R"].value = gFun.ReadTextFromLanguage("10281");
