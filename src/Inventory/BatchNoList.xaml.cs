@@ -59,7 +59,7 @@ namespace seltalor.Inventory
 
         private DataSet mDataSet = new DataSet();
         private int mintCurPage = 1;
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         private int mintCurCategoryLevel = -1;
         /// <summary>
         /// This flag stays true from construction until the first Loaded event. While it is true,
@@ -647,7 +647,7 @@ namespace seltalor.Inventory
 
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intMyPageSize = 10;
+                    intMyPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {
@@ -1070,7 +1070,7 @@ namespace seltalor.Inventory
 
                 if (cboPageSize.SelectedValue == null)
                 {
-                    this.mintPageSize = 10;
+                    this.mintPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

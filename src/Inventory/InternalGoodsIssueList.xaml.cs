@@ -30,7 +30,7 @@ namespace seltalor.Inventory
         static DataSet mDataSet = new DataSet();
         static int mintCurPage = 1;
         static int mintTotalPage = 0;
-        static int mintPageSize = 10;
+        static int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
 
         private delegate void ThreadDelegate();
         static UpdateProgressBarDelegate mDelegateProgressBar;
@@ -849,7 +849,7 @@ namespace seltalor.Inventory
                 // being by zero.
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intPageSize = 10;
+                    intPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

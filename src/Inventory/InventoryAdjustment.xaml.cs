@@ -3649,7 +3649,7 @@ namespace seltalor.Inventory
 				if (mblnFirstTimeLoad == false)
 				{
 					if (cboPageSize.SelectedValue == null)
-						mintPageSize = 10;
+						mintPageSize = gConst.DEFAULT_PAGE_SIZE;
 					else
 					{
 						mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());

@@ -19,7 +19,7 @@ namespace seltalor.Inventory
         private static DataSet mDataSet = new DataSet();
         private static int mintCurPage = 1;
         private static int mintTotalPage = 0;
-        private static int mintPageSize = 10;
+        private static int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
 
         private String mstrRowID;
 
@@ -869,7 +869,7 @@ namespace seltalor.Inventory
                 //每页记录数
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intPageSize = 10;
+                    intPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

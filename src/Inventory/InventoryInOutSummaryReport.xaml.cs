@@ -23,7 +23,7 @@ namespace seltalor.Inventory
         private DataSet mDataSetGoods = new DataSet();
 
         private int mintCurPage = 1;
-        private int mintPageSize = 10;
+        private int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
 
         /// <summary>
         /// -1 means no category is selected. LoadGoodsFromDB adds a category filter only when this
@@ -672,7 +672,7 @@ namespace seltalor.Inventory
 
                 if (this.cboRowsOfEachPage.SelectedItem == null)
                 {
-                    intEveryPage = 10;
+                    intEveryPage = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {
@@ -1030,7 +1030,7 @@ namespace seltalor.Inventory
                 if (this.cboRowsOfEachPage.SelectedValue == null)
                 {
                     // 10 matches the fallback in ShowGoodsForPaging when no size is selected.
-                    this.mintPageSize = 10;
+                    this.mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

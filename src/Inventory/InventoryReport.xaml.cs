@@ -46,7 +46,7 @@ namespace seltalor.Inventory
         int mintCurCategoryLevel = -1;
 
         int mintCurPage = 1;
-        int mintPageSize = 10;
+        int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         int mintTotalPage;
 
         bool mblnNeedShowCost;
@@ -816,7 +816,7 @@ namespace seltalor.Inventory
 
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intCurPageSize = 10;
+                    intCurPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {
@@ -1370,7 +1370,7 @@ namespace seltalor.Inventory
                 mintCurPage = 1;
                 if (cboPageSize.SelectedValue == null)
                 {
-                    mintPageSize = 10;
+                    mintPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

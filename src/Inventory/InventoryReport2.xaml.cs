@@ -13,7 +13,7 @@ namespace seltalor.Inventory
         private DataSet mDataSetCategory = new DataSet();
         private DataSet mDataSetGoods = new DataSet();
         private int mintCurPage = 1;
-        private int mintPageSize = 10;
+        private int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
         private bool mblnIsFirstTimeLoad = true;
         private int mintCurLevelID = -1;
 
@@ -456,7 +456,7 @@ namespace seltalor.Inventory
                 // have come from an earlier selection.
                 if (cboRowsOfEachPage.SelectedItem == null)
                 {
-                    mintPageSize = 10;
+                    mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
 
                 }
                 else
@@ -815,7 +815,7 @@ namespace seltalor.Inventory
                 mintCurPage = 1;
                 if (cboRowsOfEachPage.SelectedValue == null)
                 {
-                    mintPageSize = 10;
+                    mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
 
                 }
                 else

@@ -17,7 +17,7 @@ namespace seltalor.Inventory
         private static DataSet mDataSet;
         private static int mintCurPage = 1;
         private static int mintTotalPage = 0;
-        private static int mintPageSize = 10;
+        private static int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         private string mstrRowID;
 
         public InventoryTransferList()
@@ -586,7 +586,7 @@ namespace seltalor.Inventory
                 // With no page size selected, 10 is used, the same default that InitCtrls reads.
                 if(cboPageSize.SelectedValue ==null)
                 {
-                    intPageSize = 10;
+                    intPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

@@ -55,7 +55,7 @@ namespace seltalor.Inventory
 
         private int mintCurPage = 1;
         private int mintTotalPage = 0;
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         private int mintTotal = 0;
 
         private string? mstrCurCategoryID = null;
@@ -1201,7 +1201,7 @@ namespace seltalor.Inventory
             {
                 if (this.cboPageSize.SelectedValue == null)
                 {
-                    intTemp = 10;
+                    intTemp = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {
@@ -1485,7 +1485,7 @@ namespace seltalor.Inventory
                 this.mintCurPage = 1;
                 if (this.cboPageSize.SelectedValue == null)
                 {
-                    this.mintPageSize = 10;
+                    this.mintPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

@@ -18,7 +18,7 @@ namespace seltalor.Inventory
         private static DataSet mDataSet = null;
         private static int mintCurPage = 1;
         private static int mintTotalPage = 0;
-        private static int mintPageSize = 10;
+        private static int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
 
         public InternalGoodsReceiptList()
         {
@@ -645,7 +645,7 @@ namespace seltalor.Inventory
                 // in mintPageSize for row numbering.
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intPageSize = 10;
+                    intPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {
