@@ -29,7 +29,7 @@ namespace seltalor.Finance
         private int mintCurPage = 1;
 
         // Paging size
-        private int mintPageSize = 10;
+        private int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
 
         // Total Pages
         private int mintTotalPage = 0;
@@ -181,7 +181,7 @@ namespace seltalor.Finance
                 // Page size
                 sysFun.cboLoadPaging(this.cboPageSize,
                         sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_CUSTOMER_AR,
-                        "PAGE_SIZE", "10"), 500);
+                        "PAGE_SIZE", MyClass.gConst.DEFAULT_PAGE_SIZE.ToString()), 500);
 
                 // This relies on sysFun.cboLoadPaging leaving an item selected. A null
                 // SelectedValue would throw here and abandon the rest of the setup.
@@ -879,7 +879,7 @@ namespace seltalor.Finance
             {
                 // With nothing selected the size goes back to 10 and is not saved, so the stored
                 // setting stays as it was.
-                this.mintPageSize = 10;
+                this.mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
             }
             else
             {

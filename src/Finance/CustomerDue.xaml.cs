@@ -15,7 +15,7 @@ namespace seltalor.Finance
         int mintTotalPage = 0;
         int mintTotal = 0;
         int mintCurPage = 1;
-        int mintPageSize = 10;
+        int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
         bool mblnIsFirstTimeLoad = true;
         string mstrCustomerID;
         string mstrSqlForAllPages;
@@ -528,7 +528,7 @@ namespace seltalor.Finance
                     mintCurPage = 1;
                     if (cboRowsOfEachPage.SelectedValue == null)
                     {
-                        mintPageSize = 10;
+                        mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                     }
                     else
                     {

@@ -79,7 +79,7 @@ namespace seltalor.Finance
         private int mintTotalPage;
         private DataSet mDataSet = new DataSet();
         private int mintCurPage = 1;
-        private int mintPageSize = 10;
+        private int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
 
 
 
@@ -447,7 +447,7 @@ namespace seltalor.Finance
                 mintCurPage = 1;
                 // A cleared selection falls back to 10 per page and is not saved.
                 if (cboPageSize.SelectedValue == null)
-                    mintPageSize = 10;
+                    mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 else
                 {
                     mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());

@@ -16,7 +16,7 @@ namespace seltalor.Finance
         private static DataSet mDataSet = null;
         private static int mintCurPage = 1;
         private static int mintTotalPage = 0;
-        private static int mintPageSize = 10;
+        private static int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
         private string mstrRowID;
 
         public IncomeList()
@@ -497,7 +497,7 @@ namespace seltalor.Finance
                 // Falls back to 10 rows per page when no size is selected.
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intFinal = 10;
+                    intFinal = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

@@ -14,7 +14,7 @@ namespace seltalor.Finance
 {
     public partial class PaymentReceiptList : UserControl
     {
-        int mintCurPage = 1, mintPageSize = 10;
+        int mintCurPage = 1, mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
         DataSet mDataSet;
         DataTable mdtblCurPage;
         int mintTotalPage; // = mintTotalRecords div mintPageSize + Math.Min(1,mintTotalRecords Mod mintPageSize)
@@ -900,7 +900,7 @@ namespace seltalor.Finance
                 #region //1,计算每页显示条数,及总页数 
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intPageSize = 10;
+                    intPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

@@ -33,7 +33,7 @@ namespace seltalor.Finance
         private static DataSet mDataSet = null;
         private static int mintCurPage = 1;
         private static int mintTotalPage = 0;
-        private static int mintPageSize = 10;
+        private static int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
 
         public PaymentVoucherList()
         {
@@ -966,7 +966,7 @@ namespace seltalor.Finance
 
                 if (cboPageSize.SelectedValue == null)
                 {
-                    e = 10;
+                    e = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

@@ -13,7 +13,7 @@ namespace seltalor.Finance
     {
         int mintCurPage = 1;
         int mintTotalPage;
-        int mintPageSize = 10;
+        int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
         bool mblnIsFirstTimeLoad = true;
         int mintTotal;
         string mstrSupplierID;
@@ -570,7 +570,7 @@ namespace seltalor.Finance
                 if (cboRowsOfEachPage.SelectedValue == null)
                 {
                     // When nothing is selected, the page size falls back to 10 rows.
-                    mintPageSize = 10;
+                    mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

@@ -19,7 +19,7 @@ namespace seltalor.Finance
         private static DataSet mDataSet = null;
         private static int mintCurPage = 1;//current page
         private static int mintTotalPage = 0;
-        private static int mintPageSize = 10;
+        private static int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
         private string mstrRowID=null;
 
         public ExpenseList()
@@ -532,7 +532,7 @@ namespace seltalor.Finance
                 // If no size is selected, the page size falls back to 10.
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intPageSize = 10;
+                    intPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

@@ -21,7 +21,7 @@ namespace seltalor.Finance
         private ObservableCollection<CSClass> mcolSuppliers = new ObservableCollection<CSClass>();
         private DataSet mDataSet = new DataSet();
         private int mintCurPage = 1;
-        private int mintPageSize = 10;
+        private int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
         private int mintTotalPage;
         private int mintTotal;
         private string mstrSupplierID;
@@ -170,11 +170,11 @@ namespace seltalor.Finance
                     gVar.NeedReloadSupplier = sysFun.NeedReloadCS(false);
                 }
 
-                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_AP, "PAGE_SIZE", "10"), 500);
+                sysFun.cboLoadPaging(cboPageSize, sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_SUPPLIER_AP, "PAGE_SIZE", MyClass.gConst.DEFAULT_PAGE_SIZE.ToString()), 500);
                 // The page size falls back to 10 when no valid size is selected.
                 if (cboPageSize.SelectedValue == null)
                 {
-                    mintPageSize = 10;
+                    mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {
@@ -752,7 +752,7 @@ namespace seltalor.Finance
           
                     if (cboPageSize.SelectedValue == null)
                     {
-                        mintPageSize = 10;
+                        mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                     }
                     else
                     {
