@@ -1237,8 +1237,6 @@ namespace seltalor.MyClass
                                 if ((mcolGoodsChose[intIndex].TaxRate != null) && (mcolGoodsChose[intIndex].TaxRate.Length > 0) &&
                                     (mcolGoodsChose[intIndex].TaxedAmount != null) && (mcolGoodsChose[intIndex].TaxedAmount.Length > 0))
                                 {
-                                    decimal decTaxedAmount = decimal.Parse(mcolGoodsChose[intIndex].TaxedAmount);
-
                                     decTaxRate = decimal.Parse(mcolGoodsChose[intIndex].TaxRate) / 100;
                                     decRealAmount = gFun.MyRound((decimal.Parse(mcolGoodsChose[intIndex].TaxedAmount) / (1 + decTaxRate)), gVar.SysPara.AmountDP);
                                     blnNeedCalc = true;
