@@ -508,9 +508,8 @@ namespace seltalor.MyClass
                     return false;
                 }
 
-                // This round-trip through a string leaves the decimal value unchanged.
-                decimal decPrice = decimal.Parse(ReadPricesInPriCurrencyFromDB(moCS.id, oGoods.GoodsID, oGoods.UnitID, oGoods.UsingSmallUnit, moCS.price_level_id, moCS.price_level_for_not_set
-                , moCS.discount_rate).ToString());
+                decimal decPrice = ReadPricesInPriCurrencyFromDB(moCS.id, oGoods.GoodsID, oGoods.UnitID, oGoods.UsingSmallUnit, moCS.price_level_id, moCS.price_level_for_not_set
+                , moCS.discount_rate);
 
                 if (oGoods.UsingSmallUnit)
                 {
