@@ -29,8 +29,8 @@ namespace seltalor.Settings
                 AddTemplate(lstTemplates, gConst.MSG_ID_SB, "Bill of sale");
                 AddTemplate(lstTemplates, gConst.MSG_ID_PO, "Purchase order");
                 AddTemplate(lstTemplates, gConst.MSG_ID_PURCHASE_RECEIPT, "Warehouse receipt");
-                // GetPrintTemplateName keys the customer statement by its old id 53.
-                AddTemplate(lstTemplates, 53, "Customer statement");
+                // GetPrintTemplateName keys the customer statement by the old Const id (53), not gConst's.
+                AddTemplate(lstTemplates, Const.MSG_ID_CUSTOMER_STATEMENT, "Customer statement");
                 AddTemplate(lstTemplates, gConst.MSG_ID_SUPPLIER_STATEMENT, "Supplier statement");
                 grd.ItemsSource = lstTemplates;
             }
