@@ -393,7 +393,7 @@ namespace seltalor.MyClass
             string strDeliveryWayID = null;
             try
             {
-                string strDeliveryWayNote = cbo.Text.Trim().ToString();
+                string strDeliveryWayNote = cbo.Text.Trim();
                 // An empty combo box text gives null, so no delivery method is looked up or
                 // created.
                 if (strDeliveryWayNote.Length <= 0)
@@ -500,7 +500,7 @@ namespace seltalor.MyClass
             int intDefault;
             try
             {
-                string strAddress = cbo.Text.Trim().ToString();
+                string strAddress = cbo.Text.Trim();
                 if (strAddress.Length <= 0)
                 {
                     return null;
@@ -559,12 +559,12 @@ namespace seltalor.MyClass
         public static string GetCustomerContactID(ComboBox cboContact,string strTel , string strCustomerID,string strFax)
         {
 
-            string strConnectID = null;
+            string strContactID = null;
             string strContact;
             int intDefault;
             try
             {
-                strContact = cboContact.Text.Trim().ToString();
+                strContact = cboContact.Text.Trim();
                 // Returns null only when both the contact name and the telephone are empty; strTel
                 // and strFax must not be null or Length throws and the catch shows the message.
                 if (strContact.Length <= 0 && strTel.Length <= 0)
@@ -574,7 +574,7 @@ namespace seltalor.MyClass
                 if (cboContact.SelectedValue != null)
                 {
 
-                    strConnectID = cboContact.SelectedValue.ToString();
+                    strContactID = cboContact.SelectedValue.ToString();
                     // For a contact picked from the list, tel and fax are written back only when
                     // they differ from what is stored; a failed update returns null instead of the
                     // id.
@@ -584,14 +584,14 @@ namespace seltalor.MyClass
                         "  where owner_id=@owner_id and tel=@tel and fax=@fax" +
                         " and customer_supplier_id=@customer_supplier_id and row_id=@row_id",
                         "@owner_id", gVar.gstrOwnerID, "@tel", strTel, "@fax", strFax,
-                        "@customer_supplier_id", strCustomerID, "@row_id", strConnectID))
+                        "@customer_supplier_id", strCustomerID, "@row_id", strContactID))
                         {
                             if(ParamExecute("update customer_supplier_contact set "+
                                 " tel=@tel ,fax=@fax"+
                                 " where owner_id=@owner_id" + 
                                 " and customer_supplier_id=@customer_supplier_id and row_id=@row_id",
                                 "@tel", strTel, "@fax", strFax, "@owner_id", gVar.gstrOwnerID,
-                                "@customer_supplier_id", strCustomerID, "@row_id", strConnectID)<0)
+                                "@customer_supplier_id", strCustomerID, "@row_id", strContactID)<0)
                             {
                                 return null;
                             }
@@ -604,11 +604,11 @@ namespace seltalor.MyClass
                 {
                     // With no selected item the contact is looked up by its typed name for this
                     // customer; a match is returned without changing its tel or fax.
-                    strConnectID = ParamFieldValue("select row_id from customer_supplier_contact" +
+                    strContactID = ParamFieldValue("select row_id from customer_supplier_contact" +
                         " where contact=@contact and owner_id=@owner_id" +
                         " and customer_supplier_id=@customer_supplier_id",
                         "@contact", strContact, "@owner_id", gVar.gstrOwnerID, "@customer_supplier_id", strCustomerID);
-                    if (strConnectID == null || strConnectID.Length <= 0)
+                    if (strContactID == null || strContactID.Length <= 0)
                     {
                         if (ParamExisted("select row_id from customer_supplier_contact " +
                             "  where  owner_id=@owner_id and customer_supplier_id=@customer_supplier_id",
@@ -630,10 +630,10 @@ namespace seltalor.MyClass
                             // The new id is the largest row_id for this customer and contact name,
                             // so a repeated contact name still gives the row just inserted,
                             // assuming increasing ids.
-                            strConnectID = ParamFieldValue("SELECT max(row_id) as maxid from customer_supplier_contact  where owner_id=@owner_id"
+                            strContactID = ParamFieldValue("SELECT max(row_id) as maxid from customer_supplier_contact  where owner_id=@owner_id"
                                 + " and customer_supplier_id=@customer_supplier_id and contact=@contact",
                                 "@owner_id", gVar.gstrOwnerID, "@customer_supplier_id", strCustomerID, "@contact", strContact);
-                            return strConnectID;
+                            return strContactID;
                         }
                     }
 
@@ -644,7 +644,7 @@ namespace seltalor.MyClass
                 MessageBox.Show(Ex.Message);
             }
 
-            return strConnectID;
+            return strContactID;
         }
 
         public static void LoadReservedCustomer()
