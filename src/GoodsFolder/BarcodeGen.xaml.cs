@@ -233,7 +233,7 @@ namespace seltalor.GoodsFolder
                         " and (barcode is null or length(barcode)=0)";
                     // Updates are sent as one multi-statement batch every 500 rows to limit round
                     // trips while keeping each command string bounded.
-                    if (intExecRecNum >= 500)
+                    if (intExecRecNum >= gConst.MAX_NUMBER_OF_SQL)
                     {
                         intAffectedRec = MysqlClass.ExecuteSQL(strSQLs, trans);
                         // A negative count from ExecuteSQL is treated as failure; returning leaves

@@ -314,7 +314,7 @@ namespace seltalor.Purchase
 
                             strVoucherIDToSaveDetail += ")";
 
-                            if (intDetailToSaveCount >= 500)
+                            if (intDetailToSaveCount >= gConst.MAX_NUMBER_OF_SQL)
                             {
                                 intRefreshID = MysqlClass.ExecuteSQL(strVoucherIDToSaveDetail, trans, false);
                                 if (intRefreshID != intDetailToSaveCount)
@@ -350,7 +350,7 @@ namespace seltalor.Purchase
 
 
 
-                            if (intDetailToUpdateCount >= 500)
+                            if (intDetailToUpdateCount >= gConst.MAX_NUMBER_OF_SQL)
                             {
                                 intRefreshID = MysqlClass.ExecuteSQL(strUpdateDetailSQLList, trans, false);
                                 if (intRefreshID < 0)
