@@ -324,42 +324,42 @@ namespace seltalor.Sale
 
                 if (gVar.SysPara.EnabledGoodsUDF2 == true)
                 {
-                    grd.Columns[14].Visibility = Visibility.Visible;
-                    grd.Columns[14].Header = gVar.SysPara.GoodsUDFName2;
+                    grd.Columns[INDEX_UDF1 + 1].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_UDF1 + 1].Header = gVar.SysPara.GoodsUDFName2;
                 }
                 else
                 {
-                    grd.Columns[14].Visibility = Visibility.Collapsed;
+                    grd.Columns[INDEX_UDF1 + 1].Visibility = Visibility.Collapsed;
                 }
 
                 if (gVar.SysPara.EnabledGoodsUDF3 == true)
                 {
-                    grd.Columns[15].Visibility = Visibility.Visible;
-                    grd.Columns[15].Header = gVar.SysPara.GoodsUDFName3;
+                    grd.Columns[INDEX_UDF1 + 2].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_UDF1 + 2].Header = gVar.SysPara.GoodsUDFName3;
                 }
                 else
                 {
-                    grd.Columns[15].Visibility = Visibility.Collapsed;
+                    grd.Columns[INDEX_UDF1 + 2].Visibility = Visibility.Collapsed;
                 }
 
                 if (gVar.SysPara.EnabledGoodsUDF4 == true)
                 {
-                    grd.Columns[16].Visibility = Visibility.Visible;
-                    grd.Columns[16].Header = gVar.SysPara.GoodsUDFName4;
+                    grd.Columns[INDEX_UDF1 + 3].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_UDF1 + 3].Header = gVar.SysPara.GoodsUDFName4;
                 }
                 else
                 {
-                    grd.Columns[16].Visibility = Visibility.Collapsed;
+                    grd.Columns[INDEX_UDF1 + 3].Visibility = Visibility.Collapsed;
                 }
 
                 if (gVar.SysPara.EnabledGoodsUDF5 == true)
                 {
-                    grd.Columns[17].Visibility = Visibility.Visible;
-                    grd.Columns[17].Header = gVar.SysPara.GoodsUDFName5;
+                    grd.Columns[INDEX_UDF1 + 4].Visibility = Visibility.Visible;
+                    grd.Columns[INDEX_UDF1 + 4].Header = gVar.SysPara.GoodsUDFName5;
                 }
                 else
                 {
-                    grd.Columns[17].Visibility = Visibility.Collapsed;
+                    grd.Columns[INDEX_UDF1 + 4].Visibility = Visibility.Collapsed;
                 }
             
 
