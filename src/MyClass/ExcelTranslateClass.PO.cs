@@ -13,7 +13,7 @@ namespace seltalor.MyClass
         {
             try
             {
-                dynamic strTitle = gFun.ReadTextFromLanguage("20504").ToUpper();
+                string strTitle = gFun.ReadTextFromLanguage("20504").ToUpper();
                 // The title text is upper-cased to match the template's heading style.
                 oSheet.Cells[4, "A"].value = strTitle;
                 string strColumn = "A";
@@ -58,11 +58,11 @@ namespace seltalor.MyClass
                 oSheet.Cells[18, "A"].value = gFun.ReadTextFromLanguage("10429");
                 strColumn = "D";
                 intRow = 19;
-                dynamic strSubtotal = gFun.ReadTextFromLanguage("10560").ToUpper();
+                string strSubtotal = gFun.ReadTextFromLanguage("10560").ToUpper();
                 oSheet.Cells[intRow, strColumn].value = strSubtotal;
-                dynamic strTax = gFun.ReadTextFromLanguage("10562");
+                string strTax = gFun.ReadTextFromLanguage("10562");
                 oSheet.Cells[intRow + 1, strColumn].value = strTax;
-                dynamic strTotal = gFun.ReadTextFromLanguage("11080").ToUpper();
+                string strTotal = gFun.ReadTextFromLanguage("11080").ToUpper();
                 oSheet.Cells[intRow + 2, strColumn].value = strTotal;
                 oSheet.Cells[intRow + 3, strColumn].value = gFun.ReadTextFromLanguage("10136").ToUpper();
                 intRow = 24;
