@@ -36,18 +36,18 @@ namespace seltalor.MyClass
                 // Row 5 column A holds several labels plus their values in one cell. Only the
                 // English captions are replaced, so the filled-in values survive. An empty cell
                 // gives a null Value, and ToString then throws into the catch below.
-                string strSC = oSheet.Cells[intRow, strColumn].Value.ToString();
+                string strDeliveryInfo = oSheet.Cells[intRow, strColumn].Value.ToString();
 
                 //swap back to language choice
 
-                strSC = strSC.Replace("Delivery Date:", gFun.ReadTextFromLanguage("50045"));
+                strDeliveryInfo = strDeliveryInfo.Replace("Delivery Date:", gFun.ReadTextFromLanguage("50045"));
                 // Each Replace matches the exact English text including the colon. A template with
                 // different wording or case is left unchanged without error.
-                strSC = strSC.Replace("License Plate No.:", gFun.ReadTextFromLanguage("50046"));
-                strSC = strSC.Replace("Route:", gFun.ReadTextFromLanguage("10965"));
-                strSC = strSC.Replace("Deliveryman:", gFun.ReadTextFromLanguage("50047"));
+                strDeliveryInfo = strDeliveryInfo.Replace("License Plate No.:", gFun.ReadTextFromLanguage("50046"));
+                strDeliveryInfo = strDeliveryInfo.Replace("Route:", gFun.ReadTextFromLanguage("10965"));
+                strDeliveryInfo = strDeliveryInfo.Replace("Deliveryman:", gFun.ReadTextFromLanguage("50047"));
 
-                oSheet.Cells[intRow, strColumn].Value = strSC;
+                oSheet.Cells[intRow, strColumn].Value = strDeliveryInfo;
 
                 intRow = 6;
 
@@ -68,13 +68,13 @@ namespace seltalor.MyClass
 
                 // Row 8 column A also mixes captions and values, so it is rewritten by substring
                 // replacement rather than overwritten.
-                string strSB = oSheet.Cells[intRow, strColumn].Value.ToString();
+                string strTotals = oSheet.Cells[intRow, strColumn].Value.ToString();
 
                 //swap back to language choice
-                strSB = strSB.Replace("Number of invoices:", gFun.ReadTextFromLanguage("50048"));
-                strSB = strSB.Replace("Total Qty:", gFun.ReadTextFromLanguage("10429"));
+                strTotals = strTotals.Replace("Number of invoices:", gFun.ReadTextFromLanguage("50048"));
+                strTotals = strTotals.Replace("Total Qty:", gFun.ReadTextFromLanguage("10429"));
 
-                oSheet.Cells[intRow, strColumn].Value = strSB;
+                oSheet.Cells[intRow, strColumn].Value = strTotals;
 
                 intRow = 8;
                 strColumn = "I";

@@ -13,8 +13,8 @@ namespace seltalor.MyClass
             try
             {
                 //PURCHASE RECEIVE
-                string purchase_receive = gFun.ReadTextFromLanguage("20506").ToUpper();
-                oSheet.Cells[4, "A"].value = purchase_receive;
+                string strTitle = gFun.ReadTextFromLanguage("20506").ToUpper();
+                oSheet.Cells[4, "A"].value = strTitle;
 
                 //供应商：****
                 string strOldSupplier = (oSheet.Cells[5, "A"].value).ToString();

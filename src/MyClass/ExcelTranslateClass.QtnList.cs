@@ -40,36 +40,36 @@ namespace seltalor.MyClass
                 //--------------------------标题部分--------------------End
 
                 //固定列
-                int totalRowFixedCols = 6;
+                int intTitleRow = 6;
 
                 //固定日期列
-                oSheet.Cells[totalRowFixedCols, "A"] = gFun.ReadTextFromLanguage("10077"); // 报价日期
+                oSheet.Cells[intTitleRow, "A"] = gFun.ReadTextFromLanguage("10077"); // 报价日期
                 // Every caption goes in row 6, one column per field from A to T.
-                oSheet.Cells[totalRowFixedCols, "B"] = gFun.ReadTextFromLanguage("10109"); // 报价单号
-                oSheet.Cells[totalRowFixedCols, "C"] = gFun.ReadTextFromLanguage("10892"); // 附件
-                oSheet.Cells[totalRowFixedCols, "D"] = gFun.ReadTextFromLanguage("10627"); // 客户名称
-                oSheet.Cells[totalRowFixedCols, "E"] = gFun.ReadTextFromLanguage("10202"); // 客户编码
-                oSheet.Cells[totalRowFixedCols, "F"] = gFun.ReadTextFromLanguage("10810"); // 有效日期
-                oSheet.Cells[totalRowFixedCols, "G"] = gFun.ReadTextFromLanguage("10283"); // 交货日期
-                oSheet.Cells[totalRowFixedCols, "H"] = gFun.ReadTextFromLanguage("10009"); // 币种
-                oSheet.Cells[totalRowFixedCols, "I"] = gFun.ReadTextFromLanguage("10115"); // 折扣(%)
+                oSheet.Cells[intTitleRow, "B"] = gFun.ReadTextFromLanguage("10109"); // 报价单号
+                oSheet.Cells[intTitleRow, "C"] = gFun.ReadTextFromLanguage("10892"); // 附件
+                oSheet.Cells[intTitleRow, "D"] = gFun.ReadTextFromLanguage("10627"); // 客户名称
+                oSheet.Cells[intTitleRow, "E"] = gFun.ReadTextFromLanguage("10202"); // 客户编码
+                oSheet.Cells[intTitleRow, "F"] = gFun.ReadTextFromLanguage("10810"); // 有效日期
+                oSheet.Cells[intTitleRow, "G"] = gFun.ReadTextFromLanguage("10283"); // 交货日期
+                oSheet.Cells[intTitleRow, "H"] = gFun.ReadTextFromLanguage("10009"); // 币种
+                oSheet.Cells[intTitleRow, "I"] = gFun.ReadTextFromLanguage("10115"); // 折扣(%)
 
                 // Columns J–O are amount columns; their order must match the data rows written
                 // under them.
-                oSheet.Cells[totalRowFixedCols, "J"] = gFun.ReadTextFromLanguage("10104"); // 数量
-                oSheet.Cells[totalRowFixedCols, "K"] = gFun.ReadTextFromLanguage("11345"); //小计
-                oSheet.Cells[totalRowFixedCols, "L"] = gFun.ReadTextFromLanguage("11349"); //汇率
-                oSheet.Cells[totalRowFixedCols, "M"] = gFun.ReadTextFromLanguage("10563"); //成交额
+                oSheet.Cells[intTitleRow, "J"] = gFun.ReadTextFromLanguage("10104"); // 数量
+                oSheet.Cells[intTitleRow, "K"] = gFun.ReadTextFromLanguage("11345"); //小计
+                oSheet.Cells[intTitleRow, "L"] = gFun.ReadTextFromLanguage("11349"); //汇率
+                oSheet.Cells[intTitleRow, "M"] = gFun.ReadTextFromLanguage("10563"); //成交额
 
-                oSheet.Cells[totalRowFixedCols, "N"] = gFun.ReadTextFromLanguage("10281"); // 运费
-                oSheet.Cells[totalRowFixedCols, "O"] = gFun.ReadTextFromLanguage("10564"); // 合计总价
+                oSheet.Cells[intTitleRow, "N"] = gFun.ReadTextFromLanguage("10281"); // 运费
+                oSheet.Cells[intTitleRow, "O"] = gFun.ReadTextFromLanguage("10564"); // 合计总价
 
-                oSheet.Cells[totalRowFixedCols, "P"] = gFun.ReadTextFromLanguage("11463"); //成本小计
-                oSheet.Cells[totalRowFixedCols, "Q"] = gFun.ReadTextFromLanguage("10888"); //预估利润
-                oSheet.Cells[totalRowFixedCols, "R"] = gFun.ReadTextFromLanguage("10565"); //预估利润率(%)
+                oSheet.Cells[intTitleRow, "P"] = gFun.ReadTextFromLanguage("11463"); //成本小计
+                oSheet.Cells[intTitleRow, "Q"] = gFun.ReadTextFromLanguage("10888"); //预估利润
+                oSheet.Cells[intTitleRow, "R"] = gFun.ReadTextFromLanguage("10565"); //预估利润率(%)
 
-                oSheet.Cells[totalRowFixedCols, "S"] = gFun.ReadTextFromLanguage("11114"); //发票抬头
-                oSheet.Cells[totalRowFixedCols, "T"] = gFun.ReadTextFromLanguage("10566"); //联系人
+                oSheet.Cells[intTitleRow, "S"] = gFun.ReadTextFromLanguage("11114"); //发票抬头
+                oSheet.Cells[intTitleRow, "T"] = gFun.ReadTextFromLanguage("10566"); //联系人
 
                 // 自定义列
                 if (gVar.SysPara.EnabledQtnCustomFileds)
@@ -77,25 +77,25 @@ namespace seltalor.MyClass
                     // Each custom column keeps a fixed letter from U to Y, so a disabled field
                     // leaves its column blank instead of shifting the later ones left.
                     if (gVar.SysPara.EnabledQtnCustomFiled1)
-                        oSheet.Cells[totalRowFixedCols, "U"] = gVar.SysPara.SbCustomFiledName1;
+                        oSheet.Cells[intTitleRow, "U"] = gVar.SysPara.SbCustomFiledName1;
 
                     if (gVar.SysPara.EnabledQtnCustomFiled2)
-                        oSheet.Cells[totalRowFixedCols, "V"] = gVar.SysPara.SbCustomFiledName2;
+                        oSheet.Cells[intTitleRow, "V"] = gVar.SysPara.SbCustomFiledName2;
 
                     if (gVar.SysPara.EnabledQtnCustomFiled3)
-                        oSheet.Cells[totalRowFixedCols, "W"] = gVar.SysPara.SbCustomFiledName3;
+                        oSheet.Cells[intTitleRow, "W"] = gVar.SysPara.SbCustomFiledName3;
 
                     if (gVar.SysPara.EnabledQtnCustomFiled4)
-                        oSheet.Cells[totalRowFixedCols, "X"] = gVar.SysPara.SbCustomFiledName4;
+                        oSheet.Cells[intTitleRow, "X"] = gVar.SysPara.SbCustomFiledName4;
 
                     if (gVar.SysPara.EnabledQtnCustomFiled5)
-                        oSheet.Cells[totalRowFixedCols, "Y"] = gVar.SysPara.SbCustomFiledName5;
+                        oSheet.Cells[intTitleRow, "Y"] = gVar.SysPara.SbCustomFiledName5;
                 }
 
                 // 备注
-                oSheet.Cells[totalRowFixedCols, "Z"] = gFun.ReadTextFromLanguage("10233");
+                oSheet.Cells[intTitleRow, "Z"] = gFun.ReadTextFromLanguage("10233");
                 // 状态
-                oSheet.Cells[totalRowFixedCols, "AA"] = gFun.ReadTextFromLanguage("10117");
+                oSheet.Cells[intTitleRow, "AA"] = gFun.ReadTextFromLanguage("10117");
             }
             catch (Exception ce)
             {
