@@ -203,7 +203,7 @@ namespace seltalor.Inventory
         private void LoadDataFromDB(Boolean blnNeedCloseCnn = true)
         {
             string strSQL;
-            String strSql1;
+            String strCondition;
             String strGetCondition;
             String strVoucherDateFrom = null;
             String strWarehouseID = null;
@@ -301,21 +301,21 @@ namespace seltalor.Inventory
                     + " and stock_io.voucher_type_id=" + gConst.DOC_TYPE_INVENTORY_ADJUSTMENT.ToString();
 
                 //查询条件
-                strSql1 = "";
+                strCondition = "";
                 // Lower-cased and trimmed. An empty box adds no keyword filter at all.
                 strGetCondition = txtKeywords.Text.Trim().ToLower();
                 if (strGetCondition.Length > 0)
                 {
-                    strSql1 = " and (goods.goods_name like " + gFun.SqlLike(strGetCondition)
+                    strCondition = " and (goods.goods_name like " + gFun.SqlLike(strGetCondition)
                         + " or goods.goods_code like " + gFun.SqlLike(strGetCondition)
                         + " or stock_io.remark like " + gFun.SqlLike(strGetCondition)
                         + " or stock_count.voucher_no like " + gFun.SqlLike(strGetCondition);
 
-                    strSql1 += " or stock_count.description like " + gFun.SqlLike(strGetCondition);
+                    strCondition += " or stock_count.description like " + gFun.SqlLike(strGetCondition);
 
                     if (gVar.SysPara.EnabledBatchNo)
                     {
-                        strSql1 += " or goods_batch_no.batch_no like " + gFun.SqlLike(strGetCondition);
+                        strCondition += " or goods_batch_no.batch_no like " + gFun.SqlLike(strGetCondition);
                     }
                     // A keyword that parses as GS1 also matches its GTIN against barcodes. Parse
                     // failures just add nothing.
@@ -324,29 +324,29 @@ namespace seltalor.Inventory
                         GS1Class gs1 = sysFun.ParseGS1(strGetCondition);
                         if (gs1 != null)
                         {
-                            strSql1 += " or goods.barcode like " + gFun.SqlLike(gs1.GTIN);
+                            strCondition += " or goods.barcode like " + gFun.SqlLike(gs1.GTIN);
                         }
                     }
                     if (gVar.SysPara.EnabledModel)
                     {
-                        strSql1 += " or goods.model like " + gFun.SqlLike(strGetCondition);
+                        strCondition += " or goods.model like " + gFun.SqlLike(strGetCondition);
                     }
                     if (gVar.SysPara.EnabledSpec)
                     {
-                        strSql1 += " or goods.spec like " + gFun.SqlLike(strGetCondition);
+                        strCondition += " or goods.spec like " + gFun.SqlLike(strGetCondition);
                     }
                     if (gVar.SysPara.EnabledBarcode)
                     {
-                        strSql1 += " or goods.barcode like " + gFun.SqlLike(strGetCondition);
+                        strCondition += " or goods.barcode like " + gFun.SqlLike(strGetCondition);
                     }
-                    strSql1 += ")";
+                    strCondition += ")";
                 }
 
                 if (dateVoucherFrom.SelectedDate != null)
                 {
                     // The main filter compares against the date only, while the cost queries above
                     // use the full date and time of the picker value.
-                    strSql1 += " and stock_count.voucher_date>=" + gFun.SngQuote(gFun.FormatDate(dateVoucherFrom.SelectedDate.Value));
+                    strCondition += " and stock_count.voucher_date>=" + gFun.SngQuote(gFun.FormatDate(dateVoucherFrom.SelectedDate.Value));
                 }
 
                 if (this.cboWarehouse.SelectedValue != null)
@@ -355,12 +355,12 @@ namespace seltalor.Inventory
                     // The warehouse is passed as a parameter. The parameter is only added when a
                     // warehouse is selected, which keeps the SQL text and the parameter list in
                     // step.
-                    strSql1 += " and stock_count.warehouse_id=@warehouse_id";
+                    strCondition += " and stock_count.warehouse_id=@warehouse_id";
                 }
 
-                if (strSql1.Length > 0)
+                if (strCondition.Length > 0)
                 {
-                    strSQL += strSql1;
+                    strSQL += strCondition;
                 }
 
                 // Newest first, with row_id breaking ties between counts on the same date, so the
@@ -863,8 +863,8 @@ namespace seltalor.Inventory
             try
             {
                 int intRows;
-                int p;
-                int q;
+                int intStart;
+                int intEnd;
                 int intPageSize;
                 //每页记录数
                 if (cboPageSize.SelectedValue == null)
@@ -939,16 +939,16 @@ namespace seltalor.Inventory
 
                 DataTable objBufferTable = new DataTable();
                 objBufferTable = mDataSet.Tables[0].Clone();
-                // For example, on page 3 with size 10 and 23 rows, p is 20 and q is 29, which is
-                // clipped to 22. With 0 rows, q is -1 and nothing is copied.
-                p = intPageSize * (intCurPage - 1);
-                if (p < 0) { p = 0; }
-                q = p + intPageSize - 1;
-                if (q > intRows - 1)
+                // For example, on page 3 with size 10 and 23 rows, intStart is 20 and intEnd is 29,
+                // which is clipped to 22. With 0 rows, intEnd is -1 and nothing is copied.
+                intStart = intPageSize * (intCurPage - 1);
+                if (intStart < 0) { intStart = 0; }
+                intEnd = intStart + intPageSize - 1;
+                if (intEnd > intRows - 1)
                 {
-                    q = intRows - 1;
+                    intEnd = intRows - 1;
                 }
-                for (int i = p; i <= q; i++)
+                for (int i = intStart; i <= intEnd; i++)
                 {
                     objBufferTable.ImportRow(mDataSet.Tables[0].Rows[i]);
                 }
@@ -957,23 +957,23 @@ namespace seltalor.Inventory
                 // right, and anyone else also needs the edit-other right.
                 for (int i = 0; i < objBufferTable.Rows.Count; i++)
                 {
-                    int v1 = 0;
-                    int v2 = 0;
+                    int intHasRightEdit = 0;
+                    int intHasRightDelete = 0;
                     int creatdBy = int.Parse(objBufferTable.Rows[i]["created_by"].ToString());
                     if (gVar.gUser.IsAdmin == 1)
                     {
-                        v1 = 1;
-                        v2 = 1;
+                        intHasRightEdit = 1;
+                        intHasRightDelete = 1;
                     }
                     else if (creatdBy == gVar.gUser.UserID)
                     {
                         if (gVar.gUser.StockCountEdit == 1)
                         {
-                            v1 = 1;
+                            intHasRightEdit = 1;
                         }
                         if (gVar.gUser.StockCountDelete == 1)
                         {
-                            v2 = 1;
+                            intHasRightDelete = 1;
                         }
                     }
                     else
@@ -982,16 +982,16 @@ namespace seltalor.Inventory
                         {
                             if (gVar.gUser.StockCountEdit == 1)
                             {
-                                v1 = 1;
+                                intHasRightEdit = 1;
                             }
                             if (gVar.gUser.StockCountDelete == 1)
                             {
-                                v2 = 1;
+                                intHasRightDelete = 1;
                             }
                         }
                     }
-                    objBufferTable.Rows[i]["has_right_edit"] = v1;
-                    objBufferTable.Rows[i]["has_right_delete"] = v2;
+                    objBufferTable.Rows[i]["has_right_edit"] = intHasRightEdit;
+                    objBufferTable.Rows[i]["has_right_delete"] = intHasRightDelete;
 
                     // The flag is set only on the copy. The source rows keep 0, so each display
                     // formats again from the raw DATE_FORMAT strings.
