@@ -491,7 +491,7 @@ namespace seltalor.Finance
                     MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection);
                     // The correlated subqueries run once per customer, so the timeout is raised
                     // above the default.
-                    cmd.CommandTimeout = 100;
+                    cmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
 
                     cmd.Parameters.AddWithValue("@dateFrom", strFromDate);
                     cmd.Parameters.AddWithValue("@dateTo", strToDate);

@@ -894,7 +894,7 @@ namespace seltalor.Finance
 
                 // The table is filled into mDataSet under "data" and is always read back as
                 // Tables[0].
-                var adapter = new MySqlDataAdapter(new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 });
+                var adapter = new MySqlDataAdapter(new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD });
                 adapter.Fill(mDataSet, "data");
                 this.txtTotalRecords.Text = mDataSet.Tables[0].Rows.Count.ToString();
 

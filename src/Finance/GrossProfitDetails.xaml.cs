@@ -165,7 +165,7 @@ namespace seltalor.Finance
                 mDataSet.Clear();
 
 
-                MySqlCommand myCmd = new MySqlCommand(strSQL, MyClass.MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand myCmd = new MySqlCommand(strSQL, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD };
                 myCmd.Parameters.AddWithValue("@owner_id", MyClass.gVar.gstrOwnerID);
                 myCmd.Parameters.AddWithValue("@sbid", strSBID);
                 MySqlDataAdapter myAdp = new MySqlDataAdapter(myCmd);

@@ -165,7 +165,7 @@ namespace seltalor.Finance
                 // The income_id tiebreaker gives vouchers on the same date a stable order, so page
                 // boundaries do not shift between loads.
                 strSQL += " order by income.voucher_date desc,income.income_id desc ";
-                MySqlCommand myCmd = new MySqlCommand(strSQL, MyClass.MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand myCmd = new MySqlCommand(strSQL, MyClass.MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD };
                 if (cboCategory.SelectedValue != null)
                 {
                     myCmd.Parameters.AddWithValue("@category_id", cboCategory.SelectedValue.ToString());

@@ -293,7 +293,7 @@ namespace seltalor.Finance
                 strSQL += " order by receipt.voucher_date desc,receipt.receipt_id desc ";
 
                 // A 100-second timeout allows for the broad joins and LIKE filters on large data.
-                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD };
                 MySqlDataAdapter mSDA = new MySqlDataAdapter(cmd);
                 mSDA.Fill(mDataSet, "Query");
 
@@ -479,7 +479,7 @@ namespace seltalor.Finance
 
                 //1,先取出 Voucher No,并检查关联的来源单据
                 strSQL = "select from_doc_type,from_doc_id,voucher_no from receipt where receipt_id=@receipt_id";
-                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 };
+                MySqlCommand cmd = new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD };
                 cmd.Parameters.AddWithValue("@receipt_id", rid);
                 mySQLReader = cmd.ExecuteReader();
                 if (mySQLReader.Read())

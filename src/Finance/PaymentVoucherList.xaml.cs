@@ -460,7 +460,7 @@ namespace seltalor.Finance
                 strSQL = strSQL + " order by payment_bill.voucher_date desc,payment_bill.payment_id desc ";
 
                 MySqlCommand oMyComm = new MySqlCommand(strSQL, MysqlClass.Connection);
-                oMyComm.CommandTimeout = 100;
+                oMyComm.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 oMyComm.Parameters.AddWithValue("@payment_mode_id", Convert.ToString(cboPaymentMode.SelectedValue));
                 oMyComm.Parameters.AddWithValue("@payer_id", Convert.ToString(cboPayer.SelectedValue));
                 oMyComm.Parameters.AddWithValue("@supplier_id", Convert.ToString(cboSupplier.SelectedValue));
@@ -684,7 +684,7 @@ namespace seltalor.Finance
                 strID = (sender as Image).Tag.ToString();                
 
                 MySqlCommand oMyComm = new MySqlCommand("select from_doc_type,from_doc_id,voucher_no from payment_bill where payment_id=@payment_id", MysqlClass.Connection);
-                oMyComm.CommandTimeout = 100;
+                oMyComm.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
                 oMyComm.Parameters.AddWithValue("@payment_id", strID);
                 oMyDR = oMyComm.ExecuteReader();
                 if (oMyDR.Read())

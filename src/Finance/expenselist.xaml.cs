@@ -186,7 +186,7 @@ namespace seltalor.Finance
                 // same date, so a row's page position stays the same between page changes.
                 strSQL = strSQL + " order by expense.voucher_date desc,expense.expense_id desc ";
 
-                MySqlDataAdapter da = new MySqlDataAdapter(new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = 100 } ); //连接数据库实例化mycommand(mysql数据的操作命令集合)
+                MySqlDataAdapter da = new MySqlDataAdapter(new MySqlCommand(strSQL, MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD } ); //连接数据库实例化mycommand(mysql数据的操作命令集合)
                 da.Fill(mDataSet, "Query");//填充数据
 
 

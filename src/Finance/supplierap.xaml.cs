@@ -462,7 +462,7 @@ namespace seltalor.Finance
 
                 // The command timeout is 100 seconds, because each row runs several correlated
                 // subqueries over money_io.
-                MySqlDataAdapter sqlda = new MySqlDataAdapter(new MySqlCommand(SQLCmd, MysqlClass.Connection) { CommandTimeout = 100 });
+                MySqlDataAdapter sqlda = new MySqlDataAdapter(new MySqlCommand(SQLCmd, MysqlClass.Connection) { CommandTimeout = MyClass.gConst.TIMEOUT_CMD });
                 sqlda.Fill(mDataSet, "data");
 
                 // Balances are computed on the filled table before the row count is taken, and the
