@@ -47,7 +47,7 @@ namespace seltalor.Settings
         {
             try
             {
-                MyClass.ExcelHelper.DownloadExcelTemplate(3);
+                MyClass.ExcelHelper.DownloadExcelTemplate(MyClass.gConst.TEMPLATE_IMPORT_PERSONALISED_PRICE);
             }
             catch (Exception ex)
             {
