@@ -790,13 +790,13 @@ namespace seltalor.MyClass
                             if (intLoop == 0)
                             {
                                 objCS.id = gVar.CustomerIDReservedRetail.ToString();
-                                objCS.price_level_id = 1;
+                                objCS.price_level_id = gConst.PRICE_LEVEL_RETAIL;
                                 objCS.name = strRetailText ;
                             }
                             else
                             {
                                 objCS.id = gVar.CustomerIDReservedWholesale.ToString();
-                                objCS.price_level_id = 2;
+                                objCS.price_level_id = gConst.PRICE_LEVEL_WHOLESALE;
                                 objCS.name = strWholesaleText;
 
                             }
@@ -1003,12 +1003,12 @@ namespace seltalor.MyClass
             {
                 // The limit has 16 integer and 6 decimal digits, and the message shows it with 6
                 // decimals.
-                if (decAmount > 9999999999999999.999999m)
+                if (decAmount > gConst.MAX_AMOUNT)
                 {
                     blnReturn = true;
                     if (blnShowMsg)
                     {
-                        MessageBox.Show(gFun.ReadTextFromLanguage("10711", "超出系统最大金额") + "\n" + gFun.ReadTextFromLanguage("10712", "最大金额为:") + gFun.Thousands(9999999999999999.999999m, 6));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("10711", "超出系统最大金额") + "\n" + gFun.ReadTextFromLanguage("10712", "最大金额为:") + gFun.Thousands(gConst.MAX_AMOUNT, Const.MAX_DP));
                     }
                 }
 
@@ -1028,12 +1028,12 @@ namespace seltalor.MyClass
             try
             {
                 // Prices allow 10 integer and 6 decimal digits, less than amounts.
-                if (decPrice > 9999999999.999999m)
+                if (decPrice > gConst.MAX_PRICE)
                 {
                     blnReturn = true;
                     if (blnShowMsg)
                     {
-                        MessageBox.Show(gFun.ReadTextFromLanguage("10795", "超出系统最大价格") + "\n" + gFun.ReadTextFromLanguage("10712", "最大金额为:") + gFun.Thousands(9999999999.999999m, 6));
+                        MessageBox.Show(gFun.ReadTextFromLanguage("10795", "超出系统最大价格") + "\n" + gFun.ReadTextFromLanguage("10712", "最大金额为:") + gFun.Thousands(gConst.MAX_PRICE, Const.MAX_DP));
                     }
                 }
 
@@ -1055,7 +1055,7 @@ namespace seltalor.MyClass
             {
                 // The length is integer digits plus decimals plus one for the point, e.g. 10 + 2 +
                 // 1 = 13 with PriceDP 2; 16 is used only when reading the setting throws.
-                intReturn = 10 + gVar.SysPara.PriceDP;
+                intReturn = gConst.MAX_LEN_OF_INT_PRICE + gVar.SysPara.PriceDP;
                 if (gVar.SysPara.PriceDP > 0)
                 {
                     intReturn++;
@@ -1075,7 +1075,7 @@ namespace seltalor.MyClass
             int intReturn = 16;
             try
             {
-                intReturn = 10 + gVar.SysPara.QtyDP;
+                intReturn = gConst.MAX_LEN_OF_INT_QTY + gVar.SysPara.QtyDP;
                 if (gVar.SysPara.QtyDP > 0)
                 {
                     intReturn++;
@@ -1096,7 +1096,7 @@ namespace seltalor.MyClass
             try
             {
                 // Amounts allow 16 integer digits, e.g. AmountDP 2 gives 16 + 2 + 1 = 19.
-                intReturn = 16 + gVar.SysPara.AmountDP;
+                intReturn = gConst.MAX_LEN_OF_INT_AMOUNT + gVar.SysPara.AmountDP;
                 if (gVar.SysPara.AmountDP > 0)
                 {
                     intReturn++;
