@@ -635,18 +635,18 @@ namespace seltalor.Purchase
                     //Purchase status
                     if (objPO.PurchasedQty == 0)
                     {
-                        objPO.PurchaseStatusID = 0;
+                        objPO.PurchaseStatusID = gConst.STATUS_NOT_STARTED_YET;
                         objPO.PurchaseStatusNote = gFun.ReadTextFromLanguage("10577");
                         objPO.StatusColor = "Red";
                     }else if (objPO.UnpurchasedQty<=0)
                     {
-                        objPO.PurchaseStatusID = 3;
+                        objPO.PurchaseStatusID = gConst.STATUS_DONE;
                         objPO.PurchaseStatusNote = gFun.ReadTextFromLanguage("10579");
                         objPO.StatusColor = "Green";
                     }
                     else
                     {
-                        objPO.PurchaseStatusID = 1;
+                        objPO.PurchaseStatusID = gConst.STATUS_PARTLY_DONE;
                         objPO.PurchaseStatusNote = gFun.ReadTextFromLanguage("10578");
                         objPO.StatusColor = "Blue";
                     }
