@@ -602,8 +602,8 @@ namespace seltalor.Purchase
                                 // row. Every row in a group shares the same currency_id, so they
                                 // agree.
                                 g.Key,
-                                currency_code = ((DataRow)g.First())["currency_code_new"].ToString(),
-                                currency_symbol = ((DataRow)g.First())["currency_symbol_new"].ToString(),
+                                currency_code = g.First()["currency_code_new"].ToString(),
+                                currency_symbol = g.First()["currency_symbol_new"].ToString(),
                                 totalamount = g.Sum(r => Convert.ToDecimal(r["total_amount_new"])),
                                 totaldeposit = g.Sum(r => Convert.ToDecimal(r["deposit_new"]))
                             };
