@@ -351,15 +351,15 @@ namespace seltalor.Sale
                 // Groups the full result, not only the current page, by currency_id. Code, symbol
                 // and rate text come from the first row of each group.
                 var moSummaryQuery = from DataRow dr in mDataSet.Tables[0].Rows
-                                     group dr by new { mCurrencyId = dr["currency_id"] } into abc
+                                     group dr by new { mCurrencyId = dr["currency_id"] } into currencyGroup
                                      select new
                                      {
-                                         CurrencyId = abc.Key.mCurrencyId,
-                                         CurrencyCodeNew = abc.First()["currency_code_new"].ToString(),
-                                         CurrencySymbol = abc.First()["currency_symbol_new"].ToString(),
-                                         ExRateNew = abc.First()["ex_rate_new"].ToString(),
-                                         TotalSalesAmount = abc.Where(r => Convert.ToInt32(r["is_return"]) == 0).Sum(r => Convert.ToDecimal(r["total_amount_after_discount_new"])),
-                                         TotalReturnAmount = abc.Where(r => Convert.ToInt32(r["is_return"]) == 1).Sum(r => Convert.ToDecimal(r["total_amount_after_discount_new"])),
+                                         CurrencyId = currencyGroup.Key.mCurrencyId,
+                                         CurrencyCodeNew = currencyGroup.First()["currency_code_new"].ToString(),
+                                         CurrencySymbol = currencyGroup.First()["currency_symbol_new"].ToString(),
+                                         ExRateNew = currencyGroup.First()["ex_rate_new"].ToString(),
+                                         TotalSalesAmount = currencyGroup.Where(r => Convert.ToInt32(r["is_return"]) == 0).Sum(r => Convert.ToDecimal(r["total_amount_after_discount_new"])),
+                                         TotalReturnAmount = currencyGroup.Where(r => Convert.ToInt32(r["is_return"]) == 1).Sum(r => Convert.ToDecimal(r["total_amount_after_discount_new"])),
                                      };
 
                 foreach (var moSummary in moSummaryQuery)
