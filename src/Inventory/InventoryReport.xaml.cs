@@ -457,9 +457,9 @@ namespace seltalor.Inventory
 
             bool blnExistsSearchIDs = false; //table GOODS exists search goods ids
 
-            DataTable dt1;
-            DataTable dt2;
-            bool blnTrue = false;
+            DataTable dtInventoryQty;
+            DataTable dtInTransitQty;
+            bool blnSuccess = false;
 
             try
             {
@@ -655,7 +655,7 @@ namespace seltalor.Inventory
                 strSqlSelect = strSqlSelect + @" order by goods.goods_code" ;
 
 
-                blnTrue = MakeDataSet(strSqlSelect);
+                blnSuccess = MakeDataSet(strSqlSelect);
                 //get goods ids
                 if (blnExistsSearchIDs)
                 {
@@ -666,19 +666,19 @@ namespace seltalor.Inventory
 
                
 
-                dt1 = InventoryClass.GetInventoryQtySuDataTable(strWarehouseID, strSearch, null, null, null, strInventoryDate, strCategoryAllID, strGoodsStatus, "1");
+                dtInventoryQty = InventoryClass.GetInventoryQtySuDataTable(strWarehouseID, strSearch, null, null, null, strInventoryDate, strCategoryAllID, strGoodsStatus, "1");
                 // Quantities are merged by goods_id into the placeholder columns. The arguments
                 // after the column names are passed exactly as written here.
-                InventoryClass.UpdateFiledValueBetweenTwoDataTables(mDataSetGoods.Tables[0], dt1, "goods_id", "inventory_qty_su", "inventory_qty_su", false, 2, false);
+                InventoryClass.UpdateFiledValueBetweenTwoDataTables(mDataSetGoods.Tables[0], dtInventoryQty, "goods_id", "inventory_qty_su", "inventory_qty_su", false, 2, false);
 
-                dt2 = InventoryClass.GetPurchaseInTransitQtySuDataTable(strWarehouseID, strSearch, strInventoryDate, strCategoryAllID, strGoodsStatus);
-                InventoryClass.UpdateFiledValueBetweenTwoDataTables(mDataSetGoods.Tables[0], dt2, "goods_id", "in_transit_qty_su", "in_transit_qty_su", false, 2, false);
+                dtInTransitQty = InventoryClass.GetPurchaseInTransitQtySuDataTable(strWarehouseID, strSearch, strInventoryDate, strCategoryAllID, strGoodsStatus);
+                InventoryClass.UpdateFiledValueBetweenTwoDataTables(mDataSetGoods.Tables[0], dtInTransitQty, "goods_id", "in_transit_qty_su", "in_transit_qty_su", false, 2, false);
 
                 //Get Unit Cost
                 if (mblnNeedShowCost)
                 {
-                    DataTable dt3 = InventoryClass.GetLatestUnitCostSuDataTable(strWarehouseID, strSearch, strInventoryDate, strCategoryAllID, strGoodsStatus);
-                    InventoryClass.UpdateFiledValueBetweenTwoDataTables(mDataSetGoods.Tables[0], dt3, "goods_id", "unit_cost", "unit_cost", true, gVar.SysPara.UnitCostDP, false);
+                    DataTable dtLatestUnitCost = InventoryClass.GetLatestUnitCostSuDataTable(strWarehouseID, strSearch, strInventoryDate, strCategoryAllID, strGoodsStatus);
+                    InventoryClass.UpdateFiledValueBetweenTwoDataTables(mDataSetGoods.Tables[0], dtLatestUnitCost, "goods_id", "unit_cost", "unit_cost", true, gVar.SysPara.UnitCostDP, false);
                 }
 
                 //If Hide Zero Inventory, and Low Stock Alert
@@ -692,7 +692,7 @@ namespace seltalor.Inventory
                 ShowProgressBar(80);
                 // If the base query fails, UpdateData is skipped. The footer keeps its previous
                 // totals while the table has been cleared.
-                if (blnTrue)
+                if (blnSuccess)
                 {
                     UpdateData();
                     ShowProgressBar(100);
@@ -704,7 +704,7 @@ namespace seltalor.Inventory
             {
                 MessageBox.Show(ex.Message);
             }
-            return blnTrue;
+            return blnSuccess;
         }
 
         /// <summary>
@@ -783,7 +783,7 @@ namespace seltalor.Inventory
         /// </summary>
         private bool MakeDataSet(string strSql)
         {
-            bool blnTrue = false;
+            bool blnSuccess = false;
             try
             {
                 mDataSetGoods.Clear();
@@ -792,13 +792,13 @@ namespace seltalor.Inventory
                 MySqlDataAdapter da = new MySqlDataAdapter(cmd);
 
                 da.Fill(mDataSetGoods, "inventory");
-                blnTrue = true;
+                blnSuccess = true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
             }
-            return blnTrue;
+            return blnSuccess;
         }
         /// <summary>
         /// Reads the page size from the combo on every call, falling back to 10. The total page
