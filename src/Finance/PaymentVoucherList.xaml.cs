@@ -961,28 +961,28 @@ namespace seltalor.Finance
         {
             try
             {
-                int c, d, e, i;
+                int intFrom, intTo, intPageSize, i;
                 DataTable oDataTable = new DataTable();
 
                 if (cboPageSize.SelectedValue == null)
                 {
-                    e = MyClass.gConst.DEFAULT_PAGE_SIZE;
+                    intPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {
-                    e = int.Parse(cboPageSize.SelectedValue.ToString());
+                    intPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
                 }
 
-                mintPageSize = e;
+                mintPageSize = intPageSize;
 
-                int n = mDataSet.Tables[0].Rows.Count;
-                txtTotalRecords.Text = Convert.ToString(n);
+                int intTotalRecords = mDataSet.Tables[0].Rows.Count;
+                txtTotalRecords.Text = Convert.ToString(intTotalRecords);
 
                 // Ceiling division: 23 / 10 = 2, and the remainder 3 adds one page. An empty
                 // result still counts as one page, so the label reads "1 / 1".
-                mintTotalPage = n / e;
+                mintTotalPage = intTotalRecords / intPageSize;
 
-                if (n % e > 0) { mintTotalPage++; }
+                if (intTotalRecords % intPageSize > 0) { mintTotalPage++; }
                 if (mintTotalPage <= 0) { mintTotalPage = 1; }
 
                 if (intCurPage < 1) { intCurPage = 1; }
@@ -1025,14 +1025,14 @@ namespace seltalor.Finance
                 // rows of this page imported into it.
                 oDataTable = mDataSet.Tables[0].Clone();
 
-                c = e * (intCurPage - 1);
-                if (c < 0) { c = 0; }
-                // d is the inclusive last index, clipped to n - 1. When n is 0, d becomes -1 and
-                // the loop below does not run.
-                d = c + e - 1;
-                if (d > n - 1) { d = n - 1; }
+                intFrom = intPageSize * (intCurPage - 1);
+                if (intFrom < 0) { intFrom = 0; }
+                // intTo is the inclusive last index, clipped to intTotalRecords - 1. With no rows,
+                // intTo becomes -1 and the loop below does not run.
+                intTo = intFrom + intPageSize - 1;
+                if (intTo > intTotalRecords - 1) { intTo = intTotalRecords - 1; }
 
-                for (i = c; i <= d; i++)
+                for (i = intFrom; i <= intTo; i++)
                 {
                     oDataTable.ImportRow(mDataSet.Tables[0].Rows[i]);
                 }
