@@ -387,7 +387,7 @@ namespace seltalor.MyClass
             int intNumberOfDigitsForYear = 1 ,intNumberOfDigitsForMinSN=4;
             int intIncludeMonthAndDay = 0;
 
-            int intMaxNoForRandTime = 0;
+            int intMaxNo = 0;
 
             try
             {
@@ -428,7 +428,7 @@ namespace seltalor.MyClass
                 {
                     return null;
                 }
-                intMaxNoForRandTime = int.Parse(strMaxNo);
+                intMaxNo = int.Parse(strMaxNo);
 
                 strNewDocNo = strStartLetter;
                 if (intNumberOfDigitsForYear != 4)
@@ -459,17 +459,17 @@ namespace seltalor.MyClass
                 {
                     formatString += "0";
                 }
-                string strContactNoWith0 = null;
-                if (intMaxNoForRandTime < intMaxNoWithMinDigits)
+                string strPaddedMaxNo = null;
+                if (intMaxNo < intMaxNoWithMinDigits)
                 {
-                    strContactNoWith0 = intMaxNoForRandTime.ToString(formatString); //得到 000001
+                    strPaddedMaxNo = intMaxNo.ToString(formatString); //得到 000001
                 }
                 else
                 {
-                    strContactNoWith0 = intMaxNoForRandTime.ToString();//这样得到不截断
+                    strPaddedMaxNo = intMaxNo.ToString();//这样得到不截断
                 }
 
-                strNewDocNo = strNewDocNo + strContactNoWith0;
+                strNewDocNo = strNewDocNo + strPaddedMaxNo;
 
 
             }
