@@ -1026,14 +1026,14 @@ namespace seltalor.Sale
                     return;
 
                 grd.IsEnabled = false;
-                MainWindow f = ((MainWindow)Window.GetWindow(this));
+                MainWindow mw = ((MainWindow)Window.GetWindow(this));
                 // With modify rights the order opens for editing. Otherwise it falls back to
                 // read-only view, and no rights message is shown.
                 bool blnHasRightModifyVoucher = HasRightModifyVoucher(mstrSOID,false);
                 if (blnHasRightModifyVoucher)
-                    f.OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_EDIT, mstrSOID);
+                    mw.OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_EDIT, mstrSOID);
                 else
-                    f.OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_VIEW, mstrSOID);
+                    mw.OpenTab(sender, e, gConst.MSG_ID_SO, gConst.OP_TYPE_VIEW, mstrSOID);
             }
             catch (Exception ex) {
                 MessageBox.Show(ex.Message);
@@ -1079,10 +1079,10 @@ namespace seltalor.Sale
             try
             {
                 gVar.SmallTooltip.IsOpen = false;
-                DataGrid f = ((DataGrid)sender);
-                if (f.SelectedItem != null)
+                DataGrid grdSO = ((DataGrid)sender);
+                if (grdSO.SelectedItem != null)
                 {
-                    DataRowView drv = (DataRowView)(f.SelectedItem);
+                    DataRowView drv = (DataRowView)(grdSO.SelectedItem);
                     this.mstrSOID = drv.Row["soid"].ToString();
                 }
                 else
