@@ -155,28 +155,28 @@ namespace seltalor.Inventory
 
                 // The keyword is lowercased and matched against goods, brand, line remark and
                 // voucher fields. Any single field match keeps the voucher.
-                string strTag2 = txtKeywords.Text.Trim().ToLower();
-                if (strTag2.Length > 0)
+                string strKeyword = txtKeywords.Text.Trim().ToLower();
+                if (strKeyword.Length > 0)
                 {
-                    strKeyWords = " and (goods.goods_name like " + gFun.SqlLike(strTag2) + " or brand.brand_name like " + gFun.SqlLike(strTag2) + " or goods.goods_code like " + gFun.SqlLike(strTag2)
-                        + " or goods.barcode like " + gFun.SqlLike(strTag2)
-                        + " or goods.model like " + gFun.SqlLike(strTag2) 
-                        + " or goods.spec like " + gFun.SqlLike(strTag2)
-                        + " or stock_io.remark like " + gFun.SqlLike(strTag2)
-                        + " or internal_stockin.voucher_no like " + gFun.SqlLike(strTag2)
-                        + " or internal_stockin.description like " + gFun.SqlLike(strTag2);
+                    strKeyWords = " and (goods.goods_name like " + gFun.SqlLike(strKeyword) + " or brand.brand_name like " + gFun.SqlLike(strKeyword) + " or goods.goods_code like " + gFun.SqlLike(strKeyword)
+                        + " or goods.barcode like " + gFun.SqlLike(strKeyword)
+                        + " or goods.model like " + gFun.SqlLike(strKeyword) 
+                        + " or goods.spec like " + gFun.SqlLike(strKeyword)
+                        + " or stock_io.remark like " + gFun.SqlLike(strKeyword)
+                        + " or internal_stockin.voucher_no like " + gFun.SqlLike(strKeyword)
+                        + " or internal_stockin.description like " + gFun.SqlLike(strKeyword);
                     // Batch numbers are searched only when batch numbers are enabled in the system
                     // settings.
                     if (gVar.SysPara.EnabledBatchNo)
                     {
-                        strKeyWords += " or goods_batch_no.batch_no like " + gFun.SqlLike(strTag2);
+                        strKeyWords += " or goods_batch_no.batch_no like " + gFun.SqlLike(strKeyword);
                     }
                     // When GS1 parsing is on and the keyword parses, its GTIN is also matched
                     // against barcodes. A keyword that does not parse leaves the other conditions
                     // unchanged.
                     if (gVar.SysPara.enabled_gs1_databar_expanded_composite == true)
                     {
-                        GS1Class gs1 = sysFun.ParseGS1(strTag2);
+                        GS1Class gs1 = sysFun.ParseGS1(strKeyword);
                         if (gs1 != null)
                         {
                             strKeyWords += " or goods.barcode like " + gFun.SqlLike(gs1.GTIN);
