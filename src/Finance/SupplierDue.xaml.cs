@@ -216,9 +216,9 @@ namespace seltalor.Finance
         private void LoadDataFromDB(bool blnNeedCloseCnn = true, bool blnNeedGetTotalRec = true)
         {
             string strSql;
-            string strSql_1 = null;
-            string strSql_2 = null;
-            string strSql_3 = null;
+            string strFromSql = null;
+            string strWhere = null;
+            string strSqlForGetTotalRecords = null;
             string strBeginDate = null;
             string strEndDate = null;
             string strSupplierName = null;
@@ -273,26 +273,26 @@ namespace seltalor.Finance
                            + gVar.gSysParas.AmountDecimalPlaces + ") as  added_due "
                     + ", '' end_due  ";
 
-                strSql_1 = " from customer_supplier ";
+                strFromSql = " from customer_supplier ";
 
-                strSql += strSql_1;
+                strSql += strFromSql;
 
-                strSql_2 = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID + "  and customer_supplier.is_reserved=0"
+                strWhere = "  where customer_supplier.owner_id=" + gVar.gstrOwnerID + "  and customer_supplier.is_reserved=0"
                     + "   and (type=2 or type=3)";
 
                 // A supplier picked from the list takes priority and filters by id. Free text is
                 // used only when nothing is selected.
                 if (cboSupplier.SelectedValue != null)
                 {
-                    strSql_2 = strSql_2 + " and customer_supplier.row_id=" + cboSupplier.SelectedValue.ToString();
+                    strWhere = strWhere + " and customer_supplier.row_id=" + cboSupplier.SelectedValue.ToString();
                 }
                 else if (cboSupplier.Text.Trim().Length > 0)
                 {
                     strSupplierName = cboSupplier.Text.Trim();
-                    strSql_2 = strSql_2 + " and customer_supplier.cs_name like @cs_name";
+                    strWhere = strWhere + " and customer_supplier.cs_name like @cs_name";
                 }
 
-                strSql += strSql_2;
+                strSql += strWhere;
                 strSql = strSql + " order by customer_supplier.cs_code asc ";
 
                 // The query is saved before LIMIT is appended, so the export fetches every
@@ -314,21 +314,21 @@ namespace seltalor.Finance
                 {
                     // The count uses the same FROM and WHERE as the list but no LIMIT, so it
                     // covers every page.
-                    strSql_3 = "select count(distinct customer_supplier.row_id) as total ";
-                    strSql_3 = strSql_3 + strSql_1;
+                    strSqlForGetTotalRecords = "select count(distinct customer_supplier.row_id) as total ";
+                    strSqlForGetTotalRecords = strSqlForGetTotalRecords + strFromSql;
 
-                    strSql_3 = strSql_3 + strSql_2;
+                    strSqlForGetTotalRecords = strSqlForGetTotalRecords + strWhere;
 
-                    mintTotal = int.Parse(QueryOneFieldValue(strSql_3, strSupplierName));
+                    mintTotal = int.Parse(QueryOneFieldValue(strSqlForGetTotalRecords, strSupplierName));
 
                     //view sum
-                    string strSupplierSum = QueryOneFieldValue("select sum(initial_due) from customer_supplier " + strSql_2, strSupplierName);
+                    string strSupplierSum = QueryOneFieldValue("select sum(initial_due) from customer_supplier " + strWhere, strSupplierName);
                     if (string.IsNullOrEmpty(strSupplierSum)) strSupplierSum = "0";
 
                     //view sum
                     string strIOSum = QueryOneFieldValue("select ifnull(sum(money_io.due_added),0)  from customer_supplier left join money_io on " +
                                 " customer_supplier.row_id=money_io.customer_supplier_id and money_io.is_valid=1" +
-                                " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strEndDate) + " " + strSql_2, strSupplierName);
+                                " and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strEndDate) + " " + strWhere, strSupplierName);
                     decimal decTotalDue = Math.Round(decimal.Parse(strSupplierSum) + decimal.Parse(strIOSum), gVar.gSysParas.AmountDecimalPlaces);
                     txtTotalDue.Text = decTotalDue.ToString();
                 }
