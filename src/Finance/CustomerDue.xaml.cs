@@ -295,19 +295,19 @@ namespace seltalor.Finance
                     mintTotal = int.Parse(MysqlClass.GetOneFieldValue(strSqlForGetTotalRecords));
 
                     //total amount                   
-                    string strTmp = null;
+                    string strCustomerSum = null;
                     // The total uses the same customer filter as the grid, so it covers every
                     // matching customer, not just the current page.
-                    strTmp = MysqlClass.GetOneFieldValue("select sum(initial_due) from customer_supplier " + strWhere);
+                    strCustomerSum = MysqlClass.GetOneFieldValue("select sum(initial_due) from customer_supplier " + strWhere);
                     // SUM over no rows returns NULL, which comes back empty. It is treated as 0 so
                     // the parse below does not throw.
-                    if (string.IsNullOrEmpty(strTmp))
+                    if (string.IsNullOrEmpty(strCustomerSum))
                     {
-                        strTmp = "0";
+                        strCustomerSum = "0";
                     }
-                    string strTmp2 = MysqlClass.GetOneFieldValue("select ifnull(sum(money_io.due_added),0)  from customer_supplier left join money_io on "
+                    string strIOSum = MysqlClass.GetOneFieldValue("select ifnull(sum(money_io.due_added),0)  from customer_supplier left join money_io on "
                         + " customer_supplier.row_id=money_io.customer_supplier_id and money_io.is_valid=1 and DATE_FORMAT(money_io.voucher_date,'%Y-%m-%d')<=" + gFun.SngQuote(strDateTo) + " " + strWhere);
-                    decimal decSubTotal = Math.Round(decimal.Parse(strTmp) + decimal.Parse(strTmp2), gVar.gSysParas.AmountDecimalPlaces);
+                    decimal decSubTotal = Math.Round(decimal.Parse(strCustomerSum) + decimal.Parse(strIOSum), gVar.gSysParas.AmountDecimalPlaces);
                     txtTotalDue.Text = decSubTotal.ToString();
                 }
 
