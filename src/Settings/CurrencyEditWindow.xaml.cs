@@ -203,7 +203,7 @@ namespace seltalor.Settings
                 string strFormatID;
                 if (this.cboNumberFormat.SelectedValue == null)
                 {
-                    strFormatID = 0.ToString();
+                    strFormatID = gConst.NUMBER_FORMAT_ENGLISH.ToString();
                 }
                 else
                 {
