@@ -236,7 +236,7 @@ namespace seltalor.MyClass
                
                 if (gVar.giniConfig == null)
                 {                  
-                    gVar.giniConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\Config\config.ini");
+                    gVar.giniConfig = new IniFile(AppDomain.CurrentDomain.BaseDirectory + @"Resources\Config\config.ini");
                 }
 
                 if (gVar.giniLocal == null)
