@@ -2118,18 +2118,18 @@ namespace seltalor.Inventory
 		/// <returns></returns>
 		int SaveDetail(MySql.Data.MySqlClient.MySqlTransaction transaction, string strWarehouseID, string strDatetime, string strID = null)
 		{
-			int intCount = 0;
-			int intCount1 = 0;
+			int intInsertCount = 0;
+			int intUpdateCount = 0;
 			// Starts at 1 so that an edit with nothing to delete or insert still returns a
 			// non-negative result to Save.
-			int intCount3 = 1;
+			int intResult = 1;
 			int i;
 
 			int intVoucherTypeID;
 
 			string strSQL = "";
-			string strDetailSQL1 = "";
-			string strDetailSQL2 = "";
+			string strDetailInsert = "";
+			string strInsertValues = "";
 			string strConditionDetailID = "";
 
 			string strQty;
@@ -2168,13 +2168,13 @@ namespace seltalor.Inventory
 					{
 						// In edit mode, rows removed from the grid or dropped as duplicates are
 						// deleted first, by their stock_io row_id, inside the same transaction.
-						intCount3 = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strConditionDetailID + ")", transaction, false);
-						if (intCount3 < 0)
+						intResult = MysqlClass.ExecuteSQL("delete from stock_io where row_id in (" + strConditionDetailID + ")", transaction, false);
+						if (intResult < 0)
 							return -1;
 					}
 				}
 
-				strDetailSQL1 = "insert into stock_io(owner_id,voucher_type_id,voucher_id,voucher_date,warehouse_id,goods_id,unit_id,qty_inventory,qty_stock_count,qty,qty_small_unit,is_small_unit,remark,batch_id,avg_unit_cost_su,sort_id)values ";
+				strDetailInsert = "insert into stock_io(owner_id,voucher_type_id,voucher_id,voucher_date,warehouse_id,goods_id,unit_id,qty_inventory,qty_stock_count,qty,qty_small_unit,is_small_unit,remark,batch_id,avg_unit_cost_su,sort_id)values ";
 
 				for (i = 0; i < mcolGoodsChose.Count; i++)
 				{
@@ -2282,13 +2282,13 @@ namespace seltalor.Inventory
 
 					if (blnAddNew)
 					{
-						intCount++;
-						if (strDetailSQL2.Length <= 0)
-							strDetailSQL2 = strDetailSQL1;
+						intInsertCount++;
+						if (strInsertValues.Length <= 0)
+							strInsertValues = strDetailInsert;
 						else
-							strDetailSQL2 += ",";
+							strInsertValues += ",";
 
-						strDetailSQL2 += "("
+						strInsertValues += "("
 						+ gVar.gstrOwnerID + "," + intVoucherTypeID + "," + strID + "," + gFun.SngQuote(strDatetime) + "," + strWarehouseID + "," + mcolGoodsChose[i].GoodsID + "," + mcolGoodsChose[i].UnitID + "," + gFun.StandardSQLNumber(mcolGoodsChose[i].Inventory) + "," + gFun.StandardSQLNumber(mcolGoodsChose[i].QTYStockCount) + ","
 						+ gFun.StandardSQLNumber(strQty) + "," + gFun.StandardSQLNumber(strQtySmallUnit) + "," + strIsSmallUnit + ",@remark" + i + "," + strBatchID + "," + strUnitCost + "," + mcolGoodsChose[i].RowNo + ")";
 						// The remark parameter name carries the row index, so every tuple in one
@@ -2299,14 +2299,14 @@ namespace seltalor.Inventory
 						// Inserts are sent in chunks of 500 value tuples per statement. Each chunk
 						// must report exactly as many affected rows as tuples were added, or the
 						// whole save fails and is rolled back.
-						if (intCount >= 500)
+						if (intInsertCount >= 500)
 						{
-							intCount3 = ExecuteNonQuery(strDetailSQL2, transaction, lstInsertParams);
-							if (intCount3 != intCount)
+							intResult = ExecuteNonQuery(strInsertValues, transaction, lstInsertParams);
+							if (intResult != intInsertCount)
 								return -1;
 
-							intCount = 0;
-							strDetailSQL2 = "";
+							intInsertCount = 0;
+							strInsertValues = "";
 							lstInsertParams.Clear();
 						}
 
@@ -2321,7 +2321,7 @@ namespace seltalor.Inventory
 						// order still follows the grid.
 						bool blnHasChanges = IsDataChanged(strDetailID, strDatetime);
 
-						intCount1++;
+						intUpdateCount++;
 						if (strSQL.Length > 0)
 							strSQL += ";";
 
@@ -2353,13 +2353,13 @@ namespace seltalor.Inventory
 						}
 							
 
-						if (intCount1 >= 500)
+						if (intUpdateCount >= 500)
 						{
-							intCount3 = ExecuteNonQuery(strSQL, transaction, lstUpdateParams);
-							if (intCount3 < 0)
+							intResult = ExecuteNonQuery(strSQL, transaction, lstUpdateParams);
+							if (intResult < 0)
 								return -1;
 
-							intCount1 = 0;
+							intUpdateCount = 0;
 							strSQL = "";
 							lstUpdateParams.Clear();
 						}
@@ -2367,27 +2367,27 @@ namespace seltalor.Inventory
 
 				}
 
-				if (strDetailSQL2.Length > 0)
+				if (strInsertValues.Length > 0)
 				{
-					intCount3 = ExecuteNonQuery(strDetailSQL2, transaction, lstInsertParams);
-					if (intCount3 < 0)
+					intResult = ExecuteNonQuery(strInsertValues, transaction, lstInsertParams);
+					if (intResult < 0)
 						return -1;
 				}
 
 				if (strSQL.Length > 0)
 				{
-					intCount3 = ExecuteNonQuery(strSQL, transaction, lstUpdateParams);
-					if (intCount3 < 0)
+					intResult = ExecuteNonQuery(strSQL, transaction, lstUpdateParams);
+					if (intResult < 0)
 						return -1;
 				}
 				
 			}
 			catch (Exception ex)
 			{
-				intCount3 = -1;
+				intResult = -1;
 				MessageBox.Show(ex.Message);
 			}
-			return intCount3;
+			return intResult;
 		}
 
 
