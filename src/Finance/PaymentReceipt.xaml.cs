@@ -1912,7 +1912,7 @@ namespace seltalor.Finance
         private void HandlePrint(object sender,RoutedEventArgs e,int intPrintType)
         {
             PaymentClass oPay;
-            string strSQLZ;
+            string strPrinterName;
             int intResult;
             bool blnShowConfigureWindow=false;
             bool blnIsClickSaveAndNewButton=false;
@@ -1925,8 +1925,8 @@ namespace seltalor.Finance
                
                 if(intPrintType==MyClass.gConst.PRINT_TYPE_PRINT)
                 {
-                    strSQLZ = gVar.giniLocal.ReadString("active_printer", MyClass.gConst.MSG_ID_PAYMENT_RECEIPT.ToString(), "");
-                    if (strSQLZ.Length <= 0)
+                    strPrinterName = gVar.giniLocal.ReadString("active_printer", MyClass.gConst.MSG_ID_PAYMENT_RECEIPT.ToString(), "");
+                    if (strPrinterName.Length <= 0)
                     {
                         blnShowConfigureWindow = true;
                         MessageBox.Show(gFun.ReadTextFromLanguage("30030"));
@@ -1934,7 +1934,7 @@ namespace seltalor.Finance
                     }
                     else
                     {
-                        if (PrinterClass.ExistedPrinterName(strSQLZ) == false)
+                        if (PrinterClass.ExistedPrinterName(strPrinterName) == false)
                         {
                             blnShowConfigureWindow = true;
                             MessageBox.Show(gFun.ReadTextFromLanguage("30031"));
@@ -2088,52 +2088,52 @@ namespace seltalor.Finance
         private string GetFlagForNeedSave()
         {
             string strResult = null;
-            string strQ = "";
+            string strContent = "";
             int i;
             try
             {
                 
                 if (cboCustomer.SelectedValue != null)
                 {
-                    strQ = cboCustomer.SelectedValue.ToString();
+                    strContent = cboCustomer.SelectedValue.ToString();
                 }
                 if(cboPayee.SelectedValue!=null)
                 {
-                    strQ += cboPayee.SelectedValue.ToString();
+                    strContent += cboPayee.SelectedValue.ToString();
                 }
                 if (cboYear.SelectedValue != null)
                 {
-                    strQ += cboYear.SelectedValue.ToString();
+                    strContent += cboYear.SelectedValue.ToString();
                 }
                 if (cboMonth.SelectedValue != null)
                 {
-                    strQ += cboMonth.SelectedValue.ToString();
+                    strContent += cboMonth.SelectedValue.ToString();
                 }
                 if (dateVoucher.SelectedDate != null)
                 {
-                    strQ += gFun.FormatDate((DateTime)dateVoucher.SelectedDate);
+                    strContent += gFun.FormatDate((DateTime)dateVoucher.SelectedDate);
                 }
 
-                strQ += txtTotalRows.Text.ToString().Trim();
-                strQ += txtTotalPayment.Text.ToString().Trim();
-                strQ += txtAmountReceived.Text.ToString().Trim();
-                strQ += txtDesc.Text.ToString().Trim();
+                strContent += txtTotalRows.Text.ToString().Trim();
+                strContent += txtTotalPayment.Text.ToString().Trim();
+                strContent += txtAmountReceived.Text.ToString().Trim();
+                strContent += txtDesc.Text.ToString().Trim();
                 if (cboPaymentMode.SelectedValue != null)
                 {
-                    strQ += cboPaymentMode.SelectedValue.ToString();
+                    strContent += cboPaymentMode.SelectedValue.ToString();
                 }
                 for (i = 0; i < mcolChose.Count; i++)
                 {
                     if(mcolChose[i].DocNo!=null)
                     {
-                        strQ += mcolChose[i].DocNo;
+                        strContent += mcolChose[i].DocNo;
                     }
                     if(mcolChose[i].Payment!=null)
                     {
-                        strQ += mcolChose[i].Payment;
+                        strContent += mcolChose[i].Payment;
                     }
                 }
-                strResult = EncryptClass.GetMd5(strQ);
+                strResult = EncryptClass.GetMd5(strContent);
             }
             catch(Exception ex)
             {
