@@ -612,7 +612,7 @@ namespace seltalor.Finance
         /// </summary>
         private bool CanEdit(string strRowID,bool blnShowMsg=true)
         {
-            bool functionReturnValue = false;
+            bool blnCanEdit = false;
             try
             {
                 int i;
@@ -622,7 +622,7 @@ namespace seltalor.Finance
 
                     if (int.Parse(mdtblCurPage.Rows[i]["receipt_id"].ToString()) == intRowID)
                     {
-                        functionReturnValue = int.Parse(mdtblCurPage.Rows[i]["has_right_edit"].ToString()) == 1;
+                        blnCanEdit = int.Parse(mdtblCurPage.Rows[i]["has_right_edit"].ToString()) == 1;
                         break;
                     }
                 }
@@ -631,7 +631,7 @@ namespace seltalor.Finance
             {
                 MessageBox.Show(ex.Message);
             }
-            return functionReturnValue;
+            return blnCanEdit;
         }
 
         private void grd_MouseDoubleClick(object sender, MouseButtonEventArgs e)
