@@ -2613,7 +2613,7 @@ namespace seltalor.Sale
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 btnPrint.IsEnabled = false;
                 btnPreview.IsEnabled = true;
-                if (intPrintType == 1)
+                if (intPrintType == gConst.PRINT_TYPE_PRINT)
                 {
                     // Printing needs a configured printer that still exists. Otherwise the printer
                     // settings are opened from finally, once the cursor and buttons are restored.
@@ -2652,7 +2652,7 @@ namespace seltalor.Sale
                             strVoucherNo = GetVoucherNo(mstrCurQtnID);
                             // Printing a new quotation clears the form afterwards. Preview and
                             // export switch the tab to edit mode instead.
-                            if (intPrintType == 1)
+                            if (intPrintType == gConst.PRINT_TYPE_PRINT)
                             {
                                 blnNeedClearAfterPrint = true;
                             }
@@ -2727,12 +2727,12 @@ namespace seltalor.Sale
 
         private void btnPreview_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, 2);
+            HandlePrint(sender, e, gConst.PRINT_TYPE_PREVIEW);
         }
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            HandlePrint(sender, e, 1);
+            HandlePrint(sender, e, gConst.PRINT_TYPE_PRINT);
         }
 
         private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
@@ -2802,7 +2802,7 @@ namespace seltalor.Sale
                 {
                     return;
                 }
-                HandlePrint(sender, e, 3);
+                HandlePrint(sender, e, gConst.PRINT_TYPE_EXPORT);
             }
             catch (Exception exception)
             {
