@@ -174,7 +174,7 @@ namespace seltalor.Settings
             Boolean blnIsUsed = false;
             try
             {
-                if (MysqlClass.ExistedData("select row_id from money_io where income_expense_category_id= " + strID + " and voucher_type_id=" + 25.ToString() + " and owner_id=" + gVar.gstrOwnerID + "  limit 0,1"))
+                if (MysqlClass.ExistedData("select row_id from money_io where income_expense_category_id= " + strID + " and voucher_type_id=" + gConst.DOC_TYPE_INCOME.ToString() + " and owner_id=" + gVar.gstrOwnerID + "  limit 0,1"))
                 {
                     blnIsUsed = true;
                 }
