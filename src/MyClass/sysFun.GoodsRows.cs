@@ -58,11 +58,11 @@ namespace seltalor.MyClass
                 string strWhereCustomerOrSupplier;
                 if (blnIsCustomer)
                 {
-                    intType = 1;
+                    intType = gConst.TYPE_CUSTOMER;
                 }
                 else
                 {
-                    intType = 2;
+                    intType = gConst.TYPE_SUPPLIER;
                 }
                 strWhereCustomerOrSupplier = " and type=" + intType.ToString();
 
