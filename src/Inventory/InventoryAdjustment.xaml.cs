@@ -2750,8 +2750,8 @@ namespace seltalor.Inventory
 
 		private void btnQuery_Click(object sender, RoutedEventArgs e)
 		{
-			var box = (MainWindow)Window.GetWindow(this);
-			box.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST, -1, null, null, null, null, null, null);
+			var oMain = (MainWindow)Window.GetWindow(this);
+			oMain.OpenTab(sender, e, gConst.MSG_ID_INVENTORY_ADJUSTMENT_LIST, -1, null, null, null, null, null, null);
 		}
 
 		private void btnPrinterSettings_Click(object sender, RoutedEventArgs e)
@@ -3012,9 +3012,9 @@ namespace seltalor.Inventory
 						}
 
 						//獲取當前顯示行數
-						var j2 = i - (mintCurPage - 1) * mintPageSize;
+						var intRowOnPage = i - (mintCurPage - 1) * mintPageSize;
 
-						sysFun.DatagridScrollIntoRow(grd, j2, true);
+						sysFun.DatagridScrollIntoRow(grd, intRowOnPage, true);
 
 						break;
 					}
