@@ -308,7 +308,7 @@ namespace seltalor.Inventory
 
             string lstrCategoryIdList = null;
 
-            Boolean functionReturnValue = default(bool);
+            Boolean blnResult = default(bool);
             try
             {
                 if (blnNeedCloseCnn)
@@ -420,8 +420,8 @@ namespace seltalor.Inventory
 
                 MySql.Data.MySqlClient.MySqlDataAdapter myAdapter = new MySql.Data.MySqlClient.MySqlDataAdapter(new MySql.Data.MySqlClient.MySqlCommand(lstrSqlForSelect, MyClass.MysqlClass.Connection));
                 myAdapter.Fill(mDataSetGoods, "goods");
-                functionReturnValue = true;
-                return functionReturnValue;
+                blnResult = true;
+                return blnResult;
             }
             catch (Exception ex)
             {
@@ -436,7 +436,7 @@ namespace seltalor.Inventory
                 }
             }
 
-            return functionReturnValue;
+            return blnResult;
         }
 
 
