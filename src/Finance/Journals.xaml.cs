@@ -285,7 +285,7 @@ namespace seltalor.Finance
                  acc.VoucherDate = MyClass.gFun.ReadTextFromLanguage("10545");
                  if (cboPaymentMode.SelectedValue != null)
                  {
-                     acc.PaymentType = cboPaymentMode.Text.ToString();
+                     acc.PaymentType = cboPaymentMode.Text;
                  }
                  acc.CurrencySymbol = MyClass.gVar.PrimaryCurrency.CurrencySymbol;
                  acc.CurrencySymbolBalance = MyClass.gVar.PrimaryCurrency.CurrencySymbol;                

@@ -2114,10 +2114,10 @@ namespace seltalor.Finance
                     strContent += gFun.FormatDate((DateTime)dateVoucher.SelectedDate);
                 }
 
-                strContent += txtTotalRows.Text.ToString().Trim();
-                strContent += txtTotalPayment.Text.ToString().Trim();
-                strContent += txtAmountReceived.Text.ToString().Trim();
-                strContent += txtDesc.Text.ToString().Trim();
+                strContent += txtTotalRows.Text.Trim();
+                strContent += txtTotalPayment.Text.Trim();
+                strContent += txtAmountReceived.Text.Trim();
+                strContent += txtDesc.Text.Trim();
                 if (cboPaymentMode.SelectedValue != null)
                 {
                     strContent += cboPaymentMode.SelectedValue.ToString();

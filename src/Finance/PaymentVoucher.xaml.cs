@@ -1634,10 +1634,10 @@ namespace seltalor.Finance
                 {
                     strOri += MyClass.gFun.FormatDate((DateTime)dateVoucher.SelectedDate);
                 }
-                strOri += txtTotalRows.Text.ToString().Trim();
-                strOri += txtTotalPayment.Text.ToString().Trim();
-                strOri += txtActualPay.Text.ToString().Trim();
-                strOri += txtDesc.Text.ToString().Trim();
+                strOri += txtTotalRows.Text.Trim();
+                strOri += txtTotalPayment.Text.Trim();
+                strOri += txtActualPay.Text.Trim();
+                strOri += txtDesc.Text.Trim();
                 if (cboPaymentMode.SelectedValue != null)
                 {
                     strOri += cboPaymentMode.SelectedValue.ToString();
