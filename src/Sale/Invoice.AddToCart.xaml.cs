@@ -198,8 +198,8 @@ namespace seltalor.Sale
                 oGoodsChose.Amount = MyClass.gFun.Thousands(decimal.Parse(oGoodsChose.QTY) * decimal.Parse(oGoodsChose.DiscPrice), MyClass.gVar.SysPara.AmountDP);
                 oGoodsChose.TaxedAmount = MyClass.gFun.Thousands(decimal.Parse(oGoodsChose.QTY) * decimal.Parse(oGoodsChose.TaxedDiscPrice), MyClass.gVar.SysPara.AmountDP);
 
-                MyClass.sysFun.SetVisiblePriceHistoryIcon(oGoodsChose, 1);
-                MyClass.sysFun.SetEnabledPrice(oGoodsChose, 1);
+                MyClass.sysFun.SetVisiblePriceHistoryIcon(oGoodsChose, MyClass.gConst.DOC_CATEGORY_SALES);
+                MyClass.sysFun.SetEnabledPrice(oGoodsChose, MyClass.gConst.DOC_CATEGORY_SALES);
                 MyClass.CurrencyClass.SetCurrencyToGoodsObject(MyClass.gConst.DOC_CATEGORY_SALES, oGoodsChose, moCSCurreny);
 
                 // A trailing row with a null GoodsID is the blank entry row, so it is replaced

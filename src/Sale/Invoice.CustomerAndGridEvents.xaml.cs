@@ -515,7 +515,7 @@ namespace seltalor.Sale
                 // somewhere to enter goods.
                 if (mcolGoodsChose.Count == 0)
                 {
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 1, txtTotalRows, 1, mblnIsReturn);
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_SALES, txtTotalRows, 1, mblnIsReturn);
                 }
 
 
@@ -647,7 +647,7 @@ namespace seltalor.Sale
                 txtCSCurrencyCode1.Text = moCSCurreny.CurrencyCode;
                 txtCSCurrencyCode2.Text = txtCSCurrencyCode1.Text;
 
-                CurrencyClass.SetVisibleCurrency(mintOPType, 1, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
+                CurrencyClass.SetVisibleCurrency(mintOPType, gConst.DOC_CATEGORY_SALES, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
 
                 txtSymbolSubtotal.Text = moCSCurreny.CurrencySymbol;
                 txtSymbolTax.Text = moCSCurreny.CurrencySymbol;
@@ -996,7 +996,7 @@ namespace seltalor.Sale
 
                         if (mcolGoodsChose.Count == 0)
                         {
-                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 1, txtTotalRows, 1, mblnIsReturn);
+                            sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_SALES, txtTotalRows, 1, mblnIsReturn);
 
                         }
 

@@ -367,7 +367,7 @@ namespace seltalor.Sale
                                 // The index is looked up by mintSN before AddEmptyGoodsItem
                                 // advances mintSN, so focus moves to the quantity box of that row.
                                 intIndex = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSN.ToString());
-                                sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 1, txtTotalRows, 1, mblnIsReturn);
+                                sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_SALES, txtTotalRows, 1, mblnIsReturn);
                                 sysFun.FocusTextBoxOnGrid(grd, intIndex, "txtQty");
                             }
                             else

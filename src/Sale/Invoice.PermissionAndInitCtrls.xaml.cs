@@ -589,7 +589,7 @@ namespace seltalor.Sale
                 }
                 //汇率
                 txtPrimary.Text = gVar.PrimaryCurrency.CurrencyCode;
-                CurrencyClass.SetVisibleCurrency(mintOPType, 1, imgModifyExRate,
+                CurrencyClass.SetVisibleCurrency(mintOPType, gConst.DOC_CATEGORY_SALES, imgModifyExRate,
                      spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
                 //税率
                 if (gVar.SysPara.EnabledSalesTax)

@@ -502,7 +502,7 @@ namespace seltalor.Sale
                     seltalor.MyClass.sysFun.LoadDeliveryWay(gConst.MSG_ID_QTN, cboDeliveryWay, true, false);
                 }
                 txtPrimary.Text = gVar.PrimaryCurrency.CurrencyCode;
-                CurrencyClass.SetVisibleCurrency(mintOPType, 1, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
+                CurrencyClass.SetVisibleCurrency(mintOPType, gConst.DOC_CATEGORY_SALES, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
                 // Clearing ItemsSource before assigning it makes the grid rebind even if it
                 // already held this collection.
                 grd.ItemsSource = null;
@@ -1162,7 +1162,7 @@ namespace seltalor.Sale
                 // Keeps one blank input row so the user can type a goods name straight away.
                 if (mcolGoodsChose.Count == 0)
                 {
-                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 1, txtTotalRows, 1, false);
+                    sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_SALES, txtTotalRows, 1, false);
                 }
             }
             catch (Exception exception)
@@ -1228,7 +1228,7 @@ namespace seltalor.Sale
                 }
                 txtCSCurrencyCode1.Text = moCSCurreny.CurrencyCode;
                 txtCSCurrencyCode2.Text = txtCSCurrencyCode1.Text;
-                CurrencyClass.SetVisibleCurrency(mintOPType, 1, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
+                CurrencyClass.SetVisibleCurrency(mintOPType, gConst.DOC_CATEGORY_SALES, imgModifyExRate, spExRateAndEdit, spWholeExRate, cboCustomer, moCSCurreny);
                 txtSymbolSubtotal.Text = moCSCurreny.CurrencySymbol;
                 txtSymbolTax.Text = moCSCurreny.CurrencySymbol;
                 txtSymbolTaxedSubtotal.Text = moCSCurreny.CurrencySymbol;
@@ -1489,7 +1489,7 @@ namespace seltalor.Sale
                         mcolGoodsChose.RemoveAt(i);
                         if (mcolGoodsChose.Count == 0)
                         {
-                            seltalor.MyClass.sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 1, txtTotalRows, 1, false);
+                            seltalor.MyClass.sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_SALES, txtTotalRows, 1, false);
                         }
                         // Row numbers are renumbered after a removal. They are saved as sort_id,
                         // so the order on the screen is the order that is stored.
@@ -2197,7 +2197,7 @@ namespace seltalor.Sale
                     strStatusID = intStatusID.ToString();
                     // The voucher number is generated for the voucher date and document type 5. An
                     // empty number stops the save.
-                    strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, 5, false);
+                    strVoucherNo = sysFun.GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, dateVoucher.SelectedDate.Value, gConst.DOC_TYPE_QTN, false);
                     if (((strVoucherNo == null || strVoucherNo.Length <= 0)))
                     {
                         return false;
@@ -3356,7 +3356,7 @@ namespace seltalor.Sale
                                 // mintSN still holds the filled row's SN at that point. Focus then
                                 // goes to that row's quantity.
                                 intIndexOnList = sysFun.GetIndexOfmcolGoods(mcolGoodsChose, mintSN.ToString());
-                                sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, 1, txtTotalRows, 1, false);
+                                sysFun.AddEmptyGoodsItem(mcolGoodsChose, ref mintSN, gConst.DOC_CATEGORY_SALES, txtTotalRows, 1, false);
                                 sysFun.FocusTextBoxOnGrid(grd, intIndexOnList, "txtQty");
                             }
                             else
