@@ -400,11 +400,11 @@ namespace seltalor.Settings
                 {
                     MySqlCommand mSQLCmd = new MySqlCommand("update user set psw=@psw where user_id=@user_id", MyClass.MysqlClass.Connection);
                     mSQLCmd.CommandTimeout = MyClass.gConst.TIMEOUT_CMD;
-                    mSQLCmd.Parameters.AddWithValue("@psw", "123456");
+                    mSQLCmd.Parameters.AddWithValue("@psw", MyClass.gConst.INIT_PSW);
                     mSQLCmd.Parameters.AddWithValue("@user_id", mstrID);
                     if (mSQLCmd.ExecuteNonQuery() >= 0)
                     {
-                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30280").Replace("?", "123456")); //密碼已設為 ?
+                        MessageBox.Show(MyClass.gFun.ReadTextFromLanguage("30280").Replace("?", MyClass.gConst.INIT_PSW)); //密碼已設為 ?
                     }
 
                 }
