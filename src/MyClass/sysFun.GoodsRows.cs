@@ -164,7 +164,7 @@ namespace seltalor.MyClass
                 {
                     // BaseDirectory already ends with a separator, so "Local" is appended without
                     // one.
-                    strRetVal= AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Local";
+                    strRetVal= AppDomain.CurrentDomain.BaseDirectory + @"Local";
                 }
                 strRetVal += @"\";
             }
@@ -185,7 +185,7 @@ namespace seltalor.MyClass
                 }
                 else
                 {
-                    strRetVal = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"Resources\Template\Temp";
+                    strRetVal = AppDomain.CurrentDomain.BaseDirectory + @"Resources\Template\Temp";
                 }
                 strRetVal += @"\";
             }
