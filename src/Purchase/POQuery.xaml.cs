@@ -325,7 +325,7 @@ namespace seltalor.Purchase
             try
             {
                 string strID = (sender as Image).Tag.ToString();
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 101, 3, strID);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_PO, gConst.OP_TYPE_VIEW, strID);
             }
             catch (Exception ex)
             {
@@ -338,7 +338,7 @@ namespace seltalor.Purchase
             try
             {
                 string strID = (sender as Image).Tag.ToString();
-                 ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 101, 2, strID);
+                 ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_PO, gConst.OP_TYPE_EDIT, strID);
             }
             catch (Exception ex)
             {
@@ -609,7 +609,7 @@ namespace seltalor.Purchase
                     return;
                 }
 
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 105, 5, strID); 
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_PURCHASE_RECEIPT, gConst.OP_TYPE_ADD_FROM_ORDER, strID); 
             }
             catch (Exception ex)
             {
@@ -636,7 +636,7 @@ namespace seltalor.Purchase
         {
             try
             {
-                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, 101, 1);
+                ((MainWindow)Window.GetWindow(this)).OpenTab(sender, e, gConst.MSG_ID_PO, gConst.OP_TYPE_ADD);
             }
             catch (Exception ex)
             {
@@ -707,11 +707,11 @@ namespace seltalor.Purchase
                 // double-click.
                 if (HasRightModifyVoucher(mstrPOID, false))
                 {
-                    mainWindow.OpenTab(sender, e, 101, 2, mstrPOID);
+                    mainWindow.OpenTab(sender, e, gConst.MSG_ID_PO, gConst.OP_TYPE_EDIT, mstrPOID);
                 }
                 else
                 {
-                    mainWindow.OpenTab(sender, e, 101, 3, mstrPOID);
+                    mainWindow.OpenTab(sender, e, gConst.MSG_ID_PO, gConst.OP_TYPE_VIEW, mstrPOID);
                 }
             }
             catch(Exception ex)
