@@ -507,7 +507,7 @@ namespace seltalor.Sale
                 // A blank entry row is added only while a customer stays selected.
                 if (cboCustomer.SelectedValue != null )
                 {
-                    MyClass.sysFun. AddEmptyGoodsItem(mcolGoodsChose,ref mintSN,1,txtTotalRows,1, mblnIsReturn); 
+                    MyClass.sysFun. AddEmptyGoodsItem(mcolGoodsChose,ref mintSN,MyClass.gConst.DOC_CATEGORY_SALES,txtTotalRows,1, mblnIsReturn); 
                 }
                 txtTotalRows.Text = "";
                 txtTotalQty.Text = "";
@@ -665,9 +665,9 @@ namespace seltalor.Sale
                         // caller asks, so plain total refreshes leave row values untouched.
                         if (!mblnFirstTimeLoad & blnNeedUpdateAmount)
                         {
-                            MyClass.DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, i, 1, mintIsTaxInclusive);
-                            MyClass.DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, i, 1, mintIsTaxInclusive);
-                            MyClass.DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, i, 1, mintIsTaxInclusive);                            
+                            MyClass.DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, i, MyClass.gConst.DOC_CATEGORY_SALES, mintIsTaxInclusive);
+                            MyClass.DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, i, MyClass.gConst.DOC_CATEGORY_SALES, mintIsTaxInclusive);
+                            MyClass.DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, i, MyClass.gConst.DOC_CATEGORY_SALES, mintIsTaxInclusive);                            
                         }
 
                         if (mcolGoodsChose[i].Amount != null && mcolGoodsChose[i].Amount.Length > 0)

@@ -519,7 +519,7 @@ namespace seltalor.Sale
 
         private void imgAdd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), ref mintSN, 1, "txtQty", txtTotalRows, "1");
+            sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), ref mintSN, gConst.DOC_CATEGORY_SALES, "txtQty", txtTotalRows, "1");
         }     
 
         private void grd_PreviewKeyDown(object sender, KeyEventArgs e)

@@ -802,9 +802,9 @@ namespace seltalor.Sale
                         }
                         if (mblnFirstTimeLoad == false & blnNeedUpdateAmount)
                         {
-                            DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, i, 1, mintIsTaxInclusive);
-                            DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, i, 1, mintIsTaxInclusive);
-                            DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, i, 1, mintIsTaxInclusive);
+                            DispalyedPriceClass.CheckDisplayedAmountIsCorrect(mcolGoodsChose, i, gConst.DOC_CATEGORY_SALES, mintIsTaxInclusive);
+                            DispalyedPriceClass.CheckAmountIsCorrect(mcolGoodsChose, i, gConst.DOC_CATEGORY_SALES, mintIsTaxInclusive);
+                            DispalyedPriceClass.CheckTaxedAmountIsCorrect(mcolGoodsChose, i, gConst.DOC_CATEGORY_SALES, mintIsTaxInclusive);
                         }
                         if (mcolGoodsChose[i].Amount != null && mcolGoodsChose[i].Amount.Length > 0)
                         {
@@ -3195,7 +3195,7 @@ namespace seltalor.Sale
 
         private void imgAdd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), ref mintSN, 1, "txtQty", txtTotalRows, "1");
+            sysFun.InsertRow(grd, mcolGoodsChose, (sender as Image).Tag.ToString(), ref mintSN, gConst.DOC_CATEGORY_SALES, "txtQty", txtTotalRows, "1");
         }
 
         /// <summary>
