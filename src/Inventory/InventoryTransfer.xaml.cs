@@ -1100,15 +1100,15 @@ namespace seltalor.Inventory
 
                 // The current row count is passed so the dialog can number the rows it adds after
                 // the existing ones.
-                int intOJRowNoFrom = 0;
+                int intTotalGoodsSelected = 0;
                 if (this.txtTotalRows.Text.Length > 0)
                 {
-                    intOJRowNoFrom = int.Parse(this.txtTotalRows.Text);
+                    intTotalGoodsSelected = int.Parse(this.txtTotalRows.Text);
                 }
 
                 GoodsFolder.SelectGoodsWindow oSelectGoodsWindow = new GoodsFolder.SelectGoodsWindow();
                 oSelectGoodsWindow.Owner = Window.GetWindow(this);
-                oSelectGoodsWindow.ReceiveData(this, gConst.MSG_ID_INVENTORY_TRANSFER, intOJRowNoFrom, strKeywords, strWarehouseID);
+                oSelectGoodsWindow.ReceiveData(this, gConst.MSG_ID_INVENTORY_TRANSFER, intTotalGoodsSelected, strKeywords, strWarehouseID);
                 oSelectGoodsWindow.ShowDialog();
 
                 if (this.mblnNeedToRefreshTotalQTY)
