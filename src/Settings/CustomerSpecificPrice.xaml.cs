@@ -255,9 +255,8 @@ namespace seltalor.Settings
 
                 sysFun.SetVisibleGridForItemBase(grd, INDEX_BARCODE, -1,INDEX_MODEL,INDEX_SPEC);
 
-                // The default page size passed here is INDEX_RETAIL_PRICE_LU as text, which is
-                // "10". The saved page size is written under message ID 33 and read back here.
-                sysFun.cboLoadPaging(cboPageSize,sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_EP,"PAGE_SIZE",INDEX_RETAIL_PRICE_LU.ToString()),500);
+                // The saved page size is written under message ID 33 and read back here.
+                sysFun.cboLoadPaging(cboPageSize,sysFun.ReadIniByMsgIDAndUser(gConst.MSG_ID_EP,"PAGE_SIZE",gConst.DEFAULT_PAGE_SIZE.ToString()),500);
                 // The page size is read right after the combo box is filled; int.Parse throws if
                 // nothing was selected.
                 mintPageSize = int.Parse(cboPageSize.SelectedValue.ToString());
@@ -377,9 +376,7 @@ namespace seltalor.Settings
                 
                 if(cboPageSize.SelectedValue == null)
                 {
-                    // With no page size chosen, the size falls back to INDEX_RETAIL_PRICE_LU,
-                    // which is 10.
-                    mintPageSize = INDEX_RETAIL_PRICE_LU;
+                    mintPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {
