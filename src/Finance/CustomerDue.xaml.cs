@@ -350,7 +350,7 @@ namespace seltalor.Finance
                 MainWindow mw = (MainWindow)Window.GetWindow(this);
                 // The dates go to the statement tab as formatted strings, so it covers the same
                 // period as this screen.
-                mw.OpenTab(sender, e, 56, -1, strCustomerSupplierID, strBeginDate, strEndDate);
+                mw.OpenTab(sender, e, MyClass.Const.MSG_ID_CUSTOMER_DUE_DETAIL, -1, strCustomerSupplierID, strBeginDate, strEndDate);
 
             }
             catch (Exception ex)

@@ -391,7 +391,7 @@ namespace seltalor.Finance
                 }
                 string str_time_max = gFun.FormatDate(dateTo.SelectedDate.Value);
 
-                ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, 58, -1,
+                ((MainWindow)System.Windows.Window.GetWindow(this)).OpenTab(sender, e, MyClass.Const.MSG_ID_SUPPLIER_DUE_DETAIL, -1,
                     strSupplierID,
                     str_time_min,
                     str_time_max
