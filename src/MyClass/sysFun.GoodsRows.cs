@@ -693,10 +693,10 @@ namespace seltalor.MyClass
                     // show no selection.
                     if (blnAddVoidItem)
                     {
-                        CSClass cs1 = new CSClass();
-                        cs1.id = null;
-                        cs1.name = null;
-                        colCS.Insert(0, cs1);
+                        CSClass oEmptyCS = new CSClass();
+                        oEmptyCS.id = null;
+                        oEmptyCS.name = null;
+                        colCS.Insert(0, oEmptyCS);
                     }
                     cbo.ItemsSource = colCS;
                 }
@@ -1208,7 +1208,7 @@ namespace seltalor.MyClass
         public static bool HandleSelectBatchNo(ObservableCollection<GoodsChoseClass> mcolGoodsChose, int intIndexOfmcolGoodsChose, DataSet oDS, ref int mintSN)
         {
             bool blnRetVal = false;
-            int i, intTemp;
+            int i, intTargetIndex;
             int intCount = 0;
             GoodsChoseClass oGoodsChoseClone = null;
 
@@ -1227,12 +1227,12 @@ namespace seltalor.MyClass
                         if (intCount == 1)
                         {
                             // 批次位置就是商品的位置
-                            intTemp = intIndexOfmcolGoodsChose;
+                            intTargetIndex = intIndexOfmcolGoodsChose;
                         }
                         else
                         {
                             // 否则，计算新的批次位置
-                            intTemp = intIndexOfmcolGoodsChose + intCount - 1;
+                            intTargetIndex = intIndexOfmcolGoodsChose + intCount - 1;
                             mintSN = mintSN + 1;
                             // 克隆商品信息
                             using (var stream = new MemoryStream())
@@ -1248,22 +1248,22 @@ namespace seltalor.MyClass
                             // A clone needs its own SN, because SN is the key other helpers use to
                             // find a line. mintSN is advanced once per extra batch.
                             oGoodsChoseClone.SN = mintSN.ToString();
-                            mcolGoodsChose.Insert(intTemp, oGoodsChoseClone);
+                            mcolGoodsChose.Insert(intTargetIndex, oGoodsChoseClone);
                         }
-                        mcolGoodsChose[intTemp].BatchID = oDS.Tables[0].Rows[i]["batch_id"].ToString();
-                        mcolGoodsChose[intTemp].BatchNo = oDS.Tables[0].Rows[i]["batch_no"].ToString();
+                        mcolGoodsChose[intTargetIndex].BatchID = oDS.Tables[0].Rows[i]["batch_id"].ToString();
+                        mcolGoodsChose[intTargetIndex].BatchNo = oDS.Tables[0].Rows[i]["batch_no"].ToString();
                         // Stock is read per batch, using the line's own goods, warehouse and unit
                         // choice.
-                        mcolGoodsChose[intTemp].BatchNoInventory = InventoryClass.ReadInventory(mcolGoodsChose[intTemp].GoodsID, mcolGoodsChose[intTemp].WarehouseID, mcolGoodsChose[intTemp].UsingSmallUnit, null, null, mcolGoodsChose[intTemp].BatchID);
+                        mcolGoodsChose[intTargetIndex].BatchNoInventory = InventoryClass.ReadInventory(mcolGoodsChose[intTargetIndex].GoodsID, mcolGoodsChose[intTargetIndex].WarehouseID, mcolGoodsChose[intTargetIndex].UsingSmallUnit, null, null, mcolGoodsChose[intTargetIndex].BatchID);
                         if (gVar.SysPara.EnabledExpirationDate)
                         {
                             // A NULL expiry leaves the line's previous ExpirationDate in place,
                             // but the displayed text is still overwritten.
                             if (oDS.Tables[0].Rows[i]["expiration_date"] != System.DBNull.Value)
                             {
-                                mcolGoodsChose[intTemp].ExpirationDate = System.Convert.ToDateTime(oDS.Tables[0].Rows[i]["expiration_date"].ToString());
+                                mcolGoodsChose[intTargetIndex].ExpirationDate = System.Convert.ToDateTime(oDS.Tables[0].Rows[i]["expiration_date"].ToString());
                             }
-                            mcolGoodsChose[intTemp].DisplayedExpirationDate = oDS.Tables[0].Rows[i]["displayed_expiration_date"].ToString();
+                            mcolGoodsChose[intTargetIndex].DisplayedExpirationDate = oDS.Tables[0].Rows[i]["displayed_expiration_date"].ToString();
                         }
                     }
                 }
