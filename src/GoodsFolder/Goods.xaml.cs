@@ -59,7 +59,7 @@ namespace seltalor.GoodsFolder
         /// <summary>
         /// Default page size, also used when the page-size combo has no selection.
         /// </summary>
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
 
         private string mstrSelectedCategoryName;
         /// <summary>
@@ -1068,7 +1068,7 @@ namespace seltalor.GoodsFolder
 
                     if (cboRowsOfEachPage.SelectedValue == null)
                     {
-                        mintPageSize = 10;
+                        mintPageSize = gConst.DEFAULT_PAGE_SIZE;
                     }
                     else
                     {

@@ -18,7 +18,7 @@ namespace seltalor.GoodsFolder
         int mintTotalPage;
         int mintTotal;
         int mintCurPage = 1;
-        int mintPageSize = 10;
+        int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         int mintTotalChecked;
         int mintFromPage = -1;
         int mintSelectedBatchID = -1;
@@ -349,7 +349,7 @@ namespace seltalor.GoodsFolder
             mintCurPage = 1;
             if (cboPageSize.SelectedValue == null)
             {
-                mintPageSize = 10;
+                mintPageSize = gConst.DEFAULT_PAGE_SIZE;
             }
             else
             {

@@ -25,7 +25,7 @@ namespace seltalor.GoodsFolder
         DataSet mDataSetGoods = new DataSet();
         DataSet mDataSetCategory = new DataSet();
         int mintCurPage = 1;
-        int mintPageSize = 10;
+        int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         int mintTotalPage, mintTotal;
         string mstrCurCategoryID;
         /// <summary>
@@ -557,7 +557,7 @@ namespace seltalor.GoodsFolder
                 mintCurPage = 1;
                 if (cboRowsOfEachPage.SelectedValue == null)
                 {
-                    mintPageSize = 10;
+                    mintPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

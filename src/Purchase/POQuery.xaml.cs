@@ -30,7 +30,7 @@ namespace seltalor.Purchase
 
         private static int mintCurPage=1;
         private static int mintTotalPage=0;
-        private static int mintPageSize = 10;
+        private static int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         private string mstrPOID = null; 
 
         private bool mblnFirstTimeLoad = true;
@@ -888,7 +888,7 @@ namespace seltalor.Purchase
                 // With no page size selected, 10 rows per page is used.
                 if (cboRowsOfEachPage.SelectedItem == null)
                 {
-                    intPageSize = 10;
+                    intPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

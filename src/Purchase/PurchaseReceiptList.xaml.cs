@@ -21,7 +21,7 @@ namespace seltalor.Purchase
         private static DataSet mDataSet = null;
         private static int mintCurPage = 1;
         private static int mintTotalPage = 0;
-        private static int mintPageSize = 10;
+        private static int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
 
         /// <summary>
         /// Column indexes into grd.Columns, counted from the action column at 0. They must follow
@@ -1373,7 +1373,7 @@ namespace seltalor.Purchase
 
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intPageSize = 10;
+                    intPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

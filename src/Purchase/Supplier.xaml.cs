@@ -40,7 +40,7 @@ namespace seltalor.Purchase
         private int mintCurPage = 1;
 
         //Rows of show on each page
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
 
         //The supplier selected in dgGrid
         private string mstrSupplierID;
@@ -450,7 +450,7 @@ namespace seltalor.Purchase
 
                 if (cboRowsOfEachPage.SelectedValue == null)
                 {
-                    mintPageSize = 10;
+                    mintPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

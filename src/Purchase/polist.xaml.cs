@@ -22,7 +22,7 @@ namespace seltalor.Purchase
         private static DataSet mDataSet = null;       
         private static int mintCurPage = 1;
         private static int mintTotalPage = 0;
-        private static int mintPageSize = 10;
+        private static int mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
 
         private ObservableCollection<MyClass.CSClass> mcolSuppliers = new ObservableCollection<MyClass.CSClass>();
         private bool mblnFirstTimeLoad = true;
@@ -1348,7 +1348,7 @@ namespace seltalor.Purchase
             {
                 if (cboPageSize.SelectedValue == null)
                 {
-                    mintPageSize = 10;
+                    mintPageSize = MyClass.gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {

@@ -51,7 +51,7 @@ namespace seltalor.Purchase
         /// pager buttons keep this field in range themselves.
         /// </summary>
         private int mintCurPage = 1;
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         /// <summary>
         /// This stays true until the control's Loaded event. Selection-changed and check handlers
         /// test it so that filling the controls during construction does not refresh the grid or
