@@ -585,7 +585,7 @@ namespace seltalor.Sale
 
                 // Descriptions longer than 100 characters are cut to 100 and followed by '...'.
                 // Keyword search still matches the full sb.description.
-                strSql = strSql + ",if (char_length(sb.description)>100,Concat(SUBSTRING(sb.description, 1, 100),'...'),sb.description) as desc_new ";
+                strSql = strSql + ",if (char_length(sb.description)>" + gConst.MAX_LEN_SHOW_DESC.ToString() + ",Concat(SUBSTRING(sb.description, 1, " + gConst.MAX_LEN_SHOW_DESC.ToString() + "),'...'),sb.description) as desc_new ";
 
                 // Raw currency_id and ex_rate are always selected. ShowSummary and
                 // SummaryByCurrency read them whatever the multi-currency switch is.
