@@ -3169,9 +3169,9 @@ namespace seltalor.Inventory
 				string strSecond;
 
 				// Time parts are padded to two digits. For example, 9:05:03 shows as 09:05:03.
-				strHour = string.Format("{0:D2}", int.Parse(oDT.Hour.ToString()));
-				strMinute = string.Format("{0:D2}", int.Parse(oDT.Minute.ToString()));
-				strSecond = string.Format("{0:D2}", int.Parse(oDT.Second.ToString()));
+				strHour = string.Format("{0:D2}", oDT.Hour);
+				strMinute = string.Format("{0:D2}", oDT.Minute);
+				strSecond = string.Format("{0:D2}", oDT.Second);
 
 				strDT = oDT.ToShortDateString();
 				strDT = strDT + " " + strHour + ":" + strMinute + ":" + strSecond;

@@ -91,9 +91,9 @@ namespace seltalor.Inventory
                 {
                     // The time combos hold two-digit strings, so 7 becomes "07"; an unpadded value
                     // would match no item and leave the combo empty.
-                    cboHour.SelectedValue = string.Format("{0:D2}", int.Parse(oDateTime.Hour.ToString()));
-                    cboMinute.SelectedValue = string.Format("{0:D2}", int.Parse(oDateTime.Minute.ToString()));
-                    cboSecond.SelectedValue = string.Format("{0:D2}", int.Parse(oDateTime.Second.ToString()));
+                    cboHour.SelectedValue = string.Format("{0:D2}", oDateTime.Hour);
+                    cboMinute.SelectedValue = string.Format("{0:D2}", oDateTime.Minute);
+                    cboSecond.SelectedValue = string.Format("{0:D2}", oDateTime.Second);
                 }
             }
             catch (Exception ex)
