@@ -37,7 +37,7 @@ namespace seltalor.Settings
         private ObservableCollection<CSClass> mcolCustomers = new ObservableCollection<CSClass>();
         private int    mintCurPage = 1;
         private int    mintTotalPage;
-        private int    mintPageSize = 10;
+        private int    mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         private bool   mblnFirstTimeLoad = true;
         private int    mintPriceLevelForNotSet;
         private string mstrCustomerID;

@@ -14,7 +14,7 @@ namespace seltalor.Settings
     {
         private int mintCurPage = 1;
         private DataSet mDataSet;
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
         private int mintTotalPage;
         /// <summary>
         /// This is static so the edit window can set it through Feedback without holding a

@@ -17,7 +17,7 @@ namespace seltalor.Settings
         private DataSet mDataSet;
         private int mintTotalPage = 0;
         private int mintCurPage = 1;
-        private int mintPageSize = 10;
+        private int mintPageSize = gConst.DEFAULT_PAGE_SIZE;
 
         private string mstrRoleID;
 
@@ -573,7 +573,7 @@ namespace seltalor.Settings
 
                 if (cboPageSize.SelectedValue == null)
                 {
-                    intPageSize = 10;
+                    intPageSize = gConst.DEFAULT_PAGE_SIZE;
                 }
                 else
                 {
