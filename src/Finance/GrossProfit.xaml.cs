@@ -950,8 +950,8 @@ namespace seltalor.Finance
 
             string strSBID = "";
 
-            decimal dblUnitCost;
             decimal dblUnitCostPri;
+            decimal dblUnitCostCC;
             decimal dblItemGrossProfitPri;
             decimal dblItemGrossProfitRate;
 
@@ -1117,24 +1117,24 @@ namespace seltalor.Finance
                         dblQty = decimal.Parse(mDataSet.Tables[0].Rows[i]["qty_new"].ToString());
 
 
-                        dblUnitCost = decimal.Parse(mDataSet.Tables[0].Rows[i]["avg_unit_cost_pri"].ToString());
+                        dblUnitCostPri = decimal.Parse(mDataSet.Tables[0].Rows[i]["avg_unit_cost_pri"].ToString());
 
                         // avg_unit_cost_pri is in primary currency, so dividing by the rate gives
                         // the unit cost in document currency, rounded to UnitCostDP.
-                        dblUnitCostPri = gFun.MyRound(dblUnitCost / dblExRate, gVar.SysPara.UnitCostDP);
-                        mDataSet.Tables[0].Rows[i]["avg_unit_cost_cc"] = gFun.Thousands(dblUnitCostPri, gVar.SysPara.UnitCostDP);
+                        dblUnitCostCC = gFun.MyRound(dblUnitCostPri / dblExRate, gVar.SysPara.UnitCostDP);
+                        mDataSet.Tables[0].Rows[i]["avg_unit_cost_cc"] = gFun.Thousands(dblUnitCostCC, gVar.SysPara.UnitCostDP);
                         //item cost
-                        var dblItemCostTemp1 = gFun.MyRound(dblUnitCost * dblQty, gVar.SysPara.AmountDP);
-                        var dblItemCostTemp2 = gFun.MyRound(dblUnitCostPri * dblQty, gVar.SysPara.AmountDP);
-                        mDataSet.Tables[0].Rows[i]["item_cost_pri"] = gFun.Thousands(dblItemCostTemp1, gVar.SysPara.AmountDP);
-                        mDataSet.Tables[0].Rows[i]["item_cost_cc"] = gFun.Thousands(dblItemCostTemp2, gVar.SysPara.AmountDP);
+                        var dblItemCostPri = gFun.MyRound(dblUnitCostPri * dblQty, gVar.SysPara.AmountDP);
+                        var dblItemCostCC = gFun.MyRound(dblUnitCostCC * dblQty, gVar.SysPara.AmountDP);
+                        mDataSet.Tables[0].Rows[i]["item_cost_pri"] = gFun.Thousands(dblItemCostPri, gVar.SysPara.AmountDP);
+                        mDataSet.Tables[0].Rows[i]["item_cost_cc"] = gFun.Thousands(dblItemCostCC, gVar.SysPara.AmountDP);
 
                         //Item Gross Profit
                         dblAmount = decimal.Parse(mDataSet.Tables[0].Rows[i]["amount_new"].ToString());
                         // The primary-currency profit converts the line amount at the document
                         // rate and then subtracts the primary-currency cost.
-                        dblItemGrossProfitPri = gFun.MyRound(dblAmount * dblExRate, gVar.SysPara.AmountDP) - dblItemCostTemp1;
-                        var dblItemGrossProfitCC = dblAmount - dblItemCostTemp2;
+                        dblItemGrossProfitPri = gFun.MyRound(dblAmount * dblExRate, gVar.SysPara.AmountDP) - dblItemCostPri;
+                        var dblItemGrossProfitCC = dblAmount - dblItemCostCC;
 
                         mDataSet.Tables[0].Rows[i]["item_gross_profit_pri"] = gFun.Thousands(dblItemGrossProfitPri, gVar.SysPara.AmountDP);
                         mDataSet.Tables[0].Rows[i]["item_gross_profit_cc"] = gFun.Thousands(dblItemGrossProfitCC, gVar.SysPara.AmountDP);
