@@ -86,7 +86,7 @@ namespace seltalor.GoodsFolder
                 txtTotalGoods.Text = dt.Rows.Count.ToString();
                 // The printer choice is stored per workstation in the local ini under the same key
                 // 212 that is written when printing.
-                string strResult = MyClass.gVar.giniLocal.ReadString("active_printer", 212.ToString(), "");
+                string strResult = MyClass.gVar.giniLocal.ReadString("active_printer", MyClass.gConst.MSG_ID_PRINT_BARCODE.ToString(), "");
                 cboPrinter.Text = strResult;
             }
             catch (Exception ex)
@@ -127,7 +127,7 @@ namespace seltalor.GoodsFolder
                     return;
                 }
                 //儲存本工作站所用印表機
-                MyClass.gVar.giniLocal.WriteString("active_printer", 212.ToString(), strPrinterName);
+                MyClass.gVar.giniLocal.WriteString("active_printer", MyClass.gConst.MSG_ID_PRINT_BARCODE.ToString(), strPrinterName);
                 string strT = txtCopies.Text;
                 if (strT.Length <= 0)
                 {
