@@ -1051,8 +1051,8 @@ namespace seltalor.Sale
                 strSql += ",sb.sbid,sb.voucher_date,sb.is_return "; //row_id,is_small_unit,voucher_date=stock_io.stock_date in this case (20 sep 2011)
                 strSql += " ,DATE_FORMAT(sb.voucher_date,'%Y-%m-%d %H:%i:%s') as voucher_date_new";
 
-                // is_return=1 is labelled with the holdSales voucher type name and the rest with
-                // the Sales name. The WHERE clause below limits rows to these two voucher types.
+                // is_return=1 is labelled with the DOC_TYPE_SR voucher type name and the rest with
+                // the DOC_TYPE_SB name. The WHERE clause below limits rows to these two voucher types.
                 strSql += ",(case when sb.is_return=1 then " + gFun.SngQuote(sysFun.GetVoucherTypeName(gConst.DOC_TYPE_SR
                                                                             )) + " else " + gFun.SngQuote(sysFun.GetVoucherTypeName(
                                                                                 gConst.DOC_TYPE_SB)) + " end ) as doc_type ";
