@@ -325,7 +325,7 @@ namespace seltalor.Inventory
             {
                 // An empty total, shown before any search, makes int.Parse throw. The catch below
                 // then shows that exception's message instead of the no-data text.
-                if (int.Parse(txtTotalRecords.Text.ToString()) <= 0)
+                if (int.Parse(txtTotalRecords.Text) <= 0)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30022"));
                     return;

@@ -1537,8 +1537,8 @@ namespace seltalor.Inventory
                     strFlag += gFun.FormatDate(dateVoucher.SelectedDate.Value);
                 }
 
-                strFlag += txtTotalQty.Text.ToString().Trim();
-                strFlag += txtDesc.Text.ToString().Trim();
+                strFlag += txtTotalQty.Text.Trim();
+                strFlag += txtDesc.Text.Trim();
                 for (int i = 0; i < mcolGoodsChose.Count; i++)
                 {
                     if (mcolGoodsChose[i].GoodsID != null)

@@ -1670,8 +1670,8 @@ namespace seltalor.Inventory
                     strTotal += gFun.FormatDate(((DateTime)dateVoucher.SelectedDate));
                 }
 
-                strTotal += txtTotalQty.Text.ToString().Trim();
-                strTotal += txtDesc.Text.ToString().Trim();                
+                strTotal += txtTotalQty.Text.Trim();
+                strTotal += txtDesc.Text.Trim();                
 
                 for (int i = 0; i < mcolGoodsChose.Count; i++)
                 {

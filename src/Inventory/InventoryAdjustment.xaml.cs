@@ -2536,9 +2536,9 @@ namespace seltalor.Inventory
 			{
 				strValues = txtWarehouse.Text;
 				strValues += txtDeadline.Text;
-				strValues += txtTotalActualQty.Text.ToString().Trim();
-				strValues += txtTotalQtyOfPL.Text.ToString().Trim();
-				strValues += txtDesc.Text.ToString().Trim();
+				strValues += txtTotalActualQty.Text.Trim();
+				strValues += txtTotalQtyOfPL.Text.Trim();
+				strValues += txtDesc.Text.Trim();
 
 				for (int i = 0; i < mcolGoodsChose.Count; i++)
 				{

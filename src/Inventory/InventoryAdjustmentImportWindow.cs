@@ -107,7 +107,7 @@ namespace seltalor.Inventory
                     return;
                 }
 
-                string strTplFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "Resources\\Template\\" + ExcelHelper.GetPrintTemplateFolderName(false, gConst.MSG_ID_INVENTORY_ADJUSTMENT_IMPORT) + "\\" + strTplFileName;
+                string strTplFilePath = AppDomain.CurrentDomain.BaseDirectory + "Resources\\Template\\" + ExcelHelper.GetPrintTemplateFolderName(false, gConst.MSG_ID_INVENTORY_ADJUSTMENT_IMPORT) + "\\" + strTplFileName;
 
                 strSaveFileName = ExcelHelper.GetSaveNameForImportTemplate(gConst.TEMPLATE_IMPORT_INVENTORY_ADJUSTMENT);
                 // The timestamp suffix keeps repeated downloads from proposing the same file name.
@@ -121,7 +121,7 @@ namespace seltalor.Inventory
                 bool? blnResult = objSaveFileDialog.ShowDialog();
                 if (blnResult == true)
                 {
-                    strSaveFilePath = objSaveFileDialog.FileName.ToString();
+                    strSaveFilePath = objSaveFileDialog.FileName;
                 }
                 else
                 {

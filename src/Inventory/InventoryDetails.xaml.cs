@@ -614,7 +614,7 @@ namespace seltalor.Inventory
                 ShowProgressBar(0);
 
                 //warehouse
-                if (cboWarehouse.SelectedValue != null) strWarehouseName = cboWarehouse.Text.ToString();
+                if (cboWarehouse.SelectedValue != null) strWarehouseName = cboWarehouse.Text;
 
                 //DateFrom
                 if (dateFrom.SelectedDate.HasValue)

@@ -2246,8 +2246,8 @@ namespace seltalor.Inventory
                 {
                     strAll = strAll + gFun.FormatDate((DateTime)this.dateVoucher.SelectedDate);
                 }
-                strAll = strAll + this.txtTotalQty.Text.ToString().Trim();
-                strAll = strAll + this.txtDesc.Text.ToString().Trim();
+                strAll = strAll + this.txtTotalQty.Text.Trim();
+                strAll = strAll + this.txtDesc.Text.Trim();
 
                 for (int i = 0; i < this.mcolGoodsChose.Count; i++)
                 {
@@ -2444,14 +2444,14 @@ namespace seltalor.Inventory
                     return;
                 }
                 string strWarehouseIDFrom = this.cboWarehouseFrom.SelectedValue.ToString();
-                string strWarehouseNameFrom = this.cboWarehouseFrom.Text.ToString();
+                string strWarehouseNameFrom = this.cboWarehouseFrom.Text;
                 if (this.cboWarehouseTo.SelectedValue == null)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30288"));
                     return;
                 }
                 string strWarehouseIDTo = this.cboWarehouseTo.SelectedValue.ToString();
-                string strWarehouseNameTo = this.cboWarehouseTo.Text.ToString();
+                string strWarehouseNameTo = this.cboWarehouseTo.Text;
 
                 if (blnDoNotSaveYet)
                 {
