@@ -897,9 +897,9 @@ namespace seltalor.Settings
 
                 SelectGoodsWindow window = new SelectGoodsWindow();
                 window.Owner = MainWindow.GetWindow(this);
-                // 33 is the same message ID used for the page-size setting; the current goods
-                // count is also passed to the picker.
-                window.ReceiveData(this, 33
+                // This screen's message ID, as for its page-size setting; the current goods count
+                // is also passed to the picker.
+                window.ReceiveData(this, gConst.MSG_ID_EP
                                         , mcolGoodsChose.Count, strWarehouseID, null, null, null, 0);
 
                 window.ShowDialog();
