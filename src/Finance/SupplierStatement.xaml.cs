@@ -506,7 +506,7 @@ namespace seltalor.Finance
             string strSql;
             bool blnFlagRun = false;
 
-            string strTemp1 = null, strTemp2 = null;
+            string strUnitPrice = null, strAmount = null;
             MySqlDataReader MyDataReader0 = default(MySqlDataReader);
             try
             {
@@ -589,18 +589,18 @@ namespace seltalor.Finance
                     }
                     if (blnIsFreight == false)
                     {
-                        strTemp1 = MyClass.gFun.Thousands(decimal.Parse(MyDataReader0["price_after_discount"].ToString()), MyClass.gVar.SysPara.PriceDP);
-                        strTemp2 = MyClass.gFun.Thousands(decimal.Parse(MyDataReader0["amount"].ToString()), MyClass.gVar.SysPara.AmountDP);
+                        strUnitPrice = MyClass.gFun.Thousands(decimal.Parse(MyDataReader0["price_after_discount"].ToString()), MyClass.gVar.SysPara.PriceDP);
+                        strAmount = MyClass.gFun.Thousands(decimal.Parse(MyDataReader0["amount"].ToString()), MyClass.gVar.SysPara.AmountDP);
                     }
                     else
                     {
-                        strTemp1 = MyClass.gFun.Thousands(decimal.Parse(MyDataReader0["unit_price_freight"].ToString()), MyClass.gVar.SysPara.PriceDP);
-                        strTemp2 = MyClass.gFun.Thousands(decimal.Parse(MyDataReader0["amount_freight"].ToString()), MyClass.gVar.SysPara.AmountDP);
+                        strUnitPrice = MyClass.gFun.Thousands(decimal.Parse(MyDataReader0["unit_price_freight"].ToString()), MyClass.gVar.SysPara.PriceDP);
+                        strAmount = MyClass.gFun.Thousands(decimal.Parse(MyDataReader0["amount_freight"].ToString()), MyClass.gVar.SysPara.AmountDP);
 
                     }
 
-                    oSub.UnitPrice = strTemp1;
-                    oSub.Amount = strTemp2;
+                    oSub.UnitPrice = strUnitPrice;
+                    oSub.Amount = strAmount;
 
                     oSub.TaxRate = MyClass.gFun.MyRound(decimal.Parse(MyDataReader0["tax_rate"].ToString()), MyClass.gVar.SysPara.TaxRateDP).ToString() + "%";
                     oSub.Tax = MyClass.gFun.Thousands(decimal.Parse(MyDataReader0["tax"].ToString()), MyClass.gVar.SysPara.AmountDP);
