@@ -440,16 +440,16 @@ namespace seltalor.MyClass
                     {
 
                         case gConst.DOC_CATEGORY_SALES:
-                            decimal decTemp;
+                            decimal decDiscountRate;
                             // A rate of 100 means no discount, and Off is its complement, e.g. a
                             // rate of 85 gives Off 15.
-                            decTemp = decimal.Parse(dr["discount_rate"].ToString());
-                            if (decTemp == 100)
+                            decDiscountRate = decimal.Parse(dr["discount_rate"].ToString());
+                            if (decDiscountRate == 100)
                             {
-                                decTemp = 100;
+                                decDiscountRate = 100;
                             }
-                            oGoodsClass.DiscountRate = decTemp.ToString();
-                            oGoodsClass.Off = (100 - decTemp).ToString();
+                            oGoodsClass.DiscountRate = decDiscountRate.ToString();
+                            oGoodsClass.Off = (100 - decDiscountRate).ToString();
                             oGoodsClass.DiscPrice = gFun.Thousands(decimal.Parse(dr["price_after_discount"].ToString()), gVar.SysPara.PriceDP).ToString();
 
                             oGoodsClass.TaxRate = gFun.Thousands(decimal.Parse(dr["tax_rate"].ToString()), gVar.SysPara.TaxRateDP).ToString();
@@ -617,10 +617,10 @@ namespace seltalor.MyClass
             try
             {
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
-                DataContractSerializer bf = new DataContractSerializer(typeof(ObservableCollection<GoodsChoseClass>));
-                bf.WriteObject(ms, mcolGoodsChose);
+                DataContractSerializer serializer = new DataContractSerializer(typeof(ObservableCollection<GoodsChoseClass>));
+                serializer.WriteObject(ms, mcolGoodsChose);
                 ms.Position = 0;
-                return (ObservableCollection<GoodsChoseClass>)bf.ReadObject(ms);
+                return (ObservableCollection<GoodsChoseClass>)serializer.ReadObject(ms);
             }
             catch (Exception ex)
             {
@@ -640,10 +640,10 @@ namespace seltalor.MyClass
             {
                 //clone goods
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
-                DataContractSerializer bf = new DataContractSerializer(typeof(GoodsClass));
-                bf.WriteObject(ms, oGoods);
+                DataContractSerializer serializer = new DataContractSerializer(typeof(GoodsClass));
+                serializer.WriteObject(ms, oGoods);
                 ms.Position = 0;
-                return (GoodsClass)bf.ReadObject(ms);
+                return (GoodsClass)serializer.ReadObject(ms);
             }
             catch (Exception ex)
             {
