@@ -570,7 +570,7 @@ namespace seltalor.Purchase
                     // sit in a different box on the receipt.
                     if (gVar.SysPara.EnabledPoCustomFileds && gVar.SysPara.EnabledRiCustomFileds)
                     {
-                        for (int i = 1, loopTo = 5; i <= loopTo; i++)
+                        for (int i = 1; i <= 5; i++)
                         {
                             bool blnShow = false;
                             string customsName, customsValue;
