@@ -170,7 +170,7 @@ namespace seltalor.Sale
                         SetVisiblity();
                         // Price level id 3 keeps a fallback level and no discount rate, so only
                         // one of the two stored columns is loaded into the form.
-                        if (int.Parse(myDataReader["price_level_id"].ToString()) == 3)
+                        if (int.Parse(myDataReader["price_level_id"].ToString()) == MyClass.gConst.PRICE_LEVEL_PERSONALISED)
                         {
                             cboPriceLevelForNotSet.SelectedValue = myDataReader["price_level_for_not_set"].ToString();
                         }
@@ -276,7 +276,7 @@ namespace seltalor.Sale
                     {
                         if (MyClass.gVar.glstPriceLevel[i].id != null)
                         {
-                            if (int.Parse(MyClass.gVar.glstPriceLevel[i].id) != 3)
+                            if (int.Parse(MyClass.gVar.glstPriceLevel[i].id) != MyClass.gConst.PRICE_LEVEL_PERSONALISED)
                             {
                                 lstPriceLevelForNotSet.Add(MyClass.gVar.glstPriceLevel[i]);
                             }
@@ -807,7 +807,7 @@ namespace seltalor.Sale
                     {
                         // Price level id 3 swaps the discount box and its percent sign for the
                         // fallback price-level box.
-                        if (int.Parse(cboPriceLevel.SelectedValue.ToString()) == 3)
+                        if (int.Parse(cboPriceLevel.SelectedValue.ToString()) == MyClass.gConst.PRICE_LEVEL_PERSONALISED)
                         {
                             cboPriceLevelForNotSet.Visibility = Visibility.Visible;
                             txtDiscountPercentage.Visibility = Visibility.Collapsed;

@@ -496,7 +496,7 @@ namespace seltalor.Sale
             {
                 // The customer is cleared either on request or when the current customer has price
                 // level 3. The && binds before ||.
-                if (moCS!=null && moCS.price_level_id== 3 || blnNeedClearCustomer)
+                if (moCS!=null && moCS.price_level_id== MyClass.gConst.PRICE_LEVEL_PERSONALISED || blnNeedClearCustomer)
                 {
                     cboCustomer.SelectedIndex = -1;
                 }

@@ -240,7 +240,7 @@ namespace seltalor.Sales {
                     this.SetVisibleExRate();
                     this.cboPriceType.SelectedValue = mySqlDataReader["price_level_id"].ToString();
                     this.SetVisiblity();
-                    if (int.Parse(mySqlDataReader["price_level_id"].ToString()) == 3) {
+                    if (int.Parse(mySqlDataReader["price_level_id"].ToString()) == seltalor.MyClass.gConst.PRICE_LEVEL_PERSONALISED) {
                         this.cboPriceTypeForNotSet.SelectedValue = mySqlDataReader["price_level_for_not_set"].ToString();
                     } else {
                         if (seltalor.MyClass.gVar.gblnIsInstalledInternationalSW) {
@@ -356,7 +356,7 @@ namespace seltalor.Sales {
                 System.Collections.Generic.List<seltalor.MyClass.IDTextClass> idTextClass = new System.Collections.Generic.List<seltalor.MyClass.IDTextClass>();
                 for (int c = 0; c < seltalor.MyClass.gVar.lstPriceType.Count; c++) {
                     if (seltalor.MyClass.gVar.lstPriceType[c].id != null) {
-                        if (int.Parse(seltalor.MyClass.gVar.lstPriceType[c].id) != 3) {
+                        if (int.Parse(seltalor.MyClass.gVar.lstPriceType[c].id) != seltalor.MyClass.gConst.PRICE_LEVEL_PERSONALISED) {
                             idTextClass.Add(seltalor.MyClass.gVar.lstPriceType[c]);
                         }
                     }
@@ -905,7 +905,7 @@ namespace seltalor.Sales {
         private void SetVisiblity() {
             try {
                 if (this.cboPriceType.SelectedValue != null) {
-                    if (int.Parse(this.cboPriceType.SelectedValue.ToString()) == 3) {
+                    if (int.Parse(this.cboPriceType.SelectedValue.ToString()) == seltalor.MyClass.gConst.PRICE_LEVEL_PERSONALISED) {
                         this.cboPriceTypeForNotSet.Visibility = System.Windows.Visibility.Visible;
                         this.spDiscount.Visibility = System.Windows.Visibility.Collapsed;
                         this.spOff.Visibility = System.Windows.Visibility.Collapsed;
