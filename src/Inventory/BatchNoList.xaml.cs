@@ -371,8 +371,8 @@ namespace seltalor.Inventory
         {
             string strSQL;
 
-            string strWhereCondition;
-            string strWhereCondition2;
+            string strOrderBy;
+            string strGroupBy;
 
             string strKeywords;
 
@@ -572,22 +572,22 @@ namespace seltalor.Inventory
                 }
 
                 // Grouping by warehouse, batch and product gives one row per batch per warehouse.
-                strWhereCondition2 = " GROUP BY b.warehouse_id,b.batch_id,b.goods_id HAVING b.batch_id>=0  ";
+                strGroupBy = " GROUP BY b.warehouse_id,b.batch_id,b.goods_id HAVING b.batch_id>=0  ";
 
                 if (chkHideZeroInventory.IsChecked == true)
                 {
                     // Hides rows whose summed quantity is zero.
-                    strWhereCondition2 += " and batch_no_inventory_small_unit !=0 ";
+                    strGroupBy += " and batch_no_inventory_small_unit !=0 ";
                 }
 
-                strSQL += strWhereCondition2;
+                strSQL += strGroupBy;
                 
                 
             
                 // Rows are sorted by goods code, then batch, then warehouse. Paging slices this
                 // order.
-                strWhereCondition = " order by goods.goods_code,b.batch_id,b.warehouse_id asc ";
-                strSQL += strWhereCondition;
+                strOrderBy = " order by goods.goods_code,b.batch_id,b.warehouse_id asc ";
+                strSQL += strOrderBy;
 
                 MySqlCommand objCommand = new MySqlCommand(strSQL, MysqlClass.Connection)
                 {
