@@ -775,7 +775,7 @@ namespace seltalor.Settings
                         // Statements are sent in groups of 500 updates, all in the same
                         // transaction. For example, 1,234 goods go as two groups of 500 and a
                         // final group of 234.
-                        if(intCount>=500)
+                        if(intCount>=gConst.MAX_NUMBER_OF_SQL)
                         {
                             // A negative result ends the method early with saved still false, so
                             // the finally block rolls back everything sent before, including
