@@ -89,7 +89,7 @@ namespace seltalor.Finance
                 grd.ItemsSource = null;
                 grd.ItemsSource = mcolChose;
 
-                MyClass.sysFun.cboLoadDateRangeForStatement(cboDateRangeType, TAG_SEARCH);
+                MyClass.sysFun.cboLoadDateRangeForStatement(cboDateRangeType, 1);
                 int intDateRangeType = int.Parse(MyClass.sysFun.ReadIniByMsgIDAndUser(MyClass.gConst.MSG_ID_PAYMENT_VOUCHER, "DATE_RANGE_TYPE", MyClass.gConst.DATE_RANGE_TYPE_7DAYS.ToString()));
                 cboDateRangeType.SelectedValue = intDateRangeType.ToString();
                 if (cboDateRangeType.SelectedValue == null)
