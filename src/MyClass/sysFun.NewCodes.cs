@@ -248,7 +248,7 @@ namespace seltalor.MyClass
             string strSQL;
             string strMaxNumber;
             string strCode = null;
-            string strTemp = null;
+            string strCandidateCode = null;
             bool blnIsEdit = true;
             try
             {
@@ -269,13 +269,13 @@ namespace seltalor.MyClass
                 {
                     if (intMaxNumber <= 999)
                     {
-                        strTemp = intMaxNumber.ToString("000");
+                        strCandidateCode = intMaxNumber.ToString("000");
                     }
                     else
                     {
-                        strTemp = intMaxNumber.ToString();
+                        strCandidateCode = intMaxNumber.ToString();
                     }
-                    strSQL = "select code from employee where code= " + gFun.SngQuote(strTemp) + " and owner_id=" + gVar.gstrOwnerID;
+                    strSQL = "select code from employee where code= " + gFun.SngQuote(strCandidateCode) + " and owner_id=" + gVar.gstrOwnerID;
                     strSQL += " limit 0,1 ";
                     if (!MysqlClass.ExistedData(strSQL))
                     {
@@ -304,7 +304,7 @@ namespace seltalor.MyClass
                     MysqlClass.ExecuteSQL(strSQL);//记录
                 }
 
-                strCode = strTemp;
+                strCode = strCandidateCode;
             }
             catch (Exception exp) { MessageBox.Show(exp.Message); }
 
@@ -322,7 +322,7 @@ namespace seltalor.MyClass
         {
             string strSQL;
             string strMaxNumber;
-            string strBarcode = null;
+            string strNewCode = null;
             string strTemp = null;
             string strTrailingDigits;
             string strMaxBeforeAlpha = "";
@@ -382,20 +382,20 @@ namespace seltalor.MyClass
                         // Scans from the right and collects the trailing digits. For example,
                         // "AB0123" gives digits "0123" and prefix "AB". If the code is all digits,
                         // the scan runs out without finding a letter and the prefix stays empty.
-                        int intTemp = strTemp.Length - 1;
-                        while (intTemp >= 0)
+                        int intCharIndex = strTemp.Length - 1;
+                        while (intCharIndex >= 0)
                         {
-                            strChar = strTemp.Substring(intTemp, 1);
+                            strChar = strTemp.Substring(intCharIndex, 1);
                             if (gFun.IsInt(strChar))
                             {
                                 strTrailingDigits = strChar + strTrailingDigits;
                             }
                             else
                             {
-                                strMaxBeforeAlpha = strTemp.Substring(0, intTemp + 1);
+                                strMaxBeforeAlpha = strTemp.Substring(0, intCharIndex + 1);
                                 break;
                             }
-                            intTemp--;
+                            intCharIndex--;
                         }
                     }
                     if (strTrailingDigits.Length > 0)
@@ -479,11 +479,11 @@ namespace seltalor.MyClass
                     MysqlClass.ExecuteSQL(strSQL);//记录
                 }
 
-                strBarcode = strTemp;
+                strNewCode = strTemp;
             }
             catch (Exception exp) { MessageBox.Show(exp.Message); }
 
-            return strBarcode;
+            return strNewCode;
         }
 
         /// <summary>
@@ -516,7 +516,7 @@ namespace seltalor.MyClass
         {
             string strSQL;
             string strMaxNumber;
-            string strBarcode = null;
+            string strNewCode = null;
             string strTemp = null;
             string strTrailingDigits;
             string strMaxBeforeAlpha = "";
@@ -587,20 +587,20 @@ namespace seltalor.MyClass
                     }
                     else
                     {
-                        int intTemp = strTemp.Length - 1;
-                        while (intTemp >= 0)
+                        int intCharIndex = strTemp.Length - 1;
+                        while (intCharIndex >= 0)
                         {
-                            strChar = strTemp.Substring(intTemp, 1);
+                            strChar = strTemp.Substring(intCharIndex, 1);
                             if (gFun.IsInt(strChar))
                             {
                                 strTrailingDigits = strChar + strTrailingDigits;
                             }
                             else
                             {
-                                strMaxBeforeAlpha = strTemp.Substring(0, intTemp + 1);
+                                strMaxBeforeAlpha = strTemp.Substring(0, intCharIndex + 1);
                                 break;
                             }
-                            intTemp--;
+                            intCharIndex--;
                         }
                     }
                     if (strTrailingDigits.Length > 0)
@@ -691,11 +691,11 @@ namespace seltalor.MyClass
                     MysqlClass.ExecuteSQL(strSQL);//记录
                 }
 
-                strBarcode = strTemp;
+                strNewCode = strTemp;
             }
             catch (Exception exp) { MessageBox.Show(exp.Message); }
 
-            return strBarcode;
+            return strNewCode;
         }
 
         /// <summary>
@@ -1117,18 +1117,18 @@ namespace seltalor.MyClass
                         record.IsPrimary = int.Parse(dataReader["is_primary"].ToString());
                         record.FormatID = int.Parse(dataReader["format_id"].ToString());
 
-                        decimal decTemp;
+                        decimal decExRate;
                         // The primary currency always gets rate 1, whatever ex_rate holds. Other
                         // rates are rounded to ExchangeRateDP places.
                         if (record.IsPrimary == gConst.YES)
                         {
-                            decTemp = decimal.One;
+                            decExRate = decimal.One;
                         }
                         else
                         {
-                            decTemp = decimal.Parse(dataReader["ex_rate"].ToString());
+                            decExRate = decimal.Parse(dataReader["ex_rate"].ToString());
                         }
-                        record.ExRate = gFun.MyRound(decTemp, gVar.SysPara.ExchangeRateDP);
+                        record.ExRate = gFun.MyRound(decExRate, gVar.SysPara.ExchangeRateDP);
                     }
                     else
                     {
