@@ -44,7 +44,7 @@ namespace seltalor.GoodsFolder
             {
                 GetTotalNonExistent();
                 sysFun.LoadBarcodeParameters();
-                if (gVar.BarcodePara.prefix_type == 0)//year
+                if (gVar.BarcodePara.prefix_type == gConst.BARCODE_PREFIX_TYPE_YEAR)//year
                 {
                     rdoYear.IsChecked = true;
                 }
@@ -174,11 +174,11 @@ namespace seltalor.GoodsFolder
 
                 if(rdoYear.IsChecked??false)
                 {
-                    intBarcodePrefixType = 0;//依年份
+                    intBarcodePrefixType = gConst.BARCODE_PREFIX_TYPE_YEAR;//依年份
                 }
                 else
                 {
-                    intBarcodePrefixType = 1;//固定前綴
+                    intBarcodePrefixType = gConst.BARCODE_PREFIX_TYPE_FIXED;//固定前綴
                 }
                 strPrefix = txtPrefix.Text;
                 // Prefix must be exactly four digits, so prefix plus nine-digit counter always
@@ -270,7 +270,7 @@ namespace seltalor.GoodsFolder
                             "=" + intMaxNumber.ToString() + ",prefix_type=" + intBarcodePrefixType.ToString();
                         // fixed_prefix is only written in fixed mode, so a year-mode run keeps the
                         // previously saved fixed prefix.
-                        if (intBarcodePrefixType == 1) //固定前綴
+                        if (intBarcodePrefixType == gConst.BARCODE_PREFIX_TYPE_FIXED) //固定前綴
                         {
                             strSQL = strSQL + ",fixed_prefix=" + gFun.SngQuote(strPrefix);
                         }
@@ -280,12 +280,12 @@ namespace seltalor.GoodsFolder
                     {
                         strSQL = "insert into max_barcode(owner_id,max_number" + 
                             ",prefix_type";
-                        if (intBarcodePrefixType == 1) //固定前綴
+                        if (intBarcodePrefixType == gConst.BARCODE_PREFIX_TYPE_FIXED) //固定前綴
                         {
                             strSQL = strSQL + ",fixed_prefix"; 
                         }
                         strSQL = strSQL + ") values(" + gVar.gstrOwnerID + "," + intMaxNumber.ToString() + "," + intBarcodePrefixType.ToString();
-                        if (intBarcodePrefixType == 1) //固定前綴
+                        if (intBarcodePrefixType == gConst.BARCODE_PREFIX_TYPE_FIXED) //固定前綴
                         {
                             strSQL = strSQL + "," + gFun.SngQuote(strPrefix);
                         }
