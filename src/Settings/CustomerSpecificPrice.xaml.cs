@@ -1220,31 +1220,31 @@ namespace seltalor.Settings
                         // Level 3 and any other value fall to the default and start at 0.
                         switch(mintPriceLevelForNotSet)
                         {
-                            case 1:
+                            case gConst.PRICE_LEVEL_RETAIL:
                                 strOldPrice = MyData["retail_price"].ToString();
                                 strOldPriceBigUnit = MyData["retail_price_big_unit"].ToString();
                                 break;
-                            case 2:
+                            case gConst.PRICE_LEVEL_WHOLESALE:
                                 strOldPrice = MyData["wholesale_price"].ToString();
                                 strOldPriceBigUnit = MyData["wholesale_price_big_unit"].ToString();
                                 break;
-                            case 4:
+                            case gConst.PRICE_LEVEL_CUSTOM1:
                                 strOldPrice = MyData["udf_price1"].ToString();
                                 strOldPriceBigUnit = MyData["udf_price1_big_unit"].ToString();
                                 break;
-                            case 5:
+                            case gConst.PRICE_LEVEL_CUSTOM2:
                                 strOldPrice = MyData["udf_price2"].ToString();
                                 strOldPriceBigUnit = MyData["udf_price2_big_unit"].ToString();
                                 break;
-                            case 6:
+                            case gConst.PRICE_LEVEL_CUSTOM3:
                                 strOldPrice = MyData["udf_price3"].ToString();
                                 strOldPriceBigUnit = MyData["udf_price3_big_unit"].ToString();
                                 break;
-                            case 7:
+                            case gConst.PRICE_LEVEL_CUSTOM4:
                                 strOldPrice = MyData["udf_price4"].ToString();
                                 strOldPriceBigUnit = MyData["udf_price4_big_unit"].ToString();
                                 break;
-                            case 8:
+                            case gConst.PRICE_LEVEL_CUSTOM5:
                                 strOldPrice = MyData["udf_price5"].ToString();
                                 strOldPriceBigUnit = MyData["udf_price5_big_unit"].ToString();
                                 break;
