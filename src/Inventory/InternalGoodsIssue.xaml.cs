@@ -1391,7 +1391,7 @@ namespace seltalor.Inventory
                             // Rows are flushed in batches of 500. For inserts, the affected-row
                             // count must equal the number of rows in the batch, or the whole save
                             // returns -1 and the caller rolls back.
-                            if (intInsertCount >= 500)
+                            if (intInsertCount >= gConst.MAX_NUMBER_OF_SQL)
                             {
                                 intResult = ExecuteWithParameters(strInsertValues, trans, lstInsertParams);
                                 if (intResult != intInsertCount)
@@ -1421,7 +1421,7 @@ namespace seltalor.Inventory
                             // Updates are batched as semicolon-separated statements, also in
                             // groups of 500. Only a negative result counts as failure here,
                             // because update counts can legitimately differ from the row count.
-                            if (intUpdateCount >= 500)
+                            if (intUpdateCount >= gConst.MAX_NUMBER_OF_SQL)
                             {
                                 intResult = ExecuteWithParameters(strUpdateValues, trans, lstUpdateParams);
                                 if (intResult < 0)

@@ -1497,7 +1497,7 @@ namespace seltalor.Inventory
 
                         // Inserts are sent in batches of 500 rows. ExecuteNonQuery must report
                         // exactly as many affected rows as were queued, or the save fails.
-                        if (intInsertCount >= 500)
+                        if (intInsertCount >= gConst.MAX_NUMBER_OF_SQL)
                         {
                             intResult = ExecuteWithParameters(strInsertValues, transaction, lstInsertParams);
                             if (intResult != intInsertCount)
@@ -1544,7 +1544,7 @@ namespace seltalor.Inventory
                         // Update batches are also flushed every 500 rows. Only a negative result
                         // counts as a failure here, because an update that changes nothing affects
                         // 0 rows.
-                        if (intUpdateCount >= 500)
+                        if (intUpdateCount >= gConst.MAX_NUMBER_OF_SQL)
                         {
                             intResult = ExecuteWithParameters(strUpdateValues, transaction, lstUpdateParams);
                             if (intResult < 0)

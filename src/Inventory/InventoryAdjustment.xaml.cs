@@ -2299,7 +2299,7 @@ namespace seltalor.Inventory
 						// Inserts are sent in chunks of 500 value tuples per statement. Each chunk
 						// must report exactly as many affected rows as tuples were added, or the
 						// whole save fails and is rolled back.
-						if (intInsertCount >= 500)
+						if (intInsertCount >= gConst.MAX_NUMBER_OF_SQL)
 						{
 							intResult = ExecuteNonQuery(strInsertValues, transaction, lstInsertParams);
 							if (intResult != intInsertCount)
@@ -2353,7 +2353,7 @@ namespace seltalor.Inventory
 						}
 							
 
-						if (intUpdateCount >= 500)
+						if (intUpdateCount >= gConst.MAX_NUMBER_OF_SQL)
 						{
 							intResult = ExecuteNonQuery(strSQL, transaction, lstUpdateParams);
 							if (intResult < 0)

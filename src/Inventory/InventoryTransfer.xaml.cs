@@ -1998,7 +1998,7 @@ namespace seltalor.Inventory
                                 // Rows are sent in groups of 500 to keep each statement at a
                                 // limited size. A group counts as saved only if the affected count
                                 // equals the number of rows in it.
-                                if (intTotalRows >= 500)
+                                if (intTotalRows >= gConst.MAX_NUMBER_OF_SQL)
                                 {
                                     intRowAffected = ExecuteDetailSQL(strDetails, lstInsertParams, strVoucherDate, transaction);
                                     if (intRowAffected != intTotalRows)
@@ -2043,7 +2043,7 @@ namespace seltalor.Inventory
                                 // current owner.
                                 strDetailsToUpdateDate = strDetailsToUpdateDate + "update stock_io set voucher_date=@voucher_date,warehouse_id=" + strWarehouseID + ",unit_id =" + this.mcolGoodsChose[i].UnitID + ",qty=" + strQty + ",qty_small_unit=" + strQtySmallUnit + ",is_small_unit=" + strIsUsingSU + ",remark=" + oRemarkParam.ParameterName + ",batch_id=" + strBatchID + ",sort_id=" + this.mcolGoodsChose[i].RowNo + " where row_id =" + strRowID + " and owner_id=" + gVar.gstrOwnerID;
 
-                                if (intExecuteRows >= 500)
+                                if (intExecuteRows >= gConst.MAX_NUMBER_OF_SQL)
                                 {
                                     intRowAffected = ExecuteDetailSQL(strDetailsToUpdateDate, lstUpdateParams, strVoucherDate, transaction);
                                     if (intRowAffected < 0)
