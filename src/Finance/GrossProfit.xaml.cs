@@ -968,13 +968,11 @@ namespace seltalor.Finance
                     CurrencyClass.GetUnifiedCurrencyFromDataSet(ref moCurrency, mDataSet);
                     blnHasMCurrency = moCurrency.HasMultiCurrenciesInQuery;
                     strSymbol = moCurrency.CurrencySymbol;
-                    string cnnAndSymbol = moCurrency.CurrencyCodeAndSymbol;
                     strCode = moCurrency.CurrencyCode;
                 }
                 else
                 {
                     strSymbol = gVar.PrimaryCurrency.CurrencySymbol;
-                    string cnnAndSymbol = gVar.PrimaryCurrency.CurrencyCodeAndSymbol;
                     strCode = gVar.PrimaryCurrency.CurrencyCode;
                     blnHasMCurrency = false;
                 }
