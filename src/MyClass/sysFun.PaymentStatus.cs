@@ -17,7 +17,7 @@ namespace seltalor.MyClass
             try
             {
                 DataTable aTBL = MysqlClass.GetDataTable("select distinct rpid from receive_payement_vs_invoice "
-                + " where owner_id=" + gVar.gstrOwnerID + " and sbid=" + strSBID + " and from_doc_type_id !=" + 23.ToString());
+                + " where owner_id=" + gVar.gstrOwnerID + " and sbid=" + strSBID + " and from_doc_type_id !=" + gConst.DOC_TYPE_SO_DEPOSITE.ToString());
                 if (aTBL.Rows.Count == 0)
                 {
                     return "";
@@ -40,7 +40,7 @@ namespace seltalor.MyClass
             try
             {
                 DataTable aTBL = MysqlClass.GetDataTable("select distinct payment_id from make_payment_vs_receive_items "
-                + " where owner_id=" + gVar.gstrOwnerID + " and piid=" + strPIID + " and from_doc_type_id !=" + 22.ToString());
+                + " where owner_id=" + gVar.gstrOwnerID + " and piid=" + strPIID + " and from_doc_type_id !=" + gConst.DOC_TYPE_PO_DEPOSITE.ToString());
                 if (aTBL.Rows.Count == 0)
                 {
                     return "";
@@ -530,7 +530,7 @@ namespace seltalor.MyClass
                 else
                 {
                     
-                    if (intFromDocTypeID == 22)
+                    if (intFromDocTypeID == gConst.DOC_TYPE_PO_DEPOSITE)
                     {
                         strPOID = strFromDocID;
                         strPiID = "-1";
@@ -572,14 +572,14 @@ namespace seltalor.MyClass
                         + ",currency_id=" + intCurrencyID.ToString()
                         + ",ex_rate=" + strExRate
                         + " where voucher_id= " + strPaymentID
-                        + " and voucher_type_id = " + 21.ToString()
+                        + " and voucher_type_id = " + gConst.DOC_TYPE_MAKE_PAYMENT.ToString()
                         + " and owner_id=" + gVar.gstrOwnerID;
 
                         strSQLTemp += ";";
                         strSQLTemp = strSQLTemp + "update make_payment_vs_receive_items set payment=" + strPaidReal
                         + ",currency_id=" + intCurrencyID.ToString() + ",ex_rate=" + strExRate
                         + " where owner_id=" + gVar.gstrOwnerID + " and payment_id=" + strPaymentID;
-                        if (intFromDocTypeID == 22)
+                        if (intFromDocTypeID == gConst.DOC_TYPE_PO_DEPOSITE)
                         {
                             strSQLTemp = strSQLTemp + " and poid=" + strFromDocID;
                         }
@@ -596,7 +596,7 @@ namespace seltalor.MyClass
                     }
                     else
                     {
-                        strDocNo = GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, oDatePayment, 21, false);
+                        strDocNo = GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, oDatePayment, gConst.DOC_TYPE_MAKE_PAYMENT, false);
                         strSQLTemp = "insert into payment_bill(owner_id,supplier_id,payer_id"
                          + ",voucher_no,voucher_date,account_period,total_amount,payment_mode_id"
                          + ",from_doc_type,from_doc_id,created_by,currency_id,ex_rate) "
@@ -620,7 +620,7 @@ namespace seltalor.MyClass
                         strSQLTemp = "insert into money_io(owner_id,customer_supplier_id,voucher_type_id"
                         + ",voucher_id,voucher_date,amount,paid,settlement_account_id,due_added"
                         + ",remark,created_by,currency_id,ex_rate) values(" + gVar.gstrOwnerID
-                        + "," + strCSID + "," + 21.ToString() + "," + strPaymentID 
+                        + "," + strCSID + "," + gConst.DOC_TYPE_MAKE_PAYMENT.ToString() + "," + strPaymentID 
                         + "," + gFun.SngQuote(strPaymentDate) + "," + strMoneyIOAmount
                         + "," + strPaidReal + "," + strPaymentModeID + "," + strSourcePaidReal
                         + "," + gFun.SngQuote(strRemarkText) + "," + gVar.gUser.UserID.ToString()

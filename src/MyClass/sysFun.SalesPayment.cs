@@ -98,7 +98,7 @@ namespace seltalor.MyClass
                 else
                 {
                     // 判断是销售退款还是销售付款
-                    if (intFromDocTypeID == 23)
+                    if (intFromDocTypeID == gConst.DOC_TYPE_SO_DEPOSITE)
                     {
                         // 标志为销售收款...
                         strSOID = strFromDocID;  // 操作单是销售单...
@@ -115,7 +115,7 @@ namespace seltalor.MyClass
                     if (blnAdd)
                     {
                         // 新增记录
-                        strNewVoucherNo = GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, oDatePayment, 20);
+                        strNewVoucherNo = GetNewDocNo(gVar.gstrOwnerID, gVar.gUser.UserID, oDatePayment, gConst.DOC_TYPE_RECEIVE_PAYMENT);
 
                         strSQL = strSQL + "insert into receipt(owner_id,customer_id,payee_id,voucher_no,voucher_date,account_period,total_amount,payment_mode_id,from_doc_type,from_doc_id,created_by,currency_id,ex_rate) values(" +
                             gVar.gstrOwnerID +","+strCustomerID+ "," + strPayeeID +","+ gFun.SngQuote(strNewVoucherNo) + "," + gFun.SngQuote(strPaymentDate) + "," + gFun.SngQuote(strAccountPeriod) + "," + 
@@ -152,7 +152,7 @@ namespace seltalor.MyClass
                         // 修改付款明细记录
                         strSQL += "update receive_payement_vs_invoice set payment=" + strTotalAmount + ",currency_id=" + intCurrencyID + ",ex_rate=" + strExRate + " where owner_id=" + gVar.gstrOwnerID + " and rpid=" + strReceiptID;
                         // v1.0.3版要考虑销售退款是对销售单的单独退款情况
-                        if (intFromDocTypeID == 23)
+                        if (intFromDocTypeID == gConst.DOC_TYPE_SO_DEPOSITE)
                             strSQL += " and soid=" + strFromDocID;
                         else
                             strSQL += " and sbid=" + strFromDocID;
@@ -258,16 +258,16 @@ namespace seltalor.MyClass
                     strSQL += ";";
                     strSQL += "delete from money_io  where voucher_id= " + strRPID + " and voucher_type_id = 20 and owner_id=" + gVar.gstrOwnerID;
                     // v1.0.3版要考虑销售退款是对销售单的单独退款情况
-                    if (intFromDocTypeID == 23
-                        || intFromDocTypeID == 3
-                        || intFromDocTypeID == 4)
+                    if (intFromDocTypeID == gConst.DOC_TYPE_SO_DEPOSITE
+                        || intFromDocTypeID == gConst.DOC_TYPE_SB
+                        || intFromDocTypeID == gConst.DOC_TYPE_SR)
                     {
                         strSQL += ";";
                         strSQL += "delete from receive_payement_vs_invoice  where owner_id=" + gVar.gstrOwnerID +
                            " and rpid=" + strRPID + " and from_doc_type_id= " + intFromDocTypeID;
-                        if (intFromDocTypeID == 23)
+                        if (intFromDocTypeID == gConst.DOC_TYPE_SO_DEPOSITE)
                             strSQL += " and soid= " + strFromDocID;
-                        else if (intFromDocTypeID == 3 || intFromDocTypeID == 4)
+                        else if (intFromDocTypeID == gConst.DOC_TYPE_SB || intFromDocTypeID == gConst.DOC_TYPE_SR)
                             strSQL += " and sbid= " + strFromDocID;
                     }
                     intCode = MysqlClass.ExecuteSQL(strSQL, transaction);
@@ -296,13 +296,13 @@ namespace seltalor.MyClass
                     strSQL = "delete from payment_bill  where payment_id= " + strPaymentID + " and owner_id=" + gVar.gstrOwnerID;
                     strSQL += ";";
                     strSQL += "delete from money_io  where voucher_id= " + strPaymentID + " and voucher_type_id = 21 and owner_id=" + gVar.gstrOwnerID;
-                    if (intFromDocTypeID == 22 || intFromDocTypeID == 12 || intFromDocTypeID == 13)
+                    if (intFromDocTypeID == gConst.DOC_TYPE_PO_DEPOSITE || intFromDocTypeID == gConst.DOC_TYPE_PURCHASE_RECEIPT || intFromDocTypeID == gConst.DOC_TYPE_PR)
                     {
                         strSQL += ";";
                         strSQL += "delete from make_payment_vs_receive_items  where owner_id=" + gVar.gstrOwnerID + " and payment_id=" + strPaymentID + " and from_doc_type_id= " + intFromDocTypeID;
-                        if (intFromDocTypeID == 22)
+                        if (intFromDocTypeID == gConst.DOC_TYPE_PO_DEPOSITE)
                             strSQL += " and poid= " + strFromDocID;
-                        else if (intFromDocTypeID == 12 || intFromDocTypeID == 13)
+                        else if (intFromDocTypeID == gConst.DOC_TYPE_PURCHASE_RECEIPT || intFromDocTypeID == gConst.DOC_TYPE_PR)
                             strSQL += " and piid= " + strFromDocID;
                     }
                     intCode = MysqlClass.ExecuteSQL(strSQL, transaction);
