@@ -294,7 +294,7 @@ namespace seltalor.Purchase
             if (gVar.SysPara.EnableMCurrencyPurchase)
             {
                 CurrencyClass.GetCSCurrencyFromComboBox(gConst.DOC_CATEGORY_PURCHASE, cboSupplier, ref moCSCurreny);
-                if (moCSCurreny.CurrencyID == -1)
+                if (moCSCurreny.CurrencyID == gConst.CURRENCY_ID_UNSPECIFIED)
                 {
                     moCSCurreny = CurrencyClass.LoadCurrencyOfCustomer(cboSupplier.SelectedValue.ToString());
                     if (moCSCurreny == null)

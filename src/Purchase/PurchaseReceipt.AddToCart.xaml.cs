@@ -559,7 +559,7 @@ namespace seltalor.Purchase
 
                     // Clearing the supplier resets its currency and drops a lone empty row, so no
                     // prices remain tied to a missing supplier.
-                    moCSCurreny.CurrencyID = -1;
+                    moCSCurreny.CurrencyID = gConst.CURRENCY_ID_UNSPECIFIED;
                     moCSCurreny.CurrencyCode = "";
                     moCSCurreny.CurrencySymbol = "";
                     spCurrency.Visibility = System.Windows.Visibility.Collapsed;

@@ -387,7 +387,7 @@ namespace seltalor.Purchase
                     if (gVar.SysPara.EnableMCurrencyPurchase && gVar.SysPara.EnabledShippingInPurchasing && cboExpressCompany.SelectedValue != null && gVar.gUser.CanViewCost())
                     {
                         spExchangeRateShipping.Visibility = Visibility.Visible;
-                        if (moCurrencyFreight.CurrencyID == -1 || moCurrencyFreight.CurrencyID == gVar.PrimaryCurrency.CurrencyID)
+                        if (moCurrencyFreight.CurrencyID == gConst.CURRENCY_ID_UNSPECIFIED || moCurrencyFreight.CurrencyID == gVar.PrimaryCurrency.CurrencyID)
                         {
                             spExRateAndEditShipping.Visibility = Visibility.Collapsed;
                         }
@@ -413,7 +413,7 @@ namespace seltalor.Purchase
                         if (gVar.SysPara.EnableMCurrencyPurchase && cboSupplier.SelectedValue != null)
                         {
                             spCurrency.Visibility = Visibility.Visible;
-                            if (moCSCurreny.CurrencyID == -1 || moCSCurreny.CurrencyID == gVar.PrimaryCurrency.CurrencyID)
+                            if (moCSCurreny.CurrencyID == gConst.CURRENCY_ID_UNSPECIFIED || moCSCurreny.CurrencyID == gVar.PrimaryCurrency.CurrencyID)
                             {
                                 spExRateAndEdit.Visibility = Visibility.Collapsed;
                             }
@@ -491,7 +491,7 @@ namespace seltalor.Purchase
                     // -1 means the supplier has no currency set. In that case the currency is
                     // loaded by supplier ID, and a null result shows a message and returns before
                     // any field is updated.
-                    if (moCSCurreny.CurrencyID == -1)
+                    if (moCSCurreny.CurrencyID == gConst.CURRENCY_ID_UNSPECIFIED)
                     {
                         //'customer or supplier currency is not added,so set defaut currency
                         CurrencyClass oLoadedCurrency = CurrencyClass.LoadCurrencyOfCustomer(strCSID);
