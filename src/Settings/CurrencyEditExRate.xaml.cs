@@ -58,7 +58,7 @@ namespace seltalor.Settings
         public void ReceiveData(string strCurrencyID)
         {
             string strSQL;
-            string strID = "";
+            string strExRate = "";
             MySqlDataReader oRec = null;
 
             try
@@ -78,20 +78,20 @@ namespace seltalor.Settings
 
                     // Rounded to the configured rate decimals, so with ExchangeRateDP = 4 a stored
                     // 1.234567 shows as 1.2346.
-                    decimal decTemp = gFun.MyRound(decimal.Parse(oRec["ex_rate"].ToString()),gVar.SysPara.ExchangeRateDP);
+                    decimal decExRate = gFun.MyRound(decimal.Parse(oRec["ex_rate"].ToString()),gVar.SysPara.ExchangeRateDP);
 
                     // A zero rate is shown as an empty box, which makes Save ask for a value
                     // instead of silently keeping zero.
-                    if (decTemp==0)
+                    if (decExRate==0)
                     {
-                        strID = "";
+                        strExRate = "";
                     }
                     else
                     {
-                        strID = decTemp.ToString();
+                        strExRate = decExRate.ToString();
                     }
 
-                    txtExRate.Text = strID;
+                    txtExRate.Text = strExRate;
                 };
 
                 // Focus and select-all let the user type a new rate straight over the old one.
