@@ -344,7 +344,7 @@ namespace seltalor.Inventory
             {
                 GridClass.SetListViewVisible(lsvSearchGoods);
                 mintSN = 0;
-                txtDesc.MaxLength = 1000;
+                txtDesc.MaxLength = gConst.MAX_LEN_DESC;
                 mcolGoodsChose.Clear();
                 progressBar.Visibility = Visibility.Hidden;
                 gFun.cboLoadTime(cboHour, cboMinute, cboSecond, false);

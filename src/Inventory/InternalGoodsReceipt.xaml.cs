@@ -369,7 +369,7 @@ namespace seltalor.Inventory
 
                 mblnFirstTimeLoad = true;
 
-                txtDesc.MaxLength = 1000;
+                txtDesc.MaxLength = gConst.MAX_LEN_DESC;
                 // basic info
 
                 mcolGoodsChose.Clear();

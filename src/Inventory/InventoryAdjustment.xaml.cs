@@ -426,7 +426,7 @@ namespace seltalor.Inventory
 				GridClass.SetListViewVisible(lsvSearchGoods);
 				mintSN = 0;
 
-				txtDesc.MaxLength = 1000;
+				txtDesc.MaxLength = gConst.MAX_LEN_DESC;
 
 				mstrWarehouseID = null;
 				mstrWarehouseName = null;

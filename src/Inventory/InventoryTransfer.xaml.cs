@@ -301,7 +301,7 @@ namespace seltalor.Inventory
             {
                 GridClass.SetListViewVisible(lsvSearchGoods);
                 mintSN = 0;
-                this.txtDesc.MaxLength = 1000;
+                this.txtDesc.MaxLength = gConst.MAX_LEN_DESC;
                 gFun.cboLoadTime(cboHour, cboMinute, cboSecond, false);
                 this.mcolGoodsChose.Clear();
                 if (gVar.SysPara.EnabledBarcode)
