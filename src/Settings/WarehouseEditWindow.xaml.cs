@@ -63,15 +63,15 @@ namespace seltalor.Settings
         /// </summary>
         private void LoadCurWarehouseInfo(string strWarehouseID)
         {
-            MySqlCommand salecmd = null;
+            MySqlCommand cmd = null;
             MySqlDataReader DataReader = null;
             try
             {
-                salecmd = new MySqlCommand("select * from warehouse where warehouse_id=@warehouse_id", MysqlClass.Connection);
-                salecmd.CommandTimeout = gConst.TIMEOUT_CMD;
-                salecmd.Parameters.AddWithValue("@warehouse_id", strWarehouseID);
+                cmd = new MySqlCommand("select * from warehouse where warehouse_id=@warehouse_id", MysqlClass.Connection);
+                cmd.CommandTimeout = gConst.TIMEOUT_CMD;
+                cmd.Parameters.AddWithValue("@warehouse_id", strWarehouseID);
 
-                DataReader = salecmd.ExecuteReader();
+                DataReader = cmd.ExecuteReader();
                 if (DataReader.Read())
                 {
                     // A reserved warehouse can never be disabled here: the box is unchecked and
