@@ -80,13 +80,13 @@ namespace seltalor.Settings
                 // otherwise every category is included.
                 if (chkSpecifyCateogry.IsChecked == true && mstrCurCategoryID != null && mintCurCategoryLevel > 0)
                 {
-                    var category_file_and_children = MyClass.GoodsClass.GetAllCategoryID(mstrCurCategoryID, mintCurCategoryLevel);
+                    var strCategoryAndChildIDs = MyClass.GoodsClass.GetAllCategoryID(mstrCurCategoryID, mintCurCategoryLevel);
 
-                    if (category_file_and_children.Length > 0)
+                    if (strCategoryAndChildIDs.Length > 0)
                     {
                         // GetAllCategoryID returns text that is placed directly after "in", so it
                         // must already be a bracketed list.
-                        strWhere = strWhere + " and goods.category_id in " + category_file_and_children;
+                        strWhere = strWhere + " and goods.category_id in " + strCategoryAndChildIDs;
                     }
                 }
                 // Marks the owner's matching movements for recalculation; CaculateAllCost then
