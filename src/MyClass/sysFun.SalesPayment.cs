@@ -392,8 +392,8 @@ namespace seltalor.MyClass
                     strTemp = gFun.ReadTextFromLanguage("10937");
                 else
                     strTemp = gFun.ReadTextFromLanguage("20414");
-                dtbl.Add(new IDTextClass() { id = 10.ToString(), text = strTemp });
-                dtbl.Add(new IDTextClass() { id = 11.ToString(), text = gFun.ReadTextFromLanguage("20416") });
+                dtbl.Add(new IDTextClass() { id = gConst.MSG_ID_SB.ToString(), text = strTemp });
+                dtbl.Add(new IDTextClass() { id = gConst.MSG_ID_SR.ToString(), text = gFun.ReadTextFromLanguage("20416") });
             
                 cboDocType.ItemsSource = dtbl;
             }
@@ -412,8 +412,8 @@ namespace seltalor.MyClass
                 List<IDTextClass> dtbl = new List<IDTextClass>();
                 dtbl.Clear();
                 dtbl.Add(new IDTextClass() { id = null, text = null });
-                dtbl.Add(new IDTextClass() { id = 105.ToString(), text = gFun.ReadTextFromLanguage("20506") });
-                dtbl.Add(new IDTextClass() { id = 106.ToString(), text = gFun.ReadTextFromLanguage("20508") });
+                dtbl.Add(new IDTextClass() { id = gConst.MSG_ID_PURCHASE_RECEIPT.ToString(), text = gFun.ReadTextFromLanguage("20506") });
+                dtbl.Add(new IDTextClass() { id = gConst.MSG_ID_PURCHASE_RETURN.ToString(), text = gFun.ReadTextFromLanguage("20508") });
 
                 cboDocType.ItemsSource = dtbl;
             }
