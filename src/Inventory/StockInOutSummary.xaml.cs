@@ -820,9 +820,9 @@ namespace seltalor.Inventory
                     strSQL += " group by goods_id ";
 
 
-                    DataTable dt1 = MysqlClass.GetDataTable(strSQL);
+                    DataTable dtTypeTotals = MysqlClass.GetDataTable(strSQL);
                     InventoryClass.UpdateFiledValueBetweenTwoDataTables(mDataSet.Tables[0]
-                                                            , dt1
+                                                            , dtTypeTotals
                                                             , "goods_id"
                                                             , strFiledNameQty //sourceField
                                                             , strFiledNameQty //destField
