@@ -384,18 +384,18 @@ namespace seltalor.MyClass
             try
             {
                 // 必须为IDTextClass
-                string strTemp = null;
-                List<IDTextClass> dtbl = new List<IDTextClass>();
-                dtbl.Clear();
-                dtbl.Add(new IDTextClass() { id = null, text = null });
+                string strSalesDocName = null;
+                List<IDTextClass> lstDocTypes = new List<IDTextClass>();
+                lstDocTypes.Clear();
+                lstDocTypes.Add(new IDTextClass() { id = null, text = null });
                 if (gVar.gblnIsInstalledInternationalSW)
-                    strTemp = gFun.ReadTextFromLanguage("10937");
+                    strSalesDocName = gFun.ReadTextFromLanguage("10937");
                 else
-                    strTemp = gFun.ReadTextFromLanguage("20414");
-                dtbl.Add(new IDTextClass() { id = gConst.MSG_ID_SB.ToString(), text = strTemp });
-                dtbl.Add(new IDTextClass() { id = gConst.MSG_ID_SR.ToString(), text = gFun.ReadTextFromLanguage("20416") });
+                    strSalesDocName = gFun.ReadTextFromLanguage("20414");
+                lstDocTypes.Add(new IDTextClass() { id = gConst.MSG_ID_SB.ToString(), text = strSalesDocName });
+                lstDocTypes.Add(new IDTextClass() { id = gConst.MSG_ID_SR.ToString(), text = gFun.ReadTextFromLanguage("20416") });
             
-                cboDocType.ItemsSource = dtbl;
+                cboDocType.ItemsSource = lstDocTypes;
             }
             catch (Exception err)
             {
@@ -409,13 +409,13 @@ namespace seltalor.MyClass
             try
             {
                 // 必须为IDTextClass
-                List<IDTextClass> dtbl = new List<IDTextClass>();
-                dtbl.Clear();
-                dtbl.Add(new IDTextClass() { id = null, text = null });
-                dtbl.Add(new IDTextClass() { id = gConst.MSG_ID_PURCHASE_RECEIPT.ToString(), text = gFun.ReadTextFromLanguage("20506") });
-                dtbl.Add(new IDTextClass() { id = gConst.MSG_ID_PURCHASE_RETURN.ToString(), text = gFun.ReadTextFromLanguage("20508") });
+                List<IDTextClass> lstDocTypes = new List<IDTextClass>();
+                lstDocTypes.Clear();
+                lstDocTypes.Add(new IDTextClass() { id = null, text = null });
+                lstDocTypes.Add(new IDTextClass() { id = gConst.MSG_ID_PURCHASE_RECEIPT.ToString(), text = gFun.ReadTextFromLanguage("20506") });
+                lstDocTypes.Add(new IDTextClass() { id = gConst.MSG_ID_PURCHASE_RETURN.ToString(), text = gFun.ReadTextFromLanguage("20508") });
 
-                cboDocType.ItemsSource = dtbl;
+                cboDocType.ItemsSource = lstDocTypes;
             }
             catch (Exception err)
             {
@@ -429,11 +429,11 @@ namespace seltalor.MyClass
         {
             try
             {
-                List<IDTextClass> dtbl = new List<IDTextClass>();
-                dtbl.Clear();
-                dtbl.Add(new IDTextClass() { id = 1.ToString(), text = gFun.ReadTextFromLanguage("11187") });
-                dtbl.Add(new IDTextClass() { id = 0.ToString(), text = gFun.ReadTextFromLanguage("11186") });
-                cbo.ItemsSource = dtbl;
+                List<IDTextClass> lstSortOrders = new List<IDTextClass>();
+                lstSortOrders.Clear();
+                lstSortOrders.Add(new IDTextClass() { id = 1.ToString(), text = gFun.ReadTextFromLanguage("11187") });
+                lstSortOrders.Add(new IDTextClass() { id = 0.ToString(), text = gFun.ReadTextFromLanguage("11186") });
+                cbo.ItemsSource = lstSortOrders;
                 cbo.SelectedValue = intDefaultSort;
             }
             catch (Exception err)
