@@ -186,7 +186,7 @@ namespace seltalor.MyClass
         /// </summary>
         public static ResultClass GetOneValue(string strSQL)
         {
-            ResultClass oResult = new ResultClass { Code = 0, Result = null };
+            ResultClass oResult = new ResultClass { Code = gConst.RESULT_CODE_NOT_FOUND, Result = null };
             try
             {
                 using (MySqlCommand cmd = new MySqlCommand(strSQL, Connection))
@@ -195,14 +195,14 @@ namespace seltalor.MyClass
                     object obj = cmd.ExecuteScalar();
                     if (obj != null)
                     {
-                        oResult.Code = 1;
+                        oResult.Code = gConst.RESULT_CODE_FOUND;
                         oResult.Result = obj.ToString();
                     }
                 }
             }
             catch (Exception ex)
             {
-                oResult.Code = -1;
+                oResult.Code = gConst.RESULT_CODE_ERROR;
                 oResult.Result = ex.Message;
             }
             return oResult;

@@ -502,9 +502,9 @@ namespace seltalor.MyClass
                     aResultClass = MysqlClass.GetOneValue("select payment_id from payment_bill"
                     + " where owner_id=" + gVar.gstrOwnerID + " and from_doc_type=" + intFromDocTypeID.ToString()
                     + " and from_doc_id=" + strFromDocID + " order by payment_id desc limit 0,1");
-                    if (aResultClass.Code != -1)
+                    if (aResultClass.Code != gConst.RESULT_CODE_ERROR)
                     {
-                        if (aResultClass.Code == 1)
+                        if (aResultClass.Code == gConst.RESULT_CODE_FOUND)
                         {
                             blnAlreadyExist = true; strPaymentID = aResultClass.Result;
                         }
