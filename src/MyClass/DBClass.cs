@@ -2034,7 +2034,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
         {
             bool blnProcReturn = false;
             // Hold the row being coded and the code built for it in the loops below.
-            string strMax_rowId, strThis_cs_code;
+            string strRowID, strThis_cs_code;
             int intMax_cs_code_of_customer = 0;
             int intMax_cs_code_of_supplier = 0;
             // Reused for the customer query and then the supplier query.
@@ -2105,7 +2105,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
                         for (int iii = 0; iii < oDataTable.Rows.Count; iii++)
                         {
                             intMax_cs_code_of_customer++;
-                            strMax_rowId = oDataTable.Rows[iii]["row_id"].ToString();
+                            strRowID = oDataTable.Rows[iii]["row_id"].ToString();
 
                             // Codes 1 to 999 are zero-padded to three digits, for example 7
                             // becomes '007'. From 1000 on, the plain number is used, such as
@@ -2121,7 +2121,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
 
                             // One UPDATE per row. Any failure returns false, and the caller rolls
                             // back.
-                            if (MysqlClass.ExecuteSQL("update customer_supplier set  cs_code=" + gFun.SngQuote(strThis_cs_code) + " where row_id=" + strMax_rowId) < 0)
+                            if (MysqlClass.ExecuteSQL("update customer_supplier set  cs_code=" + gFun.SngQuote(strThis_cs_code) + " where row_id=" + strRowID) < 0)
                             {
                                 return false;
                             }
@@ -2134,7 +2134,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
                         for (int iii = 0; iii < oDataTable.Rows.Count; iii++)
                         {
                             intMax_cs_code_of_supplier++;
-                            strMax_rowId = oDataTable.Rows[iii]["row_id"].ToString();
+                            strRowID = oDataTable.Rows[iii]["row_id"].ToString();
 
                             // Same padding as customers: 45 becomes '045' and 1200 stays '1200'.
                             if (intMax_cs_code_of_supplier <= 999)
@@ -2146,7 +2146,7 @@ ADD temp_blob MEDIUMBLOB NULL DEFAULT NULL AFTER big_pic; ") < 0)
                                 strThis_cs_code = intMax_cs_code_of_supplier.ToString();
                             }
 
-                            if (MysqlClass.ExecuteSQL("update customer_supplier set  cs_code=" + gFun.SngQuote(strThis_cs_code) + " where row_id=" + strMax_rowId) < 0)
+                            if (MysqlClass.ExecuteSQL("update customer_supplier set  cs_code=" + gFun.SngQuote(strThis_cs_code) + " where row_id=" + strRowID) < 0)
                             {
                                 return false;
                             }
