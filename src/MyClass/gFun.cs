@@ -958,11 +958,11 @@ internal partial class gFun
             //最大長寬
             if (blnGetBigPic)
             {
-                intPicSize = 800;
+                intPicSize = gConst.MAX_BIG_PIC_DIMENSION;
             }
             else
             {
-                intPicSize = 100;
+                intPicSize = gConst.MAX_SMALL_PIC_DIMENSION;
             }
 
             // Scaling happens only when a side exceeds the limit (800 for big pictures, 100
@@ -1086,7 +1086,7 @@ internal partial class gFun
             intRealWidth = oImgFromFile.Width;
             intRealHeight = oImgFromFile.Height;
             //最大長寬
-            intPicSize = 80;
+            intPicSize = gConst.MAX_LOGO_HEIGHT;
 
 
 
