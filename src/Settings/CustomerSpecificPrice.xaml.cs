@@ -202,15 +202,16 @@ namespace seltalor.Settings
             try
             {
                 // A null ID does nothing. Otherwise the customer list is loaded without a wait
-                // cursor, the ID is set and selected, and the grid is loaded.
+                // cursor, the customer is selected, the ID is set, and the grid is loaded.
                 if(strCustomerID != null)
                 {
                     LoadCustomers(false, gVar.NeedReloadCustomerComboBox);
 
-                    mstrCustomerID = strCustomerID;
-                    // Setting the selection can also raise SelectionChanged, which loads the grid
-                    // for the same ID.
+                    // Setting the selection can also raise SelectionChanged, which offers to save
+                    // the previous customer's edits under the old ID still stored here, and then
+                    // loads the grid for the new ID.
                     cboCustomer.SelectedValue = strCustomerID;
+                    mstrCustomerID = strCustomerID;
 
                     RefreshDatagrid(strCustomerID);
                 }
