@@ -128,7 +128,7 @@ namespace seltalor.Sale
             try
             {
                 // Exports only after a load has produced rows; mcol holds the last successful
-                // search.
+                // search, and is emptied when a search fails.
                 if (mcol.Count <= 0)
                 {
                     MessageBox.Show(gFun.ReadTextFromLanguage("30022"));
@@ -286,6 +286,8 @@ namespace seltalor.Sale
             }
             catch (Exception ex)
             {
+                // A failed search leaves no rows, so export does not write a partly read result.
+                mcol.Clear();
                 MessageBox.Show(ex.Message);
             }
             finally
