@@ -777,7 +777,7 @@ namespace seltalor.Inventory
                                     // the big-unit text is cleared.
                                     if (sngUnitConversionRate != 0)
                                     {
-                                        decimal sngQtySmall = Math.Round(decimal.Parse(this.mDataSetGoods.Tables[0].Rows[i]["inventory_small_unit"].ToString()), MyClass.gVar.gSysParas.QtyDecimalPlaces);
+                                        decimal sngQtySmall = Math.Round(decimal.Parse(this.mDataSetGoods.Tables[0].Rows[i]["end_qty"].ToString()), MyClass.gVar.gSysParas.QtyDecimalPlaces);
                                         //先算大单位数量
                                         intQty = (int)(sngQtySmall / sngUnitConversionRate);
 
