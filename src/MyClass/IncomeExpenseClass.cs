@@ -608,7 +608,7 @@ namespace seltalor.MyClass
                     if (strFilterRowID.Length > 0)
                     {
                         intRes = ExecuteSQLWithParameters("delete from money_io where row_id in (" + strFilterRowID +
-                            ") and owner_id=" + gVar.gstrOwnerID, null, lstDeleteParameters);
+                            ") and owner_id=" + gVar.gstrOwnerID, trans, lstDeleteParameters);
                         if (intRes < 0)
                         {
                             return -1;
