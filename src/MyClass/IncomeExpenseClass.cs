@@ -757,7 +757,7 @@ namespace seltalor.MyClass
                 if (strBatchInsertSQL.Length > 0)
                 {
                     //批量插入剩下的行
-                    intRes = ExecuteSQLWithParameters(strBatchInsertSQL, null, lstInsertParameters);
+                    intRes = ExecuteSQLWithParameters(strBatchInsertSQL, trans, lstInsertParameters);
                     if (intRes < 0)
                     {
                         return -1;
