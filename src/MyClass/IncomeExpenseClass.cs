@@ -767,7 +767,7 @@ namespace seltalor.MyClass
                 if (strBatchUpdateSQL.Length > 0)
                 {
                     //批量更新剩下的行
-                    intRes = ExecuteSQLWithParameters(strBatchUpdateSQL, null, lstUpdateParameters);
+                    intRes = ExecuteSQLWithParameters(strBatchUpdateSQL, trans, lstUpdateParameters);
                     if (intRes < 0)
                     {
                         return -1;
