@@ -92,5 +92,45 @@ namespace seltalor.Tests
             Assert.Equal("`goods_name`", CallPrivate(typeof(sysFun), "QuoteIdentifier", "goods_name"));
             Assert.Equal("`a``b`", CallPrivate(typeof(sysFun), "QuoteIdentifier", "a`b"));
         }
+
+        [Fact]
+        public void PostHelperSendsUrlEncodedUtf8FormData()
+        {
+            // HttpHelper.CreatePostHttpResponse posts its parameters as a form: the content type
+            // names it, keys and values are URL-encoded, and text outside ASCII keeps its letters.
+            var oPort = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            oPort.Start();
+            int intPort = ((System.Net.IPEndPoint)oPort.LocalEndpoint).Port;
+            oPort.Stop();
+            string strPrefix = "http://127.0.0.1:" + intPort + "/";
+            using (var oListener = new System.Net.HttpListener())
+            {
+                oListener.Prefixes.Add(strPrefix);
+                oListener.Start();
+                string strContentType = null, strBody = null;
+                var oServer = System.Threading.Tasks.Task.Run(() =>
+                {
+                    var oContext = oListener.GetContext();
+                    strContentType = oContext.Request.ContentType;
+                    using (var oReader = new System.IO.StreamReader(oContext.Request.InputStream, System.Text.Encoding.UTF8))
+                        strBody = oReader.ReadToEnd();
+                    oContext.Response.StatusCode = 200;
+                    oContext.Response.Close();
+                });
+                var dicParas = new System.Collections.Generic.Dictionary<string, string> { { "name", "张三 & Co" }, { "a=b", "1+1" } };
+                using (var oResponse = HttpHelper.CreatePostHttpResponse(strPrefix, dicParas))
+                    Assert.Equal(System.Net.HttpStatusCode.OK, oResponse.StatusCode);
+                Assert.True(oServer.Wait(10000));
+                Assert.StartsWith("application/x-www-form-urlencoded", strContentType);
+                var dicGot = new System.Collections.Generic.Dictionary<string, string>();
+                foreach (string strPair in strBody.Split('&'))
+                {
+                    string[] arrPair = strPair.Split('=');
+                    Assert.Equal(2, arrPair.Length);
+                    dicGot[System.Net.WebUtility.UrlDecode(arrPair[0])] = System.Net.WebUtility.UrlDecode(arrPair[1]);
+                }
+                Assert.Equal(dicParas, dicGot);
+            }
+        }
     }
 }
