@@ -54,12 +54,12 @@ namespace seltalor.MyClass
                 intRow = 10;
                 oSheet.Cells[intRow, strColumn].value = oSheet.Cells[intRow, strColumn].value.ToString().Replace("Description:", gFun.ReadTextFromLanguage("50033"));
 
-                //PREPARED:        RECEIVED BY:        HANDLED BY:
+                //PREPARED BY:        HANDLED BY:
                 intRow = 11;
                 strColumn = "A";
                 strText = oSheet.Cells[intRow, strColumn].value.ToString();
                 strText=strText.Replace("Prepared by:", gFun.ReadTextFromLanguage("50013"));
-                strText = strText.Replace("Handled by:", gFun.ReadTextFromLanguage("50013"));
+                strText = strText.Replace("Handled by:", gFun.ReadTextFromLanguage("50043"));
                 oSheet.Cells[intRow, strColumn].value = strText;
 
 
