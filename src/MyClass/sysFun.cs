@@ -320,20 +320,17 @@ namespace seltalor.MyClass
                 }
                 
 
-                // The new key is read only when a field is to be tagged; with no field name the
-                // method returns null even after a successful, committed copy.
+                // The new key is read whether or not a field is to be tagged, as it is the
+                // method's result. LAST_INSERT_ID is per connection, so this must run on the same
+                // connection as the insert, before any other insert on it.
+                strReturn = MysqlClass.GetOneFieldValue("SELECT LAST_INSERT_ID() AS new_id", false);
+                if (strReturn == null || strReturn.Length <=0)
+                {
+                    return null;
+                }
+
                 if (strFiledNameOfNeedToBeAddedCopyedText!=null)
                 {
-                    // LAST_INSERT_ID is per connection, so this must run on the same connection as
-                    // the insert, before any other insert on it.
-                    strReturn = MysqlClass.GetOneFieldValue("SELECT LAST_INSERT_ID() AS new_id", false);
-                    if (strReturn == null || strReturn.Length <=0)
-                    {
-                        return null;
-                    }
-
-
-
                     // Appends "_copy" to the chosen field of the new row, e.g. "Widget" becomes
                     // "Widget_copy"; a NULL field stays NULL under CONCAT, which makes zero rows
                     // change and rolls the whole copy back.
